@@ -1,0 +1,40 @@
+using RFC.ViewModel.ImportBoltsFromCSVFile;
+using RFC.ViewModel.ImportBoltsFromCSVWizardVM;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace JointBlock_UI.View.ImportBoltsFromCSVFile
+{
+    /// <summary>
+    /// Picks the data grid layout for the staging step from the import option chosen in the view
+    /// model.
+    /// </summary>
+    public class ImportedBoltDataGridTemplateSelector : DataTemplateSelector
+    {
+        public DataTemplate DefaultTemplate { get; set; }
+        public DataTemplate DataGridTemplateA { get; set; }
+        public DataTemplate DataGridTemplateB { get; set; }
+        public DataTemplate DataGridTemplateC { get; set; }
+
+        /// <summary>
+        /// Any item that is not an AssignPropertyStagingVM, and any option outside A, B and C,
+        /// falls through to DefaultTemplate.
+        /// </summary>
+        public override DataTemplate SelectTemplate(object item, DependencyObject container)
+        {
+            if(item is AssignPropertyStagingVM vm)
+            {
+                switch (vm.ImportOptionType)
+                {
+                    case CSVImportOptionType.ImportOptionA:
+                        return DataGridTemplateA;
+                    case CSVImportOptionType.ImportOptionB:
+                        return DataGridTemplateB;
+                    case CSVImportOptionType.ImportOptionC:
+                        return DataGridTemplateC;
+                }
+            }
+            return DefaultTemplate;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using RFC;
+using RFC.Transport;
+
+
+
+namespace JointBlock_Model
+{
+    /// <summary>
+    /// Provides the analysis settings.
+    /// </summary>
+    public interface IAnalysisSettingsProvider
+    {
+        AnalysisSettings analysisSettings { get; }
+    }
+}

@@ -1,0 +1,24 @@
+using RFC;
+using RFCCollections.Collections;
+using RFCCollections.Keyed;
+
+
+namespace JointBlock_Model
+{
+    /// <summary>
+    /// IMohrCoulombStrength (inherits Istrength) is an interface that defines the shear strength as Mohr-Coulomb
+    /// </summary>
+    public interface IMohrCoulombStrength : Istrength
+    {
+        /// <summary>
+        /// Cohesion
+        /// </summary>
+        double Cohesion { get; }
+
+        /// <summary>
+        /// Phi
+        /// </summary>
+        double Phi { get; }
+
+    }
+}

@@ -1,0 +1,9 @@
+using devDept.Geometry;
+using RFC;
+using RFC.Slope;
+using RFC.Support;
+using RFC.Support.Bolt;
+
+namespace JointBlock_Model
+{
+}

@@ -1,0 +1,20 @@
+using devDept.Geometry;
+using devDept.Serialization;
+using EntityOperators;
+using IGLUtil;
+
+using BlockEngineGeometry;
+using MinimumOrientedBoundingBoxInterop;
+using OrientedBoundingBox = BlockEngineGeometry.OrientedBoundingBox;
+
+namespace BlockGenerator
+{
+  /// <summary>
+  /// A block is made of volumes, mesh faces and vertices, and is identified by BlockID.
+  /// </summary>
+  public interface IBlock<V, F> : IVolumeCollection<V>, IMeshFaceCollection<F>,
+    IVertexCollection where V : IVolume where F : IMeshFace
+  {
+    string BlockID { get; }
+  }
+}
