@@ -29,6 +29,10 @@ namespace RFCFileReader.SWedge
 		/// </summary>
 		public SWedgeFileReader(string filename) : base (filename)
 		{
+			ReadProjectSettings();
+			ReadInputData();
+			ReadJointStrength();
+			ReadJointWaviness();
 		}
 
 		/// <summary>

@@ -11,7 +11,11 @@ namespace RFCFileReader.UnWedge
 
         public UnWedgeFileReader(string filename) : base(filename)
         {
-            
+            ReadProjectSettings();
+            ReadTunnel();
+            ReadJointProperties();
+            ReadJointOrientations();
+            ReadJointPolygons();
         }
 
         /// <summary>
