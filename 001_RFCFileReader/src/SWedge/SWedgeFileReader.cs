@@ -58,11 +58,15 @@ namespace RFCFileReader.SWedge
 
 			bool read_settings = true;
 			read_settings = Item("unit system", out m_project_settings.m_units);
-			read_settings = Item("unit type", out m_project_settings.m_unit_type);
-			// Older files store only a unit system, so a default unit type is chosen for it:
+			// Older files store only a unit system, so they are not searched for a unit type (the
+			// search would consume the rest of the file) and a default unit type is chosen for it:
 			// metric becomes tonnes and code 2 becomes imperial tons. Values of 6.0 and above are
 			// left as read.
-			if (m_file_version < 6.0)
+			if (m_file_version >= 6.0)
+			{
+				read_settings = Item("unit type", out m_project_settings.m_unit_type);
+			}
+			else
 			{
 				// v6.0 allows more unit types. So this handles the v5.x files
 				if (m_project_settings.m_units == eUnits.UNITS_METRIC)
