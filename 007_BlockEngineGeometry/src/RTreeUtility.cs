@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using Dallatix.RTree;
+using Rocscience.RTree;
 using EntityOperators;
 
 namespace BlockEngineGeometry
@@ -14,19 +14,19 @@ namespace BlockEngineGeometry
         public const double POINT_DISTANCE = 1e-6;
         private const string find_point_error_msg = "pt(s) not found";
 
-        public static Dallatix.RTree.Rectangle PointToRect(Point3D pt, double tol = POINT_DISTANCE)
+        public static Rocscience.RTree.Rectangle PointToRect(Point3D pt, double tol = POINT_DISTANCE)
         {
-            Dallatix.RTree.Rectangle rect = null;
+            Rocscience.RTree.Rectangle rect = null;
             if (pt != null)
             {
-                rect = new Dallatix.RTree.Rectangle(pt.X - tol, pt.Y - tol, pt.X + tol, pt.Y + tol, pt.Z - tol, pt.Z + tol);
+                rect = new Rocscience.RTree.Rectangle(pt.X - tol, pt.Y - tol, pt.X + tol, pt.Y + tol, pt.Z - tol, pt.Z + tol);
             }
             return rect;
         }
 
-        public static Dallatix.RTree.Rectangle PointsToRect(IList<Point3D> pts, double tol = POINT_DISTANCE)
+        public static Rocscience.RTree.Rectangle PointsToRect(IList<Point3D> pts, double tol = POINT_DISTANCE)
         {
-            Dallatix.RTree.Rectangle rect = null;
+            Rocscience.RTree.Rectangle rect = null;
             if (pts != null)
             {
                 Point3D min, max;
@@ -36,12 +36,12 @@ namespace BlockEngineGeometry
             return rect;
         }
 
-        public static Dallatix.RTree.Rectangle BoxToRect(Point3D min, Point3D max, double tol = POINT_DISTANCE)
+        public static Rocscience.RTree.Rectangle BoxToRect(Point3D min, Point3D max, double tol = POINT_DISTANCE)
         {
-            Dallatix.RTree.Rectangle rect = null;
+            Rocscience.RTree.Rectangle rect = null;
             if (min != null && max != null)
             {
-                rect = new Dallatix.RTree.Rectangle(min.X - tol, min.Y - tol, max.X + tol, max.Y + tol, min.Z - tol, max.Z + tol);
+                rect = new Rocscience.RTree.Rectangle(min.X - tol, min.Y - tol, max.X + tol, max.Y + tol, min.Z - tol, max.Z + tol);
             }
             return rect;
         }
@@ -73,7 +73,7 @@ namespace BlockEngineGeometry
                 IndexTriangle mt = mts[mtid];
                 if (mt != null && pts.IsValidIndex(mt.V1, mt.V2, mt.V3))
                 {
-                    Dallatix.RTree.Rectangle rect = PointsToRect(new Point3D[] { pts[mt.V1], pts[mt.V2], pts[mt.V3] }, POINT_DISTANCE);
+                    Rocscience.RTree.Rectangle rect = PointsToRect(new Point3D[] { pts[mt.V1], pts[mt.V2], pts[mt.V3] }, POINT_DISTANCE);
                     if (rect != null)
                     {
                         tree.Add(rect, mtid);
@@ -112,15 +112,10 @@ namespace BlockEngineGeometry
                 for (int i = 0; i < reduced.Count; i++)
                 {
                     Point3D pt = reduced[i];
-                    // The tolerance box is built from the point being added, but the duplicate
-                    // test below searches the tree with the default-size box.
-                    if (RTreeUtility.PointToRect(pt, tol) is Dallatix.RTree.Rectangle rect)
+                    if (RTreeUtility.PointToRect(pt, tol) is Rocscience.RTree.Rectangle rect)
                     {
-                        // The tree values index into distinct, not reduced, so duplicate lookup
-                        // passes reduced only because an index into distinct can also point into
-                        // reduced while no point has been skipped; once a point is skipped the two
-                        // lists drift apart.
-                        if (!unique || RTreeUtility.FindPoint(tree, pt, reduced, true, false, tol) == -1)
+                        // The tree values index into distinct.
+                        if (!unique || RTreeUtility.FindPoint(tree, pt, distinct, true, false, tol) == -1)
                         {
                             // The value stored is the next slot in distinct, so tree indices
                             // always match positions in the distinct output list.
@@ -138,9 +133,7 @@ namespace BlockEngineGeometry
             int nearest = -1;
             if (tree != null && pt != null && pts != null)
             {
-                // The search box always uses POINT_DISTANCE, not tol, so a tol larger than that
-                // can only match points within the default box.
-                if (PointToRect(pt) is Dallatix.RTree.Rectangle rect)
+                if (PointToRect(pt, tol) is Rocscience.RTree.Rectangle rect)
                 {
                     List<int> intersects = tree.Intersects(rect);
                     double nearest_dist = double.MaxValue;

@@ -27,6 +27,9 @@ namespace devDept.Geometry
 
         public double DistanceTo(Point3D p) => Distance(this, p);
 
+        /// <summary>Signed distance from the plane, positive on its normal's side.</summary>
+        public double DistanceTo(Plane plane) => plane.DistanceTo(this);
+
         public static double Distance(Point3D a, Point3D b) => Math.Sqrt(DistanceSquared(a, b));
 
         public static double DistanceSquared(Point3D a, Point3D b)

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using devDept.Geometry;
+
+namespace EntityOperators
+{
+    public enum CoincidentGeometryType { Vertex, Edge, Face }
+
+    /// <summary>A query point and the triangles it lies on.</summary>
+    public class PointToCoincidentMTidx
+    {
+        public PointToCoincidentMTidx(Point3D data) { Data = data; }
+        public Point3D Data { get; }
+        public HashSet<int> Index { get; set; }
+    }
+
+    /// <summary>A triangle id and the triangles it overlaps.</summary>
+    public class MTidxToCoincidentMTidx
+    {
+        public MTidxToCoincidentMTidx(int data) { Data = data; }
+        public int Data { get; }
+        public HashSet<int> Index { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Geometry;
+
+namespace EntityOperators
+{
+    public static class Extensions
+    {
+        /// <summary>True when every id is an index of the list.</summary>
+        public static bool IsValidIndex<T>(this IList<T> list, params int[] ids) =>
+            list != null && ids.All(i => i >= 0 && i < list.Count);
+
+        /// <summary>The items at the given indices, in their order; invalid indices are skipped.</summary>
+        public static List<T> SubSet<T>(this IList<T> list, IEnumerable<int> ids) =>
+            list == null || ids == null ? null : ids.Where(i => list.IsValidIndex(i)).Select(i => list[i]).ToList();
+
+        public static double AbsDist(this Point3D a, Point3D b) => a.DistanceTo(b);
+
+        /// <summary>Copies the coordinates of q into p.</summary>
+        public static void UpdateCoordinates(this Point3D p, Point3D q)
+        {
+            p.X = q.X; p.Y = q.Y; p.Z = q.Z;
+        }
+    }
+}

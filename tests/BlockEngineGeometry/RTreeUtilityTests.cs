@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using EntityOperators;
+using Xunit;
+
+namespace BlockEngineGeometry.Tests
+{
+    public class RTreeUtilityTests
+    {
+        static readonly Point3D[] SquarePts = { new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(1, 1, 0), new Point3D(0, 1, 0) };
+        static readonly IndexTriangle[] SquareMts = { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3) };
+
+        [Fact]
+        public void CheckCoincidentGeometryTypeTellsVertexEdgeAndFace()
+        {
+            var tree = RTreeUtility.BuildTree(new Mesh(SquarePts, SquareMts));
+            CoincidentGeometryType Check(Point3D p) => RTreeUtility.CheckCoincidentGeometryType(p, tree, SquarePts, SquareMts, true);
+
+            var nearVertex = new Point3D(1, 1, 4e-7);
+            Assert.Equal(CoincidentGeometryType.Vertex, Check(nearVertex));
+            Assert.Equal(SquarePts[2], nearVertex);
+            var nearEdge = new Point3D(0.5, 0, 5e-7);
+            Assert.Equal(CoincidentGeometryType.Edge, Check(nearEdge));
+            Assert.Equal(new Point3D(0.5, 0, 0), nearEdge);
+            Assert.Equal(CoincidentGeometryType.Edge, Check(new Point3D(0.3, 0.3, 0)));
+            var onFace = new Point3D(0.7, 0.2, -5e-7);
+            Assert.Equal(CoincidentGeometryType.Face, Check(onFace));
+            Assert.Equal(new Point3D(0.7, 0.2, 0), onFace);
+        }
+
+        [Fact]
+        public void FindPointFindsEveryPointOfALargeTreeWithinTolerance()
+        {
+            var grid = Enumerable.Range(0, 216).Select(i => new Point3D(i % 6, i / 6 % 6, i / 36)).ToList();
+            var tree = RTreeUtility.BuildTree(grid);
+            var shift = new Vector3D(2e-4, -2e-4, 0);
+            for (int i = 0; i < grid.Count; i++)
+                Assert.Equal(i, RTreeUtility.FindPoint(tree, grid[i] + shift, grid, true, false, 1e-3));
+            Assert.Equal(-1, RTreeUtility.FindPoint(tree, grid[7] + shift, grid));
+            Assert.Equal(-1, RTreeUtility.FindPoint(tree, new Point3D(0.5, 0.5, 0.5), grid, true, false, 1e-3));
+
+            // Near repeats are merged when the tree is built over unique points.
+            var a = new Point3D(0, 0, 0); var b = new Point3D(5, 0, 0);
+            RTreeUtility.BuildTree(new List<Point3D> { a, a + shift, b, b + shift }, out var distinct, true, 1e-3);
+            Assert.Equal(new[] { a, b }, distinct);
+        }
+
+        [Fact]
+        public void OverlappingMTsFindsCoplanarOverlapsOnly()
+        {
+            // Inside the square's first triangle; the same lifted off the plane; one sharing only an edge.
+            var pts = new[] { new Point3D(0.2, 0.1, 0), new Point3D(0.9, 0.1, 0), new Point3D(0.9, 0.5, 0), new Point3D(0.2, 0.1, 0.5),
+                new Point3D(0.9, 0.1, 0.5), new Point3D(0.9, 0.5, 0.5), new Point3D(1, 0, 0), new Point3D(2, 0, 0), new Point3D(1, 1, 0) };
+            var mts = new[] { new IndexTriangle(0, 1, 2), new IndexTriangle(3, 4, 5), new IndexTriangle(6, 7, 8) };
+
+            var found = RTreeUtility.OverlappingMTs(SquarePts, SquareMts, RTreeUtility.BuildTree(mts, pts), pts, mts, RTreeUtility.POINT_DISTANCE);
+            Assert.Equal(new[] { 0, 1 }, found.Select(f => f.Data));
+            Assert.Equal(new[] { 0 }, found[0].Index);
+            Assert.Empty(found[1].Index);
+        }
+    }
+}
