@@ -21,6 +21,17 @@ namespace devDept.Geometry
             }
         }
 
+        /// <summary>Where the line through a and b meets the plane; false when they are parallel.</summary>
+        public static bool LinePlaneIntersection(Point3D a, Point3D b, PlaneEquation plane, out Point3D point)
+        {
+            point = null;
+            double da = plane.SignedDistanceTo(a), db = plane.SignedDistanceTo(b);
+            if (da == db)
+                return false;
+            point = a + (b - a) * (da / (da - db));
+            return true;
+        }
+
         /// <summary>The points without exact repeats, in first-seen order.</summary>
         public static Point3D[] GetUniqueVertices(IList<Point3D> pts) => pts.Distinct().ToArray();
     }

@@ -68,6 +68,10 @@ namespace devDept.Geometry
             return angle <= tol || Math.PI - angle <= tol;
         }
 
+        /// <summary>True when each component differs by no more than tol.</summary>
+        public static bool AreCoincident(Vector3D a, Vector3D b, double tol) =>
+            Math.Abs(a.X - b.X) <= tol && Math.Abs(a.Y - b.Y) <= tol && Math.Abs(a.Z - b.Z) <= tol;
+
         public static Vector3D operator +(Vector3D a, Vector3D b) => new Vector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3D operator -(Vector3D a, Vector3D b) => new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3D operator -(Vector3D a) => new Vector3D(-a.X, -a.Y, -a.Z);
