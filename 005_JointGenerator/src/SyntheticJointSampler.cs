@@ -1,6 +1,5 @@
 using BlockEngineGeometry;
 using devDept.Geometry;
-using devDept.Graphics;
 using RFC;
 using System;
 using System.Collections.Generic;

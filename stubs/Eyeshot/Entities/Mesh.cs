@@ -30,6 +30,25 @@ namespace devDept.Eyeshot.Entities
             Triangles = triangles.ToArray();
         }
 
+        /// <summary>
+        /// Triangulates a planar convex polygon (a repeated closing point is dropped) as a fan from its
+        /// first point, wound as the polygon; null when fewer than three points remain.
+        /// </summary>
+        public static Mesh CreatePlanar(IList<Point3D> polygon, natureType meshNature)
+        {
+            var pts = polygon.Select(p => new Point3D(p.X, p.Y, p.Z)).ToList();
+            if (pts.Count > 1 && pts[0] == pts[pts.Count - 1])
+                pts.RemoveAt(pts.Count - 1);
+            if (pts.Count < 3)
+                return null;
+            return new Mesh(pts, Enumerable.Range(1, pts.Count - 2).Select(i => new IndexTriangle(0, i, i + 1)).ToList());
+        }
+
+        /// <summary>Holds no graphics resources, so there is nothing to free.</summary>
+        public void Dispose()
+        {
+        }
+
         /// <summary>Turns the vertices by angle radians about the axis through the origin (right-handed).</summary>
         public void Rotate(double angle, Vector3D axis)
         {

@@ -33,6 +33,6 @@ namespace devDept.Geometry
         }
 
         /// <summary>The points without exact repeats, in first-seen order.</summary>
-        public static Point3D[] GetUniqueVertices(IList<Point3D> pts) => pts.Distinct().ToArray();
+        public static List<Point3D> GetUniqueVertices(IList<Point3D> pts) => pts.Distinct().ToList();
     }
 }
