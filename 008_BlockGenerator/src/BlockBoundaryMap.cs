@@ -27,7 +27,7 @@ namespace BlockGenerator
         {
             // Counted once here; the geology role is fixed at construction.
             numGeologyVols = subBlockVolumeNodes
-                .Where(v => v.Role == GeometryObject.eRole.Geology)
+                .Where(v => v.Role == GeometryObject.eRole.ROLE_GEOLOGY)
                 .Count();
         }
 
@@ -75,7 +75,7 @@ namespace BlockGenerator
 
             // Adds geology volumes that never appear as a neighbour, so every geology volume lands
             // in some set.
-            foreach (var geologyVol in ESNs.Where(v => v.Role == GeometryObject.eRole.Geology))
+            foreach (var geologyVol in ESNs.Where(v => v.Role == GeometryObject.eRole.ROLE_GEOLOGY))
             {
                 if (!allSubvolNodes.Contains(geologyVol))
                 {
@@ -112,7 +112,7 @@ namespace BlockGenerator
             {
                 var ign = UID2IGN[UIDx.mesh_uid];
                 
-                if (ign.Role == GeometryObject.eRole.Geology)
+                if (ign.Role == GeometryObject.eRole.ROLE_GEOLOGY)
                 {
                     // A geology face with no connection lies on the outer surface, so it is
                     // daylight.
@@ -126,12 +126,12 @@ namespace BlockGenerator
                         foreach (var _UIDx in _UIDxs)
                         {
                             var _ign = UID2IGN[_UIDx.mesh_uid];
-                            if (_ign.Role == GeometryObject.eRole.Excavate)
+                            if (_ign.Role == GeometryObject.eRole.ROLE_EXCAVATION)
                             {
                                 excavFaces.Add(UIDx);
                                 break;
                             }
-                            else if (_ign.Role == GeometryObject.eRole.Infill)
+                            else if (_ign.Role == GeometryObject.eRole.ROLE_INFILL_GEOLOGY)
                             {
                                 infillFaces.Add(UIDx);
                                 break;
@@ -142,9 +142,9 @@ namespace BlockGenerator
                         foreach (var _UIDx in _UIDxs)
                         {
                             var _ign = UID2IGN[_UIDx.mesh_uid];
-                            if (_ign.Role == GeometryObject.eRole.Geology)
+                            if (_ign.Role == GeometryObject.eRole.ROLE_GEOLOGY)
                                 adjacent_ign = _ign;
-                            else if (_ign.Role == GeometryObject.eRole.Joint)
+                            else if (_ign.Role == GeometryObject.eRole.ROLE_JOINT)
                                 geology_ign = _ign;
                         }
                         
@@ -289,9 +289,8 @@ namespace BlockGenerator
 
             // The joint map is the base that the other kinds are joined onto.
             volume2Meshes = volume2JointFaceMesh;
-            volume2Meshes.Concat(volume2ExacavationFaceMesh);
-            volume2Meshes.Concat(volume2DaylightFaceMesh);
-            volume2Meshes.Concat(volume2InfillFaceMesh);
+            foreach (var kv in new[] { volume2ExacavationFaceMesh, volume2DaylightFaceMesh, volume2InfillFaceMesh }.SelectMany(m => m))
+                volume2Meshes.Add(kv.Key, kv.Value);
             return true;
         }
 

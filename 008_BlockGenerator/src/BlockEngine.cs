@@ -1,6 +1,5 @@
 using BlockEngineGeometry;
 using CM2Util;
-using CM2Util.Boolean;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
@@ -58,14 +57,13 @@ namespace BlockGenerator
             KeyedHashset<string, VolumeGeometryObject> trimJointID2ExternalVolumes = null)
         {
             results = BlockEngineConfiguration.ComputeStagesParallel(
-                        stageInfos: stageInfos,
-                        volumes: externalVolumes,
+                        undividedStageInfos: stageInfos,
+                        externalVolumes: externalVolumes,
                         jointInfos: jointInfos,
                         searchLimits: searchLimits,
                         mergeTolerance: mergeTolerance,
                         featurePreservation: featurePreservation,
                         trimJointID2ExternalVolumes: trimJointID2ExternalVolumes,
-                        requireInvalidBlock: true,
                         bw: bw);
 
             // True if at least one stage produced blocks; a null dictionary gives false.
@@ -98,7 +96,7 @@ namespace BlockGenerator
                 return null;
 
             var excavationMeshes = externalVolumes
-                .Where(g => g.Role == GeometryObject.eRole.Excavate)
+                .Where(g => g.Role == GeometryObject.eRole.ROLE_EXCAVATION)
                 .Select(g => g.Mesh);
 
             var res = AutoSearchLimitHelper.GetAutoSearchLimits(externalSkin, excavationMeshes, jointMeshes, bw);

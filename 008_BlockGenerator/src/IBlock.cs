@@ -1,11 +1,7 @@
 using devDept.Geometry;
-using devDept.Serialization;
 using EntityOperators;
-using IGLUtil;
 
 using BlockEngineGeometry;
-using MinimumOrientedBoundingBoxInterop;
-using OrientedBoundingBox = BlockEngineGeometry.OrientedBoundingBox;
 
 namespace BlockGenerator
 {

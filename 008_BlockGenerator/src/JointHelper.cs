@@ -42,7 +42,7 @@ namespace BlockGenerator
             int max = jointInfos.Count;
             foreach (JointInfo jointInfo in jointInfos)
             {
-                GeometryObject joint = new GeometryObject(jointInfo.JointID, jointInfo.Mesh, GeometryObject.eRole.JOINT);
+                GeometryObject joint = new GeometryObject(jointInfo.JointID, jointInfo.Mesh, GeometryObject.eRole.ROLE_JOINT, null);
                 ans.Add(joint);
                 // Progress is reported before the increment, so it runs from 0 up to
                 // (max-1)*100/max and never reaches 100 here. For example, with 4 joints it

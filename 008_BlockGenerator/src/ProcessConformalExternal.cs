@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BlockEngine.Util;
 using BlockEngineGeometry;
 using CM2Util;
 using devDept.Eyeshot.Entities;
@@ -79,7 +78,7 @@ namespace BlockGenerator
             {
                 // Only slicing limits that do not follow the non-terrain surface are used as
                 // cutters when finding the non-terrain surface.
-                cutterMeshes = SearchLimits.Where(sl => sl.Type == eSearchLimitType.Slicing && !sl.UseNonTerrain)
+                cutterMeshes = SearchLimits.Where(sl => sl.Type == SearchLimit.eSearchLimitType.SearchLimitTypeFullyInside && !sl.UseNonTerrain)
                                            .Select(sl => sl.SearchLimitMesh)
                                            .ToList();
 
@@ -117,7 +116,7 @@ namespace BlockGenerator
             // unchanged.
             ExternalShell = new CM2Util.Shell() { Mesh = externalSkin };
 
-            var excavationExternalVolumes = ExternalVolumes.Where(g => g.Role == GeometryObject.eRole.Excavation)
+            var excavationExternalVolumes = ExternalVolumes.Where(g => g.Role == GeometryObject.eRole.ROLE_EXCAVATION)
                                                            .Select(g => g.Mesh);
             // The excavation shell is built only from excavation-role volumes; with none,
             // ExcavationShell stays null.

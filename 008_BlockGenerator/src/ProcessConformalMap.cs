@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BlockEngine;
 using BlockEngineGeometry;
 using CM2Util;
 using devDept.Geometry;

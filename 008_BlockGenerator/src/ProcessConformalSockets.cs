@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BlockEngine;
-using BlockEngine.Util;
 using RFC;
 
 namespace BlockGenerator

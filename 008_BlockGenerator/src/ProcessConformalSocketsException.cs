@@ -1,4 +1,3 @@
-using BlockEngine;
 
 namespace BlockGenerator
 {

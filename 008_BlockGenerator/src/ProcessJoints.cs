@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TrimJointData = System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<BlockEngineGeometry.GeometryObject, devDept.Eyeshot.Entities.Mesh>>;
 using GeometryObject = BlockEngineGeometry.GeometryObject;
-using BlockEngine.Util;
 using devDept.Eyeshot.Entities;
 using CM2Util;
 using RFC;

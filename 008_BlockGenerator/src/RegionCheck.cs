@@ -84,7 +84,7 @@ namespace BlockGenerator
         /// Vertices alone can all sit on one side while edges still cross the surface, so the
         /// triangle test runs as well.
         /// </summary>
-        public eSidedness GetSidedness(Mesh jointMesh, double intersect_eps, double hit_eps)
+        public eSidedness GetSidedness(Mesh jointMesh, double intersect_eps = EPS_INTERSECTION_SMALL, double hit_eps = EPS_INTERSECTION_VERY_SMALL)
         {
             var isCompletelyInside = IsAnyFromWindingNumbers(WNSides.INSIDE, Uid2Wns, jointMesh?.Vertices?.ToList());
             var isCompletelyOutside = IsAnyFromWindingNumbers(WNSides.OUTSIDE, Uid2Wns, jointMesh?.Vertices?.ToList());
@@ -136,7 +136,7 @@ namespace BlockGenerator
             return true;
         }
 
-        public override bool IsIntersecting(Mesh jointMesh, double intersect_eps, double hit_eps)
+        public override bool IsIntersecting(Mesh jointMesh, double intersect_eps = EPS_INTERSECTION_SMALL, double hit_eps = EPS_INTERSECTION_VERY_SMALL)
         {
             // Both sides must be hit. Hitting only one side falls through to the triangle test.
             if (IsAnyFromWindingNumbers(WNSides.INSIDE, Uid2Wns, jointMesh?.Vertices?.ToList()) &&

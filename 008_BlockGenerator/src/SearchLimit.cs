@@ -1,10 +1,8 @@
 using CM2Util;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using OperatorsUtil.Plugins;
 using RFC;
-using RFCCollections.Map;
 using System;
 using System.Collections.Generic;
 using System.Linq;

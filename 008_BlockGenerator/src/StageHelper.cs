@@ -1,12 +1,7 @@
 using BlockEngineGeometry;
-using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using OperatorsUtil;
-using OperatorsUtil.Plugins;
-using RFCCollections.Map;
 using RFC;
-using RFCCollections.Set;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,17 +71,17 @@ namespace BlockGenerator
                     if (!undividedStageInfo.UID2MaterialInfos.TryGetValue(undivided_uid, out undividedMaterialInfo)) { return false; }
                     var undivided_material = undividedMaterialInfo.MaterialID;
                     // UNKNOWN is only a starting value. Every branch below overwrites it.
-                    GeometryObject.eRole new_role = GeometryObject.eRole.UNKNOWN;
+                    GeometryObject.eRole new_role = GeometryObject.eRole.ROLE_INVALID;
 
                     // Make sure only one track divided_uid is infill and the rest is parent
-                    if (undividedMaterialInfo.Role == GeometryObject.eRole.EXTERNAL && assigned_infill_roles.Contains(undivided_uid))
+                    if (undividedMaterialInfo.Role == GeometryObject.eRole.ROLE_GEOLOGY && assigned_infill_roles.Contains(undivided_uid))
                     {
-                        new_role = GeometryObject.eRole.PARENT;
+                        new_role = GeometryObject.eRole.ROLE_GEOLOGY;
                     }
-                    else if (undividedMaterialInfo.Role == GeometryObject.eRole.INFILL)
+                    else if (undividedMaterialInfo.Role == GeometryObject.eRole.ROLE_INFILL_GEOLOGY)
                     {
                         assigned_infill_roles.Add(undivided_uid);
-                        new_role = GeometryObject.eRole.INFILL;
+                        new_role = GeometryObject.eRole.ROLE_INFILL_GEOLOGY;
                     }
                     else
                     {
@@ -122,7 +117,7 @@ namespace BlockGenerator
             }
             // Succeeds only if at least one volume ends up EXTERNAL. An empty volume list
             // therefore returns false.
-            return newExternalVolumes.Any(v => v.Role == GeometryObject.eRole.EXTERNAL);
+            return newExternalVolumes.Any(v => v.Role == GeometryObject.eRole.ROLE_GEOLOGY);
         }
     }
 }

@@ -6,6 +6,7 @@ using devDept.Geometry;
 using Rocscience.RTree;
 using RFC;
 using EntityOperators;
+using BlockEngineGeometry;
 using CM2Util;
 
 namespace BlockGenerator
@@ -153,7 +154,7 @@ namespace BlockGenerator
 			var triangle_set = new Point2D[] { converted_set[0], converted_set[1], converted_set[2] };
 			// The first three projected points form the triangle, and every later point must pass.
 			// When strictly_inside is set, a point on an edge or vertex fails.
-			return converted_set.Skip(3).All(pt => { MeshUtility.CoincidenceType coin_type = default; return MeshUtility.IsPointInsideOrOnTriangle(pt, triangle_set, ref coin_type, tol) && (strictly_inside == false || coin_type == MeshUtility.CoincidenceType.Interior); });
+			return converted_set.Skip(3).All(pt => { MeshUtility.CoincidenceType coin_type = default; return MeshUtility.IsPointInsideOrOnTriangle(pt, triangle_set, out coin_type, tol) && (strictly_inside == false || coin_type == MeshUtility.CoincidenceType.Inside); });
 		}
 
 		public virtual bool IsIntersecting(Mesh jointMesh, double intersect_eps, double hit_eps)
@@ -269,7 +270,7 @@ namespace BlockGenerator
 			// test misses.
 			if (RFCIntersection.ray_triangle(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, intersect_eps))
 			{
-				return RFCIntersection.RayTriangleIntersectionType.RayPierce;
+				return RFCIntersection.RayTriangleIntersectionType.IntersectionWithTriangle;
 			}
 
 			var e1 = v1 - v0;
@@ -284,11 +285,11 @@ namespace BlockGenerator
 					// When the origin lies inside the coplanar triangle, the origin itself is
 					// reported as the hit point.
 					point_of_intersection = origin;
-					return RFCIntersection.RayTriangleIntersectionType.PointWithIn;
+					return RFCIntersection.RayTriangleIntersectionType.CoplanarIntersection;
 				}
 				else if (RFCIntersection.ray_triangle_assume_collinear(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, hit_eps))
 				{
-					return RFCIntersection.RayTriangleIntersectionType.RayTangent;
+					return RFCIntersection.RayTriangleIntersectionType.CollinearIntersection;
 				}
 				// A point in the plane but outside the triangle, whose ray does not cross it,
 				// counts as no intersection.

@@ -80,7 +80,7 @@ namespace BlockGenerator
 			// filtered copy.
 			ts = externalSkin.Triangles.SubSet(non_terrain_indices);
 			vs = null;
-			Map.KeyedHashset<int, int> map_v0_v1_old_to_new = null;
+			EntityOperators.Map.KeyedHashset<int, int> map_v0_v1_old_to_new = null;
 			// Vertices are cloned so that cleanup cannot move points shared with externalSkin.
 			if(!Repair.BasicCleanUp(ts, ref ts, externalSkin.Vertices.Select(pt => pt.Clone() as Point3D).ToArray(), ref vs, null, ref map_v0_v1_old_to_new, null, true, true, true))
 			{

@@ -41,7 +41,7 @@ namespace BlockGenerator.Geometry
             //Secondly, preference in volumes with "S" if it is one of the outcomes of boundary-cell colouring
             //Thirdly, preference in volumes with "ES"
             //Finally smaller volume
-            var vs_esns = map.ESNs?.Where(ign => ign != null && ign.Role != GeometryObject.eRole.Joint).OrderBy(ign => (ign as VolumeGeometryObject).Volume);
+            var vs_esns = map.ESNs?.Where(ign => ign != null && ign.Role != GeometryObject.eRole.ROLE_JOINT).OrderBy(ign => (ign as VolumeGeometryObject).Volume);
             int cnt = 0;
             foreach (var kv in di.D2Bs)
             {

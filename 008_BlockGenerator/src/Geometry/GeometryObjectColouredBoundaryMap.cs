@@ -208,10 +208,10 @@ namespace BlockGenerator.Geometry
                     || !VolumeIGNs.Contains(s))
                     continue;
 
-                if (s.Role.Equals(GeometryObject.eRole.SOLID))
+                if (s.Role.Equals(GeometryObject.eRole.ROLE_GEOLOGY))
                     scols.Add(c);
 
-                else if (s.Role.Equals(GeometryObject.eRole.SOURCE))
+                else if (s.Role.Equals(GeometryObject.eRole.ROLE_EXCAVATION))
                     ssols.Add(c);
             }
 

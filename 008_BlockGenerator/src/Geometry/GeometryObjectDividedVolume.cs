@@ -5,10 +5,10 @@ using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
 using CM2Util;
-using CM2Util.VolumeSkin;
+using static CM2Util.VolumeSkin;
 using IGLUtil;
 using BlockEngineGeometry;
-using CM2Util.Boolean;
+using static CM2Util.Boolean;
 using IGL_Interop;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
 
@@ -145,11 +145,11 @@ namespace BlockGenerator.Geometry
                 {
                     if (Map.Colr2IGN.TryGetValue(colr, out GeometryObject go))
                     {
-                        if (go.Role != GeometryObject.eRole.joint)
+                        if (go.Role != GeometryObject.eRole.ROLE_JOINT)
                         {
                             validFace2Colr.Add(kv.Key, colr);
                         }
-                        else if (go.Role == GeometryObject.eRole.joint && !isROI)
+                        else if (go.Role == GeometryObject.eRole.ROLE_JOINT && !isROI)
                         {
                             // Only the first joint colour of a face (lowest value, since the list
                             // is sorted) is kept, so a face shared by several joints carries one
@@ -279,7 +279,7 @@ namespace BlockGenerator.Geometry
             if (_trimJoint2ExternalVolumes != null)
             {
                 List<(IEnumerable<int>, Shell)> jointMTIDsAndTrimShell = new List<(IEnumerable<int>, Shell)>();
-                foreach (KeyValuePair<GeometryObject, HashSet<int>> kv in ign2Colr.Where(k => k.Key.Role == GeometryObject.eRole.joint))
+                foreach (KeyValuePair<GeometryObject, HashSet<int>> kv in ign2Colr.Where(k => k.Key.Role == GeometryObject.eRole.ROLE_JOINT))
                 {
                     // gather jointMTIDs
                     List<int> jointMTIDs = new List<int>();
@@ -337,7 +337,7 @@ namespace BlockGenerator.Geometry
             List<int> ROIsjointMTIDs = new List<int>();
             foreach (KeyValuePair<GeometryObject, HashSet<int>> kv in ign2Colr)
             {
-                if (kv.Key.Role == GeometryObject.eRole.joint)
+                if (kv.Key.Role == GeometryObject.eRole.ROLE_JOINT)
                 {
                     foreach (int colr in kv.Value)
                     {

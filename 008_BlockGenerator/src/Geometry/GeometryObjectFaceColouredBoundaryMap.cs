@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 using CM2Util;
-using CM2Util.Boundary;
+using static CM2Util.Boundary;
 
 namespace BlockGenerator.Geometry
 {

@@ -5,17 +5,13 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 
 using RFC;
-using IGL;
 using CM2Util;
-using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
-using EntityOperators.MeshUtility;
-using EntityOperators.Selector;
+using static EntityOperators.MeshUtility;
 using BlockEngineGeometry;
-using devDept.Eyeshot.Translators;
 
 namespace BlockGenerator.Geometry
 {
@@ -208,7 +204,7 @@ namespace BlockGenerator.Geometry
     protected virtual bool getColouredBoundaryMap(IEnumerable<GeometryObject> esns,
       IEnumerable<GeometryObject> spls)
     {
-      (new BlockBoundaryMap(esns.WhereInstanced().Cast<VolumeGeometryObject>())).Connected(out var connected);
+      (new BlockBoundaryMap(esns.WhereInstanced().Cast<VolumeGeometryObject>(), null)).Connected(out var connected);
 
       // Null entries are removed here, but the UID list still includes UIDs of non-null inputs
       // only.
@@ -333,7 +329,7 @@ namespace BlockGenerator.Geometry
         return false;
       }
 
-      if (!ColouredBoundaryMap.IGN2Colr.Any(kv => kv.Key.Role == GeometryObject.eRole.PersistentSurface))
+      if (!ColouredBoundaryMap.IGN2Colr.Any(kv => kv.Key.Role == GeometryObject.eRole.ROLE_JOINT))
         return true; // No need to proceed
 
       var mts = mesher.OMTs.ToArray();
@@ -347,7 +343,7 @@ namespace BlockGenerator.Geometry
       foreach (var kv in mesher.Colr2Idx.InverseMap())
         if (kv.Value.Where(c =>
         ColouredBoundaryMap.Colr2IGN.TryGetValue(c, out var ign) &&
-        ign.Role == GeometryObject.eRole.PersistentSurface).Count() > 1)
+        ign.Role == GeometryObject.eRole.ROLE_JOINT).Count() > 1)
           boundary_clrs.Add(kv.Key);
 
       var ign2ixs = new Dictionary<GeometryObject, List<int>>();
@@ -355,7 +351,7 @@ namespace BlockGenerator.Geometry
       IList<Point3D> pk = null;
 
       foreach (var q2 in ColouredBoundaryMap.IGN2Colr.Where(
-        kv => kv.Key.Role == GeometryObject.eRole.PersistentSurface))
+        kv => kv.Key.Role == GeometryObject.eRole.ROLE_JOINT))
       {
         var split_ign = q2.Key;
         var new_ixs = new List<int>();

@@ -14,6 +14,11 @@ namespace EntityOperators
         public static List<T> SubSet<T>(this IList<T> list, IEnumerable<int> ids) =>
             list == null || ids == null ? null : ids.Where(i => list.IsValidIndex(i)).Select(i => list[i]).ToList();
 
+        public static IEnumerable<T> WhereInstanced<T>(this IEnumerable<T> items) => items.Where(x => x != null);
+
+        /// <summary>The non-null items; none for a null sequence.</summary>
+        public static IEnumerable<T> GetInstanced<T>(this IEnumerable<T> items) => items?.WhereInstanced() ?? Enumerable.Empty<T>();
+
         public static double AbsDist(this Point3D a, Point3D b) => a.DistanceTo(b);
 
         /// <summary>Copies the coordinates of q into p.</summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using devDept.Geometry;
 
 namespace EntityOperators
@@ -32,6 +33,20 @@ namespace EntityOperators
             if (tris.Count == 0)
                 return false;
             omts = tris; opts = used;
+            return true;
+        }
+
+        /// <summary>As above; v2v maps each old vertex to its new number (-1 when unused).</summary>
+        public static bool FilterOutUnusedVertices(this IList<IndexTriangle> mts, IList<Point3D> pts,
+            ref List<IndexTriangle> omts, ref List<Point3D> opts, ref int[] v2v)
+        {
+            if (!FilterOutUnusedVertices(mts, pts, out omts, out opts))
+                return false;
+            v2v = Enumerable.Repeat(-1, pts.Count).ToArray();
+            foreach (var (t, o) in mts.Where(t => t != null).Zip(omts, (t, o) => (t, o)))
+            {
+                v2v[t.V1] = o.V1; v2v[t.V2] = o.V2; v2v[t.V3] = o.V3;
+            }
             return true;
         }
     }

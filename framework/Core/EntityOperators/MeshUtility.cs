@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
 
@@ -14,6 +15,29 @@ namespace EntityOperators
 
         /// <summary>An edge with a negative or repeated vertex id.</summary>
         public static bool IsInvalid(this (int V1, int V2) e) => e.V1 < 0 || e.V2 < 0 || e.V1 == e.V2;
+
+        public static bool IsInvalid(this (int V1, int V2, int V3) t) => t.V1 < 0 || t.V2 < 0 || t.V3 < 0 || t.V1 == t.V2 || t.V2 == t.V3 || t.V1 == t.V3;
+
+        /// <summary>A face id with no owner or a negative face number.</summary>
+        public static bool IsInvalid(this (string, int) fid) => string.IsNullOrEmpty(fid.Item1) || fid.Item2 < 0;
+
+        /// <summary>True when every edge of the triangles is shared by exactly two of them.</summary>
+        public static bool IsClosed(IList<IndexTriangle> mts) =>
+            mts != null && mts.Count > 0 && Edge.EdgeToMTList(mts, null, mts.Count * 3 / 2).All(kv => kv.Value.Count == 2);
+
+        /// <summary>
+        /// Winds the triangles consistently (OrientTriangles), then all outwards: a closed mesh whose
+        /// enclosed volume comes out negative is turned over. False on no triangles.
+        /// </summary>
+        public static bool FixNormal(Mesh mesh, double tol)
+        {
+            if (mesh?.Triangles == null || mesh.Triangles.Length == 0 || !OrientTriangles(mesh.Triangles))
+                return false;
+            var centroid = new Point3D();
+            if (mesh.GetVolume(ref centroid) < -tol)
+                foreach (var t in mesh.Triangles) { var v = t.V2; t.V2 = t.V3; t.V3 = v; }
+            return true;
+        }
 
         /// <summary>Numbers the keys 0, 1, 2 ... in their order.</summary>
         public static Oneto1<K, int> ObjectIdxMap<K>(IEnumerable<K> keys)
@@ -237,6 +261,13 @@ namespace EntityOperators
 
         public static class Tri
         {
+            public static (int V1, int V2, int V3) Ordered(int a, int b, int c)
+            {
+                var v = new[] { a, b, c };
+                System.Array.Sort(v);
+                return (v[0], v[1], v[2]);
+            }
+
             /// <summary>
             /// Groups the triangles (all, or those in mtids) into parts joined across edges that are
             /// not in the barrier set and that no more than max_edge_valence of them share.
@@ -301,6 +332,13 @@ namespace EntityOperators
             /// <summary>Every edge of the triangles, once.</summary>
             public static HashSet<(int V1, int V2)> UniqueEdges(IEnumerable<IndexTriangle> mts) =>
                 mts == null ? null : new HashSet<(int V1, int V2)>(mts.Where(t => t != null).SelectMany(t => new[] { E12(t), E23(t), E31(t) }));
+
+            /// <summary>The edges that more than two of the triangles share.</summary>
+            public static bool FindNonManifoldEdges(IList<IndexTriangle> mts, out HashSet<(int V1, int V2)> edges, bool verbose = true)
+            {
+                edges = mts == null ? null : new HashSet<(int V1, int V2)>(EdgeToMTList(mts, null, mts.Count * 3 / 2).Where(kv => kv.Value.Count > 2).Select(kv => kv.Key));
+                return edges != null;
+            }
 
             /// <summary>The outline of the triangles: the edges that only one of them uses. False on no triangles.</summary>
             public static bool GetContourEdges(IList<IndexTriangle> mts, out HashSet<(int V1, int V2)> edges)

@@ -18,6 +18,11 @@ namespace devDept.Eyeshot.Entities
         public IndexTriangle[] Triangles { get; set; }
         public Vector3D[] Normals { get; set; }
 
+        /// <summary>The enclosed volume as last given to UpdateVolume; NaN before.</summary>
+        public double Volume { get; private set; } = double.NaN;
+
+        public void UpdateVolume(double volume) => Volume = volume;
+
         public Mesh()
         {
             Vertices = new Point3D[0];
@@ -42,6 +47,25 @@ namespace devDept.Eyeshot.Entities
             if (pts.Count < 3)
                 return null;
             return new Mesh(pts, Enumerable.Range(1, pts.Count - 2).Select(i => new IndexTriangle(0, i, i + 1)).ToList());
+        }
+
+        /// <summary>The box [0, width] x [0, depth] x [0, height], its triangles wound outwards.</summary>
+        public static Mesh CreateBox(double width, double depth, double height, natureType meshNature)
+        {
+            var pts = Enumerable.Range(0, 8).Select(i => new Point3D((i & 1) * width, (i >> 1 & 1) * depth, (i >> 2) * height)).ToList();
+            var quads = new[] { (0, 2, 3, 1), (4, 5, 7, 6), (0, 1, 5, 4), (2, 6, 7, 3), (0, 4, 6, 2), (1, 3, 7, 5) };
+            return new Mesh(pts, quads.SelectMany(q => new[] { new IndexTriangle(q.Item1, q.Item2, q.Item3), new IndexTriangle(q.Item1, q.Item3, q.Item4) }).ToList());
+        }
+
+        public void TransformBy(Transformation transformation)
+        {
+            Vertices = Vertices.Select(transformation.Apply).ToArray();
+        }
+
+        /// <summary>Scales the vertices about the centre.</summary>
+        public void Scale(Point3D center, double factor)
+        {
+            Vertices = Vertices.Select(v => center + (v - center) * factor).ToArray();
         }
 
         /// <summary>Holds no graphics resources, so there is nothing to free.</summary>

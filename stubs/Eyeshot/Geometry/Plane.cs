@@ -19,6 +19,18 @@ namespace devDept.Geometry
             AxisY = Vector3D.Cross(AxisZ, AxisX);
         }
 
+        /// <summary>The plane a x + b y + c z + d = 0 of {a, b, c, d}, on its point nearest the world origin.</summary>
+        public Plane(double[] abcd)
+        {
+            AxisZ = new Vector3D(abcd[0], abcd[1], abcd[2]);
+            double length = AxisZ.Length;
+            AxisZ.Normalize();
+            Origin = new Point3D(0, 0, 0) + AxisZ * (-abcd[3] / length);
+            AxisX = Vector3D.Cross(AxisZ, System.Math.Abs(AxisZ.X) < 0.9 ? Vector3D.AxisX : Vector3D.AxisY);
+            AxisX.Normalize();
+            AxisY = Vector3D.Cross(AxisZ, AxisX);
+        }
+
         public PlaneEquation Equation => new PlaneEquation(Origin, AxisZ);
 
         /// <summary>Signed distance of a point from the plane, positive on the normal's side.</summary>

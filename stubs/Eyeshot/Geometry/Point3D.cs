@@ -80,6 +80,9 @@ namespace devDept.Geometry
 
         public double DistanceTo(Point2D p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y));
 
+        public static Point2D operator -(Point2D a, Point2D b) => new Point2D(a.X - b.X, a.Y - b.Y);
+        public static Point2D operator *(double d, Point2D a) => new Point2D(a.X * d, a.Y * d);
+
         public override string ToString() => $"{X}, {Y}";
     }
 }

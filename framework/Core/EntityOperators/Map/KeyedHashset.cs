@@ -25,6 +25,16 @@ namespace EntityOperators.Map
             set.UnionWith(values);
         }
 
+        /// <summary>Each value to the set of keys that hold it.</summary>
+        public KeyedHashset<V, K> InverseMap(int capacity = 0)
+        {
+            var inverse = new KeyedHashset<V, K>(capacity);
+            foreach (var kv in this)
+                foreach (var v in kv.Value)
+                    inverse.Add(v, kv.Key);
+            return inverse;
+        }
+
         /// <summary>Joins the values to the key's set rather than refusing a key that is there.</summary>
         public new void Add(K key, HashSet<V> values) => Add(key, (IEnumerable<V>)values);
     }
