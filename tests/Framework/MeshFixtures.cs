@@ -18,6 +18,31 @@ namespace Tests.Framework
             return new Mesh(p, q.SelectMany(f => new[] { new IndexTriangle(f[0], f[1], f[2]), new IndexTriangle(f[0], f[2], f[3]) }).ToList());
         }
 
+        /// <summary>
+        /// A prism over the L-shaped outline (0,0) (2,0) (2,1) (1,1) (1,2) (0,2), from z0 to z1,
+        /// triangles facing outward: a closed non-convex volume of 3·(z1 − z0).
+        /// </summary>
+        public static Mesh LPrism(double z0, double z1)
+        {
+            double[,] xy = { { 0, 0 }, { 2, 0 }, { 2, 1 }, { 1, 1 }, { 1, 2 }, { 0, 2 } };
+            var p = new List<Point3D>();
+            for (int i = 0; i < 12; i++) p.Add(new Point3D(xy[i % 6, 0], xy[i % 6, 1], i < 6 ? z0 : z1));
+            var t = new List<IndexTriangle>();
+            foreach (var (a, b) in new[] { (5, 0), (0, 1), (1, 2) })
+            {
+                t.Add(new IndexTriangle(3, b, a));
+                t.Add(new IndexTriangle(9, 6 + a, 6 + b));
+            }
+            t.Add(new IndexTriangle(3, 5, 4)); t.Add(new IndexTriangle(9, 10, 11));
+            for (int i = 0; i < 6; i++)
+            {
+                int j = (i + 1) % 6;
+                t.Add(new IndexTriangle(i, j, 6 + j));
+                t.Add(new IndexTriangle(i, 6 + j, 6 + i));
+            }
+            return new Mesh(p, t);
+        }
+
         /// <summary>A regular n-gon disc of radius r about c, normal n.</summary>
         public static Mesh Disc(Point3D c, Vector3D n, double r, int sides = 12)
         {
