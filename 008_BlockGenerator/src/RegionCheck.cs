@@ -70,7 +70,7 @@ namespace BlockGenerator
                 foreach (var wn in kvp.Value.WhereInstanced())
                 {
                     if (wn.Run(qds) &&
-                        wn.QueryPointsOf(side, ref segmentQueryIndices) && segmentQueryIndices.Any())
+                        wn.QueryPointsOf(side, out segmentQueryIndices) && segmentQueryIndices.Any())
                     {
                         return true;
                     }

@@ -511,7 +511,7 @@ namespace BlockGenerator.Geometry
                 {
                     foreach (WindingNumberBase wn in kv.Value.WhereInstanced())
                     {
-                        if (!wn.Run(qd) || !wn.QueryPointsOf(WindingNumberBase.Side.interior, ref tmpQPIDXs))
+                        if (!wn.Run(qd) || !wn.QueryPointsOf(WindingNumberBase.Side.INSIDE, out tmpQPIDXs))
                         {
                             return false;
                         }

@@ -367,7 +367,7 @@ namespace BlockGenerator.Geometry
                 var triCenter = (pts[mts[tri_ix].V1] + pts[mts[tri_ix].V2] + pts[mts[tri_ix].V3]) / 3.0;
 
                 if (IGLUtil.ClosestPointsUtility.FindClosestPoints(split_ign.Mesh,
-                  new List<Point3D> { triCenter }, ref pk) && pk.All(p => p.DistanceTo(triCenter) <=
+                  new List<Point3D> { triCenter }, out pk) && pk.All(p => p.DistanceTo(triCenter) <=
                   _gpa.ISet.Tol))
                   new_ixs.Add(tri_ix);
               }
