@@ -9,9 +9,15 @@ namespace CM2Util
     /// <summary>A mesher's output: triangles, points and colour → triangles.</summary>
     public abstract class CM2Base
     {
-        public IList<IndexTriangle> OMTs { get; protected set; }
-        public IList<Point3D> OPts { get; protected set; }
+        protected List<IndexTriangle> _omts;
+        protected List<Point3D> _opts;
+
+        public IList<IndexTriangle> OMTs => _omts;
+        public IList<Point3D> OPts => _opts;
         public KeyedHashset<int, int> Colr2Idx { get; protected set; }
+
+        /// <summary>Moves the output points by sign × offset (new point objects; none when offset is null).</summary>
+        public void TranslateOPts(Point3D offset, int sign) => _opts = Shell.Moved(_opts, offset, sign)?.ToList();
     }
 
     /// <summary>Clean-up of a coloured triangle soup: welding, degenerate and repeated triangles.</summary>
@@ -28,9 +34,9 @@ namespace CM2Util
 
         public bool Run(Messenger msg = null)
         {
-            List<IndexTriangle> omts = null; List<Point3D> opts = null; KeyedHashset<int, int> colr2idx = null;
-            if (!BasicCleanUp(_mts, ref omts, _pts, ref opts, _idx2colr, ref colr2idx, msg)) return false;
-            OMTs = omts; OPts = opts; Colr2Idx = colr2idx;
+            KeyedHashset<int, int> colr2idx = null;
+            if (!BasicCleanUp(_mts, ref _omts, _pts, ref _opts, _idx2colr ?? new KeyedHashset<int, int>(), ref colr2idx, msg)) return false;
+            Colr2Idx = colr2idx;
             return true;
         }
 
