@@ -17,8 +17,9 @@ namespace EntityOperators
             foreach (var (a, b) in edges) { link(a, b); link(b, a); }
             var seen = new HashSet<T>();
             disjoints = new List<List<T>>();
-            foreach (var s in adj.Keys.Where(seen.Add).ToList())
+            foreach (var s in adj.Keys)
             {
+                if (!seen.Add(s)) continue;
                 var part = new List<T> { s };
                 for (int k = 0; k < part.Count; k++)
                     part.AddRange(adj[part[k]].Where(seen.Add));
