@@ -56,6 +56,26 @@ namespace Tests.Framework
         }
 
         [Fact]
+        public void ACellHoldingAnotherKeepsOnlyItsOwnVolume()
+        {
+            var di = Divide(Box(0, 0, 0, 2, 3, 4), Box(0.5, 0.5, 0.5, 1.5, 1.5, 1.5));
+
+            Assert.Equal(new[] { 1.0, 23.0 }, di.D2Vol.Values.Select(v => System.Math.Round(v, 9)).OrderBy(v => v));
+            Assert.Equal(23.0, di.D2Bs.Values.Single(b => b.Mesh.Triangles.Length == 24).Mesh.GetVolume(ref _cg), 9);
+        }
+
+        [Fact]
+        public void BoxesMeetingInWholeFacesAreConformalAndOffsetOnesAreNot()
+        {
+            Misc.Concat(new[] { Box(0, 0, 0, 1, 1, 1), Box(1, 0, 0, 2, 1, 1) }, out var ts, out var ps);
+            Misc.Concat(new[] { Box(0, 0, 0, 1, 1, 1), Box(1, 0.5, 0, 2, 1.5, 1) }, out var ts2, out var ps2);
+
+            Assert.True(Geometer.CheckConformity(ts, ps, out _));
+            Assert.False(Geometer.CheckConformity(ts2, ps2, out var stats));
+            Assert.True(stats.NonConformal > 0);
+        }
+
+        [Fact]
         public void CellsUnderTheVolumeThresholdMergeIntoTheirNeighbour()
         {
             var di = Divide(Box(0, 0, 0, 2, 3, 4), Disc(new Point3D(1, 1.5, 0.1), Vector3D.AxisZ, 5), Disc(new Point3D(1, 1.5, 2), Vector3D.AxisZ, 5));

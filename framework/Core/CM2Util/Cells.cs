@@ -85,7 +85,33 @@ namespace CM2Util
                 }
             }
             foreach (var c in cells.Values) c.Volume = Geo.Volume6(c.Faces, pts, origin) / 6;
-            return cells.OrderBy(kv => kv.Key).Select(kv => kv.Value).Where(c => c.Volume > minVolume).ToList();
+            var bounded = cells.OrderBy(kv => kv.Key).Select(kv => kv.Value).Where(c => c.Volume > minVolume).ToList();
+            // A shell that faces inward (negative volume) is the outside of its piece of the mesh:
+            // unbounded, or a hole in the cell that holds it, which then takes it in.
+            foreach (var h in cells.Values.Where(c => c.Volume < 0))
+            {
+                var f = h.Faces.OrderByDescending(x => (pts[x[1]] - pts[x[0]]).Cross(pts[x[2]] - pts[x[0]]).Length).First();
+                var nf = (pts[f[1]] - pts[f[0]]).Cross(pts[f[2]] - pts[f[0]]);
+                var q = (pts[f[0]] + pts[f[1]] + pts[f[2]]) * (1.0 / 3) - nf.Unit() * (1e-6 * Math.Sqrt(nf.Length));
+                var holder = bounded.Where(c => Math.Abs(winding(c.Faces, pts, q)) > 0.5).OrderBy(c => c.Volume).FirstOrDefault();
+                if (holder == null) continue;
+                holder.Faces.AddRange(h.Faces);
+                holder.Source.AddRange(h.Source);
+                holder.Volume += h.Volume;
+            }
+            return bounded;
+        }
+
+        static double winding(IEnumerable<int[]> faces, IList<V3> pts, V3 q)
+        {
+            double sum = 0;
+            foreach (var f in faces)
+            {
+                V3 a = pts[f[0]] - q, b = pts[f[1]] - q, c = pts[f[2]] - q;
+                double la = a.Length, lb = b.Length, lc = c.Length;
+                sum += 2 * Math.Atan2(a.Dot(b.Cross(c)), la * lb * lc + a.Dot(b) * lc + b.Dot(c) * la + c.Dot(a) * lb);
+            }
+            return sum / (4 * Math.PI);
         }
 
         static (int, int) key(int a, int b) => a < b ? (a, b) : (b, a);
