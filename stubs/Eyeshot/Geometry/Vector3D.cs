@@ -78,6 +78,8 @@ namespace devDept.Geometry
         public static Vector3D operator *(Vector3D a, double d) => new Vector3D(a.X * d, a.Y * d, a.Z * d);
         public static Vector3D operator *(double d, Vector3D a) => new Vector3D(a.X * d, a.Y * d, a.Z * d);
         public static Vector3D operator /(Vector3D a, double d) => new Vector3D(a.X / d, a.Y / d, a.Z / d);
+        /// <summary>The dot product.</summary>
+        public static double operator *(Vector3D a, Vector3D b) => Dot(a, b);
     }
 
     /// <summary>The plane aX + bY + cZ + d = 0; X, Y, Z hold the unit normal (a, b, c).</summary>
