@@ -53,7 +53,7 @@ namespace KinematicEngine.RTree
             return _tree.Intersects(box).Where(i => Clip(start, direction, _boxes[i], out _, out _));
         }
 
-        /// <summary>Where the ray meets the surface: ray parameters t ≥ 0 (distances along the unit direction) and triangle indices, nearest first.</summary>
+        /// <summary>Where the ray crosses the surface: distances t ≥ 0 along the unit direction and a triangle there, nearest first.</summary>
         internal List<(double t, int tri)> RayHits(Point3D start, Vector3D direction)
         {
             var hits = new List<(double, int)>();
@@ -65,7 +65,12 @@ namespace KinematicEngine.RTree
                         m_pts[tri.V2].to_vector3(), m_pts[tri.V3].to_vector3(), ref hit))
                     hits.Add((Vector3D.Dot(hit.to_point3d() - start, direction), i));
             }
-            return hits.OrderBy(h => h.Item1).ToList();
+            // A line through an edge or a corner meets each triangle there: those hits are one crossing.
+            var crossings = new List<(double t, int tri)>();
+            foreach (var h in hits.OrderBy(h => h.Item1))
+                if (crossings.Count == 0 || h.Item1 - crossings[crossings.Count - 1].t > 1e-9 * (1 + Math.Abs(h.Item1)))
+                    crossings.Add(h);
+            return crossings;
         }
 
         /// <summary>
