@@ -3,7 +3,10 @@ using devDept.Geometry;
 
 namespace KinematicEngine
 {
-    /// <summary>The quantities a design standard scales; a factor multiplies the value it applies to.</summary>
+    /// <summary>
+    /// The quantities a design standard scales. A factor multiplies the value it applies to, so a strength
+    /// factor is given as a reduction (1/γ).
+    /// </summary>
     public enum eDesignFactor
     {
         SELF_WEIGHT,
