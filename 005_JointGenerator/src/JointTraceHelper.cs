@@ -117,7 +117,7 @@ namespace JointGenerator
             // move data to avoid numerical instability
             // add offset to the original data
             Point3D offset = pts.GetBoundingBoxCentre();
-            if(offset != null) pts = pts.Select(pt => pt - offset).ToList();
+            if(offset != null) pts = pts.Select(pt => pt - offset).ToList<Point3D>();
 
             // run algorithm
             if(!Intersect.RunIGL(ts, out ts, pts, out pts, idx2colour, out KeyedHashset<int, int> tidx2colour, null, false, false))   return null;

@@ -14,6 +14,9 @@ namespace EntityOperators
         public static List<T> SubSet<T>(this IList<T> list, IEnumerable<int> ids) =>
             list == null || ids == null ? null : ids.Where(i => list.IsValidIndex(i)).Select(i => list[i]).ToList();
 
+        /// <summary>The items that are not null.</summary>
+        public static IEnumerable<T> WhereInstanced<T>(this IEnumerable<T> items) where T : class => items?.Where(i => i != null);
+
         public static double AbsDist(this Point3D a, Point3D b) => a.DistanceTo(b);
 
         /// <summary>Copies the coordinates of q into p.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators.Map;
 
@@ -91,6 +92,10 @@ namespace EntityOperators
             }
             return Filter.FilterOutUnusedVertices(tris, pts, out omts, out opts);
         }
+
+        /// <summary>The cleaned mesh (see above), its triangles wound consistently when orient is set; null when nothing is left.</summary>
+        public static Mesh CleanMesh(this IList<Point3D> pts, IList<IndexTriangle> mts, bool orient = false) =>
+            CleanMesh(pts, mts, out var opts, out var omts) && (!orient || OrientTriangles(omts)) ? new Mesh(opts, omts) : null;
 
         /// <summary>
         /// True when two triangles lie in one plane (each within max(search_size, tol) of the
@@ -296,6 +301,55 @@ namespace EntityOperators
                         foreach (var e in new[] { E12(mts[i]), E23(mts[i]), E31(mts[i]) }.Distinct())
                             map.Add(e, i);
                 return map;
+            }
+
+            /// <summary>Each (ordered) edge of the triangles (all, or those in ids) to the set of triangles that use it.</summary>
+            public static KeyedHashset<(int V1, int V2), int> EdgeToMTMap(IList<IndexTriangle> mts, IEnumerable<int> ids, int capacity)
+            {
+                var map = new KeyedHashset<(int V1, int V2), int>(Math.Max(0, capacity));
+                foreach (var kv in EdgeToMTList(mts, ids, capacity))
+                    map.Add(kv.Key, kv.Value);
+                return map;
+            }
+
+            /// <summary>
+            /// Chains the edges into vertex paths that run between vertices not joined to exactly two
+            /// edges; the rest form loops, which repeat their first vertex at the end. closedOnly keeps
+            /// only the loops.
+            /// </summary>
+            public static List<List<int>> FindContours(IEnumerable<(int V1, int V2)> edges, bool closedOnly)
+            {
+                var next = new KeyedList<int, int>();
+                foreach (var e in edges.Where(e => !e.IsInvalid()).Select(e => Ordered(e.V1, e.V2)).Distinct())
+                {
+                    next.Add(e.V1, e.V2);
+                    next.Add(e.V2, e.V1);
+                }
+                var used = new HashSet<(int, int)>();
+                var contours = new List<List<int>>();
+                List<int> Walk(int a, int b)
+                {
+                    var path = new List<int> { a };
+                    while (used.Add(Ordered(a, b)))
+                    {
+                        path.Add(b);
+                        if (next[b].Count != 2) break;
+                        (a, b) = (b, next[b][0] == a ? next[b][1] : next[b][0]);
+                    }
+                    return path;
+                }
+                foreach (var v in next.Keys.Where(v => next[v].Count != 2).ToList())
+                    foreach (var w in next[v])
+                        if (!used.Contains(Ordered(v, w)))
+                        {
+                            var path = Walk(v, w);
+                            if (!closedOnly || path[0] == path[path.Count - 1]) contours.Add(path);
+                        }
+                foreach (var v in next.Keys.ToList())
+                    foreach (var w in next[v])
+                        if (!used.Contains(Ordered(v, w)))
+                            contours.Add(Walk(v, w));
+                return contours;
             }
 
             /// <summary>Every edge of the triangles, once.</summary>

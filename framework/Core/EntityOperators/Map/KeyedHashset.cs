@@ -27,5 +27,15 @@ namespace EntityOperators.Map
 
         /// <summary>Joins the values to the key's set rather than refusing a key that is there.</summary>
         public new void Add(K key, HashSet<V> values) => Add(key, (IEnumerable<V>)values);
+
+        /// <summary>Each value to the keys that hold it.</summary>
+        public KeyedHashset<V, K> InverseMap(int capacity = 0)
+        {
+            var map = new KeyedHashset<V, K>(capacity);
+            foreach (var kv in this)
+                foreach (var v in kv.Value)
+                    map.Add(v, kv.Key);
+            return map;
+        }
     }
 }
