@@ -12,7 +12,7 @@ using BlockEngineGeometry;
 using EntityOperators;
 using IGLUtil;
 using IGL_Interop;
-using CM2Util.Boolean;
+using static CM2Util.Boolean;
 
 namespace JointGenerator
 {
@@ -49,7 +49,7 @@ namespace JointGenerator
                             pts[mt.V1], pts[mt.V2], pts[mt.V3])
                                 ).ToArray().CreateQueryData(out QueryDataInterop centroids) ||
                 !wn.Run(centroids) ||
-                !wn.QueryPointsOf(WindingNumberBase.Side.Inside, out List<int> indices) || !indices.Any()) return null;
+                !wn.QueryPointsOf(WindingNumberBase.Side.INSIDE, out List<int> indices) || !indices.Any()) return null;
 
             // get the fragment triangles inside the target volume
             return mts.SubSet(indices);
