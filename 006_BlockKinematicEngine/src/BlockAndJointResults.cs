@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using BlockGenerator;
-using BlockGeneratorCore;
 using devDept.Geometry;
-using IGLUtil.Intersection;
 using KinematicEngine;
 using EntityOperators.Map;
 

@@ -1,7 +1,5 @@
 using BlockGenerator;
-using BlockGeneratorCore;
 using EntityOperators.Map;
-using IGLUtil.Intersection;
 using KinematicEngine;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,7 +16,7 @@ namespace BlockKinematicEngine
             return new BlockFace(materialMesh.MeshID, materialMesh.MaterialID, materialMesh.Mesh);
         }
 
-        public static List<BlockFace> ConvertMaterialMeshList(List<MaterialMesh> materialMeshList)
+        public static List<BlockFace> ConvertMaterialMeshList(this List<MaterialMesh> materialMeshList)
         {
             return materialMeshList.Select(m => ConvertMaterialMesh(m)).ToList();
         }
@@ -37,7 +35,7 @@ namespace BlockKinematicEngine
             return jointID2BlockFaces;
         }
 
-        public static BlockSurface3D GetBlockSurface(BlockDefinition blockDefinition)
+        public static BlockSurface3D GetBlockSurface(this BlockDefinition blockDefinition)
         {
             List<string> bsFaceIds = new List<string>();
             List<devDept.Eyeshot.Entities.Mesh> bsMeshes = new List<devDept.Eyeshot.Entities.Mesh>();

@@ -454,7 +454,7 @@ namespace BlockKinematicEngine
             // are only changed inside block_lock.
             Parallel.ForEach(block_ids_for_analysis, block_id =>
             {
-                BlockDefinition block = blocks.GetBlockDefinition(block_id, forceBase: false);
+                BlockDefinition block = blocks.GetBlockDefinition(block_id, ignoreMergedBlocks: false);
                 BlockResults block_results = blocks.GetComputedBlock(block_id);
 
                 List<KinematicsJoint<IJointShearStrength>> joints = GetJoints(block, block_results, jointID2JointProperties, recordDetailedResults, failed_block_ids);

@@ -34,7 +34,7 @@ namespace BlockKinematicEngine
                     foreach (string blockID in cluster)
                     {
                         BlockResults blockResult = blocks.GetComputedBlock(blockID);
-                        BlockDefinition blockDefinition = blocks.GetBlockDefinition(blockID, forceBase: false);
+                        BlockDefinition blockDefinition = blocks.GetBlockDefinition(blockID, ignoreMergedBlocks: false);
                         // Each block is only processed once, even if it shows up in more than one
                         // cluster.
                         if (!processedBlockIDs.Contains(blockDefinition.BlockID))

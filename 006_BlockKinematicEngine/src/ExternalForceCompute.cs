@@ -7,7 +7,6 @@ using KinematicEngine.ExternalForces;
 using KinematicEngine.ExternalForces.Supports;
 using RFC;
 using CM2Util;
-using CADModel;
 using BlockGenerator;
 
 namespace BlockKinematicEngine

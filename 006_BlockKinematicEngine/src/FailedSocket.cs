@@ -6,7 +6,6 @@ using devDept.Eyeshot.Entities;
 using BlockGenerator;
 using KinematicEngine;
 using RFC;
-using KinematicEngine.Utility;
 using static RFC.RFCIntersection;
 using devDept.Geometry;
 

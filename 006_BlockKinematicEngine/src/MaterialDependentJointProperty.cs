@@ -3,7 +3,6 @@ using KinematicEngine.Statistics;
 using System.Collections.Generic;
 using System.Linq;
 using KinematicEngine.Data;
-using KinematicEngine.Data.ConvertFromEXCEL;
 
 namespace BlockKinematicEngine
 {

@@ -5,7 +5,7 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using IGLUtil;
 using RFC;
-using Rectangle = Dallatix.RTree.Rectangle;
+using Rectangle = Rocscience.RTree.Rectangle;
 
 namespace BlockKinematicEngine
 {
@@ -123,7 +123,8 @@ namespace BlockKinematicEngine
             {
                 // The ordinary hit is tried first. The coplanar and collinear cases below are only
                 // reached when it fails.
-                var x = RFCIntersection.ray_triangle(origin, direction_normalized, v0, v1, v2, out point_of_intersection, epsilon);
+                point_of_intersection = default;
+                var x = RFCIntersection.ray_triangle(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, epsilon);
                 if (x)
                 {
                     return RFCIntersection.RayTriangleIntersectionType.IntersectionWithTriangle;
@@ -150,7 +151,7 @@ namespace BlockKinematicEngine
 
                 // Last case: the origin is in the plane but outside the triangle, so the ray must
                 // cross the triangle within that plane.
-                var xt = RFCIntersection.ray_triangle_assume_collinear(origin, direction_normalized, v0, v1, v2, out point_of_intersection, epsilon);
+                var xt = RFCIntersection.ray_triangle_assume_collinear(origin, direction_normalized, v0, v1, v2, ref point_of_intersection, epsilon);
                 if (!xt)
                 {
                     return RFCIntersection.RayTriangleIntersectionType.None;

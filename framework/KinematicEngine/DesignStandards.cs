@@ -3,19 +3,11 @@ using devDept.Geometry;
 
 namespace KinematicEngine
 {
-    /// <summary>
-    /// The quantities a design standard scales. A factor multiplies the value it applies to, so a strength
-    /// factor is given as a reduction (1/γ).
-    /// </summary>
+    /// <summary>The quantities a design standard scales; a factor multiplies the value it applies to.</summary>
     public enum eDesignFactor
     {
         SELF_WEIGHT,
-        STABILIZING_UNIT_WEIGHT,
-        SHEAR_STRENGTH,
-        SEISMIC,
-        BOLT_CAPACITY,
-        PERMANENT_LOAD,
-        VARIABLE_LOAD
+        STABILIZING_UNIT_WEIGHT
     }
 
     public interface IDesignStandards

@@ -23,12 +23,12 @@ namespace KinematicEngine
         public static double ComputeArea(IEnumerable<Mesh> meshes) =>
             meshes.Sum(m => m.Triangles.Sum(t => TriangleAreaVector(m.Vertices[t.V1], m.Vertices[t.V2], m.Vertices[t.V3]).Length));
 
-        /// <summary>Area of the mesh, and out the factored shear force τ(σ)·area of its strength model.</summary>
+        /// <summary>Area of the mesh, and out the shear force τ(σ)·area of its strength model.</summary>
         public static double ComputeShearStrength(double normalStress, Mesh mesh, IJointShearStrength strengthModel, IDesignStandards designStandards, out double shearForce)
         {
             double area = ComputeArea(new[] { mesh });
             double tau = normalStress > 0 ? strengthModel.ComputeShearStrength(normalStress) : 0;
-            shearForce = designStandards.GetFactoredValue(eDesignFactor.SHEAR_STRENGTH, tau) * area;
+            shearForce = tau * area;
             return area;
         }
 
@@ -91,12 +91,12 @@ namespace KinematicEngine
 
     public static class ShearStrengthCompute
     {
-        /// <summary>The strength a waviness angle i (degrees) adds at normal stress σ: σ·tan i, factored like the joint strength.</summary>
+        /// <summary>The strength a waviness angle i (degrees) adds at normal stress σ: σ·tan i.</summary>
         public static double ComputeWavinessStrength(double normalStress, double waviness, IDesignStandards designStandards)
         {
             if (normalStress <= 0)
                 return 0;
-            return designStandards.GetFactoredValue(eDesignFactor.SHEAR_STRENGTH, normalStress * Math.Tan(waviness * Math.PI / 180));
+            return normalStress * Math.Tan(waviness * Math.PI / 180);
         }
     }
 

@@ -43,7 +43,7 @@ namespace KinematicEngine
 
     public interface IJointForShearComp<TFace, TJointProperty, TShearStrength> : IJointForNormalForceComp
     {
-        /// <summary>Shear strength (stress) at the normal stress, factored by the design standards.</summary>
+        /// <summary>Shear strength (stress) at the normal stress.</summary>
         double ComputeShearStrength(double normalStress, IDesignStandards designStandards);
         double ComputeWavinessStrength(double normalStress, IDesignStandards designStandards);
         bool RecordShearStrengthResults(double normal_force, double shear_strength, double waviness_strength);

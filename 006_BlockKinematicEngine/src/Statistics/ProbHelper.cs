@@ -244,6 +244,10 @@ namespace BlockKinematicEngine.Statistics
             {
                 ShearStrength = new SampleGeneralizedHoekBrownStrengthGSI(probStrength as ProbGeneralizedHoekBrownGSIStrength, sample_num);
             }
+            else if (probStrength.GetType() == typeof(ProbPowerCurveStrength))
+            {
+                ShearStrength = new SamplePowerCurveStrength(probStrength as ProbPowerCurveStrength, sample_num);
+            }
         }
     }
 
@@ -287,6 +291,18 @@ namespace BlockKinematicEngine.Statistics
                                                                            ProbPropertyHelper.GetSampleValue(probMbStrength.SParameter, sample_num),
                                                                            ProbPropertyHelper.GetSampleValue(probMbStrength.AParameter, sample_num),
                                                                            null)
+        {
+        }
+    }
+
+    public class SampleGeneralizedHoekBrownStrengthGSI : GeneralizedHoekBrownGSIStrength
+    {
+        public SampleGeneralizedHoekBrownStrengthGSI(ProbGeneralizedHoekBrownGSIStrength probGsiStrength,
+                                                     int sample_num) : base(ProbPropertyHelper.GetSampleValue(probGsiStrength.IntactCompressiveStrength, sample_num),
+                                                                            ProbPropertyHelper.GetSampleValue(probGsiStrength.DisturbanceFactorD, sample_num),
+                                                                            ProbPropertyHelper.GetSampleValue(probGsiStrength.GSI, sample_num),
+                                                                            ProbPropertyHelper.GetSampleValue(probGsiStrength.IntactRockConstantMI, sample_num),
+                                                                            null)
         {
         }
     }

@@ -3,7 +3,7 @@ using KinematicEngine.Statistics;
 
 namespace BlockKinematicEngine.Statistics
 {
-    public class SampleMaterialProperty : KinematicEngine.Data.GroundwaterMaterialProperty
+    public class SampleMaterialProperty : GroundwaterMaterialProperty
     {
         /// <summary>
         /// Copies the base property, then overwrites only the sampled fields for this sample

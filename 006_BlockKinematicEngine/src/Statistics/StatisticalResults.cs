@@ -1,13 +1,8 @@
 using BlockKinematicEngine.FileIO;
-using BlockUtils;
 using KinematicEngine;
 using KinematicEngine.Data;
 using KinematicEngine.Statistics;
-using KinematicEngine.Utils;
 using RFC;
-using RFC.Collections;
-using RFC.RFCStats;
-using RFC.Statistics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -251,6 +246,44 @@ namespace BlockKinematicEngine.Statistics
                 }
             }
             #endregion
+
+            /// <summary>Reads what Write wrote; null when no statistics were written.</summary>
+            public static StatisticalResults Read(SerialHierarchicalObjectElement sho)
+            {
+                if (!sho.ReadBoolean())
+                    return null;
+                var statsResults = new StatisticalResults { AreResultsReadIn = true };
+                int numIds = sho.ReadInt32();
+                for (int i = 0; i < numIds; i++)
+                {
+                    string id = sho.ReadString();
+                    var samples = new ReadSingleObjectStatsSamples();
+                    int numProps = sho.ReadInt32();
+                    for (int p = 0; p < numProps; p++)
+                    {
+                        var statsSamples = new RFC.StatsSamples(sho.ReadString());
+                        int numSamples = sho.ReadInt32();
+                        for (int sampleNum = 0; sampleNum < numSamples; sampleNum++)
+                            statsSamples.set_data(sampleNum, sho.ReadDouble());
+                        samples.AddSamples(statsSamples);
+                    }
+                    statsResults.idToSamples[id] = samples;
+                }
+
+                int numBlocks = sho.ReadInt32();
+                for (int i = 0; i < numBlocks; i++)
+                {
+                    string blockId = sho.ReadString();
+                    var extremes = new ReadBlockStatsExtremes();
+                    int numProps = sho.ReadInt32();
+                    for (int p = 0; p < numProps; p++)
+                        extremes.Add(sho.ReadString(), sho.ReadDouble());
+                    extremes.SetNumRemovable(sho.ReadInt32());
+                    extremes.SetNumFailing(sho.ReadInt32());
+                    statsResults.blockIdToExtremes[blockId] = extremes;
+                }
+                return statsResults;
+            }
         }
         #endregion
     }

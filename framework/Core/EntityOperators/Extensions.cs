@@ -20,6 +20,11 @@ namespace EntityOperators
         /// <summary>The non-null items; none for a null sequence.</summary>
         public static IEnumerable<T> GetInstanced<T>(this IEnumerable<T> items) where T : class => items?.WhereInstanced() ?? Enumerable.Empty<T>();
 
+        public static void AddRange<T>(this HashSet<T> set, IEnumerable<T> items)
+        {
+            foreach (T item in items) set.Add(item);
+        }
+
         public static double AbsDist(this Point3D a, Point3D b) => a.DistanceTo(b);
 
         /// <summary>Copies the coordinates of q into p.</summary>

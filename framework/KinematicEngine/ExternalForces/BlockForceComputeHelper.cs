@@ -43,12 +43,12 @@ namespace KinematicEngine.ExternalForces
         {
             var d = (Vector3D)seismicLoad.Direction.Clone();
             d.Normalize();
-            return designStandards.GetFactoredVector(eDesignFactor.SEISMIC, seismicLoad.Coefficient * weight * d);
+            return seismicLoad.Coefficient * weight * d;
         }
 
         /// <summary>k·W along the block's sliding direction.</summary>
         public static Vector3D ComputeSeismicForceVectorAlongSlidingDirection(double weight, SlidingInfo slidingInfo, ISeismicLoadDirectionUnknown seismicLoad, IDesignStandards designStandards) =>
-            designStandards.GetFactoredVector(eDesignFactor.SEISMIC, seismicLoad.Coefficient * weight * slidingInfo.sliding_direction);
+            seismicLoad.Coefficient * weight * slidingInfo.sliding_direction;
 
         public static IEnumerable<BoltCompute> GetActiveBoltComputes(IEnumerable<BoltCompute> boltComputes) =>
             boltComputes.Where(b => b?.ForceApplication == eForceApplication.Active);
@@ -94,7 +94,7 @@ namespace KinematicEngine.ExternalForces
                     continue;
 
                 double capacity = bolt.ComputeCapacity(bolt.Bolt.Start + lengthInBlock * d, lengthInBlock);
-                total += designStandards.GetFactoredValue(eDesignFactor.BOLT_CAPACITY, capacity) * d;
+                total += capacity * d;
                 any = true;
             }
             return any ? Maybe<BlockBoltResults>.From(new BlockBoltResults(blockID, total)) : Maybe<BlockBoltResults>.None;
