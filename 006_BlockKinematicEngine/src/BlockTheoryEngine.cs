@@ -864,7 +864,8 @@ namespace BlockKinematicEngine
                 prev_failed_block_ids, all_orphan_ids);
 
             // Nothing is added when cancellation left this list null.
-            outer_exceptions.AddRange(blockKinematicEngineExceptions);
+            if (blockKinematicEngineExceptions != null)
+                outer_exceptions.AddRange(blockKinematicEngineExceptions);
 
             if (outer_exceptions != null && outer_exceptions.Any())
             {
