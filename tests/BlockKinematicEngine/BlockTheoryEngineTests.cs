@@ -59,18 +59,19 @@ namespace BlockKinematicEngine.Tests
             return Block(id, new[] { a, b, c, d }, (joint, new[] { 0, 1, 2 }), (FREE, new[] { 0, 1, 3 }), (FREE, new[] { 1, 2, 3 }), (FREE, new[] { 2, 0, 3 }));
         }
 
-        static MaterialDependentJointProperty MohrCoulomb(string id, double cohesion, double phi, StatsMapHandler stats = null) =>
-            new MohrCoulombMaterialDependentJointStrength(id, new MohrCoulombStrength(cohesion, phi, stats), 0,
-                new JointWaterPressure(eWaterPressureMethod.UserProvidedNormalForce, 0, null, null, 1), null, null);
+        static MaterialDependentJointProperty MohrCoulomb(string id, double cohesion, double phi, StatsMapHandler stats = null, double waterPressure = 0) =>
+            new MohrCoulombMaterialDependentJointStrength(id, new MohrCoulombStrength(cohesion, phi, stats), 0, new JointWaterPressure(waterPressure > 0
+                ? eWaterPressureMethod.ConstantWaterPressureNormalForce : eWaterPressureMethod.UserProvidedNormalForce, waterPressure, null, null, 1), null, null);
 
         BlockTheoryEngine Run(List<BlockDefinition> blocks, Func<string, MaterialDependentJointProperty> property, double designFS = 1,
             IEnumerable<IIntersectableBolt> bolts = null, IEnumerable<IBoltProperty> boltProperties = null,
-            IEnumerable<SupportPressure> pressures = null, Action<BlockTheoryEngine> setup = null, bool underground = false)
+            IEnumerable<SupportPressure> pressures = null, Action<BlockTheoryEngine> setup = null, bool underground = false,
+            Dictionary<eDesignFactor, double> designFactors = null)
         {
             var engine = new BlockTheoryEngine();
             engine.SetModelerInfo(_planes.Keys.ToDictionary(j => j, property),
                 new[] { new GroundwaterMaterialProperty(ROCK, GAMMA, eGroundwaterMethod.Dry, 0, null, null, 1) },
-                new Dictionary<eDesignFactor, double>(), designFS, 0, true, blocks, new GeologyVolume[0], new WaterSurface[0],
+                designFactors, designFS, 0, true, blocks, new GeologyVolume[0], new WaterSurface[0],
                 new IWaterPressureGrid2D[0], new IWaterPressureGrid3D[0], false, null, new Tuple<AreaLoad, eDesignFactor>[0],
                 new Tuple<LineLoad, eDesignFactor>[0], new Tuple<PointLoad, eDesignFactor>[0], bolts ?? new IIntersectableBolt[0],
                 boltProperties ?? new IBoltProperty[0], pressures ?? new SupportPressure[0], new ShotcreteLayer[0], new ShotcreteProperty[0], Down);
@@ -104,16 +105,20 @@ namespace BlockKinematicEngine.Tests
             var keyed = Block("keyed", new[] { -2, 2 }.SelectMany(x => new[] { -2, 2 }.Select(y => new Point3D(x + 40, y, -4)))
                 .Concat(new[] { -1, 1 }.SelectMany(x => new[] { -1, 1 }.Select(y => new Point3D(x + 40, y, 0)))).ToArray(),
                 ("K0", new[] { 0, 1, 3, 2 }), ("K1", new[] { 0, 1, 5, 4 }), ("K2", new[] { 2, 3, 7, 6 }), ("K3", new[] { 0, 2, 6, 4 }), ("K4", new[] { 1, 3, 7, 5 }), (FREE, new[] { 4, 5, 7, 6 }));
-            var blocks = new List<BlockDefinition> { OnPlane("plane", "J1"), OnPlane("cohesive", "J2"), OnPlane("falling", "J3", -1), wedge, keyed };
-            var engine = Run(blocks, j => MohrCoulomb(j, j == "J2" ? 5 : 0, 35));
+            var blocks = new List<BlockDefinition> { OnPlane("plane", "J1"), OnPlane("cohesive", "J2"), OnPlane("wet", "J4"), OnPlane("falling", "J3", -1), wedge, keyed };
+            var engine = Run(blocks, j => MohrCoulomb(j, j == "J2" ? 5 : 0, 35, waterPressure: j == "J4" ? 10 : 0),
+                designFactors: new Dictionary<eDesignFactor, double> { [eDesignFactor.SELF_WEIGHT] = 1.2, [eDesignFactor.STABILIZING_UNIT_WEIGHT] = 1.1 });
 
             var plane = Result(engine, "plane");
             Assert.Equal(Tan35 / Tan30, plane.FactorOfSafety, 9);
             Assert.Equal(new[] { "J1" }, plane.SlidingJoints);
-            Assert.Equal(GAMMA * 16 / 3, plane.Weight, 9);
+            Assert.Equal(1.2 * 1.1 * GAMMA * 16 / 3, plane.Weight, 9);
             var cohesive = Result(engine, "cohesive");
             Assert.Equal((5 * 8 + cohesive.Weight * Math.Cos(30 * Rad) * Tan35) / (cohesive.Weight * Math.Sin(30 * Rad)), cohesive.FactorOfSafety, 9);
             Assert.Equal(8, cohesive.BlockJoints.Single().Area, 9);
+            var wet = Result(engine, "wet");
+            Assert.Equal((wet.Weight * Math.Cos(30 * Rad) - 10 * 8) * Tan35 / (wet.Weight * Math.Sin(30 * Rad)), wet.FactorOfSafety, 9);
+            Assert.Equal(10, wet.BlockJoints.Single().WaterPressure, 9);
             // Classical wedge: FS = sin β / sin(ξ/2) · tan φ / tan ψi, β = 90°, ξ = 90°.
             var wedgeResult = Result(engine, "wedge");
             Assert.Equal(Math.Sqrt(2) * Tan35 / Tan30, wedgeResult.FactorOfSafety, 9);
