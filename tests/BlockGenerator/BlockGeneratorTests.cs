@@ -58,10 +58,10 @@ namespace BlockGenerator.Tests
             return joints[0];
         }
 
-        /// <summary>Vertical joints at x = 3, 6 and y = 3, 6 and horizontal ones at z = 3, 6, each wider than the models.</summary>
-        public static List<JointInfo> OrthogonalJoints() => new[] { 3.0, 6.0 }.SelectMany(s => new[]
+        /// <summary>Vertical joints at x = 3, 6 and y = 3, 6 and horizontal ones at z = 3, 6, of radius r (by default wider than the models).</summary>
+        public static List<JointInfo> OrthogonalJoints(double r = 20) => new[] { 3.0, 6.0 }.SelectMany(s => new[]
         {
-            Disc(90, 90, 20, new Point3D(s, 4.5, 4.5)), Disc(90, 0, 20, new Point3D(4.5, s, 4.5)), Disc(0, 0, 20, new Point3D(4.5, 4.5, s))
+            Disc(90, 90, r, new Point3D(s, 4.5, 4.5)), Disc(90, 0, r, new Point3D(4.5, s, 4.5)), Disc(0, 0, r, new Point3D(4.5, 4.5, s))
         }).ToList();
 
         static double Area(Mesh m) => m.Triangles.Sum(t => Vector3D.Cross(m.Vertices[t.V2] - m.Vertices[t.V1], m.Vertices[t.V3] - m.Vertices[t.V1]).Length / 2);
@@ -90,14 +90,27 @@ namespace BlockGenerator.Tests
         }
 
         [Fact]
-        public void AJointDiscThatDoesNotCutThroughAddsNoBlock()
+        public void JointsEndingInsideTheModelCutOnlyWhereTheyCutThrough()
         {
-            var joints = OrthogonalJoints();
+            // Discs of radius 7.2 cut the cube through and end inside the cavity; the two small ones end inside the rock.
+            var joints = OrthogonalJoints(7.2);
             joints.Add(Disc(40, 30, 1, new Point3D(4.5, 4.5, 4.5)));
             joints.Add(Disc(60, 200, 2.5, new Point3D(2, 2, 2)));
             Assert.True(BlockEngine.RunOnce(CubeInCavity(), null, joints, out var results, null));
             Assert.Equal(27, results.GetAllValidBlocks().Count);
             Assert.Equal(729, results.GetAllValidBlocks().Sum(Volume), 6);
+        }
+
+        [Fact]
+        public void ASearchLimitKeepsTheBlocksInsideIt()
+        {
+            // The limit holds the slab x < 3 of the cube; the joints trimmed to it end inside the rock and the cavity.
+            var limit = new SearchLimit("slab", Box(-1, -1, -1, 5, 11, 11), SearchLimit.eSearchLimitType.SearchLimitTypeFullyInside, false);
+            Assert.True(BlockEngine.RunOnce(CubeInCavity(), new[] { limit }, OrthogonalJoints(), out var results, null));
+            var blocks = results.GetAllValidBlocks();
+            Assert.Equal(9, blocks.Count);
+            Assert.All(blocks, b => Assert.Equal(27, Volume(b), 6));
+            Assert.All(blocks.SelectMany(b => b.JointFaceID2Meshes.Values).SelectMany(l => l), m => Assert.True(m.Mesh.Vertices.Max(p => p.X) < 3 + 1e-6));
         }
 
         [Fact]

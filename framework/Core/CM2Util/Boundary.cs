@@ -49,9 +49,9 @@ namespace CM2Util
         }
 
         /// <summary>
-        /// Splits the meshes into connected pieces (triangles sharing a vertex); with idx2pts,
-        /// coincident points of different meshes are joined first. colr2mesh gives, for each input
-        /// mesh's position, the piece that holds it.
+        /// Groups the meshes into connected pieces: each mesh stays whole (all its shells) and joins
+        /// the meshes it shares a vertex with; with idx2pts, coincident points of different meshes are
+        /// joined first. colr2mesh gives, for each input mesh's position, the piece that holds it.
         /// </summary>
         public static bool FindDisjoint(IEnumerable<Mesh> ms, out Dictionary<int, Mesh> colr2mesh, out List<Mesh> meshes, bool idx2pts = false)
         {
@@ -64,7 +64,7 @@ namespace CM2Util
                 if (!Repair.BasicCleanUp(ts, ref ts, ps, ref ps, idx2colr, ref colr2idx, null, true, false, false)) return false;
                 idx2colr = Misc.IdxToColour(colr2idx);
             }
-            var groups = components(ts, ps.Count);
+            var groups = components(ts, ps.Count, idx2colr);
             meshes = new List<Mesh>();
             colr2mesh = new Dictionary<int, Mesh>();
             foreach (var g in groups)
@@ -73,18 +73,22 @@ namespace CM2Util
                 meshes.Add(m);
                 foreach (var i in g)
                     if (idx2colr.TryGetValue(i, out var cs))
-                        foreach (var c in cs)
-                            if (!colr2mesh.ContainsKey(c)) colr2mesh.Add(c, m);
+                        foreach (var c in cs) colr2mesh[c] = m;
             }
             return meshes.Count > 0;
         }
 
-        internal static List<List<int>> components(IList<IndexTriangle> ts, int npts)
+        /// <summary>Triangles joined through shared vertices and, when idx2colr is given, through a shared colour.</summary>
+        internal static List<List<int>> components(IList<IndexTriangle> ts, int npts, KeyedHashset<int, int> idx2colr = null)
         {
             var uf = Enumerable.Range(0, npts).ToArray();
             int find(int i) { while (uf[i] != i) i = uf[i] = uf[uf[i]]; return i; }
             void join(int a, int b) { a = find(a); b = find(b); if (a != b) uf[Math.Max(a, b)] = Math.Min(a, b); }
             foreach (var t in ts) { join(t.V1, t.V2); join(t.V2, t.V3); }
+            var first = new Dictionary<int, int>();
+            foreach (var kv in idx2colr ?? new KeyedHashset<int, int>())
+                foreach (var c in kv.Value)
+                    if (first.TryGetValue(c, out var v)) join(v, ts[kv.Key].V1); else first.Add(c, ts[kv.Key].V1);
             return Enumerable.Range(0, ts.Count).GroupBy(i => find(ts[i].V1)).Select(g => g.ToList()).ToList();
         }
 
