@@ -51,17 +51,18 @@ namespace EntityOperators
         /// <summary>
         /// Flips triangles in place (V2 and V3 swapped) so that each triangle's neighbours across
         /// manifold edges run that edge the other way; each connected part keeps the winding of
-        /// its first triangle.
+        /// its first triangle, the part holding triangle first keeping the winding of that one.
         /// </summary>
-        public static bool OrientTriangles(IList<IndexTriangle> mts)
+        public static bool OrientTriangles(IList<IndexTriangle> mts, int first = 0)
         {
             if (mts == null)
                 return false;
             var e2t = Edge.EdgeToMTList(mts, null, mts.Count * 3 / 2);
             var seen = new bool[mts.Count];
             var queue = new Queue<int>();
-            for (int s = 0; s < mts.Count; s++)
+            for (int k = 0; k < mts.Count; k++)
             {
+                int s = (first + k) % mts.Count;
                 if (seen[s] || mts[s] == null) continue;
                 seen[s] = true;
                 queue.Enqueue(s);

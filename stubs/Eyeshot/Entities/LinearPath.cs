@@ -6,7 +6,7 @@ using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
 {
-    public class LinearPath : Entity
+    public class LinearPath : Entity, ICurve
     {
         public Point3D[] Vertices { get; set; }
 
@@ -14,5 +14,10 @@ namespace devDept.Eyeshot.Entities
         {
             Vertices = points.ToArray();
         }
+
+        /// <summary>True when the last point repeats the first.</summary>
+        public bool IsClosed => Vertices.Length > 2 && Vertices[0] == Vertices[Vertices.Length - 1];
+
+        protected override IList<Point3D> BoxPoints => Vertices;
     }
 }

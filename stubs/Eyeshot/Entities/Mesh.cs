@@ -6,10 +6,6 @@ using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
 {
-    public abstract class Entity
-    {
-    }
-
     public class Mesh : Entity
     {
         public enum natureType { Plain, Smooth, ColorPlain, ColorSmooth, MulticolorPlain, MulticolorSmooth }
@@ -55,6 +51,48 @@ namespace devDept.Eyeshot.Entities
             var pts = Enumerable.Range(0, 8).Select(i => new Point3D((i & 1) * width, (i >> 1 & 1) * depth, (i >> 2) * height)).ToList();
             var quads = new[] { (0, 2, 3, 1), (4, 5, 7, 6), (0, 1, 5, 4), (2, 6, 7, 3), (0, 4, 6, 2), (1, 3, 7, 5) };
             return new Mesh(pts, quads.SelectMany(q => new[] { new IndexTriangle(q.Item1, q.Item2, q.Item3), new IndexTriangle(q.Item1, q.Item3, q.Item4) }).ToList());
+        }
+
+        protected override IList<Point3D> BoxPoints => Vertices;
+
+        /// <summary>A copy with its own vertices and triangles.</summary>
+        public override object Clone()
+        {
+            var m = (Mesh)MemberwiseClone();
+            m.Vertices = Vertices.Select(v => (Point3D)v.Clone()).ToArray();
+            m.Triangles = Triangles.Select(t => (IndexTriangle)t.Clone()).ToArray();
+            return m;
+        }
+
+        public override Mesh ConvertToMesh(Model model = null, bool weld = false) => (Mesh)Clone();
+
+        /// <summary>
+        /// The parts of the mesh that share no vertex with one another, each with only its own
+        /// vertices; a connected mesh gives one part.
+        /// </summary>
+        public Mesh[] SplitDisjoint()
+        {
+            var root = Enumerable.Range(0, Vertices.Length).ToArray();
+            int Find(int i) { while (root[i] != i) i = root[i] = root[root[i]]; return i; }
+            foreach (var t in Triangles)
+            {
+                root[Find(t.V2)] = Find(t.V1);
+                root[Find(t.V3)] = Find(t.V1);
+            }
+            var parts = new List<Mesh>();
+            foreach (var group in Triangles.GroupBy(t => Find(t.V1)))
+            {
+                var map = new Dictionary<int, int>();
+                var pts = new List<Point3D>();
+                int Map(int v)
+                {
+                    if (!map.TryGetValue(v, out var n)) { n = map[v] = pts.Count; pts.Add((Point3D)Vertices[v].Clone()); }
+                    return n;
+                }
+                var tris = group.Select(t => new IndexTriangle(Map(t.V1), Map(t.V2), Map(t.V3))).ToList();
+                parts.Add(new Mesh(pts, tris) { Color = Color });
+            }
+            return parts.ToArray();
         }
 
         public void TransformBy(Transformation transformation)

@@ -18,6 +18,48 @@ namespace devDept.Geometry
         public Vector3D AxisX = Vector3D.AxisX, AxisY = Vector3D.AxisY, AxisZ = Vector3D.AxisZ;
 
         public Point3D Apply(Point3D p) => Origin + AxisX * p.X + AxisY * p.Y + AxisZ * p.Z;
+
+        /// <summary>The map that applies b first, then a.</summary>
+        public static Transformation operator *(Transformation a, Transformation b)
+        {
+            Vector3D Linear(Point3D v) => AsVector(a.AxisX * v.X + a.AxisY * v.Y + a.AxisZ * v.Z);
+            return new Transformation { Origin = a.Apply(b.Origin), AxisX = Linear(b.AxisX), AxisY = Linear(b.AxisY), AxisZ = Linear(b.AxisZ) };
+        }
+
+        static Vector3D AsVector(Point3D p) => new Vector3D(p.X, p.Y, p.Z);
+    }
+
+    /// <summary>The shift by (dx, dy, dz).</summary>
+    public class Translation : Transformation
+    {
+        public Translation(double dx, double dy, double dz)
+        {
+            Origin = new Point3D(dx, dy, dz);
+        }
+    }
+
+    /// <summary>The scaling about the world origin by (sx, sy, sz).</summary>
+    public class Scaling : Transformation
+    {
+        public Scaling(double sx, double sy, double sz)
+        {
+            AxisX = Vector3D.AxisX * sx; AxisY = Vector3D.AxisY * sy; AxisZ = Vector3D.AxisZ * sz;
+        }
+    }
+
+    /// <summary>The right-handed turn by angle radians about the axis through center.</summary>
+    public class Rotation : Transformation
+    {
+        public Rotation(double angle, Vector3D axis, Point3D center)
+        {
+            var k = new Vector3D(axis.X, axis.Y, axis.Z);
+            k.Normalize();
+            double c = Math.Cos(angle), s = Math.Sin(angle);
+            Vector3D Turn(Vector3D v) => v * c + Vector3D.Cross(k, v) * s + k * (Vector3D.Dot(k, v) * (1 - c));
+            AxisX = Turn(Vector3D.AxisX); AxisY = Turn(Vector3D.AxisY); AxisZ = Turn(Vector3D.AxisZ);
+            var turnedCenter = AxisX * center.X + AxisY * center.Y + AxisZ * center.Z;
+            Origin = new Point3D(center.X - turnedCenter.X, center.Y - turnedCenter.Y, center.Z - turnedCenter.Z);
+        }
     }
 
     public class OrientedBoundingBox

@@ -19,6 +19,17 @@ namespace devDept.Geometry
             AxisY = Vector3D.Cross(AxisZ, AxisX);
         }
 
+        /// <summary>The plane through origin with the given normal; its X axis is any direction in it.</summary>
+        public Plane(Point3D origin, Vector3D normal)
+        {
+            Origin = new Point3D(origin.X, origin.Y, origin.Z);
+            AxisZ = new Vector3D(normal.X, normal.Y, normal.Z);
+            AxisZ.Normalize();
+            AxisX = Vector3D.Cross(AxisZ, System.Math.Abs(AxisZ.X) < 0.9 ? Vector3D.AxisX : Vector3D.AxisY);
+            AxisX.Normalize();
+            AxisY = Vector3D.Cross(AxisZ, AxisX);
+        }
+
         /// <summary>The plane a x + b y + c z + d = 0 of {a, b, c, d}, on its point nearest the world origin.</summary>
         public Plane(double[] abcd)
         {
@@ -35,6 +46,9 @@ namespace devDept.Geometry
 
         /// <summary>Signed distance of a point from the plane, positive on the normal's side.</summary>
         public double DistanceTo(Point3D p) => Vector3D.Dot(p - Origin, AxisZ);
+
+        /// <summary>The 3D point at the given coordinates in the plane's frame.</summary>
+        public Point3D PointAt(Point2D p) => Origin + AxisX * p.X + AxisY * p.Y;
 
         /// <summary>The point's coordinates in the plane's frame (AxisX, AxisY about Origin).</summary>
         public Point2D Project(Point3D p)

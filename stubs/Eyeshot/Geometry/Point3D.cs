@@ -43,6 +43,13 @@ namespace devDept.Geometry
 
         public Vector3D AsVector => new Vector3D(X, Y, Z);
 
+        /// <summary>Moves this point by the transformation.</summary>
+        public void TransformBy(Transformation transformation)
+        {
+            var p = transformation.Apply(this);
+            X = p.X; Y = p.Y; Z = p.Z;
+        }
+
         public virtual object Clone() => new Point3D(X, Y, Z);
 
         public static Point3D operator +(Point3D a, Point3D b) => new Point3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);

@@ -1,0 +1,71 @@
+// Stand-in for devDept.Eyeshot.Entities.Entity and ICurve of the Eyeshot CAD component (not
+// served): an entity with a colour and a bounding box. The drawing hooks are no-ops: it draws
+// nothing.
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Geometry;
+
+namespace devDept.Eyeshot.Entities
+{
+    /// <summary>A curve: a polyline or a closed contour.</summary>
+    public interface ICurve
+    {
+        bool IsClosed { get; }
+    }
+
+    public abstract class Entity
+    {
+        public System.Drawing.Color Color { get; set; } = System.Drawing.Color.Black;
+
+        /// <summary>The corners of the axis-aligned box; null until UpdateBoundingBox or Regen runs.</summary>
+        public Point3D BoxMin { get; protected set; }
+        public Point3D BoxMax { get; protected set; }
+
+        /// <summary>The points whose box is the entity's box.</summary>
+        protected virtual IList<Point3D> BoxPoints => new Point3D[0];
+
+        public void UpdateBoundingBox(object data)
+        {
+            Utility.BoundingBox(BoxPoints, out var min, out var max);
+            BoxMin = min;
+            BoxMax = max;
+        }
+
+        /// <summary>Refreshes the derived data (here the bounding box); the tolerance is for curved entities.</summary>
+        public virtual void Regen(double chordalErr) => UpdateBoundingBox(null);
+
+        /// <summary>A mesh of the entity; null for entities without a surface.</summary>
+        public virtual Mesh ConvertToMesh(Model model = null, bool weld = false) => null;
+
+        public virtual object Clone() => MemberwiseClone();
+
+        protected virtual void SetShader(DrawParams data) { }
+        protected virtual void Render(RenderParams data) { }
+        protected virtual void Draw(DrawParams data) { }
+        protected virtual void DrawForSelection(GfxDrawForSelectionParams data) { }
+        protected virtual void DrawSelected(DrawParams data) { }
+        protected virtual void DrawFlat(DrawParams data) { }
+        protected virtual void DrawFlatSelected(DrawParams data) { }
+        protected virtual void DrawWireframe(DrawParams data) { }
+        protected virtual void DrawForSelectionWireframe(GfxDrawForSelectionParams data) { }
+        protected virtual void DrawWireframeSelected(DrawParams data) { }
+        protected virtual void DrawEdges(DrawParams data) { }
+        protected virtual void DrawIsocurves(DrawParams data) { }
+        protected virtual void DrawSilhouettes(DrawSilhouettesParams data) { }
+    }
+
+    /// <summary>A cloud of points drawn with the given point size.</summary>
+    public class PointCloud : Entity
+    {
+        public Point3D[] Vertices { get; set; }
+        public float PointSize { get; set; }
+
+        public PointCloud(IList<Point3D> points, float pointSize = 1)
+        {
+            Vertices = points.ToArray();
+            PointSize = pointSize;
+        }
+
+        protected override IList<Point3D> BoxPoints => Vertices;
+    }
+}
