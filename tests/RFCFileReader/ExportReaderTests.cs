@@ -38,7 +38,7 @@ namespace Tests.RFCFileReader
             l.AddRange(new[] { "bench analysis: 0", "bench width: 0", "slopewidth analysis: 1", "slope width: 30" });
             if (probabilistic)
                 l.AddRange(new[] { "cphi correlation1 flag: 1", "cphi correlation1 value: -0.5", "cphi correlation2 flag: 0",
-                    "cphi correlation3 value: 0", "cphi correlation6 flag: 0", "cphi correlation6 value: 0" }
+                    "cphi correlation2 value: 0.3", "cphi correlation6 flag: 0", "cphi correlation6 value: 0" }
                     .Concat(Keys("strength method{0}: 0", "1", "2", "6")).Concat(Keys("strength cv{0}: 0.1", "1", "2", "6"))
                     .Concat(Keys("strength distribution{0}: 2", "1", "2", "6")));
             l.AddRange(new[] { "joint strength start:", "joint 1 start:", "strength type: mohr-coulomb", "mohr-coulomb start:",
@@ -96,6 +96,7 @@ namespace Tests.RFCFileReader
                     (dip.m_mean, dip.m_std_dev, dip.m_distribution, dip.m_rel_min, dip.m_rel_max));
                 Assert.True(r.m_joints.m_j1.m_shear_strength_mc.m_correlate_cphi);
                 Assert.Equal(-0.5, r.m_joints.m_j1.m_shear_strength_mc.m_correlation_coeff);
+                Assert.Equal(0.3, r.m_joints.m_j2.m_shear_strength_mc.m_correlation_coeff);
                 Assert.Equal(eStrengthMethod.STRENGTH_RANDOM_VARIABLE_PARAMETERS, r.m_joints.m_bfp.m_strength_method);
                 Assert.Equal(0.1, r.m_joints.m_j2.m_coeff_variation);
                 var phi = r.m_joints.m_j1.m_shear_strength_mc.m_mc_phi;

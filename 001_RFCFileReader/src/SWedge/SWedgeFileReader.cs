@@ -201,14 +201,14 @@ namespace RFCFileReader.SWedge
 				read_input_data = Item("slope width", out m_slope.m_slope.m_length);
 
 				// Correlation and strength keys exist for joints 1, 2 and the basal plane (suffix
-				// 6) only. Joint 2's coefficient is read under the "correlation3 value" key.
+				// 6) only.
 				if (m_project_settings.m_analysis_type == SWedgeProjectSettingsInfo.eAnalysisType.ANALYSIS_TYPE_PROBABILISTIC)
 				{
 					// only load if probabilistic
 					read_input_data = Item("cphi correlation1 flag", out m_joints.m_j1.m_shear_strength_mc.m_correlate_cphi);
 					read_input_data = Item("cphi correlation1 value", out m_joints.m_j1.m_shear_strength_mc.m_correlation_coeff);
 					read_input_data = Item("cphi correlation2 flag", out m_joints.m_j2.m_shear_strength_mc.m_correlate_cphi);
-					read_input_data = Item("cphi correlation3 value", out m_joints.m_j2.m_shear_strength_mc.m_correlation_coeff);
+					read_input_data = Item("cphi correlation2 value", out m_joints.m_j2.m_shear_strength_mc.m_correlation_coeff);
 					read_input_data = Item("cphi correlation6 flag", out m_joints.m_bfp.m_shear_strength_mc.m_correlate_cphi);
 					read_input_data = Item("cphi correlation6 value", out m_joints.m_bfp.m_shear_strength_mc.m_correlation_coeff);
 					read_input_data = Item("strength method1", out m_joints.m_j1.m_strength_method);
