@@ -172,7 +172,7 @@ namespace BlockKinematicEngine
             {
                 throw new ArgumentNullException("Input cannot be null.");
             }
-            if(scaleFactor < 0 && scaleFactor > 100)
+            if(scaleFactor < 0 || scaleFactor > 100)
             {
                 throw new ArgumentOutOfRangeException("scaleFactor", "Scale factor must be between 0 and 100.");
             }
@@ -224,7 +224,7 @@ namespace BlockKinematicEngine
             {
                 throw new ArgumentNullException("Input cannot be null.");
             }
-            if (scaleFactor < 0 && scaleFactor > 100)
+            if (scaleFactor < 0 || scaleFactor > 100)
             {
                 throw new ArgumentOutOfRangeException("scaleFactor", "Scale factor must be between 0 and 100.");
             }
@@ -313,7 +313,7 @@ namespace BlockKinematicEngine
             {
                 throw new ArgumentNullException("Input cannot be null.");
             }
-            if (scaleFactor < 0 && scaleFactor > 100)
+            if (scaleFactor < 0 || scaleFactor > 100)
             {
                 throw new ArgumentOutOfRangeException("scaleFactor", "Scale factor must be between 0 and 100.");
             }
