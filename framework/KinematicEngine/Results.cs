@@ -25,6 +25,9 @@ namespace KinematicEngine
             lock (Blocks)
                 Blocks[blockPressure.BlockID] = blockPressure;
         }
+
+        public bool TryGetBlockWaterPressureData(string blockID, out BlockWaterPressureContour blockPressure) =>
+            Blocks.TryGetValue(blockID, out blockPressure);
     }
 
     /// <summary>The line where two joints of a block meet (kept for reading old result files).</summary>

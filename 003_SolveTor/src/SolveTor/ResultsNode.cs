@@ -19,6 +19,7 @@ using StageDictionaryTree;
 using System.IO;
 using CSharpFunctionalExtensions;
 using KinematicEngine;
+using KinematicEngine.ExternalForces;
 using CM2Util;
 using AlroRio.Infrastructure;
 using System.IO.Compression;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using MathNet.Numerics.Distributions;
 using MathNet.Numerics.Random;
 using static RFC.StatsDistribution;
@@ -7,11 +9,13 @@ namespace RFC
 {
     /// <summary>
     /// Draws samples of a <see cref="StatsDistribution"/> and Fisher-distributed poles. Each instance
-    /// owns its generator, so a seeded instance repeats its draws in the same call order.
+    /// owns its generator, so a seeded instance repeats its draws in the same call order. It also holds a
+    /// set of data points, gives their statistics and fits a distribution to them.
     /// </summary>
     public class Statistics
     {
         private readonly Random m_random;
+        private List<double> m_data = new List<double>();
 
         /// <param name="pseudoRandom">True: seeded with <paramref name="seed"/>; false: seeded from the clock.</param>
         /// <param name="randAlgorithm">True: Mersenne Twister; false: the system generator.</param>
@@ -74,11 +78,84 @@ namespace RFC
             if (dipDirection < 0) dipDirection += 360;
         }
 
+        /// <summary>The data points; <c>data += values</c> adds values to them.</summary>
+        public StatsDataRange data
+        {
+            get => new StatsDataRange(m_data);
+            set => m_data = value.Values;
+        }
+
+        /// <param name="recompute">Kept for the callers; the statistics are worked out whenever they are read.</param>
+        public void add_data_point(double value, bool recompute) => m_data.Add(value);
+
+        public int num_data => m_data.Count;
+        public double mean => m_data.Count == 0 ? 0 : m_data.Average();
+        /// <summary>The sample standard deviation (n − 1); 0 for fewer than two points.</summary>
+        public double std_dev => m_data.Count < 2 ? 0 : MathNet.Numerics.Statistics.Statistics.StandardDeviation(m_data);
+        public double min => m_data.Count == 0 ? 0 : m_data.Min();
+        public double max => m_data.Count == 0 ? 0 : m_data.Max();
+
+        public static string get_formatted_string(double value, string displayFormat) => value.ToString(displayFormat);
+
+        /// <summary>
+        /// Sets dist to the distribution that fits the data best, among the selected types (all when
+        /// selectedDistributions is null): each is fitted by its moments (Triangular: the mode 3·mean − min − max),
+        /// truncated to the data's min .. max, and the one with the least Cramér–von Mises statistic
+        /// Σ (F(xᵢ) − (2i + 1)/2n)² wins. Data without spread gives a Fixed distribution at the mean.
+        /// </summary>
+        public void fit_distribution_to_data(ref StatsDistribution dist, Dictionary<StatsDistributionType, bool> selectedDistributions)
+        {
+            double m = mean, sd = std_dev, lo = min, hi = max;
+            dist.set_all_values(m, StatsDistributionType.Fixed, sd, lo, hi, false);
+            var sorted = m_data.OrderBy(x => x).ToList();
+            double best = double.MaxValue;
+            foreach (StatsDistributionType type in Enum.GetValues(typeof(StatsDistributionType)))
+            {
+                if (type == StatsDistributionType.Fixed || (selectedDistributions != null && !(selectedDistributions.TryGetValue(type, out bool on) && on)))
+                    continue;
+                var candidate = new StatsDistribution();
+                double centre = type == StatsDistributionType.Triangular ? Math.Max(lo, Math.Min(hi, 3 * m - lo - hi)) : m;
+                candidate.set_all_values(centre, type, sd, lo, hi, false);
+                if (!Functions(candidate, out var cdf, out _))
+                    continue;
+                double flo = cdf(lo), span = cdf(hi) - flo, w2 = 0;
+                if (!(span > 0))
+                    continue;
+                for (int i = 0; i < sorted.Count; i++)
+                {
+                    double d = (cdf(sorted[i]) - flo) / span - (2 * i + 1) / (2.0 * sorted.Count);
+                    w2 += d * d;
+                }
+                if (w2 < best)
+                {
+                    best = w2;
+                    dist.set_all_values(centre, type, sd, lo, hi, false);
+                }
+            }
+        }
+
         /// <summary>Maps probabilities in (0, 1) through the inverse CDF of the truncated distribution.</summary>
         private static double[] Map(StatsDistribution s, double[] probabilities)
         {
+            var values = new double[probabilities.Length];
+            if (!Functions(s, out var cdf, out var inv))
+            {
+                // A fixed value, or parameters that define no spread: every draw is the mean.
+                for (int i = 0; i < values.Length; i++) values[i] = s.mean;
+                return values;
+            }
+
+            double lo = s.mean - s.relative_min, hi = s.mean + s.relative_max, flo = cdf(lo), fhi = cdf(hi);
+            for (int i = 0; i < values.Length; i++)
+                values[i] = Math.Max(lo, Math.Min(hi, inv(flo + probabilities[i] * (fhi - flo))));
+            return values;
+        }
+
+        /// <summary>The CDF and inverse CDF of the (untruncated) distribution; false when it has no spread.</summary>
+        private static bool Functions(StatsDistribution s, out Func<double, double> cdf, out Func<double, double> inv)
+        {
             double lo = s.mean - s.relative_min, hi = s.mean + s.relative_max, sd = s.stdv;
-            Func<double, double> cdf = null, inv = null;
+            cdf = null; inv = null;
             if (hi > lo)
             {
                 switch (s.dist)
@@ -118,18 +195,7 @@ namespace RFC
                 }
             }
 
-            var values = new double[probabilities.Length];
-            if (cdf == null)
-            {
-                // A fixed value, or parameters that define no spread: every draw is the mean.
-                for (int i = 0; i < values.Length; i++) values[i] = s.mean;
-                return values;
-            }
-
-            double flo = cdf(lo), fhi = cdf(hi);
-            for (int i = 0; i < values.Length; i++)
-                values[i] = Math.Max(lo, Math.Min(hi, inv(flo + probabilities[i] * (fhi - flo))));
-            return values;
+            return cdf != null;
         }
     }
 }
