@@ -26,6 +26,11 @@ namespace RFC
         public double relative_min;
         public double relative_max;
 
+        /// <summary>The member this variable stands for, on its owner (for labels and ranges in the editor).</summary>
+        public string prop_name;
+        public object backing_class;
+        public Unit.UnitType unitType = Unit.UnitType.DIMENSIONLESS;
+
         public StatsDistribution() { }
 
         public StatsDistribution(double mean, bool relative)
@@ -47,5 +52,14 @@ namespace RFC
             relative_min = relative ? min : mean - min;
             relative_max = relative ? max : max - mean;
         }
+
+        /// <summary>Takes the other's distribution values; the member it stands for stays.</summary>
+        public void CopyFrom(StatsDistribution other)
+        {
+            set_all_values(other.mean, other.dist, other.stdv, other.relative_min, other.relative_max, true);
+        }
+
+        public bool IsEqualTo(StatsDistribution other) =>
+            mean == other.mean && dist == other.dist && stdv == other.stdv && relative_min == other.relative_min && relative_max == other.relative_max;
     }
 }

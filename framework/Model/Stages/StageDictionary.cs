@@ -12,6 +12,8 @@ namespace RFC.StageFactors
     {
         private readonly Dictionary<Stage, T> _values = new Dictionary<Stage, T>();
 
+        public StageDictionary(IStagedProject project) : this(project, default(T)) { }
+
         public StageDictionary(IStagedProject project, T defaultValue)
         {
             Project = project;
