@@ -5,7 +5,6 @@ using System.Linq;
 // Eyeshot, RFC/3
 using devDept.Geometry;
 
-using RFC = RFCCore;
 using JointBlock_Model;
 using JointBlock_Model.Model;
 
@@ -980,10 +979,10 @@ namespace SolveTor
             // to that type.
             foreach (RFC.PWPPointSetNode waterGri in pwpPointSetNodes)
             {
-                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.PiezometricGrid;
+                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.PWP_POINT_SET;
                 // The colour is taken from the first PropertyData found on the node, so each grid
                 // needs at least one applied property.
-                phreaticWaterSurfacePiezoGrids.Add(new PhreaticCondition(wt, waterGri.Name, waterGri.UID, waterGri.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.Node));
+                phreaticWaterSurfacePiezoGrids.Add(new PhreaticCondition(wt, waterGri.Name, waterGri.UID, waterGri.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.NONE));
             }
             return phreaticWaterSurfacePiezoGrids;
         }
@@ -1005,12 +1004,12 @@ namespace SolveTor
                     role = ((RFC.WaterSurfaceData)(wn as RFC.WaterSurfaceByLocationNode).current_property).role_sub_type;
                 }
                 // Only water-table and piezometric-surface subtypes are listed. A water surface of
-                // any other subtype gets WaterType.Water but is not added.
-                PhreaticCondition.WaterType wt = role == RFC.CAD3DGraph.WATERTABLE_ROLE ? PhreaticCondition.WaterType.WaterTable : role == RFC.CAD3DGraph.PIEZOSURFACE_ROLE ? PhreaticCondition.WaterType.PhreaticSurface : PhreaticCondition.WaterType.Water;
+                // any other subtype gets WaterType.WATER_SURFACE but is not added.
+                PhreaticCondition.WaterType wt = role == RFC.CAD3DGraph.WATERTABLE_ROLE ? PhreaticCondition.WaterType.WATER_SURFACE : role == RFC.CAD3DGraph.PIEZOSURFACE_ROLE ? PhreaticCondition.WaterType.PIEZOMETRIC_LINE : PhreaticCondition.WaterType.WATER_SURFACE;
                 if (role == RFC.CAD3DGraph.WATERTABLE_ROLE)
-                    phreaticWaterSurfaceProperties.Add(new PhreaticCondition(wt, wn.Name, wn.UID, wn.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.Node));
+                    phreaticWaterSurfaceProperties.Add(new PhreaticCondition(wt, wn.Name, wn.UID, wn.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.NONE));
                 else if (role == RFC.CAD3DGraph.PIEZOSURFACE_ROLE)
-                    phreaticWaterSurfaceProperties.Add(new PhreaticCondition(wt, wn.Name, wn.UID, wn.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.Node));
+                    phreaticWaterSurfaceProperties.Add(new PhreaticCondition(wt, wn.Name, wn.UID, wn.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.NONE));
 
             }
             return phreaticWaterSurfaceProperties;

@@ -1,7 +1,6 @@
 using CSharpFunctionalExtensions;
 using KinematicEngine;
 using RFC;
-using Results;
 
 namespace SolveTor
 {

@@ -8,7 +8,7 @@ namespace SolveTor
     /// IDs.
     /// </summary>
     public class ComputedBlockCollection : IReadOnlyDictionary<int, ComputedBlock>,
-        IReadOnlyDictionary<string, ComputedBlock>
+        IReadOnlyDictionary<string, ComputedBlock>, IEnumerable<ComputedBlock>
     {
         private readonly List<ComputedBlock> listComputedBlocks;
         private readonly Dictionary<string, ComputedBlock> hashByBlockID;

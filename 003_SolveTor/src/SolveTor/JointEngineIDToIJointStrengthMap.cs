@@ -100,7 +100,7 @@ namespace SolveTor
                 if (parent != null)
                 {
                     // if parent uses individual options this occurs
-                    if (parent.shearModelOption == MeasuredJointData.ShearModelOption.Individual_Shear_Surface)
+                    if (parent.shearModelOption == MeasuredJointData.ShearModelOption.USE_SHEAR_MODEL)
                     {
                         return mdata;
                     }

@@ -157,7 +157,7 @@ namespace SolveTor
                     jointDefList.AddRange(n.GetJointDefinitionList());
 
                     var mlist = n.CleanEntities.OfType<Mesh>().ToList();
-                    var jcnt = jointInfoHelper.GetJointInfoFromMeshList(mlist, jointDefList, JointDefinition.eJointType.Measured);
+                    var jcnt = jointInfoHelper.GetJointInfoFromMeshList(mlist, jointDefList, JointDefinition.eJointType.JointTypeMeasured);
                     for (int i = 0; i < jcnt.Count; i++)
                     {
                         if (jid >= measuredJointInfoIDs.Count)
@@ -180,7 +180,7 @@ namespace SolveTor
                         return;
                     var thisJointList = n.GetJointDefinitionList().ToList();
                     var mlist = n.CleanEntities.OfType<Mesh>().ToList();
-                    var jcnt = jointInfoHelper.GetJointInfoFromMeshList(mlist, thisJointList, JointDefinition.eJointType.Synthetic);
+                    var jcnt = jointInfoHelper.GetJointInfoFromMeshList(mlist, thisJointList, JointDefinition.eJointType.JointTypeSynthetic);
                     for (int i = 0; i < jcnt.Count; i++)
                     {
                         if (jid >= syntheticJointInfoIDs.Count)

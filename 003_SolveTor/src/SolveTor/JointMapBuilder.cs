@@ -98,7 +98,7 @@ namespace SolveTor
                 measuredJointIDs.AddRange(measureJointNode.measuredJointData.individualMeasuredJoints.Select(imj => imj.ID).ToList());
 
                 var measureJointInfoList =
-                        jointInfoHelper.GetJointInfoFromMeshList(measureJointNode.CleanEntities.OfType<Mesh>().ToList(), measuredJointDefinitions, JointDefinition.eJointType.MEASURED_JOINT).ToList();
+                        jointInfoHelper.GetJointInfoFromMeshList(measureJointNode.CleanEntities.OfType<Mesh>().ToList(), measuredJointDefinitions, JointDefinition.eJointType.JointTypeMeasured).ToList();
 
                 // Nodes that produce no joints get no collection entry, unlike synthetic nodes
                 // below.
@@ -138,7 +138,7 @@ namespace SolveTor
 
                 //Generate joints from synthetic joints node mesh
                 List<JointInfo> syntheticJointInfoList =
-                        jointInfoHelper.GetJointInfoFromMeshList(syntheticJointNode.CleanEntities.OfType<Mesh>().ToList(), jointDefinitionList, JointDefinition.eJointType.SYNTHETIC_JOINT).ToList();
+                        jointInfoHelper.GetJointInfoFromMeshList(syntheticJointNode.CleanEntities.OfType<Mesh>().ToList(), jointDefinitionList, JointDefinition.eJointType.JointTypeSynthetic).ToList();
 
                 // Added even when the list is empty, and Add throws if two synthetic nodes share a
                 // UID.

@@ -32,7 +32,7 @@ namespace SolveTor{
 
         public bool KinematicEngineResultsAvailable { get; private set; } = false;
         public ComputedBlockCollection ComputedBlocks { get; private set; }
-        public Statistics.StatisticalResults StatisticalBlockResults { get; private set; }
+        public BlockKinematicEngine.Statistics.StatisticalResults StatisticalBlockResults { get; private set; }
         
         
         public KE.BoltResultsV2 BoltResults { get; private set; }
@@ -168,7 +168,7 @@ namespace SolveTor{
         /// Every result's BlockID must already be in ComputedBlocks, because the indexer is used
         /// without a check. waterPressureResults must not be null.
         /// </summary>
-        public void ComputeKinematics(IList<BlockKinematicEngine.BlockResults> results, Statistics.StatisticalResults StatisticalBlockResults, KE.BoltResultsV2 boltResults, KE.WaterPressureResults waterPressureResults){
+        public void ComputeKinematics(IList<BlockKinematicEngine.BlockResults> results, BlockKinematicEngine.Statistics.StatisticalResults StatisticalBlockResults, KE.BoltResultsV2 boltResults, KE.WaterPressureResults waterPressureResults){
             foreach(var block in results){
                 ComputedBlocks[block.BlockID].UpdateKinematicBlockResults(block);
                 if(StatisticalBlockResults != null) ComputedBlocks[block.BlockID].UpdateStats(StatisticalBlockResults);
@@ -344,7 +344,7 @@ namespace SolveTor{
                 // WriteKinematicsResults writes them.
                 var stat = root.ReadObjectElement(RESULTS_FILE_STATS_LABEL);
                 if(stat != null){
-                    StatisticalBlockResults = Statistics.StatisticalResults.IO.Read(stat);
+                    StatisticalBlockResults = BlockKinematicEngine.Statistics.StatisticalResults.IO.Read(stat);
 
                     foreach(ComputedBlock block in ComputedBlocks) block.UpdateStats(StatisticalBlockResults);
                 }
@@ -432,7 +432,7 @@ namespace SolveTor{
 
                     blocksRoot = root.beginWriteNewObject(RESULTS_FILE_STATS_LABEL);
 
-                    Statistics.StatisticalResults.IO.Write(StatisticalBlockResults, blocksRoot);
+                    BlockKinematicEngine.Statistics.StatisticalResults.IO.Write(StatisticalBlockResults, blocksRoot);
 
                     root.endWriteNewObject();
 

@@ -98,7 +98,7 @@ namespace SolveTor
         public static string chartingDataTypeUnits(SolveTorLocalEvaluationContext.DataTypeDimension dataType,
            RFC.Units units,
            bool include_brackets = true,
-           RFC.Units.LabelLength label_length = RFC.Units.LabelLength.Long)
+           RFC.Units.LabelLength label_length = RFC.Units.LabelLength.LONG)
         {
             string dataTypeUnits = null;
 

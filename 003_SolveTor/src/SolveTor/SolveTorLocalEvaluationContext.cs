@@ -93,7 +93,7 @@ namespace SolveTor
             /// Always returns empty, so FilterByUnits only matches these dimensions when filtering
             /// by an empty unit string.
             /// </summary>
-            public string getUnits(bool includeBrackets = false, Units.LabelLength labelLength = Units.LabelLength.Long)
+            public string getUnits(bool includeBrackets = false, Units.LabelLength labelLength = Units.LabelLength.LONG)
             {
                 return string.Empty;
             }

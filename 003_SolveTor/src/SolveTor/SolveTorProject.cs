@@ -808,7 +808,7 @@ namespace SolveTor
                                 // Measured joint data refers to joint properties only when shear
                                 // is modelled per joint, so other shear options are not checked.
                                 if (mjn.measuredJointData?.shearModelOption ==
-                                    MeasuredJointData.ShearModelOption.Individual)
+                                    MeasuredJointData.ShearModelOption.USE_JOINT_PROPERTIES)
                                     foreach (var jointData in mjn.measuredJointData.individualMeasuredJoints)
                                         if (jointData.JointPropID == mpd.ID)
                                             return true;
@@ -1089,10 +1089,10 @@ namespace SolveTor
             List<PhreaticCondition> phreaticList = new List<PhreaticCondition>();
             foreach (var wsn in waterSurfaceNodes)
             {
-                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.WaterSurface;
+                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.WATER_SURFACE;
                 phreaticList.Add(new PhreaticCondition(wt, wsn.Name, wsn.UID,
                     wsn.AppliedProperties.GetFirstOfType<PropertyData>().Colour,
-                    PhreaticCondition.ParameterType.Custom));
+                    PhreaticCondition.ParameterType.NONE));
             }
 
             return phreaticList;
@@ -1107,10 +1107,10 @@ namespace SolveTor
             List<PhreaticCondition> phreaticList = new List<PhreaticCondition>();
             foreach (PWPPointSetNode pwpn in pwpPointSetNodes)
             {
-                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.Grid;
+                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.PWP_POINT_SET;
                 phreaticList.Add(new PhreaticCondition(wt, pwpn.Name, pwpn.UID,
                     pwpn.AppliedProperties.GetFirstOfType<PropertyData>().Colour,
-                    PhreaticCondition.ParameterType.Custom));
+                    PhreaticCondition.ParameterType.NONE));
             }
 
             return phreaticList;
@@ -1139,7 +1139,7 @@ namespace SolveTor
 
             // Only materials using the GWObjects groundwater method carry a phreatic condition;
             // any other method yields null.
-            if (curMatData.groundwaterMethod == GroundwaterSettings.GroundwaterMethod.GWObjects)
+            if (curMatData.groundwaterMethod == GroundwaterSettings.GroundwaterMethod.WATER_SURFACES)
             {
                 pc = curMatData.Hydraulic.Phreatic;
 

@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace RFC
 {
-    /// <summary>A background worker that reports progress and can be cancelled.</summary>
+    /// <summary>A background worker that reports progress and can be cancelled; it carries the handler that runs it.</summary>
     public class RFCBackgroundWorker : BackgroundWorker
     {
         public RFCBackgroundWorker()
@@ -10,5 +10,7 @@ namespace RFC
             WorkerReportsProgress = true;
             WorkerSupportsCancellation = true;
         }
+
+        public ILongActionHandler LongActionHandler { get; set; }
     }
 }

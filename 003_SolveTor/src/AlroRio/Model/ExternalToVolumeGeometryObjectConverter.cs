@@ -16,14 +16,14 @@ namespace AlroRio.Model
         /// 
         /// This method ensures that the given <see cref="PropertyData"/> is not null, and if so, determines if the <see cref="PropertyData"/> is a<br/>
         /// - <see cref="MaterialProperty"/>: Ensures this is not null, then<br/>
-        ///     - <see cref="ExcavationMaterial"/>: returns <see cref="GeometryObject.eRole.Excavation"/><br/>
-        ///     - Every other <see cref="MaterialProperty"/>: returns <see cref="GeometryObject.eRole.Other"/>
+        ///     - <see cref="ExcavationMaterial"/>: returns <see cref="GeometryObject.eRole.ROLE_EXCAVATION"/><br/>
+        ///     - Every other <see cref="MaterialProperty"/>: returns <see cref="GeometryObject.eRole.ROLE_GEOLOGY"/>
         /// </summary>
         /// <param name="pd">The property data to convert.</param>
         /// <returns>
-        /// <see cref="GeometryObject.eRole.Excavation"/>
-        /// <see cref="GeometryObject.eRole.Other"/>
-        /// <see cref="GeometryObject.eRole.UNKNOWN"/>
+        /// <see cref="GeometryObject.eRole.ROLE_EXCAVATION"/>
+        /// <see cref="GeometryObject.eRole.ROLE_GEOLOGY"/>
+        /// <see cref="GeometryObject.eRole.ROLE_INVALID"/>
         /// </returns>
         public static GeometryObject.eRole ConvertPropertyDataToRole(PropertyData pd)
         {
@@ -37,13 +37,13 @@ namespace AlroRio.Model
                         // material counts as Other.
                         if (material is ExcavationMaterial)
                         {
-                            return GeometryObject.eRole.Excavation;
+                            return GeometryObject.eRole.ROLE_EXCAVATION;
                         }
-                        return GeometryObject.eRole.Other;
+                        return GeometryObject.eRole.ROLE_GEOLOGY;
                     }
                 }
             }
-            return GeometryObject.eRole.UNKNOWN;
+            return GeometryObject.eRole.ROLE_INVALID;
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace AlroRio.Model
                 var role = ConvertPropertyDataToRole(gn.AppliedProperties[stage]);
                 // Excavation and unknown roles return false, so only non-excavated rock at this
                 // stage becomes a volume.
-                if (role == BlockEngineGeometry.GeometryObject.eRole.Other)
+                if (role == BlockEngineGeometry.GeometryObject.eRole.ROLE_GEOLOGY)
                 {
                     // The material ID still comes from the first material entry, not from the
                     // property applied at this stage.

@@ -4,7 +4,7 @@ using JointGenerator;
 using RFC;
 using RFC.IO;
 using RFC.IOCore;
-using RFC.NodeReader;
+using static RFC.NodeReader;
 using RFC.UserDefSupport;
 using RFCCore;
 using RFCPersistence;
@@ -249,7 +249,7 @@ namespace SolveTor.IO
                 Archiver.save_transaction_with_backup(path,
                     (archive) =>
                     {
-                        _save_transaction(archive, project);
+                        _save_transaction(archive, project, path);
                     });
             }
             catch (ArchiverBackupException ex)
@@ -270,7 +270,7 @@ namespace SolveTor.IO
         /// This function commits any overwriting into the archive.
         /// An exception is thrown if the file wasnt written to correctly.
         /// </summary>
-        public static void _save_transaction(Archiver archive, SolveTorProject project)
+        public static void _save_transaction(Archiver archive, SolveTorProject project, string path = null)
         {
             // Old project, geometry and mesh entries are removed first so stale data cannot remain
             // next to the new data.
@@ -327,7 +327,7 @@ namespace SolveTor.IO
                     // limit the loader accepts.
                     project.file_saved_version = 1.001;
 
-                    project.SaveAllComputedResultFiles(project.Location);
+                    project.SaveAllComputedResultFiles(path ?? project.Location);
                 }
             }
         }

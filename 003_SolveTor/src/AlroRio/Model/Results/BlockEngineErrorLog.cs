@@ -55,7 +55,7 @@ namespace AlroRio.Model.Results
             LogText += "Stage: " + stageName + "\n";
             // A null collection, or one where no block has an error, logs Success for the stage
             // and skips building the lookup tables.
-            if (blockDefinitions == null || !blockDefinitions.Where(b => b.BlockDef.Error != BlockDefinition.eError.NoError).Any())
+            if (blockDefinitions == null || !blockDefinitions.Where(b => b.BlockDef.Error != BlockDefinition.eError.ErrorBlockNone).Any())
             {
                 LogText += "Success\n\n\n";
                 return;
@@ -98,7 +98,7 @@ namespace AlroRio.Model.Results
 
             foreach (var cb in blockDefinitions)
             {
-                if (cb.BlockDef.Error != BlockDefinition.eError.NoError)
+                if (cb.BlockDef.Error != BlockDefinition.eError.ErrorBlockNone)
                 {
                     LogText += String.Format("Block {0}: {1}\n", cb.ModelerBlockID, cb.BlockDef.Error.GetDescription());
                     if (cb.BlockDef.JointFaceID2Meshes != null)

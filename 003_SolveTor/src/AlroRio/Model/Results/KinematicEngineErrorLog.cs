@@ -88,7 +88,7 @@ namespace AlroRio.Model.Results
                 // Each entry is one sampled run holding its own successive-failure aggregate.
                 foreach (var e in aggregateProbabilisticException.ProbabilisticKinematicEngineExceptions)
                 {
-                    LogText += string.Format("Sample {0} Run:\n\n\n");
+                    LogText += string.Format("Sample {0} Run:\n\n\n", e.Sample);
 
                     if (isSuccessiveFailure)
                     {

@@ -1,0 +1,240 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Data;
+
+namespace RFC
+{
+    /// <summary>A collection callers may watch and read but not change.</summary>
+    public interface IReadOnlyObservableCollection<T> : IReadOnlyList<T>, INotifyCollectionChanged
+    {
+    }
+
+    /// <summary>The stages of a project, in order.</summary>
+    public class StageCollection : ObservableCollection<Stage>, IReadOnlyObservableCollection<Stage>
+    {
+    }
+
+    /// <summary>The property library: properties in order, found by ID.</summary>
+    public class PropertyDataCollection : ObservableCollection<PropertyData>
+    {
+        public bool Contains(string id) => this.Any(p => p.ID == id);
+
+        public bool ReadOnlyTryGetValue(string id, out PropertyData data)
+        {
+            data = this.FirstOrDefault(p => p.ID == id);
+            return data != null;
+        }
+    }
+
+    /// <summary>A project's property library as its editors use it.</summary>
+    public interface IPropertyProject
+    {
+        event NotifyCollectionChangedEventHandler PropertyLibraryCollectionChanged;
+        void SetDefaultProperty(PropertyData newDefault);
+        PropertyData GetDefaultProperty(Type propType);
+        void SetLastSelectedProperty(PropertyData newDefault);
+        PropertyData GetLastSelectedProperty(Type propType);
+    }
+
+    /// <summary>The material of excavated ground: what a volume holds in the stages it is dug out.</summary>
+    public class ExcavationMaterial : PropertyData
+    {
+        public ExcavationMaterial(IStagedProject project) : base("Excavation Material", project)
+        {
+            Name = "Excavated";
+        }
+
+        public override object Clone() => new ExcavationMaterial(StagedProject) { Name = Name, ARGB = ARGB };
+    }
+
+    /// <summary>The placeholder applied where no property is applied.</summary>
+    public class DummyProperty : PropertyData
+    {
+        public DummyProperty() : base("Dummy Property", null)
+        {
+            Name = "None";
+        }
+
+        public override object Clone() => new DummyProperty { Name = Name, ARGB = ARGB };
+    }
+
+    /// <summary>
+    /// A project whose model changes over an ordered list of stages, holding the library of the properties
+    /// applied to the model, with filtered views of it for the editors.
+    /// </summary>
+    public abstract class StagedProject : Project, IStagedProject
+    {
+        private readonly StageCollection _stages = new StageCollection();
+        private readonly Dictionary<Type, PropertyData> _defaultProperties = new Dictionary<Type, PropertyData>();
+        private readonly Dictionary<Type, PropertyData> _lastSelectedProperties = new Dictionary<Type, PropertyData>();
+
+        protected readonly PropertyDataCollection _propertyLibrary = new PropertyDataCollection();
+        protected ICollectionView _usedProperties;
+        protected PropertyData excavation_material;
+        protected PropertyData dummy_prop;
+
+        protected StagedProject(string location, bool tempLoc, ILongActionHandler longActionHandler, string title)
+            : base(location, tempLoc, longActionHandler, title)
+        {
+            PropertyLibrary = new ReadOnlyObservableCollection<PropertyData>(_propertyLibrary);
+            _propertyLibrary.CollectionChanged += (s, e) => PropertyLibraryCollectionChanged?.Invoke(this, e);
+        }
+
+        /// <summary>Raised before a stage is added, with the change about to be made.</summary>
+        public event NotifyCollectionChangedEventHandler PreviewStageCollectionChange;
+        public event NotifyCollectionChangedEventHandler PropertyLibraryCollectionChanged;
+
+        public IReadOnlyObservableCollection<Stage> Stages => _stages;
+        ObservableCollection<Stage> IStagedProject.Stages => _stages;
+
+        public ReadOnlyObservableCollection<PropertyData> PropertyLibrary { get; }
+        public PropertyDataCollection KeyedPropertyLibrary => _propertyLibrary;
+
+        /// <summary>The properties applied somewhere in the model (the filter is set by the project).</summary>
+        public ICollectionView UsedProperties => _usedProperties;
+
+        public void addStage(Stage stage)
+        {
+            PreviewStageCollectionChange?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, stage, _stages.Count));
+            _stages.Add(stage);
+        }
+
+        /// <summary>The stage before s (BEFORE_FIRST before the first).</summary>
+        public Stage previous(Stage s)
+        {
+            int i = _stages.IndexOf(s);
+            return i > 0 ? _stages[i - 1] : i == 0 ? Stage.BEFORE_FIRST : _stages.LastOrDefault();
+        }
+
+        /// <summary>The stage after s (AFTER_LAST after the last).</summary>
+        public Stage next(Stage s)
+        {
+            if (s == Stage.BEFORE_FIRST)
+                return _stages.FirstOrDefault() ?? Stage.AFTER_LAST;
+            int i = _stages.IndexOf(s);
+            return i >= 0 && i + 1 < _stages.Count ? _stages[i + 1] : Stage.AFTER_LAST;
+        }
+
+        public PropertyData ExcavatedMaterialOb() => excavation_material;
+
+        public PropertyData DummyPropOb() => dummy_prop;
+
+        public List<PropertyData> GetPropertyList() => _propertyLibrary.ToList();
+
+        /// <summary>Creates the default properties (when asked) and the library's views.</summary>
+        protected void InitializeProperties(bool createDefaultProperties)
+        {
+            CreateDefaultProperties(createDefaultProperties);
+            InitializeAllPropertyLibraries();
+            InitializeUsedPropertyLibrary();
+        }
+
+        protected virtual void CreateDefaultProperties(bool createDefaultProperties) { }
+
+        protected virtual void InitializeAllPropertyLibraries() { }
+
+        protected virtual void InitializeUsedPropertyLibrary()
+        {
+            _usedProperties = CollectionViewSource.GetDefaultView(PropertyLibrary);
+        }
+
+        protected virtual void RefreshAllPropertyLibraries() { }
+
+        /// <summary>A view of the library holding the properties that pass the filter.</summary>
+        protected void InitPropDataLib(IEnumerable<PropertyData> library, ref CollectionViewSource viewSource, ref ICollectionView view, Predicate<object> filter)
+        {
+            viewSource = new CollectionViewSource { Source = library };
+            view = viewSource.View;
+            view.Filter = filter;
+        }
+
+        /// <summary>A view of the library holding the properties of the type.</summary>
+        /// <param name="includeDerived">False: only properties of exactly that type.</param>
+        protected void InitPropDataLib(IEnumerable<PropertyData> library, ref CollectionViewSource viewSource, ref ICollectionView view, Type type, bool includeDerived = true)
+        {
+            InitPropDataLib(library, ref viewSource, ref view, p => p != null && (includeDerived ? type.IsInstanceOfType(p) : p.GetType() == type));
+        }
+
+        public virtual bool AddPropertyData(PropertyData data)
+        {
+            if (_propertyLibrary.Contains(data.ID))
+                return false;
+            _propertyLibrary.Add(data);
+            RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary, null);
+            RefreshAllPropertyLibraries();
+            return true;
+        }
+
+        public virtual bool RemovePropertyData(PropertyData data)
+        {
+            if (!_propertyLibrary.ReadOnlyTryGetValue(data.ID, out PropertyData held))
+                return false;
+            _propertyLibrary.Remove(held);
+            RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary, null);
+            RefreshAllPropertyLibraries();
+            return true;
+        }
+
+        /// <summary>Empties the library.</summary>
+        public virtual bool FlushPropertyData()
+        {
+            _propertyLibrary.Clear();
+            RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary, null);
+            RefreshAllPropertyLibraries();
+            return true;
+        }
+
+        /// <summary>Copies the values of data into the library's property of the same ID; false when there is none.</summary>
+        public virtual bool UpdatePropertyData(PropertyData data)
+        {
+            if (!_propertyLibrary.ReadOnlyTryGetValue(data.ID, out PropertyData held))
+                return false;
+            if (!ReferenceEquals(held, data))
+                held.copyFrom(data);
+            RefreshPropertyData();
+            return true;
+        }
+
+        public void ChangePropertyData(PropertyData data) => UpdatePropertyData(data);
+
+        public void RefreshPropertyData()
+        {
+            RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary, null);
+            RefreshAllPropertyLibraries();
+        }
+
+        /// <summary>Puts the library's properties of the list in the list's order, in the places they hold.</summary>
+        public void UpdatePropertyDataViewOrder(IEnumerable<PropertyData> ordered)
+        {
+            var held = ordered.Where(p => _propertyLibrary.Contains(p.ID)).Select(p => _propertyLibrary.First(q => q.ID == p.ID)).ToList();
+            var places = held.Select(p => _propertyLibrary.IndexOf(p)).OrderBy(i => i).ToList();
+            for (int k = 0; k < held.Count; k++)
+                _propertyLibrary.Move(_propertyLibrary.IndexOf(held[k]), places[k]);
+            RefreshAllPropertyLibraries();
+        }
+
+        public virtual bool IsMaterialUsed(PropertyData prop, Stage s) => false;
+
+        public virtual List<string> GetApplicableRoles() => new List<string>();
+
+        public virtual List<string> GetApplicableCuttingPlaneSpecialLayers() => new List<string>();
+
+        public void SetDefaultProperty(PropertyData newDefault) => _defaultProperties[newDefault.GetType()] = newDefault;
+
+        /// <summary>The default set for the type, else the library's first property of the type.</summary>
+        public PropertyData GetDefaultProperty(Type propType) =>
+            _defaultProperties.TryGetValue(propType, out PropertyData p) && _propertyLibrary.Contains(p)
+                ? p : _propertyLibrary.FirstOrDefault(propType.IsInstanceOfType);
+
+        public void SetLastSelectedProperty(PropertyData newDefault) => _lastSelectedProperties[newDefault.GetType()] = newDefault;
+
+        /// <summary>The property last selected of the type, else the default one.</summary>
+        public PropertyData GetLastSelectedProperty(Type propType) =>
+            _lastSelectedProperties.TryGetValue(propType, out PropertyData p) && _propertyLibrary.Contains(p)
+                ? p : GetDefaultProperty(propType);
+    }
+}
