@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+
+namespace RFC
+{
+    /// <summary>How a line element (a bolt) is laid from its head.</summary>
+    public class LineElementProperty : PropertyChangedRaiser
+    {
+        /// <summary>Normal: into the face; CustomDirection: along vector; RadialFixedLength: away from RadialPoint.</summary>
+        public enum OrientationType { Normal, CustomDirection, RadialFixedLength }
+
+        public OrientationType Orientation { get; set; } = OrientationType.Normal;
+        public double Length { get; set; } = 3;
+        public Vector3D vector { get; set; } = new Vector3D(0, 0, -1);
+        public Point3D RadialPoint { get; set; }
+        /// <summary>Lays the bolt the other way.</summary>
+        public bool FlipOrientation { get; set; }
+
+        /// <summary>The unit direction of a bolt with its head at location on a face of the given normal; null when there is none.</summary>
+        public Vector3D Direction(Point3D location, Vector3D faceNormal)
+        {
+            Vector3D d;
+            switch (Orientation)
+            {
+                case OrientationType.CustomDirection: d = new Vector3D(vector.X, vector.Y, vector.Z); break;
+                case OrientationType.RadialFixedLength: d = RadialPoint == null ? null : new Vector3D(RadialPoint, location); break;
+                default: d = faceNormal == null ? null : -faceNormal; break;
+            }
+            if (d == null || d.IsZero)
+                return null;
+            d.Normalize();
+            return FlipOrientation ? -d : d;
+        }
+    }
+
+    /// <summary>How bolts are laid out: orientation and length.</summary>
+    public class BoltApplicationProperties : LineElementProperty
+    {
+        public BoltApplicationProperties() { }
+
+        public BoltApplicationProperties(BoltApplicationProperties other)
+        {
+            if (other == null)
+                return;
+            Orientation = other.Orientation;
+            Length = other.Length;
+            vector = (Vector3D)other.vector?.Clone();
+            RadialPoint = (Point3D)other.RadialPoint?.Clone();
+            FlipOrientation = other.FlipOrientation;
+        }
+    }
+
+    /// <summary>Places bolts (a property applicator): heads at the locations, each on the piece it maps to.</summary>
+    public class BoltOperationNode : PropertyApplicatorNode, IBCApplicationProvider
+    {
+        public GeometryNode imprint_operand;
+        public List<GeometryNode> imprint_nodes;
+        public BCApplicationWizardParameters bc_application_parameters { get; set; }
+
+        public BoltOperationNode(string uid, string name, IList<GeometryNode> geometryNodes, IList<EntityPiece> pieces, List<Point3D> locations,
+            Dictionary<int, int> location_to_subEntityIdx, PropertyData appliedProperty, BoltApplicationProperties boltAppProps,
+            BoundaryApplicationDuration duration, CAD3DGraph graph, GeometryNode imprint_operand_, List<GeometryNode> imprint_nodes_,
+            BCApplicationWizardParameters params_)
+            : base(uid, name, geometryNodes, pieces, appliedProperty, duration, graph)
+        {
+            Locations = locations ?? new List<Point3D>();
+            LocationToPieceIndex = location_to_subEntityIdx ?? new Dictionary<int, int>();
+            AppProps = boltAppProps;
+            imprint_operand = imprint_operand_;
+            imprint_nodes = imprint_nodes_;
+            bc_application_parameters = params_;
+        }
+
+        public List<Point3D> Locations { get; }
+        /// <summary>Index of a location to the index of its piece in AppliedGeometry.</summary>
+        public Dictionary<int, int> LocationToPieceIndex { get; }
+        public BoltApplicationProperties AppProps { get; set; }
+    }
+
+    /// <summary>The bolts on one applied piece: their heads (start) and their ends in the rock.</summary>
+    public class BoltForceDiagramGeometryNode : BoundaryApplicationGeometryNode
+    {
+        public BoltForceDiagramGeometryNode(string uid, string name, PropertyApplicatorNode parent, Tuple<Entity, EntityLevel, List<int>> appliedGeometry, bool initializeLater)
+            : base(uid, name, parent, appliedGeometry, false, initializeLater)
+        {
+            PieceIndex = parent.AppliedGeometry.IndexOf(appliedGeometry);
+        }
+
+        public BoltForceDiagramGeometryNode(string uid, string name, Entity origEntity, Entity cleanEntity, EntityLevel applied_on, List<int> idx, LabelModel label,
+            CAD3DGraph graph, OperationNode parent, List<Point3D> startLocations, List<Point3D> endLocations, List<int> boltToFace, bool initializeLater)
+            : base(uid, name, origEntity, cleanEntity, applied_on, idx, label, graph, false, initializeLater)
+        {
+            if (parent != null)
+                addParent(parent);
+            StartLocations = startLocations ?? new List<Point3D>();
+            EndLocations = endLocations ?? new List<Point3D>();
+            BoltToFace = boltToFace ?? new List<int>();
+        }
+
+        /// <summary>The index of this node's piece in its applicator's AppliedGeometry; -1 when restored from a file.</summary>
+        public int PieceIndex { get; } = -1;
+        public List<Point3D> StartLocations { get; private set; } = new List<Point3D>();
+        public List<Point3D> EndLocations { get; private set; } = new List<Point3D>();
+        /// <summary>For each bolt, the index of the location it was placed at.</summary>
+        public List<int> BoltToFace { get; private set; } = new List<int>();
+
+        /// <summary>
+        /// One bolt per location on this node's piece: from the location, Length along the
+        /// direction the application properties give (into the face for the normal orientation).
+        /// </summary>
+        public void generate_start_and_end_locations(List<Point3D> locations, Dictionary<int, int> locationToPieceIndex, BoltApplicationProperties appProps)
+        {
+            StartLocations = new List<Point3D>();
+            EndLocations = new List<Point3D>();
+            BoltToFace = new List<int>();
+            if (locations == null || appProps == null)
+                return;
+            var normal = new EntityPiece(null, CleanEntity, AppliedOn, SubEntityIndices).GetNormal();
+            for (int k = 0; k < locations.Count; k++)
+            {
+                if (locationToPieceIndex != null && (!locationToPieceIndex.TryGetValue(k, out int piece) || piece != PieceIndex))
+                    continue;
+                var dir = appProps.Direction(locations[k], normal);
+                if (dir == null)
+                    continue;
+                StartLocations.Add((Point3D)locations[k].Clone());
+                EndLocations.Add(locations[k] + dir * appProps.Length);
+                BoltToFace.Add(k);
+            }
+        }
+    }
+}

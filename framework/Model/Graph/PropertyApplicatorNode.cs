@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+
+namespace RFC
+{
+    /// <summary>The stages from Start to End (inclusive) in which a boundary condition applies.</summary>
+    public class BoundaryApplicationDuration
+    {
+        public BoundaryApplicationDuration(Stage start, Stage end)
+        {
+            Start = start;
+            End = end;
+        }
+
+        public Stage Start { get; }
+        public Stage End { get; }
+
+        public static BoundaryApplicationDuration AllStages => new BoundaryApplicationDuration(Stage.BEFORE_FIRST, Stage.AFTER_LAST);
+    }
+
+    /// <summary>What the load/support wizard chose: the host nodes, the flat entity the load points lie on, and the direction to find faces from it.</summary>
+    public class BCApplicationWizardParameters
+    {
+        /// <summary>Put in geom_node_ids when the boundary condition has no host node of its own.</summary>
+        public const string not_direct_host = "NOT_DIRECT_HOST";
+
+        public List<string> geom_node_ids { get; } = new List<string>();
+        public Vector3D search_direction { get; set; } = new Vector3D(0, 0, -1);
+        public Entity BlankEntity { get; set; }
+
+        public Entity getBlankEntity() => BlankEntity;
+    }
+
+    /// <summary>A load magnitude given at a point of the load plane.</summary>
+    public class LoadPoint
+    {
+        public LoadPoint(Point3D unprojected, double magnitude)
+        {
+            this.unprojected = unprojected;
+            Magnitude = magnitude;
+        }
+
+        /// <summary>The point on the load plane (before projection onto the faces).</summary>
+        public Point3D unprojected { get; set; }
+        public double Magnitude { get; set; }
+    }
+
+    /// <summary>
+    /// An operation that applies a property (a load, a support) to pieces of its parents'
+    /// entities, for some stages; its children are one geometry node per applied piece.
+    /// </summary>
+    public class PropertyApplicatorNode : OperationNode
+    {
+        public PropertyApplicatorNode(string uid, string name, IList<GeometryNode> geometryNodes, IList<EntityPiece> subEntities,
+            PropertyData appliedProperty, BoundaryApplicationDuration duration, CAD3DGraph graph)
+            : base(uid, name, graph)
+        {
+            AppliedProperty = appliedProperty;
+            Duration = duration ?? BoundaryApplicationDuration.AllStages;
+            var pieces = subEntities ?? new List<EntityPiece>();
+            // Pieces name their entity and level; a parent without any piece counts as a whole body.
+            AppliedGeometry = pieces.Select(p => Tuple.Create(p.Entity, p.EntityLevel, p.Indices.ToList())).ToList();
+            foreach (var g in geometryNodes ?? new List<GeometryNode>())
+            {
+                if (!pieces.Any(p => p.Node == g) && g.CleanEntity != null)
+                    AppliedGeometry.Add(Tuple.Create(g.CleanEntity, EntityLevel.Body, new List<int>()));
+                g.attachOperation(this);
+                addParent(g);
+            }
+            Pieces = pieces.ToList();
+        }
+
+        public PropertyData AppliedProperty { get; set; }
+        public BoundaryApplicationDuration Duration { get; set; }
+        public List<EntityPiece> Pieces { get; }
+
+        /// <summary>Each applied piece: its entity, its level and the indices of its faces, edges or vertices.</summary>
+        public List<Tuple<Entity, EntityLevel, List<int>>> AppliedGeometry { get; }
+    }
+
+    /// <summary>A child of a property applicator: the piece the property is applied to, holding the property for the applicator's stages.</summary>
+    public class BoundaryApplicationGeometryNode : GeometryNode
+    {
+        public const string NodeFileLabel = "BoundaryApplicationGeometryNode";
+
+        public BoundaryApplicationGeometryNode(string uid, string name, PropertyApplicatorNode parent, Tuple<Entity, EntityLevel, List<int>> applied_geometry,
+            bool derived, bool initializeLater)
+            : base(uid, name, null, applied_geometry.Item1, parent.GeomGraph, derived, initializeLater)
+        {
+            AppliedOn = applied_geometry.Item2;
+            SubEntityIndices = applied_geometry.Item3;
+            addParent(parent);
+            if (parent.AppliedProperty != null)
+            {
+                if (GeomGraph?.StagedProject != null)
+                    ApplyPropertyForStages(parent.AppliedProperty, parent.Duration.Start, parent.Duration.End);
+                else
+                    AppliedProperties[Stage.BEFORE_FIRST] = parent.AppliedProperty;
+            }
+        }
+
+        /// <summary>The form a project file restores: entities, level, indices and label as stored.</summary>
+        public BoundaryApplicationGeometryNode(string uid, string name, Entity origEntity, Entity cleanEntity, EntityLevel applied_on, List<int> idx,
+            LabelModel label, CAD3DGraph graph, bool derived, bool initializeLater)
+            : base(uid, name, origEntity, cleanEntity, graph, derived, initializeLater)
+        {
+            AppliedOn = applied_on;
+            SubEntityIndices = idx ?? new List<int>();
+            Label = label;
+        }
+
+        public EntityLevel AppliedOn { get; set; }
+        public List<int> SubEntityIndices { get; }
+    }
+}

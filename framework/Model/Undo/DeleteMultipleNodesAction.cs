@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace RFC
+{
+    /// <summary>Takes one node (with what hangs below it) out of the graph; undo puts it back under the same parents.</summary>
+    public class DeleteNodeAction : UndoableAction
+    {
+        private readonly CAD3DNode _node;
+        private readonly CAD3DGraph _graph;
+
+        public DeleteNodeAction(CAD3DNode node, CAD3DGraph graph) : base("Delete " + node.Name)
+        {
+            _node = node;
+            _graph = graph;
+        }
+
+        private bool _removed;
+
+        /// <summary>A node already gone with an earlier deleted node is left as it is.</summary>
+        public override bool Do()
+        {
+            _removed = _graph.Contains(_node) && _graph.removeSubTreeFromGraph(_node);
+            return true;
+        }
+
+        public override bool Undo() => !_removed || _graph.addExistingNode(_node);
+    }
+
+    /// <summary>
+    /// Deletes several nodes, one sub-action each (undone in reverse). A sub-action affects
+    /// "Results" when affectsResults is set and its node takes part in the analysis, and
+    /// "External" when affectsExternal is set and its node is a volume of the model.
+    /// </summary>
+    public class DeleteMultipleNodesAction : UndoableAction
+    {
+        protected readonly List<UndoableAction> SubActions;
+
+        public DeleteMultipleNodesAction(IReadOnlyList<CAD3DNode> nodes, CAD3DGraph graph, bool affectsResults, bool affectsExternal)
+            : base("Delete")
+        {
+            SubActions = nodes.Select(n =>
+            {
+                var a = new DeleteNodeAction(n, graph);
+                a.Affects["Results"] = affectsResults && !(n is IUnusableGeometryNode);
+                if (affectsExternal && CAD3DGraph.GetIsExternalPiece(n))
+                    a.Affects["External"] = true;
+                return (UndoableAction)a;
+            }).ToList();
+            if (SubActions.Any(a => a.Affects.ContainsKey("External")))
+                Affects["External"] = true;
+        }
+
+        /// <summary>True when any sub-action affects key.</summary>
+        public bool getAnySubActionsAffectKey(string key) => SubActions.Any(a => a.Affects.TryGetValue(key, out bool v) && v);
+
+        public override bool Do()
+        {
+            Log = "";
+            bool ok = true;
+            foreach (var a in SubActions)
+                if (!a.Do())
+                {
+                    ok = false;
+                    Log += "Failed: " + a.Name + "\n";
+                }
+            return ok;
+        }
+
+        public override bool Undo()
+        {
+            Log = "";
+            bool ok = true;
+            for (int i = SubActions.Count - 1; i >= 0; i--)
+                if (!SubActions[i].Undo())
+                {
+                    ok = false;
+                    Log += "Failed to undo: " + SubActions[i].Name + "\n";
+                }
+            return ok;
+        }
+    }
+}
