@@ -1,13 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using RFC;
-using RFC.Transport;
-using RFC.GLRenderer;
 using RFC.UserDefSupport;
 using JointBlock_Model.Model;
-using devDept.Graphics;
 using devDept.Geometry;
-using UnitParsingConverter;
 
 namespace JointBlock_Model
 {

@@ -2,7 +2,7 @@ using System;
 
 namespace JointBlock_Model 
 {
-    using _3gsmReader;
+    using static _3gsmReader;
     using CM2Util;
     using System.Collections.Generic;
     using System.Linq;
@@ -105,7 +105,7 @@ namespace JointBlock_Model
 
             importFunction = new DescriptionWithFuncPairHelper<string, PointCloud>(importDescription, ImportFunc);
             importObjFunction = new DescriptionWithFuncPairHelper<string, Mesh>(importObjDescription, ImportObjFunc);
-            SurfaceReconstructionPair = new DescriptionWithFuncPairHelper<PointCloud, int, int, Mesh>(surfaceReconstructionDescription, SurfaceReconFunc);
+            SurfaceReconstructionPair = new DescriptionWithFuncPairHelper<PointCloud, int, int, Mesh>(surfaceReconstructionDescription, (pc, density, buffer) => SurfaceReconFunc(pc, density, buffer, CancellationToken.None));
             ExtrudeAndCutPair = new DescriptionWithFuncPairHelper<Mesh, double, Mesh>(extrudeSurfaceDescription, ExtrudeAndCut);
         }
 

@@ -1,12 +1,7 @@
-using devDept.Geometry;
 using RFC;
-using RFC.Transport;
-using UnitParsingConverter;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
-using Rocscience.RTree;
 using JointBlock_Model.Model;
 
 namespace JointBlock_Model.Actions

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using RFC;
-using CM2;
 using Rocscience.RTree;
 using devDept.Eyeshot.Entities;
 using Rectangle = Rocscience.RTree.Rectangle;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using RFC;
-using RFC.DataModel;
 
 namespace JointBlock_Model.Model
 {

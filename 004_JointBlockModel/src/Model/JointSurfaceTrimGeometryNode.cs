@@ -15,7 +15,7 @@ namespace JointBlock_Model.Model
     /// <summary>
     /// Trimmed single joint surface that keeps the trim volumes still present as geology leaves.
     /// </summary>
-    public class JointSurfaceTrimGeometryNode : JointSurfaceBase, IJointsTrimmedNodeInterface
+    public class JointSurfaceTrimGeometryNode : JointSurfaceBase, JointBlock_Model.IJointsTrimmedNodeInterface
     {
         public const string NodeFileLabel = "JointSurfaceTrimGeometryNode";
         public const string EXTERNAL_TRIM_VOLUME_IDS = "EXTERNAL_TRIM_VOLUME_IDS";

@@ -29,17 +29,17 @@ namespace JointBlock_Model.Model
                        sjd.DipDirectionStats,
                        sjd.RadiusStats,
                        sjd.SpacingStats,
-                       sjd.SpacingOption == JointSpacingOption.SPACING_1_OVER_LAMBDA ? eSpacingType.SPACING_1_OVER_LAMBDA : eSpacingType.SPACING_TRUE_SPACING,
+                       sjd.SpacingOption == SyntheticJointData.eSpacingOption.APPARENT ? eSpacingType.Apparent : eSpacingType.True,
                        sjp.Points,
                        sjd.useFisherDistribution,
-                       sjd.FisherDistOption == iFisherDistributionProperty.fisherDistOption.fisherDistOption_meters ? true : false,
+                       sjd.FisherDistOption == iFisherDistributionProperty.fisherDistOption.FisherK ? true : false,
                        sjd.FisherK);
 
             // Writes the sampling method into the shared engine settings object held by sjp, so it
             // persists after this call.
             var settings = sjp.syntheticJointStatsSettings.engineStatsSettings;
             // Anything other than Latin hypercube falls back to Monte Carlo.
-            settings.SamplingMethod = sm == StatisticsSettings.SamplingMethod.LATIN_HYPERCUBE ? eSamplingMethod.LATIN_HYPERCUBE : eSamplingMethod.MONTE_CARLO;
+            settings.SamplingMethod = sm == StatisticsSettings.SamplingMethod.LATIN_HYPERCUBE ? eSamplingMethod.LatinHyperCube : eSamplingMethod.MonteCarlo;
 
             // syntheticMeshes is filled by the mesher alongside the returned definitions.
             return jm.GetSyntheticJointMeshCollection(jsd, out syntheticMeshes, settings);

@@ -4,7 +4,6 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using JointGenerator;
 using RFC;
-using RFC.DataModel;
 
 namespace JointBlock_Model.Model
 {

@@ -114,9 +114,9 @@ namespace JointBlock_Model.Model
                     {
                         jointIDToIndividualMeasuredID[i] = jointData.ID;
 
-                        // Joint property IDs are kept only for the ROCFALL shear model; other
+                        // Joint property IDs are kept only when each joint uses its own joint properties; other
                         // models store an empty string.
-                        if (measuredJointData.shearModelOption == MeasuredJointData.ShearModelOptions.ROCFALL)
+                        if (measuredJointData.shearModelOption == MeasuredJointData.ShearModelOption.USE_JOINT_PROPERTIES)
                             jointIDToJointPropertyID[i] = jointData.JointPropID;
                         else
                             jointIDToJointPropertyID[i] = String.Empty;
@@ -146,7 +146,7 @@ namespace JointBlock_Model.Model
             foreach (var individual in measuredJointData.individualMeasuredJoints)
             {
                 jointIDToIndividualMeasuredID[i] = individual.ID;
-                if (measuredJointData.shearModelOption == MeasuredJointData.ShearModelOptions.ROCFALL)
+                if (measuredJointData.shearModelOption == MeasuredJointData.ShearModelOption.USE_JOINT_PROPERTIES)
                     jointIDToJointPropertyID[i] = individual.JointPropID;
 
                 else

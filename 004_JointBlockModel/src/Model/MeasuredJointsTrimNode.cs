@@ -10,7 +10,7 @@ namespace JointBlock_Model.Model
     /// <summary>
     /// Node that stores all the measured joint information in the Cropping State
     /// </summary>
-    public class MeasuredJointsTrimNode : MeasuredJointsBase, IJointsTrimmedNodeInterface
+    public class MeasuredJointsTrimNode : MeasuredJointsBase, JointBlock_Model.IJointsTrimmedNodeInterface
     {
         public const string NodeFileLabel = "MeasuredJointsTrimNode";
         /// <summary>

@@ -1,19 +1,8 @@
-using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Geometry.earcut;
-using devDept.Eyeshot.Labeling;
-using devDept.Eyeshot.Rendering;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using devDept.Graphics;
-using Rocscience.RTree;
 using RFC;
-using RFC.StageFactors;
-using RFC.Transport;
-using SurfaceReconstruction;
 using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
 
 
 namespace JointBlock_Model.Model

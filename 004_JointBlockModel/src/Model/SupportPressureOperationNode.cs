@@ -1,21 +1,8 @@
-using RFC.Transport;
 using RFC;
-using RFC.FileIO.STL;
 using System;
 using System.Collections.Generic;
-using RFC.UserDefSupport;
 using devDept.Eyeshot.Entities;
-using Rocscience.RTree;
-using SurfaceReconstruction;
-using RFC.Bolt;
-using RFC.Shotcrete;
 using devDept.Geometry;
-using devDept.Graphics;
-using devDept.Eyeshot.Rendering;
-using devDept.Eyeshot;
-using devDept.Eyeshot.Translators;
-using System.Windows.Forms;
-using JointBlock_Model.Model;
 
 namespace JointBlock_Model.Model
 {

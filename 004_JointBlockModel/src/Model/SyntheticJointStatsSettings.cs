@@ -17,7 +17,7 @@ namespace JointBlock_Model.Model
 
         public SyntheticJointStatsSettings()
         {
-            engineStatsSettings = new SyntheticJointStatisticsSettings(eSamplingMethod.eLatinHypercube, true, true, DEFAULT_RANDOM_SEED);
+            engineStatsSettings = new SyntheticJointStatisticsSettings(eSamplingMethod.LatinHyperCube, true, true, DEFAULT_RANDOM_SEED);
         }
 
         public SyntheticJointStatisticsSettings engineStatsSettings { get; private set; }

@@ -5,7 +5,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using JointGenerator;
 using RFC;
-using RFC.DataModel;
 
 namespace JointBlock_Model.Model
 {

@@ -1,20 +1,9 @@
-using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Geometry.earcut;
-using devDept.Eyeshot.Labeling;
-using devDept.Eyeshot.Rendering;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using devDept.Graphics;
-using Rocscience.RTree;
 using RFC;
-using RFC.StageFactors;
-using RFC.Transport;
-using SurfaceReconstruction;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using JointGenerator;
 
 
@@ -136,6 +125,17 @@ namespace JointBlock_Model.Model
         private AnalysisSettings _analysisSettings { get; set; }
 
         /// <summary>
+        /// The form the graph and the project reader (003) call; the analysis settings give the
+        /// meshing (numDisc, joint_rot_angle) and the sampling method.
+        /// </summary>
+        public SyntheticJointsNode(string uid, string name, SyntheticJointParameters parameters, CAD3DGraph graph, bool initializeLater, AnalysisSettings analysisSettings)
+            : base(uid, name, parameters, graph, initializeLater)
+        {
+            FileLabel = NodeFileLabel;
+            _analysisSettings = analysisSettings;
+        }
+
+        /// <summary>
         /// ApplyNewParameters : Copies the settings of the given parameters into this node's parameters.
         /// </summary>
         /// <param name="newParams"></param>
@@ -215,22 +215,22 @@ namespace JointBlock_Model.Model
             (SyntheticJointData sjd, SyntheticJointParameters sjp, JointMesher jm, StatisticsSettings.SamplingMethod sm, out List<Mesh> syntheticMeshes)
         {
             JointSetDefinition jsd = new JointSetDefinition(
-                jointSetId: sjd.ID,
-                diStatistic: sjd.DipStats,
-                ddStatistic: sjd.DipDirectionStats,
-                radiusData: sjd.RadiusStats,
-                spacingData: sjd.SpacingStats,
-                eSpacingType: (int)sjd.SpacingOption == 0 ? eSpacingType.Normal : eSpacingType.Exponential,
-                points: sjp.Points,
-                useFisherDistribution: sjd.useFisherDistribution,
-                useAutoK: sjd.FisherDistOption == iFisherDistributionProperty.fisherDistOption.AUTO,
-                fisherK: sjd.FisherK
+                setID: sjd.ID,
+                dipStats: sjd.DipStats,
+                dipDirStats: sjd.DipDirectionStats,
+                radiusStats: sjd.RadiusStats,
+                spacingStats: sjd.SpacingStats,
+                spacingType: (int)sjd.SpacingOption == 0 ? eSpacingType.True : eSpacingType.Apparent,
+                locationPoly: sjp.Points,
+                useFisherDist: sjd.useFisherDistribution,
+                useFisherK: sjd.FisherDistOption == iFisherDistributionProperty.fisherDistOption.FisherK,
+                fisherVal: sjd.FisherK
                 );
 
             SyntheticJointStatisticsSettings ss = sjp.syntheticJointStatsSettings.engineStatsSettings;
             // This writes into the shared settings object stored on the parameters, so the
             // sampling method persists after the call.
-            ss.SamplingMethod = sm == StatisticsSettings.SamplingMethod.LATIN_HYPERCUBE ? eSamplingMethod.eLatinHypercube : eSamplingMethod.eRandom;
+            ss.SamplingMethod = sm == StatisticsSettings.SamplingMethod.LATIN_HYPERCUBE ? eSamplingMethod.LatinHyperCube : eSamplingMethod.MonteCarlo;
 
             return jm.GetSyntheticJointMeshCollection(jsd, out syntheticMeshes, ss);
         }

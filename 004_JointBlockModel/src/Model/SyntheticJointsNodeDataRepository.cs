@@ -164,7 +164,7 @@ namespace JointBlock_Model.Model
 
                 if (FisherDistOption == currentData.FisherDistOption)
                 {
-                    if (FisherDistOption == iFisherDistributionProperty.fisherDistOption.standard_deviation)
+                    if (FisherDistOption == iFisherDistributionProperty.fisherDistOption.StandardDeviation)
                     {
                         if (FisherStDv != currentData.FisherStDv)
                         {

@@ -1,21 +1,10 @@
-using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Geometry.earcut;
-using devDept.Eyeshot.Labeling;
-using devDept.Eyeshot.Rendering;
-using devDept.Eyeshot.Translators;
 using devDept.Geometry;
-using devDept.Graphics;
-using Rocscience.RTree;
 using RFC;
-using RFC.StageFactors;
-using RFC.Transport;
-using SurfaceReconstruction;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using JointGenerator;
 
 namespace JointBlock_Model.Model
@@ -26,7 +15,7 @@ namespace JointBlock_Model.Model
     /// as well as potentially other SyntheticJointNodeMeshes, see
     /// JointsOperationNode.performOperation
     /// </summary>
-    public class SyntheticJointsTrimNode : SyntheticJointsBase, IJointsTrimmedNodeInterface
+    public class SyntheticJointsTrimNode : SyntheticJointsBase, JointBlock_Model.IJointsTrimmedNodeInterface
     {
         #region Serial IO Label
 

@@ -41,7 +41,7 @@ namespace RFC
         /// <summary>Batches over more node links than this are worth a long node-list operation.</summary>
         public const int LONG_NODE_LIST_THRESHOLD = 100;
 
-        private readonly List<CAD3DNode> _nodes = new List<CAD3DNode>();
+        protected List<CAD3DNode> NodesWritable { get; } = new List<CAD3DNode>();
         private int _longOperationDepth;
         private bool _changedDuringLongOperation;
 
@@ -54,10 +54,10 @@ namespace RFC
         public NodeNames NodeNames { get; } = new NodeNames();
         public Vector3D GlobalOffset { get; set; } = new Vector3D(0, 0, 0);
 
-        public IEnumerable<CAD3DNode> Nodes => _nodes;
-        public IEnumerable<GeometryNode> GeometryNodes => _nodes.OfType<GeometryNode>();
+        public IEnumerable<CAD3DNode> Nodes => NodesWritable;
+        public IEnumerable<GeometryNode> GeometryNodes => NodesWritable.OfType<GeometryNode>();
 
-        public bool Contains(CAD3DNode node) => _nodes.Contains(node);
+        public bool Contains(CAD3DNode node) => NodesWritable.Contains(node);
 
         #region Load magnitudes
         /// <summary>The greatest load magnitude of each load applicator, by its UID.</summary>
@@ -94,9 +94,9 @@ namespace RFC
         /// <summary>Adds the node and its subtree to the graph (each once).</summary>
         internal void register(CAD3DNode node)
         {
-            if (_nodes.Contains(node))
+            if (NodesWritable.Contains(node))
                 return;
-            _nodes.Add(node);
+            NodesWritable.Add(node);
             foreach (var child in node.Children)
                 register(child);
             NodesChanged();
@@ -105,11 +105,11 @@ namespace RFC
         /// <summary>Takes the node and its subtree out of the graph; a child still held by a parent in the graph stays.</summary>
         internal void unregister(CAD3DNode node, ICollection<CAD3DNode> removed = null)
         {
-            if (!_nodes.Remove(node))
+            if (!NodesWritable.Remove(node))
                 return;
             removed?.Add(node);
             foreach (var child in node.Children)
-                if (!child.Parents.Any(p => p != node && _nodes.Contains(p)))
+                if (!child.Parents.Any(p => p != node && NodesWritable.Contains(p)))
                     unregister(child, removed);
             NodesChanged();
         }
@@ -137,7 +137,7 @@ namespace RFC
         /// </summary>
         public bool removeSubTreeFromGraph(CAD3DNode node, ICollection<CAD3DNode> removed = null)
         {
-            if (node == null || !_nodes.Contains(node))
+            if (node == null || !NodesWritable.Contains(node))
                 return false;
             foreach (var parent in node.Parents)
                 parent.Children.Remove(node);
