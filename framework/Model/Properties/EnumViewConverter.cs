@@ -17,7 +17,7 @@ namespace RFC
         public static string GetEnumFileLabel(Enum value) =>
             Field(value)?.GetCustomAttribute<DescriptionWithFileLabelAttribute>()?.FileLabel ?? value.ToString();
 
-        /// <summary>The member with that file label (or name); throws when there is none.</summary>
+        /// <summary>The member with that file label (or name); the enum's first member when there is none.</summary>
         public static object GetEnumValueFromFileLabel(Type enumType, string fileLabel)
         {
             foreach (FieldInfo f in enumType.GetFields(BindingFlags.Public | BindingFlags.Static))
@@ -25,7 +25,12 @@ namespace RFC
                 if (f.GetCustomAttribute<DescriptionWithFileLabelAttribute>()?.FileLabel == fileLabel)
                     return f.GetValue(null);
             }
-            return Enum.Parse(enumType, fileLabel);
+            foreach (object v in Enum.GetValues(enumType))
+            {
+                if (v.ToString() == fileLabel)
+                    return v;
+            }
+            return Enum.GetValues(enumType).GetValue(0);
         }
     }
 }

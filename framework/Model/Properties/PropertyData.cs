@@ -77,7 +77,8 @@ namespace RFC
 
         public virtual void copyProperties(PropertyData other) { }
 
-        public abstract object Clone();
+        /// <summary>A shallow copy; subclasses give a copy of their own values.</summary>
+        public virtual object Clone() => MemberwiseClone();
 
         public virtual RFCPropertyTree buildTree(IStagedProject proj)
         {

@@ -9,6 +9,8 @@ namespace RFC
         Units GetUnits();
         /// <summary>The placeholder property applied where nothing is applied.</summary>
         PropertyData DummyPropOb();
+        /// <summary>The property of excavated (removed) material.</summary>
+        PropertyData ExcavatedMaterialOb();
     }
 
     /// <summary>Stage order within a project: BEFORE_FIRST comes before, AFTER_LAST after every stage of the list.</summary>
@@ -24,6 +26,15 @@ namespace RFC
         }
 
         public static bool lessThan(this IStagedProject project, Stage a, Stage b) => project.getIndex(a) < project.getIndex(b);
+
+        /// <summary>The stage before this one; BEFORE_FIRST before the first.</summary>
+        public static Stage previous(this IStagedProject project, Stage stage)
+        {
+            int i = project.getIndex(stage);
+            if (i == int.MaxValue)
+                i = project.Stages.Count;
+            return i > 0 ? project.Stages[i - 1] : Stage.BEFORE_FIRST;
+        }
 
         public static bool lessThanOrEqual(this IStagedProject project, Stage a, Stage b) => project.getIndex(a) <= project.getIndex(b);
     }

@@ -1,0 +1,277 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows.Media;
+using devDept.Geometry;
+
+namespace RFC
+{
+    /// <summary>A load of one magnitude over the whole application (Points: where it was picked).</summary>
+    public class UniformLoad : PropertyChangedRaiser, IXMLConvertible
+    {
+        private double _magnitude;
+
+        public double Magnitude
+        {
+            get { return _magnitude; }
+            set { if (_magnitude != value) { double old = _magnitude; _magnitude = value; RaisePropertyChanged("Magnitude", old, value); } }
+        }
+
+        public ObservableCollection<LoadPoint> Points { get; set; } = new ObservableCollection<LoadPoint>();
+
+        public virtual void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
+        {
+            if (x == null)
+                return;
+            Magnitude = x.Item("Magnitude", Magnitude);
+            Points = new ObservableCollection<LoadPoint>(LoadPointsFromXML(x.ObjectElement("Points")));
+        }
+
+        public virtual XObjectElement toXML(XObjectElement x, XDocumentWithMetadata xDoc)
+        {
+            x.Item("Magnitude", Magnitude);
+            x.Add(LoadPointsToXML("Points", Points.Select(p => (p.unprojected, p.Magnitude))));
+            return x;
+        }
+
+        internal static XObjectElement LoadPointsToXML(string name, IEnumerable<(Point3D p, double m)> points)
+        {
+            var xPoints = new XObjectElement(name, typeof(LoadPoint[]));
+            foreach (var (p, m) in points)
+            {
+                var xp = new XObjectElement("Point", typeof(LoadPoint));
+                xp.Item("X", p.X);
+                xp.Item("Y", p.Y);
+                xp.Item("Z", p.Z);
+                xp.Item("Magnitude", m);
+                xPoints.Add(xp);
+            }
+            return xPoints;
+        }
+
+        internal static IEnumerable<LoadPoint> LoadPointsFromXML(XObjectElement xPoints)
+        {
+            if (xPoints == null)
+                return Enumerable.Empty<LoadPoint>();
+            return xPoints.ObjectElements("Point").Select(x =>
+                new LoadPoint(new Point3D(x.Item("X", 0.0), x.Item("Y", 0.0), x.Item("Z", 0.0)), x.Item("Magnitude", 0.0))).ToList();
+        }
+    }
+
+    /// <summary>
+    /// A load whose magnitude varies over the application: Points are the given magnitudes on the load plane,
+    /// interpolated the magnitudes found from them at the vertices of the loaded faces.
+    /// </summary>
+    public class NonUniformLoad : PropertyChangedRaiser, IXMLConvertible
+    {
+        public ObservableCollection<LoadPoint> Points { get; set; } = new ObservableCollection<LoadPoint>();
+
+        public Dictionary<Point3D, double> interpolated = new Dictionary<Point3D, double>(new PointEqualityComparer(0.0001));
+
+        /// <summary>The interpolated magnitudes by face vertex.</summary>
+        public IDictionary<Point3D, LoadPoint> PointsLookup =>
+            interpolated.ToDictionary(kv => kv.Key, kv => new LoadPoint(kv.Key, kv.Value), new PointEqualityComparer(0.0001));
+
+        public double GreatestMagnitude(bool absolute) =>
+            interpolated.Values.Concat(Points.Select(p => p.Magnitude)).Select(m => absolute ? System.Math.Abs(m) : m).DefaultIfEmpty(0.0).Max();
+
+        public virtual void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
+        {
+            if (x == null)
+                return;
+            Points = new ObservableCollection<LoadPoint>(UniformLoad.LoadPointsFromXML(x.ObjectElement("Points")));
+            interpolated = new Dictionary<Point3D, double>(new PointEqualityComparer(0.0001));
+            foreach (LoadPoint lp in UniformLoad.LoadPointsFromXML(x.ObjectElement("Interpolated")))
+                interpolated[lp.unprojected] = lp.Magnitude;
+        }
+
+        public virtual XObjectElement toXML(XObjectElement x, XDocumentWithMetadata xDoc)
+        {
+            x.Add(UniformLoad.LoadPointsToXML("Points", Points.Select(p => (p.unprojected, p.Magnitude))));
+            x.Add(UniformLoad.LoadPointsToXML("Interpolated", interpolated.Select(kv => (kv.Key, kv.Value))));
+            return x;
+        }
+    }
+
+    /// <summary>A load whose magnitude grows with depth: TopElevationMagnitude at the top, plus DeltaElevationPerUnitLength per unit below it.</summary>
+    public class ElevationLoad : NonUniformLoad
+    {
+        public double TopElevationMagnitude { get; set; }
+        public double DeltaElevationPerUnitLength { get; set; }
+
+        public override void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
+        {
+            if (x == null)
+                return;
+            base.fromXML(x, xDoc);
+            TopElevationMagnitude = x.Item("TopElevationMagnitude", TopElevationMagnitude);
+            DeltaElevationPerUnitLength = x.Item("DeltaElevationPerUnitLength", DeltaElevationPerUnitLength);
+        }
+
+        public override XObjectElement toXML(XObjectElement x, XDocumentWithMetadata xDoc)
+        {
+            base.toXML(x, xDoc);
+            x.Item("TopElevationMagnitude", TopElevationMagnitude);
+            x.Item("DeltaElevationPerUnitLength", DeltaElevationPerUnitLength);
+            return x;
+        }
+    }
+
+    /// <summary>
+    /// A load (or support pressure) property: its kind of magnitude (uniform, non-uniform, by elevation), its direction
+    /// (a vector, trend/plunge, or normal to the faces), what it is attached to, and factors on the magnitude by stage.
+    /// </summary>
+    public abstract class LoadConditions : PropertyData
+    {
+        public enum LoadType
+        {
+            [DescriptionWithFileLabel("Uniform", "Uniform")] Uniform,
+            [DescriptionWithFileLabel("Non-Uniform", "NonUniform")] NonUniform,
+            [DescriptionWithFileLabel("Elevation Dependent", "Elevation")] Elevation,
+            [DescriptionWithFileLabel("Block Load", "BlockLoad")] BLOCK_LOAD,
+            [DescriptionWithFileLabel("Joint Normal Stiffness", "JointNormalStiffness")] JOINT_NORMAL_STIFFNESS
+        }
+
+        /// <summary>Whether the load carries its own magnitude or takes it from the magnitude given with it.</summary>
+        public enum LoadAttachmentType
+        {
+            [DescriptionWithFileLabel("Own", "Own")] Own,
+            [DescriptionWithFileLabel("Magnitude", "Magnitude")] MAGNITUDE
+        }
+
+        public enum LoadOrientationType
+        {
+            [DescriptionWithFileLabel("Custom Vector", "CustomVector")] CUSTOM_VECTOR,
+            [DescriptionWithFileLabel("Base Vector", "BaseVector")] BASE_VECTOR,
+            [DescriptionWithFileLabel("Outward Normal", "OutwardNormal")] OUTWARD_NORMAL,
+            [DescriptionWithFileLabel("Inward Normal", "InwardNormal")] INWARD_NORMAL,
+            [DescriptionWithFileLabel("Major Principal", "MajorPrincipal")] MAJOR_PRINCIPAL,
+            [DescriptionWithFileLabel("Minor Principal", "MinorPrincipal")] MINOR_PRINCIPAL,
+            [DescriptionWithFileLabel("Normal to Excavation Face", "NormalToExcavationFace")] NORMAL_TO_EXCAVATION_FACE
+        }
+
+        /// <summary>Whether the load drives failure (takes the unfavourable design factor) or resists it.</summary>
+        public enum eLoadAction
+        {
+            [DescriptionWithFileLabel("Unfavourable", "Unfavourable")] UNFAVOURABLE,
+            [DescriptionWithFileLabel("Favourable", "Favourable")] FAVOURABLE
+        }
+
+        public static IReadOnlyList<Color> DEFAULT_COLOURS { get; } = new[] { Colors.Blue, Colors.Red, Colors.Green, Colors.Orange, Colors.Purple };
+
+        protected LoadType _loadTypeIndex = LoadType.Uniform;
+        protected LoadAttachmentType _loadAttachment = LoadAttachmentType.Own;
+        protected LoadOrientationType _orientationType = LoadOrientationType.CUSTOM_VECTOR;
+        protected bool _flipOrientation;
+        protected double _vectorX, _vectorY, _vectorZ = -1.0;
+        protected double _trend, _plunge = 90.0;
+        protected bool _applyStageFactors;
+
+        protected LoadConditions(IStagedProject project) : base("Load", project)
+        {
+            StageFactors = new StageFactors.StageDictionary<LoadStageFactors>(project, new LoadStageFactors());
+        }
+
+        protected LoadConditions(IStagedProject project, string name, LoadAttachmentType attachment) : this(project)
+        {
+            Name = name;
+            _loadAttachment = attachment;
+        }
+
+        protected LoadConditions(LoadConditions other, IStagedProject project) : base(other, project)
+        {
+            StageFactors = new StageFactors.StageDictionary<LoadStageFactors>(project, new LoadStageFactors());
+            copyProperties(other);
+        }
+
+        public UniformLoad UniformLoad { get; private set; } = new UniformLoad();
+        public NonUniformLoad NonUniformLoad { get; private set; } = new NonUniformLoad();
+        public ElevationLoad ElevationLoad { get; private set; } = new ElevationLoad();
+        public StageFactors.StageDictionary<LoadStageFactors> StageFactors { get; set; }
+
+        public LoadType LoadTypeIndex
+        {
+            get { return _loadTypeIndex; }
+            set { if (_loadTypeIndex != value) { var old = _loadTypeIndex; _loadTypeIndex = value; RaisePropertyChanged("LoadTypeIndex", old, value); } }
+        }
+
+        public LoadAttachmentType LoadAttachment
+        {
+            get { return _loadAttachment; }
+            set { if (_loadAttachment != value) { var old = _loadAttachment; _loadAttachment = value; RaisePropertyChanged("LoadAttachment", old, value); } }
+        }
+
+        public LoadOrientationType OrientationType
+        {
+            get { return _orientationType; }
+            set { if (_orientationType != value) { var old = _orientationType; _orientationType = value; RaisePropertyChanged("OrientationType", old, value); } }
+        }
+
+        public bool FlipOrientation
+        {
+            get { return _flipOrientation; }
+            set { if (_flipOrientation != value) { _flipOrientation = value; RaisePropertyChanged("FlipOrientation", !value, value); } }
+        }
+
+        public double VectorX { get { return _vectorX; } set { _vectorX = value; RaisePropertyChanged("VectorX"); } }
+        public double VectorY { get { return _vectorY; } set { _vectorY = value; RaisePropertyChanged("VectorY"); } }
+        public double VectorZ { get { return _vectorZ; } set { _vectorZ = value; RaisePropertyChanged("VectorZ"); } }
+        public double Trend { get { return _trend; } set { _trend = value; RaisePropertyChanged("Trend"); } }
+        public double Plunge { get { return _plunge; } set { _plunge = value; RaisePropertyChanged("Plunge"); } }
+
+        public bool ApplyStageFactors
+        {
+            get { return _applyStageFactors; }
+            set { if (_applyStageFactors != value) { _applyStageFactors = value; RaisePropertyChanged("ApplyStageFactors", !value, value); } }
+        }
+
+        /// <summary>The magnitude at a stage and point (ref_location: the point the load was picked from).</summary>
+        public abstract double Magnitude(Stage s, Point3D location, Point3D ref_location);
+
+        /// <summary>The largest magnitude of the current load type (by absolute value when absolute), before stage factors.</summary>
+        public double greatestMagnitude(bool absolute)
+        {
+            switch (_loadTypeIndex)
+            {
+                case LoadType.NonUniform:
+                    return NonUniformLoad.GreatestMagnitude(absolute);
+                case LoadType.Elevation:
+                    return ElevationLoad.GreatestMagnitude(absolute);
+                default:
+                    return absolute ? System.Math.Abs(UniformLoad.Magnitude) : UniformLoad.Magnitude;
+            }
+        }
+
+        /// <summary>Called before the project's stages change.</summary>
+        public virtual void OnPreviewStagesChange(object sender, NotifyCollectionChangedEventArgs args) { }
+
+        public virtual void restoreDefaults(Units units) { }
+
+        public override void copyProperties(PropertyData other)
+        {
+            if (other is LoadConditions o)
+            {
+                _loadTypeIndex = o._loadTypeIndex;
+                _loadAttachment = o._loadAttachment;
+                _orientationType = o._orientationType;
+                _flipOrientation = o._flipOrientation;
+                _vectorX = o._vectorX;
+                _vectorY = o._vectorY;
+                _vectorZ = o._vectorZ;
+                _trend = o._trend;
+                _plunge = o._plunge;
+                _applyStageFactors = o._applyStageFactors;
+                UniformLoad.Magnitude = o.UniformLoad.Magnitude;
+                UniformLoad.Points = new ObservableCollection<LoadPoint>(o.UniformLoad.Points);
+                NonUniformLoad.Points = new ObservableCollection<LoadPoint>(o.NonUniformLoad.Points);
+                NonUniformLoad.interpolated = new Dictionary<Point3D, double>(o.NonUniformLoad.interpolated, new PointEqualityComparer(0.0001));
+                ElevationLoad.Points = new ObservableCollection<LoadPoint>(o.ElevationLoad.Points);
+                ElevationLoad.interpolated = new Dictionary<Point3D, double>(o.ElevationLoad.interpolated, new PointEqualityComparer(0.0001));
+                ElevationLoad.TopElevationMagnitude = o.ElevationLoad.TopElevationMagnitude;
+                ElevationLoad.DeltaElevationPerUnitLength = o.ElevationLoad.DeltaElevationPerUnitLength;
+                StageFactors = new StageFactors.StageDictionary<LoadStageFactors>(o.StageFactors);
+            }
+        }
+    }
+}

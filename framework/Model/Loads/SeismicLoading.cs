@@ -1,0 +1,145 @@
+using System.Collections.Specialized;
+
+namespace RFC
+{
+    public enum LinearDirectionType
+    {
+        [DescriptionWithFileLabel("Trend/Plunge", "TrendPlunge")] TrendPlunge,
+        [DescriptionWithFileLabel("Custom Vector", "CustomVector")] CUSTOM_VECTOR,
+        [DescriptionWithFileLabel("Base Vector", "BaseVector")] BASE_VECTOR,
+        [DescriptionWithFileLabel("Outward Normal", "OutwardNormal")] OUTWARD_NORMAL,
+        [DescriptionWithFileLabel("Inward Normal", "InwardNormal")] INWARD_NORMAL,
+        [DescriptionWithFileLabel("Major Principal", "MajorPrincipal")] MAJOR_PRINCIPAL,
+        [DescriptionWithFileLabel("Minor Principal", "MinorPrincipal")] MINOR_PRINCIPAL
+    }
+
+    /// <summary>A direction given by trend and plunge (degrees) or by a vector, as DirectionType says.</summary>
+    public class LinearDirection : PropertyChangedRaiser, IXMLConvertible
+    {
+        public LinearDirection() { }
+
+        public LinearDirection(LinearDirection other)
+        {
+            DirectionType = other.DirectionType;
+            DegTrend = other.DegTrend;
+            DegPlunge = other.DegPlunge;
+            X = other.X;
+            Y = other.Y;
+            Z = other.Z;
+        }
+
+        public LinearDirectionType DirectionType { get; set; } = LinearDirectionType.TrendPlunge;
+        public double DegTrend { get; set; }
+        public double DegPlunge { get; set; }
+        public double X { get; set; } = 1.0;
+        public double Y { get; set; }
+        public double Z { get; set; }
+
+        public void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
+        {
+            if (x == null)
+                return;
+            DirectionType = (LinearDirectionType)EnumViewConverter.GetEnumValueFromFileLabel(typeof(LinearDirectionType), x.Item("DirectionType", EnumViewConverter.GetEnumFileLabel(DirectionType)));
+            DegTrend = x.Item("DegTrend", DegTrend);
+            DegPlunge = x.Item("DegPlunge", DegPlunge);
+            X = x.Item("X", X);
+            Y = x.Item("Y", Y);
+            Z = x.Item("Z", Z);
+        }
+
+        public XObjectElement toXML(XObjectElement x, XDocumentWithMetadata xDoc)
+        {
+            x.Item("DirectionType", EnumViewConverter.GetEnumFileLabel(DirectionType));
+            x.Item("DegTrend", DegTrend);
+            x.Item("DegPlunge", DegPlunge);
+            x.Item("X", X);
+            x.Item("Y", Y);
+            x.Item("Z", Z);
+            return x;
+        }
+    }
+
+    /// <summary>
+    /// A pseudo-static seismic load: a force of SeismicCoefficient times the block weight along Orientation,
+    /// from StartStage on; with stage factors the coefficient is taken by stage.
+    /// </summary>
+    public abstract class SeismicLoading : PropertyData
+    {
+        protected double _seismicCoefficient;
+
+        protected SeismicLoading(IStagedProject project) : base("Seismic Loading", project)
+        {
+            StageFactors = new StageFactors.StageDictionary<SeismicLoadingStageFactors>(project, new SeismicLoadingStageFactors());
+        }
+
+        protected SeismicLoading(SeismicLoading other) : base(other, other.StagedProject)
+        {
+            StageFactors = new StageFactors.StageDictionary<SeismicLoadingStageFactors>(other.StagedProject, new SeismicLoadingStageFactors());
+        }
+
+        public LinearDirection Orientation { get; private set; } = new LinearDirection();
+        public StageFactors.StageDictionary<SeismicLoadingStageFactors> StageFactors { get; set; }
+        public Stage StartStage { get; set; } = Stage.BEFORE_FIRST;
+        public bool UseStageFactors { get; set; }
+
+        public double SeismicCoefficient
+        {
+            get { return _seismicCoefficient; }
+            set { if (_seismicCoefficient != value) { double old = _seismicCoefficient; _seismicCoefficient = value; RaisePropertyChanged("SeismicCoefficient", old, value); } }
+        }
+
+        public virtual void copyFrom(SeismicLoading other)
+        {
+            _seismicCoefficient = other._seismicCoefficient;
+            Orientation = new LinearDirection(other.Orientation);
+            StartStage = other.StartStage;
+            UseStageFactors = other.UseStageFactors;
+            StageFactors = new StageFactors.StageDictionary<SeismicLoadingStageFactors>(other.StageFactors);
+        }
+
+        public override void copyProperties(PropertyData other)
+        {
+            if (other is SeismicLoading s)
+                copyFrom(s);
+        }
+
+        /// <summary>No seismic load: a zero coefficient, horizontal along x, from before the first stage.</summary>
+        public virtual void restoreDefaults(Units units)
+        {
+            _seismicCoefficient = 0.0;
+            Orientation = new LinearDirection();
+            StartStage = Stage.BEFORE_FIRST;
+            UseStageFactors = false;
+            StageFactors.Clear();
+        }
+
+        /// <summary>Called before the project's stages change.</summary>
+        public virtual void OnPreviewStagesChange(object sender, NotifyCollectionChangedEventArgs args) { }
+
+        public override void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
+        {
+            base.fromXML(x, xDoc);
+            UseStageFactors = x.Item("UseStageFactors", UseStageFactors);
+            StartStage = xDoc.ArbitraryData.TryGetValue(x.Item("StartStage", StartStage.UID), out object s) && s is Stage stage ? stage : Stage.BEFORE_FIRST;
+            StageFactors.Clear();
+            foreach (XObjectElement xf in x.ObjectElement("SeismicStageFactors")?.ObjectElements() ?? new XObjectElement[0])
+            {
+                var sf = new SeismicLoadingStageFactors();
+                sf.fromXML(xf, xDoc);
+                StageFactors.Add(sf.Stage, sf);
+            }
+        }
+
+        public override XObjectElement toXML(XObjectElement x, XDocumentWithMetadata xDoc)
+        {
+            base.toXML(x, xDoc);
+            x.Item("UseStageFactors", UseStageFactors);
+            x.Item("StartStage", StartStage.UID);
+            var xFactors = new XObjectElement("SeismicStageFactors", typeof(SeismicLoadingStageFactors[]));
+            foreach (SeismicLoadingStageFactors sf in StageFactors.OrderedValues())
+                xFactors.Add(sf.toXML(new XObjectElement("SeismicStageFactor", typeof(SeismicLoadingStageFactors)), xDoc));
+            x.Add(xFactors);
+            return x;
+        }
+    }
+}
