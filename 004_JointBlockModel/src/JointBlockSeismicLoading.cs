@@ -142,7 +142,7 @@ namespace JointBlock_Model
                     }
                     else if (this._seismicType == SeismicOrientationType.VECTOR)
                     {
-                        this.Orientation.DirectionType = LinearDirectionType.Vector;
+                        this.Orientation.DirectionType = LinearDirectionType.CUSTOM_VECTOR;
                     }
                 }
             }
@@ -160,7 +160,7 @@ namespace JointBlock_Model
             /* nothing to do, stages would be removed elsewhere, causing SeismicLoadingStageFactors lists to be cleaned up */
         }
 
-        StageFactors.StageDictionary<SeismicLoadingStageFactors> IStageFactorContainer<SeismicLoadingStageFactors>.StageFactors { get { return this.StageFactors; } }
+        RFC.StageFactors.StageDictionary<SeismicLoadingStageFactors> IStageFactorContainer<SeismicLoadingStageFactors>.StageFactors { get { return this.StageFactors; } }
 
     }
 }

@@ -3,7 +3,7 @@ using System;
 namespace RFC.UserDefSupport
 {
     /// <summary>A support function defined by the user, which user-defined bolts refer to by ID.</summary>
-    public class UserDefinedSupport
+    public partial class UserDefinedSupport
     {
         public UserDefinedSupport(string name)
         {

@@ -23,7 +23,23 @@ namespace RFC
 
         public XObjectElement(string name, Type type, XDocumentWithMetadata doc) : this(name, type) { }
 
+        /// <summary>An element holding one value as its text.</summary>
+        public XObjectElement(string name, Type type, object value) : this(name, type)
+        {
+            Value = ToText(value);
+        }
+
         public XObjectElement(XElement other) : base(other) { }
+
+        /// <summary>Set when a stored value could not be read as the type asked for (the default was taken); callers clear it.</summary>
+        public static bool hadIssue;
+
+        /// <summary>The full name of the type the element was written for.</summary>
+        public string ValueType
+        {
+            get { return (string)Attribute(TYPE_ATTRIBUTE); }
+            set { SetAttributeValue(TYPE_ATTRIBUTE, value); }
+        }
 
         public T Item<T>(string key, T value)
         {
@@ -33,7 +49,7 @@ namespace RFC
                 Add(new XElement(key, ToText(value)));
                 return value;
             }
-            return FromText<T>(x.Value);
+            return FromText<T>(x.Value, value);
         }
 
         /// <summary>The child element of that name, as an XObjectElement in place of the plain one; null if there is none.</summary>
@@ -73,16 +89,24 @@ namespace RFC
             }
         }
 
-        private static T FromText<T>(string text)
+        private static T FromText<T>(string text, T fallback)
         {
             Type t = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-            if (t == typeof(string))
-                return (T)(object)text;
-            if (t.IsEnum)
-                return (T)Enum.Parse(t, text);
-            if (t == typeof(Guid))
-                return (T)(object)Guid.Parse(text);
-            return (T)Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
+            try
+            {
+                if (t == typeof(string))
+                    return (T)(object)text;
+                if (t.IsEnum)
+                    return (T)Enum.Parse(t, text);
+                if (t == typeof(Guid))
+                    return (T)(object)Guid.Parse(text);
+                return (T)Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is InvalidCastException || ex is OverflowException)
+            {
+                hadIssue = true;
+                return fallback;
+            }
         }
     }
 }

@@ -90,6 +90,9 @@ namespace RFC
 
         public virtual void ConvertToUnit(Units oldUnit, Units newUnit) { }
 
+        /// <summary>Messages on what is wrong with the property at the active stage; none when it is valid.</summary>
+        public virtual System.Collections.Generic.List<string> validate(Stage activeStage, ValidationInfoProvider validationInfoProvider) => new System.Collections.Generic.List<string>();
+
         public virtual void fromXML(XObjectElement xData, XDocumentWithMetadata xDoc)
         {
             ID = xData.Item("ID", ID);

@@ -51,6 +51,11 @@ namespace RFC
         protected InterfaceData(IStagedProject project, string propertyType) : base(propertyType, project) { }
 
         protected InterfaceData(IStagedProject project, string name, Color colour, string propertyType) : base(name, colour, propertyType, project) { }
+
+        public static double BLEND_MAX_FACTOR => 0.7;
+        public static double BLEND_STEP_SIZE => 0.2;
+
+        public virtual void restoreDefaults(Units units) { }
     }
 
     /// <summary>A property of a volume (rock, excavated material).</summary>

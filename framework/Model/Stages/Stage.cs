@@ -12,7 +12,7 @@ namespace RFC
 
         public Stage(string name) : this(name, Guid.NewGuid().ToString()) { }
 
-        private Stage(string name, string uid)
+        public Stage(string name, string uid)
         {
             _name = name;
             UID = uid;

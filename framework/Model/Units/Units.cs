@@ -106,6 +106,39 @@ namespace RFC
         public string pressure(LabelLength length = LabelLength.SHORT) => Label(_systems[Unit_System].stressLabel, length);
         public string angle(LabelLength length = LabelLength.SHORT) => length == LabelLength.SHORT ? "deg" : "degrees";
 
+        /// <summary>The label of a kind of quantity in the given units ("" for a dimensionless one).</summary>
+        public static string GetUnitString(Unit.UnitType type, Units units, LabelLength length = LabelLength.SHORT)
+        {
+            string l = units.length(length);
+            switch (type)
+            {
+                case Unit.UnitType.LENGTH:
+                case Unit.UnitType.POSITION:
+                    return l;
+                case Unit.UnitType.AREA:
+                    return l + "2";
+                case Unit.UnitType.VOLUME:
+                    return l + "3";
+                case Unit.UnitType.ANGLE:
+                    return units.angle(length);
+                case Unit.UnitType.TYPE_FORCE:
+                    return units.force(length);
+                case Unit.UnitType.STRESS:
+                case Unit.UnitType.PRESSURE:
+                case Unit.UnitType.LOAD:
+                    return units.pressure(length);
+                case Unit.UnitType.UNIT_WEIGHT:
+                case Unit.UnitType.UNIT_DENSITY_ACTUAL:
+                    return units.force(length) + "/" + l + "3";
+                case Unit.UnitType.TYPE_BOND_STRENGTH:
+                    return units.force(length) + "/" + l;
+                case Unit.UnitType.PERCENT:
+                    return "%";
+                default:
+                    return "";
+            }
+        }
+
         public void fromXML(XObjectElement xUnits, XDocumentWithMetadata xDoc)
         {
             Unit_System = xUnits.Item("UnitSystem", Unit_System);
