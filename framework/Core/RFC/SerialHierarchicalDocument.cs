@@ -21,6 +21,13 @@ namespace RFC
         private Stream m_stream;
         private XElement m_root;
         private string m_tag;
+        private readonly List<devDept.Geometry.Point3D> m_points = new List<devDept.Geometry.Point3D>();
+        private int m_nextPoint;
+
+        /// <summary>Adds a point to the document's point table (saved as &lt;points&gt;, "x y z" per &lt;p&gt;), read back in order by pointFromBinary.</summary>
+        public void pointToBinary(devDept.Geometry.Point3D point) => m_points.Add(point);
+
+        public devDept.Geometry.Point3D pointFromBinary() => m_points[m_nextPoint++];
 
         /// <summary>Records a version under a label, kept as value.ToString(format); a label added again is replaced.</summary>
         public void addVersionMetadata(string label, double value, string format)
@@ -38,13 +45,15 @@ namespace RFC
             m_stream = stream;
             m_tag = tag = Guid.NewGuid().ToString();
             m_root = SerialHierarchicalObjectElement.NewObject(rootLabel);
+            m_points.Clear();
             return new SerialHierarchicalObjectElement(m_root);
         }
 
         public void endSave(bool closeStream = false)
         {
             var doc = new XElement(DocumentName, new XAttribute("tag", m_tag),
-                m_versions.Select(kv => new XElement("version", new XAttribute("label", kv.Key), kv.Value)), m_root);
+                m_versions.Select(kv => new XElement("version", new XAttribute("label", kv.Key), kv.Value)), m_root,
+                new XElement("points", m_points.Select(p => new XElement("p", string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(c => c.ToString("G17", CultureInfo.InvariantCulture)))))));
             doc.Save(m_stream, SaveOptions.DisableFormatting);
             m_stream.Flush();
             if (closeStream)
@@ -63,6 +72,13 @@ namespace RFC
             foreach (var v in doc.Elements("version"))
                 m_versions[(string)v.Attribute("label")] = v.Value;
             m_tag = tag = (string)doc.Attribute("tag");
+            m_points.Clear();
+            m_nextPoint = 0;
+            foreach (var p in doc.Element("points")?.Elements("p") ?? Enumerable.Empty<XElement>())
+            {
+                var c = p.Value.Split(' ').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                m_points.Add(new devDept.Geometry.Point3D(c[0], c[1], c[2]));
+            }
             return new SerialHierarchicalObjectElement(m_root);
         }
 
