@@ -171,7 +171,7 @@ namespace JointBlock_Model.Model
                             return false;
                         }
                     }
-                    else if (FisherDistOption == iFisherDistributionProperty.fisherDistOption.kappa)
+                    else if (FisherDistOption == iFisherDistributionProperty.fisherDistOption.FisherK)
                     {
                         if (FisherK != currentData.FisherK)
                         {
