@@ -164,14 +164,14 @@ namespace JointBlock_Model.Model
 
                 if (FisherDistOption == currentData.FisherDistOption)
                 {
-                    if (FisherDistOption == iFisherDistributionProperty.fisherDistOption.standard_deviation)
+                    if (FisherDistOption == iFisherDistributionProperty.fisherDistOption.StandardDeviation)
                     {
                         if (FisherStDv != currentData.FisherStDv)
                         {
                             return false;
                         }
                     }
-                    else if (FisherDistOption == iFisherDistributionProperty.fisherDistOption.kappa)
+                    else if (FisherDistOption == iFisherDistributionProperty.fisherDistOption.FisherK)
                     {
                         if (FisherK != currentData.FisherK)
                         {

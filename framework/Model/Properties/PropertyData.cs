@@ -77,7 +77,8 @@ namespace RFC
 
         public virtual void copyProperties(PropertyData other) { }
 
-        public abstract object Clone();
+        /// <summary>A shallow copy; subclasses give a copy of their own values.</summary>
+        public virtual object Clone() => MemberwiseClone();
 
         public virtual RFCPropertyTree buildTree(IStagedProject proj)
         {
@@ -88,6 +89,9 @@ namespace RFC
         }
 
         public virtual void ConvertToUnit(Units oldUnit, Units newUnit) { }
+
+        /// <summary>Messages on what is wrong with the property at the active stage; none when it is valid.</summary>
+        public virtual System.Collections.Generic.List<string> validate(Stage activeStage, ValidationInfoProvider validationInfoProvider) => new System.Collections.Generic.List<string>();
 
         public virtual void fromXML(XObjectElement xData, XDocumentWithMetadata xDoc)
         {
