@@ -31,7 +31,7 @@ namespace RFC
             LongActionHandler = longActionHandler;
             _tempTitle = title;
             Title = getDefaultTitle();
-            UndoRedoManager = new UndoRedoManager(this);
+            UndoRedoManager = new UndoRedoManager(DoPreActions, DoPostActions);
         }
 
         private readonly string _tempTitle;

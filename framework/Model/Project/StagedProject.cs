@@ -18,39 +18,6 @@ namespace RFC
     {
     }
 
-    /// <summary>The property library: properties in order, found by ID.</summary>
-    public class PropertyDataCollection : ObservableCollection<PropertyData>
-    {
-        public bool Contains(string id) => this.Any(p => p.ID == id);
-
-        public bool ReadOnlyTryGetValue(string id, out PropertyData data)
-        {
-            data = this.FirstOrDefault(p => p.ID == id);
-            return data != null;
-        }
-    }
-
-    /// <summary>A project's property library as its editors use it.</summary>
-    public interface IPropertyProject
-    {
-        event NotifyCollectionChangedEventHandler PropertyLibraryCollectionChanged;
-        void SetDefaultProperty(PropertyData newDefault);
-        PropertyData GetDefaultProperty(Type propType);
-        void SetLastSelectedProperty(PropertyData newDefault);
-        PropertyData GetLastSelectedProperty(Type propType);
-    }
-
-    /// <summary>The material of excavated ground: what a volume holds in the stages it is dug out.</summary>
-    public class ExcavationMaterial : PropertyData
-    {
-        public ExcavationMaterial(IStagedProject project) : base("Excavation Material", project)
-        {
-            Name = "Excavated";
-        }
-
-        public override object Clone() => new ExcavationMaterial(StagedProject) { Name = Name, ARGB = ARGB };
-    }
-
     /// <summary>The placeholder applied where no property is applied.</summary>
     public class DummyProperty : PropertyData
     {
@@ -66,13 +33,13 @@ namespace RFC
     /// A project whose model changes over an ordered list of stages, holding the library of the properties
     /// applied to the model, with filtered views of it for the editors.
     /// </summary>
-    public abstract class StagedProject : Project, IStagedProject
+    public abstract class StagedProject : Project, IStagedProject, IPropertyProject
     {
         private readonly StageCollection _stages = new StageCollection();
         private readonly Dictionary<Type, PropertyData> _defaultProperties = new Dictionary<Type, PropertyData>();
         private readonly Dictionary<Type, PropertyData> _lastSelectedProperties = new Dictionary<Type, PropertyData>();
 
-        protected readonly PropertyDataCollection _propertyLibrary = new PropertyDataCollection();
+        protected readonly KeyedPropertyLibrary _propertyLibrary = new KeyedPropertyLibrary();
         protected ICollectionView _usedProperties;
         protected PropertyData excavation_material;
         protected PropertyData dummy_prop;
@@ -80,19 +47,21 @@ namespace RFC
         protected StagedProject(string location, bool tempLoc, ILongActionHandler longActionHandler, string title)
             : base(location, tempLoc, longActionHandler, title)
         {
-            PropertyLibrary = new ReadOnlyObservableCollection<PropertyData>(_propertyLibrary);
-            _propertyLibrary.CollectionChanged += (s, e) => PropertyLibraryCollectionChanged?.Invoke(this, e);
+            PropertyLibrary = new ReadOnlyCollection<PropertyData>(_propertyLibrary);
         }
 
         /// <summary>Raised before a stage is added, with the change about to be made.</summary>
         public event NotifyCollectionChangedEventHandler PreviewStageCollectionChange;
-        public event NotifyCollectionChangedEventHandler PropertyLibraryCollectionChanged;
 
         public IReadOnlyObservableCollection<Stage> Stages => _stages;
         ObservableCollection<Stage> IStagedProject.Stages => _stages;
 
-        public ReadOnlyObservableCollection<PropertyData> PropertyLibrary { get; }
-        public PropertyDataCollection KeyedPropertyLibrary => _propertyLibrary;
+        public ReadOnlyCollection<PropertyData> PropertyLibrary { get; }
+        IReadOnlyList<PropertyData> IPropertyProject.PropertyLibrary => PropertyLibrary;
+        public KeyedPropertyLibrary KeyedPropertyLibrary => _propertyLibrary;
+
+        /// <summary>Raised when a property is added to or removed from the library.</summary>
+        public event NotifyCollectionChangedEventHandler PropertyLibraryCollectionChanged;
 
         /// <summary>The properties applied somewhere in the model (the filter is set by the project).</summary>
         public ICollectionView UsedProperties => _usedProperties;
@@ -101,13 +70,6 @@ namespace RFC
         {
             PreviewStageCollectionChange?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, stage, _stages.Count));
             _stages.Add(stage);
-        }
-
-        /// <summary>The stage before s (BEFORE_FIRST before the first).</summary>
-        public Stage previous(Stage s)
-        {
-            int i = _stages.IndexOf(s);
-            return i > 0 ? _stages[i - 1] : i == 0 ? Stage.BEFORE_FIRST : _stages.LastOrDefault();
         }
 
         /// <summary>The stage after s (AFTER_LAST after the last).</summary>
@@ -164,6 +126,7 @@ namespace RFC
             if (_propertyLibrary.Contains(data.ID))
                 return false;
             _propertyLibrary.Add(data);
+            PropertyLibraryCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, data));
             RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary, null);
             RefreshAllPropertyLibraries();
             return true;
@@ -174,6 +137,7 @@ namespace RFC
             if (!_propertyLibrary.ReadOnlyTryGetValue(data.ID, out PropertyData held))
                 return false;
             _propertyLibrary.Remove(held);
+            PropertyLibraryCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, held));
             RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary, null);
             RefreshAllPropertyLibraries();
             return true;
@@ -183,6 +147,7 @@ namespace RFC
         public virtual bool FlushPropertyData()
         {
             _propertyLibrary.Clear();
+            PropertyLibraryCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary, null);
             RefreshAllPropertyLibraries();
             return true;
@@ -212,8 +177,10 @@ namespace RFC
         {
             var held = ordered.Where(p => _propertyLibrary.Contains(p.ID)).Select(p => _propertyLibrary.First(q => q.ID == p.ID)).ToList();
             var places = held.Select(p => _propertyLibrary.IndexOf(p)).OrderBy(i => i).ToList();
+            foreach (PropertyData p in held)
+                _propertyLibrary.Remove(p);
             for (int k = 0; k < held.Count; k++)
-                _propertyLibrary.Move(_propertyLibrary.IndexOf(held[k]), places[k]);
+                _propertyLibrary.Insert(places[k], held[k]);
             RefreshAllPropertyLibraries();
         }
 
