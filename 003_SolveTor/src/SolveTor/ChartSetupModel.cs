@@ -35,7 +35,7 @@ namespace SolveTor
         /// <summary>
         /// The allowed range is 1 to 10000, and the constructor sets the default to 50.
         /// </summary>
-        [DisplayProperty("Number of Bins", "[1,10000]", RFC.Unit.UnitType.NUMERIC_UNIT, "numberOfBins")]
+        [DisplayProperty("Number of Bins", "[1,10000]", RFC.Unit.UnitType.DIMENSIONLESS, "numberOfBins")]
         [SpinnerProperty]
         public int numberOfBins { get; set; }
         /// <summary>

@@ -4,7 +4,6 @@ using RFC;
 using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Geometry;
-using RFC_Events;
 using JointBlock_Model;
 
 namespace SolveTor

@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using CM2Util.Boolean;
+using static CM2Util.Boolean;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using RFC;
-using UserDefinedSupport.Core;
 
 namespace SolveTor
 {

@@ -3,7 +3,6 @@ using JointBlock_Model.Model;
 using JointGenerator;
 using RFC;
 using SolveTor.IO;
-using StageDictionaryTree;
 using System.Collections.Generic;
 using System.Linq;
 

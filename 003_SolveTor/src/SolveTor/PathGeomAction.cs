@@ -1,10 +1,7 @@
 using System.Linq;
 using devDept.Geometry;
 using RFC;
-using RFC.QuantityValues;
-using RFC.paths;
 using devDept.Eyeshot.Entities;
-using RFC.UnitsParsing;
 
 namespace SolveTor
 {

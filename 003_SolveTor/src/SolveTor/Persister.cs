@@ -6,7 +6,6 @@ using JointBlock_Model;
 using JointBlock_Model.Model;
 using RFC;
 using SolveTor.IO;
-using UnitParsingConverter;
 
 namespace SolveTor
 {

@@ -1,8 +1,6 @@
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
-using RFC.QuantityValues;
-using RFC.paths;
 
 namespace SolveTor
 {

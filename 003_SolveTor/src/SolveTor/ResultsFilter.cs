@@ -1,6 +1,5 @@
 using System;
 using RFC;
-using UnitParsingConverter;
 
 namespace SolveTor
 {

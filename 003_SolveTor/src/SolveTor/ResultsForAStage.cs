@@ -6,7 +6,6 @@ using BlockGenerator;
 using JointGenerator;
 using BlockKinematicEngine;
 using BlockKinematicEngine.FileIO;
-using SolveTor.Utils;
 using System.Collections.Generic;
 using BlockGenerator.IO;
 using KE = KinematicEngine;

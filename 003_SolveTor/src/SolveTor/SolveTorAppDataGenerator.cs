@@ -1,6 +1,6 @@
 using System;
 using RFC;
-using RFC.Units;
+using static RFC.Units;
 
 namespace SolveTor
 {
@@ -70,7 +70,7 @@ namespace SolveTor
 
         public UnitSystem GetDefaultUnitSystem()
         {
-            return UnitSystem.Metric;
+            return UnitSystem.MN;
         }
     }
 }

@@ -6,8 +6,6 @@ using RFC.IO;
 using RFC.IOCore;
 using static RFC.NodeReader;
 using RFC.UserDefSupport;
-using RFCCore;
-using RFCPersistence;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
