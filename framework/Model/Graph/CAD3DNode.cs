@@ -8,7 +8,7 @@ namespace RFC
     /// geometry from their parents. Links are kept one way per call: addChild and addParent each
     /// set one side.
     /// </summary>
-    public abstract class CAD3DNode : PropertyChangedRaiser
+    public abstract partial class CAD3DNode : PropertyChangedRaiser
     {
         protected CAD3DNode(string uid, string name, CAD3DGraph graph)
         {
@@ -59,7 +59,7 @@ namespace RFC
     }
 
     /// <summary>A node that makes its children from its parents.</summary>
-    public abstract class OperationNode : CAD3DNode
+    public abstract partial class OperationNode : CAD3DNode
     {
         protected OperationNode(string uid, string name, CAD3DGraph graph) : base(uid, name, graph) { }
 

@@ -71,7 +71,7 @@ namespace RFC
     /// coordinates), copies of them as first made (the original entities), and the property applied
     /// in each stage.
     /// </summary>
-    public class GeometryNode : CAD3DNode
+    public partial class GeometryNode : CAD3DNode
     {
         protected List<Entity> _cleanEntities = new List<Entity>();
         protected List<Entity> _originalEntities = new List<Entity>();

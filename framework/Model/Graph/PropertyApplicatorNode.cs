@@ -52,7 +52,7 @@ namespace RFC
     /// An operation that applies a property (a load, a support) to pieces of its parents'
     /// entities, for some stages; its children are one geometry node per applied piece.
     /// </summary>
-    public class PropertyApplicatorNode : OperationNode
+    public partial class PropertyApplicatorNode : OperationNode
     {
         public PropertyApplicatorNode(string uid, string name, IList<GeometryNode> geometryNodes, IList<EntityPiece> subEntities,
             PropertyData appliedProperty, BoundaryApplicationDuration duration, CAD3DGraph graph)

@@ -8,7 +8,7 @@ namespace RFC
     /// An edit that can be undone. Affects names what the edit touches (e.g. "Results", "Mesh");
     /// pre-actions run before it and post-actions after it, and both are undone with it.
     /// </summary>
-    public abstract class UndoableAction
+    public abstract partial class UndoableAction
     {
         protected UndoableAction(string name)
         {
@@ -31,7 +31,7 @@ namespace RFC
     }
 
     /// <summary>Runs actions and keeps them for undo and redo; the project's hooks run around each one.</summary>
-    public class UndoRedoManager
+    public partial class UndoRedoManager
     {
         /// <summary>Whether the last computed results still match the model.</summary>
         public enum eComputeValid { Yes, No }
