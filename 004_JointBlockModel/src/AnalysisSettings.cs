@@ -149,7 +149,7 @@ namespace JointBlock_Model
             DESIGN_STANDARD = 4,
             GROUNDWATER = 6,
             GEOMETRY = 7,
-            ADVANCED = 1,
+            ADVANCED = 8,
         }
 
         public devDept.Geometry.Vector3D GravityDirection { get; protected set; }
@@ -159,7 +159,7 @@ namespace JointBlock_Model
         /// <summary>
         /// The range text in the attribute is for display. The setter itself accepts any value.
         /// </summary>
-        [DisplayProperty("Design Factor of Safety", "(0, 10]", Units.UnitType.CAT_ANALYSIS, nameof(designFOS))]
+        [DisplayProperty("Design Factor of Safety", "(0, 10]", Unit.UnitType.DIMENSIONLESS, nameof(designFOS))]
         public double designFOS
         {
             get { return _designFOS; }
@@ -173,7 +173,7 @@ namespace JointBlock_Model
             }
         }
 
-        [DisplayProperty("Joint Rotation Angle", "[0, 60)", Units.UnitType.CAT_DEG, nameof(joint_rot_angle))]
+        [DisplayProperty("Joint Rotation Angle", "[0, 60)", Unit.UnitType.ANGLE, nameof(joint_rot_angle))]
         public double joint_rot_angle
         {
             get { return _joint_rot_angle; }
@@ -187,7 +187,7 @@ namespace JointBlock_Model
             }
         }
 
-        [DisplayProperty("Number of Joint Discretizations", "[3, 20]", Units.UnitType.CAT_ANALYSIS, nameof(numDisc))]
+        [DisplayProperty("Number of Joint Discretizations", "[3, 20]", Unit.UnitType.DIMENSIONLESS, nameof(numDisc))]
         public int numDisc
         {
             get { return _numDisc; }
@@ -257,7 +257,7 @@ namespace JointBlock_Model
 
         public GroundwaterSettings gwSettings { get; private set; }
 
-        [DisplayProperty("Block Merge Tolerance", "[1e-06, inf)", Units.UnitType.CAT_ANALYSIS, nameof(blockMergeTolerance))]
+        [DisplayProperty("Block Merge Tolerance", "[1e-06, inf)", Unit.UnitType.DIMENSIONLESS, nameof(blockMergeTolerance))]
         public double blockMergeTolerance
         {
             get { return _blockMergeTolerance; }
@@ -288,14 +288,14 @@ namespace JointBlock_Model
             }
         }
 
-        [DisplayProperty("Minimum Block Volume", "[0.01, inf)", Units.UnitType.CAT_VOL, nameof(minBlockVolume))]
+        [DisplayProperty("Minimum Block Volume", "[0.01, inf)", Unit.UnitType.VOLUME, nameof(minBlockVolume))]
         public double minBlockVolume
         {
             get { return _minBlockVolume; }
             set { if (_minBlockVolume != value) { _minBlockVolume = value; RaisePropertyChanged(nameof(minBlockVolume)); } }
         }
 
-        [DisplayProperty("Pre-compute bolt snap tolerance (bolt length %)", "[0, 100]", Units.UnitType.CAT_PERCENT, nameof(boltSnapTolerancePercentage))]
+        [DisplayProperty("Pre-compute bolt snap tolerance (bolt length %)", "[0, 100]", Unit.UnitType.PERCENT, nameof(boltSnapTolerancePercentage))]
         public double boltSnapTolerancePercentage
         {
             get { return _boltSnapTolerancePercentage; }
@@ -306,7 +306,7 @@ namespace JointBlock_Model
         /// Backed by _maxFailureDepth. The XML item name follows this property name, so renaming
         /// the property changes the saved key.
         /// </summary>
-        [DisplayProperty("Max Failure Depth", "(0, 1000000]", Units.UnitType.CAT_DISTANCE, nameof(maxFailureDepthForCombinedBlocks))]
+        [DisplayProperty("Max Failure Depth", "(0, 1000000]", Unit.UnitType.LENGTH, nameof(maxFailureDepthForCombinedBlocks))]
         public double maxFailureDepthForCombinedBlocks
         {
             get { return _maxFailureDepth; }

@@ -70,11 +70,11 @@ namespace JointBlock_Model
         {
             RFCPropertyTree tree = new RFCPropertyTree(this);
             
-            int strengthID = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.Category);
+            int strengthID = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.FILTER_STANDARD);
             
-            tree.AddNodeAsChild(strengthID, "Jrc", eRFCPropertyTreeFilters.None);
-            tree.AddNodeAsChild(strengthID, "Jcs", eRFCPropertyTreeFilters.None);
-            tree.AddNodeAsChild(strengthID, "Phir", eRFCPropertyTreeFilters.None);
+            tree.AddNodeAsChild(strengthID, "Jrc", eRFCPropertyTreeFilters.FILTER_STANDARD);
+            tree.AddNodeAsChild(strengthID, "Jcs", eRFCPropertyTreeFilters.FILTER_STANDARD);
+            tree.AddNodeAsChild(strengthID, "Phir", eRFCPropertyTreeFilters.FILTER_STANDARD);
             return tree;
         }
 
@@ -87,7 +87,7 @@ namespace JointBlock_Model
             base.ConvertToUnit(oldUnit, newUnit);
             // Converts from the backing field and assigns through the property, so listeners see
             // the converted value.
-            Jcs = Units.SpecialConversions(_jcs, oldUnit, newUnit, Unit.UnitType.Pressure, 3);
+            Jcs = Units.SpecialConversions(_jcs, oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
         #endregion
 
@@ -101,7 +101,7 @@ namespace JointBlock_Model
         [DisplayName("JRC")]
         [SearchableProperty(true, true)]
         [StatisticalProperty]
-        [DisplayProperty("JRC", "[0,inf)", Unit.UnitType.NA, "Jrc")]
+        [DisplayProperty("JRC", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "Jrc")]
         public double Jrc
         {
             get
@@ -122,7 +122,7 @@ namespace JointBlock_Model
         [DisplayName("JCS")]
         [SearchableProperty(true, true)]
         [StatisticalProperty]
-        [DisplayProperty("JCS", "(0,inf)", Unit.UnitType.Pressure, "Jcs")]
+        [DisplayProperty("JCS", "(0,inf)", Unit.UnitType.PRESSURE, "Jcs")]
         public double Jcs
         {
             get
@@ -142,7 +142,7 @@ namespace JointBlock_Model
 
         [SearchableProperty(true, true)]
         [StatisticalProperty]
-        [DisplayProperty("Phir", "[0,90)", Unit.UnitType.Angle, "Phir")]
+        [DisplayProperty("Phir", "[0,90)", Unit.UnitType.ANGLE, "Phir")]
         public double Phir
         {
             get

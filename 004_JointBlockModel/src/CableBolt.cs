@@ -1,6 +1,5 @@
 using static DesignStandards.DesignStandard;
 using RFC;
-using JointEntities;
 
 
 namespace JointBlock_Model
@@ -22,7 +21,7 @@ namespace JointBlock_Model
         {
             get
             {
-                return BoltType.SoilNail_Cable;
+                return BoltType.CABLE_BOLT;
             }
         }
 

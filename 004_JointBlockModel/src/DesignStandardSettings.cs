@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using JointEntities;
 using DesignStandards;
 
 namespace JointBlock_Model

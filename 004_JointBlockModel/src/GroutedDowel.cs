@@ -1,6 +1,5 @@
 using static DesignStandards.DesignStandard;
 using RFC;
-using JointEntities;
 
 namespace JointBlock_Model
 {
@@ -25,7 +24,7 @@ namespace JointBlock_Model
         {
             get
             {
-                return BoltType.SoilNail_GroutedDowel;
+                return BoltType.GROUTED_DOWEL;
             }
         }
 
@@ -169,7 +168,7 @@ namespace JointBlock_Model
         /// as bond length.
         /// </summary>
         [DisplayProperty("Percent of Length", "[0.0,100]", Unit.UnitType.PERCENT, "PercentOfLength")]
-        [SearchableProperty(Showable: true, Enabled: true)]
+        [SearchableProperty(isSearchable: true, isDisplayedByDefault: true)]
         public double PercentOfLength
         {
             get
@@ -188,7 +187,7 @@ namespace JointBlock_Model
         }
 
         [DisplayProperty("Length", "[0,inf)", Unit.UnitType.LENGTH, "BondLength")]
-        [SearchableProperty(Showable: true, Enabled: true)]
+        [SearchableProperty(isSearchable: true, isDisplayedByDefault: true)]
         public double BondLength
         {
             get

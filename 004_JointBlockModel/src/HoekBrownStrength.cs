@@ -33,7 +33,7 @@ namespace JointBlock_Model
         {
             // The default is given as 100 MPa and converted into the active unit system; m and s
             // need no conversion.
-            _intactCompressiveStrength = units.convert_pressure(100);//Default = 100Mpa
+            _intactCompressiveStrength = units.convert_pressure(100, 4);//Default = 100Mpa
             _mbParameter = 1; //Default = 1
             _sParameter = 0.001; //Default = 0.001
 
@@ -74,11 +74,11 @@ namespace JointBlock_Model
             // they are. Assigning through the property raises a change notification only when the
             // converted value differs.
             IntactCompressiveStrength = Units.SpecialConversions(_intactCompressiveStrength,
-                oldUnit, newUnit, Unit.UnitType.UT_Pressure, 3);
+                oldUnit, newUnit, Unit.UnitType.PRESSURE, 3);
         }
         [DisplayName("Intact Compressive Strength")]
         [SearchableProperty(true, true)]
-        [DisplayProperty("Compressive Strength", "(0,inf)", Unit.UnitType.UT_Pressure, "IntactCompressiveStrength")]
+        [DisplayProperty("Compressive Strength", "(0,inf)", Unit.UnitType.PRESSURE, "IntactCompressiveStrength")]
         public double IntactCompressiveStrength
         {
             get { return _intactCompressiveStrength; }
@@ -97,7 +97,7 @@ namespace JointBlock_Model
 
         [DisplayName("m")]
         [SearchableProperty(true, true)]
-        [DisplayProperty("m Parameter", "[0,inf)", Unit.UnitType.UT_Dimensionless, "MbParameter")]
+        [DisplayProperty("m Parameter", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "MbParameter")]
         public double MbParameter
         {
             get { return _mbParameter; }
@@ -114,7 +114,7 @@ namespace JointBlock_Model
 
         [DisplayName("s")]
         [SearchableProperty(true, true)]
-        [DisplayProperty("s Parameter", "[0,inf)", Unit.UnitType.UT_Dimensionless, "SParameter")]
+        [DisplayProperty("s Parameter", "[0,inf)", Unit.UnitType.DIMENSIONLESS, "SParameter")]
         public double SParameter
         {
             get { return _sParameter; }
@@ -134,10 +134,10 @@ namespace JointBlock_Model
             RFCPropertyTree tree = new RFCPropertyTree(this);
             // The three child nodes use the property names as strings, so they must match the
             // property names exactly, or the nodes will not bind.
-            int iBranch = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.All);
-            tree.AddNodeAsChild(iBranch, "IntactCompressiveStrength", eRFCPropertyTreeFilters.ImportantOnly);
-            tree.AddNodeAsChild(iBranch, "MbParameter", eRFCPropertyTreeFilters.ImportantOnly);
-            tree.AddNodeAsChild(iBranch, "SParameter", eRFCPropertyTreeFilters.ImportantOnly);
+            int iBranch = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.FILTER_STANDARD);
+            tree.AddNodeAsChild(iBranch, "IntactCompressiveStrength", eRFCPropertyTreeFilters.FILTER_STANDARD);
+            tree.AddNodeAsChild(iBranch, "MbParameter", eRFCPropertyTreeFilters.FILTER_STANDARD);
+            tree.AddNodeAsChild(iBranch, "SParameter", eRFCPropertyTreeFilters.FILTER_STANDARD);
             return tree;
         }
     }

@@ -1,5 +1,4 @@
 using RFC;
-using RFC.Transport;
 
 
 

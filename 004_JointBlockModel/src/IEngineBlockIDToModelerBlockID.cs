@@ -1,4 +1,3 @@
-using RFC.Transport;
 
 namespace JointBlock_Model
 {

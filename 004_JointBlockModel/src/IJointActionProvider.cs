@@ -1,6 +1,5 @@
 using RFC;
 using System.Collections.Generic;
-using System.Windows.Ink;
 
 namespace JointBlock_Model
 {

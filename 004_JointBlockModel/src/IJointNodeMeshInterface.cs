@@ -1,7 +1,4 @@
 using RFC;
-using RFC.Data;
-using RFC.Math;
-using RFCCollections.Collections;
 using OperationFramework;
 using JointBlock_Model.Model;
 

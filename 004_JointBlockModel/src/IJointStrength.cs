@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RFC;
-using RFCCollections.Collections;
-using RFCCollections.Keyed;
 
 
 namespace JointBlock_Model

@@ -1,6 +1,4 @@
 using RFC;
-using RFCCollections.Collections;
-using RFCCollections.Keyed;
 using System.Collections.Generic;
 
 

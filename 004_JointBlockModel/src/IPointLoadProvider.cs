@@ -1,8 +1,5 @@
 using JointBlock_Model;
 using RFC;
-using RFC.Model;
-using RFC.Rendering;
-using RFC.Transport;
 
 namespace JointBlock_Model
 {

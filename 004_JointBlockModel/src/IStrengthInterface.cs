@@ -1,6 +1,4 @@
 using RFC;
-using RFC.StrengthProperties.GeneralizedHoekBrown;
-using RFC.Transport;
 
 
 

@@ -213,7 +213,7 @@ namespace JointBlock_Model
 
         #region IStageFactorContainer<LoadStageFactors> Members
 
-        StageFactors.StageDictionary<LoadStageFactors> IStageFactorContainer<LoadStageFactors>.StageFactors { get { return this.StageFactors; } }
+        RFC.StageFactors.StageDictionary<LoadStageFactors> IStageFactorContainer<LoadStageFactors>.StageFactors { get { return this.StageFactors; } }
 
         #endregion
     }

@@ -1,10 +1,8 @@
-using geometry4Sharp;
 using RFC;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Windows;
 using System.Windows.Media;
 
 namespace JointBlock_Model

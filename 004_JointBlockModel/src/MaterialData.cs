@@ -190,7 +190,7 @@ namespace JointBlock_Model
 
             // Stage factors are created after the defaults, seeded with a default
             // MaterialStageFactors.
-            StageFactors = new StageFactors.StageDictionary<MaterialStageFactors>(StagedProject, new MaterialStageFactors(null));
+            StageFactors = new RFC.StageFactors.StageDictionary<MaterialStageFactors>(StagedProject, new MaterialStageFactors(null));
         }
 
         #region "PropertyData implementation"
@@ -212,7 +212,7 @@ namespace JointBlock_Model
                 // A new dictionary is built from the other one, so adding or removing entries on
                 // either side does not affect the other, while the stages and factor objects stay
                 // shared.
-                StageFactors = new StageFactors.StageDictionary<MaterialStageFactors>(otherMat.StageFactors); //need to make a shallow copy, leaving references to stages in either side.
+                StageFactors = new RFC.StageFactors.StageDictionary<MaterialStageFactors>(otherMat.StageFactors); //need to make a shallow copy, leaving references to stages in either side.
                 _applyStageFactors = otherMat._applyStageFactors;
                 _useGWStageFactors = otherMat._useGWStageFactors;                       
                 // The statistics map is copied into a new dictionary rather than shared.
@@ -708,7 +708,7 @@ namespace JointBlock_Model
         /// <summary>
         /// Stage related variables
         /// </summary>
-        public StageFactors.StageDictionary<MaterialStageFactors> StageFactors { get; set; }
+        public RFC.StageFactors.StageDictionary<MaterialStageFactors> StageFactors { get; set; }
 
         /// <summary>
         /// Checks to see if the material data has been staged

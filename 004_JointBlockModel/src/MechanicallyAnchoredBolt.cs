@@ -1,5 +1,4 @@
 using static DesignStandards.DesignStandard;
-using JointEntities;
 using RFC;
 using System.Xml.Linq;
 
@@ -38,7 +37,7 @@ namespace JointBlock_Model
         {
             get
             {
-                return BoltType.MechanicallyAnchored;
+                return BoltType.BLOCK_JOINT_BOLT;
             }
         }
 
@@ -96,10 +95,10 @@ namespace JointBlock_Model
         {
             base.ConvertToUnit(oldUnit, newUnit);
 
-            TensileCapacity = Units.SpecialConversions(TensileCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
-            ShearCapacity = Units.SpecialConversions(ShearCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
-            PlateCapacity = Units.SpecialConversions(PlateCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
-            AnchorCapacity = Units.SpecialConversions(AnchorCapacity, oldUnit, newUnit, Unit.UnitType.FORCE);
+            TensileCapacity = Units.SpecialConversions(TensileCapacity, oldUnit, newUnit, Unit.UnitType.TYPE_FORCE);
+            ShearCapacity = Units.SpecialConversions(ShearCapacity, oldUnit, newUnit, Unit.UnitType.TYPE_FORCE);
+            PlateCapacity = Units.SpecialConversions(PlateCapacity, oldUnit, newUnit, Unit.UnitType.TYPE_FORCE);
+            AnchorCapacity = Units.SpecialConversions(AnchorCapacity, oldUnit, newUnit, Unit.UnitType.TYPE_FORCE);
         }
 
         /// <summary>
@@ -191,8 +190,8 @@ namespace JointBlock_Model
         }
 
 
-        [DisplayProperty("Shear Capacity", "[0,inf)", Unit.UnitType.FORCE, "ShearCapacity")]
-        [SearchableProperty(Showable: true, Enabled: true)]
+        [DisplayProperty("Shear Capacity", "[0,inf)", Unit.UnitType.TYPE_FORCE, "ShearCapacity")]
+        [SearchableProperty(isSearchable: true, isDisplayedByDefault: true)]
         public double ShearCapacity
         {
             get
@@ -228,8 +227,8 @@ namespace JointBlock_Model
         }
 
 
-        [DisplayProperty("Tensile Capacity", "[0,inf)", Unit.UnitType.FORCE, "TensileCapacity")]
-        [SearchableProperty(Showable: true, Enabled: true)]
+        [DisplayProperty("Tensile Capacity", "[0,inf)", Unit.UnitType.TYPE_FORCE, "TensileCapacity")]
+        [SearchableProperty(isSearchable: true, isDisplayedByDefault: true)]
         public double TensileCapacity
         {
             get
@@ -246,8 +245,8 @@ namespace JointBlock_Model
             }
         }
 
-        [DisplayProperty("Plate Capacity", "[0,inf)", Unit.UnitType.FORCE, "PlateCapacity")]
-        [SearchableProperty(Showable: true, Enabled: true)]
+        [DisplayProperty("Plate Capacity", "[0,inf)", Unit.UnitType.TYPE_FORCE, "PlateCapacity")]
+        [SearchableProperty(isSearchable: true, isDisplayedByDefault: true)]
         public double PlateCapacity
         {
             get
@@ -265,8 +264,8 @@ namespace JointBlock_Model
         }
 
    
-        [DisplayProperty("Anchor Capacity", "[0,inf)", Unit.UnitType.FORCE, "AnchorCapacity")]
-        [SearchableProperty(Showable: true, Enabled: true)]
+        [DisplayProperty("Anchor Capacity", "[0,inf)", Unit.UnitType.TYPE_FORCE, "AnchorCapacity")]
+        [SearchableProperty(isSearchable: true, isDisplayedByDefault: true)]
         public double AnchorCapacity
         {
             get

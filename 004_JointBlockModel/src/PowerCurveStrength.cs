@@ -75,12 +75,12 @@ namespace JointBlock_Model
         {
             RFCPropertyTree tree = new RFCPropertyTree(this);
             
-            int strengthID = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.Category);
+            int strengthID = tree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.FILTER_STANDARD);
             
-            tree.AddNodeAsChild(strengthID, "PC_a", eRFCPropertyTreeFilters.None);
-            tree.AddNodeAsChild(strengthID, "PC_b", eRFCPropertyTreeFilters.None);
-            tree.AddNodeAsChild(strengthID, "PC_c", eRFCPropertyTreeFilters.None);
-            tree.AddNodeAsChild(strengthID, "PC_d", eRFCPropertyTreeFilters.None);
+            tree.AddNodeAsChild(strengthID, "PC_a", eRFCPropertyTreeFilters.FILTER_STANDARD);
+            tree.AddNodeAsChild(strengthID, "PC_b", eRFCPropertyTreeFilters.FILTER_STANDARD);
+            tree.AddNodeAsChild(strengthID, "PC_c", eRFCPropertyTreeFilters.FILTER_STANDARD);
+            tree.AddNodeAsChild(strengthID, "PC_d", eRFCPropertyTreeFilters.FILTER_STANDARD);
             return tree;
         }
         /// <summary>
@@ -103,7 +103,7 @@ namespace JointBlock_Model
         [DisplayName("a")]
         [SearchableProperty(true, true)]
         [StatisticalProperty]
-        [DisplayProperty("a", "(-inf,inf)", Unit.UnitType.NA, "PC_a")]
+        [DisplayProperty("a", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, "PC_a")]
         public double PC_a
         {
             get
@@ -127,7 +127,7 @@ namespace JointBlock_Model
         [DisplayName("b")]
         [SearchableProperty(true, true)]
         [StatisticalProperty]
-        [DisplayProperty("b", "(-inf,inf)", Unit.UnitType.NA, "PC_b")]
+        [DisplayProperty("b", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, "PC_b")]
         public double PC_b
         {
             get
@@ -148,7 +148,7 @@ namespace JointBlock_Model
         [DisplayName("c")]
         [SearchableProperty(true, true)]
         [StatisticalProperty]
-        [DisplayProperty("c", "(-inf,inf)", Unit.UnitType.NA, "PC_c")]
+        [DisplayProperty("c", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, "PC_c")]
         public double PC_c
         {
             get
@@ -169,7 +169,7 @@ namespace JointBlock_Model
         [DisplayName("d")]
         [SearchableProperty(true, true)]
         [StatisticalProperty]
-        [DisplayProperty("d", "(-inf,inf)", Unit.UnitType.NA, "PC_d")]
+        [DisplayProperty("d", "(-inf,inf)", Unit.UnitType.DIMENSIONLESS, "PC_d")]
         public double PC_d
         {
             get

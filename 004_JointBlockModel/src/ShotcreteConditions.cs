@@ -1,8 +1,6 @@
 using RFC;
-using RSJointModels.Common;
 using System.Linq;
 using System.Windows.Media;
-using CM2;
 using static JointBlock_Model.SupportPressureConditions;
 
 namespace JointBlock_Model

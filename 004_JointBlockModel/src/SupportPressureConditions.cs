@@ -1,8 +1,6 @@
 using RFC;
-using RSJointModels.Common;
 using System;
 using System.Windows.Media;
-using CM2;
 
 namespace JointBlock_Model
 {
@@ -60,7 +58,7 @@ namespace JointBlock_Model
             get
             {
                 // Every load type other than uniform magnitude is reported as non-uniform.
-                if (LoadTypeIndex == LoadType.UNIFORM_MAGNITUDE)
+                if (LoadTypeIndex == LoadType.Uniform)
                     return eSupportPressureType.UNIFORM;
                 else
                 {
@@ -76,9 +74,9 @@ namespace JointBlock_Model
         {
             switch (val)
             {
-                case LoadType.UNIFORM_MAGNITUDE:
+                case LoadType.Uniform:
                     return EnumViewConverter.GetEnumDescription(eSupportPressureType.UNIFORM);
-                case LoadType.ADDED_DISTRIBUTION:
+                case LoadType.NonUniform:
                     return EnumViewConverter.GetEnumDescription(eSupportPressureType.NON_UNIFORM);
                 default:
                     return string.Empty;
@@ -91,9 +89,9 @@ namespace JointBlock_Model
             // Matches on the display description text; an unknown string leaves LoadTypeIndex
             // unchanged.
             if (value == EnumViewConverter.GetEnumDescription(eSupportPressureType.UNIFORM))
-                LoadTypeIndex = LoadType.UNIFORM_MAGNITUDE;
+                LoadTypeIndex = LoadType.Uniform;
             else if (value == EnumViewConverter.GetEnumDescription(eSupportPressureType.NON_UNIFORM))
-                LoadTypeIndex = LoadType.ADDED_DISTRIBUTION;
+                LoadTypeIndex = LoadType.NonUniform;
         }
 
         // =============================

@@ -1,6 +1,5 @@
 using static DesignStandards.DesignStandard;
 using RFC;
-using JointEntities;
 
 namespace JointBlock_Model
 {
@@ -21,7 +20,7 @@ namespace JointBlock_Model
         {
             get
             {
-                return BoltType.SoilNail_Swellex;
+                return BoltType.SWELLEX_BOLT;
             }
         }
 

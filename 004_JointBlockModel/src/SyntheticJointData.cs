@@ -1,4 +1,3 @@
-using Geometry;
 using RFC;
 using System;
 using System.Collections.Generic;
@@ -6,7 +5,6 @@ using System.Linq;
 using System.Xml.Linq;
 using devDept.Geometry;
 using System.Windows.Media;
-using JointGeneratorHelpers;
 using OperationFramework.OperationDescriptors;
 
 namespace JointBlock_Model
@@ -136,7 +134,7 @@ namespace JointBlock_Model
             // orientation method is FISHER. The default method is DIP_DIP_DIRECTION.
             FisherK = 70;
             FisherStDv = 5;
-            FisherDistOption = iFisherDistributionProperty.fisherDistOption.DIP_DIR;
+            FisherDistOption = iFisherDistributionProperty.fisherDistOption.FisherK;
             jointOrientationDistributionMethod = JointOrientationDistributionMethod.DIP_DIP_DIRECTION;
             SpacingOption = eSpacingOption.TRUE;
             DipStats.set_all_values(45, StatsDistribution.StatsDistributionType.Fixed, 2, 5, 5, true);//sets the dip to a fixed distribution with mean 45 and std deviation 2,

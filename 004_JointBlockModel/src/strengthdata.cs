@@ -23,7 +23,7 @@ namespace JointBlock_Model
 
         /// <summary>
         /// Returns a new dictionary on each call. The generalized Hoek-Brown list changes with the
-        /// strength passed in: GSI/mi/D names when it uses GSI_MI_D, parameter names otherwise,
+        /// strength passed in: GSI/mi/D names when it uses DEFINE_USING_GSI, parameter names otherwise,
         /// including for null.
         /// </summary>
         public static Dictionary<JointStrengthType, List<string>> GetMatStrengthPropertiesDict(strength existingStrength = null)
@@ -32,7 +32,7 @@ namespace JointBlock_Model
             matStrengthPropertiesDict[JointStrengthType.MOHR_COULOMB] = new List<string>() { "Cohesion", "Phi" };
             matStrengthPropertiesDict[JointStrengthType.HOEK_BROWN] = new List<string>() { "IntactCompressiveStrength", "MbParameter", "SParameter" };
             if (existingStrength != null && existingStrength is GeneralizedHoekBrownStrength &&
-                (existingStrength as GeneralizedHoekBrownStrength).defineType == GeneralizedHoekBrownStrength.DefineType.GSI_MI_D)
+                (existingStrength as GeneralizedHoekBrownStrength).defineType == GeneralizedHoekBrownStrength.eGHBDefineType.DEFINE_USING_GSI)
             {
                 matStrengthPropertiesDict[JointStrengthType.GENERALIZED_HOEK_BROWN] =
                     new List<string>() { "IntactCompressiveStrength", nameof(GeneralizedHoekBrownStrength.GSI), nameof(GeneralizedHoekBrownStrength.IntactRockConstantMI), nameof(GeneralizedHoekBrownStrength.DisturbanceFactorD) };
@@ -169,7 +169,7 @@ namespace JointBlock_Model
         public override RFCPropertyTree buildTree(IStagedProject proj)
         {
             RFCPropertyTree theTree = new RFCPropertyTree(this);
-            int strengthindex = theTree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.Normal);
+            int strengthindex = theTree.AddNodeToRoot("Strength", eRFCPropertyTreeFilters.FILTER_STANDARD);
             theTree.AddNodeAsChild(strengthindex, nameof(Cohesion));
             theTree.AddNodeAsChild(strengthindex, nameof(Phi));
             return theTree;

@@ -69,6 +69,8 @@ namespace RFC
 
         public MaterialType material_type { get; set; } = MaterialType.MATERIAL_MATERIAL;
 
+        public bool isDerivedMaterial => material_type == MaterialType.MATERIAL_DERIVED;
+
         protected MaterialProperty(string name, Color colour, string propertyType, IStagedProject project) : base(name, colour, propertyType, project) { }
     }
 }

@@ -46,20 +46,34 @@ namespace RFC
         public override bool Passes(eRFCPropertyTreeFilters shown) => !base.Passes(shown);
     }
 
-    /// <summary>A node: a property name of the tree's object (or a heading), its filter and its children.</summary>
+    /// <summary>A node of a property tree: a heading or a member name, its filter and its children.</summary>
     public class RFCTreeNode
     {
-        public RFCTreeNode(object owner, string name, RFCPropertyFilter filter)
+        public RFCTreeNode(string name, RFCPropertyFilter filter)
         {
-            Owner = owner;
             Name = name;
             Filter = filter;
         }
 
-        public object Owner { get; }
         public string Name { get; }
         public RFCPropertyFilter Filter { get; }
         public List<RFCTreeNode> Children { get; } = new List<RFCTreeNode>();
+    }
+
+    /// <summary>
+    /// A node on an object's members. A tree's root is one: when a tree is added into another with its root's
+    /// thisVariableName set, the root comes along as a child and its nodes are reached through that member of the
+    /// outer tree's object.
+    /// </summary>
+    public class RFCPropertyNode : RFCTreeNode
+    {
+        public RFCPropertyNode(object owner, string name, RFCPropertyFilter filter) : base(name, filter)
+        {
+            Owner = owner;
+        }
+
+        public object Owner { get; }
+        public string thisVariableName { get; set; }
     }
 
     /// <summary>
@@ -69,13 +83,13 @@ namespace RFC
     public class RFCPropertyTree
     {
         private readonly List<RFCTreeNode> _nodes = new List<RFCTreeNode>();
-        private readonly RFCTreeNode _root;
+        private readonly RFCPropertyNode _root;
         private RFCTreeNode _current;
 
         public RFCPropertyTree(object owner)
         {
             Owner = owner;
-            _root = new RFCTreeNode(owner, null, null);
+            _root = new RFCPropertyNode(owner, null, null);
             _current = _root;
         }
 
@@ -86,17 +100,19 @@ namespace RFC
         /// <summary>The node added last.</summary>
         public RFCTreeNode GetCurrentNode() => _current;
 
-        public int AddNodeToRoot(string name, RFCPropertyFilter filter = null) => Add(_root, new RFCTreeNode(Owner, name, filter));
+        public int AddNodeToRoot(string name, RFCPropertyFilter filter = null) => Add(_root, new RFCPropertyNode(Owner, name, filter));
 
-        public int AddNodeAsChild(int parent, string name, RFCPropertyFilter filter = null) => Add(_nodes[parent], new RFCTreeNode(Owner, name, filter));
+        public int AddNodeAsChild(int parent, string name, RFCPropertyFilter filter = null) => Add(_nodes[parent], new RFCPropertyNode(Owner, name, filter));
 
-        /// <summary>Adds the other tree's top nodes under the root; returns the number of the last one added.</summary>
+        /// <summary>Adds the other tree under the root (its root itself when named by thisVariableName, else its top nodes); returns the number of the last node added.</summary>
         public int AddSubTreeToRoot(RFCPropertyTree tree) => AddSubTree(_root, tree);
 
         public int AddSubTreeAsChild(int parent, RFCPropertyTree tree) => AddSubTree(_nodes[parent], tree);
 
         private int AddSubTree(RFCTreeNode parent, RFCPropertyTree tree)
         {
+            if (tree._root.thisVariableName != null)
+                return Add(parent, tree._root);
             int last = -1;
             foreach (RFCTreeNode n in tree._root.Children)
                 last = Add(parent, n);
