@@ -147,6 +147,9 @@ namespace RFC
         }
         #endregion
 
+        /// <summary>The undoable deletion of the nodes; a project's graph may give its own kind.</summary>
+        public virtual UndoableAction DeleteMultipleNodesAction(IReadOnlyList<CAD3DNode> nodes) => new RFC.DeleteMultipleNodesAction(nodes, this, true, false);
+
         #region Batching
         public bool getShouldBeginLongNodeListOperation(int numberOfLinks) =>
             _longOperationDepth == 0 && numberOfLinks > LONG_NODE_LIST_THRESHOLD;
