@@ -63,7 +63,7 @@ namespace SolveTor
             added_nodes = new List<PWPPointSetNode>();
 
 
-            old_nodes = proj.AlroRioGraph.GeometryNodeEnumerator.OfType<PWPPointSetNode>().ToList();
+            old_nodes = proj.AlroRioGraph.GeometryNodes.OfType<PWPPointSetNode>().ToList();
 
             foreach (PWPPointSetNode n in old_nodes)
                 n.aux_reuse = false;

@@ -62,7 +62,7 @@ namespace SolveTor
             // being looped over.
             List<RFC.WaterSurfaceByLocationNode> nodes_to_remove_ = new List<WaterSurfaceByLocationNode>();
 
-            foreach (CAD3DNode node in proj.AlroRioGraph.GeometryNodeEnumerator)
+            foreach (CAD3DNode node in proj.AlroRioGraph.GeometryNodes)
             {
                 if (node is RFC.WaterSurfaceByLocationNode)
                     nodes_to_remove_.Add(node as RFC.WaterSurfaceByLocationNode);
@@ -116,7 +116,7 @@ namespace SolveTor
 
             List<RFC.WaterSurfaceByLocationNode> nodes_to_remove_ = new List<WaterSurfaceByLocationNode>();
 
-            foreach (CAD3DNode node in proj.AlroRioGraph.GeometryNodeEnumerator)
+            foreach (CAD3DNode node in proj.AlroRioGraph.GeometryNodes)
             {
                 if (node is RFC.WaterSurfaceByLocationNode)
                     nodes_to_remove_.Add(node as RFC.WaterSurfaceByLocationNode);

@@ -773,7 +773,7 @@ namespace SolveTor
         {
             // A node still counts as a leaf when its only children are property applicators or
             // borehole applications. Boundary application nodes are excluded.
-            return GeometryNodeEnumerator.Where(n => !(n is RFC.BoundaryApplicationGeometryNode) && n.Children.Count((on =>   !(on is RFC.PropertyApplicatorNode) &&  !(on is RFC.BoreholeApplicationNode))) == 0);
+            return GeometryNodes.Where(n => !(n is RFC.BoundaryApplicationGeometryNode) && n.Children.Count((on =>   !(on is RFC.PropertyApplicatorNode) &&  !(on is RFC.BoreholeApplicationNode))) == 0);
         }
 
         public override IEnumerable<RFC.GeometryNode> getVolumeLeaves()
@@ -809,12 +809,12 @@ namespace SolveTor
             HashSet<RFC.GeometryNode> modelLeavesHash = new HashSet<RFC.GeometryNode>(modelLeaves);
             // Only joint nodes that are model leaves are kept, so a trimmed joint set appears
             // through its trim result, not its source.
-            return GeometryNodeEnumerator.Where(n => n.Role == JOINTSURFACE_ROLE && modelLeavesHash.Contains(n));
+            return GeometryNodes.Where(n => n.Role == JOINTSURFACE_ROLE && modelLeavesHash.Contains(n));
         }
 
         public RFC.GeometryNode getGeometryNodeFromID(string UID) 
         { 
-            var res = (GeometryNodeEnumerator.Where(node => node.UID == UID));
+            var res = (GeometryNodes.Where(node => node.UID == UID));
             // First throws InvalidOperationException when no node has the UID. If UIDs repeat, the
             // first match in enumeration order is returned.
             return res.First();
@@ -826,7 +826,7 @@ namespace SolveTor
             // from the entire volume.
             var modelLeaves = getModelLeaves();
             HashSet<RFC.GeometryNode> modelLeavesHash = new HashSet<RFC.GeometryNode>(modelLeaves);
-            return GeometryNodeEnumerator.Where(n => (n is MeasuredJointsNode || n is SyntheticJointsNode || n is JointSurfaceGeometryNode) && modelLeavesHash.Contains(n));
+            return GeometryNodes.Where(n => (n is MeasuredJointsNode || n is SyntheticJointsNode || n is JointSurfaceGeometryNode) && modelLeavesHash.Contains(n));
         }
 
         public List<RFC.GeometryNode> getAllOriginalJointNodes()
@@ -973,7 +973,7 @@ namespace SolveTor
         public List<PhreaticCondition> getWaterGridsProperties()
         {
             List<PhreaticCondition> phreaticWaterSurfacePiezoGrids = new List<PhreaticCondition>();            
-            IEnumerable<RFC.GeometryNode> pwpPointSetNodes = GeometryNodeEnumerator.Where(n => n.Role == PWP_POINT_SET);
+            IEnumerable<RFC.GeometryNode> pwpPointSetNodes = GeometryNodes.Where(n => n.Role == PWP_POINT_SET);
             // Every node in the PWP point-set role is cast to PWPPointSetNode; any other node type
             // there would throw InvalidCastException. Roles.SetApplicableTypes restricts this role
             // to that type.
@@ -990,7 +990,7 @@ namespace SolveTor
         public List<PhreaticCondition> getPhreaticWaterSurfaceProperties()
         {
             List<PhreaticCondition> phreaticWaterSurfaceProperties = new List<PhreaticCondition>();
-            IEnumerable<RFC.GeometryNode> waterSurfaces = GeometryNodeEnumerator.Where(n => n.Role == WATERSURFACE_ROLE);
+            IEnumerable<RFC.GeometryNode> waterSurfaces = GeometryNodes.Where(n => n.Role == WATERSURFACE_ROLE);
             foreach (RFC.GeometryNode wn in waterSurfaces)
             {
                 // A water surface node of any other type keeps an empty role and is skipped below.

@@ -169,7 +169,7 @@ namespace SolveTor
         public static void RemoveGarbage(CAD3DProject project)
         {
             List<PrimitiveGeomNode> cont = new List<PrimitiveGeomNode>();
-            foreach (var pgn in project.GeomGraph.GeometryNodeEnumerator)
+            foreach (var pgn in project.GeomGraph.GeometryNodes)
                 if (pgn is PrimitiveGeomNode)
                 {
                     var prim_pgn = pgn as PrimitiveGeomNode;

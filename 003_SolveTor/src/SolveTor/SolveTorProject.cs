@@ -1082,7 +1082,7 @@ namespace SolveTor
         /// </summary>
         public List<PhreaticCondition> getPhreaticWaterSurfaceProperties()
         {
-            IEnumerable<GeometryNode> waterSurfaceNodes = (from x in GeomGraph.GeometryNodeEnumerator
+            IEnumerable<GeometryNode> waterSurfaceNodes = (from x in GeomGraph.GeometryNodes
                 where x is WaterSurfaceByLocationNode || x is WaterSurfaceGeometryNode
                 select x);
 
@@ -1100,7 +1100,7 @@ namespace SolveTor
 
         public List<PhreaticCondition> getWaterGridsProperties()
         {
-            IEnumerable<GeometryNode> pwpPointSetNodes = (from x in GeomGraph.GeometryNodeEnumerator
+            IEnumerable<GeometryNode> pwpPointSetNodes = (from x in GeomGraph.GeometryNodes
                 where x is PWPPointSetNode
                 select x);
 
