@@ -25,6 +25,30 @@ namespace CM2Util
         public static List<Mesh> Difference(Mesh a, IEnumerable<Mesh> bs, VolumeSkin.PartitionSettings pset = null) =>
             apply(new[] { a }.Concat(bs).ToList(), pset, ins => ins[0] && !ins.Skip(1).Any(x => x));
 
+        /// <summary>
+        /// The volume cut by the surfaces: one closed mesh per cell of their arrangement that lies inside the
+        /// volume. A surface that cuts nothing leaves the volume whole.
+        /// </summary>
+        public static List<Mesh> Divide(Mesh volume, IEnumerable<Mesh> surfaces, VolumeSkin.PartitionSettings pset = null)
+        {
+            var ms = new[] { volume }.Concat(surfaces).ToList();
+            if (ms.Any(m => m?.Vertices == null || m.Triangles == null)) return null;
+            Misc.Concat(ms, out var ts, out var ps);
+            if (!Intersect.Run(ts, out var ats, ps, out var aps, null, out _, pset?.ISet ?? new IntersectSettings(), out _, out _, out _)) return null;
+            var o = Geo.V(Misc.GetBoundingBoxCentre(aps));
+            var v = aps.Select(p => Geo.V(p) - o).ToList();
+            double size = Geo.Diagonal(aps);
+            var pieces = new List<Mesh>();
+            foreach (var c in CellFinder.Find(Geo.Tris(ats), v, 1e-12 * size * size * size))
+            {
+                var cm = Boundary.compact(c.Faces.Select(f => new IndexTriangle(f[0], f[1], f[2])), aps);
+                var p = Boundary.interiorPoint(cm.Triangles, cm.Vertices, cm);
+                if (p != null && Boundary.inside(volume, new[] { p })[0])
+                    pieces.Add(cm);
+            }
+            return pieces;
+        }
+
         /// <summary>The outward boundary of the cells of the meshes' arrangement whose inside-ness (per mesh) passes keep.</summary>
         static List<Mesh> apply(List<Mesh> ms, VolumeSkin.PartitionSettings pset, Func<bool[], bool> keep)
         {

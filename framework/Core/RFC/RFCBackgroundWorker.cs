@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 
 namespace RFC
@@ -12,5 +13,14 @@ namespace RFC
         }
 
         public ILongActionHandler LongActionHandler { get; set; }
+
+        /// <summary>Runs the action on the GUI thread through the worker's handler, or here when there is none.</summary>
+        public static void RunOnGUIIfPossible(Action action, RFCBackgroundWorker bw)
+        {
+            if (bw?.LongActionHandler != null)
+                bw.LongActionHandler.ExecOnGUI(action);
+            else
+                action();
+        }
     }
 }
