@@ -187,3 +187,43 @@ namespace RFC
         public abstract bool DoesSampleAtIndexPassAllFilters(int sampleIndex);
     }
 }
+
+namespace RFC
+{
+    /// <summary>A value shown on a chart and its kind.</summary>
+    public class GraphableDataValue
+    {
+        public GraphableDataValue(double value, string label)
+        {
+            Value = value;
+            Label = label;
+        }
+
+        public double Value { get; }
+        public string Label { get; }
+    }
+
+    /// <summary>What a charted sample is (e.g. its run), with supplementary information shown beside it.</summary>
+    public interface IGraphableSampleIdentifier
+    {
+        string ValueTypeLabel { get; }
+        GraphableDataValue DataValue { get; }
+        int NumSupplementaryInfo { get; }
+        string getSupplementaryInfoTypeLabel(int supplementaryInfoIndex);
+        string getSupplementaryInfoValue(int supplementaryInfoIndex);
+    }
+
+    /// <summary>Settings of a document the program keeps between sessions but not in the project file (the last charts and exports).</summary>
+    public class PersistentProjectData
+    {
+    }
+}
+
+namespace RFC
+{
+    /// <summary>The property is edited with a spinner (up and down buttons) in the generic property window.</summary>
+    [System.AttributeUsage(System.AttributeTargets.Property)]
+    public class SpinnerPropertyAttribute : System.Attribute
+    {
+    }
+}

@@ -33,7 +33,7 @@ namespace RFC
     /// A project whose model changes over an ordered list of stages, holding the library of the properties
     /// applied to the model, with filtered views of it for the editors.
     /// </summary>
-    public abstract class StagedProject : Project, IStagedProject, IPropertyProject
+    public abstract partial class StagedProject : Project, IStagedProject, IPropertyProject
     {
         private readonly StageCollection _stages = new StageCollection();
         private readonly Dictionary<Type, PropertyData> _defaultProperties = new Dictionary<Type, PropertyData>();
