@@ -158,7 +158,7 @@ namespace RFC
             [DescriptionWithFileLabel("Favourable", "Favourable")] FAVOURABLE
         }
 
-        public static IReadOnlyList<Color> DEFAULT_COLOURS { get; } = new[] { Colors.Blue, Colors.Red, Colors.Green, Colors.Orange, Colors.Purple };
+        public static IReadOnlyList<Color> DEFAULT_COLOURS => new[] { Colors.Blue, Colors.Red, Colors.Green, Colors.Orange, Colors.Purple };
 
         protected LoadType _loadTypeIndex = LoadType.Uniform;
         protected LoadAttachmentType _loadAttachment = LoadAttachmentType.Own;
