@@ -4,7 +4,7 @@ using devDept.Geometry;
 
 namespace RFC
 {
-    /// <summary>The node names in use, one per node UID.</summary>
+    /// <summary>The names of the graph's nodes, one per node UID.</summary>
     public class NodeNames
     {
         private readonly Dictionary<string, string> _uidToName = new Dictionary<string, string>();
@@ -93,12 +93,13 @@ namespace RFC
         #endregion
 
         #region Adding and removing nodes
-        /// <summary>Adds the node and its subtree to the graph (each once).</summary>
+        /// <summary>Adds the node and its subtree to the graph (each once), with their names.</summary>
         internal void register(CAD3DNode node)
         {
             if (NodesWritable.Contains(node))
                 return;
             NodesWritable.Add(node);
+            NodeNames.AddOrMakeUniqueName(node.UID, node.Name);
             foreach (var child in node.Children)
                 register(child);
             NodesChanged();
@@ -109,6 +110,7 @@ namespace RFC
         {
             if (!NodesWritable.Remove(node))
                 return;
+            NodeNames.Remove(node.UID);
             removed?.Add(node);
             foreach (var child in node.Children)
                 if (!child.Parents.Any(p => p != node && NodesWritable.Contains(p)))
@@ -128,7 +130,6 @@ namespace RFC
                 if (!parent.Children.Contains(node))
                     parent.Children.Add(node);
             register(node);
-            NodeNames.AddOrMakeUniqueName(node.UID, node.Name);
             return true;
         }
 
@@ -144,7 +145,6 @@ namespace RFC
             foreach (var parent in node.Parents)
                 parent.Children.Remove(node);
             unregister(node, removed);
-            NodeNames.Remove(node.UID);
             return true;
         }
         #endregion
