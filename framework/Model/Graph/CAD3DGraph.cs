@@ -56,8 +56,6 @@ namespace RFC
 
         public IEnumerable<CAD3DNode> Nodes => NodesWritable;
         public IEnumerable<GeometryNode> GeometryNodes => NodesWritable.OfType<GeometryNode>();
-        /// <summary>The geometry nodes, enumerated as the graph holds them now.</summary>
-        public IEnumerable<GeometryNode> GeometryNodeEnumerator => GeometryNodes;
 
         public bool Contains(CAD3DNode node) => NodesWritable.Contains(node);
 
