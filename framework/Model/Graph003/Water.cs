@@ -194,19 +194,6 @@ namespace RFC
         }
     }
 
-    /// <summary>The geometry node of a PWP point set (a marker at its first point); its property is the point set.</summary>
-    public class PWPPointSetNode : GeometryNode
-    {
-        public PWPPointSetNode(string uid, string name, Entity original, Entity clean, CAD3DGraph graph)
-            : base(uid, name, original, clean, graph, false, false)
-        {
-            Role = CAD3DGraph.PWP_POINT_SET;
-        }
-
-        /// <summary>Set while an edit reuses this node for a point set that stays.</summary>
-        public bool aux_reuse { get; set; }
-    }
-
     /// <summary>Makes a water surface node from its parent surface.</summary>
     public class WaterSurfaceOperationNode : OperationNode
     {

@@ -31,7 +31,7 @@ namespace RFC
             LongActionHandler = longActionHandler;
             _tempTitle = title;
             Title = getDefaultTitle();
-            UndoRedoManager = new UndoRedoManager(DoPreActions, DoPostActions);
+            UndoRedoManager = new UndoRedoManager(this);
         }
 
         private readonly string _tempTitle;
@@ -183,5 +183,11 @@ namespace RFC
             _project.DescriptionSetting.copyFrom(_old);
             return true;
         }
+    }
+
+    public partial class UndoRedoManager
+    {
+        /// <summary>A manager that runs the project's pre- and post-actions around each action.</summary>
+        public UndoRedoManager(Project project) : this(project.DoPreActions, project.DoPostActions) { }
     }
 }
