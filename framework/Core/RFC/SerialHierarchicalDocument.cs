@@ -49,6 +49,10 @@ namespace RFC
             return new SerialHierarchicalObjectElement(m_root);
         }
 
+        /// <summary>Starts a document to be written to a new file at path (the extension names the root object).</summary>
+        public SerialHierarchicalObjectElement beginSaveToFile(string path, string rootLabel, out string tag, FileMode mode, FileAccess access, FileShare share) =>
+            beginSave(new FileStream(path, mode, access, share), rootLabel, out tag);
+
         public void endSave(bool closeStream = false)
         {
             var doc = new XElement(DocumentName, new XAttribute("tag", m_tag),
@@ -154,6 +158,13 @@ namespace RFC
 
         /// <summary>Closes the child begun last; a child is complete once written, so nothing is left to do.</summary>
         public void endWriteNewObject() { }
+
+        /// <summary>The object's name.</summary>
+        public string Name => (string)m_element.Attribute("name");
+
+        /// <summary>The next child object after the last one read, whatever its name, or null when there is none.</summary>
+        public SerialHierarchicalObjectElement ReadObjectElement() =>
+            m_nextChild < m_children.Count ? new SerialHierarchicalObjectElement(m_children[m_nextChild++]) : null;
 
         /// <summary>The next child object with this name after the last one read, or null when there is none.</summary>
         public SerialHierarchicalObjectElement ReadObjectElement(string name)
