@@ -1,7 +1,7 @@
 namespace RFC
 {
     /// <summary>A staged project whose model is a graph of 3D geometry and the operations that build it.</summary>
-    public abstract class CAD3DProject : StagedProject
+    public abstract partial class CAD3DProject : StagedProject
     {
         protected CAD3DGraph _geomGraph;
 

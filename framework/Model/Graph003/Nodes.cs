@@ -1,0 +1,105 @@
+using System;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+
+namespace RFC
+{
+    /// <summary>A geometry node the user made or imported (not derived from other nodes).</summary>
+    public class PrimitiveGeomNode : GeometryNode
+    {
+        public PrimitiveGeomNode(string uid, string name, Entity original, Entity clean, CAD3DGraph graph, bool requires_subentities, bool initializeLater)
+            : base(uid, name, original, clean, graph, false, initializeLater)
+        {
+            if (requires_subentities)
+                Sub = new SubEntityList();
+        }
+    }
+
+    /// <summary>A path (polyline) derived from a parent geometry node.</summary>
+    public class PathNode : GeometryNode
+    {
+        public PathNode(string uid, string name, LinearPath path, GeometryNode parent, CAD3DGraph graph)
+            : base(uid, name, null, path, graph, true, false)
+        {
+            Role = CAD3DGraph.CONSTRUCTION_ROLE;
+            addParent(parent);
+        }
+    }
+
+    /// <summary>A parent's geometry reshaped into a new solid (a reprofile).</summary>
+    public class ReprofileNode : GeometryNode
+    {
+        public ReprofileNode(string uid, string name, Entity reprofile, GeometryNode parent, CAD3DGraph graph)
+            : base(uid, name, null, reprofile, graph, true, false)
+        {
+            Role = parent.Role;
+            addParent(parent);
+            AppliedProperties.SetDefaultValue(parent.AppliedProperties.DefaultValue);
+            AppliedProperties.AddRange(parent.AppliedProperties.StageValues);
+        }
+    }
+
+    public partial class CAD3DGraph
+    {
+        /// <summary>
+        /// Adds a primitive node holding the entity (clean: the entity as used; null makes a copy of the
+        /// original) in the role, with the property in every stage (none: the role's default).
+        /// </summary>
+        public PrimitiveGeomNode addPrimitive(Entity original, Entity clean, string name, string role, PropertyData property, bool requires_subentities, bool initializeLater)
+        {
+            if (original == null && clean == null)
+                return null;
+            var node = new PrimitiveGeomNode(Guid.NewGuid().ToString(), name, original, clean ?? (Entity)original.Clone(), this, requires_subentities, initializeLater) { Role = role };
+            if (property != null)
+                node.ApplyPropertyForAllStages(property);
+            return addExistingNode(node) ? node : null;
+        }
+
+        /// <summary>Adds the node of a PWP point set (its marker mesh), with the point set in every stage.</summary>
+        public PWPPointSetNode addWP_InterpolationSet(Entity original, Entity clean, string name, string role, PropertyData property)
+        {
+            var node = new PWPPointSetNode(Guid.NewGuid().ToString(), name, original, clean ?? (Entity)original?.Clone(), this) { Role = role };
+            node.ApplyPropertyForAllStages(property);
+            return addExistingNode(node) ? node : null;
+        }
+
+        /// <summary>Adds a water surface made from the parent surface; null, with the reason in log, when it can't be made.</summary>
+        public WaterSurfaceOperationNode addWaterSurface(GeometryNode parent, WaterSurfaceData property, bool isParentTempGeometry, ref string log)
+        {
+            if (parent?.CleanEntity == null)
+            {
+                log += "The surface has no geometry.\n";
+                return null;
+            }
+            var op = new WaterSurfaceOperationNode(Guid.NewGuid().ToString(), property.Name, this, property);
+            op.addParent(parent);
+            if (!op.perform())
+            {
+                log += "The water surface could not be made.\n";
+                return null;
+            }
+            parent.attachOperation(op);
+            return op;
+        }
+
+        /// <summary>Adds the path as a node below the parent.</summary>
+        public PathNode addPath(GeometryNode parent, LinearPath path, string name)
+        {
+            if (parent == null || path == null)
+                return null;
+            var node = new PathNode(Guid.NewGuid().ToString(), name, path, parent, this);
+            parent.addChild(node);
+            return Contains(node) ? node : null;
+        }
+
+        /// <summary>Adds the reprofiled solid as a node below the parent.</summary>
+        public ReprofileNode addReprofile(GeometryNode parent, Entity reprofile)
+        {
+            if (parent == null || reprofile == null)
+                return null;
+            var node = new ReprofileNode(Guid.NewGuid().ToString(), parent.Name + " Reprofile", reprofile, parent, this);
+            parent.addChild(node);
+            return Contains(node) ? node : null;
+        }
+    }
+}
