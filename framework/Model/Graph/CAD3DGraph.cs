@@ -1,9 +1,41 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using devDept.Geometry;
 
 namespace RFC
 {
+    /// <summary>An observable collection that also tells of each change just before it is made.</summary>
+    public class PreviewObservableCollection<T> : ObservableCollection<T>
+    {
+        public event NotifyCollectionChangedEventHandler PreviewCollectionChanged;
+
+        protected override void InsertItem(int index, T item)
+        {
+            PreviewCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+            base.InsertItem(index, item);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            PreviewCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, this[index], index));
+            base.RemoveItem(index);
+        }
+
+        protected override void SetItem(int index, T item)
+        {
+            PreviewCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, this[index], index));
+            base.SetItem(index, item);
+        }
+
+        protected override void ClearItems()
+        {
+            PreviewCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            base.ClearItems();
+        }
+    }
+
     /// <summary>The names of the graph's nodes, one per node UID.</summary>
     public class NodeNames
     {
@@ -41,7 +73,7 @@ namespace RFC
         /// <summary>Batches over more node links than this are worth a long node-list operation.</summary>
         public const int LONG_NODE_LIST_THRESHOLD = 100;
 
-        protected List<CAD3DNode> NodesWritable { get; } = new List<CAD3DNode>();
+        protected PreviewObservableCollection<CAD3DNode> NodesWritable => Nodes;
         private int _longOperationDepth;
         private bool _changedDuringLongOperation;
 
@@ -54,7 +86,8 @@ namespace RFC
         public NodeNames NodeNames { get; } = new NodeNames();
         public Vector3D GlobalOffset { get; set; } = new Vector3D(0, 0, 0);
 
-        public IEnumerable<CAD3DNode> Nodes => NodesWritable;
+        /// <summary>The nodes in the graph; listeners hear of each change before (Preview) and after it.</summary>
+        public PreviewObservableCollection<CAD3DNode> Nodes { get; } = new PreviewObservableCollection<CAD3DNode>();
         public IEnumerable<GeometryNode> GeometryNodes => NodesWritable.OfType<GeometryNode>();
 
         public bool Contains(CAD3DNode node) => NodesWritable.Contains(node);

@@ -8,12 +8,22 @@ namespace RFC
     {
         private readonly CAD3DNode _node;
         private readonly CAD3DGraph _graph;
+        /// <summary>The roles of the node and of the nodes below it, which leave the graph with it.</summary>
+        public readonly List<string> _roles;
 
         public DeleteNodeAction(CAD3DNode node, CAD3DGraph graph) : base("Delete " + node.Name)
         {
             _node = node;
             _graph = graph;
+            var below = new HashSet<CAD3DNode>();
+            var stack = new Stack<CAD3DNode>(new[] { node });
+            while (stack.Count > 0)
+                foreach (var c in stack.Pop().Children)
+                    if (below.Add(c)) stack.Push(c);
+            _roles = new[] { node }.Concat(below).Select(n => n.Role).Where(r => !string.IsNullOrEmpty(r)).Distinct().ToList();
         }
+
+        public CAD3DNode NodeToDelete => _node;
 
         private bool _removed;
 

@@ -39,6 +39,21 @@ namespace devDept.Eyeshot.Entities
 
         public virtual object Clone() => MemberwiseClone();
 
+        public virtual void Translate(double dx, double dy, double dz)
+        {
+            foreach (var p in BoxPoints) { p.X += dx; p.Y += dy; p.Z += dz; }
+        }
+
+        /// <summary>Turns the entity by angle radians about the axis through center (right-handed).</summary>
+        public virtual void Rotate(double angle, Vector3D axis, Point3D center)
+        {
+            var rotation = new Rotation(angle, axis, center);
+            foreach (var p in BoxPoints) p.TransformBy(rotation);
+        }
+
+        /// <summary>Refreshes the derived data after the entity was moved (here the bounding box).</summary>
+        public virtual void RegenNoChanges(double chordalErr) => UpdateBoundingBox(null);
+
         protected virtual void SetShader(DrawParams data) { }
         protected virtual void Render(RenderParams data) { }
         protected virtual void Draw(DrawParams data) { }

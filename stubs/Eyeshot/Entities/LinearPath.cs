@@ -19,5 +19,7 @@ namespace devDept.Eyeshot.Entities
         public bool IsClosed => Vertices.Length > 2 && Vertices[0] == Vertices[Vertices.Length - 1];
 
         protected override IList<Point3D> BoxPoints => Vertices;
+
+        public override object Clone() => new LinearPath(Vertices.Select(p => (Point3D)p.Clone()).ToList()) { Color = Color };
     }
 }

@@ -131,10 +131,6 @@ namespace devDept.Eyeshot.Entities
             foreach (var v in Vertices) { v.X *= factor; v.Y *= factor; v.Z *= factor; }
         }
 
-        public void Translate(double dx, double dy, double dz)
-        {
-            foreach (var v in Vertices) { v.X += dx; v.Y += dy; v.Z += dz; }
-        }
 
         /// <summary>The enclosed volume of a closed mesh (positive when its triangles wind outwards); its centroid goes into centroid.</summary>
         public double GetVolume(ref Point3D centroid)

@@ -1,0 +1,55 @@
+// Stand-in for devDept.Eyeshot.Entities' Curve, CompositeCurve and Solid of the Eyeshot CAD
+// component (not served): a curve kept as its control polygon, a chain of curves, and a solid
+// (carried as a type only). They draw nothing.
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Geometry;
+
+namespace devDept.Eyeshot.Entities
+{
+    public class Curve : Entity, ICurve
+    {
+        public Point3D[] ControlPoints { get; set; }
+
+        public Curve(IList<Point3D> controlPoints)
+        {
+            ControlPoints = controlPoints.ToArray();
+        }
+
+        public bool IsClosed => ControlPoints.Length > 2 && ControlPoints[0] == ControlPoints[ControlPoints.Length - 1];
+
+        protected override IList<Point3D> BoxPoints => ControlPoints;
+
+        public override object Clone() => new Curve(ControlPoints.Select(p => (Point3D)p.Clone()).ToList()) { Color = Color };
+    }
+
+    public class CompositeCurve : Entity, ICurve
+    {
+        public List<ICurve> CurveList { get; }
+
+        public CompositeCurve(IEnumerable<ICurve> curves)
+        {
+            CurveList = curves.ToList();
+        }
+
+        /// <summary>Closed when the chain ends where it starts.</summary>
+        public bool IsClosed
+        {
+            get
+            {
+                var pts = CurveList.OfType<Entity>().SelectMany(Points).ToList();
+                return pts.Count > 2 && pts[0] == pts[pts.Count - 1];
+            }
+        }
+
+        static IList<Point3D> Points(Entity e) => e is Curve c ? c.ControlPoints : e is LinearPath l ? l.Vertices : (IList<Point3D>)new Point3D[0];
+
+        protected override IList<Point3D> BoxPoints => CurveList.OfType<Entity>().SelectMany(Points).ToList();
+
+        public override object Clone() => new CompositeCurve(CurveList.Select(c => (ICurve)((Entity)c).Clone())) { Color = Color };
+    }
+
+    public class Solid : Entity
+    {
+    }
+}
