@@ -438,7 +438,7 @@ namespace JointBlock_Model
                     CAD3DProject project = StagedProject as CAD3DProject;
                     // Only PWPPointSetNode nodes with no children are candidates. An ID with no
                     // match gives null.
-                    List<GeometryNode> points = project.GeomGraph.GeometryNodeEnumerator.Where(node => node is PWPPointSetNode && !((CAD3DNode)node).Children.Any()).ToList();
+                    List<GeometryNode> points = project.GeomGraph.GeometryNodes.Where(node => node is PWPPointSetNode && !((CAD3DNode)node).Children.Any()).ToList();
                     GeometryNode rtnNode = points?.Find(g => g.UID == WaterGridID);
                     return rtnNode?.Name;
                 }

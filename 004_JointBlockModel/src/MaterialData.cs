@@ -560,7 +560,7 @@ namespace JointBlock_Model
                 if (WaterGridID != "<RS-WaterCondition-Dry>")
                 {
                     GeometryNode gridnode =
-                        ((StagedProject as CAD3DProject).GeomGraph.GeometryNodeEnumerator.Where(
+                        ((StagedProject as CAD3DProject).GeomGraph.GeometryNodes.Where(
                         node =>
                         ((node is PWPPointSetNode) &&
                         !((PWPPointSetNode)node).Children.Any()))).ToList().Find((g) => g.UID == WaterGridID);

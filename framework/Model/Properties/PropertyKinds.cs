@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Windows.Media;
 
 namespace RFC
@@ -38,11 +40,16 @@ namespace RFC
         }
     }
 
-    /// <summary>A project holding a library of properties.</summary>
+    /// <summary>A project holding a library of properties, with a default and a last selected property of each type.</summary>
     public interface IPropertyProject
     {
         IReadOnlyList<PropertyData> PropertyLibrary { get; }
         KeyedPropertyLibrary KeyedPropertyLibrary { get; }
+        event NotifyCollectionChangedEventHandler PropertyLibraryCollectionChanged;
+        void SetDefaultProperty(PropertyData property);
+        PropertyData GetDefaultProperty(Type type);
+        void SetLastSelectedProperty(PropertyData property);
+        PropertyData GetLastSelectedProperty(Type type);
     }
 
     /// <summary>A property of the contact between blocks (joints).</summary>
