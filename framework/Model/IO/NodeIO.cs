@@ -23,7 +23,8 @@ namespace RFC
     {
         /// <summary>While dormant, changes raise no notifications (set during loading).</summary>
         public bool IsDormant { get; set; } = true;
-        public Mesh Mesh { get; set; }
+        /// <summary>The mesh the sub-entities were picked on.</summary>
+        public SubEntityMesh Mesh { get; set; }
 
         /// <summary>Takes the sub-entities read from a file.</summary>
         public void BuildFromVersion(SubEntityList read, SerialHierarchicalDocumentWithMetadata doc)
@@ -31,6 +32,12 @@ namespace RFC
             if (read != null)
                 Mesh = read.Mesh;
         }
+    }
+
+    /// <summary>The mesh sub-entities are picked on (Input: the node's mesh as given).</summary>
+    public class SubEntityMesh
+    {
+        public Mesh Input { get; set; }
     }
 
     public partial class GeometryNode
@@ -43,6 +50,9 @@ namespace RFC
 
         /// <summary>The node's volume as computed when it was made (kept so a read node need not recompute it).</summary>
         public void UpdateVolume(double volume) => Volume = volume;
+
+        /// <summary>The node's geometry becomes the one entity.</summary>
+        public void setCleanEntity(Entity entity, bool regen, bool notify) => setCleanEntityList(new[] { entity }, regen, notify);
     }
 
     public partial class CAD3DGraph
