@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 
 namespace RFC
@@ -9,7 +10,8 @@ namespace RFC
     /// <summary>
     /// An XML element holding one object's values as child elements. Item(key, value) is get-or-add:
     /// on an element that already holds the key it returns the stored value (reading with a default),
-    /// otherwise it writes the value and returns it.
+    /// otherwise it writes the value and returns it. A value that is not a primitive, string, enum or Guid
+    /// (a point, a distribution) is kept as one child per public member of those kinds and read back into a new object.
     /// </summary>
     public class XObjectElement : XElement
     {
@@ -46,10 +48,39 @@ namespace RFC
             XElement x = Element(key);
             if (x == null)
             {
-                Add(new XElement(key, ToText(value)));
+                Add(IsSimple(typeof(T)) ? new XElement(key, ToText(value)) : new XElement(key, Members(typeof(T)).Select(m => new XElement(m.Name, ToText(m.Get(value))))));
                 return value;
             }
-            return FromText<T>(x.Value, value);
+            if (IsSimple(typeof(T)))
+                return (T)FromText(typeof(T), x.Value, value);
+            if (!x.HasElements)
+            {
+                hadIssue = true;
+                return value;
+            }
+            object read = Activator.CreateInstance(typeof(T));
+            foreach (var m in Members(typeof(T)))
+            {
+                XElement xm = x.Element(m.Name);
+                if (xm != null)
+                    m.Set(read, FromText(m.Type, xm.Value, m.Get(read)));
+            }
+            return (T)read;
+        }
+
+        private static bool IsSimple(Type t)
+        {
+            t = Nullable.GetUnderlyingType(t) ?? t;
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(Guid) || t == typeof(DateTime);
+        }
+
+        /// <summary>The public fields and read-write properties of a simple type.</summary>
+        private static IEnumerable<(string Name, Type Type, Func<object, object> Get, Action<object, object> Set)> Members(Type t)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => IsSimple(f.FieldType) && !f.IsInitOnly))
+                yield return (f.Name, f.FieldType, o => f.GetValue(o), (o, v) => f.SetValue(o, v));
+            foreach (PropertyInfo p in t.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => IsSimple(p.PropertyType) && p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0))
+                yield return (p.Name, p.PropertyType, o => p.GetValue(o), (o, v) => p.SetValue(o, v));
         }
 
         /// <summary>The child element of that name, as an XObjectElement in place of the plain one; null if there is none.</summary>
@@ -89,18 +120,18 @@ namespace RFC
             }
         }
 
-        private static T FromText<T>(string text, T fallback)
+        private static object FromText(Type type, string text, object fallback)
         {
-            Type t = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            Type t = Nullable.GetUnderlyingType(type) ?? type;
             try
             {
                 if (t == typeof(string))
-                    return (T)(object)text;
+                    return text;
                 if (t.IsEnum)
-                    return (T)Enum.Parse(t, text);
+                    return Enum.Parse(t, text);
                 if (t == typeof(Guid))
-                    return (T)(object)Guid.Parse(text);
-                return (T)Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
+                    return Guid.Parse(text);
+                return Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
             }
             catch (Exception ex) when (ex is FormatException || ex is ArgumentException || ex is InvalidCastException || ex is OverflowException)
             {
