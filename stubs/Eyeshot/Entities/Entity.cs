@@ -17,6 +17,9 @@ namespace devDept.Eyeshot.Entities
     {
         public System.Drawing.Color Color { get; set; } = System.Drawing.Color.Black;
 
+        /// <summary>Whatever the application attaches to the entity.</summary>
+        public object EntityData { get; set; }
+
         /// <summary>The corners of the axis-aligned box; null until UpdateBoundingBox or Regen runs.</summary>
         public Point3D BoxMin { get; protected set; }
         public Point3D BoxMax { get; protected set; }
