@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BlockEngineGeometry;
+using BlockGenerator;
+using BlockKinematicEngine;
+using BlockKinematicEngine.Statistics;
+using devDept.Geometry;
+using EntityOperators.Map;
+using JointGenerator;
+using KinematicEngine;
+using KinematicEngine.Data;
+using RFC;
+
+namespace SolveTor
+{
+    /// <summary>
+    /// The engine side of an analysis, free of WPF: the block generator divides the external volumes
+    /// by the joints once and maps the division onto each stage's materials; the kinematic engine then
+    /// analyses each stage's blocks with that stage's inputs and, when combined blocks are on, the
+    /// blocks glued from the clusters of blocks it found held in place.
+    /// </summary>
+    public class StagedBlockAnalysis
+    {
+        /// <summary>
+        /// One stage: the material and role of each external volume, and the kinematic engine's inputs
+        /// (joint properties by engine joint ID, materials by material ID).
+        /// </summary>
+        public class StageInput
+        {
+            public string StageID;
+            public Dictionary<string, MaterialInfo> UID2MaterialInfos = new Dictionary<string, MaterialInfo>();
+            public Dictionary<string, MaterialDependentJointProperty> JointProperties = new Dictionary<string, MaterialDependentJointProperty>();
+            public List<GroundwaterMaterialProperty> Materials = new List<GroundwaterMaterialProperty>();
+            public List<GeologyVolume> GeologyVolumes = new List<GeologyVolume>();
+            public List<WaterSurface> WaterSurfaces = new List<WaterSurface>();
+            public List<IWaterPressureGrid2D> WaterGrids2D = new List<IWaterPressureGrid2D>();
+            public List<IWaterPressureGrid3D> WaterGrids3D = new List<IWaterPressureGrid3D>();
+            public bool UseRuWater;
+            public ISeismicLoad SeismicLoad;
+            public List<Tuple<AreaLoad, eDesignFactor>> AreaLoads = new List<Tuple<AreaLoad, eDesignFactor>>();
+            public List<Tuple<LineLoad, eDesignFactor>> LineLoads = new List<Tuple<LineLoad, eDesignFactor>>();
+            public List<Tuple<PointLoad, eDesignFactor>> PointLoads = new List<Tuple<PointLoad, eDesignFactor>>();
+            public List<IIntersectableBolt> Bolts = new List<IIntersectableBolt>();
+            public List<IBoltProperty> BoltProperties = new List<IBoltProperty>();
+            public List<SupportPressure> SupportPressures = new List<SupportPressure>();
+            public List<ShotcreteLayer> ShotcreteLayers = new List<ShotcreteLayer>();
+            public List<ShotcreteProperty> ShotcreteProperties = new List<ShotcreteProperty>();
+        }
+
+        /// <summary>What the kinematic engine gave for one set of blocks; Error holds its aggregate exception, if any.</summary>
+        public class KinematicResults
+        {
+            public IList<BlockResults> Blocks;
+            public StatisticalResults Stats;
+            public BoltResultsV2 Bolts;
+            public WaterPressureResults Water;
+            public AggregateException Error;
+        }
+
+        /// <summary>A stage's blocks (the combined ones in Blocks.MegablockDefs) and their analyses.</summary>
+        public class StageResults
+        {
+            public BlockEngineResults Blocks;
+            public bool IsUnderground;
+            public KinematicResults UnitBlocks;
+            public KinematicResults CombinedBlocks;
+        }
+
+        public IList<SearchLimit> SearchLimits;
+        public double MergeTolerance = 1e-06;
+        public Dictionary<eDesignFactor, double> DesignFactors;
+        public double DesignFS = 1;
+        public double MinBlockVolume;
+        public bool IsMetric = true;
+        public Vector3D GravityDirection = new Vector3D(0, 0, -1);
+        public bool SuccessiveFailure;
+        public bool Probabilistic;
+        public KinematicEngine.Statistics.eSamplingMethod SamplingMethod;
+        public int NumSamples;
+        public bool CombinedBlocks;
+        public bool CombinedBlocksWithinDepth;
+        public double CombinedBlocksMaxDepth = 20;
+
+        /// <summary>
+        /// Blocks for every stage, then kinematics per stage. A failure of the block generator throws
+        /// (BlockEngineException, AggregateBlockEngineException); the kinematic engine's errors stay
+        /// with the stage's results.
+        /// </summary>
+        public Dictionary<string, StageResults> Run(IList<VolumeGeometryObject> externalVolumes, IList<JointInfo> joints,
+            IList<StageInput> stages, RFCBackgroundWorker bw = null)
+        {
+            var stageInfos = stages.Select(s => new StageInfo(s.StageID, s.UID2MaterialInfos)).ToList();
+            if (!BlockEngine.RunStagesParallel(stageInfos, externalVolumes, SearchLimits, joints, out var blocks, bw, MergeTolerance))
+                throw new BlockEngineException("Could not compute blocks", null);
+
+            var planes = joints.ToDictionary(j => j.JointID, j => j.PlaneEq);
+            var results = new Dictionary<string, StageResults>();
+            foreach (var stage in stages)
+            {
+                var stageBlocks = blocks[stage.StageID];
+                var result = results[stage.StageID] = new StageResults { Blocks = stageBlocks };
+                if (stageBlocks?.BlockDefs == null)
+                    continue;
+                // An excavation in the stage makes the blocks on its faces the ones analysed; otherwise those on the slope.
+                result.IsUnderground = stage.UID2MaterialInfos.Values.Any(m => m.Role == GeometryObject.eRole.ROLE_EXCAVATION);
+                var all = stageBlocks.BlockDefs.ToList();
+                BlockEngine.GetAdjacentBlocks(all, out var adjacency);
+                result.UnitBlocks = Analyse(stage, all, planes, result.IsUnderground, SuccessiveFailure ? adjacency ?? new KeyedHashset<string, AdjacentBlockJointID>() : null, bw);
+
+                stageBlocks.MegablockDefs = CombinedBlocks ? Combine(all, result.UnitBlocks.Blocks, adjacency, planes, result.IsUnderground, bw) : null;
+                stageBlocks.MegablocksComputed = stageBlocks.MegablockDefs != null;
+                if (stageBlocks.MegablocksComputed)
+                    result.CombinedBlocks = Analyse(stage, stageBlocks.MegablockDefs.Cast<BlockDefinition>().ToList(), planes, result.IsUnderground, null, bw);
+            }
+            return results;
+        }
+
+        /// <summary>
+        /// The combined blocks: the clusters of blocks held in place that can move together in some
+        /// sliding direction (the kinematic engine's search), each glued into one mega block.
+        /// </summary>
+        List<MegaBlockDefinition> Combine(List<BlockDefinition> blocks, IList<BlockResults> unitResults,
+            KeyedHashset<string, AdjacentBlockJointID> adjacency, Dictionary<string, PlaneEquation> planes, bool isUnderground, RFCBackgroundWorker bw)
+        {
+            var held = new HashSet<string>(unitResults.Where(r => !r.IsRemovable).Select(r => r.BlockID));
+            var candidates = blocks.Where(b => held.Contains(b.BlockID)).ToList();
+            var megaBlocks = new List<MegaBlockDefinition>();
+            if (candidates.Count < 2 || adjacency == null)
+                return megaBlocks;
+            var directions = BlockTheoryEngine.DeduplicateSlidingDirectionsForCombinedBlocks(
+                BlockTheoryEngine.GenerateSlidingDirectionsForCombinedBlocks(candidates, adjacency, planes));
+            var byID = candidates.ToDictionary(b => b.BlockID);
+            foreach (var ids in BlockTheoryEngine.MaxCombinedBlocksInDirections(candidates, adjacency, planes, directions,
+                applyDistanceThreshold: CombinedBlocksWithinDepth, distanceThreshold: CombinedBlocksMaxDepth, isUnderground: isUnderground, bw: bw))
+            {
+                if (ids.Count > 1 && BlockEngine.ComputeMegaBlocks(ids.Select(id => byID[id]).ToList(), out var glued, out _))
+                    megaBlocks.AddRange(glued);
+            }
+            return megaBlocks;
+        }
+
+        KinematicResults Analyse(StageInput s, List<BlockDefinition> blocks, Dictionary<string, PlaneEquation> planes, bool isUnderground,
+            KeyedHashset<string, AdjacentBlockJointID> successiveFailureAdjacency, RFCBackgroundWorker bw)
+        {
+            var engine = new BlockTheoryEngine();
+            engine.SetModelerInfo(s.JointProperties, s.Materials, DesignFactors, DesignFS, MinBlockVolume, IsMetric, blocks, s.GeologyVolumes,
+                s.WaterSurfaces, s.WaterGrids2D, s.WaterGrids3D, s.UseRuWater, s.SeismicLoad, s.AreaLoads, s.LineLoads, s.PointLoads,
+                s.Bolts, s.BoltProperties, s.SupportPressures, s.ShotcreteLayers, s.ShotcreteProperties, GravityDirection, bw);
+            engine.SetBlockEngineInfo(blocks, planes, isUnderground);
+            if (successiveFailureAdjacency != null)
+                engine.SetSuccessiveFailureInfo(successiveFailureAdjacency);
+            if (Probabilistic)
+                engine.SetProbabilisticInfo(SamplingMethod, NumSamples);
+            var results = new KinematicResults();
+            try
+            {
+                engine.Run(bw);
+            }
+            catch (AggregateException e) when (e is AggregateSuccessiveFailureBlockKinematicEngineException || e is AggregateProbabilisticBlockKinematicEngineException)
+            {
+                results.Error = e;
+            }
+            results.Blocks = engine.KinematicBlockResults;
+            results.Stats = engine.GetStatsResults();
+            results.Bolts = engine.BoltResults;
+            results.Water = engine.WaterPressureResults;
+            return results;
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BlockEngineGeometry;
+using BlockGenerator;
+using BlockKinematicEngine;
+using devDept.Geometry;
+using JointGenerator;
+using KinematicEngine.Data;
+using KinematicEngine.ExternalForces.Supports;
+using Xunit;
+using eRole = BlockEngineGeometry.GeometryObject.eRole;
+
+namespace SolveTor.Tests
+{
+    public class StagedBlockAnalysisTests
+    {
+        const double GAMMA = 26;
+        static readonly double Rad = Math.PI / 180, Tan30 = Math.Tan(30 * Rad), Tan35 = Math.Tan(35 * Rad);
+
+        /// <summary>A stage of the 9 m rock cube "rock" in the box excavation "pit", friction 35° on every joint.</summary>
+        static StagedBlockAnalysis.StageInput Stage(string id, IEnumerable<JointInfo> joints) => new StagedBlockAnalysis.StageInput
+        {
+            StageID = id,
+            UID2MaterialInfos = { ["rock"] = new MaterialInfo("granite", eRole.ROLE_GEOLOGY), ["pit"] = new MaterialInfo("air", eRole.ROLE_EXCAVATION) },
+            JointProperties = joints.ToDictionary(j => j.JointID, j => (MaterialDependentJointProperty)new MohrCoulombMaterialDependentJointStrength(j.JointID,
+                new MohrCoulombStrength(0, 35, null), 0, new JointWaterPressure(KinematicEngine.eWaterPressureMethod.UserProvidedNormalForce, 0, null, null, 1), null, null)),
+            Materials = { new GroundwaterMaterialProperty("granite", GAMMA, eGroundwaterMethod.Dry, 0, null, null, 1) },
+        };
+
+        [Fact]
+        public void StagesGiveTheBlocksAndABoltRaisesTheFactorOfSafety()
+        {
+            // A joint dipping 30° to +x through the cube's centre, a vertical one at x = 4.5 and a horizontal one at z = 1.
+            new JointMesher(8, 0).GetMeasuredJointInfoCollection(new[] { (30, 90, 4.5), (90, 90, 4.5), (0, 0, 1) }
+                .Select(j => new JointDefinition(j.Item1, j.Item2, 20, new Point3D(j.Item3, 4.5, j.Item1 == 0 ? 1 : 4.5))), out var joints);
+            // Stage 2: a 100 kN bolt from the top of the block above the dipping joint downslope of the vertical one,
+            // square to the dipping joint, crossing it 5.65 m down and ending 0.85 m beyond.
+            var n = new Vector3D(Math.Sin(30 * Rad), 0, Math.Cos(30 * Rad));
+            var head = new Point3D(8, 4.5, 9);
+            var bolted = Stage("2", joints);
+            bolted.Bolts.Add(new IntersectableBolt("b", head, head - 6.5 * n));
+            bolted.BoltProperties.Add(new SimpleForceBoltProperty("b", eForceApplication.Passive, 100));
+            var analysis = new StagedBlockAnalysis { DesignFS = 1.5, SuccessiveFailure = true };
+
+            var results = analysis.Run(BlockGenerator.Tests.BlockGeneratorTests.CubeInCavity(), joints, new[] { Stage("1", joints), bolted });
+
+            // Weight of the block: 9 m wide, 4.5 m long, 4.5 m high at the vertical joint and 4.5·tan 30° more at the wall.
+            double weight = GAMMA * 9 * (4.5 * 4.5 + Tan30 * 4.5 * 4.5 / 2);
+            BlockResults Block(string stage)
+            {
+                var r = results[stage];
+                Assert.Equal(6, r.Blocks.BlockDefs.Count);
+                Assert.Equal(729, r.UnitBlocks.Blocks.Sum(b => b.Volume), 6);
+                Assert.Null(r.UnitBlocks.Error);
+                var id = r.Blocks.BlockDefs.Single(b => b.Subvolumes[0].Centroid.X > 4.5 && b.Subvolumes[0].Centroid.Z > 4.5).BlockID;
+                return r.UnitBlocks.Blocks.Single(b => b.BlockID == id);
+            }
+            var unbolted = Block("1");
+            Assert.Equal(weight, unbolted.Weight, 6);
+            Assert.Equal(Tan35 / Tan30, unbolted.FactorOfSafety, 6);
+            var held = Block("2");
+            Assert.Equal((weight * Math.Cos(30 * Rad) + 100) * Tan35 / (weight * Math.Sin(30 * Rad)), held.FactorOfSafety, 6);
+            Assert.True(held.FactorOfSafety > unbolted.FactorOfSafety);
+        }
+
+        [Fact]
+        public void NoJointsGiveNoBlockAndNoError()
+        {
+            // The cube stands whole, but the generator keeps only blocks with a joint face (ProcessBlocks).
+            var results = new StagedBlockAnalysis { SuccessiveFailure = true }
+                .Run(BlockGenerator.Tests.BlockGeneratorTests.CubeInCavity(), new JointInfo[0], new[] { Stage("1", new JointInfo[0]) });
+            var stage = results["1"];
+            Assert.True(stage.Blocks.BlocksComputed);
+            Assert.Empty(stage.Blocks.BlockDefs);
+            Assert.Empty(stage.UnitBlocks.Blocks);
+            Assert.Null(stage.UnitBlocks.Error);
+        }
+    }
+}
