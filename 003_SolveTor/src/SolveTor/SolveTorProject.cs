@@ -901,8 +901,8 @@ namespace SolveTor
                 jointData.restoreDefaults(AnalysisSetting.Units);
                 _propertyLibrary.Add(jointData);
 
-                var boltColor = PropertyList.getDefaultPropertyColor(0, BoltData.DEFAULT_COLOURS,
-                    BoltData.BLEND_MAX_FACTOR, BoltData.BLEND_STEP_SIZE);
+                var boltColor = PropertyList.getDefaultPropertyColor(0, BoltDataLE.DEFAULT_COLOURS,
+                    BoltDataLE.BLEND_MAX_FACTOR, BoltDataLE.BLEND_STEP_SIZE);
 
                 var blockJointBoltData = new BlockJointBoltData(this, "Bolt Property 1", boltColor);
                 blockJointBoltData.restoreDefaults(AnalysisSetting.Units);

@@ -8,6 +8,32 @@ using devDept.Geometry;
 
 namespace RFC
 {
+    public static partial class Geometer
+    {
+        /// <summary>True for a closed mesh (every edge shared by two triangles) that holds a volume.</summary>
+        public static bool IsVolume(Entity entity)
+        {
+            if (!(entity is Mesh m) || m.Triangles == null || m.Triangles.Length < 4)
+                return false;
+            var edges = new Dictionary<(int, int), int>();
+            foreach (IndexTriangle t in m.Triangles)
+                foreach (var (a, b) in new[] { (t.V1, t.V2), (t.V2, t.V3), (t.V3, t.V1) })
+                {
+                    var key = a < b ? (a, b) : (b, a);
+                    edges[key] = edges.TryGetValue(key, out int n) ? n + 1 : 1;
+                }
+            if (edges.Values.Any(n => n != 2))
+                return false;
+            double v6 = 0;
+            foreach (IndexTriangle t in m.Triangles)
+            {
+                Point3D p = m.Vertices[t.V1], q = m.Vertices[t.V2], r = m.Vertices[t.V3];
+                v6 += p.X * (q.Y * r.Z - q.Z * r.Y) - p.Y * (q.X * r.Z - q.Z * r.X) + p.Z * (q.X * r.Y - q.Y * r.X);
+            }
+            return Math.Abs(v6) > 1e-12;
+        }
+    }
+
     /// <summary>An operation node left in the graph after its geometry was discarded.</summary>
     public abstract class DiscardedOperationNode : OperationNode
     {
@@ -188,30 +214,7 @@ namespace RFC
 
         /// <summary>The model leaves a cut may split: its volumes.</summary>
         public virtual IEnumerable<GeometryNode> GetCutableNodes() =>
-            getModelLeaves().Where(n => (n.Role == GEOLOGY_ROLE || n.Role == EXCAVATION_ROLE) && IsVolume(n.CleanEntity));
-
-        /// <summary>True for a closed mesh (every edge shared by two triangles) that holds a volume.</summary>
-        private static bool IsVolume(Entity entity)
-        {
-            if (!(entity is Mesh m) || m.Triangles == null || m.Triangles.Length < 4)
-                return false;
-            var edges = new Dictionary<(int, int), int>();
-            foreach (IndexTriangle t in m.Triangles)
-                foreach (var (a, b) in new[] { (t.V1, t.V2), (t.V2, t.V3), (t.V3, t.V1) })
-                {
-                    var key = a < b ? (a, b) : (b, a);
-                    edges[key] = edges.TryGetValue(key, out int n) ? n + 1 : 1;
-                }
-            if (edges.Values.Any(n => n != 2))
-                return false;
-            double v6 = 0;
-            foreach (IndexTriangle t in m.Triangles)
-            {
-                Point3D p = m.Vertices[t.V1], q = m.Vertices[t.V2], r = m.Vertices[t.V3];
-                v6 += p.X * (q.Y * r.Z - q.Z * r.Y) - p.Y * (q.X * r.Z - q.Z * r.X) + p.Z * (q.X * r.Y - q.Y * r.X);
-            }
-            return Math.Abs(v6) > 1e-12;
-        }
+            getModelLeaves().Where(n => (n.Role == GEOLOGY_ROLE || n.Role == EXCAVATION_ROLE) && Geometer.IsVolume(n.CleanEntity));
 
         /// <summary>The node with that UID.</summary>
         public IGraphGeometryNode getGraphGeometryNodeFromID(string uid) => GeometryNodes.FirstOrDefault(n => n.UID == uid);

@@ -53,6 +53,13 @@ namespace RFC
 
         /// <summary>The node's geometry becomes the one entity.</summary>
         public void setCleanEntity(Entity entity, bool regen, bool notify) => setCleanEntityList(new[] { entity }, regen, notify);
+
+        /// <summary>Ties the entity to the node that shows it.</summary>
+        public static void SetEntityData(Entity entity, GeometryNode node)
+        {
+            if (entity != null)
+                entity.EntityData = node;
+        }
     }
 
     public partial class CAD3DGraph
@@ -169,6 +176,16 @@ namespace RFC
                     return true;
                 case DerivedGeometryNode n:
                     CreateCommonGeometryNodeData(n);
+                    return true;
+                case Bolts.ImportedBoltGeometryNode n:
+                    CreateCommonGeometryNodeData(n);
+                    _shCurrentNodeObject.Write(n.Property.ImportedBoltData?.ID ?? NULL_PROPERTY);
+                    _shCurrentNodeObject.Write(n.Property.StagingSettings.InstallStage.UID);
+                    _shCurrentNodeObject.Write(n.Property.StagingSettings.RemovalStage.UID);
+                    _shCurrentNodeObject.Write(n.BoltGeometryDataList.Count);
+                    foreach (var b in n.BoltGeometryDataList)
+                        foreach (double c in new[] { b.StartX, b.StartY, b.StartZ, b.EndX, b.EndY, b.EndZ })
+                            _shCurrentNodeObject.Write(c);
                     return true;
                 default:
                     return false;
@@ -342,6 +359,29 @@ namespace RFC
                 default:
                     return false;
             }
+        }
+
+        /// <summary>Reads an imported-bolt node; its bolt property is taken from the bolt library by ID.</summary>
+        protected CAD3DNode LoadImportedBoltGeometryNode(out List<string> parents, out List<string> children, System.Collections.IEnumerable boltLibrary)
+        {
+            LoadCommonGeometryNodeData(out string uid, out string name, out string role, out parents, out children, out _, out _,
+                out LabelModel label, out _, out _, out bool selected, out _);
+            string propID = _shCurrentNodeObject.ReadString();
+            Stage install = stages[_shCurrentNodeObject.ReadString()], removal = stages[_shCurrentNodeObject.ReadString()];
+            int n = _shCurrentNodeObject.ReadInt32();
+            var bolts = new List<RFC.Bolts.ImportedBoltGeometryData>(n);
+            for (int i = 0; i < n; i++)
+                bolts.Add(new RFC.Bolts.ImportedBoltGeometryData(_shCurrentNodeObject.ReadDouble(), _shCurrentNodeObject.ReadDouble(), _shCurrentNodeObject.ReadDouble(),
+                    _shCurrentNodeObject.ReadDouble(), _shCurrentNodeObject.ReadDouble(), _shCurrentNodeObject.ReadDouble()));
+            var data = boltLibrary.OfType<BoltDataLE>().FirstOrDefault(b => b.ID == propID);
+            var node = new Bolts.ImportedBoltGeometryNode(uid, name, new Bolts.ImportedBoltProperty(data, new Bolts.StagingSettings(stages, install, removal)), bolts, cad_project.GeomGraph)
+            {
+                Role = role,
+                Label = label,
+                IsSelected = selected
+            };
+            node.ApplyStaging();
+            return node;
         }
 
         /// <summary>Links made once every node is in the graph (boundary conditions to the geometry they apply to).</summary>
