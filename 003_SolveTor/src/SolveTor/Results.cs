@@ -65,26 +65,26 @@ namespace SolveTor
         #region Result Headers for results filter
 
         public static System.Tuple<string, Unit.UnitType> AREA_HEADER =
-            new System.Tuple<string, Unit.UnitType>("Area", Unit.UnitType.Area);
+            new System.Tuple<string, Unit.UnitType>("Area", Unit.UnitType.AREA);
         public static System.Tuple<string, Unit.UnitType> NORMAL_FORCE_HEADER =
-            new System.Tuple<string, Unit.UnitType>("Normal Force", Unit.UnitType.Force);
+            new System.Tuple<string, Unit.UnitType>("Normal Force", Unit.UnitType.TYPE_FORCE);
         public static System.Tuple<string, Unit.UnitType> SHEAR_STRENGTH_HEADER =
-            new System.Tuple<string, Unit.UnitType>("Shear Strength", Unit.UnitType.Pressure);
+            new System.Tuple<string, Unit.UnitType>("Shear Strength", Unit.UnitType.PRESSURE);
         public static System.Tuple<string, Unit.UnitType> SHEAR_STRENGTH_WAVINESS_HEADER =
-            new System.Tuple<string, Unit.UnitType>("Shear Strength (Waviness)", Unit.UnitType.Pressure);
+            new System.Tuple<string, Unit.UnitType>("Shear Strength (Waviness)", Unit.UnitType.PRESSURE);
         public static System.Tuple<string, Unit.UnitType> TRACE_LENGTH_HEADER =
-            new System.Tuple<string, Unit.UnitType>("Trace Length", Unit.UnitType.Length);
+            new System.Tuple<string, Unit.UnitType>("Trace Length", Unit.UnitType.LENGTH);
         public static System.Tuple<string, Unit.UnitType> PERSISTENCE_HEADER =
-            new System.Tuple<string, Unit.UnitType>("Persistence", Unit.UnitType.Length);
+            new System.Tuple<string, Unit.UnitType>("Persistence", Unit.UnitType.LENGTH);
         public static System.Tuple<string, Unit.UnitType> WATER_PRESSURE_HEADER =
-            new System.Tuple<string, Unit.UnitType>("Water Pressure", Unit.UnitType.Pressure);
+            new System.Tuple<string, Unit.UnitType>("Water Pressure", Unit.UnitType.PRESSURE);
 
         public static Tuple<string, Unit.UnitType> DIP_DIRECTION_HEADER =
-            new Tuple<string, Unit.UnitType>("Dip Direction", Unit.UnitType.Angle);
+            new Tuple<string, Unit.UnitType>("Dip Direction", Unit.UnitType.ANGLE);
         public static Tuple<string, Unit.UnitType> DIP_DIRECTION_SHORT_HEADER =
-            new Tuple<string, Unit.UnitType>("Dip Dir", Unit.UnitType.Angle);
+            new Tuple<string, Unit.UnitType>("Dip Dir", Unit.UnitType.ANGLE);
         public static Tuple<string, Unit.UnitType> DIP_HEADER =
-            new Tuple<string, Unit.UnitType>("Dip", Unit.UnitType.Angle);
+            new Tuple<string, Unit.UnitType>("Dip", Unit.UnitType.ANGLE);
 
         #endregion
 
@@ -185,24 +185,24 @@ namespace SolveTor
             /// stable and not as failed.
             /// </summary>
             public static readonly IResultType<double> BlockFactorOfSafety =
-                new CustomMinMaxConstantResultType<double>("Factor of Safety", "FactorOfSafety", Unit.UnitType.Unitless,
+                new CustomMinMaxConstantResultType<double>("Factor of Safety", "FactorOfSafety", Unit.UnitType.DIMENSIONLESS,
                     p => p.KinematicBlockResults?.FactorOfSafety ?? double.MaxValue,
                     MIN_FS_RANGE_VAL, MAX_FS_RANGE_VAL);
 
             public static readonly IResultType<double> BlockWeight =
-                new ConstantResultType<double>("Weight", "Weight", Unit.UnitType.Force,
+                new ConstantResultType<double>("Weight", "Weight", Unit.UnitType.TYPE_FORCE,
                     p => p.KinematicBlockResults?.Weight ?? BAD_VALUE);
 
             public static readonly IResultType<double> BlockVolume =
-                new ConstantResultType<double>("Volume", "Volume", Unit.UnitType.Volume,
+                new ConstantResultType<double>("Volume", "Volume", Unit.UnitType.VOLUME,
                     p => p.KinematicBlockResults?.Volume ?? BAD_VALUE);
 
             public static readonly IResultType<double> BlockDrivingForce =
-                new ConstantResultType<double>("Driving Force", "DrivingForce", Unit.UnitType.Force,
+                new ConstantResultType<double>("Driving Force", "DrivingForce", Unit.UnitType.TYPE_FORCE,
                     p => p.KinematicBlockResults?.DrivingForce ?? BAD_VALUE);
 
             public static readonly IResultType<double> BlockResistingForce =
-                new ConstantResultType<double>("Resisting Force", "ResistingForce", Unit.UnitType.Force,
+                new ConstantResultType<double>("Resisting Force", "ResistingForce", Unit.UnitType.TYPE_FORCE,
                     p => p.KinematicBlockResults?.ResistingForce ?? BAD_VALUE);
 
             /// <summary>
@@ -210,30 +210,30 @@ namespace SolveTor
             /// single-plane sliding, 2 for wedge sliding.
             /// </summary>
             public static readonly IResultType<int> BlockFailureMode =
-                new ConstantResultType<int>("Failure Mode", "SlidingJoints", Unit.UnitType.Unitless,
+                new ConstantResultType<int>("Failure Mode", "SlidingJoints", Unit.UnitType.DIMENSIONLESS,
                     p => p.KinematicBlockResults?.SlidingJoints?.Length ?? 0);
 
             /// <summary>
             /// A missing direction gives a zero vector, which has no trend or plunge.
             /// </summary>
             public static readonly IResultType<Vector3D> BlockSlidingDirection =
-                new ConstantResultType<Vector3D>("Sliding Direction", "SlidingDirection", Unit.UnitType.Length,
+                new ConstantResultType<Vector3D>("Sliding Direction", "SlidingDirection", Unit.UnitType.LENGTH,
                     p => p.KinematicBlockResults?.SlidingDirection ?? new Vector3D(0, 0, 0));
 
             public static readonly IResultType<double> BlockRequiredSupportPressure =
                 new ConstantResultType<double>("Required Support Pressure", "RequiredSupportPressure",
-                    Unit.UnitType.Pressure, p => p.KinematicBlockResults?.RequiredSupportPressure ?? BAD_VALUE);
+                    Unit.UnitType.PRESSURE, p => p.KinematicBlockResults?.RequiredSupportPressure ?? BAD_VALUE);
 
             public static readonly IResultType<double> BlockFailedDepth =
-                new ConstantResultType<double>("Failure Depth", "FailedDepth", Unit.UnitType.Length,
+                new ConstantResultType<double>("Failure Depth", "FailedDepth", Unit.UnitType.LENGTH,
                     p => p.KinematicBlockResults?.FailedDepth ?? BAD_VALUE);
 
             public static readonly IResultType<double> BlockExcavationFaceArea =
-                new ConstantResultType<double>("Excavation Face Area", "FreeFaceArea", Unit.UnitType.Area,
+                new ConstantResultType<double>("Excavation Face Area", "FreeFaceArea", Unit.UnitType.AREA,
                     p => p.KinematicBlockResults?.FreeFaceArea ?? BAD_VALUE);
 
             public static readonly IResultType<int> FailureIteration =
-                    new ConstantResultType<int>("Failure Iteration", "FailureIteration", Unit.UnitType.Unitless,
+                    new ConstantResultType<int>("Failure Iteration", "FailureIteration", Unit.UnitType.DIMENSIONLESS,
                         p => p.KinematicBlockResults?.FailureIteration ?? 0);
 
             #endregion
@@ -241,7 +241,7 @@ namespace SolveTor
             #region Probabilistic Result Types
 
             public static readonly IResultType<double> ProbabilityOfFailure =
-                new CustomMinMaxConstantResultType<double>("Probability Of Failure", "ProbabilityOfFailure", Unit.UnitType.Unitless,
+                new CustomMinMaxConstantResultType<double>("Probability Of Failure", "ProbabilityOfFailure", Unit.UnitType.DIMENSIONLESS,
                     p => p.KinematicBlockResults?.ProbabilityOfFailure ?? BAD_VALUE,
                     MIN_PROB_FAILURE_RANGE_VAL, MAX_PROB_FAILURE_RANGE_VAL);
 
@@ -250,20 +250,20 @@ namespace SolveTor
             /// minimum.
             /// </summary>
             public static readonly IResultType<double> BlockMinFactorOfSafety =
-                new CustomMinMaxConstantResultType<double>("Min. Factor of Safety", "FactorOfSafety", Unit.UnitType.Unitless,
+                new CustomMinMaxConstantResultType<double>("Min. Factor of Safety", "FactorOfSafety", Unit.UnitType.DIMENSIONLESS,
                     p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetExtremeVal(p.BlockID, "FactorOfSafety"),
                     MIN_FS_RANGE_VAL, MAX_FS_RANGE_VAL);
 
             public static readonly IResultType<double> BlockMaxWeight =
-                new ConstantResultType<double>("Max. Weight", "Weight", Unit.UnitType.Force,
+                new ConstantResultType<double>("Max. Weight", "Weight", Unit.UnitType.TYPE_FORCE,
                     p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetExtremeVal(p.BlockID, "Weight"));
 
             public static readonly IResultType<double> BlockMaxRequiredSupportPressure =
-                new ConstantResultType<double>("Max. Support Pressure", "RequiredSupportPressure", Unit.UnitType.Pressure,
+                new ConstantResultType<double>("Max. Support Pressure", "RequiredSupportPressure", Unit.UnitType.PRESSURE,
                     p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetExtremeVal(p.BlockID, "RequiredSupportPressure"));
 
             public static readonly IResultType<double> BlockMaxFailedDepth =
-                new ConstantResultType<double>("Max. Failure Depth", "FailedDepth", Unit.UnitType.Length,
+                new ConstantResultType<double>("Max. Failure Depth", "FailedDepth", Unit.UnitType.LENGTH,
                     p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetExtremeVal(p.BlockID, "FailedDepth"));
 
             /// <summary>
@@ -271,11 +271,11 @@ namespace SolveTor
             /// filters.
             /// </summary>
             public static readonly IResultType<double> TotalFailed =
-                new ConstantResultType<double>("Total Failed", "IsFailing", Unit.UnitType.Unitless,
+                new ConstantResultType<double>("Total Failed", "IsFailing", Unit.UnitType.DIMENSIONLESS,
                     p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetNumFailing(p.BlockID));
 
             public static readonly IResultType<double> TotalRemovable =
-                new ConstantResultType<double>("Total Removable", "IsRemovable", Unit.UnitType.Unitless,
+                new ConstantResultType<double>("Total Removable", "IsRemovable", Unit.UnitType.DIMENSIONLESS,
                     p => p.StatsResults == null ? BAD_VALUE : p.StatsResults.GetNumRemovable(p.BlockID));
 
             #endregion

@@ -804,7 +804,7 @@ namespace SolveTor
             JointsTrimOperationNode newNode = null;
             project.LongActionHandler.ExecOnGUI(new Action(delegate ()
             {
-                newNode = new JointsTrimOperationNode(UID, Name, this.cad_project.GeomGraph);
+                newNode = new JointsTrimOperationNode(UID, Name, this.cad_project.GeomGraph, null, null, null);
             }));
             return newNode;
         }

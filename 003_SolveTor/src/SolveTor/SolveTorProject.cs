@@ -391,7 +391,7 @@ namespace SolveTor
             if (!TrimNodesDelExternalChangedActionTracker.Contains(parentAction.ID))
             {
                 TrimNodesDelExternalChangedActionTracker.Add(parentAction.ID);
-                var trimJointsNodes = AlroRioGraph.Nodes.Where(x => x is IJointsTrimmedNodeInterface)
+                var trimJointsNodes = AlroRioGraph.Nodes.Where(x => x is JointBlock_Model.IJointsTrimmedNodeInterface)
                     .Cast<GeometryNode>().ToList();
                 var deleteTrimJointsAction = AlroRioGraph.DeleteMultipleNodesAction(trimJointsNodes);
                 parentAction.PreActions.Add(deleteTrimJointsAction);
