@@ -100,7 +100,7 @@ namespace AlroRio.Model.Results
             {
                 if (cb.BlockDef.Error != BlockDefinition.eError.ErrorBlockNone)
                 {
-                    LogText += String.Format("Block {0}: {1}\n", cb.ModelerBlockID, cb.BlockDef.Error.GetDescription());
+                    LogText += String.Format("Block {0}: {1}\n", cb.ModelerBlockID, RFC.EnumViewConverter.GetEnumDescription(cb.BlockDef.Error));
                     if (cb.BlockDef.JointFaceID2Meshes != null)
                     {
                         foreach (var key in cb.BlockDef.JointFaceID2Meshes.Keys)
