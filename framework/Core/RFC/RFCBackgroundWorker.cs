@@ -14,6 +14,9 @@ namespace RFC
 
         public ILongActionHandler LongActionHandler { get; set; }
 
+        /// <summary>What the work gave, for the caller once it is done.</summary>
+        public object Result { get; set; }
+
         /// <summary>Runs the action on the GUI thread through the worker's handler, or here when there is none.</summary>
         public static void RunOnGUIIfPossible(Action action, RFCBackgroundWorker bw)
         {

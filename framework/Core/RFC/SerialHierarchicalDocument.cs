@@ -114,6 +114,8 @@ namespace RFC
 
         public void Write(int value) => m_element.Add(new XElement("i", value.ToString(CultureInfo.InvariantCulture)));
         public void Write(double value) => m_element.Add(new XElement("d", value.ToString("G17", CultureInfo.InvariantCulture)));
+        /// <summary>A byte is kept as an integer.</summary>
+        public void Write(byte value) => Write((int)value);
         public void Write(bool value) => m_element.Add(new XElement("b", value ? "true" : "false"));
         public void Write(string value) =>
             m_element.Add(value == null ? new XElement("s", new XAttribute("null", "true")) : new XElement("s", value));
@@ -128,6 +130,7 @@ namespace RFC
 
         public int ReadInt32() => int.Parse(Next("i").Value, CultureInfo.InvariantCulture);
         public double ReadDouble() => double.Parse(Next("d").Value, CultureInfo.InvariantCulture);
+        public byte ReadByte() => checked((byte)ReadInt32());
         public bool ReadBoolean() => Next("b").Value == "true";
 
         public string ReadString()

@@ -18,7 +18,7 @@ namespace RFC
     /// surfaces (spls: none here; subclasses add theirs, less the inactive ones). Each piece becomes a child
     /// geometry node with the role and the staged properties of the volume it came from.
     /// </summary>
-    public class DivideAllOperationNode : OperationNode
+    public partial class DivideAllOperationNode : OperationNode
     {
         private readonly HashSet<IGraphGeometryNode> _inactiveExps;
         private readonly HashSet<IGraphGeometryNode> _inactiveSpls;

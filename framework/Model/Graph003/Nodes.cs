@@ -71,7 +71,7 @@ namespace RFC
                 log += "The surface has no geometry.\n";
                 return null;
             }
-            var op = new WaterSurfaceOperationNode(Guid.NewGuid().ToString(), property.Name, this, property);
+            var op = new WaterSurfaceOperationNode(Guid.NewGuid().ToString(), property.Name, this, property) { IsParentDeletable = isParentTempGeometry };
             op.addParent(parent);
             if (!op.perform())
             {

@@ -70,7 +70,7 @@ namespace RFC
     }
 
     /// <summary>A water surface made from water levels given at locations.</summary>
-    public class WaterSurfaceByLocationData : WaterSurfaceData
+    public partial class WaterSurfaceByLocationData : WaterSurfaceData
     {
         public const string FILE_LABEL_BY_LOCATION = "Water Table Surface By Location";
 
@@ -83,7 +83,10 @@ namespace RFC
         {
             base.copyProperties(other);
             if (other is WaterSurfaceByLocationData w)
+            {
                 locations = w.locations.Select(p => (Point3D)p.Clone()).ToList();
+                extend_to_model = w.extend_to_model;
+            }
         }
 
         public override object Clone()
@@ -97,12 +100,14 @@ namespace RFC
         {
             base.fromXML(xData, xDoc);
             locations = ReadPoints(xData.ObjectElement("locations"));
+            extend_to_model = xData.Item("extend_to_model", extend_to_model);
         }
 
         public override XObjectElement toXML(XObjectElement xData, XDocumentWithMetadata xDoc)
         {
             base.toXML(xData, xDoc);
             xData.Add(WritePoints(new XObjectElement("locations", typeof(List<Point3D>)), locations));
+            xData.Item("extend_to_model", extend_to_model);
             return xData;
         }
 
@@ -195,7 +200,7 @@ namespace RFC
     }
 
     /// <summary>Makes a water surface node from its parent surface.</summary>
-    public class WaterSurfaceOperationNode : OperationNode
+    public partial class WaterSurfaceOperationNode : OperationNode
     {
         public WaterSurfaceOperationNode(string uid, string name, CAD3DGraph graph, WaterSurfaceData waterProperty)
             : base(uid, name, graph)
@@ -222,7 +227,7 @@ namespace RFC
     }
 
     /// <summary>A water surface in the model.</summary>
-    public class WaterSurfaceGeometryNode : GeometryNode
+    public partial class WaterSurfaceGeometryNode : GeometryNode
     {
         public WaterSurfaceGeometryNode(string uid, string name, Entity original, Entity clean, CAD3DGraph graph)
             : base(uid, name, original, clean, graph, true, false)
@@ -232,7 +237,7 @@ namespace RFC
     }
 
     /// <summary>A water surface made from the levels of a WaterSurfaceByLocationData.</summary>
-    public class WaterSurfaceByLocationNode : GeometryNode
+    public partial class WaterSurfaceByLocationNode : GeometryNode
     {
         public WaterSurfaceByLocationNode(string uid, string name, Entity clean, CAD3DGraph graph, WaterSurfaceByLocationData property)
             : base(uid, name, null, clean, graph, false, false)

@@ -153,43 +153,63 @@ namespace RFC
             e.Result = true;
         }
 
-        /// <summary>Writes the nodes of the framework's own kinds; false for a node of another kind.</summary>
+        /// <summary>Writes the nodes of the framework's own kinds (exactly those types; a program's subclasses write themselves); false for another kind.</summary>
         protected virtual bool WriteNode(string nodeType, CAD3DNode node)
         {
-            switch (node)
+            Type t = node.GetType();
+            if (t == typeof(PrimitiveGeomNode) || t == typeof(WaterSurfaceGeometryNode) || t == typeof(DerivedGeometryNode))
+                CreateCommonGeometryNodeData((GeometryNode)node);
+            else if (t == typeof(WaterSurfaceOperationNode))
             {
-                case PrimitiveGeomNode n:
-                    CreateCommonGeometryNodeData(n);
-                    return true;
-                case WaterSurfaceOperationNode n:
-                    CreateCommonNodeData(n);
-                    _shCurrentNodeObject.Write(n.WaterProperty?.ID ?? NULL_PROPERTY);
-                    return true;
-                case WaterSurfaceGeometryNode n:
-                    CreateCommonGeometryNodeData(n);
-                    return true;
-                case WaterSurfaceByLocationNode n:
-                    CreateCommonGeometryNodeData(n);
-                    return true;
-                case DivideAllOperationNode n:
-                    CreateCommonNodeData(n);
-                    return true;
-                case DerivedGeometryNode n:
-                    CreateCommonGeometryNodeData(n);
-                    return true;
-                case Bolts.ImportedBoltGeometryNode n:
-                    CreateCommonGeometryNodeData(n);
-                    _shCurrentNodeObject.Write(n.Property.ImportedBoltData?.ID ?? NULL_PROPERTY);
-                    _shCurrentNodeObject.Write(n.Property.StagingSettings.InstallStage.UID);
-                    _shCurrentNodeObject.Write(n.Property.StagingSettings.RemovalStage.UID);
-                    _shCurrentNodeObject.Write(n.BoltGeometryDataList.Count);
-                    foreach (var b in n.BoltGeometryDataList)
-                        foreach (double c in new[] { b.StartX, b.StartY, b.StartZ, b.EndX, b.EndY, b.EndZ })
-                            _shCurrentNodeObject.Write(c);
-                    return true;
-                default:
-                    return false;
+                CreateCommonNodeData(node);
+                _shCurrentNodeObject.Write(((WaterSurfaceOperationNode)node).WaterProperty?.ID ?? NULL_PROPERTY);
             }
+            else if (t == typeof(DivideAllOperationNode))
+                CreateCommonNodeData(node);
+            else if (node is Bolts.ImportedBoltGeometryNode n)
+            {
+                CreateCommonGeometryNodeData(n);
+                _shCurrentNodeObject.Write(n.Property.ImportedBoltData?.ID ?? NULL_PROPERTY);
+                _shCurrentNodeObject.Write(n.Property.StagingSettings.InstallStage.UID);
+                _shCurrentNodeObject.Write(n.Property.StagingSettings.RemovalStage.UID);
+                _shCurrentNodeObject.Write(n.BoltGeometryDataList.Count);
+                foreach (var b in n.BoltGeometryDataList)
+                    foreach (double c in new[] { b.StartX, b.StartY, b.StartZ, b.EndX, b.EndY, b.EndZ })
+                        _shCurrentNodeObject.Write(c);
+            }
+            else
+                return false;
+            return true;
+        }
+
+        /// <summary>A property applicator: its common data, applied property and duration (start and end stage UIDs).</summary>
+        protected void CreatePropertyApplicatorNode(PropertyApplicatorNode n)
+        {
+            CreateCommonNodeData(n);
+            _shCurrentNodeObject.Write(n.AppliedProperty?.ID ?? NULL_PROPERTY);
+            _shCurrentNodeObject.Write(n.Duration.Start.UID);
+            _shCurrentNodeObject.Write(n.Duration.End.UID);
+        }
+
+        /// <summary>A piece a property is applied to: its geometry data, the level applied on and the sub-entity indices.</summary>
+        protected void CreateBoundaryApplicationGeometryNode(BoundaryApplicationGeometryNode n)
+        {
+            CreateCommonGeometryNodeData(n);
+            _shCurrentNodeObject.WriteEnum(n.AppliedOn);
+            _shCurrentNodeObject.Write(n.SubEntityIndices.Count);
+            foreach (int i in n.SubEntityIndices)
+                _shCurrentNodeObject.Write(i);
+        }
+
+        protected void CreateBoreholeApplicationNode(BoreholeApplicationNode n) => CreateCommonNodeData(n);
+
+        /// <summary>A borehole: common data, flags and its borehole property's ID (its line is rebuilt from the property).</summary>
+        protected void CreateBoreholeNode(BoreholeNode n)
+        {
+            CreateCommonNodeData(n);
+            _shCurrentNodeObject.Write(n.IsExternalDivided);
+            _shCurrentNodeObject.Write(n.IsSelected);
+            _shCurrentNodeObject.Write(n.AppliedProperties.OrderedValues().OfType<BoreholeData>().FirstOrDefault()?.ID ?? NULL_PROPERTY);
         }
 
         protected void CreateCommonNodeData(CAD3DNode n)
@@ -226,7 +246,8 @@ namespace RFC
             }
             _shCurrentNodeObject.Write(n.IsSelected);
             _shCurrentNodeObject.Write(n.Volume);
-            _entities[n.UID] = new[] { n.OriginalEntity, n.CleanEntity };
+            _shCurrentNodeObject.Write(n.OriginalEntities.Count);
+            _entities[n.UID] = n.OriginalEntities.Concat(n.CleanEntities).ToArray();
         }
     }
 
@@ -361,6 +382,30 @@ namespace RFC
             }
         }
 
+        /// <summary>Reads what CreatePropertyApplicatorNode wrote; the applicator's parents are linked by the caller.</summary>
+        protected CAD3DNode LoadPropertyApplicatorNode(out List<string> parents, out List<string> children)
+        {
+            LoadCommonNodeData(out string uid, out string name, out string role, out parents, out children);
+            string propID = _shCurrentNodeObject.ReadString();
+            Stage start = stages[_shCurrentNodeObject.ReadString()], end = stages[_shCurrentNodeObject.ReadString()];
+            PropertyData applied = propID == NodeWriter.NULL_PROPERTY ? null : propertyData[propID];
+            return new PropertyApplicatorNode(uid, name, null, null, applied, new BoundaryApplicationDuration(start, end), cad_project.GeomGraph) { Role = role };
+        }
+
+        /// <summary>Reads what CreateBoundaryApplicationGeometryNode wrote.</summary>
+        protected void LoadCommonBoundaryApplicationGeometryNodeData(out string UID, out string Name, out string Role, out List<string> parents, out List<string> children,
+            out Entity origEntity, out Entity cleanEntity, out LabelModel label, out bool isExternalDivided,
+            out List<Tuple<string, string>> appliedProperties, out bool isSelected, out SubEntityList sub, out EntityLevel appliedOn, out List<int> subEntitiesIdx)
+        {
+            LoadCommonGeometryNodeData(out UID, out Name, out Role, out parents, out children, out origEntity, out cleanEntity, out label,
+                out isExternalDivided, out appliedProperties, out isSelected, out sub);
+            appliedOn = _shCurrentNodeObject.ReadEnum<EntityLevel>();
+            int n = _shCurrentNodeObject.ReadInt32();
+            subEntitiesIdx = new List<int>(n);
+            for (int i = 0; i < n; i++)
+                subEntitiesIdx.Add(_shCurrentNodeObject.ReadInt32());
+        }
+
         /// <summary>Reads an imported-bolt node; its bolt property is taken from the bolt library by ID.</summary>
         protected CAD3DNode LoadImportedBoltGeometryNode(out List<string> parents, out List<string> children, System.Collections.IEnumerable boltLibrary)
         {
@@ -404,16 +449,34 @@ namespace RFC
             LoadCommonGeometryNodeData(out UID, out Name, out Role, out parents, out children, out origEntity, out cleanEntity, out label,
                 out isExternalDivided, out appliedProperties, out isSelected, out sub, out _);
 
-        /// <summary>The common data of a geometry node; the entities come from the geometry database (none when only metadata is read).</summary>
+        /// <summary>The common data of a geometry node with one entity (the first original and clean ones).</summary>
         protected void LoadCommonGeometryNodeData(out string UID, out string Name, out string Role, out List<string> parents, out List<string> children,
             out Entity origEntity, out Entity cleanEntity, out LabelModel label, out bool isExternalDivided,
             out List<Tuple<string, string>> appliedProperties, out bool isSelected, out SubEntityList sub, out double actual_volume)
         {
+            LoadCommonGeometryNodeData(out UID, out Name, out Role, out parents, out children, out List<Entity> origs, out List<Entity> cleans, out List<LabelModel> labels,
+                out isExternalDivided, out appliedProperties, out isSelected, out sub, out actual_volume);
+            origEntity = origs.FirstOrDefault();
+            cleanEntity = cleans.FirstOrDefault();
+            label = labels.FirstOrDefault();
+        }
+
+        protected void LoadCommonGeometryNodeData(out string UID, out string Name, out string Role, out List<string> parents, out List<string> children,
+            out List<Entity> origEntities, out List<Entity> cleanEntities, out List<LabelModel> labels, out bool isExternalDivided,
+            out List<Tuple<string, string>> appliedProperties, out bool isSelected, out SubEntityList sub) =>
+            LoadCommonGeometryNodeData(out UID, out Name, out Role, out parents, out children, out origEntities, out cleanEntities, out labels,
+                out isExternalDivided, out appliedProperties, out isSelected, out sub, out _);
+
+        /// <summary>The common data of a geometry node; the entities come from the geometry database (none when only metadata is read).</summary>
+        protected void LoadCommonGeometryNodeData(out string UID, out string Name, out string Role, out List<string> parents, out List<string> children,
+            out List<Entity> origEntities, out List<Entity> cleanEntities, out List<LabelModel> labels, out bool isExternalDivided,
+            out List<Tuple<string, string>> appliedProperties, out bool isSelected, out SubEntityList sub, out double actual_volume)
+        {
             LoadCommonNodeData(out UID, out Name, out Role, out parents, out children);
-            label = null;
+            labels = new List<LabelModel>();
             if (_shCurrentNodeObject.ReadBoolean())
-                label = new LabelModel(_shCurrentNodeObject.ReadString(),
-                    new Point3D(_shCurrentNodeObject.ReadDouble(), _shCurrentNodeObject.ReadDouble(), _shCurrentNodeObject.ReadDouble()));
+                labels.Add(new LabelModel(_shCurrentNodeObject.ReadString(),
+                    new Point3D(_shCurrentNodeObject.ReadDouble(), _shCurrentNodeObject.ReadDouble(), _shCurrentNodeObject.ReadDouble())));
             isExternalDivided = _shCurrentNodeObject.ReadBoolean();
             int n = _shCurrentNodeObject.ReadInt32();
             appliedProperties = new List<Tuple<string, string>>(n);
@@ -421,16 +484,18 @@ namespace RFC
                 appliedProperties.Add(Tuple.Create(_shCurrentNodeObject.ReadString(), _shCurrentNodeObject.ReadString()));
             isSelected = _shCurrentNodeObject.ReadBoolean();
             actual_volume = _shCurrentNodeObject.ReadDouble();
+            int numOriginals = _shCurrentNodeObject.ReadInt32();
             sub = null;
-            origEntity = cleanEntity = null;
+            origEntities = new List<Entity>();
+            cleanEntities = new List<Entity>();
             if (!OnlyLoadNodeMetaData && geometry_database != null && geometry_database.contains(UID))
             {
                 using (var stream = geometry_database.load(UID))
                 {
                     var doc = new SerialHierarchicalDocumentWithMetadata();
                     var entities = new EyeshotBinReader(doc, doc.beginLoad(stream, "ENTITIES", out _)).LoadElements();
-                    origEntity = entities.ElementAtOrDefault(0);
-                    cleanEntity = entities.ElementAtOrDefault(1);
+                    origEntities = entities.Take(numOriginals).ToList();
+                    cleanEntities = entities.Skip(numOriginals).ToList();
                 }
             }
         }
