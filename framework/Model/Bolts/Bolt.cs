@@ -60,7 +60,7 @@ namespace RFC
     }
 
     /// <summary>One kind of bolt with its capacities; a BoltDataLE holds one of each kind it offers.</summary>
-    public abstract class Bolt : PropertyChangedRaiser, IXMLConvertible, IRFCProperty, IUnitConvertable
+    public abstract partial class Bolt : PropertyChangedRaiser, IXMLConvertible, IRFCProperty, IUnitConvertable
     {
         protected string _commonType = string.Empty;
         protected string _shortCommonType = string.Empty;
@@ -151,7 +151,7 @@ namespace RFC
     /// A bolt property: the bolt type chosen and one bolt of every type it offers (made by GetBolt), so that
     /// switching the type keeps each type's values. ActiveApplication tells whether the bolt force acts actively.
     /// </summary>
-    public abstract class BoltDataLE : PropertyData
+    public abstract partial class BoltDataLE : PropertyData
     {
         private readonly Dictionary<BoltType, Bolt> _bolts = new Dictionary<BoltType, Bolt>();
         private BoltType _boltType;

@@ -8,7 +8,7 @@ using devDept.Geometry;
 namespace RFC
 {
     /// <summary>A load of one magnitude over the whole application (Points: where it was picked).</summary>
-    public class UniformLoad : PropertyChangedRaiser, IXMLConvertible
+    public partial class UniformLoad : PropertyChangedRaiser, IXMLConvertible
     {
         private double _magnitude;
 
@@ -63,7 +63,7 @@ namespace RFC
     /// A load whose magnitude varies over the application: Points are the given magnitudes on the load plane,
     /// interpolated the magnitudes found from them at the vertices of the loaded faces.
     /// </summary>
-    public class NonUniformLoad : PropertyChangedRaiser, IXMLConvertible
+    public partial class NonUniformLoad : PropertyChangedRaiser, IXMLConvertible
     {
         public ObservableCollection<LoadPoint> Points { get; set; } = new ObservableCollection<LoadPoint>();
 
@@ -95,7 +95,7 @@ namespace RFC
     }
 
     /// <summary>A load whose magnitude grows with depth: TopElevationMagnitude at the top, plus DeltaElevationPerUnitLength per unit below it.</summary>
-    public class ElevationLoad : NonUniformLoad
+    public partial class ElevationLoad : NonUniformLoad
     {
         public double TopElevationMagnitude { get; set; }
         public double DeltaElevationPerUnitLength { get; set; }
@@ -122,7 +122,7 @@ namespace RFC
     /// A load (or support pressure) property: its kind of magnitude (uniform, non-uniform, by elevation), its direction
     /// (a vector, trend/plunge, or normal to the faces), what it is attached to, and factors on the magnitude by stage.
     /// </summary>
-    public abstract class LoadConditions : PropertyData
+    public abstract partial class LoadConditions : PropertyData
     {
         public enum LoadType
         {

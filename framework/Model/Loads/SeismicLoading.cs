@@ -14,7 +14,7 @@ namespace RFC
     }
 
     /// <summary>A direction given by trend and plunge (degrees) or by a vector, as DirectionType says.</summary>
-    public class LinearDirection : PropertyChangedRaiser, IXMLConvertible
+    public partial class LinearDirection : PropertyChangedRaiser, IXMLConvertible
     {
         public LinearDirection() { }
 
@@ -63,7 +63,7 @@ namespace RFC
     /// A pseudo-static seismic load: a force of SeismicCoefficient times the block weight along Orientation,
     /// from StartStage on; with stage factors the coefficient is taken by stage.
     /// </summary>
-    public abstract class SeismicLoading : PropertyData
+    public abstract partial class SeismicLoading : PropertyData
     {
         protected double _seismicCoefficient;
 

@@ -12,7 +12,7 @@ namespace RFC
     /// ArbitraryData is a scratch map for objects shared while one document is read or written,
     /// e.g. stage UID → Stage.
     /// </summary>
-    public class XDocumentWithMetadata
+    public partial class XDocumentWithMetadata
     {
         private const string DOCUMENT = "DocumentWithMetadata";
         private const string METADATA = "Metadata";

@@ -13,7 +13,7 @@ namespace RFC
     /// otherwise it writes the value and returns it. A value that is not a primitive, string, enum or Guid
     /// (a point, a distribution) is kept as one child per public member of those kinds and read back into a new object.
     /// </summary>
-    public class XObjectElement : XElement
+    public partial class XObjectElement : XElement
     {
         public const string TYPE_ATTRIBUTE = "Type";
 

@@ -26,7 +26,7 @@ namespace DesignStandards
     /// A named set of partial factors (by KinematicEngine.eDesignFactor) applied in the analysis; a factor not given is 1.
     /// Built-in standards are not editable; user-defined ones are, and only those are saved with a project.
     /// </summary>
-    public class DesignStandard : IXMLConvertible
+    public partial class DesignStandard : IXMLConvertible
     {
         public DesignStandard()
         {

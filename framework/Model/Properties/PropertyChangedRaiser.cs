@@ -23,7 +23,7 @@ namespace RFC
     }
 
     /// <summary>Base of the model's observable objects: raises PropertyChanged and, with values, PropertyChangedExtended.</summary>
-    public class PropertyChangedRaiser : INotifyPropertyChanged
+    public partial class PropertyChangedRaiser : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         public event PropertyChangedExtendedEventHandler PropertyChangedExtended;

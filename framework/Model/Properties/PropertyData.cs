@@ -13,7 +13,7 @@ namespace RFC
     /// A named, coloured property kept in the project's library and applied to geometry by ID.
     /// The colour is held as a packed ARGB value so that the class loads where WPF is absent.
     /// </summary>
-    public abstract class PropertyData : PropertyChangedRaiser, IRFCProperty, IXMLConvertible, IUnitConvertable, ICloneable
+    public abstract partial class PropertyData : PropertyChangedRaiser, IRFCProperty, IXMLConvertible, IUnitConvertable, ICloneable
     {
         private string _name = "";
         private uint _argb = 0xFF000000;

@@ -53,7 +53,7 @@ namespace RFC
     }
 
     /// <summary>A property of the contact between blocks (joints).</summary>
-    public abstract class InterfaceData : PropertyData
+    public abstract partial class InterfaceData : PropertyData
     {
         protected InterfaceData(IStagedProject project, string propertyType) : base(propertyType, project) { }
 
@@ -66,7 +66,7 @@ namespace RFC
     }
 
     /// <summary>A property of a volume (rock, excavated material).</summary>
-    public abstract class MaterialProperty : PropertyData
+    public abstract partial class MaterialProperty : PropertyData
     {
         public enum MaterialType
         {

@@ -80,7 +80,7 @@ namespace RFC
     /// The members of an object that the property editor shows, in order and nested. Nodes are numbered
     /// in the order they are added; AddNode… return that number for adding children under it.
     /// </summary>
-    public class RFCPropertyTree
+    public partial class RFCPropertyTree
     {
         private readonly List<RFCTreeNode> _nodes = new List<RFCTreeNode>();
         private readonly RFCPropertyNode _root;

@@ -3,7 +3,7 @@ using System;
 namespace RFC
 {
     /// <summary>One construction stage of a staged project. BEFORE_FIRST and AFTER_LAST stand outside every project's list.</summary>
-    public class Stage : PropertyChangedRaiser, IXMLConvertible
+    public partial class Stage : PropertyChangedRaiser, IXMLConvertible
     {
         public static readonly Stage BEFORE_FIRST = new Stage("Before First Stage", "BEFORE_FIRST");
         public static readonly Stage AFTER_LAST = new Stage("After Last Stage", "AFTER_LAST");

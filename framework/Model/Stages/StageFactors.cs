@@ -1,7 +1,7 @@
 namespace RFC
 {
     /// <summary>Values that hold from a stage on; the stage is saved by UID and found again through the document's ArbitraryData.</summary>
-    public abstract class StageableValues : PropertyChangedRaiser, IXMLConvertible
+    public abstract partial class StageableValues : PropertyChangedRaiser, IXMLConvertible
     {
         protected Stage _stage = Stage.BEFORE_FIRST;
 

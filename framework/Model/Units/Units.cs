@@ -13,7 +13,7 @@ namespace RFC
     /// The project's unit system. Base units are MN, m and MPa (unit weight MN/m³, bond strength MN/m);
     /// convert_* turn a value given in base units into this system's units, rounded to the given decimals.
     /// </summary>
-    public class Units : IXMLConvertible
+    public partial class Units : IXMLConvertible
     {
         public enum UnitSystem
         {
