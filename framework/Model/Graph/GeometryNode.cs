@@ -10,7 +10,7 @@ namespace RFC
     public enum EntityLevel { None, GeometryNode, Part, Body, Surface, SurfaceRegion, Face, Polyline, Edge, Vertex }
 
     /// <summary>A piece of a geometry node's entity: the whole of it, or some of its faces, edges or vertices (by index).</summary>
-    public class EntityPiece
+    public partial class EntityPiece
     {
         public EntityPiece(GeometryNode node, Entity entity, EntityLevel entityLevel, List<int> indices = null)
         {

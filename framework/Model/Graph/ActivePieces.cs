@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+
+namespace RFC
+{
+    /// <summary>Something picked in the view: an entity, its level, and the graph node it belongs to.</summary>
+    public interface IViewIndependentEntityWrapper
+    {
+        Entity Entity { get; }
+        EntityLevel EntityLevel { get; }
+        GeometryNode ViewIndependentNode { get; }
+    }
+
+    public partial class GeometryNode : IViewIndependentEntityWrapper
+    {
+        Entity IViewIndependentEntityWrapper.Entity => CleanEntity;
+        EntityLevel IViewIndependentEntityWrapper.EntityLevel => EntityLevel.GeometryNode;
+        GeometryNode IViewIndependentEntityWrapper.ViewIndependentNode => this;
+    }
+
+    public partial class EntityPiece : IViewIndependentEntityWrapper
+    {
+        GeometryNode IViewIndependentEntityWrapper.ViewIndependentNode => Node;
+    }
+
+    /// <summary>
+    /// What is selected in the view of the graph (whole nodes or pieces of them) and what the
+    /// pointer last hit. The view itself draws nothing here; a node leaving the graph leaves the
+    /// selection.
+    /// </summary>
+    public partial class ActivePieces
+    {
+        public List<IViewIndependentEntityWrapper> SelectedGeometry { get; } = new List<IViewIndependentEntityWrapper>();
+        public IEnumerable<IViewIndependentEntityWrapper> SelectedNodes => SelectedGeometry.Where(w => w is GeometryNode);
+        public IEnumerable<IViewIndependentEntityWrapper> SelectedFaces => SelectedGeometry.Where(w => w.EntityLevel == EntityLevel.Face);
+
+        /// <summary>The level picks select at.</summary>
+        public EntityLevel EntityLevelSelectionFilter { get; set; } = EntityLevel.GeometryNode;
+
+        public GeometryNode HitNode { get; set; }
+        public IViewIndependentEntityWrapper HitPiece { get; set; }
+        public Point3D HitPoint { get; set; }
+
+        public event EventHandler SelectionChanged;
+
+        public void ClearSelection(object sender)
+        {
+            SelectedGeometry.Clear();
+            HitNode = null;
+            HitPiece = null;
+            HitPoint = null;
+            SelectionChanged?.Invoke(sender, EventArgs.Empty);
+        }
+
+        /// <summary>Before nodes leave the graph, they and their pieces leave the selection.</summary>
+        public void OnNodesPreviewCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Add)
+                return;
+            var leaving = e.Action == NotifyCollectionChangedAction.Reset
+                ? new HashSet<CAD3DNode>((sender as IEnumerable<CAD3DNode>) ?? new CAD3DNode[0])
+                : new HashSet<CAD3DNode>(e.OldItems?.OfType<CAD3DNode>() ?? new CAD3DNode[0]);
+            if (SelectedGeometry.RemoveAll(w => leaving.Contains(w.ViewIndependentNode)) > 0)
+                SelectionChanged?.Invoke(this, EventArgs.Empty);
+            if (HitNode != null && leaving.Contains(HitNode))
+            {
+                HitNode = null;
+                HitPiece = null;
+            }
+        }
+
+        /// <summary>After the node list changed: the stand-in view has nothing to redraw.</summary>
+        public void OnNodesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) { }
+    }
+
+    public static partial class Geometer
+    {
+        /// <summary>The entity as a mesh (a copy); a region is triangulated; null for entities without a surface.</summary>
+        public static Mesh ConvertToMesh(Entity entity) =>
+            entity is Region region ? region.ConvertToMesh(0, Mesh.natureType.Plain) : entity?.ConvertToMesh();
+    }
+
+    public partial class CAD3DGraph
+    {
+        /// <summary>The selection in the graph's view.</summary>
+        public ActivePieces GeometryDisplayControl { get; } = new ActivePieces();
+    }
+}
