@@ -170,3 +170,58 @@ namespace RFC
         }
     }
 }
+
+namespace RFC
+{
+    /// <summary>A cross-section's settings.</summary>
+    public abstract class SectionData : PropertyData
+    {
+        protected SectionData(string propertyType) : base(propertyType, null) { }
+    }
+
+    /// <summary>One cross-section through the model: a plane given by a point and its normal.</summary>
+    public class SingleSectionData : SectionData
+    {
+        public const string FILE_LABEL = "Single Section Data";
+
+        public SingleSectionData() : base(FILE_LABEL) { }
+
+        public devDept.Geometry.Point3D Origin { get; set; } = new devDept.Geometry.Point3D();
+        public devDept.Geometry.Vector3D Normal { get; set; } = new devDept.Geometry.Vector3D(0, 0, 1);
+
+        public override void fromXML(XObjectElement xData, XDocumentWithMetadata xDoc)
+        {
+            base.fromXML(xData, xDoc);
+            Origin = xData.Item("Origin", Origin);
+            Normal = xData.Item("Normal", Normal);
+        }
+
+        public override XObjectElement toXML(XObjectElement xData, XDocumentWithMetadata xDoc)
+        {
+            base.toXML(xData, xDoc);
+            xData.Item("Origin", Origin);
+            xData.Item("Normal", Normal);
+            return xData;
+        }
+    }
+
+    public partial class GeometryNode
+    {
+        /// <summary>The materials applied to the node, by the stage they apply from.</summary>
+        public IEnumerable<KeyValuePair<Stage, PropertyData>> Materials => AppliedProperties.OrderedStageValues().Where(kv => kv.Value is MaterialProperty);
+
+        /// <summary>Applies the properties, each from its stage on, in the order given.</summary>
+        public void ApplyProperties(IEnumerable<KeyValuePair<Stage, PropertyData>> properties)
+        {
+            foreach (var kv in properties)
+                ApplyProperty(kv.Key, kv.Value);
+        }
+
+        /// <summary>Unlinks the operation from this node (the reverse of attachOperation).</summary>
+        public void detachOperation(OperationNode operation)
+        {
+            Children.Remove(operation);
+            operation.Parents.Remove(this);
+        }
+    }
+}

@@ -70,6 +70,11 @@ namespace RFC.Bolts
             RaisePropertyChanged(nameof(AppliedProperties));
         }
     }
+}
+
+namespace RFC
+{
+    using RFC.Bolts;
 
     /// <summary>Adds imported bolts to the model (the kind a project tells apart from other edits).</summary>
     public abstract class AddImportedBoltsAction : UndoableAction
