@@ -40,6 +40,10 @@ namespace RFC
     public class NodeNames
     {
         private readonly Dictionary<string, string> _uidToName = new Dictionary<string, string>();
+        private readonly HashSet<string> _reserved = new HashSet<string>();
+
+        /// <summary>Marks a name as taken without a node (e.g. one the user typed for what is being made).</summary>
+        public void Add(string name) => _reserved.Add(name);
 
         /// <summary>
         /// Registers the name for the node: the name as given when no other node holds it, else the
@@ -47,7 +51,7 @@ namespace RFC
         /// </summary>
         public string AddOrMakeUniqueName(string uid, string name)
         {
-            var taken = new HashSet<string>(_uidToName.Where(kv => kv.Key != uid).Select(kv => kv.Value));
+            var taken = new HashSet<string>(_uidToName.Where(kv => kv.Key != uid).Select(kv => kv.Value).Concat(_reserved));
             string unique = name;
             for (int i = 2; taken.Contains(unique); i++)
                 unique = $"{name} ({i})";

@@ -7,7 +7,7 @@ using devDept.Geometry;
 namespace RFC
 {
     /// <summary>The stages from Start to End (inclusive) in which a boundary condition applies.</summary>
-    public class BoundaryApplicationDuration
+    public partial class BoundaryApplicationDuration
     {
         public BoundaryApplicationDuration(Stage start, Stage end)
         {
@@ -15,14 +15,19 @@ namespace RFC
             End = end;
         }
 
-        public Stage Start { get; }
-        public Stage End { get; }
+        /// <summary>All stages.</summary>
+        public BoundaryApplicationDuration() : this(Stage.BEFORE_FIRST, Stage.AFTER_LAST) { }
+
+        public BoundaryApplicationDuration(BoundaryApplicationDuration other) : this(other.Start, other.End) { }
+
+        public Stage Start { get; set; }
+        public Stage End { get; set; }
 
         public static BoundaryApplicationDuration AllStages => new BoundaryApplicationDuration(Stage.BEFORE_FIRST, Stage.AFTER_LAST);
     }
 
     /// <summary>What the load/support wizard chose: the host nodes, the flat entity the load points lie on, and the direction to find faces from it.</summary>
-    public class BCApplicationWizardParameters
+    public partial class BCApplicationWizardParameters
     {
         /// <summary>Put in geom_node_ids when the boundary condition has no host node of its own.</summary>
         public const string not_direct_host = "NOT_DIRECT_HOST";

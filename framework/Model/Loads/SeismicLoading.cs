@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Specialized;
+using devDept.Geometry;
 
 namespace RFC
 {
@@ -34,6 +36,18 @@ namespace RFC
         public double X { get; set; } = 1.0;
         public double Y { get; set; }
         public double Z { get; set; }
+
+        /// <summary>The direction as a vector: from trend and plunge (plunge positive downward, trend clockwise from +Y) for TrendPlunge, else (X, Y, Z).</summary>
+        public Vector3D Vector
+        {
+            get
+            {
+                if (DirectionType != LinearDirectionType.TrendPlunge)
+                    return new Vector3D(X, Y, Z);
+                double t = DegTrend * Math.PI / 180, p = DegPlunge * Math.PI / 180;
+                return new Vector3D(Math.Cos(p) * Math.Sin(t), Math.Cos(p) * Math.Cos(t), -Math.Sin(p));
+            }
+        }
 
         public void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
         {
@@ -81,6 +95,9 @@ namespace RFC
         public StageFactors.StageDictionary<SeismicLoadingStageFactors> StageFactors { get; set; }
         public Stage StartStage { get; set; } = Stage.BEFORE_FIRST;
         public bool UseStageFactors { get; set; }
+
+        /// <summary>Set while the load is kept but not applied.</summary>
+        public bool IsDormant { get; set; }
 
         public double SeismicCoefficient
         {

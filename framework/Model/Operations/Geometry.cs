@@ -134,6 +134,13 @@ namespace RFC
 
     public static class CollectionUtil
     {
+        /// <summary>Adds the items to the list, in order.</summary>
+        public static void AddRange(System.Collections.IList list, System.Collections.IEnumerable items)
+        {
+            foreach (var item in items)
+                list.Add(item);
+        }
+
         /// <summary>A copy of the list with each item cloned.</summary>
         public static T DeepCopyClone<T>(T list) where T : System.Collections.IEnumerable
         {

@@ -76,8 +76,20 @@ namespace RFC
 
         public MaterialType material_type { get; set; } = MaterialType.MATERIAL_MATERIAL;
 
-        public bool isDerivedMaterial => material_type == MaterialType.MATERIAL_DERIVED;
+        public bool isDerivedMaterial
+        {
+            get { return material_type == MaterialType.MATERIAL_DERIVED; }
+            set { material_type = value ? MaterialType.MATERIAL_DERIVED : MaterialType.MATERIAL_MATERIAL; }
+        }
 
         protected MaterialProperty(string name, Color colour, string propertyType, IStagedProject project) : base(name, colour, propertyType, project) { }
+    }
+
+    /// <summary>The material of excavated (removed) volumes.</summary>
+    public partial class ExcavationMaterial : MaterialProperty
+    {
+        public const string FILELABEL = "Excavation Material";
+
+        public ExcavationMaterial(IStagedProject project) : base("Excavation", Colors.White, FILELABEL, project) { }
     }
 }

@@ -1,11 +1,22 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 
 namespace RFC
 {
+    /// <summary>A list that can be read and watched but not changed through this view.</summary>
+    public interface IReadOnlyObservableCollection<T> : IReadOnlyList<T>, INotifyCollectionChanged { }
+
+    /// <summary>A read-only view on an ObservableCollection, e.g. the project's stages.</summary>
+    public class ReadOnlyObservableList<T> : ReadOnlyObservableCollection<T>, IReadOnlyObservableCollection<T>
+    {
+        public ReadOnlyObservableList(ObservableCollection<T> list) : base(list) { }
+    }
+
     /// <summary>A project whose model changes over an ordered list of stages.</summary>
     public interface IStagedProject
     {
-        ObservableCollection<Stage> Stages { get; }
+        IReadOnlyObservableCollection<Stage> Stages { get; }
         Units GetUnits();
         /// <summary>The placeholder property applied where nothing is applied.</summary>
         PropertyData DummyPropOb();
@@ -22,7 +33,12 @@ namespace RFC
                 return -1;
             if (stage == Stage.AFTER_LAST)
                 return int.MaxValue;
-            return project.Stages.IndexOf(stage);
+            for (int i = 0; i < project.Stages.Count; i++)
+            {
+                if (project.Stages[i] == stage)
+                    return i;
+            }
+            return -1;
         }
 
         public static bool lessThan(this IStagedProject project, Stage a, Stage b) => project.getIndex(a) < project.getIndex(b);
