@@ -30,6 +30,9 @@ namespace RFC
         public string prop_name;
         public object backing_class;
         public Unit.UnitType unitType = Unit.UnitType.DIMENSIONLESS;
+        /// <summary>The range the variable's member allows (from its DisplayProperty), for the editor.</summary>
+        public double rangeMin = double.NegativeInfinity;
+        public double rangeMax = double.PositiveInfinity;
 
         public StatsDistribution() { }
 
