@@ -111,7 +111,7 @@ namespace RFC
         private string _userDefSupportID = string.Empty;
         private BoltForceOrientation _forceOrientation;
 
-        /// <summary>The ID of the RFC.UserDefSupport.UserDefinedSupport function the bolt follows.</summary>
+        /// <summary>The UUID of the RFC.UserDefSupport.UserDefinedSupport function the bolt follows.</summary>
         public string UserDefSupportID
         {
             get { return _userDefSupportID; }
@@ -156,6 +156,10 @@ namespace RFC
         private readonly Dictionary<BoltType, Bolt> _bolts = new Dictionary<BoltType, Bolt>();
         private BoltType _boltType;
         private bool _activeApplication;
+
+        public static IReadOnlyList<Color> DEFAULT_COLOURS => new[] { Colors.DarkOrange, Colors.DarkCyan, Colors.DarkMagenta, Colors.Olive, Colors.SteelBlue };
+        public static double BLEND_MAX_FACTOR => 0.7;
+        public static double BLEND_STEP_SIZE => 0.2;
 
         protected BoltDataLE(IStagedProject project) : base("Bolt Property", project) { }
 
