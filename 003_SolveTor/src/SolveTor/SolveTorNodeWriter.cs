@@ -386,12 +386,12 @@ namespace SolveTor
             // Points are written through _shDoc, while the counts go to the current node object.
             _shCurrentNodeObject.Write(n.StartLocations.Count);
             foreach (Point3D pt in n.StartLocations)
-                SerialHierarchicalDocumentWithMetadataExtension.pointToBinary(_shDoc, pt);
+                _shDoc.pointToBinary(pt);
 
 
             _shCurrentNodeObject.Write(n.EndLocations.Count);
             foreach (Point3D pt in n.EndLocations)
-                SerialHierarchicalDocumentWithMetadataExtension.pointToBinary(_shDoc, pt);
+                _shDoc.pointToBinary(pt);
 
             //write the map of BoltIndex to index into the starts and stops of bolt pieces
             _shCurrentNodeObject.Write(n.BoltIndexToPieceIndex.Count);

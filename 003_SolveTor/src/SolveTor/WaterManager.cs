@@ -26,7 +26,7 @@ namespace SolveTor
         {
             foreach (JointBlock_Model.MaterialData mtl in proj.MaterialsLibrary)
             {
-                mtl.reference_to_water -= node.UID;
+                mtl.remove_reference_to_water(node.UID);
 
                 foreach (KeyValuePair<Stage, JointBlock_Model.MaterialStageFactors> kvp in mtl.StageFactors.OrderedStageValues())
                 {

@@ -8,16 +8,6 @@ using System.Windows.Data;
 
 namespace RFC
 {
-    /// <summary>A collection callers may watch and read but not change.</summary>
-    public interface IReadOnlyObservableCollection<T> : IReadOnlyList<T>, INotifyCollectionChanged
-    {
-    }
-
-    /// <summary>The stages of a project, in order.</summary>
-    public class StageCollection : ObservableCollection<Stage>, IReadOnlyObservableCollection<Stage>
-    {
-    }
-
     /// <summary>The placeholder applied where no property is applied.</summary>
     public class DummyProperty : PropertyData
     {
@@ -35,7 +25,7 @@ namespace RFC
     /// </summary>
     public abstract partial class StagedProject : Project, IStagedProject, IPropertyProject
     {
-        private readonly StageCollection _stages = new StageCollection();
+        private readonly ObservableCollection<Stage> _stages = new ObservableCollection<Stage>();
         private readonly Dictionary<Type, PropertyData> _defaultProperties = new Dictionary<Type, PropertyData>();
         private readonly Dictionary<Type, PropertyData> _lastSelectedProperties = new Dictionary<Type, PropertyData>();
 
@@ -48,13 +38,13 @@ namespace RFC
             : base(location, tempLoc, longActionHandler, title)
         {
             PropertyLibrary = new ReadOnlyCollection<PropertyData>(_propertyLibrary);
+            Stages = new ReadOnlyObservableList<Stage>(_stages);
         }
 
         /// <summary>Raised before a stage is added, with the change about to be made.</summary>
         public event NotifyCollectionChangedEventHandler PreviewStageCollectionChange;
 
-        public IReadOnlyObservableCollection<Stage> Stages => _stages;
-        ObservableCollection<Stage> IStagedProject.Stages => _stages;
+        public IReadOnlyObservableCollection<Stage> Stages { get; }
 
         public ReadOnlyCollection<PropertyData> PropertyLibrary { get; }
         IReadOnlyList<PropertyData> IPropertyProject.PropertyLibrary => PropertyLibrary;
