@@ -60,7 +60,7 @@ namespace RFC
     }
 
     /// <summary>One kind of bolt with its capacities; a BoltDataLE holds one of each kind it offers.</summary>
-    public abstract class Bolt : PropertyChangedRaiser, IXMLConvertible, IRFCProperty, IUnitConvertable
+    public abstract partial class Bolt : PropertyChangedRaiser, IXMLConvertible, IRFCProperty, IUnitConvertable
     {
         protected string _commonType = string.Empty;
         protected string _shortCommonType = string.Empty;
@@ -111,7 +111,7 @@ namespace RFC
         private string _userDefSupportID = string.Empty;
         private BoltForceOrientation _forceOrientation;
 
-        /// <summary>The ID of the RFC.UserDefSupport.UserDefinedSupport function the bolt follows.</summary>
+        /// <summary>The UUID of the RFC.UserDefSupport.UserDefinedSupport function the bolt follows.</summary>
         public string UserDefSupportID
         {
             get { return _userDefSupportID; }
@@ -151,11 +151,15 @@ namespace RFC
     /// A bolt property: the bolt type chosen and one bolt of every type it offers (made by GetBolt), so that
     /// switching the type keeps each type's values. ActiveApplication tells whether the bolt force acts actively.
     /// </summary>
-    public abstract class BoltDataLE : PropertyData
+    public abstract partial class BoltDataLE : PropertyData
     {
         private readonly Dictionary<BoltType, Bolt> _bolts = new Dictionary<BoltType, Bolt>();
         private BoltType _boltType;
         private bool _activeApplication;
+
+        public static IReadOnlyList<Color> DEFAULT_COLOURS => new[] { Colors.DarkOrange, Colors.DarkCyan, Colors.DarkMagenta, Colors.Olive, Colors.SteelBlue };
+        public static double BLEND_MAX_FACTOR => 0.7;
+        public static double BLEND_STEP_SIZE => 0.2;
 
         protected BoltDataLE(IStagedProject project) : base("Bolt Property", project) { }
 
