@@ -68,6 +68,7 @@ namespace SolveTor
         }
 
         public IList<SearchLimit> SearchLimits;
+        public KeyedHashset<string, VolumeGeometryObject> TrimJointID2ExternalVolumes;
         public double MergeTolerance = 1e-06;
         public Dictionary<eDesignFactor, double> DesignFactors;
         public double DesignFS = 1;
@@ -91,7 +92,8 @@ namespace SolveTor
             IList<StageInput> stages, RFCBackgroundWorker bw = null)
         {
             var stageInfos = stages.Select(s => new StageInfo(s.StageID, s.UID2MaterialInfos)).ToList();
-            if (!BlockEngine.RunStagesParallel(stageInfos, externalVolumes, SearchLimits, joints, out var blocks, bw, MergeTolerance))
+            if (!BlockEngine.RunStagesParallel(stageInfos, externalVolumes, SearchLimits, joints, out var blocks, bw, MergeTolerance,
+                trimJointID2ExternalVolumes: TrimJointID2ExternalVolumes))
                 throw new BlockEngineException("Could not compute blocks", null);
 
             var planes = joints.ToDictionary(j => j.JointID, j => j.PlaneEq);

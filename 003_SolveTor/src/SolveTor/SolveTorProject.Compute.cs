@@ -1,0 +1,298 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AlroRio.Model;
+using AlroRio.Model.Results;
+using BlockEngineGeometry;
+using BlockGenerator;
+using BlockKinematicEngine;
+using devDept.Eyeshot.Entities;
+using EntityOperators.Map;
+using JointBlock_Model;
+using JointBlock_Model.Model;
+using JointGenerator;
+using KinematicEngine.Data;
+using KinematicEngine.ExternalForces.Supports;
+using KinematicEngine.Statistics;
+using RFC;
+using KD = KinematicEngine.Data;
+
+namespace SolveTor
+{
+    /// <summary>
+    /// The analysis driver's project side: the graph and the property library become the engine
+    /// inputs of every stage (StagedBlockAnalysis), and what the engines give is stored in the unit
+    /// and combined block results, with the error logs.
+    /// </summary>
+    public partial class SolveTorProject
+    {
+        /// <summary>
+        /// The program's Compute command: analyses every stage on the long-action handler. On success
+        /// the results are valid; "ResultsRefreshed" is raised either way, and the next save writes
+        /// the result files with the project.
+        /// </summary>
+        public void Compute()
+        {
+            LongActionHandler.SetupLongAction("Computing", true);
+            LongActionHandler.DoLongAction((sender, e) => Compute(sender as RFCBackgroundWorker));
+        }
+
+        void Compute(RFCBackgroundWorker bw)
+        {
+            var settings = analysisSettings;
+            var stages = Stages.ToList();
+
+            var volumeNodes = new List<GeometryNode>();
+            var volumes = new List<VolumeGeometryObject>();
+            foreach (var gn in AlroRioGraph.getExternalVolumeLeaves())
+                if (ExternalToVolumeGeometryObjectConverter.TryConvertNodeToVolumeGeometryObject(gn, out var vo))
+                {
+                    volumeNodes.Add(gn);
+                    volumes.Add(vo);
+                }
+
+            var (jointMap, jointInfoMap) = JointMapBuilder.FromCurrentState(AlroRioGraph.getOriginalJointSurfaceGeometryNodes(),
+                AlroRioGraph.getOriginalMeasuredJointNodes(), AlroRioGraph.getOriginalSyntheticJointNodes(), jointInfoHelper, AlroRioGraph.GlobalOffset);
+            var joints = jointInfoMap.GetJointInfos().ToList();
+
+            // A trimmed joint set keeps to the volumes it was trimmed to.
+            var volumeByUID = volumes.ToDictionary(v => v.UID);
+            var trims = new KeyedHashset<string, VolumeGeometryObject>();
+            foreach (var trimmed in AlroRioGraph.getLeafJointNodes().Where(n => n is JointBlock_Model.IJointsTrimmedNodeInterface))
+                if ((trimmed.ParentOperation as JointsTrimOperationNode)?.Parents?.FirstOrDefault() is GeometryNode original
+                    && jointInfoMap.TryGetJointInfos(original.UID, out var trimmedJoints))
+                    foreach (var joint in trimmedJoints)
+                        foreach (var uid in ((JointBlock_Model.IJointsTrimmedNodeInterface)trimmed).trimExternalVolumeIDs)
+                            if (volumeByUID.TryGetValue(uid, out var volume))
+                                trims.Add(joint.JointID, volume);
+
+            var unitSystem = settings.unitSystem;
+            var analysis = new StagedBlockAnalysis
+            {
+                MergeTolerance = settings.blockMergeTolerance,
+                TrimJointID2ExternalVolumes = trims.Count > 0 ? trims : null,
+                DesignFactors = settings.designStandardSettings.DesignStandardInUse ? settings.designStandardSettings.SelectedDesignStandard?.PartialFactors : null,
+                DesignFS = settings.designFOS,
+                MinBlockVolume = settings.minBlockVolume,
+                IsMetric = unitSystem == Units.UnitSystem.MN || unitSystem == Units.UnitSystem.kN || unitSystem == Units.UnitSystem.Tonnes,
+                GravityDirection = settings.GravityDirection,
+                SuccessiveFailure = settings.SuccessiveFailure,
+                Probabilistic = settings.statsSettings.is_probabilistic,
+                SamplingMethod = settings.statsSettings.samplingMethod == StatisticsSettings.SamplingMethod.MONTE_CARLO ? eSamplingMethod.MonteCarlo : eSamplingMethod.LatinHyperCube,
+                NumSamples = settings.statsSettings.num_samples,
+                CombinedBlocks = settings.is_combined_blocks_on,
+                CombinedBlocksWithinDepth = settings.useMaxFailureDepthBlocksForCombinedBlocks,
+                CombinedBlocksMaxDepth = settings.maxFailureDepthForCombinedBlocks,
+            };
+            var strengths = new JointEngineIDToIJointStrengthMap(jointMap, GetPropertyList());
+            var inputs = stages.Select(s => GetStageInput(s, volumeNodes, joints, strengths)).ToList();
+
+            unitBlocksComputedResults.ClearResults();
+            combinedBlocksComputedResults.ClearResults();
+            UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.No);
+            var blockLog = new BlockEngineErrorLog(this, jointInfoMap);
+            var kinematicLog = new KinematicEngineErrorLog();
+            var combinedLog = settings.is_combined_blocks_on ? new KinematicEngineErrorLog() : null;
+            TempBaseFile = Path.Combine(TempFiles.DefaultFileDir, Guid.NewGuid() + "." + PersisterConstants.SOLVETOR_COMPUTE_HELPER_EXTENSION);
+            try
+            {
+                var results = analysis.Run(volumes, joints, inputs, bw);
+                var computed = stages.Where(s => results[s.UID].Blocks != null).ToList();
+                unitBlocksComputedResults.SetStagedResults(computed.Select(s => (s.UID, results[s.UID].Blocks)), jointMap);
+                if (combinedLog != null)
+                    combinedBlocksComputedResults.SetStagedResults(computed.Select(s => (s.UID, (IList<BlockDefinition>)results[s.UID].Blocks.MegablockDefs.Cast<BlockDefinition>().ToList())));
+                foreach (var stage in computed)
+                {
+                    var unit = unitBlocksComputedResults.stagedResults[stage.UID];
+                    // The blocks kept are those a reload keeps (ResultsForAStage.ReadResults).
+                    unit.SetBlockDefs(settings.SuccessiveFailure ? unit.GetAllValidBlocks() : unit.GetValidExcavationBlocks());
+                    Store(unit, results[stage.UID].UnitBlocks, kinematicLog, stage.Name, settings.SuccessiveFailure);
+                    blockLog.GenerateLogTextDeterministicBlockErrorsPerStage(unit.ComputedBlocks, stage.Name);
+                    if (combinedLog != null)
+                        Store(combinedBlocksComputedResults.stagedResults[stage.UID], results[stage.UID].CombinedBlocks, combinedLog, stage.Name, false);
+                }
+                UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.Yes);
+            }
+            catch (BlockEngineException e)
+            {
+                blockLog.GenerateLogTextCriticalError(e);
+            }
+            catch (AggregateBlockEngineException e)
+            {
+                foreach (var inner in e.InnerExceptions.OfType<BlockEngineException>())
+                    blockLog.GenerateLogTextCriticalError(inner);
+            }
+            unitBlocksComputedResults.BlockEngineErrorLog = blockLog;
+            unitBlocksComputedResults.KinematicEngineErrorLog = kinematicLog;
+            combinedBlocksComputedResults.KinematicEngineErrorLog = combinedLog;
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(TempBaseFile), PersisterConstants.SOLVETOR_ENGINE_LOG_FILE), blockLog.LogText + kinematicLog.LogText + combinedLog?.LogText);
+            TempFiles.Add(Path.Combine(Path.GetDirectoryName(TempBaseFile), PersisterConstants.SOLVETOR_ENGINE_LOG_FILE));
+            LongActionHandler.ExecOnGUI(() => RaisePropertyChanged("ResultsRefreshed"));
+        }
+
+        /// <summary>The kinematic results of one stage into its results, and their errors into the log.</summary>
+        static void Store(ResultsForAStage target, StagedBlockAnalysis.KinematicResults results, KinematicEngineErrorLog log, string stageName, bool isSuccessiveFailure)
+        {
+            if (results?.Blocks == null)
+                return;
+            target.ComputeKinematics(results.Blocks, results.Stats, results.Bolts, results.Water);
+            var modelerBlockID = ErrorLogHelpers.TryGetConvert<string, int>((string blockID, out int id) =>
+            {
+                var found = target.ComputedBlocks.TryGetValue(blockID, out var block);
+                id = found ? block.ModelerBlockID : 0;
+                return found;
+            });
+            if (results.Error is AggregateProbabilisticBlockKinematicEngineException probabilistic)
+                log.GenerateLogTextProbabilisticBlockErrorsPerStage(probabilistic, isSuccessiveFailure, stageName, modelerBlockID);
+            else if (results.Error is AggregateSuccessiveFailureBlockKinematicEngineException deterministic)
+                log.GenerateLogTextDeterministicBlockErrorsPerStage(deterministic, isSuccessiveFailure, stageName, modelerBlockID);
+            else
+                log.GenerateLogTextSuccess(stageName);
+        }
+
+        /// <summary>The engine inputs of a stage: materials and roles of the volumes, joint strengths, water, seismic load and supports.</summary>
+        StagedBlockAnalysis.StageInput GetStageInput(Stage stage, List<GeometryNode> volumeNodes, List<JointInfo> joints, JointEngineIDToIJointStrengthMap strengths)
+        {
+            var input = new StagedBlockAnalysis.StageInput { StageID = stage.UID };
+            foreach (var gn in volumeNodes)
+            {
+                var material = gn.AppliedProperties[stage];
+                var role = ExternalToVolumeGeometryObjectConverter.ConvertPropertyDataToRole(material);
+                input.UID2MaterialInfos[gn.UID] = new MaterialInfo(material?.ID, role);
+                if (role == GeometryObject.eRole.ROLE_GEOLOGY)
+                    input.GeologyVolumes.Add(new GeologyVolume(gn.Entity as Mesh, material.ID));
+            }
+
+            var properties = new Dictionary<IJointStrength, MaterialDependentJointProperty>();
+            foreach (var joint in joints)
+            {
+                var strength = strengths.JointIDToIJointStrength(joint.JointID);
+                if (strength == null)
+                    continue;
+                if (!properties.TryGetValue(strength, out var property))
+                    properties[strength] = property = GetJointProperty(strength);
+                input.JointProperties[joint.JointID] = property;
+            }
+
+            foreach (var material in GetPropertyList().OfType<MaterialData>().Select(m => m.getMaterialDataAtStage(stage)))
+                input.Materials.Add(new GroundwaterMaterialProperty(material.ID, material.UnitWeight, GetGroundwaterMethod(material), material.RuValue,
+                    material.WaterSurfaceID, material.WaterGridID, material.HuValue, GetStats(material)));
+            input.UseRuWater = input.Materials.Any(m => m.GroundwaterMethod == eGroundwaterMethod.Ru);
+            foreach (var water in AlroRioGraph.getWaterSurfaces())
+                if (water.Entity is Mesh mesh)
+                    input.WaterSurfaces.Add(new WaterSurface(water.UID, mesh, analysisSettings.gwSettings.WaterUnitWeight, true));
+
+            var seismic = SeismicLoad;
+            if (seismic != null && this.lessThanOrEqual(seismic.StartStage, stage))
+            {
+                var coefficient = seismic.UseStageFactors && seismic.StageFactors.TryGetValue(stage, out var factors) ? factors.SeismicCoefficient : seismic.SeismicCoefficient;
+                if (coefficient != 0)
+                    input.SeismicLoad = seismic.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.SLIDING_DIRECTION
+                        ? (ISeismicLoad)new SeismicLoadDirectionUnknown(coefficient)
+                        : new SeismicLoadDirectionKnown(coefficient, seismic.Orientation.Vector);
+            }
+
+            foreach (var gn in AlroRioGraph.GeometryNodes)
+            {
+                var applied = gn.AppliedProperties?[stage];
+                if (gn is BoltForceDiagramGeometryNode bolts && applied is BoltDataLE boltData)
+                    for (int i = 0; i < Math.Min(bolts.StartLocations.Count, bolts.EndLocations.Count); i++)
+                        input.Bolts.Add(new IntersectableBolt(boltData.ID, bolts.StartLocations[i], bolts.EndLocations[i]));
+                else if (gn is SupportPressureGeometryNode && applied is SupportPressureConditions pressure && gn.Entity is Mesh pressed)
+                    input.SupportPressures.Add(new SupportPressure(pressed, pressed.Vertices.Select(v => pressure.Magnitude(stage, v, v)).ToList(),
+                        pressure.forceApplication == SupportPressureConditions.eForceApplication.ACTIVE ? eForceApplication.Active : eForceApplication.Passive));
+                else if (gn is ShotcreteGeometryNode && applied is ShotcreteConditions shotcrete && gn.Entity is Mesh sprayed)
+                    input.ShotcreteLayers.Add(new ShotcreteLayer(sprayed, shotcrete.ShotcretePropertyID));
+            }
+            foreach (var boltData in GetPropertyList().OfType<BoltDataLE>())
+                if (GetBoltProperty(boltData) is IBoltProperty boltProperty)
+                    input.BoltProperties.Add(boltProperty);
+            foreach (var shotcrete in GetPropertyList().OfType<ShotcreteData>())
+                input.ShotcreteProperties.Add(new ShotcreteProperty(shotcrete.ID, shotcrete.Thickness, shotcrete.ShearStrength, shotcrete.UnitWeight));
+            return input;
+        }
+
+        static eGroundwaterMethod GetGroundwaterMethod(MaterialData material)
+        {
+            switch (material.groundwaterMethod)
+            {
+                case GroundwaterSettings.GroundwaterMethod.RU_COEFFICIENT: return eGroundwaterMethod.Ru;
+                case GroundwaterSettings.GroundwaterMethod.GRIDS: return eGroundwaterMethod.PressureGrid;
+                default: return string.IsNullOrEmpty(material.WaterSurfaceID) || material.WaterSurfaceID == "<RS-WaterCondition-Dry>" ? eGroundwaterMethod.Dry : eGroundwaterMethod.Groundwater;
+            }
+        }
+
+        static StatsMapHandler GetStats(IRFCStatsProperty property)
+        {
+            var stats = new StatsMapHandler();
+            foreach (var kv in property?.GetStatsMap() ?? new StatsDictionary())
+                stats[kv.Key == "WaterPressure" ? nameof(MaterialDependentJointProperty.ConstantWaterPressure) : kv.Key] = kv.Value;
+            return stats;
+        }
+
+        /// <summary>A joint property of the library (or an individual measured joint) as the kinematic engine's joint property.</summary>
+        static MaterialDependentJointProperty GetJointProperty(IJointStrength joint)
+        {
+            var water = new JointWaterPressure(GetWaterPressureMethod(joint.WaterPressureMethod), joint.WaterPressure, joint.WaterSurfaceID, joint.WaterGridID, 1);
+            var byMaterial = (joint as JointData)?.isMaterialDependent == true ? joint.materialDependentShearStrengths : new List<MaterialDependentShearStrength>();
+            Dictionary<string, T> ByMaterial<T>() where T : class, IJointShearStrength =>
+                byMaterial.Count == 0 ? null : byMaterial.ToDictionary(m => m.MaterialDataID, m => GetShearStrength(m.jointStrengthProperties) as T);
+            var strength = GetShearStrength(joint.GetJointStrength());
+            var stats = GetStats(joint);
+            switch (strength)
+            {
+                case KD.BartonBandisStrength s: return new BartonBandisMaterialDependentJointStrength(joint.PropID, s, joint.Waviness, water, ByMaterial<KD.BartonBandisStrength>(), stats);
+                case KD.HoekBrownStrength s: return new HoekBrownMaterialDependentJointStrength(joint.PropID, s, joint.Waviness, water, ByMaterial<KD.HoekBrownStrength>(), stats);
+                case KD.GeneralizedHoekBrownGSIStrength s: return new GeneralizedHoekBrownGSIMaterialDependentJointStrength(joint.PropID, s, joint.Waviness, water, ByMaterial<KD.GeneralizedHoekBrownGSIStrength>(), stats);
+                case KD.GeneralizedHoekBrownMbStrength s: return new GeneralizedHoekBrownMbMaterialDependentJointStrength(joint.PropID, s, joint.Waviness, water, ByMaterial<KD.GeneralizedHoekBrownMbStrength>(), stats);
+                case KD.PowerCurveStrength s: return new PowerCurveMaterialDependentJointStrength(joint.PropID, s, joint.Waviness, water, ByMaterial<KD.PowerCurveStrength>(), stats);
+                default: return new MohrCoulombMaterialDependentJointStrength(joint.PropID, (KD.MohrCoulombStrength)strength, joint.Waviness, water, ByMaterial<KD.MohrCoulombStrength>(), stats);
+            }
+        }
+
+        static IJointShearStrength GetShearStrength(Istrength strength)
+        {
+            var stats = GetStats(strength as IRFCStatsProperty);
+            switch (strength)
+            {
+                case IBartonBandisStrength s: return new KD.BartonBandisStrength(s.Jrc, s.Jcs, s.Phir, stats);
+                case IHoekBrownStrength s: return new KD.HoekBrownStrength(s.IntactCompressiveStrength, s.MbParameter, s.SParameter, stats);
+                case IGeneralizedHoekBrownStrength s when s.defineType == GeneralizedHoekBrownStrength.eGHBDefineType.DEFINE_USING_GSI:
+                    var gsi = s.GetGsiParameters();
+                    return new KD.GeneralizedHoekBrownGSIStrength(s.IntactCompressiveStrength, gsi.DisturbanceFactorD, gsi.GSI, gsi.IntactRockConstantMI, stats);
+                case IGeneralizedHoekBrownStrength s: return new KD.GeneralizedHoekBrownMbStrength(s.IntactCompressiveStrength, s.MbParameter, s.SParameter, s.AParameter, stats);
+                case IPowerCurveStrength s: return new KD.PowerCurveStrength(s.PC_a, s.PC_b, s.PC_c, s.PC_d, stats);
+                case IMohrCoulombStrength s: return new KD.MohrCoulombStrength(s.Cohesion, s.Phi, stats);
+                default: return null;
+            }
+        }
+
+        static KinematicEngine.eWaterPressureMethod GetWaterPressureMethod(GroundwaterSettings.JointWaterPressureMethod method)
+        {
+            switch (method)
+            {
+                case GroundwaterSettings.JointWaterPressureMethod.MATERIAL_DEPENDENT: return KinematicEngine.eWaterPressureMethod.MaterialDependent;
+                case GroundwaterSettings.JointWaterPressureMethod.WATER_SURFACES: return KinematicEngine.eWaterPressureMethod.GroundwaterSurface;
+                case GroundwaterSettings.JointWaterPressureMethod.WATER_GRIDS: return KinematicEngine.eWaterPressureMethod.WaterPressureGrid;
+                case GroundwaterSettings.JointWaterPressureMethod.UNIFORM: return KinematicEngine.eWaterPressureMethod.ConstantWaterPressureNormalForce;
+                default: return KinematicEngine.eWaterPressureMethod.UserProvidedNormalForce;
+            }
+        }
+
+        /// <summary>A bolt property of the library, by the bolt type it is set to, as the kinematic engine's bolt property.</summary>
+        static IBoltProperty GetBoltProperty(BoltDataLE boltData)
+        {
+            var application = boltData.ActiveApplication ? eForceApplication.Active : eForceApplication.Passive;
+            switch (boltData.GetBoltByType(boltData.BoltType))
+            {
+                case SimpleBoltForce b: return new SimpleForceBoltProperty(boltData.ID, application, b.Force);
+                case MechanicallyAnchoredBolt b: return new EndAnchoredBoltProperty(boltData.ID, application, b.TensileCapacity, b.PlateCapacity, b.AnchorCapacity);
+                case SplitSet b: return new FrictionBoltProperty(boltData.ID, application, b.TensileCapacity, b.PlateCapacity, b.BondStrength);
+                case SwellexBolt b: return new FrictionBoltProperty(boltData.ID, application, b.TensileCapacity, b.PlateCapacity, b.BondStrength);
+                case SoilNailBaseBolt b: return new GroutedBoltProperty(boltData.ID, application, b.TensileCapacity, b.BondStrength);
+                default: return null;
+            }
+        }
+    }
+}
