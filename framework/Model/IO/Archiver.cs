@@ -67,7 +67,8 @@ namespace RFC.IO
 
         /// <summary>
         /// Runs the transaction on the archive at path (or a new one) and writes it back. The old file is copied
-        /// to path.bak first and put back when writing fails; the backup is deleted once the file is written.
+        /// to path.bak first and put back when the transaction or the writing fails; the backup is deleted once
+        /// the file is written or restored.
         /// </summary>
         public static void save_transaction_with_backup(string path, Action<Archiver> transaction)
         {
@@ -92,7 +93,10 @@ namespace RFC.IO
             catch (Exception ex)
             {
                 if (File.Exists(backup))
+                {
                     File.Copy(backup, path, true);
+                    File.Delete(backup);
+                }
                 throw new ArchiverWriteException(ex.Message, ex);
             }
             finally
