@@ -5,7 +5,7 @@ using devDept.Eyeshot.Entities;
 
 namespace devDept.Eyeshot
 {
-    public class ViewportLayout
+    public partial class ViewportLayout
     {
         public List<Entity> Entities { get; } = new List<Entity>();
     }

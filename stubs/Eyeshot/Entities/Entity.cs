@@ -42,6 +42,16 @@ namespace devDept.Eyeshot.Entities
 
         public virtual object Clone() => MemberwiseClone();
 
+        /// <summary>The form the entity is saved in.</summary>
+        public virtual devDept.Serialization.EntitySurrogate ConvertToSurrogate() => new devDept.Serialization.EntitySurrogate(this);
+
+        /// <summary>The corners (min, max) of the entity's box.</summary>
+        public virtual Point3D[] EstimateBoundingBox(BlockKeyedCollection blocks, LayerKeyedCollection layers)
+        {
+            UpdateBoundingBox(null);
+            return new[] { BoxMin, BoxMax };
+        }
+
         public virtual void Translate(double dx, double dy, double dz)
         {
             foreach (var p in BoxPoints) { p.X += dx; p.Y += dy; p.Z += dz; }

@@ -26,7 +26,7 @@ namespace devDept.Eyeshot
         public bool Lighting { get; set; } = true;
     }
 
-    public class Viewport
+    public partial class Viewport
     {
         public Rectangle GetViewFrame() => new Rectangle(0, 0, 0, 0);
 
