@@ -57,7 +57,7 @@ namespace RFC
     }
 
     /// <summary>Geometry being edited before it is committed, with an undo history of its own.</summary>
-    public class TemporaryGeometry
+    public partial class TemporaryGeometry
     {
         public UndoRedoManager UndoRedoManager { get; } = new UndoRedoManager();
     }
