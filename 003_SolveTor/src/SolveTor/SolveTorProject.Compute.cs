@@ -79,7 +79,7 @@ namespace SolveTor
                 GravityDirection = settings.GravityDirection,
                 SuccessiveFailure = settings.SuccessiveFailure,
                 Probabilistic = settings.statsSettings.is_probabilistic,
-                SamplingMethod = settings.statsSettings.samplingMethod == StatisticsSettings.SamplingMethod.MONTE_CARLO ? eSamplingMethod.MonteCarlo : eSamplingMethod.LatinHyperCube,
+                SamplingMethod = settings.statsSettings.samplingMethod == StatisticsSettings.SamplingMethod.MONTE_CARLO ? KinematicEngine.Statistics.eSamplingMethod.MonteCarlo : KinematicEngine.Statistics.eSamplingMethod.LatinHyperCube,
                 NumSamples = settings.statsSettings.num_samples,
                 CombinedBlocks = settings.is_combined_blocks_on,
                 CombinedBlocksWithinDepth = settings.useMaxFailureDepthBlocksForCombinedBlocks,
@@ -236,7 +236,7 @@ namespace SolveTor
         {
             var water = new JointWaterPressure(GetWaterPressureMethod(joint.WaterPressureMethod), joint.WaterPressure, joint.WaterSurfaceID, joint.WaterGridID, 1);
             var byMaterial = (joint as JointData)?.isMaterialDependent == true ? joint.materialDependentShearStrengths : new List<MaterialDependentShearStrength>();
-            Dictionary<string, T> ByMaterial<T>() where T : class, IJointShearStrength =>
+            Dictionary<string, T> ByMaterial<T>() where T : class, KinematicEngine.IJointShearStrength =>
                 byMaterial.Count == 0 ? null : byMaterial.ToDictionary(m => m.MaterialDataID, m => GetShearStrength(m.jointStrengthProperties) as T);
             var strength = GetShearStrength(joint.GetJointStrength());
             var stats = GetStats(joint);
@@ -251,7 +251,7 @@ namespace SolveTor
             }
         }
 
-        static IJointShearStrength GetShearStrength(Istrength strength)
+        static KinematicEngine.IJointShearStrength GetShearStrength(Istrength strength)
         {
             var stats = GetStats(strength as IRFCStatsProperty);
             switch (strength)

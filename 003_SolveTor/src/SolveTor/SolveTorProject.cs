@@ -22,7 +22,7 @@ using Color = System.Windows.Media.Color;
 
 namespace SolveTor
 {
-    public class SolveTorProject : CAD3DProject, IAnalysisSettingsProvider, IBackgroundTaskFeedbackContainer,
+    public partial class SolveTorProject : CAD3DProject, IAnalysisSettingsProvider, IBackgroundTaskFeedbackContainer,
         INotifyPropertyChanged, IPropertyProject, IMaterialsLibraryProvider, IPhreaticWaterProvider,
         IGeometrySettingsProvider
     {
