@@ -8,6 +8,7 @@ using devDept.Geometry;
 using JointGenerator;
 using KinematicEngine.Data;
 using KinematicEngine.ExternalForces.Supports;
+using AlroRio.Model.Results;
 using Xunit;
 using eRole = BlockEngineGeometry.GeometryObject.eRole;
 
@@ -28,6 +29,8 @@ namespace SolveTor.Tests
             Materials = { new GroundwaterMaterialProperty("granite", GAMMA, eGroundwaterMethod.Dry, 0, null, null, 1) },
         };
 
+        static readonly JointMap NoJointMap = new JointMap(new Dictionary<string, string>(), new Dictionary<string, string>(), new Dictionary<string, string>(), new Dictionary<string, (string, int)>());
+
         [Fact]
         public void StagesGiveTheBlocksAndABoltRaisesTheFactorOfSafety()
         {
@@ -44,17 +47,21 @@ namespace SolveTor.Tests
             var analysis = new StagedBlockAnalysis { DesignFS = 1.5, SuccessiveFailure = true };
 
             var results = analysis.Run(BlockGenerator.Tests.BlockGeneratorTests.CubeInCavity(), joints, new[] { Stage("1", joints), bolted });
+            var unit = new UnitBlocksComputedResults();
+            var log = new KinematicEngineErrorLog();
+            StagedBlockAnalysis.Store(results, new[] { ("1", "Stage 1"), ("2", "Stage 2") }, NoJointMap, true, unit, new CombinedBlocksComputedResults(unit), log, null);
+            Assert.Equal("Kinematics Computation Log:\n\n\nStage: Stage 1\nSuccess\n\n\nStage: Stage 2\nSuccess\n\n\n", log.LogText);
 
             // Weight of the block: 9 m wide, 4.5 m long, 4.5 m high at the vertical joint and 4.5·tan 30° more at the wall.
             double weight = GAMMA * 9 * (4.5 * 4.5 + Tan30 * 4.5 * 4.5 / 2);
             BlockResults Block(string stage)
             {
-                var r = results[stage];
-                Assert.Equal(6, r.Blocks.BlockDefs.Count);
-                Assert.Equal(729, r.UnitBlocks.Blocks.Sum(b => b.Volume), 6);
-                Assert.Null(r.UnitBlocks.Error);
-                var id = r.Blocks.BlockDefs.Single(b => b.Subvolumes[0].Centroid.X > 4.5 && b.Subvolumes[0].Centroid.Z > 4.5).BlockID;
-                return r.UnitBlocks.Blocks.Single(b => b.BlockID == id);
+                var r = unit.stagedResults[stage];
+                Assert.True(r.BlockEngineResultsAvailable && r.KinematicEngineResultsAvailable);
+                Assert.Equal(6, r.BlockDefs.Count);
+                Assert.Equal(729, r.BlockDefs.Sum(b => r.ComputedBlocks[b.BlockID].KinematicBlockResults.Volume), 6);
+                var id = r.BlockDefs.Single(b => b.Subvolumes[0].Centroid.X > 4.5 && b.Subvolumes[0].Centroid.Z > 4.5).BlockID;
+                return r.ComputedBlocks[id].KinematicBlockResults;
             }
             var unbolted = Block("1");
             Assert.Equal(weight, unbolted.Weight, 6);
@@ -68,13 +75,14 @@ namespace SolveTor.Tests
         public void NoJointsGiveNoBlockAndNoError()
         {
             // The cube stands whole, but the generator keeps only blocks with a joint face (ProcessBlocks).
-            var results = new StagedBlockAnalysis { SuccessiveFailure = true }
+            var results = new StagedBlockAnalysis { SuccessiveFailure = true, CombinedBlocks = true }
                 .Run(BlockGenerator.Tests.BlockGeneratorTests.CubeInCavity(), new JointInfo[0], new[] { Stage("1", new JointInfo[0]) });
-            var stage = results["1"];
-            Assert.True(stage.Blocks.BlocksComputed);
-            Assert.Empty(stage.Blocks.BlockDefs);
-            Assert.Empty(stage.UnitBlocks.Blocks);
-            Assert.Null(stage.UnitBlocks.Error);
+            Assert.True(results["1"].Blocks.BlocksComputed);
+            var unit = new UnitBlocksComputedResults();
+            var log = new KinematicEngineErrorLog();
+            StagedBlockAnalysis.Store(results, new[] { ("1", "Stage 1") }, NoJointMap, true, unit, new CombinedBlocksComputedResults(unit), log, new KinematicEngineErrorLog());
+            Assert.Empty(unit.stagedResults["1"].BlockDefs);
+            Assert.Equal("Kinematics Computation Log:\n\n\nStage: Stage 1\nSuccess\n\n\n", log.LogText);
         }
     }
 }

@@ -98,20 +98,10 @@ namespace SolveTor
             try
             {
                 var results = analysis.Run(volumes, joints, inputs, bw);
-                var computed = stages.Where(s => results[s.UID].Blocks != null).ToList();
-                unitBlocksComputedResults.SetStagedResults(computed.Select(s => (s.UID, results[s.UID].Blocks)), jointMap);
-                if (combinedLog != null)
-                    combinedBlocksComputedResults.SetStagedResults(computed.Select(s => (s.UID, (IList<BlockDefinition>)results[s.UID].Blocks.MegablockDefs.Cast<BlockDefinition>().ToList())));
-                foreach (var stage in computed)
-                {
-                    var unit = unitBlocksComputedResults.stagedResults[stage.UID];
-                    // The blocks kept are those a reload keeps (ResultsForAStage.ReadResults).
-                    unit.SetBlockDefs(settings.SuccessiveFailure ? unit.GetAllValidBlocks() : unit.GetValidExcavationBlocks());
-                    Store(unit, results[stage.UID].UnitBlocks, kinematicLog, stage.Name, settings.SuccessiveFailure);
-                    blockLog.GenerateLogTextDeterministicBlockErrorsPerStage(unit.ComputedBlocks, stage.Name);
-                    if (combinedLog != null)
-                        Store(combinedBlocksComputedResults.stagedResults[stage.UID], results[stage.UID].CombinedBlocks, combinedLog, stage.Name, false);
-                }
+                StagedBlockAnalysis.Store(results, stages.Select(s => (s.UID, s.Name)), jointMap, settings.SuccessiveFailure,
+                    unitBlocksComputedResults, combinedBlocksComputedResults, kinematicLog, combinedLog);
+                foreach (var stage in stages.Where(s => unitBlocksComputedResults.stagedResults.ContainsKey(s.UID)))
+                    blockLog.GenerateLogTextDeterministicBlockErrorsPerStage(unitBlocksComputedResults.stagedResults[stage.UID].ComputedBlocks, stage.Name);
                 UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.Yes);
             }
             catch (BlockEngineException e)
@@ -129,26 +119,6 @@ namespace SolveTor
             File.WriteAllText(Path.Combine(Path.GetDirectoryName(TempBaseFile), PersisterConstants.SOLVETOR_ENGINE_LOG_FILE), blockLog.LogText + kinematicLog.LogText + combinedLog?.LogText);
             TempFiles.Add(Path.Combine(Path.GetDirectoryName(TempBaseFile), PersisterConstants.SOLVETOR_ENGINE_LOG_FILE));
             LongActionHandler.ExecOnGUI(() => RaisePropertyChanged("ResultsRefreshed"));
-        }
-
-        /// <summary>The kinematic results of one stage into its results, and their errors into the log.</summary>
-        static void Store(ResultsForAStage target, StagedBlockAnalysis.KinematicResults results, KinematicEngineErrorLog log, string stageName, bool isSuccessiveFailure)
-        {
-            if (results?.Blocks == null)
-                return;
-            target.ComputeKinematics(results.Blocks, results.Stats, results.Bolts, results.Water);
-            var modelerBlockID = ErrorLogHelpers.TryGetConvert<string, int>((string blockID, out int id) =>
-            {
-                var found = target.ComputedBlocks.TryGetValue(blockID, out var block);
-                id = found ? block.ModelerBlockID : 0;
-                return found;
-            });
-            if (results.Error is AggregateProbabilisticBlockKinematicEngineException probabilistic)
-                log.GenerateLogTextProbabilisticBlockErrorsPerStage(probabilistic, isSuccessiveFailure, stageName, modelerBlockID);
-            else if (results.Error is AggregateSuccessiveFailureBlockKinematicEngineException deterministic)
-                log.GenerateLogTextDeterministicBlockErrorsPerStage(deterministic, isSuccessiveFailure, stageName, modelerBlockID);
-            else
-                log.GenerateLogTextSuccess(stageName);
         }
 
         /// <summary>The engine inputs of a stage: materials and roles of the volumes, joint strengths, water, seismic load and supports.</summary>

@@ -11,6 +11,7 @@ using JointGenerator;
 using KinematicEngine;
 using KinematicEngine.Data;
 using RFC;
+using AlroRio.Model.Results;
 
 namespace SolveTor
 {
@@ -116,6 +117,45 @@ namespace SolveTor
                     result.CombinedBlocks = Analyse(stage, stageBlocks.MegablockDefs.Cast<BlockDefinition>().ToList(), planes, result.IsUnderground, null, bw);
             }
             return results;
+        }
+
+        /// <summary>
+        /// Puts what Run gave into the project's result holders, stage by stage in the given order: the
+        /// blocks by SetStagedResults, the kinematic results by ComputeKinematics, the kinematic engine's
+        /// errors into the logs. A null combinedLog leaves the combined blocks out.
+        /// </summary>
+        public static void Store(Dictionary<string, StageResults> results, IEnumerable<(string id, string name)> stages, JointMap jointMap, bool isSuccessiveFailure,
+            UnitBlocksComputedResults unitResults, CombinedBlocksComputedResults combinedResults, KinematicEngineErrorLog unitLog, KinematicEngineErrorLog combinedLog)
+        {
+            var computed = stages.Where(s => results[s.id].Blocks != null).ToList();
+            unitResults.SetStagedResults(computed.Select(s => (s.id, results[s.id].Blocks)), jointMap);
+            if (combinedLog != null)
+                combinedResults.SetStagedResults(computed.Select(s => (s.id, (IList<BlockDefinition>)results[s.id].Blocks.MegablockDefs.Cast<BlockDefinition>().ToList())));
+            foreach (var (id, name) in computed)
+            {
+                Store(unitResults.stagedResults[id], results[id].UnitBlocks, unitLog, name, isSuccessiveFailure);
+                if (combinedLog != null)
+                    Store(combinedResults.stagedResults[id], results[id].CombinedBlocks, combinedLog, name, false);
+            }
+        }
+
+        static void Store(ResultsForAStage target, KinematicResults results, KinematicEngineErrorLog log, string stageName, bool isSuccessiveFailure)
+        {
+            if (results?.Blocks == null)
+                return;
+            target.ComputeKinematics(results.Blocks, results.Stats, results.Bolts, results.Water);
+            var modelerBlockID = ErrorLogHelpers.TryGetConvert<string, int>((string blockID, out int id) =>
+            {
+                var found = target.ComputedBlocks.TryGetValue(blockID, out var block);
+                id = found ? block.ModelerBlockID : 0;
+                return found;
+            });
+            if (results.Error is AggregateProbabilisticBlockKinematicEngineException probabilistic)
+                log.GenerateLogTextProbabilisticBlockErrorsPerStage(probabilistic, isSuccessiveFailure, stageName, modelerBlockID);
+            else if (results.Error is AggregateSuccessiveFailureBlockKinematicEngineException deterministic)
+                log.GenerateLogTextDeterministicBlockErrorsPerStage(deterministic, isSuccessiveFailure, stageName, modelerBlockID);
+            else
+                log.GenerateLogTextSuccess(stageName);
         }
 
         /// <summary>
