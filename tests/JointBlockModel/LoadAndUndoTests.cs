@@ -68,7 +68,7 @@ namespace JointBlockModel.Tests
     {
         class StagedProject : IStagedProject
         {
-            public ObservableCollection<Stage> Stages { get; } = new ObservableCollection<Stage> { new Stage("Stage 1") };
+            public IReadOnlyObservableCollection<Stage> Stages { get; } = new ReadOnlyObservableList<Stage>(new ObservableCollection<Stage> { new Stage("Stage 1") });
             public Units GetUnits() => null;
             public PropertyData DummyPropOb() => null;
             public PropertyData ExcavatedMaterialOb() => null;
