@@ -168,17 +168,23 @@ namespace RFC
             RaisePropertyChanged(nameof(AppliedProperties));
         }
 
-        /// <summary>The property applies from start_stage to end_stage; after end_stage what was in force before comes back.</summary>
+        /// <summary>
+        /// The property applies from start_stage up to, not including, end_stage (the removal
+        /// stage); from end_stage on, what was in force before comes back. Nothing changes when
+        /// end_stage is not after start_stage.
+        /// </summary>
         public virtual void ApplyPropertyForStages(PropertyData p, Stage start_stage, Stage end_stage)
         {
             var project = GeomGraph.StagedProject;
-            Stage after = project.Stages.FirstOrDefault(s => project.lessThan(end_stage, s));
-            PropertyData restored = after != null ? AppliedProperties[after] : null;
+            if (!project.lessThan(start_stage, end_stage))
+                return;
+            bool removed = end_stage != Stage.AFTER_LAST;
+            PropertyData restored = removed ? AppliedProperties[end_stage] : null;
             AppliedProperties.RemoveRange(AppliedProperties.OrderedStageValues().Select(kv => kv.Key)
-                .Where(s => !project.lessThan(s, start_stage) && !project.lessThan(end_stage, s)).ToList());
+                .Where(s => !project.lessThan(s, start_stage) && project.lessThan(s, end_stage)).ToList());
             AppliedProperties[start_stage] = p;
-            if (after != null && !AppliedProperties.TryGetValue(after, out _))
-                AppliedProperties[after] = restored;
+            if (removed && !AppliedProperties.TryGetValue(end_stage, out _))
+                AppliedProperties[end_stage] = restored;
             RaisePropertyChanged(nameof(AppliedProperties));
         }
 

@@ -6,22 +6,25 @@ using devDept.Geometry;
 
 namespace RFC
 {
-    /// <summary>The stages from Start to End (inclusive) in which a boundary condition applies.</summary>
+    /// <summary>The stages in which a boundary condition applies: from its installation stage up to, not including, its removal stage.</summary>
     public partial class BoundaryApplicationDuration
     {
-        public BoundaryApplicationDuration(Stage start, Stage end)
+        public BoundaryApplicationDuration(Stage installationStage, Stage removalStage)
         {
-            Start = start;
-            End = end;
+            InstallationStage = installationStage;
+            RemovalStage = removalStage;
         }
 
         /// <summary>All stages.</summary>
         public BoundaryApplicationDuration() : this(Stage.BEFORE_FIRST, Stage.AFTER_LAST) { }
 
-        public BoundaryApplicationDuration(BoundaryApplicationDuration other) : this(other.Start, other.End) { }
+        /// <summary>From the installation stage on, never removed.</summary>
+        public BoundaryApplicationDuration(Stage installationStage) : this(installationStage, Stage.AFTER_LAST) { }
 
-        public Stage Start { get; set; }
-        public Stage End { get; set; }
+        public BoundaryApplicationDuration(BoundaryApplicationDuration other) : this(other.InstallationStage, other.RemovalStage) { }
+
+        public Stage InstallationStage { get; set; }
+        public Stage RemovalStage { get; set; }
 
         public static BoundaryApplicationDuration AllStages => new BoundaryApplicationDuration(Stage.BEFORE_FIRST, Stage.AFTER_LAST);
     }
@@ -101,7 +104,7 @@ namespace RFC
             if (parent.AppliedProperty != null)
             {
                 if (GeomGraph?.StagedProject != null)
-                    ApplyPropertyForStages(parent.AppliedProperty, parent.Duration.Start, parent.Duration.End);
+                    ApplyPropertyForStages(parent.AppliedProperty, parent.Duration.InstallationStage, parent.Duration.RemovalStage);
                 else
                     AppliedProperties[Stage.BEFORE_FIRST] = parent.AppliedProperty;
             }
