@@ -19,7 +19,7 @@ namespace JointBlock_Model
                if((parent !=null) && (parent is RFC.BoltOperationNode))
                 {
                     var operation_node = (ParentOperation as BoltOperationNode);
-                    generate_start_and_end_locations(operation_node.Locations, operation_node.LocationToPieceIndex, operation_node.AppProps);
+                    generate_start_and_end_locations(operation_node.Locations, operation_node.LocationToPieceIndex, operation_node.BoltAppProps);
 
                 }
         }

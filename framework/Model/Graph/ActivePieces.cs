@@ -17,14 +17,15 @@ namespace RFC
 
     public partial class GeometryNode : IViewIndependentEntityWrapper
     {
-        Entity IViewIndependentEntityWrapper.Entity => CleanEntity;
+        /// <summary>The node's (first) clean entity.</summary>
+        public Entity Entity => CleanEntity;
         EntityLevel IViewIndependentEntityWrapper.EntityLevel => EntityLevel.GeometryNode;
-        GeometryNode IViewIndependentEntityWrapper.ViewIndependentNode => this;
+        public GeometryNode ViewIndependentNode => this;
     }
 
     public partial class EntityPiece : IViewIndependentEntityWrapper
     {
-        GeometryNode IViewIndependentEntityWrapper.ViewIndependentNode => Node;
+        public GeometryNode ViewIndependentNode => Node;
     }
 
     /// <summary>
@@ -36,7 +37,7 @@ namespace RFC
     {
         public List<IViewIndependentEntityWrapper> SelectedGeometry { get; } = new List<IViewIndependentEntityWrapper>();
         public IEnumerable<IViewIndependentEntityWrapper> SelectedNodes => SelectedGeometry.Where(w => w is GeometryNode);
-        public IEnumerable<IViewIndependentEntityWrapper> SelectedFaces => SelectedGeometry.Where(w => w.EntityLevel == EntityLevel.Face);
+        public IEnumerable<EntityPiece> SelectedFaces => SelectedGeometry.OfType<EntityPiece>().Where(w => w.EntityLevel == EntityLevel.Face);
 
         /// <summary>The level picks select at.</summary>
         public EntityLevel EntityLevelSelectionFilter { get; set; } = EntityLevel.GeometryNode;
@@ -86,6 +87,8 @@ namespace RFC
 
     public partial class CAD3DGraph
     {
+        public static bool IsBoundaryApplicationGeometryNode(CAD3DNode node) => node is BoundaryApplicationGeometryNode;
+
         /// <summary>The selection in the graph's view.</summary>
         public ActivePieces GeometryDisplayControl { get; } = new ActivePieces();
     }

@@ -68,30 +68,53 @@ namespace RFC
         {
             Locations = locations ?? new List<Point3D>();
             LocationToPieceIndex = location_to_subEntityIdx ?? new Dictionary<int, int>();
-            AppProps = boltAppProps;
+            BoltAppProps = boltAppProps;
             imprint_operand = imprint_operand_;
             imprint_nodes = imprint_nodes_;
             bc_application_parameters = params_;
         }
 
-        public List<Point3D> Locations { get; }
+        public List<Point3D> Locations { get; private set; }
         /// <summary>Index of a location to the index of its piece in AppliedGeometry.</summary>
-        public Dictionary<int, int> LocationToPieceIndex { get; }
-        public BoltApplicationProperties AppProps { get; set; }
+        public Dictionary<int, int> LocationToPieceIndex { get; private set; }
+        public BoltApplicationProperties BoltAppProps { get; set; }
+
+        /// <summary>Moves the bolt heads: new locations and their pieces; the bolts below are laid again.</summary>
+        public void UpdateLocationInfo(List<Point3D> locations, Dictionary<int, int> locationToPieceIndex)
+        {
+            Locations = locations ?? new List<Point3D>();
+            LocationToPieceIndex = locationToPieceIndex ?? new Dictionary<int, int>();
+            foreach (var bolt in Children.OfType<BoltForceDiagramGeometryNode>())
+                bolt.generate_start_and_end_locations(Locations, LocationToPieceIndex, BoltAppProps);
+        }
+    }
+
+    /// <summary>A node holding bolts laid on one applied piece of a bolt operation.</summary>
+    public class BoltGeometryNode : BoundaryApplicationGeometryNode
+    {
+        public BoltGeometryNode(string uid, string name, PropertyApplicatorNode parent, Tuple<Entity, EntityLevel, List<int>> appliedGeometry, bool initializeLater)
+            : base(uid, name, parent, appliedGeometry, false, initializeLater) { }
+
+        public BoltGeometryNode(string uid, string name, Entity origEntity, Entity cleanEntity, EntityLevel applied_on, List<int> idx, LabelModel label,
+            CAD3DGraph graph, bool initializeLater)
+            : base(uid, name, origEntity, cleanEntity, applied_on, idx, label, graph, false, initializeLater) { }
+
+        /// <summary>How the bolts of the parent operation are laid.</summary>
+        public BoltApplicationProperties BoltAppProps => (ParentOperation as BoltOperationNode)?.BoltAppProps;
     }
 
     /// <summary>The bolts on one applied piece: their heads (start) and their ends in the rock.</summary>
-    public class BoltForceDiagramGeometryNode : BoundaryApplicationGeometryNode
+    public class BoltForceDiagramGeometryNode : BoltGeometryNode
     {
         public BoltForceDiagramGeometryNode(string uid, string name, PropertyApplicatorNode parent, Tuple<Entity, EntityLevel, List<int>> appliedGeometry, bool initializeLater)
-            : base(uid, name, parent, appliedGeometry, false, initializeLater)
+            : base(uid, name, parent, appliedGeometry, initializeLater)
         {
             PieceIndex = parent.AppliedGeometry.IndexOf(appliedGeometry);
         }
 
         public BoltForceDiagramGeometryNode(string uid, string name, Entity origEntity, Entity cleanEntity, EntityLevel applied_on, List<int> idx, LabelModel label,
             CAD3DGraph graph, OperationNode parent, List<Point3D> startLocations, List<Point3D> endLocations, List<int> boltToFace, bool initializeLater)
-            : base(uid, name, origEntity, cleanEntity, applied_on, idx, label, graph, false, initializeLater)
+            : base(uid, name, origEntity, cleanEntity, applied_on, idx, label, graph, initializeLater)
         {
             if (parent != null)
                 addParent(parent);
