@@ -54,7 +54,7 @@ namespace RFC
     }
 
     /// <summary>Places bolts (a property applicator): heads at the locations, each on the piece it maps to.</summary>
-    public class BoltOperationNode : PropertyApplicatorNode, IBCApplicationProvider
+    public partial class BoltOperationNode : PropertyApplicatorNode, IBCApplicationProvider
     {
         public GeometryNode imprint_operand;
         public List<GeometryNode> imprint_nodes;
@@ -90,7 +90,7 @@ namespace RFC
     }
 
     /// <summary>A node holding bolts laid on one applied piece of a bolt operation.</summary>
-    public class BoltGeometryNode : BoundaryApplicationGeometryNode
+    public partial class BoltGeometryNode : BoundaryApplicationGeometryNode
     {
         public BoltGeometryNode(string uid, string name, PropertyApplicatorNode parent, Tuple<Entity, EntityLevel, List<int>> appliedGeometry, bool initializeLater)
             : base(uid, name, parent, appliedGeometry, false, initializeLater) { }

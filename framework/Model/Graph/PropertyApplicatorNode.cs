@@ -90,7 +90,7 @@ namespace RFC
     }
 
     /// <summary>A child of a property applicator: the piece the property is applied to, holding the property for the applicator's stages.</summary>
-    public class BoundaryApplicationGeometryNode : GeometryNode
+    public partial class BoundaryApplicationGeometryNode : GeometryNode
     {
         public const string NodeFileLabel = "BoundaryApplicationGeometryNode";
 
