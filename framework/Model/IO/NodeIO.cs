@@ -187,8 +187,8 @@ namespace RFC
         {
             CreateCommonNodeData(n);
             _shCurrentNodeObject.Write(n.AppliedProperty?.ID ?? NULL_PROPERTY);
-            _shCurrentNodeObject.Write(n.Duration.Start.UID);
-            _shCurrentNodeObject.Write(n.Duration.End.UID);
+            _shCurrentNodeObject.Write(n.Duration.InstallationStage.UID);
+            _shCurrentNodeObject.Write(n.Duration.RemovalStage.UID);
         }
 
         /// <summary>A piece a property is applied to: its geometry data, the level applied on and the sub-entity indices.</summary>
