@@ -203,6 +203,10 @@ namespace RFC
 
         protected void CreateBoreholeApplicationNode(BoreholeApplicationNode n) => CreateCommonNodeData(n);
 
+        protected void CreateLoadOperationNode(LoadOperationNode n) => CreatePropertyApplicatorNode(n);
+
+        protected void CreateLoadGeometryNode(LoadGeometryNode n) => CreateBoundaryApplicationGeometryNode(n);
+
         /// <summary>A borehole: common data, flags and its borehole property's ID (its line is rebuilt from the property).</summary>
         protected void CreateBoreholeNode(BoreholeNode n)
         {
@@ -385,11 +389,33 @@ namespace RFC
         /// <summary>Reads what CreatePropertyApplicatorNode wrote; the applicator's parents are linked by the caller.</summary>
         protected CAD3DNode LoadPropertyApplicatorNode(out List<string> parents, out List<string> children)
         {
-            LoadCommonNodeData(out string uid, out string name, out string role, out parents, out children);
+            ReadApplicatorData(out string uid, out string name, out string role, out parents, out children, out PropertyData applied, out var duration);
+            return new PropertyApplicatorNode(uid, name, null, null, applied, duration, cad_project.GeomGraph) { Role = role };
+        }
+
+        protected CAD3DNode LoadLoadOperationNode(out List<string> parents, out List<string> children)
+        {
+            ReadApplicatorData(out string uid, out string name, out string role, out parents, out children, out PropertyData applied, out var duration);
+            return new LoadOperationNode(uid, name, null, null, applied, duration, cad_project.GeomGraph) { Role = role };
+        }
+
+        protected CAD3DNode LoadLoadGeometryNode(out List<string> parents, out List<string> children)
+        {
+            LoadCommonBoundaryApplicationGeometryNodeData(out string uid, out string name, out string role, out parents, out children, out Entity orig, out Entity clean,
+                out LabelModel label, out bool divided, out var applied, out bool selected, out _, out EntityLevel appliedOn, out List<int> idx);
+            var node = new LoadGeometryNode(uid, name, orig, clean, appliedOn, idx, label, cad_project.GeomGraph, true) { Role = role, IsExternalDivided = divided, IsSelected = selected };
+            ApplyProperties(node, applied);
+            return node;
+        }
+
+        private void ReadApplicatorData(out string uid, out string name, out string role, out List<string> parents, out List<string> children,
+            out PropertyData applied, out BoundaryApplicationDuration duration)
+        {
+            LoadCommonNodeData(out uid, out name, out role, out parents, out children);
             string propID = _shCurrentNodeObject.ReadString();
             Stage start = stages[_shCurrentNodeObject.ReadString()], end = stages[_shCurrentNodeObject.ReadString()];
-            PropertyData applied = propID == NodeWriter.NULL_PROPERTY ? null : propertyData[propID];
-            return new PropertyApplicatorNode(uid, name, null, null, applied, new BoundaryApplicationDuration(start, end), cad_project.GeomGraph) { Role = role };
+            applied = propID == NodeWriter.NULL_PROPERTY ? null : propertyData[propID];
+            duration = new BoundaryApplicationDuration(start, end);
         }
 
         /// <summary>Reads what CreateBoundaryApplicationGeometryNode wrote.</summary>
