@@ -10,6 +10,20 @@ namespace EntityOperators
     /// <summary>Triangle-mesh topology and tolerance predicates on index triangles.</summary>
     public static class MeshUtility
     {
+        /// <summary>One mesh holding the vertices and triangles of all the meshes (nothing is welded).</summary>
+        public static Mesh CombineMesh(IEnumerable<Mesh> meshes)
+        {
+            var vertices = new List<Point3D>();
+            var triangles = new List<IndexTriangle>();
+            foreach (Mesh m in meshes)
+            {
+                int offset = vertices.Count;
+                vertices.AddRange(m.Vertices);
+                triangles.AddRange(m.Triangles.Select(t => new IndexTriangle(t.V1 + offset, t.V2 + offset, t.V3 + offset)));
+            }
+            return new Mesh(vertices, triangles);
+        }
+
         /// <summary>Where a point lies on a triangle: strictly inside, on an edge, on a vertex, or off it.</summary>
         public enum CoincidenceType { Inside, Edge, Vertex, Outside }
 
