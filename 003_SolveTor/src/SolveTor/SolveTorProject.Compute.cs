@@ -174,6 +174,8 @@ namespace SolveTor
                         pressure.forceApplication == SupportPressureConditions.eForceApplication.ACTIVE ? eForceApplication.Active : eForceApplication.Passive));
                 else if (gn is ShotcreteGeometryNode && applied is ShotcreteConditions shotcrete && gn.Entity is Mesh sprayed)
                     input.ShotcreteLayers.Add(new ShotcreteLayer(sprayed, shotcrete.ShotcretePropertyID));
+                else if (applied is JointBlockLoadConditions load)
+                    AddLoad(input, load, stage, gn.Entity);
             }
             foreach (var boltData in GetPropertyList().OfType<BoltDataLE>())
                 if (GetBoltProperty(boltData) is IBoltProperty boltProperty)
@@ -181,6 +183,46 @@ namespace SolveTor
             foreach (var shotcrete in GetPropertyList().OfType<ShotcreteData>())
                 input.ShotcreteProperties.Add(new ShotcreteProperty(shotcrete.ID, shotcrete.Thickness, shotcrete.ShearStrength, shotcrete.UnitWeight));
             return input;
+        }
+
+        /// <summary>
+        /// A load on a surface, a line or a point: its magnitude at each vertex along its orientation
+        /// (a vector, or the surface's outward or inward normal), factored as unfavourable or favourable.
+        /// </summary>
+        static void AddLoad(StagedBlockAnalysis.StageInput input, JointBlockLoadConditions load, Stage stage, Entity entity)
+        {
+            var factor = load.LoadAction == LoadConditions.eLoadAction.FAVOURABLE ? KinematicEngine.eDesignFactor.STABILIZING_UNIT_WEIGHT : KinematicEngine.eDesignFactor.SELF_WEIGHT;
+            var vector = new devDept.Geometry.Vector3D(load.VectorX, load.VectorY, load.VectorZ);
+            vector.Normalize();
+            if (load.FlipOrientation)
+                vector = -vector;
+            if (entity is Mesh mesh)
+            {
+                var normals = new devDept.Geometry.Vector3D[mesh.Vertices.Length];
+                for (int i = 0; i < normals.Length; i++)
+                    normals[i] = new devDept.Geometry.Vector3D(0, 0, 0);
+                foreach (var t in mesh.Triangles)
+                {
+                    var n = devDept.Geometry.Vector3D.Cross(mesh.Vertices[t.V2] - mesh.Vertices[t.V1], mesh.Vertices[t.V3] - mesh.Vertices[t.V1]);
+                    normals[t.V1] += n;
+                    normals[t.V2] += n;
+                    normals[t.V3] += n;
+                }
+                var tractions = mesh.Vertices.Select((v, i) =>
+                {
+                    var direction = vector;
+                    if (load.OrientationType == LoadConditions.LoadOrientationType.OUTWARD_NORMAL || load.OrientationType == LoadConditions.LoadOrientationType.INWARD_NORMAL)
+                    {
+                        direction = normals[i] / normals[i].Length * (load.OrientationType == LoadConditions.LoadOrientationType.INWARD_NORMAL ^ load.FlipOrientation ? -1 : 1);
+                    }
+                    return load.Magnitude(stage, v, v) * direction;
+                }).ToList();
+                input.AreaLoads.Add(Tuple.Create(new AreaLoad(mesh, tractions), factor));
+            }
+            else if (entity is LinearPath path && path.Vertices.Length > 1)
+                input.LineLoads.Add(Tuple.Create(new LineLoad(path.Vertices, path.Vertices.Select(v => load.Magnitude(stage, v, v) * vector).ToList()), factor));
+            else if (entity is LinearPath point && point.Vertices.Length == 1)
+                input.PointLoads.Add(Tuple.Create(new PointLoad(point.Vertices[0], load.Magnitude(stage, point.Vertices[0], point.Vertices[0]) * vector), factor));
         }
 
         static eGroundwaterMethod GetGroundwaterMethod(MaterialData material)
