@@ -152,6 +152,10 @@ namespace SolveTor
             foreach (var water in AlroRioGraph.getWaterSurfaces())
                 if (water.Entity is Mesh mesh)
                     input.WaterSurfaces.Add(new WaterSurface(water.UID, mesh, analysisSettings.gwSettings.WaterUnitWeight, true));
+            foreach (var grid in AlroRioGraph.GeometryNodes.OfType<PWPPointSetNode>())
+                if (grid.AppliedProperties.GetFirstOfType<PWPPointSetData>() is PWPPointSetData pwp)
+                    input.WaterGrids3D.Add(new WaterPressureGrid3D(grid.UID, ePorePressureType.Pressure, analysisSettings.gwSettings.WaterUnitWeight,
+                        eInterpolationType.InverseDistance, pwp.points.Select(p => p.point).ToList(), pwp.points.Select(p => p.value).ToList()));
 
             var seismic = SeismicLoad;
             if (seismic != null && this.lessThanOrEqual(seismic.StartStage, stage))
