@@ -34,6 +34,9 @@ namespace RFC
 
         public void RaisePropertyChanged(string propertyName, object oldValue, object newValue) => RaisePropertyChanged(propertyName, oldValue, newValue, null);
 
+        /// <summary>Tells listeners a member changed when its value is the same object (e.g. a list edited in place).</summary>
+        public void InvokeChangelessEvent(string propertyName) => RaisePropertyChanged(propertyName);
+
         /// <summary>The source, when given, is the object reported as sender instead of this one.</summary>
         public virtual void RaisePropertyChanged(string propertyName, object oldValue, object newValue, object source)
         {

@@ -52,6 +52,13 @@ namespace RFC
             return i > 0 ? project.Stages[i - 1] : Stage.BEFORE_FIRST;
         }
 
+        /// <summary>The stage after this one; AFTER_LAST after the last.</summary>
+        public static Stage next(this IStagedProject project, Stage stage)
+        {
+            int i = project.getIndex(stage);
+            return i + 1 < project.Stages.Count ? project.Stages[i + 1] : Stage.AFTER_LAST;
+        }
+
         public static bool lessThanOrEqual(this IStagedProject project, Stage a, Stage b) => project.getIndex(a) <= project.getIndex(b);
     }
 }

@@ -41,4 +41,17 @@ namespace RFC
             return xStage;
         }
     }
+
+    /// <summary>Default names for new stages.</summary>
+    public static class StageNamingSystem
+    {
+        /// <summary>"Stage n" for a stage inserted at the index: n = index + 1, or the next number no existing stage is named with.</summary>
+        public static string GetDefaultNameForStageInsertion(int index, System.Collections.Generic.IList<Stage> stages)
+        {
+            int n = index + 1;
+            while (System.Linq.Enumerable.Any(stages, s => s.Name == "Stage " + n))
+                n++;
+            return "Stage " + n;
+        }
+    }
 }

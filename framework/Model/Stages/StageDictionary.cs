@@ -8,7 +8,7 @@ namespace RFC.StageFactors
     /// Values set from given stages on: the value at a stage is the one set at the latest stage up to it,
     /// or the default value before any. Keys order as the project's stages (BEFORE_FIRST first, AFTER_LAST last).
     /// </summary>
-    public class StageDictionary<T> : IEnumerable<KeyValuePair<Stage, T>>
+    public partial class StageDictionary<T> : IEnumerable<KeyValuePair<Stage, T>>
     {
         private readonly Dictionary<Stage, T> _values = new Dictionary<Stage, T>();
 
