@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using AlroRio.Model.Results;
+using BlockKinematicEngine;
+using KinematicEngine;
+using SolveTor;
+using Xunit;
+
+namespace Tests.SolveTor
+{
+    public class SolveTorResultsTests
+    {
+        /// <summary>
+        /// Factors of safety 0.8, 1.2, 1.5, 2.0 and one empty surface (−1): PF = 1 of 4 valid = 25 %;
+        /// mean 1.375, s = 0.5058: RI (normal) = 0.375 / s = 0.7414, RI (lognormal) = 0.7158.
+        /// </summary>
+        [Fact]
+        public void ProbabilityOfFailureAndReliabilityIndexSkipEmptySurfaces()
+        {
+            var samples = new SolveTorStatsSamples(true, "FOS", "Factor of Safety");
+            foreach (double fos in new[] { 0.8, 1.2, -1, 1.5, 2.0 })
+                samples.all_data.Add(fos);
+
+            long failed = 0, valid = 0, invalid = 0;
+            Assert.Equal(25.0, samples.get_prob_failure(1, ref failed, ref valid, ref invalid), 9);
+            Assert.Equal((1L, 4L, 1L), (failed, valid, invalid));
+            Assert.Equal(0.7414002, samples.get_reliability_index(false), 6);
+            Assert.Equal(0.7157900, samples.get_reliability_index(true), 6);
+        }
+
+        /// <summary>A probabilistic run's log names each failed sample, its failure iteration and its blocks by modeler ID.</summary>
+        [Fact]
+        public void ProbabilisticErrorLogNamesTheSampleAndTheBlocks()
+        {
+            var blockError = new BlockKinematicEngineException("No sliding direction", new KinematicEngineException("degenerate joint"), "b7");
+            var iteration = new AggregateSuccessiveFailureBlockKinematicEngineException("Failed blocks", new[] { blockError }, 2);
+            var run = new AggregateProbabilisticBlockKinematicEngineException("Probabilistic run failed",
+                new[] { new ProbabilisticBlockKinematicEngineException("sample failed", iteration, 12) });
+            var log = new KinematicEngineErrorLog();
+
+            log.GenerateLogTextProbabilisticBlockErrorsPerStage(run, true, "Stage 1", id => id == "b7" ? 3 : -1);
+
+            Assert.Contains("Stage: Stage 1\n", log.LogText);
+            Assert.Contains("Sample 12 Run:", log.LogText);
+            Assert.Contains("Errors encountered in Failure Iteration: 2", log.LogText);
+            Assert.Contains("3: No sliding direction\n\tdegenerate joint", log.LogText);
+            Assert.Equal(1, log.NumErrorBlocks);
+        }
+    }
+}
