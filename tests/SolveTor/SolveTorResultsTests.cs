@@ -47,3 +47,49 @@ namespace Tests.SolveTor
         }
     }
 }
+
+namespace Tests.SolveTor
+{
+    using System.Linq;
+    using BlockKinematicEngine.Statistics;
+    using global::SolveTor;
+
+    public class SolveTorChartDataTests
+    {
+        class Blocks : IBlockListSupplierExceptItActuallySuppliesBlocks
+        {
+            public List<ComputedBlock> List = new List<ComputedBlock>();
+            public IEnumerable<ComputedBlock> GetBlocks() => List;
+        }
+
+        /// <summary>
+        /// The factor-of-safety samples charted over two blocks are both blocks' samples one after the other
+        /// (a small block is left out); PF is counted over all of them: 2 of 6 below 1.
+        /// </summary>
+        [Fact]
+        public void FactorOfSafetySamplesOfSeveralBlocksAreChartedTogether()
+        {
+            var ids = new[] { "b1", "b2", "b3" };
+            double[][] fos = { new[] { 0.9, 1.3, 1.6 }, new[] { 1.1, 0.7, 2.2 }, new[] { 0.1, 0.1, 0.1 } };
+            var stats = new StatisticalResults(ids, Enumerable.Empty<BlockKinematicEngine.MaterialDependentJointProperty>(), Enumerable.Empty<BlockKinematicEngine.GroundwaterMaterialProperty>(), 3);
+            for (int s = 0; s < 3; s++)
+                stats.AddRun(ids.Select((id, b) => new BlockResults(id) { FactorOfSafety = fos[b][s] }).ToList(),
+                    Enumerable.Empty<BlockKinematicEngine.MaterialDependentJointProperty>(), Enumerable.Empty<KinematicEngine.IMaterialProperty>(), s);
+
+            var supplier = new Blocks();
+            var factory = new ComputedBlock.ComputedBlockFactory();
+            foreach (string id in ids)
+            {
+                var block = factory.BuildNextBlock(id);
+                block.UpdateKinematicBlockResults(new BlockResults(id) { IsSmall = id == "b3" });
+                block.UpdateStats(stats);
+                supplier.List.Add(block);
+            }
+
+            var samples = (SolveTorStatsSamples)new DataTypeSolveTorStatsResultsDimension(null, supplier, Results.ResultType.BlockFactorOfSafety).get_samples();
+
+            Assert.Equal(new[] { 0.9, 1.3, 1.6, 1.1, 0.7, 2.2 }, samples.all_data);
+            Assert.Equal(100.0 * 2 / 6, samples.get_prob_failure(1), 9);
+        }
+    }
+}
