@@ -72,6 +72,35 @@ namespace SolveTor.Tests
         }
 
         [Fact]
+        public void HeldBlocksAreGluedIntoCombinedBlocks()
+        {
+            // Joints 2.25 m apart in three directions cut the cube into 4 × 4 × 4 blocks; the 8 inner ones are held by the outer ones.
+            var joints = new List<JointInfo>();
+            foreach (var s in new[] { 2.25, 4.5, 6.75 })
+            {
+                new JointMesher(8, 0).GetMeasuredJointInfoCollection(new[] { new JointDefinition(90, 90, 20, new Point3D(s, 4.5, 4.5)),
+                    new JointDefinition(90, 0, 20, new Point3D(4.5, s, 4.5)), new JointDefinition(0, 0, 20, new Point3D(4.5, 4.5, s)) }, out var set);
+                joints.AddRange(set);
+            }
+            var results = new StagedBlockAnalysis { CombinedBlocks = true }
+                .Run(BlockGenerator.Tests.BlockGeneratorTests.CubeInCavity(), joints, new[] { Stage("1", joints) });
+            var stage = results["1"];
+            var inner = stage.Blocks.BlockDefs.Where(b => b.FreeFaceID2Meshes.Count == 0).Select(b => b.BlockID).OrderBy(id => id).ToList();
+            Assert.Equal(8, inner.Count);
+            var mega = Assert.Single(stage.Blocks.MegablockDefs);
+            Assert.True(stage.Blocks.MegablocksComputed);
+            Assert.Equal(inner, mega.BlockIDsMerged.OrderBy(id => id));
+            Assert.Equal(8 * Math.Pow(2.25, 3), mega.Subvolumes.Sum(v => v.Volume), 6);
+
+            // Stored, the combined block is numbered after the 64 unit blocks.
+            var unit = new UnitBlocksComputedResults();
+            var combined = new CombinedBlocksComputedResults(unit);
+            StagedBlockAnalysis.Store(results, new[] { ("1", "Stage 1") }, NoJointMap, false, unit, combined, new KinematicEngineErrorLog(), new KinematicEngineErrorLog());
+            Assert.Same(mega, Assert.Single(combined.stagedResults["1"].BlockDefs));
+            Assert.Equal(65, combined.stagedResults["1"].ComputedBlocks[mega.BlockID].ModelerBlockID);
+        }
+
+        [Fact]
         public void NoJointsGiveNoBlockAndNoError()
         {
             // The cube stands whole, but the generator keeps only blocks with a joint face (ProcessBlocks).

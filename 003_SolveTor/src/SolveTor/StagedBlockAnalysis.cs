@@ -19,7 +19,7 @@ namespace SolveTor
     /// The engine side of an analysis, free of WPF: the block generator divides the external volumes
     /// by the joints once and maps the division onto each stage's materials; the kinematic engine then
     /// analyses each stage's blocks with that stage's inputs and, when combined blocks are on, the
-    /// blocks glued from the clusters of blocks it found held in place.
+    /// blocks glued from the clusters of blocks it did not find removable.
     /// </summary>
     public class StagedBlockAnalysis
     {
@@ -159,14 +159,15 @@ namespace SolveTor
         }
 
         /// <summary>
-        /// The combined blocks: the clusters of blocks held in place that can move together in some
-        /// sliding direction (the kinematic engine's search), each glued into one mega block.
+        /// The combined blocks: the clusters of blocks the kinematic engine did not find removable (held
+        /// in place, or behind other blocks) that can move together in some sliding direction (the
+        /// engine's search), each glued into one mega block.
         /// </summary>
         List<MegaBlockDefinition> Combine(List<BlockDefinition> blocks, IList<BlockResults> unitResults,
             KeyedHashset<string, AdjacentBlockJointID> adjacency, Dictionary<string, PlaneEquation> planes, bool isUnderground, RFCBackgroundWorker bw)
         {
-            var held = new HashSet<string>(unitResults.Where(r => !r.IsRemovable).Select(r => r.BlockID));
-            var candidates = blocks.Where(b => held.Contains(b.BlockID)).ToList();
+            var removable = new HashSet<string>(unitResults.Where(r => r.IsRemovable).Select(r => r.BlockID));
+            var candidates = blocks.Where(b => !removable.Contains(b.BlockID)).ToList();
             var megaBlocks = new List<MegaBlockDefinition>();
             if (candidates.Count < 2 || adjacency == null)
                 return megaBlocks;
