@@ -145,6 +145,32 @@ namespace BlockGenerator.Tests
         }
 
         [Fact]
+        public void ATunnelDrawnPastTheEndFacesLeavesThemAsTheModelsBoundary()
+        {
+            // Rock [0, 20]³ around a tunnel x, z in [8, 12], drawn from y = 0 to 20 or from -2 to 22, cut by joints at
+            // x = 4, 9, 16, y = 4, 11, 16 and z = 4, 10.5, 16: blocks with a face on the walls, the end faces or the floor
+            // are dropped either way, which leaves the 2 x 2 x 3 blocks off them.
+            var joints = new[] { 4, 9, 16.0 }.Select(s => Disc(90, 90, 20, new Point3D(s, 10, 10)))
+                .Concat(new[] { 4, 11, 16.0 }.Select(s => Disc(90, 0, 20, new Point3D(10, s, 10))))
+                .Concat(new[] { 4, 10.5, 16 }.Select(s => Disc(0, 0, 20, new Point3D(10, 10, s)))).ToList();
+            double[] at = { 0, 8, 12 }, size = { 8, 4, 8 };
+            List<string> Blocks(double beyond)
+            {
+                // The rock is merged from the eight boxes around the tunnel, so it meets the tunnel in shared triangles.
+                var rock = Enumerable.Range(0, 9).Where(i => i != 4).Select(i => Box(at[i % 3], 0, at[i / 3], size[i % 3], 20, size[i / 3]));
+                var tunnel = new[] { Box(8, 0, 8, 4, 20, 4) }.Concat(beyond > 0 ? new[] { Box(8, -beyond, 8, 4, beyond, 4), Box(8, 20, 8, 4, beyond, 4) } : new Mesh[0]);
+                var volumes = new List<VolumeGeometryObject> { Volume("rock", CM2Util.Boolean.Conformal.Merge(rock).Single(), eRole.ROLE_GEOLOGY),
+                    Volume("tunnel", CM2Util.Boolean.Conformal.Merge(tunnel).Single(), eRole.ROLE_EXCAVATION) };
+                Assert.True(BlockEngine.RunOnce(volumes, BlockEngine.GetAutoSearchLimits(volumes, joints.Select(j => j.Mesh), null), joints, out var results, null));
+                return results.GetAllValidBlocks().Select(b => string.Join(" ", b.Subvolumes.Select(v => $"{v.Volume:F3} {v.Centroid.X:F3} {v.Centroid.Y:F3} {v.Centroid.Z:F3}")))
+                    .OrderBy(b => b).ToList();
+            }
+            var drawnPast = Blocks(2);
+            Assert.Equal(12, drawnPast.Count);
+            Assert.Equal(Blocks(0), drawnPast);
+        }
+
+        [Fact]
         public void AdjacentBlocksShareJointFacesAndGlueIntoAMegaBlock()
         {
             var blocks = _run.Results.GetAllValidBlocks();
