@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Data;
 
-using DevExpress.Mvvm.UI.Native;
 
 using devDept.Geometry;
 using devDept.Eyeshot;

@@ -16,7 +16,6 @@ namespace JointBlock_UI.CommandEvents
     using RFC.UserInterface;
     using System.Windows.Input;
     using JointBlock_UI.ViewModel;
-    using DevExpress.Xpf.Core;
     using EntityOperators;
 
     /// <summary>

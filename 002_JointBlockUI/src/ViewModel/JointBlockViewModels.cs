@@ -8,7 +8,6 @@ using JointBlock_Model;
 using System.Windows;
 using RFC.UserInterface;
 using devDept.Geometry;
-using DevExpress.Xpf.Core;
 using System.Windows.Input;
 using RFC.GenericViewModel;
 using System.Reflection;

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using DevExpress.Mvvm;
-using DevExpress.Mvvm.UI.Interactivity;
 using RFC;
 using RFC.GenericViewModel;
 using RFC.UserInterface;

@@ -5,7 +5,6 @@ using RFC;
 using RFC.UserInterface;
 using System.Linq;
 using System.Windows;
-using DevExpress.Data;
 using DevExpress.Spreadsheet;
 using JointBlock_Model;
 using DevExpress.Xpf.Spreadsheet;
