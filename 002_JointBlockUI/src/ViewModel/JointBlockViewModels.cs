@@ -684,8 +684,8 @@ namespace JointBlock_UI.ViewModel
                             // Dips stores the set mean as trend and plunge; these are converted to
                             // dip and dip direction with the right-hand convention for both the
                             // unweighted and weighted poles.
-                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.RightHand, set.m_set_u.m_trend, set.m_set_u.m_plunge, ref meanDipUnweighted, ref meanDipDirectionUnweighted);
-                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.RightHand, set.m_set_w.m_trend, set.m_set_w.m_plunge, ref meanDipWeighted, ref meanDipDirectionWeighted);
+                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, set.m_set_u.m_trend, set.m_set_u.m_plunge, out meanDipUnweighted, out meanDipDirectionUnweighted);
+                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, set.m_set_w.m_trend, set.m_set_w.m_plunge, out meanDipWeighted, out meanDipDirectionWeighted);
 
                             DipsSyntheticJointSet item = new DipsSyntheticJointSet(set.m_plane_id, meanDipUnweighted, meanDipDirectionUnweighted, set.m_set_u.m_fisher_k, meanDipWeighted, meanDipDirectionWeighted, set.m_set_w.m_fisher_k);
                             tableItems.Add(item);

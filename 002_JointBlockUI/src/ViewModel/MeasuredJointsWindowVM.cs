@@ -31,7 +31,7 @@ using DipsFileReader;
 using System.Runtime.CompilerServices;
 using DevExpress.Xpf.Editors;
 using LORRAVIA.ExtensionMethods.MethodExtensions;
-using Dallatix.DataSharing;
+using Rocscience.DataSharing;
 
 namespace JointBlock_UI.ViewModel
 {
@@ -426,8 +426,8 @@ namespace JointBlock_UI.ViewModel
                 // loaded as a pole assuming convert to RightHand
                 DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, plane.m_trend, plane.m_plunge, out dip, out dipDir);
 
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dip);
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dipDir);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dip);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dipDir);
                 newMeasuredJoints.Add(measuredJoint);
             }
         }
@@ -452,8 +452,8 @@ namespace JointBlock_UI.ViewModel
                 // loaded as a pole assuming convert to RightHand
                 DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, isUnweighted ? set.m_set_u.m_trend : set.m_set_w.m_trend, isUnweighted ? set.m_set_u.m_plunge : set.m_set_w.m_plunge, out dip, out dipDir);
 
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dip);
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dipDir);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dip);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dipDir);
                 newMeasuredJoints.Add(measuredJoint);
             }
         }
