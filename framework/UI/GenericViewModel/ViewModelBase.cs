@@ -15,6 +15,9 @@ namespace RFC.GenericViewModel
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
+
+        /// <summary>Tells the view that every property may have changed.</summary>
+        protected void NotifyAllPropertiesChanged() => NotifyPropertyChanged(string.Empty);
     }
 
     /// <summary>
