@@ -310,9 +310,7 @@ namespace JointBlock_UI.ViewModel
             StatsVariableDefinitionWindow win = new StatsVariableDefinitionWindow(Application.Current.MainWindow, svm, targetPoint);
             win.ShowDialog();
 
-            // ModelessResult false means the dialog was accepted; only then are the edited values
-            // in backupStats copied back into the real stats object.
-            if (!win.ModelessResult) //If it was not cancelled, update the real stats, otherwise the stats will stay as their current values
+            if (win.ModelessResult) //If it was not cancelled, update the real stats, otherwise the stats will stay as their current values
             {
                 stats.CopyFrom(svm.backupStats);
             }
