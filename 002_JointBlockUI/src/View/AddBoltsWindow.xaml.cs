@@ -9,7 +9,6 @@ using JointBlock_Model;
 using JointBlock_UI;
 using JointBlock_UI.CommandEvents;
 using JointBlock_UI.ViewModel;
-using OperationFrameworkWPF;
 using RFC;
 using RFC.UserInterface;
 using System;

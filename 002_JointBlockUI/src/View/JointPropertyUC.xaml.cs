@@ -5,7 +5,6 @@ using JointBlock_UI.ViewModel;
 using Microsoft.Win32;
 using Rocscience;
 using Rocscience.DataSharing;
-using Rocscience.Settings;
 
 namespace JointBlock_UI.View
 {

@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Linq;
 using RFC;
-using RFC.ImportExport;
 using RFC.UserInterface;
 using JointBlock_Model;
 using DevExpress.Xpf.Grid;
@@ -25,7 +24,6 @@ using devDept.Geometry;
 using Form = System.Windows.Forms.Form;
 using Color = System.Drawing.Color;
 using Orientation = RFC.LinearDirection;
-using RFC.UserInterface.AutoView;
 
 namespace JointBlock_UI.View {
     /// <summary>

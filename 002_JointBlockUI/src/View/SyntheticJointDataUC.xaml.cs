@@ -6,7 +6,6 @@ using JointBlock_Model;
 using JointBlock_UI.ViewModel;
 using Rocscience;
 using Rocscience.DataSharing;
-using Rocscience.Settings;
 
 
 namespace JointBlock_UI.View

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Input;
 using devDept.Eyeshot;
 using DesignStandards;
-using GeneralLib;
 
 namespace JointBlock_UI.ViewModel
 {

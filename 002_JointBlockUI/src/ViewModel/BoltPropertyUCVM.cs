@@ -1,14 +1,9 @@
 using CSharpFunctionalExtensions;
 using JointBlock_Model;
-using JointBlock_Model.BaseClassesForInheritance;
-using JointBlock_UI.Common;
 using RFC;
-using RFC.StateUpdate;
 using RFC.GenericViewModel;
 using RFC.Manufacturer.SupportLibraries;
 using RFC.UserInterface;
-using RFC.UserInterface.Windows;
-using RFCModal.Windows;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

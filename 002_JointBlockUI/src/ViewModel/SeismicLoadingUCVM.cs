@@ -9,7 +9,6 @@ using System.Windows.Input;
 using RFC;
 using RFC.StageFactors;
 using RFC.UserInterface;
-using static RFC.UserInterface.ExceptionHandling;
 using System.Windows.Controls;
 using devDept.Eyeshot.Labels;
 namespace JointBlock_UI.ViewModel

@@ -2,11 +2,8 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using RFC;
-using RFC.Data;
 using RFC.GenericViewModel;
 using RFC.UserInterface;
-using RFC.UserInterface.Converters;
-using RFC.UserInterface.Validation;
 
 namespace JointBlock_UI.ViewModel
 {
