@@ -1,5 +1,5 @@
 using RFC;
-using RFC.LoadConditions;
+using static RFC.LoadConditions;
 using System;
 using System.Globalization;
 using System.Windows.Data;
@@ -27,8 +27,8 @@ namespace JointBlock_UI.ViewModel
 
             string iconSource = loadType switch
             {
-                LoadType.Vector => "/CADApplication;component/Icons/entities/uniform_load.ico",
-                LoadType.Moment => "/CADApplication;component/Icons/entities/linear_load.ico",
+                LoadType.Uniform => "/CADApplication;component/Icons/entities/uniform_load.ico",
+                LoadType.NonUniform => "/CADApplication;component/Icons/entities/linear_load.ico",
                 _ => placeholder
             };
 

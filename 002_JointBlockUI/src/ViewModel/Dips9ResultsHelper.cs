@@ -89,10 +89,10 @@ namespace JointBlock_UI.ViewModel
 
             //Determine the conversion factor from the DYPSIS report to the project unit system.
             var dipsUnitSystem = new Units();
-            dipsUnitSystem.Unit_System = dipsResults.IsMetric ? Units.UnitSystem.SI_PA_METRES : Units.UnitSystem.IMPERIAL;
+            dipsUnitSystem.Unit_System = dipsResults.IsMetric ? Units.UnitSystem.MN : Units.UnitSystem.Kips;
             // The factor for converting one length unit of the results into project units; every
             // length goes through ConvertLength.
-            lengthConversionFactor = Units.SpecialConversions(1, dipsUnitSystem, projectUnits, Unit.UnitType.UT_LENGTH, 3);
+            lengthConversionFactor = Units.SpecialConversions(1, dipsUnitSystem, projectUnits, Unit.UnitType.LENGTH, 3);
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
-using LORRAVIA;
-using LORRAVIA.CSVControls;
-using LORRAVIA.IO.CSV;
-using LORRAVIA.UserInterface;
+using RFC;
+using RFC.UserInterface;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,7 +15,7 @@ using JointBlock_UI.View;
 using System.Xml.Serialization;
 using System.Security.Policy;
 using System.IO;
-using LORRAVIA.GenericViewModel;
+using RFC.GenericViewModel;
 using System.ComponentModel;
 using DevExpress.Xpf.Spreadsheet;
 using DevExpress.Spreadsheet;
@@ -25,7 +23,6 @@ using DipsAPI;
 using DipsFileReader;
 using System.Runtime.CompilerServices;
 using DevExpress.Xpf.Editors;
-using LORRAVIA.ExtensionMethods.MethodExtensions;
 using Rocscience.DataSharing;
 
 namespace JointBlock_UI.ViewModel
@@ -35,7 +32,7 @@ namespace JointBlock_UI.ViewModel
     /// </summary>
     public partial class MeasuredJointsWindowVM : DialogViewModelBase
     {
-        private LORRAVIA.Units _units;
+        private RFC.Units _units;
 
         private MeasuredJointData _selectedItem;
         
@@ -51,7 +48,7 @@ namespace JointBlock_UI.ViewModel
         /// <param name="jointPropertiesList"></param>
         /// <param name="mjList"></param>
         public MeasuredJointsWindowVM(
-            LORRAVIA.Units units,
+            RFC.Units units,
             IList<PropertyData> jointPropertiesList,
             ObservableCollection<MeasuredJointData> mjList,
             IList<string> selectedJointIDs_,
@@ -291,7 +288,7 @@ namespace JointBlock_UI.ViewModel
             // generated names, so every file column has a title.
             for (int i = count; i < allCols.Count; i++)
             {
-                titles.Add(LORRAVIASpreadsheetHelper.getColumnNameFromIndex(i));
+                titles.Add(RFCSpreadsheetHelper.getColumnNameFromIndex(i));
             }
 
             var window = new CSVImporterConstructor(filename, 1, titles.ToArray());
@@ -301,7 +298,7 @@ namespace JointBlock_UI.ViewModel
             window.ValidationRules.Clear();
             window.ValidationRules.Add(CSVImporterConstructor.AtLeastOneColumnValidationRule);
 
-            LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.ShowDialog(window, true, false, null);
+            RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(window, true, false, null);
             // A cancelled importer dialog stops here before the file is read again.
             if (!window.DialogResult)
                 return;
@@ -372,7 +369,7 @@ namespace JointBlock_UI.ViewModel
 
             ImportFromDipsMeasuredJointsModel fsm = new ImportFromDipsMeasuredJointsModel();
             var vm = new ImportFromDipsMeasuredJointsVM(fsm);
-            LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.ShowDialog(vm, true, false, System.Windows.Application.Current.MainWindow);
+            RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(vm, true, false, System.Windows.Application.Current.MainWindow);
 
             if (!vm.DialogResult)
                 return;

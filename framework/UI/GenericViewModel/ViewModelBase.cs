@@ -81,8 +81,13 @@ namespace RFC.GenericViewModel
         }
     }
 
-    /// <summary>A dialog whose window can be resized by the user.</summary>
-    public interface IResizableDialogViewModel { }
+    /// <summary>A dialog whose window opens at the given size and may be resized by the user.</summary>
+    public interface IResizableDialogViewModel
+    {
+        bool isResizable { get; }
+        double DialogWidth { get; }
+        double DialogHeight { get; }
+    }
 
     /// <summary>A dialog with OK and Cancel buttons.</summary>
     public interface IOkCancelDialogViewModel

@@ -1,0 +1,50 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using devDept.Eyeshot.Entities;
+using Eyeshot3DView;
+
+namespace RFC
+{
+    /// <summary>What a CAD document's view shows: its viewport layout and the stage shown.</summary>
+    public class CADProjectViewContext : INotifyPropertyChanged
+    {
+        private Stage _currentStage;
+
+        public CADProjectViewContext(RFCViewportLayout viewportLayout)
+        {
+            ViewportLayout = viewportLayout;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public RFCViewportLayout ViewportLayout { get; }
+
+        /// <summary>The stage whose state the view shows.</summary>
+        public Stage CurrentStage
+        {
+            get => _currentStage;
+            set
+            {
+                if (_currentStage == value)
+                    return;
+                _currentStage = value;
+                NotifyPropertyChanged();
+            }
+        }
+
+        private void NotifyPropertyChanged([CallerMemberName] string name = null) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+    }
+
+    /// <summary>An entity a view shows for a geometry node.</summary>
+    public class GeometryComponentViewModel
+    {
+        public GeometryComponentViewModel(GeometryNode node, Entity entity)
+        {
+            Node = node;
+            Entity = entity;
+        }
+
+        public GeometryNode Node { get; }
+        public Entity Entity { get; }
+    }
+}
