@@ -10,7 +10,6 @@ using RFC;
 using RFC.StageFactors;
 using RFC.UserInterface;
 using System.Windows.Controls;
-using devDept.Eyeshot.Labels;
 namespace JointBlock_UI.ViewModel
 {
     /// <summary>
@@ -77,7 +76,7 @@ namespace JointBlock_UI.ViewModel
         {
             get
             {
-                return _seismicLoading.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.SlidingDirection;
+                return _seismicLoading.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.SLIDING_DIRECTION;
             }
         }
 
@@ -85,7 +84,7 @@ namespace JointBlock_UI.ViewModel
         {
             get
             {
-                return _seismicLoading.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.TrendPlungeAzimuth;
+                return _seismicLoading.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.TREND_PLUNGE;
             }
         }
 
@@ -93,7 +92,7 @@ namespace JointBlock_UI.ViewModel
         {
             get
             {
-                return _seismicLoading.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.Vector;
+                return _seismicLoading.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.VECTOR;
             }
         }
 
