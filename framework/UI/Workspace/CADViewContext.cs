@@ -13,11 +13,14 @@ namespace RFC
         public CADProjectViewContext(RFCViewportLayout viewportLayout)
         {
             ViewportLayout = viewportLayout;
+            CADViewContext = new CADViewContext(viewportLayout);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         public RFCViewportLayout ViewportLayout { get; }
+
+        public CADViewContext CADViewContext { get; }
 
         /// <summary>The stage whose state the view shows.</summary>
         public Stage CurrentStage
