@@ -391,7 +391,7 @@ namespace SolveTor
             if (!TrimNodesDelExternalChangedActionTracker.Contains(parentAction.ID))
             {
                 TrimNodesDelExternalChangedActionTracker.Add(parentAction.ID);
-                var trimJointsNodes = AlroRioGraph.Nodes.Where(x => x is IJointsTrimmedNodeInterface)
+                var trimJointsNodes = AlroRioGraph.Nodes.Where(x => x is JointBlock_Model.IJointsTrimmedNodeInterface)
                     .Cast<GeometryNode>().ToList();
                 var deleteTrimJointsAction = AlroRioGraph.DeleteMultipleNodesAction(trimJointsNodes);
                 parentAction.PreActions.Add(deleteTrimJointsAction);
@@ -808,7 +808,7 @@ namespace SolveTor
                                 // Measured joint data refers to joint properties only when shear
                                 // is modelled per joint, so other shear options are not checked.
                                 if (mjn.measuredJointData?.shearModelOption ==
-                                    MeasuredJointData.ShearModelOption.Individual)
+                                    MeasuredJointData.ShearModelOption.USE_JOINT_PROPERTIES)
                                     foreach (var jointData in mjn.measuredJointData.individualMeasuredJoints)
                                         if (jointData.JointPropID == mpd.ID)
                                             return true;
@@ -901,8 +901,8 @@ namespace SolveTor
                 jointData.restoreDefaults(AnalysisSetting.Units);
                 _propertyLibrary.Add(jointData);
 
-                var boltColor = PropertyList.getDefaultPropertyColor(0, BoltData.DEFAULT_COLOURS,
-                    BoltData.BLEND_MAX_FACTOR, BoltData.BLEND_STEP_SIZE);
+                var boltColor = PropertyList.getDefaultPropertyColor(0, BoltDataLE.DEFAULT_COLOURS,
+                    BoltDataLE.BLEND_MAX_FACTOR, BoltDataLE.BLEND_STEP_SIZE);
 
                 var blockJointBoltData = new BlockJointBoltData(this, "Bolt Property 1", boltColor);
                 blockJointBoltData.restoreDefaults(AnalysisSetting.Units);
@@ -1082,17 +1082,17 @@ namespace SolveTor
         /// </summary>
         public List<PhreaticCondition> getPhreaticWaterSurfaceProperties()
         {
-            IEnumerable<GeometryNode> waterSurfaceNodes = (from x in GeomGraph.GeometryNodeEnumerator
+            IEnumerable<GeometryNode> waterSurfaceNodes = (from x in GeomGraph.GeometryNodes
                 where x is WaterSurfaceByLocationNode || x is WaterSurfaceGeometryNode
                 select x);
 
             List<PhreaticCondition> phreaticList = new List<PhreaticCondition>();
             foreach (var wsn in waterSurfaceNodes)
             {
-                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.WaterSurface;
+                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.WATER_SURFACE;
                 phreaticList.Add(new PhreaticCondition(wt, wsn.Name, wsn.UID,
                     wsn.AppliedProperties.GetFirstOfType<PropertyData>().Colour,
-                    PhreaticCondition.ParameterType.Custom));
+                    PhreaticCondition.ParameterType.NONE));
             }
 
             return phreaticList;
@@ -1100,17 +1100,17 @@ namespace SolveTor
 
         public List<PhreaticCondition> getWaterGridsProperties()
         {
-            IEnumerable<GeometryNode> pwpPointSetNodes = (from x in GeomGraph.GeometryNodeEnumerator
+            IEnumerable<GeometryNode> pwpPointSetNodes = (from x in GeomGraph.GeometryNodes
                 where x is PWPPointSetNode
                 select x);
 
             List<PhreaticCondition> phreaticList = new List<PhreaticCondition>();
             foreach (PWPPointSetNode pwpn in pwpPointSetNodes)
             {
-                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.Grid;
+                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.PWP_POINT_SET;
                 phreaticList.Add(new PhreaticCondition(wt, pwpn.Name, pwpn.UID,
                     pwpn.AppliedProperties.GetFirstOfType<PropertyData>().Colour,
-                    PhreaticCondition.ParameterType.Custom));
+                    PhreaticCondition.ParameterType.NONE));
             }
 
             return phreaticList;
@@ -1139,7 +1139,7 @@ namespace SolveTor
 
             // Only materials using the GWObjects groundwater method carry a phreatic condition;
             // any other method yields null.
-            if (curMatData.groundwaterMethod == GroundwaterSettings.GroundwaterMethod.GWObjects)
+            if (curMatData.groundwaterMethod == GroundwaterSettings.GroundwaterMethod.WATER_SURFACES)
             {
                 pc = curMatData.Hydraulic.Phreatic;
 
