@@ -1,7 +1,6 @@
 using devDept.Eyeshot.Entities;
 using JointBlock_Model;
 using JointBlock_Model.Model;
-using JointBlock_Model.Model.JointTracePoints;
 using RFC;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using devDept.Geometry;
 using JointBlock_Model;
 using devDept.Graphics;
 using Xceed.Wpf.Toolkit;
-using JointBlock_Model.Entities;
 using JointBlock_Model.Model;
 
 namespace JointBlock_UI.CommandEvents

@@ -97,7 +97,7 @@ namespace JointBlock_UI.CommandEvents
                     result &= _loadProvider.RemoveSubTreeFromGraph(parent as GeometryNode);
                 }
             }
-            _loadProvider.ComputeScaleFactors(forceEval: true);
+            _loadProvider.ComputeScaleFactors(true);
             return result;
         }
 
@@ -123,7 +123,7 @@ namespace JointBlock_UI.CommandEvents
             }
             // lc is dereferenced here even when the null check above skipped it.
             _loadProvider.UpdateMagnitudeFromGraph(old_sp.UID, lc.greatestMagnitude(true));
-            _loadProvider.ComputeScaleFactors(forceEval: true);
+            _loadProvider.ComputeScaleFactors(true);
             return result;
         }
 

@@ -6,7 +6,6 @@ using JointBlock_Model;
 using JointBlock_Model.Model;
 using RFC.Bolts;
 using RFC.StageFactors;
-using CADModel;
 
 namespace JointBlock_UI.CommandEvents
 {
@@ -101,7 +100,7 @@ namespace JointBlock_UI.CommandEvents
                 }
                 else
                 {
-                    BoltData newApplicationData;
+                    BoltDataLE newApplicationData;
                     ImportedBoltGeometryNode boltGeometry;
                     // Bolt data is swapped directly when the validator accepts the pair. Otherwise
                     // the property is set on the first stage only, and nothing happens if there
@@ -151,7 +150,7 @@ namespace JointBlock_UI.CommandEvents
                 {
                     if (!unfixedNodes.Contains(p.Item1))
                     {
-                        BoltData prevBoltData;
+                        BoltDataLE prevBoltData;
                         ImportedBoltGeometryNode boltGeometry;
                         if (ApplyBoltPropertyValidator.Validate(p, out boltGeometry, out prevBoltData))
                         {

@@ -54,7 +54,7 @@ namespace JointBlock_UI.CommandEvents
             op.AppliedProperty = _newLoadConditions;
             op.Duration = _newDuration;
             _loadProvider.UpdateMagnitudeFromGraph(op.UID, _newLoadConditions.greatestMagnitude(true));
-            _loadProvider.ComputeScaleFactors(forceEval: true);
+            _loadProvider.ComputeScaleFactors(true);
             return true;
         }
 
@@ -87,7 +87,7 @@ namespace JointBlock_UI.CommandEvents
             op.AppliedProperty = _oldLoadConditions;
             op.Duration = _oldDuration;
             _loadProvider.UpdateMagnitudeFromGraph(op.UID, _oldLoadConditions.greatestMagnitude(true));
-            _loadProvider.ComputeScaleFactors(forceEval: true);
+            _loadProvider.ComputeScaleFactors(true);
             return true;
         }
     }

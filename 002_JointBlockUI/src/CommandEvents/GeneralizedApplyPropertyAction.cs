@@ -1,7 +1,4 @@
-using CADModel;
 using JointBlock_Model;
-using JointBlock_Model.Boundaries;
-using JointBlock_Model.Entities;
 using JointBlock_Model.Model;
 using RFC;
 using RFC.Bolts;

@@ -62,7 +62,7 @@ namespace JointBlock_UI.CommandEvents
             {
                 // Nothing useful and no imported faces are selected, so the dialog is not opened.
                 MessageBox.Show("You need to select at least one face to create a joint surface.");
-                proj.ActiveOperation = "Idle";
+                jointProvider.ActiveOperation = "Idle";
                 return;
             }
 
@@ -72,13 +72,12 @@ namespace JointBlock_UI.CommandEvents
             var jtSrfGeomNode = new JointSurfaceGeometryNode(
                 System.Guid.NewGuid().ToString()
                 , "New Joint Surface"
-                , null, proj.GeomGraph
-                , isEditing: false);
+                , null, proj.GeomGraph);
             // new joint surface created so we apply joint property
             jtSrfGeomNode.ApplyPropertyForAllStages(jointProp);
 
             // Launch the joint surface UI
-            AddJointSurfaceUCVM addJointSurfaceUCVM = new AddJointSurfaceUCVM(proj, jointProvider, jtSrfGeomNode, isProbabilistic);
+            AddJointSurfaceUCVM addJointSurfaceUCVM = new AddJointSurfaceUCVM(proj, jointProvider, jtSrfGeomNode, isProbabilistic, false);
             (Application.Current as RFCApp).DialogLauncher.ShowDialog(addJointSurfaceUCVM);
 
             // Added geometry and the new surface go into undo history only when the dialog is
@@ -119,7 +118,7 @@ namespace JointBlock_UI.CommandEvents
             // selection.
             proj.GeomGraph.TemporaryGeom.EndPreview();
             proj.GeomGraph.GeometryDisplayControl.ClearSelection(addJointSurfaceUCVM);
-            proj.ActiveOperation = "Idle";
+            jointProvider.ActiveOperation = "Idle";
         }
 
 
@@ -207,7 +206,7 @@ namespace JointBlock_UI.CommandEvents
 
                 }
                 // Idle operation regardless UI error or good edit
-                proj.ActiveOperation = "Idle";
+                jointProvider.ActiveOperation = "Idle";
                 return;
             };
 
@@ -216,7 +215,7 @@ namespace JointBlock_UI.CommandEvents
             {
                 // Restores visibility and idle state when the dialog closes without OK; the hidden
                 // node would otherwise stay invisible.
-                proj.ActiveOperation = "Idle";
+                jointProvider.ActiveOperation = "Idle";
                 if (node != null)
                 {
                     node.IsVisibleOverride = true;
@@ -250,7 +249,7 @@ namespace JointBlock_UI.CommandEvents
             {
                 if ((sender as DrawPolylineVM).editorCanceled)
                 {
-                    proj.ActiveOperation = "Idle";
+                    jointProvider.ActiveOperation = "Idle";
                     return;
                 }
 
@@ -259,7 +258,7 @@ namespace JointBlock_UI.CommandEvents
                 // operation ends without opening the dialog.
                 if (tplineListPt == null || tplineListPt.Count < 2)
                 {
-                    proj.ActiveOperation = "Idle";
+                    jointProvider.ActiveOperation = "Idle";
                     return;
                 }
                 LaunchSyntheticJointWindow(proj, cadViewModel, jointProvider, isProbabilistic, tplineListPt, null, null);

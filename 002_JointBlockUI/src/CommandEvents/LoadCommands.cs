@@ -11,7 +11,6 @@ using System.Windows.Documents;
 using devDept.Eyeshot.Entities;
 using RFC;
 using RFC.GenericViewModel;
-using RFC.LimitStateModel;
 using RFC.UserInterface;
 using JointBlock_Model.Model;
 using JointBlock_Model;
@@ -21,7 +20,6 @@ using devDept.Geometry;
 using System.Windows.Forms.Integration;
 using Eyeshot3DView;
 using System.Runtime.InteropServices;
-using JointBlock_UI.EventDispatcherSpace;
 
 namespace JointBlock_UI.CommandEvents
 {
@@ -161,7 +159,7 @@ namespace JointBlock_UI.CommandEvents
                 }
 
                 //Clear Active Operation
-                proj.ActiveOperation = "";
+                loadProvider.ActiveOperation = "Idle";
             };
 
         }
@@ -266,7 +264,7 @@ namespace JointBlock_UI.CommandEvents
                 }
 
                 //Clear Active Operation
-                proj.ActiveOperation = "";
+                proj.ActiveOperation = "Idle";
             };
 
         }
@@ -380,7 +378,7 @@ namespace JointBlock_UI.CommandEvents
                 }
 
                 //Clear Active Operation
-                proj.ActiveOperation = "";
+                proj.ActiveOperation = "Idle";
             };
 
         }
@@ -838,7 +836,7 @@ namespace JointBlock_UI.CommandEvents
                     }
 
                 }
-                proj.ActiveOperation = "";
+                loadProvider.ActiveOperation = "Idle";
             };
 
             // Launch window
@@ -909,7 +907,7 @@ namespace JointBlock_UI.CommandEvents
 
                 }
 
-                proj.ActiveOperation = "Idle";
+                loadProvider.ActiveOperation = "Idle";
             };
 
             // Launch window
@@ -994,7 +992,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("Error applying load\n\n" + action.Log);
                     }
                 }
-                proj.ActiveOperation = "";
+                loadProvider.ActiveOperation = "Idle";
             };
 
             // Launch window
@@ -1065,7 +1063,7 @@ namespace JointBlock_UI.CommandEvents
                     }
                 }
 
-                proj.ActiveOperation = "Idle";
+                loadProvider.ActiveOperation = "Idle";
             };
 
             // Launch window
@@ -1152,7 +1150,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("Error applying load\n\n" + action.Log);
                     }
                 }
-                proj.ActiveOperation = "";
+                shotcreteProvider.ActiveOperation = "Idle";
             };
 
             // Launch window
@@ -1225,7 +1223,7 @@ namespace JointBlock_UI.CommandEvents
                         (item as ShotcreteGeometryNode).Call("Draw", (ShotcreteConditions)null);
                     }
                 }
-                proj.ActiveOperation = "Idle";
+                shotcreteProvider.ActiveOperation = "Idle";
             };
 
             // Launch window

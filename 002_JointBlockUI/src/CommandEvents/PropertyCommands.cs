@@ -11,23 +11,11 @@ using System.Windows.Data;
 using devDept.Geometry;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Collections;
 using devDept.Eyeshot.Translators;
 
-using CSMath;
-using CSUnit;
-
-using RFCommon;
-using RFC = RFCommon;
-
-using UnitParsingConverter;
-
-using QuareTia;
-
-using QuareTiaFramework;
-using QuareTiaFramework.UserInterface;
-
-using FenviRex;
+using RFC;
+using RFC.GenericViewModel;
+using RFC.UserInterface;
 using JointGenerator;
 
 using JointBlock_Model;
@@ -88,7 +76,7 @@ namespace JointBlock_UI.CommandEvents
                                         IBoltPropertiesLibraryProvider boltPropertiesLibraryProvider,
                                         bool designStandardsInUse,
                                         RFC.Workspace workspaceContext,
-                                        BoltData specificProperty)
+                                        BoltDataLE specificProperty)
         {
             // The property types already in use in the project are handed to the window together
             // with the library, so the window can tell which entries the model is using.
@@ -109,7 +97,7 @@ namespace JointBlock_UI.CommandEvents
                                                                                Application.Current.MainWindow,
                                                                                proj,
                                                                                collView,
-                                                                               typeof(BoltData),
+                                                                               typeof(BoltDataLE),
                                                                                specificProperty,
                                                                                existingBolts,
                                                                                false,
@@ -137,7 +125,7 @@ namespace JointBlock_UI.CommandEvents
                                     IMaterialsLibraryProvider materialsLibraryProvider,
                                     IBoltActionProvider boltProvider,
                                     bool designStandardInUse,
-                                    BoltData specificProperty = null)
+                                    BoltDataLE specificProperty = null)
         {
 
             // This is set before the window opens and reset to an empty string in the Closing
@@ -179,7 +167,7 @@ namespace JointBlock_UI.CommandEvents
                 }
                 // Bolts always reset the operation to an empty string. The shotcrete and joint
                 // paths restore the previous value instead.
-                proj.ActiveOperation = "";
+                proj.ActiveOperation = "Idle";
             };
 
             win.ShowDialog();
@@ -204,7 +192,7 @@ namespace JointBlock_UI.CommandEvents
             List<ShotcreteData> existingShotcretes = proj.UsedProperties.OfType<ShotcreteData>().ToList();
             Dictionary<Type, ViewModelBase> userControlVMsUsed = new Dictionary<Type, ViewModelBase>();
 
-            ShotcretePropertyUCVM shotcreteUCVM = new ShotcretePropertyUCVM(cm2UnitsProj: proj.Units, null);
+            ShotcretePropertyUCVM shotcreteUCVM = new ShotcretePropertyUCVM(units: proj.Units, null);
             userControlVMsUsed.Add(typeof(ShotcretePropertyUC), shotcreteUCVM);
 
             ICollectionView collView = CollectionViewSource.GetDefaultView(shotcreteProvider.ShotcretePropertiesLibrary);
@@ -239,7 +227,7 @@ namespace JointBlock_UI.CommandEvents
                 }
                 // This is restored whether or not the user confirmed, so cancelling also leaves
                 // the operation as it was before.
-                proj.ActiveOperation = PrevActionOperation;
+                shotcreteProvider.ActiveOperation = PrevActionOperation;
                 // Args is the asynchronous way to get the result back: Done raises a "Done"
                 // property change for listeners. It fires after the undo action, so listeners see
                 // the updated property list.
@@ -277,7 +265,7 @@ namespace JointBlock_UI.CommandEvents
             List<JointData> existingJoints = proj.UsedProperties.OfType<JointData>().ToList();
             Dictionary<Type, ViewModelBase> userControlVMsUsed = new Dictionary<Type, ViewModelBase>();
 
-            JointPropertyUCVM jointUCVM = new JointPropertyUCVM(cm2UnitsProj: proj.Units, null);
+            JointPropertyUCVM jointUCVM = new JointPropertyUCVM(units: proj.Units, null);
 
             userControlVMsUsed.Add(typeof(JointPropertyUC), jointUCVM);
             // The joint window binds the "Strength" property to JointPropertyUC, so it uses the
@@ -343,7 +331,7 @@ namespace JointBlock_UI.CommandEvents
                     // failed.
                     jointProvider.SignalJointOverlayTableUpdate();
                 }
-                proj.ActiveOperation = PrevActionOperation;
+                jointProvider.ActiveOperation = PrevActionOperation;
                 if (args != null)
                 {
                     args.SelectedPropertyData = win.selectedProp;
@@ -383,7 +371,7 @@ namespace JointBlock_UI.CommandEvents
 
             // The joint provider is passed twice: once in the parent view model position and once
             // as the last argument.
-            SyntheticJointDataUCVM syntheticJointDataUCVM = new SyntheticJointDataUCVM(parent: proj, jointProvider, isProbabilistic, specificProperty, jointProvider);
+            SyntheticJointDataUCVM syntheticJointDataUCVM = new SyntheticJointDataUCVM(proj: proj, jointProvider, isProbabilistic, specificProperty, jointProvider);
 
             userControlVMsUsed.Add(typeof(SyntheticJointDataUC), syntheticJointDataUCVM);
 
@@ -505,16 +493,18 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("Error defining measured joint properties." + "\n\n");
                     }
                 }
-                proj.ActiveOperation = "";
+                proj.ActiveOperation = "Idle";
             };
-            // Set after the Closing handler is attached and before Show. Since Show is modeless,
-            // the method returns at once, and the returned ModelessResult reflects the state
-            // before the user has acted.
+            // Set after the Closing handler is attached and before Show. The window stays
+            // modeless; a nested frame waits for it to close, so ModelessResult is the user's answer.
             proj.ActiveOperation = DEFINE_MEASURED_JOINTS_OP;
             using (new RFC.UserInterface.WaitCursor())
             {
                 win.Show();
             }
+            var frame = new System.Windows.Threading.DispatcherFrame();
+            win.Closed += (sender, args) => frame.Continue = false;
+            System.Windows.Threading.Dispatcher.PushFrame(frame);
 
             return win.ModelessResult;
         }
@@ -537,7 +527,7 @@ namespace JointBlock_UI.CommandEvents
                 return null;
             }
 
-            if (measuredJointData.shearModelOption != MeasuredJointData.ShearModelOption.PropertyValues)
+            if (measuredJointData.shearModelOption != MeasuredJointData.ShearModelOption.USE_JOINT_PROPERTIES)
             {
                 return null;
             }

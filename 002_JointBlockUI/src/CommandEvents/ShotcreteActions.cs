@@ -33,7 +33,7 @@ namespace JointBlock_UI.CommandEvents
         /// Constructor 
         /// </summary>
         /// <param name="duration">Duration of stages for application of shotcrete. null defaults to BoundaryApplicationDuration.AllStages</param>
-        public AddShotcreteAction(RFC.CAD3DProject project, IShotcreteActionProvider shotcreteProvider, IEnumerable<RFC.GeometryNode> parentNodes, IList<RFC.EntityPiece> faces, IList<RFC.EntityPiece> edges, IList<RFC.EntityPiece> vertices, ShotcreteConditions appliedProperty, RFC.BoundaryApplicationDuration duration = null, RFC.GeometryNode imprint_operand = null, List<RFC.GeometryNode> imprint_operand0 = null, RFC.BCApplicationWizardParameters params_ = null, JointBlock_Model.Model.ShotcreteOperationNode replacement_node_ = null) : base("Add Support Pressure")
+        public AddShotcreteAction(RFC.CAD3DProject project, IShotcreteActionProvider shotcreteProvider, IEnumerable<RFC.GeometryNode> parentNodes, IList<RFC.EntityPiece> faces, IList<RFC.EntityPiece> edges, IList<RFC.EntityPiece> vertices, ShotcreteConditions appliedProperty, RFC.BoundaryApplicationDuration duration = null, RFC.GeometryNode imprint_operand = null, List<RFC.GeometryNode> imprint_operand0 = null, RFC.BCApplicationWizardParameters params_ = null, JointBlock_Model.Model.ShotcreteOperationNode replacement_node_ = null) : base("Add Shotcrete")
         {
             _params = params_;
             _imprint_operand = imprint_operand;

@@ -100,7 +100,7 @@ namespace JointBlock_UI.CommandEvents
                     if (!CAD3DGraph.IsActiveGeometryRole(s.ViewIndependentNode.Role))
                     {
                         MessageBox.Show("Bolts can only be added to geometry. You have selected geometry that belongs to " + s.ViewIndependentNode.Role + ".");
-                        proj.ActiveOperation = "";
+                        proj.ActiveOperation = "Idle";
                         return;
                     }
                     selected.Add(s as EntityPiece);
@@ -318,7 +318,7 @@ namespace JointBlock_UI.CommandEvents
                     var adm = new BoltApplicationProperties(win.AppProps);
                     BCApplicationWizardParameters param = new BCApplicationWizardParameters();
                     param.mode = BCGeometryApplicationMode.ApplyToSelection;
-                    a = new AddBoltPatternAction(boltProvider, win.InputNodes, win.FacePieces, win.PatternLocations, win.PointIndexToPieceIndex, adm, win.SelectedBoltData, win.Duration, appwizard_params: param);
+                    a = new AddBoltPatternAction(boltProvider, win.InputNodes, win.FacePieces, win.PatternLocations, win.PointIndexToPieceIndex, adm, win.SelectedBoltData, win.Duration, null, null, param);
                 }
 
                 if (a == null || !proj.UndoRedoManager.DoAction(a))
@@ -415,7 +415,7 @@ namespace JointBlock_UI.CommandEvents
                 // Frees the per-project slot so the next launch creates a new window.
                 _bwc.RemoveWindow(proj);
                 proj.GeomGraph.TemporaryGeom.EndPreview();
-                proj.ActiveOperation = "";
+                proj.ActiveOperation = "Idle";
             };
 
             // walk away - stop listening to events
@@ -501,7 +501,7 @@ namespace JointBlock_UI.CommandEvents
           bool initEyeshotViewport = true
         )
         {
-            AddBoltPatternUCVM wizardViewModel = new AddBoltPatternUCVM(vl, proj, bolt_operation_node?.bc_application_parameters, (bolt_operation_node as PropertyApplicatorNode)?.AppliedProperty as BoltData, bolt_operation_node?.BoltAppProps, (bolt_operation_node as PropertyApplicatorNode)?.Duration, Stage.AFTER_LAST, isStaging, initEyeshotViewport);
+            AddBoltPatternUCVM wizardViewModel = new AddBoltPatternUCVM(vl, proj, bolt_operation_node?.bc_application_parameters, (bolt_operation_node as PropertyApplicatorNode)?.AppliedProperty as BoltDataLE, bolt_operation_node?.BoltAppProps, (bolt_operation_node as PropertyApplicatorNode)?.Duration, Stage.AFTER_LAST, isStaging, initEyeshotViewport);
             AddBoltPatternWindow win = new AddBoltPatternWindow(wizardViewModel, Application.Current.MainWindow, proj.GeomGraph);
 
             // connect up Show Properties
@@ -530,7 +530,7 @@ namespace JointBlock_UI.CommandEvents
                 {
                     if (boltWindow.ModelessResult)
                     {
-                        List<BoltData> bolts = boltWindow.PropertyList.Cast<BoltData>().ToList();
+                        List<BoltDataLE> bolts = boltWindow.PropertyList.Cast<BoltDataLE>().ToList();
                         if (!bolts.Any())
                         {
                             MessageBox.Show("You must have at least one support property changing bolt properties from this dialog.");
@@ -616,7 +616,7 @@ namespace JointBlock_UI.CommandEvents
                         {
                             wizardViewModel.bolt_application_prop.IsPattern = true;
 
-                            addBoltAction = new AddBoltPatternAction(boltProvider, inputNodes.ToList(), facePieces, patternLocations, pointIndexToPieceIndex, wizardViewModel.bolt_application_prop, wizardViewModel.selected_bolt_prop as BlockJointBoltData, duration, imprintedOpenderand, imprintedNodes, cp, bolt_operation_node : bolt_operation_node);
+                            addBoltAction = new AddBoltPatternAction(boltProvider, inputNodes.ToList(), facePieces, patternLocations, pointIndexToPieceIndex, wizardViewModel.bolt_application_prop, wizardViewModel.selected_bolt_prop as BlockJointBoltData, duration, imprintedOpenderand, imprintedNodes, cp, replacement_node_: bolt_operation_node);
 
                             proj.UndoRedoManager.DoAction(addBoltAction);
                         }
@@ -666,14 +666,14 @@ namespace JointBlock_UI.CommandEvents
                                 MessageBox.Show("Underlying geometry forms a non-continuous patch. Will apply pattern to the largest continuous area.");
                             }
 
-                            addBoltAction = new AddBoltPatternAction(boltProvider, inputNodes.ToList(), major_faces, major_pattern_loc, major_pattern_index_points, wizardViewModel.bolt_application_prop, wizardViewModel.selected_bolt_prop as BlockJointBoltData, duration, imprintedOpenderand, imprintedNodes, cp, bolt_operation_node : bolt_operation_node);
+                            addBoltAction = new AddBoltPatternAction(boltProvider, inputNodes.ToList(), major_faces, major_pattern_loc, major_pattern_index_points, wizardViewModel.bolt_application_prop, wizardViewModel.selected_bolt_prop as BlockJointBoltData, duration, imprintedOpenderand, imprintedNodes, cp, replacement_node_: bolt_operation_node);
 
                             proj.UndoRedoManager.DoAction(addBoltAction);
 
                         }
                     }
                 }
-                proj.ActiveOperation = "";
+                proj.ActiveOperation = "Idle";
                 proj.GeomGraph.TemporaryGeom.EndPreview();
             };
 
@@ -927,7 +927,7 @@ namespace JointBlock_UI.CommandEvents
             // every output stays empty.
             if (selectedFaces.Count < 1)
             {
-                proj.ActiveOperation = "";
+                proj.ActiveOperation = "Idle";
                 canditate_proj.GeomGraph.removeSubTreeFromGraph(input_prim_pr);
                 return;
             }

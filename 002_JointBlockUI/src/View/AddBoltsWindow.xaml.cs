@@ -449,7 +449,7 @@ namespace JointBlock_UI.View
                 {
                     // The list is captured before the undoable action runs and is then used as the
                     // picker source, so the picker shows the list the user edited.
-                    List<BoltData> propList = BoltWindow.PropertyList.Cast<BoltData>().ToList();
+                    List<BoltDataLE> propList = BoltWindow.PropertyList.Cast<BoltDataLE>().ToList();
 
                     DefinePropertiesAction action = new DefinePropertiesAction(_project, BoltWindow.PropertyList, "Bolt Property",
                       typeof(BlockJointBoltData));

@@ -34,7 +34,7 @@ namespace JointBlock_UI.ViewModel
         #region Datacontext items
         private RFC.CAD3DProject _project;
         private bool _designStandardInUse;
-        private BoltData _selectedItem;
+        private BoltDataLE _selectedItem;
 
         private bool generalTabSelected_;
         private bool pulloutTabSelected_;
@@ -69,7 +69,7 @@ namespace JointBlock_UI.ViewModel
         #region Functional Properties
 
 
-        public BoltData selectedItem
+        public BoltDataLE selectedItem
         {
             get
             {
@@ -339,7 +339,7 @@ namespace JointBlock_UI.ViewModel
             set
             {
                 _parent = value;
-                BoltData temp = selectedItem;
+                BoltDataLE temp = selectedItem;
                 // Assigning null and then the same bolt again reruns the selectedItem setter,
                 // which rebuilds the general, pullout and shear generators so their sub-dialog
                 // launchers pick up the new parent window.
@@ -357,7 +357,7 @@ namespace JointBlock_UI.ViewModel
                                 IBoltPropertiesLibraryProvider boltPropertiesLibraryProvider,
                                 bool designStandardInUse,
                                 ICollectionView inUseBolts,
-                                BoltData selectedItem_ )
+                                BoltDataLE selectedItem_ )
         {
             // Runs while selectedItem is still null, so the round trip in the parent setter only
             // raises notifications. RefreshFilteredBoltTypes copes with UserDefSupports being null
@@ -377,7 +377,7 @@ namespace JointBlock_UI.ViewModel
             selectedItem = selectedItem_;
             FilteredBoltTypes.Clear(); 
             // In-use IDs are collected into a set, so repeated IDs collapse to one entry.
-            foreach (BoltData bolt_types in inUseBolts.OfType<BoltData>())
+            foreach (BoltDataLE bolt_types in inUseBolts.OfType<BoltDataLE>())
             {
                 inUseBoltIDs.Add(bolt_types.ID);
             }
@@ -389,7 +389,7 @@ namespace JointBlock_UI.ViewModel
                 FilteredBoltTypes.Add(RFC.EnumViewConverter.GetEnumDescription(type));
                 BoltTypeManufacturerLibraryVisibility[type] = false;
             }
-            foreach (BoltData bolt_types in inUseBolts.OfType<BoltData>())
+            foreach (BoltDataLE bolt_types in inUseBolts.OfType<BoltDataLE>())
             {
                 inUseBoltIDs.Add(bolt_types.ID);
             }
@@ -770,9 +770,9 @@ namespace JointBlock_UI.ViewModel
             // last one stays selected.
             foreach (var arg in args)
             {
-                if (arg is BoltData)
+                if (arg is BoltDataLE)
                 {
-                    selectedItem = arg as BoltData;
+                    selectedItem = arg as BoltDataLE;
                     NotifyAllPropertiesChanged();
                 }
             }

@@ -107,4 +107,10 @@ namespace RFC.GenericViewModel
     {
         bool ValidateParameters(out string errorMsg);
     }
+
+    /// <summary>A settings panel whose values can be put back to their defaults (the settings dialog's button).</summary>
+    public interface ICanRestoreDefaults
+    {
+        void restore_defaults();
+    }
 }

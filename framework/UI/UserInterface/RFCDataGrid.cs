@@ -40,7 +40,7 @@ namespace RFC.UserInterface
         public ICommand PasteCommand => _pasteCommand ?? (_pasteCommand = new RelayCommand(p => Paste()));
 
         /// <summary>The indices of the rows having a selected cell, in order.</summary>
-        public IEnumerable<int> GetSelectedRows() =>
+        public List<int> GetSelectedRows() =>
             SelectedCells.Select(c => Items.IndexOf(c.Item)).Where(i => i >= 0).Distinct().OrderBy(i => i).ToList();
 
         public HashSet<int> GetSelectedRowsHashSet() => new HashSet<int>(GetSelectedRows());

@@ -174,7 +174,7 @@ namespace JointBlock_UI.ViewModel.ImportBoltsFromCSVFile
             var foundAmbiguousStages = stages.Any(stage => !hashSet.Add(stage.Name));
             hashSet.Clear();
             // Every library item is cast to BoltData; an item of another type throws.
-            var foundAmbiguousBoltPorps = boltPropsLibrary.Cast<BoltData>().Any(bolt => !hashSet.Add(bolt.Name));
+            var foundAmbiguousBoltPorps = boltPropsLibrary.Cast<BoltDataLE>().Any(bolt => !hashSet.Add(bolt.Name));
 
             if (foundAmbiguousStages && foundAmbiguousBoltPorps)
             {
