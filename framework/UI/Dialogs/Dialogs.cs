@@ -314,14 +314,14 @@ namespace RFC
             SizeToContent = SizeToContent.Height;
             _functions = functions;
             _list.ItemsSource = functions;
-            _list.SelectedItem = functions.FirstOrDefault(f => f.ID == selectedID) ?? functions.FirstOrDefault();
+            _list.SelectedItem = functions.FirstOrDefault(f => f.UUID == selectedID) ?? functions.FirstOrDefault();
             var name = new TextBox();
             name.SetBinding(TextBox.TextProperty, new Binding("SelectedItem." + nameof(UserDefSupport.UserDefinedSupport.Name)) { Source = _list, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
             var add = new Button { Content = "Add", Margin = new Thickness(2) };
             var delete = new Button { Content = "Delete", Margin = new Thickness(2) };
             add.Click += (s, e) =>
             {
-                var f = new UserDefSupport.UserDefinedSupport("Support " + (functions.Count + 1)) { ID = Guid.NewGuid().ToString() };
+                var f = new UserDefSupport.UserDefinedSupport { Name = "Support " + (functions.Count + 1), UUID = Guid.NewGuid().ToString() };
                 functions.Add(f);
                 _list.SelectedItem = f;
             };
@@ -331,7 +331,7 @@ namespace RFC
         }
 
         /// <summary>The ID of the picked function ("" for none).</summary>
-        public string SelectedFunctionID => (_list.SelectedItem as UserDefSupport.UserDefinedSupport)?.ID ?? "";
+        public string SelectedFunctionID => (_list.SelectedItem as UserDefSupport.UserDefinedSupport)?.UUID ?? "";
 
         public override bool ValidateParameters()
         {
