@@ -130,8 +130,8 @@ namespace RFC
             List<Stage> stages = proj.Stages.ToList();
             _start.ItemsSource = stages;
             _end.ItemsSource = stages.Concat(new[] { neverRemoved }).ToList();
-            _start.SelectedItem = stages.Contains(duration.Start) ? duration.Start : stages.FirstOrDefault();
-            _end.SelectedItem = stages.Contains(duration.End) ? duration.End : neverRemoved;
+            _start.SelectedItem = stages.Contains(duration.InstallationStage) ? duration.InstallationStage : stages.FirstOrDefault();
+            _end.SelectedItem = stages.Contains(duration.RemovalStage) ? duration.RemovalStage : neverRemoved;
             var rows = new StackPanel { Children = { DialogParts.Row("Install stage:", _start), DialogParts.Row("Remove stage:", _end) } };
             Content = DialogParts.Body(rows, DialogParts.OkCancel(this));
         }
