@@ -78,7 +78,7 @@ namespace JointBlock_UI.CommandEvents
             Log = "";
             foreach (SupportPressureGeometryNode spg in old_sp.Children)
             {
-                spg.Remove();
+                spg.Call("Remove");
             }
             _loadProvider.RemoveMagnitudeFromGraph(old_sp.UID);
             result = _loadProvider.RemoveSubTreeFromGraph(old_sp);

@@ -4,11 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-using CM2Util;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Geometry;
 using EntityOperators;
+using CM2Util;
 using JointBlock_Model;
 using JointBlock_Model.Model;
 using JointBlock_UI.ViewModel;
@@ -38,7 +38,7 @@ namespace JointBlock_UI.CommandEvents
 
             // find selected faces
             var selectedFaces = proj.GeomGraph.GeometryDisplayControl.SelectedFaces
-                .Select(iview => { return Geometer.ConvertToMesh(iview.Entity); })
+                .Select(iview => { return RFC.Geometer.ConvertToMesh(iview.Entity); })
                 .WhereInstanced();
             // convert to vertices and triangles, clean mesh
             if (selectedFaces != null && selectedFaces.Any())
@@ -52,7 +52,7 @@ namespace JointBlock_UI.CommandEvents
             // get valid parameters for UI
             var selectedNodes = proj.GeomGraph.GeometryDisplayControl.SelectedNodes
                 .Where(iview =>
-                    Geometer.ConvertToMesh(iview.Entity) != null
+                    RFC.Geometer.ConvertToMesh(iview.Entity) != null
                     && iview.ViewIndependentNode != null
                     && !CAD3DGraph.GetIsExternalPiece(iview.ViewIndependentNode))
                 .Select(iview => { return iview.ViewIndependentNode; });
@@ -93,11 +93,11 @@ namespace JointBlock_UI.CommandEvents
                         null, null, true);
                     if (proj.UndoRedoManager.DoAction(action))
                     {
-                        if (action.NewNode != null)
+                        if (action.Node != null)
                         {
                             // The source mesh node joins the selected nodes only when its own
                             // undoable add succeeded.
-                            selectedNodes = selectedNodes.Concat(action.NewNode.GetEnumerable());
+                            selectedNodes = selectedNodes.Concat(action.Node.GetEnumerable());
                         }
                     }
                 }

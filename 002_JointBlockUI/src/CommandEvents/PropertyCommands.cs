@@ -449,7 +449,7 @@ namespace JointBlock_UI.CommandEvents
             // Existing measured joint data is edited through clones only when a MeasuredJointsNode
             // exists, so cancelling leaves the provider's objects unchanged. Otherwise one default
             // entry is seeded, using the first default colour (index 0).
-            if (proj.GeomGraph.GeometryNodeEnumerator.Any(x => x is JointBlock_Model.Model.MeasuredJointsNode))
+            if (proj.GeomGraph.GeometryNodes.Any(x => x is JointBlock_Model.Model.MeasuredJointsNode))
             {
                 foreach (MeasuredJointData measuredJointData in providedMeasuredJointData)
                 {

@@ -1,3 +1,4 @@
+using RFC;
 using JointBlock_Model;
 using JointBlock_Model.Model;
 using RFC.Bolts;

@@ -22,6 +22,9 @@ namespace RFC
 
         public CADViewContext CADViewContext { get; }
 
+        /// <summary>The view of each geometry node shown.</summary>
+        public System.Collections.Generic.Dictionary<GeometryNode, GeometryNodeView> GeometryToViewedGeometry { get; } = new System.Collections.Generic.Dictionary<GeometryNode, GeometryNodeView>();
+
         /// <summary>The stage whose state the view shows.</summary>
         public Stage CurrentStage
         {
@@ -49,5 +52,18 @@ namespace RFC
 
         public GeometryNode Node { get; }
         public Entity Entity { get; }
+    }
+
+    /// <summary>What a view shows of one geometry node: an entity per component.</summary>
+    public class GeometryNodeView
+    {
+        public GeometryNodeView(GeometryNode node, System.Collections.Generic.IEnumerable<GeometryComponentViewModel> viewed)
+        {
+            Node = node;
+            ViewedGeometryList = new System.Collections.Generic.List<GeometryComponentViewModel>(viewed);
+        }
+
+        public GeometryNode Node { get; }
+        public System.Collections.Generic.IReadOnlyList<GeometryComponentViewModel> ViewedGeometryList { get; }
     }
 }
