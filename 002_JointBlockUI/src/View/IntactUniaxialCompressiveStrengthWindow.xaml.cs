@@ -38,30 +38,30 @@ namespace JointBlock_UI.View
         {
             // SI units serve as the source system, so the literals below are read as MPa.
             Units MPaUnits = new Units();
-            MPaUnits.Unit_System = Units.UnitSystem.SI;
+            MPaUnits.Unit_System = Units.UnitSystem.MN;
             double firstStrengthValue = 0;
             double secondStrengthValue = 0;
-            firstStrengthValue = Units.SpecialConversions(250, MPaUnits, units, Unit.UnitType.Stress_G, 3);
+            firstStrengthValue = Units.SpecialConversions(250, MPaUnits, units, Unit.UnitType.PRESSURE, 3);
             R250000.Content = ">" + firstStrengthValue.ToString("F1");
-            secondStrengthValue = Units.SpecialConversions(100, MPaUnits, units, Unit.UnitType.Stress_G, 3);
+            secondStrengthValue = Units.SpecialConversions(100, MPaUnits, units, Unit.UnitType.PRESSURE, 3);
             R175000.Content = secondStrengthValue.ToString("F1") + "-" + firstStrengthValue.ToString("F1");
             // The lower bound just converted becomes the upper bound of the next, weaker range.
             firstStrengthValue = secondStrengthValue;
 
-            secondStrengthValue = Units.SpecialConversions(50, MPaUnits, units, Unit.UnitType.Stress_G, 3);
+            secondStrengthValue = Units.SpecialConversions(50, MPaUnits, units, Unit.UnitType.PRESSURE, 3);
             R75000.Content = secondStrengthValue.ToString("F1") + "-" + firstStrengthValue.ToString("F1");
             firstStrengthValue = secondStrengthValue;
-            secondStrengthValue = Units.SpecialConversions(25, MPaUnits, units, Unit.UnitType.Stress_G, 3);
+            secondStrengthValue = Units.SpecialConversions(25, MPaUnits, units, Unit.UnitType.PRESSURE, 3);
             R35000.Content = secondStrengthValue.ToString("F1") + "-" + firstStrengthValue.ToString("F1");
             firstStrengthValue = secondStrengthValue;
-            secondStrengthValue = Units.SpecialConversions(5, MPaUnits, units, Unit.UnitType.Stress_G, 3);
+            secondStrengthValue = Units.SpecialConversions(5, MPaUnits, units, Unit.UnitType.PRESSURE, 3);
             R15000.Content = secondStrengthValue.ToString("F1") + "-" + firstStrengthValue.ToString("F1");
             firstStrengthValue = secondStrengthValue;
-            secondStrengthValue = Units.SpecialConversions(1, MPaUnits, units, Unit.UnitType.Stress_G, 3);
+            secondStrengthValue = Units.SpecialConversions(1, MPaUnits, units, Unit.UnitType.PRESSURE, 3);
             R3000.Content = secondStrengthValue.ToString("F1") + "-" + firstStrengthValue.ToString("F1");
             firstStrengthValue = secondStrengthValue;
 
-            secondStrengthValue = Units.SpecialConversions(0.25, MPaUnits, units, Unit.UnitType.Stress_G, 3);
+            secondStrengthValue = Units.SpecialConversions(0.25, MPaUnits, units, Unit.UnitType.PRESSURE, 3);
             R600.Content = secondStrengthValue.ToString("F1") + "-" + firstStrengthValue.ToString("F1");
         }
         /// <summary>
@@ -72,34 +72,34 @@ namespace JointBlock_UI.View
         {
             double output= 0;
             Units MPaUnits = new Units();
-            MPaUnits.Unit_System = Units.UnitSystem.SI;
+            MPaUnits.Unit_System = Units.UnitSystem.MN;
             if (sender.Equals(R250000))
             {
-                output = Units.SpecialConversions(250, MPaUnits, Units, Unit.UnitType.Stress_G, 3);
+                output = Units.SpecialConversions(250, MPaUnits, Units, Unit.UnitType.PRESSURE, 3);
             }
             else if (sender.Equals(R175000))
             {
-                output = Units.SpecialConversions(175, MPaUnits, Units, Unit.UnitType.Stress_G, 3);
+                output = Units.SpecialConversions(175, MPaUnits, Units, Unit.UnitType.PRESSURE, 3);
             }
             else if (sender.Equals(R75000))
             {
-                output = Units.SpecialConversions(75, MPaUnits, Units, Unit.UnitType.Stress_G, 3);
+                output = Units.SpecialConversions(75, MPaUnits, Units, Unit.UnitType.PRESSURE, 3);
             }
             else if (sender.Equals(R35000))
             {
-                output = Units.SpecialConversions(35, MPaUnits, Units, Unit.UnitType.Stress_G, 3);
+                output = Units.SpecialConversions(35, MPaUnits, Units, Unit.UnitType.PRESSURE, 3);
             }
             else if (sender.Equals(R15000))
             {
-                output = Units.SpecialConversions(15, MPaUnits, Units, Unit.UnitType.Stress_G, 3);
+                output = Units.SpecialConversions(15, MPaUnits, Units, Unit.UnitType.PRESSURE, 3);
             }
             else if (sender.Equals(R3000))
             {
-                output = Units.SpecialConversions(3, MPaUnits, Units, Unit.UnitType.Stress_G, 3);
+                output = Units.SpecialConversions(3, MPaUnits, Units, Unit.UnitType.PRESSURE, 3);
             }
             else if (sender.Equals(R600))
             {
-                output = Units.SpecialConversions(0.6, MPaUnits, Units, Unit.UnitType.Stress_G, 3);
+                output = Units.SpecialConversions(0.6, MPaUnits, Units, Unit.UnitType.PRESSURE, 3);
             }
             // One decimal place, matching the range labels.
             ICSSpinner.Content = output.ToString("F1");
