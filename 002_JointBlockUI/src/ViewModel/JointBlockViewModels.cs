@@ -8,7 +8,6 @@ using JointBlock_Model;
 using System.Windows;
 using RFC.UserInterface;
 using devDept.Geometry;
-using DevExpress.Xpf.Core;
 using System.Windows.Input;
 using RFC.GenericViewModel;
 using System.Reflection;
@@ -311,9 +310,7 @@ namespace JointBlock_UI.ViewModel
             StatsVariableDefinitionWindow win = new StatsVariableDefinitionWindow(Application.Current.MainWindow, svm, targetPoint);
             win.ShowDialog();
 
-            // ModelessResult false means the dialog was accepted; only then are the edited values
-            // in backupStats copied back into the real stats object.
-            if (!win.ModelessResult) //If it was not cancelled, update the real stats, otherwise the stats will stay as their current values
+            if (win.ModelessResult) //If it was not cancelled, update the real stats, otherwise the stats will stay as their current values
             {
                 stats.CopyFrom(svm.backupStats);
             }
@@ -685,8 +682,8 @@ namespace JointBlock_UI.ViewModel
                             // Dips stores the set mean as trend and plunge; these are converted to
                             // dip and dip direction with the right-hand convention for both the
                             // unweighted and weighted poles.
-                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.RightHand, set.m_set_u.m_trend, set.m_set_u.m_plunge, ref meanDipUnweighted, ref meanDipDirectionUnweighted);
-                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.RightHand, set.m_set_w.m_trend, set.m_set_w.m_plunge, ref meanDipWeighted, ref meanDipDirectionWeighted);
+                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, set.m_set_u.m_trend, set.m_set_u.m_plunge, out meanDipUnweighted, out meanDipDirectionUnweighted);
+                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, set.m_set_w.m_trend, set.m_set_w.m_plunge, out meanDipWeighted, out meanDipDirectionWeighted);
 
                             DipsSyntheticJointSet item = new DipsSyntheticJointSet(set.m_plane_id, meanDipUnweighted, meanDipDirectionUnweighted, set.m_set_u.m_fisher_k, meanDipWeighted, meanDipDirectionWeighted, set.m_set_w.m_fisher_k);
                             tableItems.Add(item);

@@ -1,40 +1,29 @@
-using LORRAVIA;
-using LORRAVIA.CSVControls;
-using LORRAVIA.IO.CSV;
-using LORRAVIA.UserInterface;
+using RFC;
+using RFC.UserInterface;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Drawing.Text;
 using System.Linq;
-using DevExpress.Xpf.Core;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Win32;
 using JointBlock_Model;
-using UnitParsingConverter;
 using System.Windows.Media;
-using ParallelCoordinates;
 using JointBlock_UI.View;
 using System.Xml.Serialization;
 using System.Security.Policy;
-using OPSViews;
 using System.IO;
-using LORRAVIA.GenericViewModel;
-using DevExpress.Mvvm.Native;
-using ModelSetup;
+using RFC.GenericViewModel;
 using System.ComponentModel;
 using DevExpress.Xpf.Spreadsheet;
-using DevExpress.XtraSpreadsheet.Utils;
 using DevExpress.Spreadsheet;
-using Table = ParallelCoordinates.Table;
 using DipsAPI;
 using DipsFileReader;
 using System.Runtime.CompilerServices;
 using DevExpress.Xpf.Editors;
-using LORRAVIA.ExtensionMethods.MethodExtensions;
-using Dallatix.DataSharing;
+using Rocscience.DataSharing;
 
 namespace JointBlock_UI.ViewModel
 {
@@ -43,7 +32,7 @@ namespace JointBlock_UI.ViewModel
     /// </summary>
     public partial class MeasuredJointsWindowVM : DialogViewModelBase
     {
-        private LORRAVIA.Units _units;
+        private RFC.Units _units;
 
         private MeasuredJointData _selectedItem;
         
@@ -59,7 +48,7 @@ namespace JointBlock_UI.ViewModel
         /// <param name="jointPropertiesList"></param>
         /// <param name="mjList"></param>
         public MeasuredJointsWindowVM(
-            LORRAVIA.Units units,
+            RFC.Units units,
             IList<PropertyData> jointPropertiesList,
             ObservableCollection<MeasuredJointData> mjList,
             IList<string> selectedJointIDs_,
@@ -299,7 +288,7 @@ namespace JointBlock_UI.ViewModel
             // generated names, so every file column has a title.
             for (int i = count; i < allCols.Count; i++)
             {
-                titles.Add(LORRAVIASpreadsheetHelper.getColumnNameFromIndex(i));
+                titles.Add(RFCSpreadsheetHelper.getColumnNameFromIndex(i));
             }
 
             var window = new CSVImporterConstructor(filename, 1, titles.ToArray());
@@ -309,7 +298,7 @@ namespace JointBlock_UI.ViewModel
             window.ValidationRules.Clear();
             window.ValidationRules.Add(CSVImporterConstructor.AtLeastOneColumnValidationRule);
 
-            LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.ShowDialog(window, true, false, null);
+            RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(window, true, false, null);
             // A cancelled importer dialog stops here before the file is read again.
             if (!window.DialogResult)
                 return;
@@ -380,7 +369,7 @@ namespace JointBlock_UI.ViewModel
 
             ImportFromDipsMeasuredJointsModel fsm = new ImportFromDipsMeasuredJointsModel();
             var vm = new ImportFromDipsMeasuredJointsVM(fsm);
-            LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.ShowDialog(vm, true, false, System.Windows.Application.Current.MainWindow);
+            RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(vm, true, false, System.Windows.Application.Current.MainWindow);
 
             if (!vm.DialogResult)
                 return;
@@ -429,8 +418,8 @@ namespace JointBlock_UI.ViewModel
                 // loaded as a pole assuming convert to RightHand
                 DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, plane.m_trend, plane.m_plunge, out dip, out dipDir);
 
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dip);
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dipDir);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dip);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dipDir);
                 newMeasuredJoints.Add(measuredJoint);
             }
         }
@@ -455,8 +444,8 @@ namespace JointBlock_UI.ViewModel
                 // loaded as a pole assuming convert to RightHand
                 DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, isUnweighted ? set.m_set_u.m_trend : set.m_set_w.m_trend, isUnweighted ? set.m_set_u.m_plunge : set.m_set_w.m_plunge, out dip, out dipDir);
 
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dip);
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dipDir);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dip);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dipDir);
                 newMeasuredJoints.Add(measuredJoint);
             }
         }
