@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using Eyeshot3DView;
+using RFC;
+using SolveTor;
+
+namespace JointBlock
+{
+    /// <summary>
+    /// The main window: it holds the workspace of 002's commands (Workspace.This) with the open document (the
+    /// project and the Eyeshot viewport stand-in), creates the project and the command lists, and offers them
+    /// in its menu. The items of each command list are added by its part of this class (MainWindow.*.cs).
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private readonly LongActionHandler _longActionHandler;
+        private readonly IDefaultsIO _defaultsIO = new DefaultsIO();
+        private int _untitled;
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            _longActionHandler = new LongActionHandler(Dispatcher, s => StatusText.Text = s);
+            Workspace = new CAD3DWorkspace();
+            CreateCommandLists();
+            AddFileItems();
+            AddJointItems();
+            AddSupportItems();
+            AddLoadItems();
+            AddSettingsItems();
+            NewProject();
+        }
+
+        public CAD3DWorkspace Workspace { get; }
+
+        public SolveTorProject Project { get; private set; }
+
+        /// <summary>The open document: the project and the view showing it.</summary>
+        public CADDocumentViewModel Document { get; private set; }
+
+        partial void CreateCommandLists();
+        partial void AddFileItems();
+        partial void AddJointItems();
+        partial void AddSupportItems();
+        partial void AddLoadItems();
+        partial void AddMoreSettingsItems();
+
+        /// <summary>Adds a menu item running the action.</summary>
+        private static void Item(MenuItem menu, string header, Action action, int index = -1)
+        {
+            var item = new MenuItem { Header = header };
+            item.Click += (s, e) => action();
+            menu.Items.Insert(index < 0 ? menu.Items.Count : index, item);
+        }
+
+        /// <summary>A page of the settings window per group of the project's analysis settings.</summary>
+        private void AddSettingsItems()
+        {
+            SettingsMenu.SubmenuOpened += (s, e) =>
+            {
+                if (e.OriginalSource != SettingsMenu)
+                    return;
+                SettingsMenu.Items.Clear();
+                foreach (PropertyListItemGroup group in Project.AnalysisSetting.GetPropertyListGroups(Project))
+                    Item(SettingsMenu, group.Header + "...", () => ShowSettings(group.Header));
+                AddMoreSettingsItems();
+            };
+            SettingsMenu.Items.Add(new MenuItem());
+        }
+
+        private void ShowSettings(string header) => new SettingsWindow(this, Project, header).ShowDialog();
+
+        /// <summary>Shows the project in the window: the document, its view, and the window's title.</summary>
+        private void Open(SolveTorProject project)
+        {
+            if (Project != null)
+                Workspace.CloseModelessWindows(Project);
+            Project = project;
+            var viewport = new RFCViewportLayout();
+            ViewportHost.Child = viewport;
+            Document = new CADDocumentViewModel(project, new CADProjectViewContext(viewport) { CurrentStage = project.Stages.FirstOrDefault() });
+            Workspace.ActiveDocumentView = Document;
+            Title = project.Title + " - JointBlock";
+        }
+
+        /// <summary>A new project, not saved yet, with the default properties and one stage.</summary>
+        private void NewProject()
+        {
+            string title = "Project" + ++_untitled;
+            string location = Path.Combine(TemporaryPersistence.getTemporaryDirectory(), title + "." + PersisterConstants.SOLVETOR_ZIP_EXTENSION);
+            Open(new SolveTorProject(location, true, true, _longActionHandler, _defaultsIO, title));
+        }
+
+        private void New_Click(object sender, RoutedEventArgs e) => NewProject();
+
+        private void Exit_Click(object sender, RoutedEventArgs e) => Close();
+
+        private void Undo_Click(object sender, RoutedEventArgs e) => Project.UndoRedoManager.UndoAction();
+
+        private void Redo_Click(object sender, RoutedEventArgs e) => Project.UndoRedoManager.RedoAction();
+
+        /// <summary>Ends the interactive command running (e.g. a polyline being drawn).</summary>
+        private void Done_Click(object sender, RoutedEventArgs e) => CommandList.RaiseDoneMenu(this);
+
+        private void Cancel_Click(object sender, RoutedEventArgs e) => CommandList.RaiseCancelMenu(this);
+
+        /// <summary>Runs the analysis of every stage, then shows the engines' logs.</summary>
+        private void Compute_Click(object sender, RoutedEventArgs e)
+        {
+            Project.Compute();
+            MessageBox.Show(this, Project.unitBlocksComputedResults.BlockEngineErrorLog?.LogText + Project.unitBlocksComputedResults.KinematicEngineErrorLog?.LogText, "Compute");
+        }
+
+        private void Charts_Click(object sender, RoutedEventArgs e) => new ChartWindow(Project) { Owner = this }.Show();
+    }
+}

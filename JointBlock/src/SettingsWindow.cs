@@ -1,0 +1,80 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using JointBlock_Model;
+using JointBlock_UI;
+using RFC;
+using RFC.UserInterface;
+using SolveTor;
+
+namespace JointBlock
+{
+    /// <summary>
+    /// The project settings: a page per group of AnalysisSettings (the control it names, with its view model)
+    /// over a copy of the project's settings; Okay copies them into the project's.
+    /// </summary>
+    public class SettingsWindow : ModelessWindow
+    {
+        private readonly SolveTorProject _project;
+        private readonly TabControl _tabs = new TabControl { Margin = new Thickness(4) };
+
+        public SettingsWindow(Window parent, SolveTorProject project, string header) : base(parent, true)
+        {
+            _project = project;
+            Title = "Project Settings";
+            Width = 620;
+            Height = 560;
+            Settings = new AnalysisSettings(project.AnalysisSetting, new Units());
+            foreach (PropertyListItemGroup group in Settings.GetPropertyListGroups(project))
+            {
+                Type type = Type.GetType(group.ControlTypeName);
+                object vm = group.Data ?? ViewModelFor(type?.Name);
+                if (type == null || vm == null)
+                    continue;
+                var view = (FrameworkElement)Activator.CreateInstance(type);
+                view.DataContext = vm;
+                var page = new TabItem { Header = group.Header, Content = new ScrollViewer { Content = view } };
+                _tabs.Items.Add(page);
+                if (group.Header == header)
+                    _tabs.SelectedItem = page;
+            }
+
+            var ok = new Button { Content = "OK", Width = 75, Margin = new Thickness(4), IsDefault = true };
+            var cancel = new Button { Content = "Cancel", Width = 75, Margin = new Thickness(4), IsCancel = true };
+            ok.Click += okayButtonHandler;
+            cancel.Click += cancelButtonHandler;
+            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Children = { ok, cancel } };
+            var root = new DockPanel();
+            DockPanel.SetDock(buttons, Dock.Bottom);
+            root.Children.Add(buttons);
+            root.Children.Add(_tabs);
+            Content = root;
+        }
+
+        /// <summary>The edited copy of the project's settings.</summary>
+        public AnalysisSettings Settings { get; }
+
+        public override void Okay()
+        {
+            if (!ValidateParameters())
+                return;
+            _project.AnalysisSetting.copyFrom(Settings);
+            base.Okay();
+        }
+
+        /// <summary>The view model of a settings control, over the edited copy.</summary>
+        private object ViewModelFor(string controlName)
+        {
+            switch (controlName)
+            {
+                case nameof(UnitsUC): return new UnitsUCVM(Settings.Units);
+                case nameof(AnalysisSettingsUC): return new AnalysisSettingsUCVM(Settings.Units, Settings);
+                case nameof(StatisticsSettingsUC): return new StatisticsSettingsUCVM(Settings.statsSettings);
+                case nameof(GroundwaterSettingsUC): return new GroundwaterSettingsUCVM(Settings.Units, Settings.gwSettings);
+                case nameof(GeometrySettingsUC): return new GeometrySettingsUCVM(_project.geometrySettings, Settings.Units);
+                case nameof(AdvancedSettingsUC): return new AdvancedSettingsUCVM(Settings.Units, Settings);
+                default: return null;
+            }
+        }
+    }
+}
