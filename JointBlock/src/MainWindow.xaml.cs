@@ -25,11 +25,12 @@ namespace JointBlock
             InitializeComponent();
             _longActionHandler = new LongActionHandler(Dispatcher, s => StatusText.Text = s);
             Workspace = new CAD3DWorkspace();
-            CreateCommandLists();
             AddFileItems();
-            AddJointItems();
-            AddSupportItems();
-            AddLoadItems();
+            AddJointCommands();
+            AddPropertyCommands();
+            AddSupportCommands();
+            AddBoltImportItems();
+            AddLoadCommands();
             AddSettingsItems();
             NewProject();
         }
@@ -41,18 +42,41 @@ namespace JointBlock
         /// <summary>The open document: the project and the view showing it.</summary>
         public CADDocumentViewModel Document { get; private set; }
 
-        partial void CreateCommandLists();
+        // Each part of the window (MainWindow.*.cs) creates its command list and adds its menu items.
         partial void AddFileItems();
-        partial void AddJointItems();
-        partial void AddSupportItems();
-        partial void AddLoadItems();
+        partial void AddJointCommands();
+        partial void AddPropertyCommands();
+        partial void AddSupportCommands();
+        partial void AddBoltImportItems();
+        partial void AddLoadCommands();
         partial void AddMoreSettingsItems();
 
-        /// <summary>Adds a menu item running the action.</summary>
-        private static void Item(MenuItem menu, string header, Action action, int index = -1)
+        private bool IsProbabilistic => Project.AnalysisSetting.statsSettings.is_probabilistic;
+
+        private bool IsStaged => Project.AnalysisSetting.IsStaged;
+
+        private bool DesignStandardInUse => Project.AnalysisSetting.designStandardSettings.DesignStandardInUse;
+
+        /// <summary>
+        /// The node of the kind picked in the view, else the first the graph holds (the viewport stand-in
+        /// picks nothing); null, with a message, when there is none.
+        /// </summary>
+        private T Picked<T>(string what) where T : GeometryNode
+        {
+            T node = Project.GeomGraph.GeometryDisplayControl.SelectedNodes.Select(n => n.ViewIndependentNode).OfType<T>().FirstOrDefault()
+                     ?? Project.GeomGraph.GeometryNodes.OfType<T>().FirstOrDefault();
+            if (node == null)
+                MessageBox.Show(this, "There is no " + what + " to edit.", Title);
+            return node;
+        }
+
+        /// <summary>Adds a menu item running the action; with canRun, the item is enabled by it whenever the menu opens.</summary>
+        private static void Item(MenuItem menu, string header, Action action, int index = -1, Func<bool> canRun = null)
         {
             var item = new MenuItem { Header = header };
             item.Click += (s, e) => action();
+            if (canRun != null)
+                menu.SubmenuOpened += (s, e) => item.IsEnabled = canRun();
             menu.Items.Insert(index < 0 ? menu.Items.Count : index, item);
         }
 

@@ -1,0 +1,39 @@
+using JointBlock_Model.Model;
+using JointBlock_UI.CommandEvents;
+using RFC;
+using SolveTor;
+
+namespace JointBlock
+{
+    /// <summary>The load commands of 002 (LoadCommands): loads, support pressure, shotcrete and the seismic load.</summary>
+    public partial class MainWindow
+    {
+        private HostLoadCommands _loadCommands;
+
+        partial void AddLoadCommands()
+        {
+            _loadCommands = new HostLoadCommands(Workspace);
+            Item(LoadsMenu, "Add Load...", () => _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged));
+            Item(LoadsMenu, "Add Support Pressure...", () => _loadCommands.LaunchAddSupportPressureWindow(Project, Document, Project.LoadProvider, IsStaged));
+            Item(LoadsMenu, "Add Shotcrete...", () => _loadCommands.LaunchAddEditShotcreteWindow(Document, Project.ShotcreteProvider, IsStaged));
+            Item(LoadsMenu, "Edit Shotcrete...", () =>
+            {
+                var node = Picked<ShotcreteGeometryNode>("shotcrete");
+                if (node != null)
+                    _loadCommands.LaunchAddEditShotcreteWindow(Document, Project.ShotcreteProvider, IsStaged, node);
+            });
+            Item(LoadsMenu, "Add Load to Selection...", () => _loadCommands.LaunchAddLoadToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.LoadProvider, IsStaged));
+            Item(LoadsMenu, "Add Support Pressure to Selection...", () => _loadCommands.LaunchAddSupportPressureToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.LoadProvider, IsStaged));
+            Item(LoadsMenu, "Add Shotcrete to Selection...", () => _loadCommands.LaunchAddShotcreteToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.ShotcreteProvider, IsStaged));
+            Item(LoadsMenu, "Seismic Load...", () => _loadCommands.DefineSeismicLoad(Project, IsStaged));
+        }
+    }
+
+    /// <summary>The host's load commands: the seismic load window LoadCommands keeps for its host.</summary>
+    public class HostLoadCommands : LoadCommands
+    {
+        public HostLoadCommands(Workspace ws) : base(ws) { }
+
+        public void DefineSeismicLoad(SolveTorProject proj, bool isStaged) => LaunchSeismicLoadingWindow(proj, proj.SeismicLoadProvider, isStaged);
+    }
+}
