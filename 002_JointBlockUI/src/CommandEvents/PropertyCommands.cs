@@ -304,7 +304,7 @@ namespace JointBlock_UI.CommandEvents
                 // replaces that list only if accepted, and nothing is recorded as undoable until
                 // the main window closes with OK.
                 StatisticsPropertyUCVM_Settings settings = new StatisticsPropertyUCVM_Settings(proj as IPropertyProject, win.PropertyList,
-                                                proj.UsedProperties.Where(x => x is JointData).ToList(), "Define Joint Statistics");
+                                                proj.UsedProperties.Cast<PropertyData>().Where(x => x is JointData).ToList(), "Define Joint Statistics");
 
                 StatisticsPropertyList3DUCVM spucvm = new StatisticsPropertyList3DUCVM(win, settings);
                 spucvm.Closing += (sender, cancelArgs) =>
@@ -601,7 +601,7 @@ namespace JointBlock_UI.CommandEvents
             // Unlike the statistics button in the joint window, this commits the result straight
             // to the project as its own undoable action.
             StatisticsPropertyUCVM_Settings settings = new StatisticsPropertyUCVM_Settings(proj as IPropertyProject, jointPropertiesList,
-                                                            proj.UsedProperties.Where(x => x is JointData).ToList(), "Define Joint Statistics");
+                                                            proj.UsedProperties.Cast<PropertyData>().Where(x => x is JointData).ToList(), "Define Joint Statistics");
 
             StatisticsPropertyList3DUCVM spucvm = new StatisticsPropertyList3DUCVM(Application.Current.MainWindow, settings);
             spucvm.Closing += (sender, cancelArgs) =>

@@ -162,7 +162,7 @@ namespace JointBlock_UI.View
         private void initComboBoxSources(IMaterialsLibraryProvider materialsLibraryProvider)
         {
             if (Materials == null) Materials = new List<MaterialData>();
-            foreach (var material in materialsLibraryProvider.MaterialsLibrary)
+            foreach (MaterialData material in materialsLibraryProvider.MaterialsLibrary)
             {
                 Materials.Add(material);
             }

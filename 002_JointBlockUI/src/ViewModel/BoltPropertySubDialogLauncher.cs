@@ -32,7 +32,7 @@ namespace JointBlock_UI.ViewModel
                 _parentWindow = Application.Current.MainWindow;
             }
 
-            BoltDataLE boltData = _backingClass.GetBolt(_backingClass.BoltType);
+            Bolt boltData = _backingClass.GetBolt(_backingClass.BoltType);
 
             // Only the MaterialDependent property opens a dialog; every other property is ignored.
             if (targetProperty.Name == "MaterialDependent")

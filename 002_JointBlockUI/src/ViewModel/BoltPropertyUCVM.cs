@@ -4,6 +4,7 @@ using RFC;
 using RFC.GenericViewModel;
 using RFC.Manufacturer.SupportLibraries;
 using RFC.UserInterface;
+using UserDefSupport = RFC.UserDefSupport;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -608,7 +609,7 @@ namespace JointBlock_UI.ViewModel
         {
             var bolt = selectedItem as BlockJointBoltData;
             // Rebuilt only for types that implement IShear. Other types keep the previous items.
-            if (_shearPropertyGenerator != null && bolt.GetBoltByType(bolt.BoltType) is IShear)
+            if (_shearPropertyGenerator != null && bolt.GetBoltByType(bolt.BoltType) is IShearBolt)
             {
                 var gridItems = _shearPropertyGenerator.GenerateDataGrid(bolt.buildShearTree(_project));
                 shearPropertyGridItems = null;

@@ -73,10 +73,10 @@ namespace JointBlock_UI.ViewModel
             }
         }
 
-        public string DipString { get => $"Mean Dip ({units.angle(Units.LabelLength.Short)}):"; }
-        public string DipDirectionString { get => $"Mean Dip Direction ({units.angle(Units.LabelLength.Short)}):"; }
-        public string RadiusString { get => $"Mean Radius ({units.length(Units.LabelLength.Short)}):"; }
-        public string SpacingString { get => $"Mean Spacing ({units.length(Units.LabelLength.Short)}):"; }
+        public string DipString { get => $"Mean Dip ({units.angle(Units.LabelLength.SHORT)}):"; }
+        public string DipDirectionString { get => $"Mean Dip Direction ({units.angle(Units.LabelLength.SHORT)}):"; }
+        public string RadiusString { get => $"Mean Radius ({units.length(Units.LabelLength.SHORT)}):"; }
+        public string SpacingString { get => $"Mean Spacing ({units.length(Units.LabelLength.SHORT)}):"; }
 
         public SyntheticJointData.eSpacingOption spacingOption
         {
@@ -141,16 +141,16 @@ namespace JointBlock_UI.ViewModel
 
         public bool isFisherKMethod
         {
-            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.Fisher;
+            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.FISHER;
         }
 
         public bool isFisherK
         {
-            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.Fisher && fisherDistributionOption == iFisherDistributionProperty.fisherDistOption.FisherK;
+            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.FISHER && fisherDistributionOption == iFisherDistributionProperty.fisherDistOption.FisherK;
         }
         public bool isFisherStdDev
         {
-            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.Fisher && fisherDistributionOption == iFisherDistributionProperty.fisherDistOption.StandardDeviation;
+            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.FISHER && fisherDistributionOption == iFisherDistributionProperty.fisherDistOption.StandardDeviation;
         }
 
         public double fisherK
@@ -398,7 +398,7 @@ namespace JointBlock_UI.ViewModel
                 tableID++;
             }
 
-            UnitString = string.Format("Radius ({0})", _units.length(Units.LabelLength.Medium));
+            UnitString = string.Format("Radius ({0})", _units.length(Units.LabelLength.SHORT));
 
             _jointsView = selectableJointsView;
             // The joints view is deselected before the first joint is auto-selected so only the

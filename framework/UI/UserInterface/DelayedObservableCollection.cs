@@ -25,6 +25,14 @@ namespace RFC
             Batch(() => { foreach (T item in list) Remove(item); });
         }
 
+        /// <summary>Removes the items at these indices (one change notification).</summary>
+        public void DeleteIndexedItems(ICollection<int> indices)
+        {
+            var sorted = new List<int>(indices);
+            sorted.Sort();
+            Batch(() => { for (int k = sorted.Count - 1; k >= 0; k--) if (sorted[k] >= 0 && sorted[k] < Count) RemoveAt(sorted[k]); });
+        }
+
         private void Batch(System.Action change)
         {
             _suppress = true;
