@@ -174,7 +174,7 @@ namespace JointBlock_UI.ViewModel
                 case SpreadsheetMenuType.Cell:
                     // The assign menus are shown only in UsePreBuilt mode, the only layout with a
                     // joint property column.
-                    return _mjd.shearModelOption == MeasuredJointData.ShearModelOption.UsePreBuilt ? cellMenuItems : null;
+                    return _mjd.shearModelOption == MeasuredJointData.ShearModelOption.USE_JOINT_PROPERTIES ? cellMenuItems : null;
                 default:
                     break;
             }
@@ -213,7 +213,7 @@ namespace JointBlock_UI.ViewModel
 
             // The sheet must be in the UsePreBuilt layout here, or this lookup throws; the menu is
             // only offered in that mode.
-            int columnOfInterest = dataToExcelColumnIndex[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.jointProp];
+            int columnOfInterest = dataToExcelColumnIndex[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JOINT_PROPERTY];
             
 
             using (new WaitCursor())
@@ -357,7 +357,7 @@ namespace JointBlock_UI.ViewModel
 
                 foreach (MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp p in dataToExcelColumn.Keys)
                 {
-                    if (p == MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.jointProp)
+                    if (p == MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JOINT_PROPERTY)
                     {
                         // An ID with no matching property writes an empty cell.
                         string propName = GetJointNameFromID(mj.JointPropID);
@@ -368,7 +368,7 @@ namespace JointBlock_UI.ViewModel
                     }
                     else
                     {                    
-                        mj.GetDataProp(p, ref value);
+                        mj.GetDataProp(p, out value);
                         // NaN is written as an empty cell, so reading it back goes through the
                         // non-numeric path.
                         if (!value.IsNaN())
@@ -474,7 +474,7 @@ namespace JointBlock_UI.ViewModel
 
                 foreach (MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp p in dataToExcelColumn.Keys)
                 {
-                    if (p == MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.jointProp)
+                    if (p == MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JOINT_PROPERTY)
                     {
                         string propName = GetJointNameFromID(mj.JointPropID);
                         if (propName == null)
@@ -636,7 +636,7 @@ namespace JointBlock_UI.ViewModel
                 // Model validation is skipped once a cell failed to convert, so errorMsg keeps the
                 // conversion error. The last failing row's conversion message wins, but a
                 // validation message is only kept while no other error is stored.
-                var rowValid = someCellsInvalid? false : mj.isValid(useJointProperties, ref rowErrorMsg);
+                var rowValid = someCellsInvalid? false : mj.isValid(useJointProperties, out rowErrorMsg);
                 allValid &= rowValid;
 
                 // With addInvalidRows the list keeps its row count and order even when rows fail;
@@ -693,7 +693,7 @@ namespace JointBlock_UI.ViewModel
                     var value = ((ExternalWorksheet)worksheet).GetCellValue(col, row);
 
                     //Special handling for joint properties
-                    if (p == MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.jointProp)
+                    if (p == MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JOINT_PROPERTY)
                     {
                         // The joint property is resolved from the shown text by name. An unknown
                         // or empty name gives a null ID and marks the row invalid.
@@ -850,7 +850,7 @@ namespace JointBlock_UI.ViewModel
                 jointPropNames[i] = jointProps[i].Name;
             }
             ValueObject source = ValueObject.CreateListSource(jointPropNames);
-            var selectedColumn = $"{dataToExcelColumn[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.jointProp]}:{dataToExcelColumn[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.jointProp]}";
+            var selectedColumn = $"{dataToExcelColumn[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JOINT_PROPERTY]}:{dataToExcelColumn[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JOINT_PROPERTY]}";
             CellRange range = worksheet[selectedColumn];
             worksheet.CustomCellInplaceEditors.Add(range, CustomCellInplaceEditorType.ComboBox, source);
         }
@@ -874,16 +874,16 @@ namespace JointBlock_UI.ViewModel
         {
             //determine strength parameters
             
-            bool shearModelOptionUseShearModel = option != MeasuredJointData.ShearModelOption.UsePreBuilt;
+            bool shearModelOptionUseShearModel = option != MeasuredJointData.ShearModelOption.USE_JOINT_PROPERTIES;
             // Cohesion and phi appear only for Curved_B_K; each strength type below turns on its
             // own group, and a strength type with no group here adds no strength columns at all.
-            bool shearModelOptionUseCohesionPhi = option != MeasuredJointData.ShearModelOption.UsePreBuilt && jointStrengthType == JointStrengthType.Curved_B_K;
-            bool shearModelOptionUseJRC_JCS = shearModelOptionUseShearModel && jointStrengthType == JointStrengthType.Polynomial;
-            bool shearModelOptionUseMB = shearModelOptionUseShearModel && jointStrengthType == JointStrengthType.HoekBrown;
-            bool shearModelOptionUsePolynomialRock = shearModelOptionUseShearModel && jointStrengthType == JointStrengthType.Curved_PolynomialRock;
-            bool shearModelOptionUsePerturbation = shearModelOptionUseShearModel && jointStrengthType == JointStrengthType.Perturbation;
+            bool shearModelOptionUseCohesionPhi = option != MeasuredJointData.ShearModelOption.USE_JOINT_PROPERTIES && jointStrengthType == JointStrengthType.MOHR_COULOMB;
+            bool shearModelOptionUseJRC_JCS = shearModelOptionUseShearModel && jointStrengthType == JointStrengthType.BARTON_BANDIS;
+            bool shearModelOptionUseMB = shearModelOptionUseShearModel && jointStrengthType == JointStrengthType.HOEK_BROWN;
+            bool shearModelOptionUsePolynomialRock = shearModelOptionUseShearModel && jointStrengthType == JointStrengthType.GENERALIZED_HOEK_BROWN;
+            bool shearModelOptionUsePerturbation = shearModelOptionUseShearModel && jointStrengthType == JointStrengthType.POWER_CURVE;
 
-            Units.LabelLength labelLength = RFC.Units.LabelLength.Short;
+            Units.LabelLength labelLength = RFC.Units.LabelLength.SHORT;
             //set up header row            
             this.Captions.Clear();
 
@@ -898,27 +898,27 @@ namespace JointBlock_UI.ViewModel
 
             //Dip Angle
 
-            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Dip\n({0})", _units.angle(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.dipAngle, columnIndex);
+            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Dip\n({0})", _units.angle(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP, columnIndex);
             columnIndex++;
 
             //Dip Direction            
-            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Dip Direction\n({0})", _units.angle(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.dipDirection, columnIndex);
+            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Dip Direction\n({0})", _units.angle(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP_DIRECTION, columnIndex);
             columnIndex++;
 
             //X
-            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("X\n({0})", _units.length(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.x, columnIndex);
+            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("X\n({0})", _units.length(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_X, columnIndex);
             columnIndex++;
 
             //Y
-            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Y\n({0})", _units.length(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.y, columnIndex);
+            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Y\n({0})", _units.length(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_Y, columnIndex);
             columnIndex++;
 
             //Z
-            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Z\n({0})", _units.length(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.z, columnIndex);
+            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Z\n({0})", _units.length(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_Z, columnIndex);
             columnIndex++;
 
             //Radius
-            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Radius\n({0})", _units.length(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.radiusOfCurvature, columnIndex);
+            AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Radius\n({0})", _units.length(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.RADIUS, columnIndex);
             columnIndex++;
 
 
@@ -926,70 +926,70 @@ namespace JointBlock_UI.ViewModel
             //Joint Property            
             if (shearModelOptionUseShearModel == false)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "Joint Property", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.jointProp, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "Joint Property", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JOINT_PROPERTY, columnIndex);
                 columnIndex++;
             }
 
             //Cohesion            
             if (shearModelOptionUseCohesionPhi)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex) , string.Format("Cohesion\n({0})", _units.pressure(labelLength)) , MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.c, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex) , string.Format("Cohesion\n({0})", _units.pressure(labelLength)) , MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.COHESION, columnIndex);
                 columnIndex++;
             }
 
             //Phi            
             if (shearModelOptionUseCohesionPhi)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Phi\n({0})", _units.angle(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.phi, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Phi\n({0})", _units.angle(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.PHI, columnIndex);
                 columnIndex++;
             }
 
             //JRC            
             if (shearModelOptionUseJRC_JCS)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex) , "JRC", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JRC, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex) , "JRC", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.BARTONBANDIS_JRC, columnIndex);
                 columnIndex++;
             }
 
             //JCS            
             if (shearModelOptionUseJRC_JCS)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex) , "JCS", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JCS, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex) , "JCS", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.BARTONBANDIS_JCS, columnIndex);
                 columnIndex++;
             }
 
             //Phir            
             if (shearModelOptionUseJRC_JCS)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Phir\n({0})", _units.angle(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.phir, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Phir\n({0})", _units.angle(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.BARTONBANDIS_PHIR, columnIndex);
                 columnIndex++;
             }
 
             //UCS
             if (shearModelOptionUseMB)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("UCS\n({0})", _units.pressure(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.UCS_MB, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("UCS\n({0})", _units.pressure(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.HOEKBROWN_UCS, columnIndex);
                 columnIndex++;
             }
 
             //M
             if (shearModelOptionUseMB)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "m", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.mParam , columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "m", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.HOEKBROWN_M , columnIndex);
                 columnIndex++;
             }
 
             //s
             if (shearModelOptionUseMB)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "s", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.sParam, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "s", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.HOEKBROWN_S, columnIndex);
                 columnIndex++;
             }
 
             //UCS
             if (shearModelOptionUsePolynomialRock)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("UCS\n({0})", _units.pressure(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.UCS_Rock, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("UCS\n({0})", _units.pressure(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.GENHOEKBROWN_UCS, columnIndex);
                 columnIndex++;
             }
 
@@ -997,21 +997,21 @@ namespace JointBlock_UI.ViewModel
             //mb
             if (shearModelOptionUsePolynomialRock)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "mb", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.mb, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "mb", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.GENHOEKBROWN_MB, columnIndex);
                 columnIndex++;
             }
 
             //s
             if (shearModelOptionUsePolynomialRock)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "s", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.s, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "s", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.GENHOEKBROWN_S, columnIndex);
                 columnIndex++;
             }
 
             //a
             if (shearModelOptionUsePolynomialRock)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "a", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.a, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "a", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.GENHOEKBROWN_A, columnIndex);
                 columnIndex++;
             }
 
@@ -1019,22 +1019,22 @@ namespace JointBlock_UI.ViewModel
             //Sigh
             if (shearModelOptionUsePerturbation)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "a", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Sigh, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "a", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.POWERCURVE_A, columnIndex);
                 columnIndex++;
             }
             if (shearModelOptionUsePerturbation)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "b", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Sih, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "b", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.POWERCURVE_B, columnIndex);
                 columnIndex++;
             }
             if (shearModelOptionUsePerturbation)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "c", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Ip, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "c", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.POWERCURVE_C, columnIndex);
                 columnIndex++;
             }
             if (shearModelOptionUsePerturbation)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "d", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Iw, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), "d", MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.POWERCURVE_D, columnIndex);
                 columnIndex++;
             }
 
@@ -1042,14 +1042,14 @@ namespace JointBlock_UI.ViewModel
             //Waviness Angle
             if (shearModelOptionUseShearModel == false)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Waviness\n({0})", _units.angle(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.wavinessAngle, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Waviness\n({0})", _units.angle(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.WAVINESS, columnIndex);
                 columnIndex++;
             }
 
             //Water Pressure
             if (shearModelOptionUseShearModel == false)
             {
-                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Water Pressure\n({0})", _units.pressure(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.waterPressure, columnIndex);
+                AddToCaption(RFC.RFCSpreadsheetHelper.getColumnNameFromIndex(columnIndex), string.Format("Water Pressure\n({0})", _units.pressure(labelLength)), MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.WATER_PRESSURE, columnIndex);
                 columnIndex++;
             }
 
@@ -1070,7 +1070,7 @@ namespace JointBlock_UI.ViewModel
             {
                 // This lookup is only reached when the joint property column was added above, so
                 // the key is present here.
-                workbook?.Worksheets[0]?.Columns.AutoFit(dataToExcelColumn[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.jointProp], dataToExcelColumn[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.jointProp]);
+                workbook?.Worksheets[0]?.Columns.AutoFit(dataToExcelColumn[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JOINT_PROPERTY], dataToExcelColumn[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JOINT_PROPERTY]);
                 // With fewer than two joints, autofit may leave the column too narrow to read, so
                 // a fixed width replaces it. A null joint list makes the lifted comparison false,
                 // so the width is then left as autofit set it.
@@ -1078,7 +1078,7 @@ namespace JointBlock_UI.ViewModel
                 {
                     if(workbook?.Worksheets[0]?.Columns != null)
                     {
-                        workbook.Worksheets[0].Columns[dataToExcelColumn[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.jointProp]].ColumnWidth = 400.0;
+                        workbook.Worksheets[0].Columns[dataToExcelColumn[MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.JOINT_PROPERTY]].ColumnWidth = 400.0;
 
                     }
                 }    

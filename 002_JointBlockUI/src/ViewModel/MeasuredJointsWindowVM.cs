@@ -418,8 +418,8 @@ namespace JointBlock_UI.ViewModel
                 // loaded as a pole assuming convert to RightHand
                 DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, plane.m_trend, plane.m_plunge, out dip, out dipDir);
 
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dip);
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dipDir);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP, dip);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP_DIRECTION, dipDir);
                 newMeasuredJoints.Add(measuredJoint);
             }
         }
@@ -444,8 +444,8 @@ namespace JointBlock_UI.ViewModel
                 // loaded as a pole assuming convert to RightHand
                 DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, isUnweighted ? set.m_set_u.m_trend : set.m_set_w.m_trend, isUnweighted ? set.m_set_u.m_plunge : set.m_set_w.m_plunge, out dip, out dipDir);
 
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dip);
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dipDir);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP, dip);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP_DIRECTION, dipDir);
                 newMeasuredJoints.Add(measuredJoint);
             }
         }
@@ -486,9 +486,9 @@ namespace JointBlock_UI.ViewModel
             // no location is set and the import counts as planes only.
             if (dipsHelper.GetGridDataXColumn(out xs) && dipsHelper.GetGridDataYColumn(out ys) && dipsHelper.GetGridDataZColumn(out zs))
             {
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.X, xs);
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Y, ys);
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Z, zs);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_X, xs);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_Y, ys);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_Z, zs);
             }
             else
             {
@@ -498,7 +498,7 @@ namespace JointBlock_UI.ViewModel
             // Persistence is optional and is applied whether or not locations were found.
             if (dipsHelper.GetGridDataPersistenceColumn(out ps))
             {
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Persistence, ps);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.RADIUS, ps);
             }
             return isGridPlanesImport;
         }
@@ -554,8 +554,8 @@ namespace JointBlock_UI.ViewModel
 
                 // Results files give dip and dip direction directly, so no pole conversion is done
                 // here.
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, plane.Dip);
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, plane.DipDirection);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP, plane.Dip);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP_DIRECTION, plane.DipDirection);
                 newMeasuredJoints.Add(measuredJoint);
             }
         }
@@ -579,8 +579,8 @@ namespace JointBlock_UI.ViewModel
                 var plane = isUnweighted ? set.MeanPlaneUnweighted : set.MeanPlaneWeighted;
                 if (plane != null)
                 {
-                    measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, plane.Dip);
-                    measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, plane.DipDirection);
+                    measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP, plane.Dip);
+                    measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP_DIRECTION, plane.DipDirection);
                 }
 
                 newMeasuredJoints.Add(measuredJoint);
@@ -620,9 +620,9 @@ namespace JointBlock_UI.ViewModel
             // All three location columns are needed, or none are applied.
             if (dipsHelper.GetGridDataXColumn(out xs) && dipsHelper.GetGridDataYColumn(out ys) && dipsHelper.GetGridDataZColumn(out zs))
             {
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.X, xs);
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Y, ys);
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Z, zs);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_X, xs);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_Y, ys);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_Z, zs);
             }
             else
             {
@@ -631,7 +631,7 @@ namespace JointBlock_UI.ViewModel
 
             if (dipsHelper.GetGridDataPersistenceColumn(out ps))
             {
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Persistence, ps);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.RADIUS, ps);
             }
 
             return isGridPlanesImport;
