@@ -93,3 +93,23 @@ namespace Tests.SolveTor
         }
     }
 }
+
+namespace Tests.SolveTor
+{
+    using JointBlock_Model;
+    using RFC;
+
+    public class SolveTorDefaultsTests
+    {
+        /// <summary>A new project's analysis settings read the shipped defaults file: its unit system replaces the one given.</summary>
+        [Fact]
+        public void NewProjectSettingsTakeTheShippedDefaults()
+        {
+            var settings = new AnalysisSettings(new Units { Unit_System = Units.UnitSystem.Kips }, "SolveTorProjectSettingsDefaults.txt", true);
+
+            new DefaultsIO().ReadDefaults(null, settings);
+
+            Assert.Equal(Units.UnitSystem.MN, settings.Units.Unit_System);
+        }
+    }
+}
