@@ -22,7 +22,7 @@ namespace JointBlock_UI.ViewModel
             // The comparison relies on Vector being the last supported member of the enum, so any
             // value ordered after it is treated as unknown. A coefficient of zero or less hides
             // the arrow.
-            if(sl.SeismicType <= JointBlockSeismicLoading.SeismicOrientationType.Vector && sl.SeismicCoefficient > 0.0){
+            if(sl.SeismicType <= JointBlockSeismicLoading.SeismicOrientationType.VECTOR && sl.SeismicCoefficient > 0.0){
                 return true;
             }
             else {
