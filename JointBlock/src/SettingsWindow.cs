@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using JointBlock_Model;
@@ -17,6 +18,7 @@ namespace JointBlock
     {
         private readonly SolveTorProject _project;
         private readonly TabControl _tabs = new TabControl { Margin = new Thickness(4) };
+        private StageEditorViewModel _stageEditor;
 
         public SettingsWindow(Window parent, SolveTorProject project, string header) : base(parent, true)
         {
@@ -59,7 +61,25 @@ namespace JointBlock
             if (!ValidateParameters())
                 return;
             _project.AnalysisSetting.copyFrom(Settings);
+            if (_stageEditor != null)
+                ApplyStages(_stageEditor.Stages.Select(s => s._stage).ToList());
             base.Okay();
+        }
+
+        /// <summary>
+        /// The edited stages (copies of the project's, same UIDs) into the project: names of the kept ones,
+        /// new ones added. The project has no way yet to insert or remove a stage, so new stages go last.
+        /// </summary>
+        private void ApplyStages(System.Collections.Generic.IList<Stage> edited)
+        {
+            foreach (Stage stage in edited)
+            {
+                Stage kept = _project.Stages.FirstOrDefault(s => s.UID == stage.UID);
+                if (kept != null)
+                    kept.Name = stage.Name;
+                else
+                    _project.addStage(stage);
+            }
         }
 
         /// <summary>The view model of a settings control, over the edited copy.</summary>
@@ -73,6 +93,7 @@ namespace JointBlock
                 case nameof(GroundwaterSettingsUC): return new GroundwaterSettingsUCVM(Settings.Units, Settings.gwSettings);
                 case nameof(GeometrySettingsUC): return new GeometrySettingsUCVM(_project.geometrySettings, Settings.Units);
                 case nameof(AdvancedSettingsUC): return new AdvancedSettingsUCVM(Settings.Units, Settings);
+                case nameof(StageEditorControl): return _stageEditor = new StageEditorViewModel(_project.Stages.Select(s => new Stage(s.Name, s.UID)).ToList());
                 default: return null;
             }
         }
