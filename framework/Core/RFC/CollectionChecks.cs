@@ -6,6 +6,13 @@ namespace RFC
 {
     public static class CollectionChecks
     {
+        /// <summary>Does the action on each item in order.</summary>
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items)
+                action(item);
+        }
+
         /// <summary>The item as a sequence of one.</summary>
         public static IEnumerable<T> GetEnumerable<T>(this T item)
         {
