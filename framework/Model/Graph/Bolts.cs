@@ -19,6 +19,44 @@ namespace RFC
         /// <summary>Lays the bolt the other way.</summary>
         public bool FlipOrientation { get; set; }
 
+        public LineElementProperty() { }
+
+        /// <summary>A copy of other's settings; the defaults when other is null.</summary>
+        public LineElementProperty(LineElementProperty other)
+        {
+            if (other == null)
+                return;
+            Orientation = other.Orientation;
+            Length = other.Length;
+            vector = (Vector3D)other.vector?.Clone();
+            RadialPoint = (Point3D)other.RadialPoint?.Clone();
+            FlipOrientation = other.FlipOrientation;
+        }
+
+        /// <summary>Writes orientation, length, direction vector, radial point (with a flag for none) and flip, in that order.</summary>
+        public virtual SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        {
+            shObject.WriteEnum(Orientation);
+            shObject.Write(Length);
+            foreach (var c in new[] { vector.X, vector.Y, vector.Z })
+                shObject.Write(c);
+            shObject.Write(RadialPoint != null);
+            if (RadialPoint != null)
+                foreach (var c in new[] { RadialPoint.X, RadialPoint.Y, RadialPoint.Z })
+                    shObject.Write(c);
+            shObject.Write(FlipOrientation);
+            return shObject;
+        }
+
+        public virtual void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        {
+            Orientation = shObject.ReadEnum<OrientationType>();
+            Length = shObject.ReadDouble();
+            vector = new Vector3D(shObject.ReadDouble(), shObject.ReadDouble(), shObject.ReadDouble());
+            RadialPoint = shObject.ReadBoolean() ? new Point3D(shObject.ReadDouble(), shObject.ReadDouble(), shObject.ReadDouble()) : null;
+            FlipOrientation = shObject.ReadBoolean();
+        }
+
         /// <summary>The unit direction of a bolt with its head at location on a face of the given normal; null when there is none.</summary>
         public Vector3D Direction(Point3D location, Vector3D faceNormal)
         {
@@ -37,20 +75,11 @@ namespace RFC
     }
 
     /// <summary>How bolts are laid out: orientation and length.</summary>
-    public class BoltApplicationProperties : LineElementProperty
+    public partial class BoltApplicationProperties : LineElementProperty
     {
         public BoltApplicationProperties() { }
 
-        public BoltApplicationProperties(BoltApplicationProperties other)
-        {
-            if (other == null)
-                return;
-            Orientation = other.Orientation;
-            Length = other.Length;
-            vector = (Vector3D)other.vector?.Clone();
-            RadialPoint = (Point3D)other.RadialPoint?.Clone();
-            FlipOrientation = other.FlipOrientation;
-        }
+        public BoltApplicationProperties(BoltApplicationProperties other) : base(other) { }
     }
 
     /// <summary>Places bolts (a property applicator): heads at the locations, each on the piece it maps to.</summary>
@@ -113,22 +142,22 @@ namespace RFC
         }
 
         public BoltForceDiagramGeometryNode(string uid, string name, Entity origEntity, Entity cleanEntity, EntityLevel applied_on, List<int> idx, LabelModel label,
-            CAD3DGraph graph, OperationNode parent, List<Point3D> startLocations, List<Point3D> endLocations, List<int> boltToFace, bool initializeLater)
+            CAD3DGraph graph, OperationNode parent, List<Point3D> startLocations, List<Point3D> endLocations, List<int> boltToPiece, bool initializeLater)
             : base(uid, name, origEntity, cleanEntity, applied_on, idx, label, graph, initializeLater)
         {
             if (parent != null)
                 addParent(parent);
             StartLocations = startLocations ?? new List<Point3D>();
             EndLocations = endLocations ?? new List<Point3D>();
-            BoltToFace = boltToFace ?? new List<int>();
+            BoltIndexToPieceIndex = boltToPiece ?? new List<int>();
         }
 
         /// <summary>The index of this node's piece in its applicator's AppliedGeometry; -1 when restored from a file.</summary>
         public int PieceIndex { get; } = -1;
         public List<Point3D> StartLocations { get; private set; } = new List<Point3D>();
         public List<Point3D> EndLocations { get; private set; } = new List<Point3D>();
-        /// <summary>For each bolt, the index of the location it was placed at.</summary>
-        public List<int> BoltToFace { get; private set; } = new List<int>();
+        /// <summary>For each bolt, the index of its piece in the applicator's AppliedGeometry.</summary>
+        public List<int> BoltIndexToPieceIndex { get; private set; } = new List<int>();
 
         /// <summary>
         /// One bolt per location on this node's piece: from the location, Length along the
@@ -138,7 +167,7 @@ namespace RFC
         {
             StartLocations = new List<Point3D>();
             EndLocations = new List<Point3D>();
-            BoltToFace = new List<int>();
+            BoltIndexToPieceIndex = new List<int>();
             if (locations == null || appProps == null)
                 return;
             var normal = new EntityPiece(null, CleanEntity, AppliedOn, SubEntityIndices).GetNormal();
@@ -151,7 +180,7 @@ namespace RFC
                     continue;
                 StartLocations.Add((Point3D)locations[k].Clone());
                 EndLocations.Add(locations[k] + dir * appProps.Length);
-                BoltToFace.Add(k);
+                BoltIndexToPieceIndex.Add(PieceIndex);
             }
         }
     }

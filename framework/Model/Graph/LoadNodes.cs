@@ -23,9 +23,6 @@ namespace RFC
             bc_application_parameters = params_;
         }
 
-        /// <summary>The pieces the load is applied to.</summary>
-        public List<EntityPiece> SubEntityPieces => Pieces;
-
         public override bool perform()
         {
             clearChildren();

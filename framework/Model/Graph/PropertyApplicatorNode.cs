@@ -78,12 +78,13 @@ namespace RFC
                 g.attachOperation(this);
                 addParent(g);
             }
-            Pieces = pieces.ToList();
+            SubEntityPieces = pieces.ToList();
         }
 
         public PropertyData AppliedProperty { get; set; }
         public BoundaryApplicationDuration Duration { get; set; }
-        public List<EntityPiece> Pieces { get; }
+        /// <summary>The pieces of the parents' entities the property is applied to.</summary>
+        public List<EntityPiece> SubEntityPieces { get; }
 
         /// <summary>Each applied piece: its entity, its level and the indices of its faces, edges or vertices.</summary>
         public List<Tuple<Entity, EntityLevel, List<int>>> AppliedGeometry { get; }
@@ -101,13 +102,20 @@ namespace RFC
             AppliedOn = applied_geometry.Item2;
             SubEntityIndices = applied_geometry.Item3;
             addParent(parent);
-            if (parent.AppliedProperty != null)
-            {
-                if (GeomGraph?.StagedProject != null)
-                    ApplyPropertyForStages(parent.AppliedProperty, parent.Duration.InstallationStage, parent.Duration.RemovalStage);
-                else
-                    AppliedProperties[Stage.BEFORE_FIRST] = parent.AppliedProperty;
-            }
+            storeAppliedProperties();
+        }
+
+        /// <summary>Takes the applicator's property for its duration again (after the duration or the property changed).</summary>
+        public void storeAppliedProperties()
+        {
+            var parent = ParentOperation as PropertyApplicatorNode;
+            if (parent?.AppliedProperty == null)
+                return;
+            AppliedProperties.Clear();
+            if (GeomGraph?.StagedProject != null)
+                ApplyPropertyForStages(parent.AppliedProperty, parent.Duration.InstallationStage, parent.Duration.RemovalStage);
+            else
+                AppliedProperties[Stage.BEFORE_FIRST] = parent.AppliedProperty;
         }
 
         /// <summary>The form a project file restores: entities, level, indices and label as stored.</summary>

@@ -6,8 +6,8 @@ namespace RFC
     /// <summary>Takes one node (with what hangs below it) out of the graph; undo puts it back under the same parents.</summary>
     public class DeleteNodeAction : UndoableAction
     {
-        private readonly CAD3DNode _node;
-        private readonly CAD3DGraph _graph;
+        protected readonly CAD3DNode _node;
+        protected readonly CAD3DGraph _graph;
         /// <summary>The roles of the node and of the nodes below it, which leave the graph with it.</summary>
         public readonly List<string> _roles;
 

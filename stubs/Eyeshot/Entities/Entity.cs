@@ -13,8 +13,15 @@ namespace devDept.Eyeshot.Entities
         bool IsClosed { get; }
     }
 
+    /// <summary>Where an entity takes its colour (or line weight) from.</summary>
+    public enum colorMethodType { byLayer, byEntity, byParent }
+
     public abstract class Entity
     {
+        public colorMethodType ColorMethod { get; set; } = colorMethodType.byLayer;
+        public float LineWeight { get; set; } = 1;
+        public colorMethodType LineWeightMethod { get; set; } = colorMethodType.byLayer;
+
         public System.Drawing.Color Color { get; set; } = System.Drawing.Color.Black;
 
         /// <summary>Whatever the application attaches to the entity.</summary>
@@ -56,6 +63,8 @@ namespace devDept.Eyeshot.Entities
         {
             foreach (var p in BoxPoints) { p.X += dx; p.Y += dy; p.Z += dz; }
         }
+
+        public void Translate(Vector3D delta) => Translate(delta.X, delta.Y, delta.Z);
 
         /// <summary>Turns the entity by angle radians about the axis through center (right-handed).</summary>
         public virtual void Rotate(double angle, Vector3D axis, Point3D center)

@@ -15,6 +15,28 @@ namespace devDept.Eyeshot.Entities
             Vertices = points.ToArray();
         }
 
+        /// <summary>A polyline of count points, all at the origin until set.</summary>
+        public LinearPath(int count)
+        {
+            Vertices = Enumerable.Range(0, count).Select(i => new Point3D(0, 0, 0)).ToArray();
+        }
+
+        public Point3D StartPoint => Vertices[0];
+        public Point3D EndPoint => Vertices[Vertices.Length - 1];
+
+        /// <summary>The unit direction of the last segment.</summary>
+        public Vector3D EndTangent
+        {
+            get
+            {
+                var t = new Vector3D(Vertices[Vertices.Length - 2], Vertices[Vertices.Length - 1]);
+                t.Normalize();
+                return t;
+            }
+        }
+
+        public double Length() => Enumerable.Range(1, Vertices.Length - 1).Sum(i => Vertices[i - 1].DistanceTo(Vertices[i]));
+
         /// <summary>True when the last point repeats the first.</summary>
         public bool IsClosed => Vertices.Length > 2 && Vertices[0] == Vertices[Vertices.Length - 1];
 

@@ -9,6 +9,7 @@ namespace devDept.Eyeshot.Entities
     public class Mesh : Entity
     {
         public enum natureType { Plain, Smooth, ColorPlain, ColorSmooth, MulticolorPlain, MulticolorSmooth }
+        public enum edgeStyleType { None, Free, Sharp }
 
         public Point3D[] Vertices { get; set; }
         public IndexTriangle[] Triangles { get; set; }
@@ -93,6 +94,86 @@ namespace devDept.Eyeshot.Entities
                 parts.Add(new Mesh(pts, tris) { Color = Color });
             }
             return parts.ToArray();
+        }
+
+        /// <summary>
+        /// The closed frustum (cone when a radius is 0) from p1 (radius r1) to p2 (radius r2), with
+        /// slices sides; its triangles wind outwards.
+        /// </summary>
+        public static Mesh CreateCone(double r1, double r2, Point3D p1, Point3D p2, int slices)
+        {
+            var axis = new Vector3D(p1, p2);
+            var frame = new Plane(p1, axis);
+            var pts = new List<Point3D>();
+            var tris = new List<IndexTriangle>();
+            int Ring(Point3D c, double r)
+            {
+                int start = pts.Count;
+                for (int i = 0; i < slices; i++)
+                {
+                    double a = 2 * System.Math.PI * i / slices;
+                    pts.Add(c + frame.AxisX * (r * System.Math.Cos(a)) + frame.AxisY * (r * System.Math.Sin(a)));
+                }
+                return start;
+            }
+            int b = Ring(p1, r1), t = Ring(p2, r2);
+            int cb = pts.Count; pts.Add((Point3D)p1.Clone());
+            int ct = pts.Count; pts.Add((Point3D)p2.Clone());
+            for (int i = 0; i < slices; i++)
+            {
+                int j = (i + 1) % slices;
+                if (r1 > 0) tris.Add(new IndexTriangle(cb, b + j, b + i));
+                if (r2 > 0) tris.Add(new IndexTriangle(ct, t + i, t + j));
+                if (r1 > 0) tris.Add(new IndexTriangle(b + i, b + j, r2 > 0 ? t + j : ct));
+                if (r2 > 0) tris.Add(new IndexTriangle(r1 > 0 ? b + i : cb, t + j, t + i));
+            }
+            var used = tris.SelectMany(x => new[] { x.V1, x.V2, x.V3 }).Distinct().OrderBy(v => v).ToList();
+            var map = used.Select((v, k) => (v, k)).ToDictionary(x => x.v, x => x.k);
+            return new Mesh(used.Select(v => pts[v]).ToList(), tris.Select(x => new IndexTriangle(map[x.V1], map[x.V2], map[x.V3])).ToList());
+        }
+
+        /// <summary>An arrow from origin along direction: a stem (cylinder) then a head (cone), both closed.</summary>
+        public static Mesh CreateArrow(Point3D origin, Vector3D direction, double stemRadius, double stemLength, double headRadius, double headLength,
+            int slices, natureType meshNature, edgeStyleType edgeStyle)
+        {
+            var d = new Vector3D(direction.X, direction.Y, direction.Z);
+            d.Normalize();
+            var stemEnd = origin + d * stemLength;
+            var stem = CreateCone(stemRadius, stemRadius, origin, stemEnd, slices);
+            var head = CreateCone(headRadius, 0, stemEnd, stemEnd + d * headLength, slices);
+            int n = stem.Vertices.Length;
+            return new Mesh(stem.Vertices.Concat(head.Vertices).ToList(),
+                stem.Triangles.Concat(head.Triangles.Select(x => new IndexTriangle(x.V1 + n, x.V2 + n, x.V3 + n))).ToList());
+        }
+
+        /// <summary>The sphere of the radius about the origin, in slices around and stacks from pole to pole; its triangles wind outwards.</summary>
+        public static Mesh CreateSphere(double radius, int slices, int stacks)
+        {
+            var pts = new List<Point3D> { new Point3D(0, 0, radius) };
+            for (int s = 1; s < stacks; s++)
+            {
+                double phi = System.Math.PI * s / stacks;
+                for (int i = 0; i < slices; i++)
+                {
+                    double a = 2 * System.Math.PI * i / slices;
+                    pts.Add(new Point3D(radius * System.Math.Sin(phi) * System.Math.Cos(a), radius * System.Math.Sin(phi) * System.Math.Sin(a), radius * System.Math.Cos(phi)));
+                }
+            }
+            pts.Add(new Point3D(0, 0, -radius));
+            int south = pts.Count - 1;
+            int V(int s, int i) => 1 + (s - 1) * slices + (i % slices);
+            var tris = new List<IndexTriangle>();
+            for (int i = 0; i < slices; i++)
+            {
+                tris.Add(new IndexTriangle(0, V(1, i), V(1, i + 1)));
+                for (int s = 1; s < stacks - 1; s++)
+                {
+                    tris.Add(new IndexTriangle(V(s, i), V(s + 1, i), V(s + 1, i + 1)));
+                    tris.Add(new IndexTriangle(V(s, i), V(s + 1, i + 1), V(s, i + 1)));
+                }
+                tris.Add(new IndexTriangle(south, V(stacks - 1, i + 1), V(stacks - 1, i)));
+            }
+            return new Mesh(pts, tris);
         }
 
         public void TransformBy(Transformation transformation)
