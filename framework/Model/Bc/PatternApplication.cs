@@ -34,7 +34,7 @@ namespace RFC
     {
         public PatternedLineElementProperty() { }
 
-        public PatternedLineElementProperty(PatternedLineElementProperty other)
+        public PatternedLineElementProperty(PatternedLineElementProperty other) : base(other)
         {
             if (other == null)
                 return;

@@ -75,7 +75,7 @@ namespace RFC
     }
 
     /// <summary>How bolts are laid out: orientation and length.</summary>
-    public partial class BoltApplicationProperties : LineElementProperty
+    public partial class BoltApplicationProperties : PatternedLineElementProperty
     {
         public BoltApplicationProperties() { }
 
