@@ -317,7 +317,7 @@ namespace JointBlock_UI.CommandEvents
                 {
                     var adm = new BoltApplicationProperties(win.AppProps);
                     BCApplicationWizardParameters param = new BCApplicationWizardParameters();
-                    param.mode = BCGeometryApplicationMode.ApplyToSelection;
+                    param.mode = BCGeometryApplicationMode.ONLY_SELECTION;
                     a = new AddBoltPatternAction(boltProvider, win.InputNodes, win.FacePieces, win.PatternLocations, win.PointIndexToPieceIndex, adm, win.SelectedBoltData, win.Duration, null, null, param);
                 }
 
