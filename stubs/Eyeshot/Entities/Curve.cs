@@ -1,12 +1,43 @@
-// Stand-in for devDept.Eyeshot.Entities' Curve, CompositeCurve and Solid of the Eyeshot CAD
-// component (not served): a curve kept as its control polygon, a chain of curves, and a solid
-// (carried as a type only). They draw nothing.
+// Stand-in for devDept.Eyeshot.Entities' Point, Line, Curve, CompositeCurve and Solid of the
+// Eyeshot CAD component (not served): a point, a segment, a curve kept as its control polygon, a
+// chain of curves, and a solid (carried as a type only). They draw nothing.
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
 {
+    public class Point : Entity
+    {
+        public Point(Point3D position)
+        {
+            Position = position;
+        }
+
+        public Point3D Position { get; set; }
+
+        protected override IList<Point3D> BoxPoints => new[] { Position };
+
+        public override object Clone() => new Point((Point3D)Position.Clone()) { Color = Color };
+    }
+
+    public class Line : Entity, ICurve
+    {
+        public Line(Point3D startPoint, Point3D endPoint)
+        {
+            StartPoint = startPoint;
+            EndPoint = endPoint;
+        }
+
+        public Point3D StartPoint { get; set; }
+        public Point3D EndPoint { get; set; }
+        public bool IsClosed => false;
+
+        protected override IList<Point3D> BoxPoints => new[] { StartPoint, EndPoint };
+
+        public override object Clone() => new Line((Point3D)StartPoint.Clone(), (Point3D)EndPoint.Clone()) { Color = Color };
+    }
+
     public class Curve : Entity, ICurve
     {
         public Point3D[] ControlPoints { get; set; }

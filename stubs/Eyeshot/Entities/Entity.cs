@@ -19,6 +19,7 @@ namespace devDept.Eyeshot.Entities
     public abstract class Entity
     {
         public colorMethodType ColorMethod { get; set; } = colorMethodType.byLayer;
+        public string LayerName { get; set; }
         public float LineWeight { get; set; } = 1;
         public colorMethodType LineWeightMethod { get; set; } = colorMethodType.byLayer;
 

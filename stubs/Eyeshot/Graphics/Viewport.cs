@@ -57,6 +57,9 @@ namespace devDept.Eyeshot.Labels
         public Font Font { get; set; }
         public Color TextColor { get; set; }
         public Vector2D Offset { get; set; }
+        /// <summary>The leader's colour and the text box's fill.</summary>
+        public Color Color { get; set; } = Color.Black;
+        public Color FillColor { get; set; } = Color.White;
     }
 
     /// <summary>A text drawn at an offset from its anchor, with an outline colour.</summary>
