@@ -323,7 +323,7 @@ namespace JointBlock_UI.View
                     return;
                 }
 
-                if (AppProps.Orientation == LineElementProperty.OrientationType.Vector && AppProps.vector.IsZero)
+                if (AppProps.Orientation == LineElementProperty.OrientationType.CustomDirection && AppProps.vector.IsZero)
                 {
                     MessageBox.Show("Vector definition is not valid.");
                     return;

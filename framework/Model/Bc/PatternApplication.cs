@@ -103,6 +103,18 @@ namespace RFC
                 _normals.Add(n);
             }
             Nodes = Pieces.Select(p => p.Node).Where(n => n != null).Distinct().ToList();
+            if (_faces.Count > 0)
+            {
+                var vertices = new List<Point3D>();
+                var triangles = new List<IndexTriangle>();
+                foreach (Mesh f in _faces)
+                {
+                    int o = vertices.Count;
+                    vertices.AddRange(f.Vertices);
+                    triangles.AddRange(f.Triangles.Select(t => new IndexTriangle(t.V1 + o, t.V2 + o, t.V3 + o)));
+                }
+                Surface = new Mesh(vertices, triangles);
+            }
             var pts = _faces.SelectMany(f => f.Triangles.SelectMany(t => new[] { f.Vertices[t.V1], f.Vertices[t.V2], f.Vertices[t.V3] })).ToList();
             double diag = pts.Count == 0 ? 0 : Point3D.Distance(new Point3D(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Min(p => p.Z)),
                 new Point3D(pts.Max(p => p.X), pts.Max(p => p.Y), pts.Max(p => p.Z)));
@@ -112,6 +124,12 @@ namespace RFC
         /// <summary>The face pieces the pattern is laid on (those given that are flat faces of meshes).</summary>
         public List<EntityPiece> Pieces { get; }
         public List<GeometryNode> Nodes { get; }
+        /// <summary>The area of the faces.</summary>
+        public double Area => _faces.Sum(f => f.Triangles.Sum(t => Vector3D.Cross(f.Vertices[t.V2] - f.Vertices[t.V1], f.Vertices[t.V3] - f.Vertices[t.V1]).Length / 2));
+        /// <summary>True once a primary path lies on the faces (a pattern can be laid).</summary>
+        public bool IsParameterized => PrimaryPath != null;
+        /// <summary>The faces as one mesh (null when there are none).</summary>
+        public Mesh Surface { get; }
         public LinearPath PrimaryPath { get; private set; }
         public LinearPath SecondaryPath { get; private set; }
         /// <summary>The points of the last pattern made; null when it has none.</summary>
