@@ -6,7 +6,7 @@ namespace RFC
     /// The model behind the load wizard: the project, the load being placed, gravity, the wizard's
     /// parameters and the pieces picked; subclasses say which load types the load carries.
     /// </summary>
-    public class AddLoadToSelectedModel
+    public partial class AddLoadToSelectedModel
     {
         public AddLoadToSelectedModel(CAD3DProject project, LoadConditions lc, IGravityDirection gravityDirection,
             BCApplicationWizardParameters params_, List<EntityPiece> edited_subents = null)

@@ -61,7 +61,7 @@ namespace RFC
     }
 
     /// <summary>How boreholes are drawn and whether their water levels make a water table.</summary>
-    public class BoreholeSettings : PropertyChangedRaiser, IXMLConvertible
+    public partial class BoreholeSettings : PropertyChangedRaiser, IXMLConvertible
     {
         public bool UseWaterLevels { get; set; } = true;
 

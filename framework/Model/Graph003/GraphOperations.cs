@@ -225,3 +225,41 @@ namespace RFC
         }
     }
 }
+
+namespace RFC
+{
+    public partial class CAD3DGraph
+    {
+        /// <summary>The geometry nodes that supports and loads were imprinted with (their imprint operands).</summary>
+        public List<GeometryNode> SurfaceImprints { get; } = new List<GeometryNode>();
+
+        /// <summary>The node is no longer kept as an imprint operand.</summary>
+        public void removeSurfaceImprintWritable(GeometryNode node) => SurfaceImprints.Remove(node);
+    }
+
+    public abstract partial class StagedProject
+    {
+        /// <summary>
+        /// Makes the project's stages the given ones, in their order: stages kept are the same objects, new ones
+        /// are inserted where they stand (announced first through PreviewStageCollectionChange), others dropped.
+        /// </summary>
+        public void SetStages(IList<Stage> stages)
+        {
+            foreach (Stage gone in _stages.Where(s => !stages.Contains(s)).ToList())
+                _stages.Remove(gone);
+            for (int i = 0; i < stages.Count; i++)
+            {
+                int at = _stages.IndexOf(stages[i]);
+                if (at == i)
+                    continue;
+                if (at >= 0)
+                    _stages.Move(at, i);
+                else
+                {
+                    PreviewStageCollectionChange?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, stages[i], i));
+                    _stages.Insert(i, stages[i]);
+                }
+            }
+        }
+    }
+}
