@@ -113,3 +113,36 @@ namespace Tests.SolveTor
         }
     }
 }
+
+namespace Tests.SolveTor
+{
+    using System.Collections.Generic;
+    using AlroRio.Model.Results;
+    using BlockGenerator;
+    using global::SolveTor;
+    using JointGenerator;
+
+    public class SolveTorBlockErrorLogTests
+    {
+        /// <summary>The block log lists each block that failed, by modeler ID, with the description of its error; good blocks are not listed.</summary>
+        [Fact]
+        public void BlockErrorLogListsFailedBlocksWithTheirErrors()
+        {
+            var factory = new ComputedBlock.ComputedBlockFactory();
+            var blocks = new List<ComputedBlock>();
+            foreach (var (id, error) in new[] { ("b1", BlockDefinition.eError.ErrorBlockNone), ("b2", BlockDefinition.eError.ErrorBlockMapFace) })
+            {
+                var block = factory.BuildNextBlock(id);
+                block.UpdateBlockDef(new BlockDefinition(id, null, null, null, null, error));
+                blocks.Add(block);
+            }
+            var empty = new Dictionary<string, List<JointInfo>>();
+            var log = new BlockEngineErrorLog(null, new JointInfoMap(empty, empty, empty));
+
+            log.GenerateLogTextDeterministicBlockErrorsPerStage(blocks, "Stage 1");
+
+            Assert.Equal($"Block Computation Log:\n\n\nStage: Stage 1\nBlock {blocks[1].ModelerBlockID}: Could Not Map Block Face\n\n\n", log.LogText);
+            Assert.Equal(1, log.NumErrorBlocks);
+        }
+    }
+}
