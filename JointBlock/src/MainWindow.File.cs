@@ -1,6 +1,6 @@
 using System.Windows;
 using Microsoft.Win32;
-using RFC.IOCore;
+using LoadException = RFC.IOCore.LoadException;
 using SolveTor;
 
 namespace JointBlock
