@@ -26,6 +26,7 @@ namespace JointBlock
             _longActionHandler = new LongActionHandler(Dispatcher, s => StatusText.Text = s);
             Workspace = new CAD3DWorkspace();
             AddFileItems();
+            AddReconstructionItems();
             AddJointCommands();
             AddPropertyCommands();
             AddSupportCommands();
@@ -44,6 +45,7 @@ namespace JointBlock
 
         // Each part of the window (MainWindow.*.cs) creates its command list and adds its menu items.
         partial void AddFileItems();
+        partial void AddReconstructionItems();
         partial void AddJointCommands();
         partial void AddPropertyCommands();
         partial void AddSupportCommands();
