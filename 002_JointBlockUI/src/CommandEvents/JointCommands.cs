@@ -4,11 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
+using CM2Util;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using devDept.Geometry;
 using EntityOperators;
-using CM2Util;
 using JointBlock_Model;
 using JointBlock_Model.Model;
 using JointBlock_UI.ViewModel;
