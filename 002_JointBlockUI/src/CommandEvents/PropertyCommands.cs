@@ -15,8 +15,6 @@ using devDept.Eyeshot.Translators;
 
 using RFC;
 using RFC.GenericViewModel;
-using RFC.UserInterface;
-using JointGenerator;
 
 using JointBlock_Model;
 using JointBlock_UI.View;
