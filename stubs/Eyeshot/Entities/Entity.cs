@@ -16,8 +16,23 @@ namespace devDept.Eyeshot.Entities
     /// <summary>Where an entity takes its colour (or line weight) from.</summary>
     public enum colorMethodType { byLayer, byEntity, byParent }
 
+    /// <summary>What kind of entity a custom entity is.</summary>
+    public enum entityNatureType { Polyline, Mesh, Points, Curve, Surface, Solid }
+
     public abstract class Entity
     {
+        protected Entity() { }
+
+        protected Entity(entityNatureType nature)
+        {
+            EntityNature = nature;
+        }
+
+        public entityNatureType EntityNature { get; }
+
+        /// <summary>The entity's points (mesh vertices, polyline or cloud points); empty for entities without any.</summary>
+        public Point3D[] Vertices { get; set; } = new Point3D[0];
+
         public colorMethodType ColorMethod { get; set; } = colorMethodType.byLayer;
         public string LayerName { get; set; }
         public float LineWeight { get; set; } = 1;
@@ -33,7 +48,7 @@ namespace devDept.Eyeshot.Entities
         public Point3D BoxMax { get; protected set; }
 
         /// <summary>The points whose box is the entity's box.</summary>
-        protected virtual IList<Point3D> BoxPoints => new Point3D[0];
+        protected virtual IList<Point3D> BoxPoints => Vertices;
 
         public void UpdateBoundingBox(object data)
         {
@@ -95,7 +110,6 @@ namespace devDept.Eyeshot.Entities
     /// <summary>A cloud of points drawn with the given point size.</summary>
     public class PointCloud : Entity
     {
-        public Point3D[] Vertices { get; set; }
         public float PointSize { get; set; }
 
         public PointCloud(IList<Point3D> points, float pointSize = 1)
@@ -103,7 +117,5 @@ namespace devDept.Eyeshot.Entities
             Vertices = points.ToArray();
             PointSize = pointSize;
         }
-
-        protected override IList<Point3D> BoxPoints => Vertices;
     }
 }

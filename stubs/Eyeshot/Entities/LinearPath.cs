@@ -8,8 +8,6 @@ namespace devDept.Eyeshot.Entities
 {
     public class LinearPath : Entity, ICurve
     {
-        public Point3D[] Vertices { get; set; }
-
         public LinearPath(IList<Point3D> points)
         {
             Vertices = points.ToArray();
@@ -39,8 +37,6 @@ namespace devDept.Eyeshot.Entities
 
         /// <summary>True when the last point repeats the first.</summary>
         public bool IsClosed => Vertices.Length > 2 && Vertices[0] == Vertices[Vertices.Length - 1];
-
-        protected override IList<Point3D> BoxPoints => Vertices;
 
         public override object Clone() => new LinearPath(Vertices.Select(p => (Point3D)p.Clone()).ToList()) { Color = Color };
     }

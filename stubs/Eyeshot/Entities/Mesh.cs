@@ -11,7 +11,6 @@ namespace devDept.Eyeshot.Entities
         public enum natureType { Plain, Smooth, ColorPlain, ColorSmooth, MulticolorPlain, MulticolorSmooth }
         public enum edgeStyleType { None, Free, Sharp }
 
-        public Point3D[] Vertices { get; set; }
         public IndexTriangle[] Triangles { get; set; }
         public Vector3D[] Normals { get; set; }
 
@@ -53,8 +52,6 @@ namespace devDept.Eyeshot.Entities
             var quads = new[] { (0, 2, 3, 1), (4, 5, 7, 6), (0, 1, 5, 4), (2, 6, 7, 3), (0, 4, 6, 2), (1, 3, 7, 5) };
             return new Mesh(pts, quads.SelectMany(q => new[] { new IndexTriangle(q.Item1, q.Item2, q.Item3), new IndexTriangle(q.Item1, q.Item3, q.Item4) }).ToList());
         }
-
-        protected override IList<Point3D> BoxPoints => Vertices;
 
         /// <summary>A copy with its own vertices and triangles.</summary>
         public override object Clone()

@@ -13,6 +13,8 @@ namespace devDept.Geometry
             R = red; G = green; B = blue;
         }
 
+        public PointRGB(double x, double y, double z, System.Drawing.Color color) : this(x, y, z, color.R, color.G, color.B) { }
+
         public override object Clone() => new PointRGB(X, Y, Z, R, G, B);
     }
 }

@@ -16,6 +16,8 @@ namespace devDept.Graphics
         public void PopProjection() { }
         public void MultMatrixModelView(Transformation transformation) { }
         public void SetViewport(Rectangle viewFrame, float minDepth, float maxDepth) { }
+        public void DrawLines(Point3D[] points) { }
+        public void DrawPointsRGB(PointRGB[] points) { }
     }
 }
 
