@@ -52,7 +52,7 @@ namespace JointBlock_UI.ViewModel.ImportBoltsFromCSVFile
             {
                 var color = bolt != null
                     ? propColor
-                    : PreviewedBoltsCollectionEntity.InvalidColor;
+                    : PreviewedSnapBoltsCollectionEntity.InvalidColor;
                 lineVertexColor[index] = color;
                 lineVertexColor[index + 1] = color;
                 index += 2;
