@@ -17,7 +17,7 @@ namespace devDept.Eyeshot.Entities
     public enum colorMethodType { byLayer, byEntity, byParent }
 
     /// <summary>What kind of entity a custom entity is.</summary>
-    public enum entityNatureType { Polyline, Mesh, Points, Curve, Surface, Solid }
+    public enum entityNatureType { Polyline, Mesh, Point, Curve, Surface, Solid }
 
     public abstract class Entity
     {

@@ -17,6 +17,7 @@ namespace devDept.Graphics
         public void MultMatrixModelView(Transformation transformation) { }
         public void SetViewport(Rectangle viewFrame, float minDepth, float maxDepth) { }
         public void DrawLines(Point3D[] points) { }
+        public void DrawLines(Point3D[] points, Color[] vertexColors) { }
         public void DrawPointsRGB(PointRGB[] points) { }
     }
 }
