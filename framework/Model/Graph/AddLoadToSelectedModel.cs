@@ -12,7 +12,7 @@ namespace RFC
             BCApplicationWizardParameters params_, List<EntityPiece> edited_subents = null)
         {
             Project = project;
-            LoadConditions = lc;
+            LoadPropertyData = lc;
             GravityDirection = gravityDirection;
             Parameters = params_ ?? new BCApplicationWizardParameters();
             EditedSubents = edited_subents ?? new List<EntityPiece>();
@@ -20,7 +20,7 @@ namespace RFC
         }
 
         public CAD3DProject Project { get; }
-        public LoadConditions LoadConditions { get; }
+        public LoadConditions LoadPropertyData { get; }
         public IGravityDirection GravityDirection { get; }
         public BCApplicationWizardParameters Parameters { get; }
         public List<EntityPiece> EditedSubents { get; }
