@@ -71,7 +71,7 @@ namespace DesignStandards
 
     public class BSDesignStandard : DesignStandard { }
 
-    public static class ManageDesignStandards
+    public static partial class ManageDesignStandards
     {
         /// <summary>
         /// The built-in standards, "None" first. The Eurocode 7 design approaches factor the unfavourable
