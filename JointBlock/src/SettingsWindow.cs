@@ -93,6 +93,7 @@ namespace JointBlock
                 case nameof(GroundwaterSettingsUC): return new GroundwaterSettingsUCVM(Settings.Units, Settings.gwSettings);
                 case nameof(GeometrySettingsUC): return new GeometrySettingsUCVM(_project.geometrySettings, Settings.Units);
                 case nameof(AdvancedSettingsUC): return new AdvancedSettingsUCVM(Settings.Units, Settings);
+                case nameof(DesignStandardUC): return new DesignStandardUCVM(Settings.designStandardSettings, Settings.Units, _project.Title);
                 case nameof(StageEditorControl): return _stageEditor = new StageEditorViewModel(_project.Stages.Select(s => new Stage(s.Name, s.UID)).ToList());
                 default: return null;
             }
