@@ -5,7 +5,6 @@ using System.Linq;
 // Eyeshot, RFC/3
 using devDept.Geometry;
 
-using RFC = RFCCore;
 using JointBlock_Model;
 using JointBlock_Model.Model;
 
@@ -774,7 +773,7 @@ namespace SolveTor
         {
             // A node still counts as a leaf when its only children are property applicators or
             // borehole applications. Boundary application nodes are excluded.
-            return GeometryNodeEnumerator.Where(n => !(n is RFC.BoundaryApplicationGeometryNode) && n.Children.Count((on =>   !(on is RFC.PropertyApplicatorNode) &&  !(on is RFC.BoreholeApplicationNode))) == 0);
+            return GeometryNodes.Where(n => !(n is RFC.BoundaryApplicationGeometryNode) && n.Children.Count((on =>   !(on is RFC.PropertyApplicatorNode) &&  !(on is RFC.BoreholeApplicationNode))) == 0);
         }
 
         public override IEnumerable<RFC.GeometryNode> getVolumeLeaves()
@@ -810,12 +809,12 @@ namespace SolveTor
             HashSet<RFC.GeometryNode> modelLeavesHash = new HashSet<RFC.GeometryNode>(modelLeaves);
             // Only joint nodes that are model leaves are kept, so a trimmed joint set appears
             // through its trim result, not its source.
-            return GeometryNodeEnumerator.Where(n => n.Role == JOINTSURFACE_ROLE && modelLeavesHash.Contains(n));
+            return GeometryNodes.Where(n => n.Role == JOINTSURFACE_ROLE && modelLeavesHash.Contains(n));
         }
 
         public RFC.GeometryNode getGeometryNodeFromID(string UID) 
         { 
-            var res = (GeometryNodeEnumerator.Where(node => node.UID == UID));
+            var res = (GeometryNodes.Where(node => node.UID == UID));
             // First throws InvalidOperationException when no node has the UID. If UIDs repeat, the
             // first match in enumeration order is returned.
             return res.First();
@@ -827,7 +826,7 @@ namespace SolveTor
             // from the entire volume.
             var modelLeaves = getModelLeaves();
             HashSet<RFC.GeometryNode> modelLeavesHash = new HashSet<RFC.GeometryNode>(modelLeaves);
-            return GeometryNodeEnumerator.Where(n => (n is MeasuredJointsNode || n is SyntheticJointsNode || n is JointSurfaceGeometryNode) && modelLeavesHash.Contains(n));
+            return GeometryNodes.Where(n => (n is MeasuredJointsNode || n is SyntheticJointsNode || n is JointSurfaceGeometryNode) && modelLeavesHash.Contains(n));
         }
 
         public List<RFC.GeometryNode> getAllOriginalJointNodes()
@@ -974,16 +973,16 @@ namespace SolveTor
         public List<PhreaticCondition> getWaterGridsProperties()
         {
             List<PhreaticCondition> phreaticWaterSurfacePiezoGrids = new List<PhreaticCondition>();            
-            IEnumerable<RFC.GeometryNode> pwpPointSetNodes = GeometryNodeEnumerator.Where(n => n.Role == PWP_POINT_SET);
+            IEnumerable<RFC.GeometryNode> pwpPointSetNodes = GeometryNodes.Where(n => n.Role == PWP_POINT_SET);
             // Every node in the PWP point-set role is cast to PWPPointSetNode; any other node type
             // there would throw InvalidCastException. Roles.SetApplicableTypes restricts this role
             // to that type.
             foreach (RFC.PWPPointSetNode waterGri in pwpPointSetNodes)
             {
-                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.PiezometricGrid;
+                PhreaticCondition.WaterType wt = PhreaticCondition.WaterType.PWP_POINT_SET;
                 // The colour is taken from the first PropertyData found on the node, so each grid
                 // needs at least one applied property.
-                phreaticWaterSurfacePiezoGrids.Add(new PhreaticCondition(wt, waterGri.Name, waterGri.UID, waterGri.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.Node));
+                phreaticWaterSurfacePiezoGrids.Add(new PhreaticCondition(wt, waterGri.Name, waterGri.UID, waterGri.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.NONE));
             }
             return phreaticWaterSurfacePiezoGrids;
         }
@@ -991,7 +990,7 @@ namespace SolveTor
         public List<PhreaticCondition> getPhreaticWaterSurfaceProperties()
         {
             List<PhreaticCondition> phreaticWaterSurfaceProperties = new List<PhreaticCondition>();
-            IEnumerable<RFC.GeometryNode> waterSurfaces = GeometryNodeEnumerator.Where(n => n.Role == WATERSURFACE_ROLE);
+            IEnumerable<RFC.GeometryNode> waterSurfaces = GeometryNodes.Where(n => n.Role == WATERSURFACE_ROLE);
             foreach (RFC.GeometryNode wn in waterSurfaces)
             {
                 // A water surface node of any other type keeps an empty role and is skipped below.
@@ -1005,12 +1004,12 @@ namespace SolveTor
                     role = ((RFC.WaterSurfaceData)(wn as RFC.WaterSurfaceByLocationNode).current_property).role_sub_type;
                 }
                 // Only water-table and piezometric-surface subtypes are listed. A water surface of
-                // any other subtype gets WaterType.Water but is not added.
-                PhreaticCondition.WaterType wt = role == RFC.CAD3DGraph.WATERTABLE_ROLE ? PhreaticCondition.WaterType.WaterTable : role == RFC.CAD3DGraph.PIEZOSURFACE_ROLE ? PhreaticCondition.WaterType.PhreaticSurface : PhreaticCondition.WaterType.Water;
+                // any other subtype gets WaterType.WATER_SURFACE but is not added.
+                PhreaticCondition.WaterType wt = role == RFC.CAD3DGraph.WATERTABLE_ROLE ? PhreaticCondition.WaterType.WATER_SURFACE : role == RFC.CAD3DGraph.PIEZOSURFACE_ROLE ? PhreaticCondition.WaterType.PIEZOMETRIC_LINE : PhreaticCondition.WaterType.WATER_SURFACE;
                 if (role == RFC.CAD3DGraph.WATERTABLE_ROLE)
-                    phreaticWaterSurfaceProperties.Add(new PhreaticCondition(wt, wn.Name, wn.UID, wn.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.Node));
+                    phreaticWaterSurfaceProperties.Add(new PhreaticCondition(wt, wn.Name, wn.UID, wn.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.NONE));
                 else if (role == RFC.CAD3DGraph.PIEZOSURFACE_ROLE)
-                    phreaticWaterSurfaceProperties.Add(new PhreaticCondition(wt, wn.Name, wn.UID, wn.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.Node));
+                    phreaticWaterSurfaceProperties.Add(new PhreaticCondition(wt, wn.Name, wn.UID, wn.AppliedProperties.GetFirstOfType<RFC.PropertyData>().Colour, PhreaticCondition.ParameterType.NONE));
 
             }
             return phreaticWaterSurfaceProperties;

@@ -2,8 +2,6 @@ using JointBlock_Model;
 using JointBlock_Model.Model;
 using JointGenerator;
 using RFC;
-using SolveTor.IO;
-using StageDictionaryTree;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -100,7 +98,7 @@ namespace SolveTor
                 if (parent != null)
                 {
                     // if parent uses individual options this occurs
-                    if (parent.shearModelOption == MeasuredJointData.ShearModelOption.Individual_Shear_Surface)
+                    if (parent.shearModelOption == MeasuredJointData.ShearModelOption.USE_SHEAR_MODEL)
                     {
                         return mdata;
                     }

@@ -21,6 +21,13 @@ namespace RFC
         private Stream m_stream;
         private XElement m_root;
         private string m_tag;
+        private readonly List<devDept.Geometry.Point3D> m_points = new List<devDept.Geometry.Point3D>();
+        private int m_nextPoint;
+
+        /// <summary>Adds a point to the document's point table (saved as &lt;points&gt;, "x y z" per &lt;p&gt;), read back in order by pointFromBinary.</summary>
+        public void pointToBinary(devDept.Geometry.Point3D point) => m_points.Add(point);
+
+        public devDept.Geometry.Point3D pointFromBinary() => m_points[m_nextPoint++];
 
         /// <summary>Records a version under a label, kept as value.ToString(format); a label added again is replaced.</summary>
         public void addVersionMetadata(string label, double value, string format)
@@ -38,13 +45,19 @@ namespace RFC
             m_stream = stream;
             m_tag = tag = Guid.NewGuid().ToString();
             m_root = SerialHierarchicalObjectElement.NewObject(rootLabel);
+            m_points.Clear();
             return new SerialHierarchicalObjectElement(m_root);
         }
+
+        /// <summary>Starts a document to be written to a new file at path (the extension names the root object).</summary>
+        public SerialHierarchicalObjectElement beginSaveToFile(string path, string rootLabel, out string tag, FileMode mode, FileAccess access, FileShare share) =>
+            beginSave(new FileStream(path, mode, access, share), rootLabel, out tag);
 
         public void endSave(bool closeStream = false)
         {
             var doc = new XElement(DocumentName, new XAttribute("tag", m_tag),
-                m_versions.Select(kv => new XElement("version", new XAttribute("label", kv.Key), kv.Value)), m_root);
+                m_versions.Select(kv => new XElement("version", new XAttribute("label", kv.Key), kv.Value)), m_root,
+                new XElement("points", m_points.Select(p => new XElement("p", string.Join(" ", new[] { p.X, p.Y, p.Z }.Select(c => c.ToString("G17", CultureInfo.InvariantCulture)))))));
             doc.Save(m_stream, SaveOptions.DisableFormatting);
             m_stream.Flush();
             if (closeStream)
@@ -63,6 +76,13 @@ namespace RFC
             foreach (var v in doc.Elements("version"))
                 m_versions[(string)v.Attribute("label")] = v.Value;
             m_tag = tag = (string)doc.Attribute("tag");
+            m_points.Clear();
+            m_nextPoint = 0;
+            foreach (var p in doc.Element("points")?.Elements("p") ?? Enumerable.Empty<XElement>())
+            {
+                var c = p.Value.Split(' ').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                m_points.Add(new devDept.Geometry.Point3D(c[0], c[1], c[2]));
+            }
             return new SerialHierarchicalObjectElement(m_root);
         }
 
@@ -94,6 +114,8 @@ namespace RFC
 
         public void Write(int value) => m_element.Add(new XElement("i", value.ToString(CultureInfo.InvariantCulture)));
         public void Write(double value) => m_element.Add(new XElement("d", value.ToString("G17", CultureInfo.InvariantCulture)));
+        /// <summary>A byte is kept as an integer.</summary>
+        public void Write(byte value) => Write((int)value);
         public void Write(bool value) => m_element.Add(new XElement("b", value ? "true" : "false"));
         public void Write(string value) =>
             m_element.Add(value == null ? new XElement("s", new XAttribute("null", "true")) : new XElement("s", value));
@@ -108,6 +130,7 @@ namespace RFC
 
         public int ReadInt32() => int.Parse(Next("i").Value, CultureInfo.InvariantCulture);
         public double ReadDouble() => double.Parse(Next("d").Value, CultureInfo.InvariantCulture);
+        public byte ReadByte() => checked((byte)ReadInt32());
         public bool ReadBoolean() => Next("b").Value == "true";
 
         public string ReadString()
@@ -138,6 +161,13 @@ namespace RFC
 
         /// <summary>Closes the child begun last; a child is complete once written, so nothing is left to do.</summary>
         public void endWriteNewObject() { }
+
+        /// <summary>The object's name.</summary>
+        public string Name => (string)m_element.Attribute("name");
+
+        /// <summary>The next child object after the last one read, whatever its name, or null when there is none.</summary>
+        public SerialHierarchicalObjectElement ReadObjectElement() =>
+            m_nextChild < m_children.Count ? new SerialHierarchicalObjectElement(m_children[m_nextChild++]) : null;
 
         /// <summary>The next child object with this name after the last one read, or null when there is none.</summary>
         public SerialHierarchicalObjectElement ReadObjectElement(string name)
