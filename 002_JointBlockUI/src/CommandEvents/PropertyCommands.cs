@@ -11,24 +11,10 @@ using System.Windows.Data;
 using devDept.Geometry;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Collections;
 using devDept.Eyeshot.Translators;
 
-using CSMath;
-using CSUnit;
-
-using RFCommon;
-using RFC = RFCommon;
-
-using UnitParsingConverter;
-
-using QuareTia;
-
-using QuareTiaFramework;
-using QuareTiaFramework.UserInterface;
-
-using FenviRex;
-using JointGenerator;
+using RFC;
+using RFC.GenericViewModel;
 
 using JointBlock_Model;
 using JointBlock_UI.View;
@@ -88,7 +74,7 @@ namespace JointBlock_UI.CommandEvents
                                         IBoltPropertiesLibraryProvider boltPropertiesLibraryProvider,
                                         bool designStandardsInUse,
                                         RFC.Workspace workspaceContext,
-                                        BoltData specificProperty)
+                                        BoltDataLE specificProperty)
         {
             // The property types already in use in the project are handed to the window together
             // with the library, so the window can tell which entries the model is using.
@@ -109,7 +95,7 @@ namespace JointBlock_UI.CommandEvents
                                                                                Application.Current.MainWindow,
                                                                                proj,
                                                                                collView,
-                                                                               typeof(BoltData),
+                                                                               typeof(BoltDataLE),
                                                                                specificProperty,
                                                                                existingBolts,
                                                                                false,
@@ -137,7 +123,7 @@ namespace JointBlock_UI.CommandEvents
                                     IMaterialsLibraryProvider materialsLibraryProvider,
                                     IBoltActionProvider boltProvider,
                                     bool designStandardInUse,
-                                    BoltData specificProperty = null)
+                                    BoltDataLE specificProperty = null)
         {
 
             // This is set before the window opens and reset to an empty string in the Closing
@@ -179,7 +165,7 @@ namespace JointBlock_UI.CommandEvents
                 }
                 // Bolts always reset the operation to an empty string. The shotcrete and joint
                 // paths restore the previous value instead.
-                proj.ActiveOperation = "";
+                proj.ActiveOperation = "Idle";
             };
 
             win.ShowDialog();
@@ -204,7 +190,7 @@ namespace JointBlock_UI.CommandEvents
             List<ShotcreteData> existingShotcretes = proj.UsedProperties.OfType<ShotcreteData>().ToList();
             Dictionary<Type, ViewModelBase> userControlVMsUsed = new Dictionary<Type, ViewModelBase>();
 
-            ShotcretePropertyUCVM shotcreteUCVM = new ShotcretePropertyUCVM(cm2UnitsProj: proj.Units, null);
+            ShotcretePropertyUCVM shotcreteUCVM = new ShotcretePropertyUCVM(units: proj.Units, null);
             userControlVMsUsed.Add(typeof(ShotcretePropertyUC), shotcreteUCVM);
 
             ICollectionView collView = CollectionViewSource.GetDefaultView(shotcreteProvider.ShotcretePropertiesLibrary);
@@ -239,7 +225,7 @@ namespace JointBlock_UI.CommandEvents
                 }
                 // This is restored whether or not the user confirmed, so cancelling also leaves
                 // the operation as it was before.
-                proj.ActiveOperation = PrevActionOperation;
+                shotcreteProvider.ActiveOperation = PrevActionOperation;
                 // Args is the asynchronous way to get the result back: Done raises a "Done"
                 // property change for listeners. It fires after the undo action, so listeners see
                 // the updated property list.
@@ -277,7 +263,7 @@ namespace JointBlock_UI.CommandEvents
             List<JointData> existingJoints = proj.UsedProperties.OfType<JointData>().ToList();
             Dictionary<Type, ViewModelBase> userControlVMsUsed = new Dictionary<Type, ViewModelBase>();
 
-            JointPropertyUCVM jointUCVM = new JointPropertyUCVM(cm2UnitsProj: proj.Units, null);
+            JointPropertyUCVM jointUCVM = new JointPropertyUCVM(units: proj.Units, null);
 
             userControlVMsUsed.Add(typeof(JointPropertyUC), jointUCVM);
             // The joint window binds the "Strength" property to JointPropertyUC, so it uses the
@@ -316,7 +302,7 @@ namespace JointBlock_UI.CommandEvents
                 // replaces that list only if accepted, and nothing is recorded as undoable until
                 // the main window closes with OK.
                 StatisticsPropertyUCVM_Settings settings = new StatisticsPropertyUCVM_Settings(proj as IPropertyProject, win.PropertyList,
-                                                proj.UsedProperties.Where(x => x is JointData).ToList(), "Define Joint Statistics");
+                                                proj.UsedProperties.Cast<PropertyData>().Where(x => x is JointData).ToList(), "Define Joint Statistics");
 
                 StatisticsPropertyList3DUCVM spucvm = new StatisticsPropertyList3DUCVM(win, settings);
                 spucvm.Closing += (sender, cancelArgs) =>
@@ -343,7 +329,7 @@ namespace JointBlock_UI.CommandEvents
                     // failed.
                     jointProvider.SignalJointOverlayTableUpdate();
                 }
-                proj.ActiveOperation = PrevActionOperation;
+                jointProvider.ActiveOperation = PrevActionOperation;
                 if (args != null)
                 {
                     args.SelectedPropertyData = win.selectedProp;
@@ -383,7 +369,7 @@ namespace JointBlock_UI.CommandEvents
 
             // The joint provider is passed twice: once in the parent view model position and once
             // as the last argument.
-            SyntheticJointDataUCVM syntheticJointDataUCVM = new SyntheticJointDataUCVM(parent: proj, jointProvider, isProbabilistic, specificProperty, jointProvider);
+            SyntheticJointDataUCVM syntheticJointDataUCVM = new SyntheticJointDataUCVM(proj: proj, jointProvider, isProbabilistic, specificProperty, jointProvider);
 
             userControlVMsUsed.Add(typeof(SyntheticJointDataUC), syntheticJointDataUCVM);
 
@@ -461,7 +447,7 @@ namespace JointBlock_UI.CommandEvents
             // Existing measured joint data is edited through clones only when a MeasuredJointsNode
             // exists, so cancelling leaves the provider's objects unchanged. Otherwise one default
             // entry is seeded, using the first default colour (index 0).
-            if (proj.GeomGraph.GeometryNodeEnumerator.Any(x => x is JointBlock_Model.Model.MeasuredJointsNode))
+            if (proj.GeomGraph.GeometryNodes.Any(x => x is JointBlock_Model.Model.MeasuredJointsNode))
             {
                 foreach (MeasuredJointData measuredJointData in providedMeasuredJointData)
                 {
@@ -505,16 +491,18 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("Error defining measured joint properties." + "\n\n");
                     }
                 }
-                proj.ActiveOperation = "";
+                proj.ActiveOperation = "Idle";
             };
-            // Set after the Closing handler is attached and before Show. Since Show is modeless,
-            // the method returns at once, and the returned ModelessResult reflects the state
-            // before the user has acted.
+            // Set after the Closing handler is attached and before Show. The window stays
+            // modeless; a nested frame waits for it to close, so ModelessResult is the user's answer.
             proj.ActiveOperation = DEFINE_MEASURED_JOINTS_OP;
             using (new RFC.UserInterface.WaitCursor())
             {
                 win.Show();
             }
+            var frame = new System.Windows.Threading.DispatcherFrame();
+            win.Closed += (sender, args) => frame.Continue = false;
+            System.Windows.Threading.Dispatcher.PushFrame(frame);
 
             return win.ModelessResult;
         }
@@ -537,7 +525,7 @@ namespace JointBlock_UI.CommandEvents
                 return null;
             }
 
-            if (measuredJointData.shearModelOption != MeasuredJointData.ShearModelOption.PropertyValues)
+            if (measuredJointData.shearModelOption != MeasuredJointData.ShearModelOption.USE_JOINT_PROPERTIES)
             {
                 return null;
             }
@@ -611,7 +599,7 @@ namespace JointBlock_UI.CommandEvents
             // Unlike the statistics button in the joint window, this commits the result straight
             // to the project as its own undoable action.
             StatisticsPropertyUCVM_Settings settings = new StatisticsPropertyUCVM_Settings(proj as IPropertyProject, jointPropertiesList,
-                                                            proj.UsedProperties.Where(x => x is JointData).ToList(), "Define Joint Statistics");
+                                                            proj.UsedProperties.Cast<PropertyData>().Where(x => x is JointData).ToList(), "Define Joint Statistics");
 
             StatisticsPropertyList3DUCVM spucvm = new StatisticsPropertyList3DUCVM(Application.Current.MainWindow, settings);
             spucvm.Closing += (sender, cancelArgs) =>

@@ -9,7 +9,6 @@ using JointBlock_Model;
 using JointBlock_UI;
 using JointBlock_UI.CommandEvents;
 using JointBlock_UI.ViewModel;
-using OperationFrameworkWPF;
 using RFC;
 using RFC.UserInterface;
 using System;
@@ -324,7 +323,7 @@ namespace JointBlock_UI.View
                     return;
                 }
 
-                if (AppProps.Orientation == LineElementProperty.OrientationType.Vector && AppProps.vector.IsZero)
+                if (AppProps.Orientation == LineElementProperty.OrientationType.CustomDirection && AppProps.vector.IsZero)
                 {
                     MessageBox.Show("Vector definition is not valid.");
                     return;
@@ -450,7 +449,7 @@ namespace JointBlock_UI.View
                 {
                     // The list is captured before the undoable action runs and is then used as the
                     // picker source, so the picker shows the list the user edited.
-                    List<BoltData> propList = BoltWindow.PropertyList.Cast<BoltData>().ToList();
+                    List<BoltDataLE> propList = BoltWindow.PropertyList.Cast<BoltDataLE>().ToList();
 
                     DefinePropertiesAction action = new DefinePropertiesAction(_project, BoltWindow.PropertyList, "Bolt Property",
                       typeof(BlockJointBoltData));

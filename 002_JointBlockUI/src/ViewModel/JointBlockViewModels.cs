@@ -73,10 +73,10 @@ namespace JointBlock_UI.ViewModel
             }
         }
 
-        public string DipString { get => $"Mean Dip ({units.angle(Units.LabelLength.Short)}):"; }
-        public string DipDirectionString { get => $"Mean Dip Direction ({units.angle(Units.LabelLength.Short)}):"; }
-        public string RadiusString { get => $"Mean Radius ({units.length(Units.LabelLength.Short)}):"; }
-        public string SpacingString { get => $"Mean Spacing ({units.length(Units.LabelLength.Short)}):"; }
+        public string DipString { get => $"Mean Dip ({units.angle(Units.LabelLength.SHORT)}):"; }
+        public string DipDirectionString { get => $"Mean Dip Direction ({units.angle(Units.LabelLength.SHORT)}):"; }
+        public string RadiusString { get => $"Mean Radius ({units.length(Units.LabelLength.SHORT)}):"; }
+        public string SpacingString { get => $"Mean Spacing ({units.length(Units.LabelLength.SHORT)}):"; }
 
         public SyntheticJointData.eSpacingOption spacingOption
         {
@@ -141,16 +141,16 @@ namespace JointBlock_UI.ViewModel
 
         public bool isFisherKMethod
         {
-            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.Fisher;
+            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.FISHER;
         }
 
         public bool isFisherK
         {
-            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.Fisher && fisherDistributionOption == iFisherDistributionProperty.fisherDistOption.FisherK;
+            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.FISHER && fisherDistributionOption == iFisherDistributionProperty.fisherDistOption.FisherK;
         }
         public bool isFisherStdDev
         {
-            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.Fisher && fisherDistributionOption == iFisherDistributionProperty.fisherDistOption.StandardDeviation;
+            get => jointOrientationDefMethod == SyntheticJointData.JointOrientationDistributionMethod.FISHER && fisherDistributionOption == iFisherDistributionProperty.fisherDistOption.StandardDeviation;
         }
 
         public double fisherK
@@ -310,9 +310,7 @@ namespace JointBlock_UI.ViewModel
             StatsVariableDefinitionWindow win = new StatsVariableDefinitionWindow(Application.Current.MainWindow, svm, targetPoint);
             win.ShowDialog();
 
-            // ModelessResult false means the dialog was accepted; only then are the edited values
-            // in backupStats copied back into the real stats object.
-            if (!win.ModelessResult) //If it was not cancelled, update the real stats, otherwise the stats will stay as their current values
+            if (win.ModelessResult) //If it was not cancelled, update the real stats, otherwise the stats will stay as their current values
             {
                 stats.CopyFrom(svm.backupStats);
             }
@@ -400,7 +398,7 @@ namespace JointBlock_UI.ViewModel
                 tableID++;
             }
 
-            UnitString = string.Format("Radius ({0})", _units.length(Units.LabelLength.Medium));
+            UnitString = string.Format("Radius ({0})", _units.length(Units.LabelLength.SHORT));
 
             _jointsView = selectableJointsView;
             // The joints view is deselected before the first joint is auto-selected so only the
@@ -684,8 +682,8 @@ namespace JointBlock_UI.ViewModel
                             // Dips stores the set mean as trend and plunge; these are converted to
                             // dip and dip direction with the right-hand convention for both the
                             // unweighted and weighted poles.
-                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.RightHand, set.m_set_u.m_trend, set.m_set_u.m_plunge, ref meanDipUnweighted, ref meanDipDirectionUnweighted);
-                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.RightHand, set.m_set_w.m_trend, set.m_set_w.m_plunge, ref meanDipWeighted, ref meanDipDirectionWeighted);
+                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, set.m_set_u.m_trend, set.m_set_u.m_plunge, out meanDipUnweighted, out meanDipDirectionUnweighted);
+                            DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, set.m_set_w.m_trend, set.m_set_w.m_plunge, out meanDipWeighted, out meanDipDirectionWeighted);
 
                             DipsSyntheticJointSet item = new DipsSyntheticJointSet(set.m_plane_id, meanDipUnweighted, meanDipDirectionUnweighted, set.m_set_u.m_fisher_k, meanDipWeighted, meanDipDirectionWeighted, set.m_set_w.m_fisher_k);
                             tableItems.Add(item);

@@ -1,7 +1,5 @@
-using LORRAVIA;
-using LORRAVIA.CSVControls;
-using LORRAVIA.IO.CSV;
-using LORRAVIA.UserInterface;
+using RFC;
+using RFC.UserInterface;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,26 +10,20 @@ using System.Windows;
 using System.Windows.Input;
 using Microsoft.Win32;
 using JointBlock_Model;
-using UnitParsingConverter;
 using System.Windows.Media;
-using ParallelCoordinates;
 using JointBlock_UI.View;
 using System.Xml.Serialization;
 using System.Security.Policy;
-using OPSViews;
 using System.IO;
-using LORRAVIA.GenericViewModel;
-using ModelSetup;
+using RFC.GenericViewModel;
 using System.ComponentModel;
 using DevExpress.Xpf.Spreadsheet;
 using DevExpress.Spreadsheet;
-using Table = ParallelCoordinates.Table;
 using DipsAPI;
 using DipsFileReader;
 using System.Runtime.CompilerServices;
 using DevExpress.Xpf.Editors;
-using LORRAVIA.ExtensionMethods.MethodExtensions;
-using Dallatix.DataSharing;
+using Rocscience.DataSharing;
 
 namespace JointBlock_UI.ViewModel
 {
@@ -40,7 +32,7 @@ namespace JointBlock_UI.ViewModel
     /// </summary>
     public partial class MeasuredJointsWindowVM : DialogViewModelBase
     {
-        private LORRAVIA.Units _units;
+        private RFC.Units _units;
 
         private MeasuredJointData _selectedItem;
         
@@ -56,7 +48,7 @@ namespace JointBlock_UI.ViewModel
         /// <param name="jointPropertiesList"></param>
         /// <param name="mjList"></param>
         public MeasuredJointsWindowVM(
-            LORRAVIA.Units units,
+            RFC.Units units,
             IList<PropertyData> jointPropertiesList,
             ObservableCollection<MeasuredJointData> mjList,
             IList<string> selectedJointIDs_,
@@ -296,7 +288,7 @@ namespace JointBlock_UI.ViewModel
             // generated names, so every file column has a title.
             for (int i = count; i < allCols.Count; i++)
             {
-                titles.Add(LORRAVIASpreadsheetHelper.getColumnNameFromIndex(i));
+                titles.Add(RFCSpreadsheetHelper.getColumnNameFromIndex(i));
             }
 
             var window = new CSVImporterConstructor(filename, 1, titles.ToArray());
@@ -306,7 +298,7 @@ namespace JointBlock_UI.ViewModel
             window.ValidationRules.Clear();
             window.ValidationRules.Add(CSVImporterConstructor.AtLeastOneColumnValidationRule);
 
-            LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.ShowDialog(window, true, false, null);
+            RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(window, true, false, null);
             // A cancelled importer dialog stops here before the file is read again.
             if (!window.DialogResult)
                 return;
@@ -377,7 +369,7 @@ namespace JointBlock_UI.ViewModel
 
             ImportFromDipsMeasuredJointsModel fsm = new ImportFromDipsMeasuredJointsModel();
             var vm = new ImportFromDipsMeasuredJointsVM(fsm);
-            LORRAVIAApp.CurrentLORRAVIAApp.DialogLauncher.ShowDialog(vm, true, false, System.Windows.Application.Current.MainWindow);
+            RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(vm, true, false, System.Windows.Application.Current.MainWindow);
 
             if (!vm.DialogResult)
                 return;
@@ -426,8 +418,8 @@ namespace JointBlock_UI.ViewModel
                 // loaded as a pole assuming convert to RightHand
                 DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, plane.m_trend, plane.m_plunge, out dip, out dipDir);
 
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dip);
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dipDir);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP, dip);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP_DIRECTION, dipDir);
                 newMeasuredJoints.Add(measuredJoint);
             }
         }
@@ -452,8 +444,8 @@ namespace JointBlock_UI.ViewModel
                 // loaded as a pole assuming convert to RightHand
                 DipsUtility.ConvertToDipDipDirection(eDipsConvention.POLE_RIGHT, isUnweighted ? set.m_set_u.m_trend : set.m_set_w.m_trend, isUnweighted ? set.m_set_u.m_plunge : set.m_set_w.m_plunge, out dip, out dipDir);
 
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, dip);
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, dipDir);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP, dip);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP_DIRECTION, dipDir);
                 newMeasuredJoints.Add(measuredJoint);
             }
         }
@@ -494,9 +486,9 @@ namespace JointBlock_UI.ViewModel
             // no location is set and the import counts as planes only.
             if (dipsHelper.GetGridDataXColumn(out xs) && dipsHelper.GetGridDataYColumn(out ys) && dipsHelper.GetGridDataZColumn(out zs))
             {
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.X, xs);
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Y, ys);
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Z, zs);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_X, xs);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_Y, ys);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_Z, zs);
             }
             else
             {
@@ -506,7 +498,7 @@ namespace JointBlock_UI.ViewModel
             // Persistence is optional and is applied whether or not locations were found.
             if (dipsHelper.GetGridDataPersistenceColumn(out ps))
             {
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Persistence, ps);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.RADIUS, ps);
             }
             return isGridPlanesImport;
         }
@@ -562,8 +554,8 @@ namespace JointBlock_UI.ViewModel
 
                 // Results files give dip and dip direction directly, so no pole conversion is done
                 // here.
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, plane.Dip);
-                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, plane.DipDirection);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP, plane.Dip);
+                measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP_DIRECTION, plane.DipDirection);
                 newMeasuredJoints.Add(measuredJoint);
             }
         }
@@ -587,8 +579,8 @@ namespace JointBlock_UI.ViewModel
                 var plane = isUnweighted ? set.MeanPlaneUnweighted : set.MeanPlaneWeighted;
                 if (plane != null)
                 {
-                    measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Dip, plane.Dip);
-                    measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DipDirection, plane.DipDirection);
+                    measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP, plane.Dip);
+                    measuredJoint.SetDataProp(MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.DIP_DIRECTION, plane.DipDirection);
                 }
 
                 newMeasuredJoints.Add(measuredJoint);
@@ -628,9 +620,9 @@ namespace JointBlock_UI.ViewModel
             // All three location columns are needed, or none are applied.
             if (dipsHelper.GetGridDataXColumn(out xs) && dipsHelper.GetGridDataYColumn(out ys) && dipsHelper.GetGridDataZColumn(out zs))
             {
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.X, xs);
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Y, ys);
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Z, zs);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_X, xs);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_Y, ys);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.LOCATION_Z, zs);
             }
             else
             {
@@ -639,7 +631,7 @@ namespace JointBlock_UI.ViewModel
 
             if (dipsHelper.GetGridDataPersistenceColumn(out ps))
             {
-                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.Persistence, ps);
+                DipsHelper_SetProperty(newMeasuredJoints, MeasuredJointData.IndividualMeasuredJoint.eMeasuredJointProp.RADIUS, ps);
             }
 
             return isGridPlanesImport;
