@@ -19,7 +19,7 @@ namespace RFC
     public abstract partial class CAD3DProject : ICAD3DProject { }
 
     /// <summary>The sub-entities (faces, edges) picked out on a node's geometry; nodes of this model have none unless given.</summary>
-    public class SubEntityList
+    public partial class SubEntityList
     {
         /// <summary>While dormant, changes raise no notifications (set during loading).</summary>
         public bool IsDormant { get; set; } = true;
