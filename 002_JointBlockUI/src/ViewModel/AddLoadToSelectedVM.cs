@@ -11,6 +11,7 @@ using JointBlock_Model;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot;
+using devDept.Eyeshot.Labels;
 using System.Drawing;
 using System.Collections.ObjectModel;
 
@@ -136,7 +137,7 @@ namespace JointBlock_UI.ViewModel
                 var supportPressure = _model.LoadPropertyData as SupportPressureConditions;
                 if (supportPressure != null)
                     return supportPressure.forceApplication;
-                return SupportPressureConditions.eForceApplication.NORMAL_TO_FLOOR;
+                return SupportPressureConditions.eForceApplication.PASSIVE;
             }
             set
             {
@@ -201,7 +202,7 @@ namespace JointBlock_UI.ViewModel
         {
             // Whatever the new type, the colour is reset to the entry stored for UNIFORM.
             var defaultColour = LoadConditions.DEFAULT_COLOURS;
-            LoadColour = defaultColour[(int)LoadConditions.LoadType.UNIFORM];
+            LoadColour = defaultColour[(int)LoadConditions.LoadType.Uniform];
         }
 
         public string MagnitudeHeader
@@ -210,17 +211,17 @@ namespace JointBlock_UI.ViewModel
             {
                 switch (LoadTypeIndex)
                 {
-                    case LoadConditions.LoadType.UNIFORM: return "Magnitude";
-                    case LoadConditions.LoadType.ELEVATION: return "Top Magnitude/Delta";
+                    case LoadConditions.LoadType.Uniform: return "Magnitude";
+                    case LoadConditions.LoadType.Elevation: return "Top Magnitude/Delta";
                     default: return "";
                 }
             }
         }
 
-        public string DeltaUnitText => $"({_model.LoadPropertyData.StagedProject.GetUnits().force(Units.LabelLength.FULL)}/{_model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.FULL)})";
+        public string DeltaUnitText => $"({_model.LoadPropertyData.StagedProject.GetUnits().force(Units.LabelLength.LONG)}/{_model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.LONG)})";
 
 
-        public bool UniformMagnitudeVisibility => LoadTypeIndex == LoadConditions.LoadType.UNIFORM;
+        public bool UniformMagnitudeVisibility => LoadTypeIndex == LoadConditions.LoadType.Uniform;
 
         public double UniformMagnitude
         {
@@ -245,7 +246,7 @@ namespace JointBlock_UI.ViewModel
                 var toolTip = new System.Windows.Controls.ToolTip();
                 switch (LoadTypeIndex)
                 {
-                    case LoadConditions.LoadType.ELEVATION: toolTip.Content = "Magnitude at \"Top\" of geometry"; return toolTip;
+                    case LoadConditions.LoadType.Elevation: toolTip.Content = "Magnitude at \"Top\" of geometry"; return toolTip;
                     default: return null;
                 }
             }
@@ -258,14 +259,14 @@ namespace JointBlock_UI.ViewModel
                 var units = _model.LoadPropertyData.StagedProject.GetUnits();
                 switch (_appliedOn)
                 {
-                    case EntityLevel.FACE: return $"({units.force(Units.LabelLength.FULL)}/{units.length(Units.LabelLength.FULL)}2)";
-                    case EntityLevel.EDGE: return $"({units.force(Units.LabelLength.FULL)}/{units.length(Units.LabelLength.FULL)})";
-                    default: return $"({units.force(Units.LabelLength.FULL)})";
+                    case EntityLevel.Face: return $"({units.force(Units.LabelLength.LONG)}/{units.length(Units.LabelLength.LONG)}2)";
+                    case EntityLevel.Edge: return $"({units.force(Units.LabelLength.LONG)}/{units.length(Units.LabelLength.LONG)})";
+                    default: return $"({units.force(Units.LabelLength.LONG)})";
                 }
             }
         }
 
-        public bool TopDeltaVisibility => LoadTypeIndex == LoadConditions.LoadType.ELEVATION;
+        public bool TopDeltaVisibility => LoadTypeIndex == LoadConditions.LoadType.Elevation;
 
         public double TopElevationMagnitude
         {
@@ -574,7 +575,7 @@ namespace JointBlock_UI.ViewModel
         {
             if (_viewContext == null)
                 return false;
-            if (!_model.ValidateParameters(_appliedOn))
+            if (!_model.ValidateParameters(_appliedOn, false))
                 return false;
             return true;
         }
@@ -603,7 +604,7 @@ namespace JointBlock_UI.ViewModel
         /// </summary>
         private void PreviewLoad()
         {
-            if (_viewContext == null || !_model.ValidateParameters(_appliedOn))
+            if (_viewContext == null || !_model.ValidateParameters(_appliedOn, false))
             {
                 _model.Project.GeomGraph.TemporaryGeom.EndPreview();
                 return;
@@ -630,11 +631,11 @@ namespace JointBlock_UI.ViewModel
 
                 BoundaryBCDrawData drawData = null;
 
-                if (_appliedOn == EntityLevel.EDGE)
+                if (_appliedOn == EntityLevel.Edge)
                     drawData = UpdateLoadEdgeDrawData(pointDiscretization);
-                else if (_appliedOn == EntityLevel.VERTEX)
+                else if (_appliedOn == EntityLevel.Vertex)
                     drawData = UpdateLoadVertexDrawData();
-                else if (_appliedOn == EntityLevel.FACE)
+                else if (_appliedOn == EntityLevel.Face)
                     drawData = UpdateLoadFaceDrawData(pointDiscretization);
 
                 if (drawData != null)
@@ -743,7 +744,7 @@ namespace JointBlock_UI.ViewModel
             if (prop.ApplyStageFactors)
                 mag = prop.StageFactors[_viewContext.CurrentStage].MagnitudeFactor;
 
-            if (prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
+            if (prop.LoadTypeIndex == LoadConditions.LoadType.Uniform)
             {
                 foreach (EntityPiece piece in _model.EditedSubents)
                 {
@@ -759,14 +760,14 @@ namespace JointBlock_UI.ViewModel
                             {
                                 Vector3D normal = GetNormal(piece, prop);
                                 normalList.Add(normal);
-                                valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, loadPoint)));
+                                valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, loadPoint, null)));
                             }
                             pointList.AddRange(pointArray);
                         }
                     }
                 }
             }
-            else if (prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
+            else if (prop.LoadTypeIndex == LoadConditions.LoadType.Elevation)
             {
                 foreach (EntityPiece piece in _model.EditedSubents)
                 {
@@ -794,7 +795,7 @@ namespace JointBlock_UI.ViewModel
         private BoundaryBCDrawData UpdateLoadVertexDrawData()
         {
             // Only vertex pieces from the edited selection are drawn.
-            var currentSelectedList = _model.EditedSubents.Where(s => s.EntityLevel == EntityLevel.VERTEX).ToList();
+            var currentSelectedList = _model.EditedSubents.Where(s => s.EntityLevel == EntityLevel.Vertex).ToList();
 
             LoadConditions prop = _model.LoadPropertyData;
             if (prop == null) return null;
@@ -807,7 +808,7 @@ namespace JointBlock_UI.ViewModel
             if (prop.ApplyStageFactors)
                 mag = prop.StageFactors[_viewContext.CurrentStage].MagnitudeFactor;
 
-            if (prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
+            if (prop.LoadTypeIndex == LoadConditions.LoadType.Uniform)
             {
                 foreach (EntityPiece piece in currentSelectedList)
                 {
@@ -821,12 +822,12 @@ namespace JointBlock_UI.ViewModel
                         if (piece.Entity is devDept.Eyeshot.Entities.Point point)
                         {
                             pointList.Add(point.Position);
-                            valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, point.Position)));
+                            valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, point.Position, null)));
                         }
                     }
                 }
             }
-            else if (prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
+            else if (prop.LoadTypeIndex == LoadConditions.LoadType.Elevation)
             {
                 foreach (EntityPiece piece in currentSelectedList)
                 {
@@ -849,7 +850,7 @@ namespace JointBlock_UI.ViewModel
 
         private BoundaryBCDrawData UpdateLoadFaceDrawData(double pointDiscretization)
         {
-            var currentSelectedList = _model.EditedSubents.Where(s => s.EntityLevel == EntityLevel.FACE).ToList();
+            var currentSelectedList = _model.EditedSubents.Where(s => s.EntityLevel == EntityLevel.Face).ToList();
 
             LoadConditions prop = _model.LoadPropertyData;
 
@@ -869,12 +870,13 @@ namespace JointBlock_UI.ViewModel
             var normals = new List<Vector3D>();
             foreach (EntityPiece piece in currentSelectedList)
             {
-                RFC.Geometer.getFaceGeometry(piece, out Plane pieceFlatPolygonalPlane, out List<ICurve> boundingCurves, out devDept.Eyeshot.Entities.Region pieceRegion);
+                Plane pieceFlatPolygonalPlane = null; List<ICurve> boundingCurves = null; devDept.Eyeshot.Entities.Region pieceRegion = null;
+                RFC.Geometer.getFaceGeometry(piece, ref pieceFlatPolygonalPlane, ref boundingCurves, ref pieceRegion);
                 listOfBoundingCurvesPlaneRegion.Add(new Tuple<Plane, List<ICurve>, devDept.Eyeshot.Entities.Region>(pieceFlatPolygonalPlane, boundingCurves, pieceRegion));
                 normals.Add(GetNormal(piece, prop));
             }
 
-            if (prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
+            if (prop.LoadTypeIndex == LoadConditions.LoadType.Uniform)
             {
                 // Explicit load points take priority. Only when there are none is each face's
                 // boundary sampled at the discretization spacing.
@@ -906,7 +908,7 @@ namespace JointBlock_UI.ViewModel
                                 {
                                     Vector3D normal = LoadFaceView.getNormal(point, listOfBoundingCurvesPlaneRegion, normals, prop);
                                     normalList.Add(normal);
-                                    valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, point)));
+                                    valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, point, null)));
                                 }
                                 pointList.AddRange(pointArray);
                             }
@@ -914,7 +916,7 @@ namespace JointBlock_UI.ViewModel
                     }
                 }
             }
-            else if (prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
+            else if (prop.LoadTypeIndex == LoadConditions.LoadType.Elevation)
             {
                 // Elevation previews use only the stored load points. A face with no elevation
                 // points therefore draws no arrows.

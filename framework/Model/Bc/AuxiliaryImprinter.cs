@@ -51,20 +51,31 @@ namespace RFC
         {
             var f = face.GetUnfilteredFace();
             var pts = f.Item2;
-            // Boundary edges: used by one triangle of the face, kept in the triangle's direction.
+            curves = boundaryLoops(f.Item1, pts).Cast<ICurve>().ToList();
+            var normal = face.GetNormal() ?? new Vector3D(0, 0, 1);
+            plane = new Plane(f.Item1.Count > 0 ? pts[f.Item1[0].V1] : new Point3D(0, 0, 0), normal);
+            region = new Region(curves, plane);
+        }
+    }
+
+    public static partial class Geometer
+    {
+        /// <summary>The boundary loops (closed polylines) of triangles: their edges used by one triangle, in the triangles' direction.</summary>
+        internal static List<LinearPath> boundaryLoops(IList<IndexTriangle> tris, IList<Point3D> pts)
+        {
             var count = new Dictionary<(int, int), int>();
-            foreach (var t in f.Item1)
+            foreach (var t in tris)
                 foreach (var e in new[] { (t.V1, t.V2), (t.V2, t.V3), (t.V3, t.V1) })
                 {
                     var k = e.Item1 < e.Item2 ? e : (e.Item2, e.Item1);
                     count[k] = count.TryGetValue(k, out int c) ? c + 1 : 1;
                 }
             var next = new Dictionary<int, int>();
-            foreach (var t in f.Item1)
+            foreach (var t in tris)
                 foreach (var e in new[] { (t.V1, t.V2), (t.V2, t.V3), (t.V3, t.V1) })
                     if (count[e.Item1 < e.Item2 ? e : (e.Item2, e.Item1)] == 1)
                         next[e.Item1] = e.Item2;
-            curves = new List<ICurve>();
+            var loops = new List<LinearPath>();
             while (next.Count > 0)
             {
                 int start = next.Keys.First(), v = start;
@@ -76,11 +87,9 @@ namespace RFC
                     v = w;
                 }
                 loop.Add(pts[start]);
-                curves.Add(new LinearPath(loop));
+                loops.Add(new LinearPath(loop));
             }
-            var normal = face.GetNormal() ?? new Vector3D(0, 0, 1);
-            plane = new Plane(f.Item1.Count > 0 ? pts[f.Item1[0].V1] : new Point3D(0, 0, 0), normal);
-            region = new Region(curves, plane);
+            return loops;
         }
     }
 

@@ -43,7 +43,7 @@ namespace RFC
     }
 
     /// <summary>A load magnitude given at a point of the load plane.</summary>
-    public class LoadPoint
+    public partial class LoadPoint
     {
         public LoadPoint(Point3D unprojected, double magnitude)
         {

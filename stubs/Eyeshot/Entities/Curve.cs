@@ -42,6 +42,8 @@ namespace devDept.Eyeshot.Entities
     {
         public Point3D[] ControlPoints { get; set; }
 
+        protected Curve() { }
+
         public Curve(IList<Point3D> controlPoints)
         {
             ControlPoints = controlPoints.ToArray();

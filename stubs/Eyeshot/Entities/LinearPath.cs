@@ -1,12 +1,12 @@
 // Stand-in for devDept.Eyeshot.Entities.LinearPath of the Eyeshot CAD component (not served): a
-// polyline through its points. It draws nothing.
+// polyline through its points (a Curve, as in Eyeshot). It draws nothing.
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
 {
-    public class LinearPath : Entity, ICurve
+    public partial class LinearPath : Curve, ICurve
     {
         public LinearPath(IList<Point3D> points)
         {
@@ -36,7 +36,9 @@ namespace devDept.Eyeshot.Entities
         public double Length() => Enumerable.Range(1, Vertices.Length - 1).Sum(i => Vertices[i - 1].DistanceTo(Vertices[i]));
 
         /// <summary>True when the last point repeats the first.</summary>
-        public bool IsClosed => Vertices.Length > 2 && Vertices[0] == Vertices[Vertices.Length - 1];
+        public new bool IsClosed => Vertices.Length > 2 && Vertices[0] == Vertices[Vertices.Length - 1];
+
+        protected override IList<Point3D> BoxPoints => Vertices;
 
         public override object Clone() => new LinearPath(Vertices.Select(p => (Point3D)p.Clone()).ToList()) { Color = Color };
     }

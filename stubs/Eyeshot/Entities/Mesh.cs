@@ -6,7 +6,7 @@ using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
 {
-    public class Mesh : Entity
+    public partial class Mesh : Entity
     {
         public enum natureType { Plain, Smooth, ColorPlain, ColorSmooth, MulticolorPlain, MulticolorSmooth }
         public enum edgeStyleType { None, Free, Sharp }

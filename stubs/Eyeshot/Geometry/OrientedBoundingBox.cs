@@ -12,7 +12,7 @@ namespace devDept.Geometry
     }
 
     /// <summary>An affine map: p goes to Origin + p.X AxisX + p.Y AxisY + p.Z AxisZ.</summary>
-    public class Transformation
+    public partial class Transformation
     {
         public Point3D Origin = Point3D.Origin;
         public Vector3D AxisX = Vector3D.AxisX, AxisY = Vector3D.AxisY, AxisZ = Vector3D.AxisZ;

@@ -5,7 +5,7 @@ using System;
 
 namespace devDept.Geometry
 {
-    public class Vector3D : Point3D
+    public partial class Vector3D : Point3D
     {
         public Vector3D() { }
 

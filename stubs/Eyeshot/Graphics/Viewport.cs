@@ -63,7 +63,7 @@ namespace devDept.Eyeshot.Labels
     }
 
     /// <summary>A text drawn at an offset from its anchor, with an outline colour.</summary>
-    public class TextLabelWithOffset : Label
+    public partial class TextLabelWithOffset : Label
     {
         public TextLabelWithOffset(Point3D anchorPoint, string text, Font font, Color textColor, Color outlineColor, Point2D offset) : base(anchorPoint)
         {

@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Labels;
+using devDept.Geometry;
+
+namespace RFC
+{
+    public partial class LoadPoint
+    {
+        public LoadPoint() { }
+
+        public int Index { get; set; }
+        /// <summary>A point of the load outline's boundary (not one filled in inside it).</summary>
+        public bool IsBoundary { get; set; }
+        /// <summary>The point on the faces the load lies on (the unprojected one until projected).</summary>
+        public Point3D Point { get => _point ?? unprojected; set => _point = value; }
+        private Point3D _point;
+    }
+
+    public partial class LinearDirection
+    {
+        /// <summary>The direction is taken the other way round.</summary>
+        public bool FlipDirection { get; set; }
+    }
+
+    public abstract partial class LoadConditions
+    {
+        /// <summary>True when the load acts along one vector everywhere (custom or base vector) rather than along each face's normal.</summary>
+        public bool isConstantNormal() => OrientationType == LoadOrientationType.CUSTOM_VECTOR || OrientationType == LoadOrientationType.BASE_VECTOR;
+
+        /// <summary>The load's vector (custom: VectorX/Y/Z; base: from trend and plunge), unit length.</summary>
+        public Vector3D getConstantNormal()
+        {
+            var d = new LinearDirection
+            {
+                DirectionType = OrientationType == LoadOrientationType.BASE_VECTOR ? LinearDirectionType.TrendPlunge : LinearDirectionType.CUSTOM_VECTOR,
+                DegTrend = Trend, DegPlunge = Plunge, X = VectorX, Y = VectorY, Z = VectorZ
+            }.Vector;
+            if (d.Length > 0)
+                d.Normalize();
+            return d;
+        }
+    }
+
+    /// <summary>The normals of a load's face arrows.</summary>
+    public static class LoadFaceView
+    {
+        /// <summary>The load's constant vector, or the normal of the face the point lies on (else of the face whose plane is nearest).</summary>
+        public static Vector3D getNormal(Point3D point, List<Tuple<Plane, List<ICurve>, Region>> faces, List<Vector3D> normals, LoadConditions prop)
+        {
+            if (prop.isConstantNormal())
+                return prop.getConstantNormal();
+            int best = -1;
+            double nearest = double.MaxValue;
+            for (int i = 0; i < faces.Count; i++)
+            {
+                double d = Math.Abs(faces[i].Item1.DistanceTo(point));
+                if (d < 1e-6 && (faces[i].Item3.IsPointInside(point) || faces[i].Item3.IsPointOnContour(point, 1e-6)))
+                    return normals[i];
+                if (d < nearest)
+                {
+                    nearest = d;
+                    best = i;
+                }
+            }
+            return best < 0 ? new Vector3D(0, 0, 1) : normals[best];
+        }
+    }
+
+    /// <summary>A label model that carries the view label drawing it.</summary>
+    public class BCTextLabelModel : LabelModel
+    {
+        public BCTextLabelModel(string text, Point3D location, Label label) : base(text, location)
+        {
+            Label = label;
+        }
+
+        public Label Label { get; }
+    }
+
+    public static partial class Geometer
+    {
+        public static void UpdateBoundingBox(Entity entity) => entity?.UpdateBoundingBox(null);
+
+        /// <summary>Each entity the pieces lie on, as the mesh of their triangles (the whole entity for a piece without indices), with the triangle indices.</summary>
+        public static List<Tuple<Entity, List<int>>> getEntityFromEntityPieces(List<EntityPiece> pieces) =>
+            pieces.Where(p => p.Entity != null).GroupBy(p => p.Entity).Select(g =>
+            {
+                var indices = g.SelectMany(p => p.Indices).Distinct().ToList();
+                if (!(g.Key is Mesh mesh) || indices.Count == 0)
+                    return Tuple.Create(g.Key, indices);
+                return Tuple.Create((Entity)new Mesh(mesh.Vertices, indices.Select(i => mesh.Triangles[i]).ToList()), indices);
+            }).ToList();
+
+        /// <summary>The mesh's boundary loops as closed polylines.</summary>
+        public static Curve[] getBoundingCurves(Mesh mesh) =>
+            mesh == null ? new Curve[0] : boundaryLoops(mesh.Triangles, mesh.Vertices).Cast<Curve>().ToArray();
+    }
+
+    public partial class CAD3DGraph
+    {
+        /// <summary>The box around the external volumes; false when there are none.</summary>
+        public bool BoundingBoxOfExternalShell(out Point3D min, out Point3D max)
+        {
+            var pts = getExternalVolumeLeaves().SelectMany(g => g.CleanEntities).Where(e => e != null).SelectMany(e =>
+            {
+                e.UpdateBoundingBox(null);
+                return e.BoxMin == null ? new Point3D[0] : new[] { e.BoxMin, e.BoxMax };
+            }).ToList();
+            min = max = null;
+            if (pts.Count == 0)
+                return false;
+            Utility.BoundingBox(pts, out min, out max);
+            return true;
+        }
+    }
+
+    public partial class AddLoadToSelectedModel
+    {
+        private LinearDirection _linearDir;
+
+        /// <summary>Set when the load's direction changed (cleared by whoever redraws).</summary>
+        public bool LinearDirChanged { get; set; }
+
+        /// <summary>The load's direction as edited in the dialog; changes go to the load's orientation.</summary>
+        public LinearDirection LinearDir
+        {
+            get
+            {
+                if (_linearDir == null)
+                    LinearDir = new LinearDirection
+                    {
+                        DirectionType = (LinearDirectionType)Enum.Parse(typeof(LinearDirectionType), LoadPropertyData.OrientationType.ToString() == "NORMAL_TO_EXCAVATION_FACE" ? "OUTWARD_NORMAL" : LoadPropertyData.OrientationType.ToString()),
+                        FlipDirection = LoadPropertyData.FlipOrientation,
+                        DegTrend = LoadPropertyData.Trend, DegPlunge = LoadPropertyData.Plunge,
+                        X = LoadPropertyData.VectorX, Y = LoadPropertyData.VectorY, Z = LoadPropertyData.VectorZ
+                    };
+                return _linearDir;
+            }
+            set
+            {
+                if (_linearDir != null)
+                    _linearDir.PropertyChanged -= linearDirPropertyChanged;
+                _linearDir = value;
+                _linearDir.PropertyChanged += linearDirPropertyChanged;
+                linearDirPropertyChanged(value, null);
+            }
+        }
+
+        private void linearDirPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            var d = _linearDir;
+            if (Enum.TryParse(d.DirectionType.ToString(), out LoadConditions.LoadOrientationType type))
+                LoadPropertyData.OrientationType = type;
+            LoadPropertyData.FlipOrientation = d.FlipDirection;
+            LoadPropertyData.Trend = d.DegTrend;
+            LoadPropertyData.Plunge = d.DegPlunge;
+            LoadPropertyData.VectorX = d.X;
+            LoadPropertyData.VectorY = d.Y;
+            LoadPropertyData.VectorZ = d.Z;
+            LinearDirChanged = true;
+        }
+
+        /// <summary>After the load type changed: the new type's point magnitudes follow its settings.</summary>
+        public void UpdateLoadType(EntityLevel appliedOn)
+        {
+            if (LoadPropertyData.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+                SetElevationMagnitudes();
+            else if (LoadPropertyData.LoadTypeIndex == LoadConditions.LoadType.Uniform)
+                ChangeAllMagnitudes(false, LoadPropertyData.UniformLoad.Magnitude);
+        }
+
+        /// <summary>Every uniform load point takes the magnitude.</summary>
+        public void ChangeAllMagnitudes(bool isEdit, double magnitude)
+        {
+            foreach (var p in LoadPropertyData.UniformLoad.Points)
+                p.Magnitude = magnitude;
+        }
+
+        /// <summary>Each elevation load point: the top magnitude plus the delta per unit of depth below the highest point (against gravity).</summary>
+        public void SetElevationMagnitudes()
+        {
+            var load = LoadPropertyData.ElevationLoad;
+            var up = GravityDirection?.GravityDirection == null ? new Vector3D(0, 0, 1)
+                : new Vector3D(-GravityDirection.GravityDirection.X, -GravityDirection.GravityDirection.Y, -GravityDirection.GravityDirection.Z);
+            if (up.Length > 0)
+                up.Normalize();
+            if (load.Points.Count == 0)
+                return;
+            double top = load.Points.Max(p => Vector3D.Dot(up, new Vector3D(p.Point.X, p.Point.Y, p.Point.Z)));
+            foreach (var p in load.Points)
+                p.Magnitude = load.TopElevationMagnitude + load.DeltaElevationPerUnitLength * (top - Vector3D.Dot(up, new Vector3D(p.Point.X, p.Point.Y, p.Point.Z)));
+        }
+    }
+}
