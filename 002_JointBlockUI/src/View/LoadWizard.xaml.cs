@@ -228,7 +228,7 @@ namespace JointBlock_UI.View {
 
         public string radius_label {
             get {
-                return "Radius (" + units.length(RFC.Units.LabelLength.L) + ")";
+                return "Radius (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
             }
         }
 
@@ -812,7 +812,7 @@ namespace JointBlock_UI.View {
             // An existing temporary preview entity is updated in place. A new preview is created
             // only when the pool is empty.
             if (pins.Count > 0) {
-                pins.First().setCleanEntity(e);
+                pins.First().setCleanEntity(e, true, true);
                 pins.First().updateOriginalEntityFromClean(false);
                 view_model.CADProjectViewContext.ViewportLayout.Invalidate();
             }
@@ -971,8 +971,8 @@ namespace JointBlock_UI.View {
         /// </summary>
         private void BCShapeModeChanged(object sender, SelectionChangedEventArgs e) {
             if (params_.bc_application_mode == BCGeometryProjectionMode.ELEVATION || params_.bc_application_mode == BCGeometryProjectionMode.LASSO_LINE) {
-                if (load_prop.LoadTypeIndex != LoadConditions.LoadType.UNIFORM) {
-                    load_prop.LoadTypeIndex = LoadConditions.LoadType.UNIFORM;
+                if (load_prop.LoadTypeIndex != LoadConditions.LoadType.Uniform) {
+                    load_prop.LoadTypeIndex = LoadConditions.LoadType.Uniform;
                     System.Windows.MessageBox.Show("Load Type will be changed to Uniform.");
                 }
             }
@@ -1038,8 +1038,8 @@ namespace JointBlock_UI.View {
 
             // Modes other than interior surface and boundary volume allow only uniform loads.
             if (ui_loading_done && !load_type_change_enabled) {
-                if (load_prop.LoadTypeIndex != LoadConditions.LoadType.UNIFORM) {
-                    load_prop.LoadTypeIndex = LoadConditions.LoadType.UNIFORM;
+                if (load_prop.LoadTypeIndex != LoadConditions.LoadType.Uniform) {
+                    load_prop.LoadTypeIndex = LoadConditions.LoadType.Uniform;
                     System.Windows.MessageBox.Show("Load Type will be changed to Uniform.");
                 }
             }
@@ -1267,7 +1267,7 @@ namespace JointBlock_UI.View {
                 e.Cancel = true;
             }
             else if (ch == "Magnitude") {
-                e.Column.Header = "Magnitude (" + units.pressure(RFC.Units.LabelLength.L) + ")";
+                e.Column.Header = "Magnitude (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
                 e.Column.DisplayIndex = 0;
                 e.Cancel = false;
             }
@@ -1278,7 +1278,7 @@ namespace JointBlock_UI.View {
 
         public string MagnitudeTitle {
             get {
-                return "Magnitude (" + units.pressure(RFC.Units.LabelLength.L) + ")";
+                return "Magnitude (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
             }
         }
 
@@ -1308,20 +1308,20 @@ namespace JointBlock_UI.View {
                 e.Cancel = true;
             }
             else if (ch == "X") {
-                e.Column.Header = "U (" + units.length(RFC.Units.LabelLength.L) + ")";
+                e.Column.Header = "U (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
                 e.Column.DisplayIndex = 0;
                 e.Cancel = false;
             }
             else if (ch == "Y") {
                 e.Column.DisplayIndex = 1;
-                e.Column.Header = "V (" + units.length(RFC.Units.LabelLength.L) + ")";
+                e.Column.Header = "V (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
                 e.Cancel = false;
             }
             else if (ch == "Z") {
                 e.Cancel = true;
             }
             else if (ch == "CommonValue") {
-                e.Column.Header = "Magnitude (" + units.pressure(RFC.Units.LabelLength.L) + ")";
+                e.Column.Header = "Magnitude (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
                 e.Cancel = false;
             }
             else {
@@ -1335,17 +1335,17 @@ namespace JointBlock_UI.View {
         public RFC.Units units { get; set; }
         public bool magnitude_load_visible {
             get {
-                return load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM;
+                return load_prop.LoadTypeIndex == LoadConditions.LoadType.Uniform;
             }
         }
         public bool elevation_load_visible {
             get {
-                return load_prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION_DEPENDENT;
+                return load_prop.LoadTypeIndex == LoadConditions.LoadType.Elevation;
             }
         }
         public bool nonuniform_load_visible {
             get {
-                return load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION;
+                return load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform;
             }
         }
         public bool is_volume_mode_visible {
@@ -1397,17 +1397,17 @@ namespace JointBlock_UI.View {
         }
         public string U_header {
             get {
-                return "U (" + units.length(RFC.Units.LabelLength.L) + ")";
+                return "U (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
             }
         }
         public string V_header {
             get {
-                return "V (" + units.length(RFC.Units.LabelLength.L) + ")";
+                return "V (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
             }
         }
         public string Magnitude_header {
             get {
-                return "Magnitude (" + units.pressure(RFC.Units.LabelLength.L) + ")";
+                return "Magnitude (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
             }
         }
         public bool ui_visible {
@@ -1418,7 +1418,7 @@ namespace JointBlock_UI.View {
         public bool has_content_for_grid {
             get {
                 return params_.mode == BCGeometryApplicationMode.COORDINATES || 
-                    load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION;
+                    load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform;
             }
         }
         public bool rectangle_param_visible {
@@ -1438,11 +1438,11 @@ namespace JointBlock_UI.View {
         private string getStringForPoint(int id, double magnitude) {
             string label_txt = "";
             if (params_.mode == BCGeometryApplicationMode.COORDINATES
-                || load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
+                || load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform) {
                 label_txt = magnitude.ToString("g6");
-                label_txt = (id + 1).ToString() + ": " + label_txt + " (" + units.pressure(RFC.Units.LabelLength.L) + ")";
+                label_txt = (id + 1).ToString() + ": " + label_txt + " (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
             }
-            if (params_.mode == BCGeometryApplicationMode.COORDINATES && load_prop.LoadTypeIndex != LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
+            if (params_.mode == BCGeometryApplicationMode.COORDINATES && load_prop.LoadTypeIndex != LoadConditions.LoadType.NonUniform) {
                 label_txt = (id + 1).ToString();
             }
             return label_txt;
@@ -1466,20 +1466,20 @@ namespace JointBlock_UI.View {
                 // Labels are placed in sketch coordinates with the shape centred on the origin. W
                 // sits below the bottom edge and H beside the right edge.
                 Point3D ptt = new Point3D(0, -params_.rectangular.height / 2d, 0d);
-                string txt = "W = " + params_.rectangular.width.ToString("g6") + " (" + units.length(RFC.Units.LabelLength.L) + ")";
+                string txt = "W = " + params_.rectangular.width.ToString("g6") + " (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
                 TextLabelWithOffset tt = new(ptt, txt, font_material_name, textColor, outtextColor, new Point2D(0, -10));
                 tt.Selectable = false;
                 _viewport_layout.Labels.Add(tt);
 
                 Point3D ptt2 = new Point3D(params_.rectangular.width / 2d, 0, 0d);
-                string txt2 = "H = " + params_.rectangular.height.ToString("g6")  + " (" + units.length(RFC.Units.LabelLength.L) + ")";
+                string txt2 = "H = " + params_.rectangular.height.ToString("g6")  + " (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
                 TextLabelWithOffset tt2 = new(ptt2, txt2, font_material_name, textColor, outtextColor, new Point2D(40, 0));
                 tt2.Selectable = false;
                 _viewport_layout.Labels.Add(tt2);
             }
             else if (params_.mode == BCGeometryApplicationMode.CIRCLE) {
                 Point3D ptt = new Point3D(0, -params_.circle.radius, 0d);
-                string txt = "R = " + params_.circle.radius.ToString("g6") + " (" + units.length(RFC.Units.LabelLength.L) + ")";
+                string txt = "R = " + params_.circle.radius.ToString("g6") + " (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
                 TextLabelWithOffset tt = new(ptt, txt, font_material_name, textColor, outtextColor, new Point2D(0, -10));
                 tt.Selectable = false;
                 _viewport_layout.Labels.Add(tt);
@@ -1496,13 +1496,13 @@ namespace JointBlock_UI.View {
                     Point3D pt = n2d[i];
                     double mm = 0;
                     string txt = "";
-                    if (load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM) {
+                    if (load_prop.LoadTypeIndex == LoadConditions.LoadType.Uniform) {
                         mm = load_prop.UniformLoad.Magnitude;
                     }
-                    else if (load_prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION_DEPENDENT) {
+                    else if (load_prop.LoadTypeIndex == LoadConditions.LoadType.Elevation) {
                         mm = load_prop.ElevationLoad.TopElevationMagnitude;
                     }
-                    else if (load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
+                    else if (load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform) {
                         // Magnitudes are read by vertex index, so load_point_magnitudes must have
                         // at least as many entries as the outline has vertices minus one.
                         mm = load_point_magnitudes[i].CommonValue;
@@ -1512,11 +1512,11 @@ namespace JointBlock_UI.View {
                     ttt.Selectable = false;
                     // Only per-point labels are mapped in both directions, between label and point
                     // index, so that clicking a label can find its grid row.
-                    if (load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION || params_.mode == BCGeometryApplicationMode.COORDINATES) {
+                    if (load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform || params_.mode == BCGeometryApplicationMode.COORDINATES) {
                         dic[load_point_magnitudes[i]] = ttt;
                         back_dic[ttt] = i;
                     }
-                    if (params_.mode == BCGeometryApplicationMode.COORDINATES || load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
+                    if (params_.mode == BCGeometryApplicationMode.COORDINATES || load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform) {
                         ttt.Selectable = true;
                     }
                     
@@ -1604,7 +1604,7 @@ namespace JointBlock_UI.View {
                     if (back_dic.ContainsKey(temp)) {
                         polygonPointGrid.ScrollIntoView(polygonPointGrid.Items[back_dic[temp]]);
                         int column = 2;
-                        if (load_prop.LoadTypeIndex != LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
+                        if (load_prop.LoadTypeIndex != LoadConditions.LoadType.NonUniform) {
                             column = 0;
                         }
                         var myRow = (DataGridRow)polygonPointGrid.ItemContainerGenerator.ContainerFromIndex(back_dic[temp]);
@@ -1668,7 +1668,7 @@ namespace JointBlock_UI.View {
             get {
                 var spc = load_prop as SupportPressureConditions;
 
-                return spc?.forceApplication ?? SupportPressureConditions.eForceApplication.TWO_FORCE_OPTION;
+                return spc?.forceApplication ?? SupportPressureConditions.eForceApplication.PASSIVE;
             }
 
             set {
@@ -1704,13 +1704,13 @@ namespace JointBlock_UI.View {
         private void SetupSupportPressure() {
             entityTypeName = "Support Pressure";
             typeItems = new List<string> {
-                SupportPressureConditions.getSupportPressureType(LoadConditions.LoadType.UNIFORM),
-                SupportPressureConditions.getSupportPressureType(LoadConditions.LoadType.MAGNITUDE_VS_POSITION)
+                SupportPressureConditions.getSupportPressureType(LoadConditions.LoadType.Uniform),
+                SupportPressureConditions.getSupportPressureType(LoadConditions.LoadType.NonUniform)
             };
         }
 
         private void SetupLoads() {
-            typeItems = new List<string> { EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.UNIFORM), EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.MAGNITUDE_VS_POSITION), EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.ELEVATION_DEPENDENT) };
+            typeItems = new List<string> { EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.Uniform), EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.NonUniform), EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.Elevation) };
         }
 
         public List<string> typeItems { get; set; }
@@ -1738,7 +1738,7 @@ namespace JointBlock_UI.View {
                     spc.setSupportPressureType(value as string);
                 }
                 else {
-                    EnumStringConverter converter = new EnumStringConverter();
+                    EnumDescriptionValueConverter converter = new EnumDescriptionValueConverter();
                     load_prop.LoadTypeIndex = (LoadConditions.LoadType)converter.ConvertBack(value, typeof(LoadConditions.LoadType), null, null);
                 }
                 

@@ -93,3 +93,28 @@ namespace RFC
         }
     }
 }
+
+namespace RFC
+{
+    /// <summary>Where the wizard's shape is put in the model.</summary>
+    public class ObjectTransformations
+    {
+        /// <summary>The centre of the model's box moved to the box's side that the view's plane faces (its normal), so the shape starts above the model.</summary>
+        public Point3D getCenter(CAD3DProject proj, BCGeometryApplicationDirection view)
+        {
+            var pts = proj.GeomGraph.GeometryNodes.SelectMany(g => g.CleanEntities).Where(e => e != null).SelectMany(e =>
+            {
+                e.UpdateBoundingBox(null);
+                return e.BoxMin == null ? new Point3D[0] : new[] { e.BoxMin, e.BoxMax };
+            }).ToList();
+            if (pts.Count == 0)
+                return new Point3D(0, 0, 0);
+            Utility.BoundingBox(pts, out var min, out var max);
+            var c = new Point3D((min.X + max.X) / 2, (min.Y + max.Y) / 2, (min.Z + max.Z) / 2);
+            new BCApplicationWizardParameters { view = view }.getAxes(out _, out _, out var n);
+            var half = new Vector3D((max.X - min.X) / 2, (max.Y - min.Y) / 2, (max.Z - min.Z) / 2);
+            double reach = Math.Abs(n.X) * half.X + Math.Abs(n.Y) * half.Y + Math.Abs(n.Z) * half.Z;
+            return c + n * reach;
+        }
+    }
+}

@@ -177,6 +177,18 @@ namespace RFC
             return new List<ICurve> { new LinearPath(closed) };
         }
 
+        /// <summary>The outline in the sketch as an entity (a lone point while it has under three vertices).</summary>
+        public Entity getBlank2DEntity() => getOuter2DPolyline().FirstOrDefault() as Entity ?? new LinearPath(new List<Point3D> { new Point3D(0, 0, 0) });
+
+        /// <summary>The region the closed outline bounds, as a flat mesh (a lone point while there is none).</summary>
+        private static Entity getFlatOutline(List<ICurve> outline)
+        {
+            var loop = outline.OfType<Entity>().FirstOrDefault()?.Vertices;
+            if (loop == null)
+                return new LinearPath(new List<Point3D> { new Point3D(0, 0, 0) });
+            return (Entity)new Region(outline, Utility.FitPlane(loop)).ConvertToMesh(0, Mesh.natureType.Plain) ?? new LinearPath(loop);
+        }
+
         /// <summary>The outline placed in the model: turned by rotation.X in the view's plane and moved to translation.</summary>
         public List<ICurve> getOuterPolyline()
         {

@@ -195,3 +195,28 @@ namespace RFC
         }
     }
 }
+
+namespace RFC
+{
+    public partial class LinearDirection
+    {
+        /// <summary>Takes the other direction's values.</summary>
+        public void copyFrom(LinearDirection other)
+        {
+            DirectionType = other.DirectionType;
+            DegTrend = other.DegTrend;
+            DegPlunge = other.DegPlunge;
+            X = other.X;
+            Y = other.Y;
+            Z = other.Z;
+            FlipDirection = other.FlipDirection;
+            RaisePropertyChanged(null);
+        }
+    }
+
+    public partial class TemporaryGeometry
+    {
+        /// <summary>The preview nodes the view keeps to update in place (the stand-in view keeps none: previews are set anew).</summary>
+        public List<GeometryNode> GeometryPool { get; } = new List<GeometryNode>();
+    }
+}

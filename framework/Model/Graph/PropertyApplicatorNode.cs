@@ -39,7 +39,8 @@ namespace RFC
         public Vector3D search_direction { get; set; } = new Vector3D(0, 0, -1);
         public Entity BlankEntity { get; set; }
 
-        public Entity getBlankEntity() => BlankEntity;
+        /// <summary>The flat entity: the one kept, else the shape's outline made flat in the model.</summary>
+        public Entity getBlankEntity() => BlankEntity ?? getFlatOutline(getOuterPolyline());
     }
 
     /// <summary>A load magnitude given at a point of the load plane.</summary>

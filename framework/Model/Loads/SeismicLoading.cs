@@ -47,6 +47,7 @@ namespace RFC
                 double t = DegTrend * Math.PI / 180, p = DegPlunge * Math.PI / 180;
                 return new Vector3D(Math.Cos(p) * Math.Sin(t), Math.Cos(p) * Math.Cos(t), -Math.Sin(p));
             }
+            set { X = value.X; Y = value.Y; Z = value.Z; }
         }
 
         public void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)

@@ -73,7 +73,7 @@ namespace Render
     }
 
     /// <summary>A WinForms control holding a viewport layout and its viewports; draws nothing.</summary>
-    public class GeneralViewportLayout : UserControl
+    public partial class GeneralViewportLayout : UserControl
     {
         private readonly List<Viewport3D> _viewports = new List<Viewport3D>();
 

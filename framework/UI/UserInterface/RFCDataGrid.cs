@@ -17,7 +17,7 @@ namespace RFC.UserInterface
     /// helpers for the selected rows. Paste writes from the current cell on, adds rows to a list source when
     /// the text has more, then raises CustomPasteEvent.
     /// </summary>
-    public class RFCDataGrid : DataGrid
+    public partial class RFCDataGrid : DataGrid
     {
         private ICommand _copyCommand;
         private ICommand _pasteCommand;

@@ -19,7 +19,7 @@ namespace devDept.Eyeshot.Entities
     /// <summary>What kind of entity a custom entity is.</summary>
     public enum entityNatureType { Polyline, Mesh, Point, Curve, Surface, Solid }
 
-    public abstract class Entity
+    public abstract partial class Entity
     {
         protected Entity() { }
 

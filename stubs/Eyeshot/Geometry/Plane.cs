@@ -2,7 +2,7 @@
 // orthonormal frame (Origin, AxisX, AxisY, AxisZ = normal), written from the project's calls.
 namespace devDept.Geometry
 {
-    public class Plane
+    public partial class Plane
     {
         public Point3D Origin { get; }
         public Vector3D AxisX { get; }

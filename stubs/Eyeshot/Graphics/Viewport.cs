@@ -41,7 +41,7 @@ namespace devDept.Eyeshot.Labels
     }
 
     /// <summary>A text with a leader line from the anchor, offset on the screen.</summary>
-    public class LeaderAndText : Label
+    public partial class LeaderAndText : Label
     {
         public LeaderAndText(Point3D anchorPoint, string text, string fontMaterialName, Color textColor, int offsetX, int offsetY) : base(anchorPoint)
         {
@@ -63,16 +63,13 @@ namespace devDept.Eyeshot.Labels
     }
 
     /// <summary>A text drawn at an offset from its anchor, with an outline colour.</summary>
-    public partial class TextLabelWithOffset : Label
+    public partial class TextLabelWithOffset : TextOnly
     {
-        public TextLabelWithOffset(Point3D anchorPoint, string text, Font font, Color textColor, Color outlineColor, Point2D offset) : base(anchorPoint)
+        public TextLabelWithOffset(Point3D anchorPoint, string text, Font font, Color textColor, Color outlineColor, Point2D offset) : base(anchorPoint, text, font, textColor)
         {
-            Text = text; Font = font; TextColor = textColor; OutlineColor = outlineColor; Offset = offset;
+            OutlineColor = outlineColor; Offset = offset;
         }
 
-        public string Text { get; set; }
-        public Font Font { get; set; }
-        public Color TextColor { get; set; }
         public Color OutlineColor { get; set; }
         public Point2D Offset { get; set; }
     }
@@ -102,12 +99,12 @@ namespace devDept.Eyeshot.Environment
     {
         public SelectionChangedEventArgs(IList<object> addedItems, IList<object> removedItems)
         {
-            AddedItems = addedItems?.ToList() ?? new List<object>();
-            RemovedItems = removedItems?.ToList() ?? new List<object>();
+            AddedItems = addedItems?.Select(i => new SelectedItem(i)).ToList() ?? new List<SelectedItem>();
+            RemovedItems = removedItems?.Select(i => new SelectedItem(i)).ToList() ?? new List<SelectedItem>();
         }
 
-        public List<object> AddedItems { get; }
-        public List<object> RemovedItems { get; }
+        public List<SelectedItem> AddedItems { get; }
+        public List<SelectedItem> RemovedItems { get; }
     }
 }
 
