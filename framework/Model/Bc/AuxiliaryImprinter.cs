@@ -44,7 +44,7 @@ namespace RFC
         }
     }
 
-    public static partial class Geometer
+    public partial class Geometer
     {
         /// <summary>A flat face's plane, its boundary loops (closed polylines) and the region they bound.</summary>
         public static void getFaceGeometry(EntityPiece face, ref Plane plane, ref List<ICurve> curves, ref Region region)
@@ -58,7 +58,7 @@ namespace RFC
         }
     }
 
-    public static partial class Geometer
+    public partial class Geometer
     {
         /// <summary>The boundary loops (closed polylines) of triangles: their edges used by one triangle, in the triangles' direction.</summary>
         internal static List<LinearPath> boundaryLoops(IList<IndexTriangle> tris, IList<Point3D> pts)

@@ -24,7 +24,7 @@ namespace RFC
             appProps.Direction(location, piece?.GetNormal());
     }
 
-    public static partial class Geometer
+    public partial class Geometer
     {
         /// <summary>The point of the piece (faces, edges or a vertex of its entity) nearest to pt; null when the piece has no geometry.</summary>
         public static Point3D NearestPointOnSubEntity(EntityPiece piece, Point3D pt)

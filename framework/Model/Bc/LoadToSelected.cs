@@ -80,7 +80,7 @@ namespace RFC
         public Label Label { get; }
     }
 
-    public static partial class Geometer
+    public partial class Geometer
     {
         public static void UpdateBoundingBox(Entity entity) => entity?.UpdateBoundingBox(null);
 
@@ -218,5 +218,38 @@ namespace RFC
     {
         /// <summary>The preview nodes the view keeps to update in place (the stand-in view keeps none: previews are set anew).</summary>
         public List<GeometryNode> GeometryPool { get; } = new List<GeometryNode>();
+    }
+}
+
+namespace RFC
+{
+    public partial class LoadPoint
+    {
+        public double X { get => Point.X; set => Point = new Point3D(value, Point.Y, Point.Z); }
+        public double Y { get => Point.Y; set => Point = new Point3D(Point.X, value, Point.Z); }
+        public double Z { get => Point.Z; set => Point = new Point3D(Point.X, Point.Y, value); }
+
+        /// <summary>Keeps the point as picked (before projection onto the faces).</summary>
+        public void SaveUnprojected() => unprojected = new Point3D(Point.X, Point.Y, Point.Z);
+    }
+
+    public partial class AddLoadToSelectedModel
+    {
+        /// <summary>The stages the load applies in.</summary>
+        public BoundaryApplicationDuration Duration => new BoundaryApplicationDuration(InstallStage, RemovalStage);
+
+        // The load's points are the selected pieces' corners: elevation magnitudes are given at them.
+        public void FaceSelectionInitialize(List<Entity> entities) => initializePoints(entities);
+        public void EdgeSelectionInitialize(List<Entity> entities) => initializePoints(entities);
+        public void VertexSelectionInitialize(List<Entity> entities) => initializePoints(entities);
+
+        private void initializePoints(List<Entity> entities)
+        {
+            var corners = entities.SelectMany(e => e is Point p ? new[] { p.Position } : e.Vertices)
+                .GroupBy(p => (p.X, p.Y, p.Z)).Select(g => g.First()).ToList();
+            LoadPropertyData.ElevationLoad.Points = new System.Collections.ObjectModel.ObservableCollection<LoadPoint>(
+                corners.Select((p, i) => new LoadPoint(new Point3D(p.X, p.Y, p.Z), 0) { Index = i, IsBoundary = true }));
+            SetElevationMagnitudes();
+        }
     }
 }

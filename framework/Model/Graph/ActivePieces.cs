@@ -78,7 +78,7 @@ namespace RFC
         public void OnNodesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) { }
     }
 
-    public static partial class Geometer
+    public partial class Geometer
     {
         /// <summary>The entity as a mesh (a copy); a region is triangulated; null for entities without a surface.</summary>
         public static Mesh ConvertToMesh(Entity entity) =>

@@ -37,7 +37,7 @@ namespace RFC
     }
 
     /// <summary>The names of the graph's nodes, one per node UID.</summary>
-    public class NodeNames
+    public partial class NodeNames
     {
         private readonly Dictionary<string, string> _uidToName = new Dictionary<string, string>();
         private readonly HashSet<string> _reserved = new HashSet<string>();

@@ -8,7 +8,7 @@ using devDept.Geometry;
 
 namespace RFC
 {
-    public static partial class Geometer
+    public partial class Geometer
     {
         /// <summary>True for a closed mesh (every edge shared by two triangles) that holds a volume.</summary>
         public static bool IsVolume(Entity entity)

@@ -6,7 +6,7 @@ using devDept.Geometry;
 namespace RFC
 {
     /// <summary>Flat geometry of meshes.</summary>
-    public static partial class Geometer
+    public partial class Geometer
     {
         /// <summary>
         /// The plane of a flat mesh (best fit through its vertices), its boundary loops (edges used

@@ -3,7 +3,7 @@ using RFC.GenericViewModel;
 namespace RFC
 {
     /// <summary>The open CAD document: its project and the view context showing it.</summary>
-    public class CADDocumentViewModel : ViewModelBase
+    public partial class CADDocumentViewModel : ViewModelBase
     {
         public CADDocumentViewModel(CAD3DProject project, CADProjectViewContext viewContext)
         {

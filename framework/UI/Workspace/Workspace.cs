@@ -68,7 +68,7 @@ namespace RFC
     }
 
     /// <summary>The command list of the load commands: sorts the selected geometry into faces, edges, vertices and their nodes.</summary>
-    public abstract class CADLoadCommands : CommandList
+    public abstract partial class CADLoadCommands : CommandList
     {
         protected CADLoadCommands(Workspace ws) : base(ws) { }
 

@@ -1,6 +1,6 @@
 // Stand-in for members of the Eyeshot CAD component (not served) that 002's load previews call:
 // Mesh.Rotate about an axis through a centre, Transformation.Mirror, LinearPath.GetPointsByLength,
-// Vector3D from/to a coordinate array.
+// Vector3D from/to a coordinate array, Vector3D.AreOrthogonal, Utility.IsPointInside.
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
@@ -74,5 +74,22 @@ namespace devDept.Eyeshot.Labels
         /// <summary>A label at a node of the mesh (else anywhere) / placed by the caller.</summary>
         public bool is_nodal { get; set; }
         public bool is_custom { get; set; }
+    }
+}
+
+namespace devDept.Geometry
+{
+    public partial class Vector3D
+    {
+        /// <summary>True when the angle between the vectors is within tolerance (radians) of a right angle.</summary>
+        public static bool AreOrthogonal(Vector3D a, Vector3D b, double tolerance) =>
+            System.Math.Abs(Dot(a, b)) <= System.Math.Sin(tolerance) * a.Length * b.Length;
+    }
+
+    public static partial class Utility
+    {
+        /// <summary>True when the point lies in the box [min, max].</summary>
+        public static bool IsPointInside(Point3D p, Point3D min, Point3D max) =>
+            p.X >= min.X && p.X <= max.X && p.Y >= min.Y && p.Y <= max.Y && p.Z >= min.Z && p.Z <= max.Z;
     }
 }
