@@ -9,6 +9,41 @@ namespace Tests.JointBlockUI
 {
     public class AuxiliaryImprinterTests
     {
+        class Project : CAD3DProject
+        {
+            public Project() : base("model.proj", true, new ImmediateLongActionHandler(), "Model")
+            {
+                _geomGraph = new CAD3DGraph(this);
+            }
+
+            public override FunctionLibrary GetFunctionLibrary() => null;
+        }
+
+        static double Area(EntityPiece f)
+        {
+            var pts = f.GetUnfilteredFace().Item2;
+            return f.GetUnfilteredFace().Item1.Sum(t => Vector3D.Cross(pts[t.V2] - pts[t.V1], pts[t.V3] - pts[t.V1]).Length / 2);
+        }
+
+        /// <summary>The load wizard's 2 x 1 rectangle on the XY plane, swept through a 4 x 4 x 4 box, imprints itself on the top and bottom faces.</summary>
+        [Fact]
+        public void WizardRectangleIsSweptThroughTheModel()
+        {
+            var proj = new Project();
+            var box = proj.GeomGraph.addPrimitive(null, Mesh.CreateBox(4, 4, 4, Mesh.natureType.Plain), "Rock", CAD3DGraph.GEOLOGY_ROLE, null, false, false);
+            var p = new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.RECTANGLE, translation = new Point3D(2, 2, 4) };
+            p.rectangular.width = 2;
+
+            var shape = BCApplicationWizard.CreatePrimitiveForWizard(proj, p, true);
+            Assert.True(proj.GeomGraph.Contains(shape));
+            List<int> inside = null;
+            var node = AuxiliaryImprinter.DoImprint(proj.GeomGraph, shape, box, ref inside).Item1;
+
+            var faces = node.Sub.GetFaceEntityPieces();
+            Assert.Equal(new[] { 0.0, 4.0 }, inside.Select(f => System.Math.Round(faces[f].GetUnfilteredFace().Item2[faces[f].GetUnfilteredFace().Item1[0].V1].Z, 9)).OrderBy(z => z));
+            Assert.All(inside, f => Assert.Equal(2, Area(faces[f]), 9));
+        }
+
         /// <summary>A 2 x 2 square prism through a 4 x 4 x 4 box splits its top and bottom faces; the box stays closed with its volume.</summary>
         [Fact]
         public void SquareSplitsTheBoxFaces()
@@ -24,7 +59,7 @@ namespace Tests.JointBlockUI
             var node = result.Item1;
             Assert.Same(box, node.Parents[0]);
             var faces = node.Sub.GetFaceEntityPieces();
-            var areas = faces.Select(f => f.GetUnfilteredFace().Item1.Sum(t => Vector3D.Cross(f.GetUnfilteredFace().Item2[t.V2] - f.GetUnfilteredFace().Item2[t.V1], f.GetUnfilteredFace().Item2[t.V3] - f.GetUnfilteredFace().Item2[t.V1]).Length / 2)).ToList();
+            var areas = faces.Select(Area).ToList();
             // Six box faces, the top and bottom ones each split into the square and the ring around it.
             Assert.Equal(8, faces.Count);
             Assert.Equal(new[] { 0, 1 }.Select(_ => 4.0), inside.Select(f => System.Math.Round(areas[f], 9)));
