@@ -75,7 +75,7 @@ namespace devDept.Eyeshot.Entities
             }
         }
 
-        static IList<Point3D> Points(Entity e) => e is Curve c ? c.ControlPoints : e is LinearPath l ? l.Vertices : (IList<Point3D>)new Point3D[0];
+        static IList<Point3D> Points(Entity e) => e is LinearPath l ? l.Vertices : e is Curve c ? c.ControlPoints : (IList<Point3D>)new Point3D[0];
 
         protected override IList<Point3D> BoxPoints => CurveList.OfType<Entity>().SelectMany(Points).ToList();
 

@@ -1,5 +1,5 @@
 // Stand-in for devDept.Eyeshot.Entities.LinearPath of the Eyeshot CAD component (not served): a
-// polyline through its points (a Curve, as in Eyeshot). It draws nothing.
+// polyline through its points (a Curve of degree 1: its control points are its vertices). It draws nothing.
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
@@ -10,13 +10,13 @@ namespace devDept.Eyeshot.Entities
     {
         public LinearPath(IList<Point3D> points)
         {
-            Vertices = points.ToArray();
+            ControlPoints = Vertices = points.ToArray();
         }
 
         /// <summary>A polyline of count points, all at the origin until set.</summary>
         public LinearPath(int count)
         {
-            Vertices = Enumerable.Range(0, count).Select(i => new Point3D(0, 0, 0)).ToArray();
+            ControlPoints = Vertices = Enumerable.Range(0, count).Select(i => new Point3D(0, 0, 0)).ToArray();
         }
 
         public Point3D StartPoint => Vertices[0];
