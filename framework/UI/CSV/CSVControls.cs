@@ -97,7 +97,7 @@ namespace RFC
     /// The dialog that maps the columns of a delimited file onto the titles wanted: delimiters, header rows to skip,
     /// and the file column for each title (a preview of the file's first rows beside).
     /// </summary>
-    public class CSVImporterConstructor : DialogViewModelBase, IResizableDialogViewModel
+    public partial class CSVImporterConstructor : DialogViewModelBase, IResizableDialogViewModel
     {
         /// <summary>A rule the mapping must pass: the message when it doesn't, else null.</summary>
         public delegate string ValidationRule(CSVImporterConstructor importer);

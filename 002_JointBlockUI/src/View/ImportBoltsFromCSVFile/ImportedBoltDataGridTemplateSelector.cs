@@ -26,11 +26,11 @@ namespace JointBlock_UI.View.ImportBoltsFromCSVFile
             {
                 switch (vm.ImportOptionType)
                 {
-                    case CSVImportOptionType.ImportOptionA:
+                    case CSVImportOptionType.DEFINE_BY_START_END:
                         return DataGridTemplateA;
-                    case CSVImportOptionType.ImportOptionB:
+                    case CSVImportOptionType.DEFINE_BY_START_ORIENTATION_TRP:
                         return DataGridTemplateB;
-                    case CSVImportOptionType.ImportOptionC:
+                    case CSVImportOptionType.DEFINE_BY_START_ORIENTATION_DIRECTION_VECTOR:
                         return DataGridTemplateC;
                 }
             }
