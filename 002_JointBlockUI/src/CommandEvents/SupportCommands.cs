@@ -80,7 +80,7 @@ namespace JointBlock_UI.CommandEvents
         )
         {
             // The active operation names the running command. Every exit path of this window
-            // resets it to "".
+            // resets it to "Idle".
             proj.ActiveOperation = isEdit ? SupportCommands.EditBolts : SupportCommands.AddBolts;
             // Part-level wrappers are skipped. Only lower-level selected pieces are considered.
             IEnumerable<IViewIndependentEntityWrapper> viws = proj.GeomGraph.GeometryDisplayControl.SelectedGeometry.Where(wrapper => wrapper.EntityLevel != EntityLevel.Part);

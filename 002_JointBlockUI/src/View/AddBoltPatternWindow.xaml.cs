@@ -39,7 +39,7 @@ namespace JointBlock_UI.View
             var preview = new List<Tuple<Entity, string, PropertyData, LabelModel>>();
             if (ViewModel.params_.BlankEntity != null)
                 preview.Add(Tuple.Create(ViewModel.params_.BlankEntity, "", (PropertyData)null, (LabelModel)null));
-            preview.AddRange(ViewModel.bolt_preview_points.Select(p => Tuple.Create((Entity)new Point(p), "", (PropertyData)null, (LabelModel)null)));
+            preview.AddRange(ViewModel.bolt_preview_points.Select(p => Tuple.Create((Entity)new devDept.Eyeshot.Entities.Point(p), "", (PropertyData)null, (LabelModel)null)));
             _graph.TemporaryGeom.SetPreview(preview);
         }
     }

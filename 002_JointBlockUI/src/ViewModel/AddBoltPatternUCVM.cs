@@ -108,7 +108,7 @@ namespace JointBlock_UI.ViewModel
         public bool UsePath
         {
             get => params_.bc_spacing_mode == BCGeometrySpacingMode.BoltParametrizationMode;
-            set { params_.bc_spacing_mode = value ? BCGeometrySpacingMode.BoltParametrizationMode : BCGeometrySpacingMode.EqualSpacingMode; NotifyPropertyChanged(); }
+            set { params_.bc_spacing_mode = value ? BCGeometrySpacingMode.BoltParametrizationMode : BCGeometrySpacingMode.ProjectionMode; NotifyPropertyChanged(); }
         }
 
         /// <summary>The ends of the path a path pattern follows (projected onto the faces before use).</summary>
@@ -140,7 +140,7 @@ namespace JointBlock_UI.ViewModel
             }
         }
 
-        /// <summary>The outline and direction become the wizard parameters' flat entity and search direction (the opposite way back).</summary>
+        /// <summary>The outline and direction become the wizard parameters' flat entity and search direction.</summary>
         private void UpdateShape()
         {
             var pts = (_outlineText ?? "").Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(ParsePoint).Where(p => p != null).ToList();
@@ -148,7 +148,6 @@ namespace JointBlock_UI.ViewModel
             if (d != null && !d.Equals(Point3D.Origin))
             {
                 params_.search_direction = new Vector3D(d.X, d.Y, d.Z);
-                params_.conter_serach_direction = new Vector3D(-d.X, -d.Y, -d.Z);
             }
             if (pts.Count < 3)
             {

@@ -2,7 +2,7 @@ using devDept.Geometry;
 
 namespace EntityOperators
 {
-    public static class CustomVector
+    public static partial class CustomVector
     {
         /// <summary>The centroid of the points.</summary>
         public static Point3D Average(params Point3D[] pts)

@@ -130,6 +130,12 @@ namespace RFC
 
         /// <summary>How the bolts of the parent operation are laid.</summary>
         public BoltApplicationProperties BoltAppProps => (ParentOperation as BoltOperationNode)?.BoltAppProps;
+
+        /// <summary>The bolts' heads and ends (a force-diagram node lays them; empty on others).</summary>
+        public List<Point3D> StartLocations { get; protected set; } = new List<Point3D>();
+        public List<Point3D> EndLocations { get; protected set; } = new List<Point3D>();
+        /// <summary>For each bolt, the index of its piece in the applicator's AppliedGeometry.</summary>
+        public List<int> BoltIndexToPieceIndex { get; protected set; } = new List<int>();
     }
 
     /// <summary>The bolts on one applied piece: their heads (start) and their ends in the rock.</summary>
@@ -154,10 +160,6 @@ namespace RFC
 
         /// <summary>The index of this node's piece in its applicator's AppliedGeometry; -1 when restored from a file.</summary>
         public int PieceIndex { get; } = -1;
-        public List<Point3D> StartLocations { get; private set; } = new List<Point3D>();
-        public List<Point3D> EndLocations { get; private set; } = new List<Point3D>();
-        /// <summary>For each bolt, the index of its piece in the applicator's AppliedGeometry.</summary>
-        public List<int> BoltIndexToPieceIndex { get; private set; } = new List<int>();
 
         /// <summary>
         /// One bolt per location on this node's piece: from the location, Length along the

@@ -7,7 +7,7 @@ using devDept.Geometry;
 
 namespace devDept.Eyeshot.Entities
 {
-    public class Region : Entity
+    public partial class Region : Entity
     {
         public List<ICurve> ContourList { get; }
         public Plane Plane { get; }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace devDept.Geometry
 {
-    public static class Utility
+    public static partial class Utility
     {
         /// <summary>The axis-aligned box of the points; min and max are null when there are none.</summary>
         public static void BoundingBox(IList<Point3D> pts, out Point3D min, out Point3D max)

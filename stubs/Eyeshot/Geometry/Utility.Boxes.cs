@@ -1,0 +1,14 @@
+// Stand-in for devDept.Geometry.Utility of the Eyeshot CAD component (not served): axis-aligned box tests.
+namespace devDept.Geometry
+{
+    public static partial class Utility
+    {
+        /// <summary>True when the boxes (min1, max1) and (min2, max2) meet (touching counts).</summary>
+        public static bool DoOverlap(Point3D min1, Point3D max1, Point3D min2, Point3D max2) =>
+            min1.X <= max2.X && min2.X <= max1.X && min1.Y <= max2.Y && min2.Y <= max1.Y && min1.Z <= max2.Z && min2.Z <= max1.Z;
+
+        /// <summary>True when the point lies in the box (min, max), its faces included.</summary>
+        public static bool IsPointInside(Point3D p, Point3D min, Point3D max) =>
+            p.X >= min.X && p.X <= max.X && p.Y >= min.Y && p.Y <= max.Y && p.Z >= min.Z && p.Z <= max.Z;
+    }
+}
