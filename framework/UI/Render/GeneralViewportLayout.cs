@@ -73,7 +73,7 @@ namespace Render
     }
 
     /// <summary>A WinForms control holding a viewport layout and its viewports; draws nothing.</summary>
-    public class GeneralViewportLayout : UserControl
+    public class GeneralViewportLayout : BaseViewportLayout
     {
         private readonly List<Viewport3D> _viewports = new List<Viewport3D>();
 
@@ -83,9 +83,9 @@ namespace Render
 
         public IEnumerable<Viewport> Viewports => _viewports;
 
-        public GridLayout Layout { get; set; } = new GridLayout(1, 1);
+        public override GridLayout Layout { get; set; } = new GridLayout(1, 1);
 
-        public Viewport3D add_viewport3d()
+        public override Viewport3D add_viewport3d()
         {
             var vp = new Viewport3D();
             _viewports.Add(vp);

@@ -1,0 +1,51 @@
+// The maker's viewport wrappers over the Eyeshot stand-in: the base of the layouts, with the mouse actions
+// they take and their rotation settings (nothing is drawn, so the actions only stand listed).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using devDept.Eyeshot;
+
+namespace Render
+{
+    /// <summary>A mouse action a layout may take.</summary>
+    public abstract class ViewportAction
+    {
+        public bool Enabled { get; set; }
+    }
+
+    /// <summary>Makes the viewport under the mouse the active one.</summary>
+    public class ActivateViewportUnderMouse : ViewportAction { }
+
+    /// <summary>Maximizes a viewport of the layout (double click).</summary>
+    public class MaximizeViewport : ViewportAction { }
+
+    /// <summary>Resizes the layout's cells by dragging their borders.</summary>
+    public class ResizeLayout : ViewportAction { }
+
+    /// <summary>The mouse actions of a layout, one of each kind.</summary>
+    public class ViewportActionList
+    {
+        private readonly List<ViewportAction> _actions = new List<ViewportAction>();
+
+        public IReadOnlyList<ViewportAction> Actions => _actions;
+
+        /// <summary>Adds the action (replacing one of its kind), enabled or not.</summary>
+        public T add<T>(bool enabled) where T : ViewportAction, new()
+        {
+            _actions.RemoveAll(a => a is T);
+            var action = new T { Enabled = enabled };
+            _actions.Add(action);
+            return action;
+        }
+    }
+
+    /// <summary>A WinForms control laying out viewports in a grid.</summary>
+    public abstract class BaseViewportLayout : UserControl
+    {
+        public ViewportActionList ActionList { get; } = new ViewportActionList();
+        public RotateSettings Rotate { get; } = new RotateSettings();
+        public abstract GridLayout Layout { get; set; }
+        public abstract Viewport3D add_viewport3d();
+    }
+}
