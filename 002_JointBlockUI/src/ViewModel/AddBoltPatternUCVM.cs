@@ -16,9 +16,9 @@ namespace JointBlock_UI.ViewModel
 
     /// <summary>
     /// The bolt pattern wizard: the bolt property, the stages, the outline the pattern is laid in
-    /// (points in one plane, one per line) with the direction it is projected along onto the model,
-    /// the spacings, and for a path pattern the path's two ends. SupportCommands projects
-    /// bolt_preview_points (or the path) onto the faces the outline meets.
+    /// (its vertices in a plane of the view through an origin, projected onto the model along the
+    /// plane's normal), the spacings, and for a path pattern the path's two ends. SupportCommands
+    /// projects bolt_preview_points (or the path) onto the faces the outline meets.
     /// </summary>
     public class AddBoltPatternUCVM : DialogViewModelBase
     {
@@ -29,7 +29,7 @@ namespace JointBlock_UI.ViewModel
 
         private readonly CAD3DProject _proj;
         private string _outlineText = "";
-        private string _searchDirectionText = "0, 0, -1";
+        private bool _flipDirection;
         private BoltDataLE _selectedBoltProp;
         private ICommand _showPropertiesCommand;
 
@@ -45,16 +45,12 @@ namespace JointBlock_UI.ViewModel
             RemovalStages.Add(Stage.AFTER_LAST);
             volume_leaves = proj.GeomGraph.getExternalVolumeLeaves().ToList();
             picked_geometry_node = volume_leaves.FirstOrDefault();
-            params_ = new BCApplicationWizardParameters();
-            // An edited pattern starts from the outline and direction it was laid with.
-            if (bcParams != null)
-            {
-                params_.bc_spacing_mode = bcParams.bc_spacing_mode;
-                if (bcParams.search_direction != null)
-                    _searchDirectionText = FormatPoint(bcParams.search_direction.AsPoint);
-                if (bcParams.BlankEntity is Region r && r.ContourList.FirstOrDefault() is LinearPath lp)
-                    _outlineText = string.Join(Environment.NewLine, (lp.IsClosed ? lp.Vertices.Take(lp.Vertices.Length - 1) : lp.Vertices).Select(FormatPoint));
-            }
+            // An edited pattern starts from the shape and direction it was laid with.
+            params_ = bcParams != null ? new BCApplicationWizardParameters(bcParams) : new BCApplicationWizardParameters();
+            params_.mode = BCGeometryApplicationMode.COORDINATES;
+            _outlineText = string.Join(Environment.NewLine, params_.points.Select(p => string.Format(CultureInfo.CurrentCulture, "{0:G6}, {1:G6}", p.X, p.Y)));
+            params_.getAxes(out _, out _, out Vector3D n);
+            _flipDirection = params_.search_direction != null && Vector3D.Dot(params_.search_direction, n) < 0;
             UpdateBoltPropCollection();
             selected_bolt_prop = boltProp != null ? bolt_prop_collection.FirstOrDefault(b => b.ID == boltProp.ID) ?? bolt_prop_collection.FirstOrDefault() : bolt_prop_collection.FirstOrDefault();
             UpdateShape();
@@ -72,6 +68,13 @@ namespace JointBlock_UI.ViewModel
         public List<GeometryNode> volume_leaves { get; }
         /// <summary>The volume the pattern is laid on when the outline picks one object.</summary>
         public GeometryNode picked_geometry_node { get; set; }
+
+        /// <summary>The pattern goes on the picked volume only (its neighbours are imprinted but take no bolts).</summary>
+        public bool OnlyPickedVolume
+        {
+            get => params_.bc_application_mode == BCGeometryProjectionMode.UsePickedObject;
+            set { params_.bc_application_mode = value ? BCGeometryProjectionMode.UsePickedObject : BCGeometryProjectionMode.REGULAR; NotifyPropertyChanged(); }
+        }
 
         public ObservableCollection<BlockJointBoltData> bolt_prop_collection { get; } = new ObservableCollection<BlockJointBoltData>();
 
@@ -91,18 +94,34 @@ namespace JointBlock_UI.ViewModel
 
         public ICommand ShowPropertiesCommand => _showPropertiesCommand ?? (_showPropertiesCommand = new RelayCommand(o => ShowPropertiesLauncher?.Invoke(this)));
 
-        /// <summary>The outline's corners, "x, y, z" one per line.</summary>
+        /// <summary>The outline's corners in the plane (along its x and y axes from the origin), "x, y" one per line.</summary>
         public string OutlineText
         {
             get => _outlineText;
             set { _outlineText = value; UpdateShape(); NotifyPropertyChanged(); }
         }
 
-        /// <summary>The direction the outline is projected along onto the model, "x, y, z".</summary>
-        public string SearchDirectionText
+        public Array Views => Enum.GetValues(typeof(BCGeometryApplicationDirection));
+
+        /// <summary>The plane the outline is drawn in.</summary>
+        public BCGeometryApplicationDirection View
         {
-            get => _searchDirectionText;
-            set { _searchDirectionText = value; UpdateShape(); NotifyPropertyChanged(); }
+            get => params_.view;
+            set { params_.view = value; UpdateShape(); NotifyPropertyChanged(); }
+        }
+
+        /// <summary>Where the outline's origin lies in the model.</summary>
+        public Point3D Origin
+        {
+            get => params_.translation;
+            set { params_.translation = value; UpdateShape(); NotifyPropertyChanged(); }
+        }
+
+        /// <summary>The model lies on the positive side of the plane (the outline is projected along its normal, not against it).</summary>
+        public bool FlipDirection
+        {
+            get => _flipDirection;
+            set { _flipDirection = value; UpdateShape(); NotifyPropertyChanged(); }
         }
 
         public bool UsePath
@@ -127,12 +146,15 @@ namespace JointBlock_UI.ViewModel
                 var points = new List<Point3D>();
                 if (!(params_.BlankEntity is Region region) || bolt_application_prop.HorizontalSpacing <= 0 || bolt_application_prop.VerticalSpacing <= 0)
                     return points;
-                var corners = ((LinearPath)region.ContourList[0]).Vertices.Select(region.Plane.Project).ToList();
-                double u0 = corners.Min(c => c.X), u1 = corners.Max(c => c.X), v0 = corners.Min(c => c.Y), v1 = corners.Max(c => c.Y);
+                params_.getAxes(out Vector3D ax, out Vector3D ay, out _);
+                Point3D o = params_.translation;
+                var corners = ((LinearPath)region.ContourList[0]).Vertices;
+                double u0 = corners.Min(c => Vector3D.Dot(c - o, ax)), u1 = corners.Max(c => Vector3D.Dot(c - o, ax));
+                double v0 = corners.Min(c => Vector3D.Dot(c - o, ay)), v1 = corners.Max(c => Vector3D.Dot(c - o, ay));
                 for (double u = u0 + bolt_application_prop.HorizontalOffset; u <= u1; u += bolt_application_prop.HorizontalSpacing)
                     for (double v = v0 + bolt_application_prop.VerticalOffset; v <= v1; v += bolt_application_prop.VerticalSpacing)
                     {
-                        Point3D p = region.Plane.PointAt(new Point2D(u, v));
+                        Point3D p = o + ax * u + ay * v;
                         if (region.IsPointInside(p) || region.IsPointOnContour(p, 1e-8))
                             points.Add(p);
                     }
@@ -140,32 +162,26 @@ namespace JointBlock_UI.ViewModel
             }
         }
 
-        /// <summary>The outline and direction become the wizard parameters' flat entity and search direction.</summary>
+        /// <summary>
+        /// The outline becomes the wizard parameters' shape (its vertices, placed by the plane and origin) and flat
+        /// entity; the search direction runs from the model back to the plane (against the projection).
+        /// </summary>
         private void UpdateShape()
         {
-            var pts = (_outlineText ?? "").Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(ParsePoint).Where(p => p != null).ToList();
-            Point3D d = ParsePoint(_searchDirectionText);
-            if (d != null && !d.Equals(Point3D.Origin))
+            params_.points.Clear();
+            foreach (string line in (_outlineText ?? "").Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                params_.search_direction = new Vector3D(d.X, d.Y, d.Z);
+                var n = line.Split(new[] { ',', ';', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(t => double.TryParse(t, NumberStyles.Float, CultureInfo.CurrentCulture, out double d) ? d : double.NaN).ToArray();
+                if (n.Length >= 2 && !double.IsNaN(n[0]) && !double.IsNaN(n[1]))
+                    params_.points.Add(new BCPoint(n[0], n[1], 0, 0));
             }
-            if (pts.Count < 3)
-            {
-                params_.BlankEntity = null;
-                return;
-            }
-            pts.Add((Point3D)pts[0].Clone());
-            params_.BlankEntity = new Region(new ICurve[] { new LinearPath(pts) }, new Plane(pts[0], pts[1], pts[2]));
+            params_.getAxes(out _, out _, out Vector3D normal);
+            params_.search_direction = _flipDirection ? new Vector3D(-normal.X, -normal.Y, -normal.Z) : normal;
+            params_.projection_plane_direction = null;
+            var outline = params_.getOuterPolyline().FirstOrDefault();
+            params_.BlankEntity = outline == null ? null : new Region(new[] { outline }, new Plane(params_.translation, normal));
         }
-
-        private static Point3D ParsePoint(string s)
-        {
-            var n = (s ?? "").Split(new[] { ',', ';', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(t => double.TryParse(t, NumberStyles.Float, CultureInfo.CurrentCulture, out double d) ? d : double.NaN).ToArray();
-            return n.Length == 3 && !n.Any(double.IsNaN) ? new Point3D(n[0], n[1], n[2]) : null;
-        }
-
-        private static string FormatPoint(Point3D p) => string.Format(CultureInfo.CurrentCulture, "{0:G6}, {1:G6}, {2:G6}", p.X, p.Y, p.Z);
 
         public override bool CanOkay(object parameter) => selected_bolt_prop != null && params_.BlankEntity != null;
 
