@@ -9,29 +9,30 @@ namespace Tests.JointBlockUI
 {
     /// <summary>
     /// SupportCommands can't load under Mono (its window collection is typed on a WPF window), so its bolt-pattern
-    /// search is followed here through the WPF-free piece it rests on: splitting the faces found into continuous patches.
+    /// step is followed here through the WPF-free piece it rests on: grouping the faces found by the entity they lie
+    /// on (one group per imprinted node; several groups make the command keep the one with most points).
     /// </summary>
     public class SupportSpatialSearchTests
     {
-        static EntityPiece Quad(Point3D a, Point3D b, Point3D c, Point3D d) =>
-            new EntityPiece(null, new Mesh(new List<Point3D> { a, b, c, d }, new List<IndexTriangle> { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3) }), EntityLevel.Face);
-
-        /// <summary>Two faces of separate meshes meeting along an edge form one patch; a face apart forms another.</summary>
+        /// <summary>Faces of one mesh form one group (its triangles, the pieces' indices); a face of another mesh forms another.</summary>
         [Fact]
-        public void FacesSplitIntoContinuousPatches()
+        public void FacesGroupByTheirEntity()
         {
+            var box = new Mesh(new List<Point3D> { new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(1, 1, 0), new Point3D(0, 1, 0), new Point3D(1, 0, 1), new Point3D(1, 1, 1) },
+                new List<IndexTriangle> { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3), new IndexTriangle(1, 4, 5), new IndexTriangle(1, 5, 2) });
+            var other = new Mesh(new List<Point3D> { new Point3D(5, 0, 0), new Point3D(6, 0, 0), new Point3D(6, 1, 0) }, new List<IndexTriangle> { new IndexTriangle(0, 1, 2) });
             var faces = new List<EntityPiece>
             {
-                Quad(new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(1, 1, 0), new Point3D(0, 1, 0)),
-                Quad(new Point3D(5, 0, 0), new Point3D(6, 0, 0), new Point3D(6, 1, 0), new Point3D(5, 1, 0)),
-                Quad(new Point3D(1, 0, 0), new Point3D(1, 0, 1), new Point3D(1, 1, 1), new Point3D(1, 1, 0)),
+                new EntityPiece(null, box, EntityLevel.Face, new List<int> { 0, 1 }),
+                new EntityPiece(null, other, EntityLevel.Face, new List<int> { 0 }),
+                new EntityPiece(null, box, EntityLevel.Face, new List<int> { 2, 3 }),
             };
 
-            var patches = Geometer.getEntityFromEntityPieces(faces);
+            var groups = Geometer.getEntityFromEntityPieces(faces);
 
-            Assert.Equal(2, patches.Count);
-            Assert.Contains(patches, p => p.Item3.OrderBy(i => i).SequenceEqual(new[] { 0, 2 }) && ((Mesh)p.Item1).Triangles.Length == 4);
-            Assert.Contains(patches, p => p.Item3.SequenceEqual(new[] { 1 }));
+            Assert.Equal(2, groups.Count);
+            Assert.Contains(groups, g => g.Item3.SequenceEqual(new[] { 0, 2 }) && ((Mesh)g.Item1).Triangles.Length == 4 && g.Item2 == EntityLevel.Face);
+            Assert.Contains(groups, g => g.Item3.SequenceEqual(new[] { 1 }));
         }
     }
 }

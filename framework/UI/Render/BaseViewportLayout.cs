@@ -43,8 +43,10 @@ namespace Render
     /// <summary>A WinForms control laying out viewports in a grid.</summary>
     public abstract class BaseViewportLayout : UserControl
     {
+        /// <summary>The Eyeshot layout holding the entities and settings.</summary>
+        public ViewportLayout ViewportLayout { get; } = new ViewportLayout();
         public ViewportActionList ActionList { get; } = new ViewportActionList();
-        public RotateSettings Rotate { get; } = new RotateSettings();
+        public RotateSettings Rotate => ViewportLayout.Rotate;
         public abstract GridLayout Layout { get; set; }
         public abstract Viewport3D add_viewport3d();
     }

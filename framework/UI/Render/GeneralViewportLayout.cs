@@ -73,11 +73,9 @@ namespace Render
     }
 
     /// <summary>A WinForms control holding a viewport layout and its viewports; draws nothing.</summary>
-    public class GeneralViewportLayout : BaseViewportLayout
+    public partial class GeneralViewportLayout : BaseViewportLayout
     {
         private readonly List<Viewport3D> _viewports = new List<Viewport3D>();
-
-        public ViewportLayout ViewportLayout { get; } = new ViewportLayout();
 
         public List<Entity> Entities => ViewportLayout.Entities;
 
