@@ -72,7 +72,6 @@ namespace Render
     public partial class GeneralViewportLayout
     {
         public LabelCollection Labels { get; } = new LabelCollection();
-        public RotateSettings Rotate => ViewportLayout.Rotate;
     }
 }
 
