@@ -84,14 +84,18 @@ namespace RFC
     {
         public static void UpdateBoundingBox(Entity entity) => entity?.UpdateBoundingBox(null);
 
-        /// <summary>Each entity the pieces lie on, as the mesh of their triangles (the whole entity for a piece without indices), with the triangle indices.</summary>
-        public static List<Tuple<Entity, List<int>>> getEntityFromEntityPieces(List<EntityPiece> pieces) =>
-            pieces.Where(p => p.Entity != null).GroupBy(p => p.Entity).Select(g =>
+        /// <summary>
+        /// Each entity the pieces lie on, as the mesh of their triangles (the whole entity for a piece without indices),
+        /// the pieces' level, and the indices of those pieces in the list given.
+        /// </summary>
+        public static List<Tuple<Entity, EntityLevel, List<int>>> getEntityFromEntityPieces(List<EntityPiece> pieces) =>
+            Enumerable.Range(0, pieces.Count).Where(i => pieces[i].Entity != null).GroupBy(i => pieces[i].Entity).Select(g =>
             {
-                var indices = g.SelectMany(p => p.Indices).Distinct().ToList();
+                var indices = g.SelectMany(i => pieces[i].Indices).Distinct().ToList();
+                var level = pieces[g.First()].EntityLevel;
                 if (!(g.Key is Mesh mesh) || indices.Count == 0)
-                    return Tuple.Create(g.Key, indices);
-                return Tuple.Create((Entity)new Mesh(mesh.Vertices, indices.Select(i => mesh.Triangles[i]).ToList()), indices);
+                    return Tuple.Create(g.Key, level, g.ToList());
+                return Tuple.Create((Entity)new Mesh(mesh.Vertices, indices.Select(i => mesh.Triangles[i]).ToList()), level, g.ToList());
             }).ToList();
 
         /// <summary>The mesh's boundary loops as closed polylines.</summary>

@@ -73,19 +73,17 @@ namespace Render
     }
 
     /// <summary>A WinForms control holding a viewport layout and its viewports; draws nothing.</summary>
-    public partial class GeneralViewportLayout : UserControl
+    public partial class GeneralViewportLayout : BaseViewportLayout
     {
         private readonly List<Viewport3D> _viewports = new List<Viewport3D>();
-
-        public ViewportLayout ViewportLayout { get; } = new ViewportLayout();
 
         public List<Entity> Entities => ViewportLayout.Entities;
 
         public IEnumerable<Viewport> Viewports => _viewports;
 
-        public GridLayout Layout { get; set; } = new GridLayout(1, 1);
+        public override GridLayout Layout { get; set; } = new GridLayout(1, 1);
 
-        public Viewport3D add_viewport3d()
+        public override Viewport3D add_viewport3d()
         {
             var vp = new Viewport3D();
             _viewports.Add(vp);
