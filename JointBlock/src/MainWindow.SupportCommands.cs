@@ -16,7 +16,7 @@ namespace JointBlock
                 DesignStandardInUse, Document.CADProjectViewContext.ViewportLayout, false, IsStaged));
             Item(SupportMenu, "Edit Bolts...", () =>
             {
-                var node = Picked<BoltGeometryNode>("bolt");
+                var node = Picked<BoltGeometryNode>("bolt", n => (n.ParentOperation as BoltOperationNode)?.bc_application_parameters == null);
                 var operation = node?.ParentOperation as BoltOperationNode;
                 if (operation != null)
                     _supportCommands.LaunchAddBoltWindow(Project, Project.MaterialsLibraryProvider, Project.BoltProvider, DesignStandardInUse,
@@ -26,7 +26,7 @@ namespace JointBlock
                 DesignStandardInUse, Document.CADProjectViewContext.ViewportLayout, IsStaged, SupportCommands.AddBoltPattern).Show());
             Item(SupportMenu, "Edit Bolt Pattern...", () =>
             {
-                var operation = Picked<BoltGeometryNode>("bolt pattern")?.ParentOperation as BoltOperationNode;
+                var operation = Picked<BoltGeometryNode>("bolt pattern", n => (n.ParentOperation as BoltOperationNode)?.bc_application_parameters != null)?.ParentOperation as BoltOperationNode;
                 if (operation != null)
                     SupportCommands.LaunchAddBoltPatternWindow(Project, Project.MaterialsLibraryProvider, Project.BoltProvider,
                         DesignStandardInUse, Document.CADProjectViewContext.ViewportLayout, IsStaged, SupportCommands.AddBoltPattern, operation).Show();

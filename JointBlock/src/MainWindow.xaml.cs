@@ -60,13 +60,14 @@ namespace JointBlock
         private bool DesignStandardInUse => Project.AnalysisSetting.designStandardSettings.DesignStandardInUse;
 
         /// <summary>
-        /// The node of the kind picked in the view, else the first the graph holds (the viewport stand-in
-        /// picks nothing); null, with a message, when there is none.
+        /// The node of the kind (that fits) picked in the view, else the first the graph holds (the viewport
+        /// stand-in picks nothing); null, with a message, when there is none.
         /// </summary>
-        private T Picked<T>(string what) where T : GeometryNode
+        private T Picked<T>(string what, Func<T, bool> fits = null) where T : GeometryNode
         {
-            T node = Project.GeomGraph.GeometryDisplayControl.SelectedNodes.Select(n => n.ViewIndependentNode).OfType<T>().FirstOrDefault()
-                     ?? Project.GeomGraph.GeometryNodes.OfType<T>().FirstOrDefault();
+            fits = fits ?? (n => true);
+            T node = Project.GeomGraph.GeometryDisplayControl.SelectedNodes.Select(n => n.ViewIndependentNode).OfType<T>().FirstOrDefault(fits)
+                     ?? Project.GeomGraph.GeometryNodes.OfType<T>().FirstOrDefault(fits);
             if (node == null)
                 MessageBox.Show(this, "There is no " + what + " to edit.", Title);
             return node;
