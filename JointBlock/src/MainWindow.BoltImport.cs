@@ -7,7 +7,7 @@ namespace JointBlock
     /// <summary>Bolts imported from a CSV file (002's ImportedBoltsLauncher).</summary>
     public partial class MainWindow
     {
-        partial void AddBoltImportItems()
+        private void AddBoltImportItems()
         {
             Item(SupportMenu, "Import Bolts from CSV File...", () => ImportedBoltsLauncher.LaunchCSVImportWizard(Workspace, Project,
                 CollectionViewSource.GetDefaultView(Project.BoltProvider.BoltPropertiesLibrary), IsStaged),

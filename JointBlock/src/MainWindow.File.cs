@@ -10,7 +10,7 @@ namespace JointBlock
     {
         private const string FileFilter = "SolveTor project (*." + PersisterConstants.SOLVETOR_ZIP_EXTENSION + ")|*." + PersisterConstants.SOLVETOR_ZIP_EXTENSION;
 
-        partial void AddFileItems()
+        private void AddFileItems()
         {
             Item(FileMenu, "_Open...", OpenFile, 1);
             Item(FileMenu, "_Save", () => { if (Project.IsTemporaryLocation) SaveAs(); else Save(Project.Location); }, 2);

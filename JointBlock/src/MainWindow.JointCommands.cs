@@ -10,7 +10,7 @@ namespace JointBlock
     {
         private HostJointCommands _jointCommands;
 
-        partial void AddJointCommands()
+        private void AddJointCommands()
         {
             _jointCommands = new HostJointCommands(Workspace);
             Item(JointsMenu, "Add Joint Surface...", () => _jointCommands.LaunchAddJointSurfaceWindow(Project, Project.JointProvider, IsProbabilistic));

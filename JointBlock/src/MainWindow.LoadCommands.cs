@@ -10,7 +10,7 @@ namespace JointBlock
     {
         private HostLoadCommands _loadCommands;
 
-        partial void AddLoadCommands()
+        private void AddLoadCommands()
         {
             _loadCommands = new HostLoadCommands(Workspace);
             Item(LoadsMenu, "Add Load...", () => _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged));

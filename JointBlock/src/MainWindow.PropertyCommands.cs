@@ -14,7 +14,7 @@ namespace JointBlock
     {
         private HostPropertyCommands _propertyCommands;
 
-        partial void AddPropertyCommands()
+        private void AddPropertyCommands()
         {
             _propertyCommands = new HostPropertyCommands(Workspace);
             Item(JointsMenu, "Joint Properties...", () => PropertyCommands.DefineJointProperties(Project, Project.JointProvider, IsProbabilistic, Workspace, out _));

@@ -7,7 +7,7 @@ namespace JointBlock
     /// <summary>002's 3D reconstruction: the mesh it gives joins the graph as a geology volume of the default material.</summary>
     public partial class MainWindow
     {
-        partial void AddReconstructionItems()
+        private void AddReconstructionItems()
         {
             Item(GeometryMenu, "3D Reconstruction...", () =>
             {

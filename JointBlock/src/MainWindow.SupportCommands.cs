@@ -9,7 +9,7 @@ namespace JointBlock
     {
         private HostSupportCommands _supportCommands;
 
-        partial void AddSupportCommands()
+        private void AddSupportCommands()
         {
             _supportCommands = new HostSupportCommands(Workspace);
             Item(SupportMenu, "Add Bolts...", () => _supportCommands.LaunchAddBoltWindow(Project, Project.MaterialsLibraryProvider, Project.BoltProvider,

@@ -25,6 +25,7 @@ namespace JointBlock
             InitializeComponent();
             _longActionHandler = new LongActionHandler(Dispatcher, s => StatusText.Text = s);
             Workspace = new CAD3DWorkspace();
+            // Each part of the window (MainWindow.*.cs) creates its command list and adds its menu items.
             AddFileItems();
             AddReconstructionItems();
             AddJointCommands();
@@ -42,16 +43,6 @@ namespace JointBlock
 
         /// <summary>The open document: the project and the view showing it.</summary>
         public CADDocumentViewModel Document { get; private set; }
-
-        // Each part of the window (MainWindow.*.cs) creates its command list and adds its menu items.
-        partial void AddFileItems();
-        partial void AddReconstructionItems();
-        partial void AddJointCommands();
-        partial void AddPropertyCommands();
-        partial void AddSupportCommands();
-        partial void AddBoltImportItems();
-        partial void AddLoadCommands();
-        partial void AddMoreSettingsItems();
 
         private bool IsProbabilistic => Project.AnalysisSetting.statsSettings.is_probabilistic;
 
@@ -93,7 +84,6 @@ namespace JointBlock
                 SettingsMenu.Items.Clear();
                 foreach (PropertyListItemGroup group in Project.AnalysisSetting.GetPropertyListGroups(Project))
                     Item(SettingsMenu, group.Header + "...", () => ShowSettings(group.Header));
-                AddMoreSettingsItems();
             };
             SettingsMenu.Items.Add(new MenuItem());
         }
