@@ -67,19 +67,19 @@ namespace JointBlock
         }
 
         /// <summary>
-        /// The edited stages (copies of the project's, same UIDs) into the project: names of the kept ones,
-        /// new ones added. The project has no way yet to insert or remove a stage, so new stages go last.
+        /// The edited stages (copies of the project's, same UIDs) into the project, in their order: kept ones
+        /// renamed, new ones inserted where they stand, removed ones dropped.
         /// </summary>
         private void ApplyStages(System.Collections.Generic.IList<Stage> edited)
         {
-            foreach (Stage stage in edited)
+            _project.SetStages(edited.Select(stage =>
             {
                 Stage kept = _project.Stages.FirstOrDefault(s => s.UID == stage.UID);
-                if (kept != null)
-                    kept.Name = stage.Name;
-                else
-                    _project.addStage(stage);
-            }
+                if (kept == null)
+                    return stage;
+                kept.Name = stage.Name;
+                return kept;
+            }).ToList());
         }
 
         /// <summary>The view model of a settings control, over the edited copy.</summary>
