@@ -84,11 +84,21 @@ namespace JointBlock
                 SettingsMenu.Items.Clear();
                 foreach (PropertyListItemGroup group in Project.AnalysisSetting.GetPropertyListGroups(Project))
                     Item(SettingsMenu, group.Header + "...", () => ShowSettings(group.Header));
+                Item(SettingsMenu, "Boreholes...", ShowBoreholeSettings);
             };
             SettingsMenu.Items.Add(new MenuItem());
         }
 
         private void ShowSettings(string header) => new SettingsWindow(this, Project, header).ShowDialog();
+
+        /// <summary>The borehole settings of the project's graph, edited in place.</summary>
+        private void ShowBoreholeSettings() => new Window
+        {
+            Owner = this,
+            Title = "Boreholes",
+            SizeToContent = SizeToContent.WidthAndHeight,
+            Content = new JointBlock_UI.BoreholeSettingsUC { DataContext = new JointBlock_UI.BoreholeSettingsUCVM(Project.boreholeSettings) }
+        }.ShowDialog();
 
         /// <summary>Shows the project in the window: the document, its view, and the window's title.</summary>
         private void Open(SolveTorProject project)
