@@ -31,15 +31,10 @@ namespace CM2Util
         /// </summary>
         public static List<Mesh> Divide(Mesh volume, IEnumerable<Mesh> surfaces, VolumeSkin.PartitionSettings pset = null)
         {
-            var ms = new[] { volume }.Concat(surfaces).ToList();
-            if (ms.Any(m => m?.Vertices == null || m.Triangles == null)) return null;
-            Misc.Concat(ms, out var ts, out var ps);
-            if (!Intersect.Run(ts, out var ats, ps, out var aps, null, out _, pset?.ISet ?? new IntersectSettings(), out _, out _, out _)) return null;
-            var o = Geo.V(Misc.GetBoundingBoxCentre(aps));
-            var v = aps.Select(p => Geo.V(p) - o).ToList();
-            double size = Geo.Diagonal(aps);
+            var cells = arrange(new[] { volume }.Concat(surfaces).ToList(), pset, out var aps);
+            if (cells == null) return null;
             var pieces = new List<Mesh>();
-            foreach (var c in CellFinder.Find(Geo.Tris(ats), v, 1e-12 * size * size * size))
+            foreach (var c in cells)
             {
                 var cm = Boundary.compact(c.Faces.Select(f => new IndexTriangle(f[0], f[1], f[2])), aps);
                 var p = Boundary.interiorPoint(cm.Triangles, cm.Vertices, cm);
@@ -49,16 +44,24 @@ namespace CM2Util
             return pieces;
         }
 
-        /// <summary>The outward boundary of the cells of the meshes' arrangement whose inside-ness (per mesh) passes keep.</summary>
-        static List<Mesh> apply(List<Mesh> ms, VolumeSkin.PartitionSettings pset, Func<bool[], bool> keep)
+        /// <summary>The closed cells of the meshes' arrangement, over its points aps; null where a mesh is empty or the arrangement fails.</summary>
+        static List<Cell> arrange(List<Mesh> ms, VolumeSkin.PartitionSettings pset, out List<Point3D> aps)
         {
+            aps = null;
             if (ms.Any(m => m?.Vertices == null || m.Triangles == null)) return null;
             Misc.Concat(ms, out var ts, out var ps);
-            if (!Intersect.Run(ts, out var ats, ps, out var aps, null, out _, pset?.ISet ?? new IntersectSettings(), out _, out _, out _)) return null;
+            if (!Intersect.Run(ts, out var ats, ps, out aps, null, out _, pset?.ISet ?? new IntersectSettings(), out _, out _, out _)) return null;
             var o = Geo.V(Misc.GetBoundingBoxCentre(aps));
             var v = aps.Select(p => Geo.V(p) - o).ToList();
             double size = Geo.Diagonal(aps);
-            var cells = CellFinder.Find(Geo.Tris(ats), v, 1e-12 * size * size * size);
+            return CellFinder.Find(Geo.Tris(ats), v, 1e-12 * size * size * size);
+        }
+
+        /// <summary>The outward boundary of the cells of the meshes' arrangement whose inside-ness (per mesh) passes keep.</summary>
+        static List<Mesh> apply(List<Mesh> ms, VolumeSkin.PartitionSettings pset, Func<bool[], bool> keep)
+        {
+            var cells = arrange(ms, pset, out var aps);
+            if (cells == null) return null;
             var faces = new List<(int[] f, int src)>();
             foreach (var c in cells)
             {

@@ -38,13 +38,14 @@ namespace RFC
         {
             string r = range.Trim();
             string[] ends = r.Substring(1, r.Length - 2).Split(',');
-            double min = Parse(ends[0]), max = Parse(ends[1]);
+            double min = ParseRangeEnd(ends[0]), max = ParseRangeEnd(ends[1]);
             bool aboveMin = r[0] == '[' ? v >= min : v > min;
             bool belowMax = r[r.Length - 1] == ']' ? v <= max : v < max;
             return aboveMin && belowMax;
         }
 
-        private static double Parse(string s)
+        /// <summary>One end of a range: a number, "inf", "+inf" or "-inf".</summary>
+        public static double ParseRangeEnd(string s)
         {
             s = s.Trim();
             if (s == "inf" || s == "+inf")

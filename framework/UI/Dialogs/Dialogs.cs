@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -204,23 +203,13 @@ namespace RFC
                 return;
             string r = rangeString.Trim();
             string[] ends = r.Substring(1, r.Length - 2).Split(',');
-            _min = Parse(ends[0]);
-            _max = Parse(ends[1]);
+            _min = RFCPropertyValidator.ParseRangeEnd(ends[0]);
+            _max = RFCPropertyValidator.ParseRangeEnd(ends[1]);
         }
 
         public double getMinValue() => _min;
 
         public double getMaxValue() => _max;
-
-        private static double Parse(string s)
-        {
-            s = s.Trim();
-            if (s == "inf" || s == "+inf")
-                return double.PositiveInfinity;
-            if (s == "-inf")
-                return double.NegativeInfinity;
-            return double.Parse(s, CultureInfo.InvariantCulture);
-        }
     }
 
     /// <summary>Edits a copy (backupStats) of a statistical variable: its distribution, mean, standard deviation and relative limits.</summary>
