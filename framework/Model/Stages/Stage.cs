@@ -32,6 +32,8 @@ namespace RFC
         {
             Name = xStage.Item("Name", Name);
             UID = xStage.Item("UID", UID);
+            // What is read after the stages (stage factors, start stages) finds them by UID here.
+            xDoc.ArbitraryData[UID] = this;
         }
 
         public XObjectElement toXML(XObjectElement xStage, XDocumentWithMetadata xDoc)
