@@ -181,7 +181,6 @@ namespace RFC
 
         protected LoadConditions(LoadConditions other, IStagedProject project) : base(other, project)
         {
-            StageFactors = new StageFactors.StageDictionary<LoadStageFactors>(project, new LoadStageFactors());
             copyProperties(other);
         }
 
