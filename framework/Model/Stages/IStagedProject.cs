@@ -56,7 +56,7 @@ namespace RFC
         public static Stage next(this IStagedProject project, Stage stage)
         {
             int i = project.getIndex(stage);
-            return i + 1 < project.Stages.Count ? project.Stages[i + 1] : Stage.AFTER_LAST;
+            return i != int.MaxValue && i + 1 < project.Stages.Count ? project.Stages[i + 1] : Stage.AFTER_LAST;
         }
 
         public static bool lessThanOrEqual(this IStagedProject project, Stage a, Stage b) => project.getIndex(a) <= project.getIndex(b);
