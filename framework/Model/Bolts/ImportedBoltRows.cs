@@ -134,8 +134,8 @@ namespace RFC.Bolts
                     dx = v[3] - v[0]; dy = v[4] - v[1]; dz = v[5] - v[2];
                     break;
                 case CSVImportOptionType.DEFINE_BY_START_ORIENTATION_TRP:
-                    double t = v[3] * Math.PI / 180, p = v[4] * Math.PI / 180;
-                    dx = v[5] * Math.Cos(p) * Math.Sin(t); dy = v[5] * Math.Cos(p) * Math.Cos(t); dz = -v[5] * Math.Sin(p);
+                    var d = new LinearDirection { DirectionType = LinearDirectionType.TrendPlunge, DegTrend = v[3], DegPlunge = v[4] }.Vector;
+                    dx = v[5] * d.X; dy = v[5] * d.Y; dz = v[5] * d.Z;
                     break;
                 default:
                     double n = Math.Sqrt(v[3] * v[3] + v[4] * v[4] + v[5] * v[5]);
