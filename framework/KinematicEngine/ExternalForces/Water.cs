@@ -201,11 +201,7 @@ namespace KinematicEngine.ExternalForces
                 double ru = 0, sigmaV = 0;
                 for (int v = 0; v < _volumes.Count; v++)
                 {
-                    var ts = _volumes[v].RayHits(p, new Vector3D(0, 0, 1)).Select(h => h.t).ToList();
-                    bool inside = ts.Count % 2 == 1;
-                    double depth = 0;
-                    for (int k = inside ? -1 : 0; k + 1 < ts.Count; k += 2)
-                        depth += ts[k + 1] - (k < 0 ? 0 : ts[k]);
+                    double depth = _volumes[v].LengthInside(p, new Vector3D(0, 0, 1), double.MaxValue, out bool inside);
                     materialPropertyID2Materials.TryGetValue(_materialIds[v], out T material);
                     if (inside && material != null)
                         ru = material.RuValue;

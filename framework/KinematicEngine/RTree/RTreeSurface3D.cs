@@ -73,6 +73,23 @@ namespace KinematicEngine.RTree
             return crossings;
         }
 
+        /// <summary>How much of the ray from start along the unit direction, up to length, lies inside the closed surface; inside: whether start does.</summary>
+        internal double LengthInside(Point3D start, Vector3D direction, double length, out bool inside)
+        {
+            var ts = RayHits(start, direction).Select(h => h.t).ToList();
+            inside = ts.Count % 2 == 1;
+            bool isIn = inside;
+            double sum = 0, from = 0;
+            foreach (double t in ts.Concat(new[] { double.MaxValue }))
+            {
+                if (isIn)
+                    sum += Math.Max(0, Math.Min(t, length) - Math.Min(from, length));
+                isIn = !isIn;
+                from = t;
+            }
+            return sum;
+        }
+
         /// <summary>
         /// The triangle that holds point p within distance tol, with p's barycentric weights on its vertices.
         /// </summary>

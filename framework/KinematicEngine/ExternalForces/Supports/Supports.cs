@@ -108,21 +108,7 @@ namespace KinematicEngine.ExternalForces.Supports
             if (_volumes.Count == 0 || length == 0)
                 return length;
             var d = (b - a) / length;
-            double embedded = 0;
-            foreach (var v in _volumes)
-            {
-                var ts = v.RayHits(a, d).Select(h => h.t).ToList();
-                bool inside = ts.Count % 2 == 1;
-                double from = 0;
-                foreach (double t in ts.Concat(new[] { double.MaxValue }))
-                {
-                    if (inside)
-                        embedded += Math.Max(0, Math.Min(t, length) - Math.Min(from, length));
-                    inside = !inside;
-                    from = t;
-                }
-            }
-            return Math.Min(length, embedded);
+            return Math.Min(length, _volumes.Sum(v => v.LengthInside(a, d, length, out _)));
         }
     }
 
