@@ -117,8 +117,7 @@ namespace RFC
                 return false;
             _propertyLibrary.Add(data);
             PropertyLibraryCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, data));
-            RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary, null);
-            RefreshAllPropertyLibraries();
+            RefreshPropertyData();
             return true;
         }
 
@@ -128,8 +127,7 @@ namespace RFC
                 return false;
             _propertyLibrary.Remove(held);
             PropertyLibraryCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, held));
-            RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary, null);
-            RefreshAllPropertyLibraries();
+            RefreshPropertyData();
             return true;
         }
 
@@ -138,8 +136,7 @@ namespace RFC
         {
             _propertyLibrary.Clear();
             PropertyLibraryCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-            RaisePropertyChanged("PropertyLibrary", _propertyLibrary, _propertyLibrary, null);
-            RefreshAllPropertyLibraries();
+            RefreshPropertyData();
             return true;
         }
 
