@@ -48,16 +48,7 @@ namespace RFC
             }
         }
 
-        private void WritePoints(IList<Point3D> points)
-        {
-            _obj.Write(points.Count);
-            foreach (Point3D p in points)
-            {
-                _obj.Write(p.X);
-                _obj.Write(p.Y);
-                _obj.Write(p.Z);
-            }
-        }
+        private void WritePoints(IList<Point3D> points) => RFCEntityFactoryWriter.CreateXElementForVertices(points, _obj);
     }
 
     /// <summary>Reads the entities an EyeshotBinWriter wrote (null in place of an entity of another kind).</summary>
@@ -99,10 +90,8 @@ namespace RFC
 
         private List<Point3D> ReadPoints()
         {
-            int n = _obj.ReadInt32();
-            var points = new List<Point3D>(n);
-            for (int k = 0; k < n; k++)
-                points.Add(new Point3D(_obj.ReadDouble(), _obj.ReadDouble(), _obj.ReadDouble()));
+            var points = new List<Point3D>();
+            RFCEntityFactoryReader.LoadPointList(points, _obj, null);
             return points;
         }
     }
