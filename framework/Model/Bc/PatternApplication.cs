@@ -104,17 +104,7 @@ namespace RFC
             }
             Nodes = Pieces.Select(p => p.Node).Where(n => n != null).Distinct().ToList();
             if (_faces.Count > 0)
-            {
-                var vertices = new List<Point3D>();
-                var triangles = new List<IndexTriangle>();
-                foreach (Mesh f in _faces)
-                {
-                    int o = vertices.Count;
-                    vertices.AddRange(f.Vertices);
-                    triangles.AddRange(f.Triangles.Select(t => new IndexTriangle(t.V1 + o, t.V2 + o, t.V3 + o)));
-                }
-                Surface = new Mesh(vertices, triangles);
-            }
+                Surface = EntityOperators.MeshUtility.CombineMesh(_faces);
             var pts = _faces.SelectMany(f => f.Triangles.SelectMany(t => new[] { f.Vertices[t.V1], f.Vertices[t.V2], f.Vertices[t.V3] })).ToList();
             double diag = pts.Count == 0 ? 0 : Point3D.Distance(new Point3D(pts.Min(p => p.X), pts.Min(p => p.Y), pts.Min(p => p.Z)),
                 new Point3D(pts.Max(p => p.X), pts.Max(p => p.Y), pts.Max(p => p.Z)));
