@@ -41,11 +41,7 @@ namespace JointBlock
                     _tabs.SelectedItem = page;
             }
 
-            var ok = new Button { Content = "OK", Width = 75, Margin = new Thickness(4), IsDefault = true };
-            var cancel = new Button { Content = "Cancel", Width = 75, Margin = new Thickness(4), IsCancel = true };
-            ok.Click += okayButtonHandler;
-            cancel.Click += cancelButtonHandler;
-            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Children = { ok, cancel } };
+            var buttons = DialogParts.OkCancel(this);
             var root = new DockPanel();
             DockPanel.SetDock(buttons, Dock.Bottom);
             root.Children.Add(buttons);

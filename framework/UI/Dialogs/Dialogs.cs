@@ -14,7 +14,7 @@ using RFC.UserInterface;
 namespace RFC
 {
     /// <summary>Helpers building the plain dialogs: a labelled row, OK/Cancel, a text box bound to a member.</summary>
-    internal static class DialogParts
+    public static class DialogParts
     {
         public static StackPanel OkCancel(ModelessWindow window, bool showCancel = true)
         {

@@ -198,11 +198,7 @@ namespace RFC
             var scroll = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = new StackPanel { Children = { _grid, _userControlPanel } } };
             right.Children.Add(scroll);
 
-            var ok = new Button { Content = "OK", Width = 75, Margin = new Thickness(4), IsDefault = true };
-            var cancel = new Button { Content = "Cancel", Width = 75, Margin = new Thickness(4), IsCancel = true };
-            ok.Click += okayButtonHandler;
-            cancel.Click += cancelButtonHandler;
-            var bottom = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Children = { ok, cancel } };
+            var bottom = DialogParts.OkCancel(this);
 
             var root = new DockPanel();
             DockPanel.SetDock(bottom, Dock.Bottom);
