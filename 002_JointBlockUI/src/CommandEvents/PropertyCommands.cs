@@ -163,7 +163,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("Error defining bolts." + "\n\n");
                     }
                 }
-                // Bolts always reset the operation to an empty string. The shotcrete and joint
+                // Bolts always reset the operation to Idle. The shotcrete and joint
                 // paths restore the previous value instead.
                 proj.ActiveOperation = "Idle";
             };
