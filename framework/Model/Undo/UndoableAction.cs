@@ -56,7 +56,7 @@ namespace RFC
         public void setIsComputeValid(eComputeValid value) => IsComputeValid = value;
 
         /// <summary>Runs the action with its pre- and post-actions; on success it goes on the undo stack and the redo stack is emptied. A failed action is rolled back.</summary>
-        public bool DoAction(UndoableAction action) => Run(action, a => a.Do(), true);
+        public bool DoAction(UndoableAction action) => Run(action, true);
 
         public bool RedoAction()
         {
@@ -64,7 +64,7 @@ namespace RFC
                 return false;
             var action = RedoStack[RedoStack.Count - 1];
             RedoStack.RemoveAt(RedoStack.Count - 1);
-            return Run(action, a => a.Redo(), false);
+            return Run(action, false);
         }
 
         /// <summary>Undoes the last action: its post-actions, the action, then its pre-actions, each in reverse order.</summary>
@@ -83,7 +83,7 @@ namespace RFC
             return ok;
         }
 
-        private bool Run(UndoableAction action, Func<UndoableAction, bool> run, bool first)
+        private bool Run(UndoableAction action, bool first)
         {
             if (action == null)
                 return false;
