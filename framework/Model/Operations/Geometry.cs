@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
+using EntityOperators;
 
 namespace RFC
 {
@@ -21,18 +22,12 @@ namespace RFC
             if (mesh?.Triangles == null || mesh.Triangles.Length == 0)
                 return false;
             plane = Utility.FitPlane(mesh.Vertices);
-            var count = new Dictionary<(int, int), int>();
-            foreach (var t in mesh.Triangles)
-                foreach (var (a, b) in new[] { (t.V1, t.V2), (t.V2, t.V3), (t.V3, t.V1) })
-                {
-                    var key = a < b ? (a, b) : (b, a);
-                    count[key] = count.TryGetValue(key, out int c) ? c + 1 : 1;
-                }
+            MeshUtility.Edge.GetContourEdges(mesh.Triangles, out var contour);
             // Boundary edges kept in their triangle's direction, so each loop runs one way.
             var next = new Dictionary<int, int>();
             foreach (var t in mesh.Triangles)
                 foreach (var (a, b) in new[] { (t.V1, t.V2), (t.V2, t.V3), (t.V3, t.V1) })
-                    if (count[a < b ? (a, b) : (b, a)] == 1)
+                    if (contour.Contains(MeshUtility.Edge.Ordered(a, b)))
                         next[a] = b;
             var loops = new List<List<Point3D>>();
             while (next.Count > 0)
@@ -86,16 +81,10 @@ namespace RFC
             for (int i = 0; i < tris.Count; i++)
                 mapForNotCutTriangles[i] = i;
             tris.AddRange(surface.Triangles.Select(t => new IndexTriangle(t.V1 + n, t.V3 + n, t.V2 + n)));
-            var count = new Dictionary<(int, int), int>();
+            MeshUtility.Edge.GetContourEdges(surface.Triangles, out var contour);
             foreach (var t in surface.Triangles)
                 foreach (var (a, b) in new[] { (t.V1, t.V2), (t.V2, t.V3), (t.V3, t.V1) })
-                {
-                    var key = a < b ? (a, b) : (b, a);
-                    count[key] = count.TryGetValue(key, out int c) ? c + 1 : 1;
-                }
-            foreach (var t in surface.Triangles)
-                foreach (var (a, b) in new[] { (t.V1, t.V2), (t.V2, t.V3), (t.V3, t.V1) })
-                    if (count[a < b ? (a, b) : (b, a)] == 1)
+                    if (contour.Contains(MeshUtility.Edge.Ordered(a, b)))
                     {
                         tris.Add(new IndexTriangle(b, a, a + n));
                         tris.Add(new IndexTriangle(b, a + n, b + n));
