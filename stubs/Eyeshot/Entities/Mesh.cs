@@ -190,18 +190,7 @@ namespace devDept.Eyeshot.Entities
         }
 
         /// <summary>Turns the vertices by angle radians about the axis through the origin (right-handed).</summary>
-        public void Rotate(double angle, Vector3D axis)
-        {
-            var k = new Vector3D(axis.X, axis.Y, axis.Z);
-            k.Normalize();
-            double c = System.Math.Cos(angle), s = System.Math.Sin(angle);
-            foreach (var v in Vertices)
-            {
-                var p = new Vector3D(v.X, v.Y, v.Z);
-                var r = p * c + Vector3D.Cross(k, p) * s + k * (Vector3D.Dot(k, p) * (1 - c));
-                v.X = r.X; v.Y = r.Y; v.Z = r.Z;
-            }
-        }
+        public void Rotate(double angle, Vector3D axis) => base.Rotate(angle, axis, Point3D.Origin);
 
         /// <summary>Scales the vertices about the origin.</summary>
         public void Scale(double factor)

@@ -37,12 +37,7 @@ namespace devDept.Eyeshot.Entities
     public partial class Mesh
     {
         /// <summary>Turns the mesh by angle (radians) about the axis (its coordinates as a direction) through center.</summary>
-        public void Rotate(double angle, Point3D axis, Point3D center)
-        {
-            Translate(-center.X, -center.Y, -center.Z);
-            Rotate(angle, new Vector3D(axis.X, axis.Y, axis.Z));
-            Translate(center.X, center.Y, center.Z);
-        }
+        public void Rotate(double angle, Point3D axis, Point3D center) => base.Rotate(angle, new Vector3D(axis.X, axis.Y, axis.Z), center);
     }
 
     public partial class LinearPath
