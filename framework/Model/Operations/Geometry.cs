@@ -48,8 +48,7 @@ namespace RFC
             }
             if (loops.Count == 0)
                 return false;
-            boundaries = loops.OrderByDescending(l => Enumerable.Range(1, l.Count - 1).Sum(i => l[i].DistanceTo(l[i - 1])))
-                .Select(l => (ICurve)new LinearPath(l)).ToList();
+            boundaries = loops.Select(l => new LinearPath(l)).OrderByDescending(l => l.Length()).Cast<ICurve>().ToList();
             region = new Region(boundaries, plane);
             return true;
         }
