@@ -132,18 +132,10 @@ namespace RFC
         /// <summary>A copy of the list with each item cloned.</summary>
         public static T DeepCopyClone<T>(T list) where T : System.Collections.IEnumerable
         {
-            var items = list.Cast<System.ICloneable>().Select(i => i?.Clone()).ToList();
-            if (typeof(T).IsArray)
-            {
-                var array = System.Array.CreateInstance(typeof(T).GetElementType(), items.Count);
-                for (int i = 0; i < items.Count; i++)
-                    array.SetValue(items[i], i);
-                return (T)(object)array;
-            }
             var elementType = typeof(T).IsGenericType ? typeof(T).GetGenericArguments()[0] : typeof(object);
             var result = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
-            foreach (var i in items)
-                result.Add(i);
+            foreach (var i in list.Cast<System.ICloneable>())
+                result.Add(i?.Clone());
             return (T)result;
         }
     }
