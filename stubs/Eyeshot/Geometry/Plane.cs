@@ -32,14 +32,9 @@ namespace devDept.Geometry
 
         /// <summary>The plane a x + b y + c z + d = 0 of {a, b, c, d}, on its point nearest the world origin.</summary>
         public Plane(double[] abcd)
+            : this(Point3D.Origin + new Vector3D(abcd[0], abcd[1], abcd[2]) * (-abcd[3] / (abcd[0] * abcd[0] + abcd[1] * abcd[1] + abcd[2] * abcd[2])),
+                  new Vector3D(abcd[0], abcd[1], abcd[2]))
         {
-            AxisZ = new Vector3D(abcd[0], abcd[1], abcd[2]);
-            double length = AxisZ.Length;
-            AxisZ.Normalize();
-            Origin = new Point3D(0, 0, 0) + AxisZ * (-abcd[3] / length);
-            AxisX = Vector3D.Cross(AxisZ, System.Math.Abs(AxisZ.X) < 0.9 ? Vector3D.AxisX : Vector3D.AxisY);
-            AxisX.Normalize();
-            AxisY = Vector3D.Cross(AxisZ, AxisX);
         }
 
         public PlaneEquation Equation => new PlaneEquation(Origin, AxisZ);
