@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MathNet.Numerics.LinearAlgebra;
 
 namespace devDept.Geometry
 {
@@ -41,15 +40,47 @@ namespace devDept.Geometry
         public static Plane FitPlane(IList<Point3D> pts)
         {
             double cx = pts.Average(p => p.X), cy = pts.Average(p => p.Y), cz = pts.Average(p => p.Z);
-            var a = Matrix<double>.Build.Dense(3, 3);
+            var a = new double[3, 3];
             foreach (var p in pts)
             {
-                var d = Vector<double>.Build.Dense(new[] { p.X - cx, p.Y - cy, p.Z - cz });
-                a += d.OuterProduct(d);
+                var d = new[] { p.X - cx, p.Y - cy, p.Z - cz };
+                for (int i = 0; i < 3; i++)
+                    for (int j = 0; j < 3; j++)
+                        a[i, j] += d[i] * d[j];
             }
-            // The symmetric decomposition gives the eigenvalues in ascending order.
-            var v = a.Evd(Symmetricity.Symmetric).EigenVectors.Column(0);
-            var n = new Vector3D(v[0], v[1], v[2]);
+            var v = new double[3, 3] { { 1, 0, 0 }, { 0, 1, 0 }, { 0, 0, 1 } };
+            for (int sweep = 0; sweep < 50; sweep++)
+            {
+                double off = Math.Abs(a[0, 1]) + Math.Abs(a[0, 2]) + Math.Abs(a[1, 2]);
+                if (off < 1e-300) break;
+                for (int p = 0; p < 2; p++)
+                    for (int q = p + 1; q < 3; q++)
+                    {
+                        if (a[p, q] == 0) continue;
+                        double theta = (a[q, q] - a[p, p]) / (2 * a[p, q]);
+                        double t = Math.Sign(theta == 0 ? 1 : theta) / (Math.Abs(theta) + Math.Sqrt(theta * theta + 1));
+                        double c = 1 / Math.Sqrt(t * t + 1), s = t * c;
+                        for (int k = 0; k < 3; k++)
+                        {
+                            double akp = a[k, p], akq = a[k, q];
+                            a[k, p] = c * akp - s * akq; a[k, q] = s * akp + c * akq;
+                        }
+                        for (int k = 0; k < 3; k++)
+                        {
+                            double apk = a[p, k], aqk = a[q, k];
+                            a[p, k] = c * apk - s * aqk; a[q, k] = s * apk + c * aqk;
+                        }
+                        for (int k = 0; k < 3; k++)
+                        {
+                            double vkp = v[k, p], vkq = v[k, q];
+                            v[k, p] = c * vkp - s * vkq; v[k, q] = s * vkp + c * vkq;
+                        }
+                    }
+            }
+            int m = 0;
+            for (int i = 1; i < 3; i++)
+                if (a[i, i] < a[m, m]) m = i;
+            var n = new Vector3D(v[0, m], v[1, m], v[2, m]);
             if (n.Z < 0) n.Negate();
             return new Plane(new Point3D(cx, cy, cz), n);
         }
