@@ -62,15 +62,6 @@ namespace RFC
             _stages.Add(stage);
         }
 
-        /// <summary>The stage after s (AFTER_LAST after the last).</summary>
-        public Stage next(Stage s)
-        {
-            if (s == Stage.BEFORE_FIRST)
-                return _stages.FirstOrDefault() ?? Stage.AFTER_LAST;
-            int i = _stages.IndexOf(s);
-            return i >= 0 && i + 1 < _stages.Count ? _stages[i + 1] : Stage.AFTER_LAST;
-        }
-
         public PropertyData ExcavatedMaterialOb() => excavation_material;
 
         public PropertyData DummyPropOb() => dummy_prop;
