@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using RFC;
 using RFC.UserDefSupport;
 using JointBlock_Model.Model;
+using devDept.Graphics;
 using devDept.Geometry;
 
 namespace JointBlock_Model

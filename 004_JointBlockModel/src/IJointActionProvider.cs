@@ -1,5 +1,6 @@
 using RFC;
 using System.Collections.Generic;
+using System.Windows.Ink;
 
 namespace JointBlock_Model
 {

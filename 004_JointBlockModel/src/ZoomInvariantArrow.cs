@@ -1,5 +1,6 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using System;
 using System.Linq;

@@ -1,5 +1,6 @@
 using BlockEngineGeometry;
 using devDept.Geometry;
+using devDept.Graphics;
 using RFC;
 using System;
 using System.Collections.Generic;

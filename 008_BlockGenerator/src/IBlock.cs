@@ -1,5 +1,7 @@
 using devDept.Geometry;
+using devDept.Serialization;
 using EntityOperators;
+using IGLUtil;
 
 using BlockEngineGeometry;
 

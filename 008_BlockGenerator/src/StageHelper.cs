@@ -1,4 +1,5 @@
 using BlockEngineGeometry;
+using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;

@@ -15,6 +15,7 @@ using devDept.Eyeshot.Translators;
 
 using RFC;
 using RFC.GenericViewModel;
+using JointGenerator;
 
 using JointBlock_Model;
 using JointBlock_UI.View;

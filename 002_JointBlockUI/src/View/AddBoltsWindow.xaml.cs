@@ -9,6 +9,7 @@ using JointBlock_Model;
 using JointBlock_UI;
 using JointBlock_UI.CommandEvents;
 using JointBlock_UI.ViewModel;
+using OperationFrameworkWPF;
 using RFC;
 using RFC.UserInterface;
 using System;

@@ -5,6 +5,7 @@ using System.Linq;
 using RFC.GenericViewModel;
 using RFC;
 using System.Windows;
+using RFC.ViewModel;
 using System.Globalization;
 
 namespace JointBlock_UI.ViewModel {

@@ -10,6 +10,7 @@ using RFC;
 using RFC.StageFactors;
 using RFC.UserInterface;
 using System.Windows.Controls;
+using devDept.Eyeshot.Labels;
 namespace JointBlock_UI.ViewModel
 {
     /// <summary>

@@ -2,6 +2,7 @@ using JointBlock_Model;
 using JointBlock_Model.Model;
 using JointGenerator;
 using RFC;
+using SolveTor.IO;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,7 +1,9 @@
+using devDept.Geometry;
 using RFC;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Rocscience.RTree;
 using JointBlock_Model.Model;
 
 namespace JointBlock_Model.Actions

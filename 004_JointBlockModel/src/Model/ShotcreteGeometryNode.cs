@@ -1,6 +1,12 @@
+using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Translators;
 using devDept.Geometry;
+using devDept.Graphics;
+using Rocscience.RTree;
 using RFC;
+using RFC.StageFactors;
+using SurfaceReconstruction;
 using System;
 using System.Collections.Generic;
 

@@ -1,8 +1,15 @@
 using RFC;
 using System;
 using System.Collections.Generic;
+using RFC.UserDefSupport;
 using devDept.Eyeshot.Entities;
+using Rocscience.RTree;
+using SurfaceReconstruction;
 using devDept.Geometry;
+using devDept.Graphics;
+using devDept.Eyeshot;
+using devDept.Eyeshot.Translators;
+using JointBlock_Model.Model;
 
 namespace JointBlock_Model.Model
 {

@@ -6,12 +6,14 @@ using System.Collections.Generic;
 
 using RFC;
 using CM2Util;
+using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using EntityOperators;
 using EntityOperators.Map;
 using static EntityOperators.MeshUtility;
 using BlockEngineGeometry;
+using devDept.Eyeshot.Translators;
 
 namespace BlockGenerator.Geometry
 {
