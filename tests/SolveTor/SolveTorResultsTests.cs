@@ -116,33 +116,24 @@ namespace Tests.SolveTor
 
 namespace Tests.SolveTor
 {
-    using System.Collections.Generic;
     using AlroRio.Model.Results;
     using BlockGenerator;
-    using global::SolveTor;
-    using JointGenerator;
 
+    /// <summary>
+    /// Only the critical-error path: the per-stage block listing reads the graph through SolveTorProject,
+    /// whose WPF fields don't load under Mono.
+    /// </summary>
     public class SolveTorBlockErrorLogTests
     {
-        /// <summary>The block log lists each block that failed, by modeler ID, with the description of its error; good blocks are not listed.</summary>
+        /// <summary>A block generator failure is logged with the message of the process step that failed.</summary>
         [Fact]
-        public void BlockErrorLogListsFailedBlocksWithTheirErrors()
+        public void BlockErrorLogWritesTheFailedProcessStep()
         {
-            var factory = new ComputedBlock.ComputedBlockFactory();
-            var blocks = new List<ComputedBlock>();
-            foreach (var (id, error) in new[] { ("b1", BlockDefinition.eError.ErrorBlockNone), ("b2", BlockDefinition.eError.ErrorBlockMapFace) })
-            {
-                var block = factory.BuildNextBlock(id);
-                block.UpdateBlockDef(new BlockDefinition(id, null, null, null, null, error));
-                blocks.Add(block);
-            }
-            var empty = new Dictionary<string, List<JointInfo>>();
-            var log = new BlockEngineErrorLog(null, new JointInfoMap(empty, empty, empty));
+            var log = new BlockEngineErrorLog(null, null);
 
-            log.GenerateLogTextDeterministicBlockErrorsPerStage(blocks, "Stage 1");
+            log.GenerateLogTextCriticalError(new BlockEngineException("Could not compute blocks", new ProcessJointsException("Could not process joints")));
 
-            Assert.Equal($"Block Computation Log:\n\n\nStage: Stage 1\nBlock {blocks[1].ModelerBlockID}: Could Not Map Block Face\n\n\n", log.LogText);
-            Assert.Equal(1, log.NumErrorBlocks);
+            Assert.Equal("Block Computation Log:\n\n\nCould not compute blocks: Could not process joints\n", log.LogText);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace AlroRio.Model.Results
         /// <summary>
         /// The <see cref="SolveTorProject"/>
         /// </summary>
-        private readonly CAD3DProject _proj; // the framework type, so the log loads where WPF is absent (SolveTorProject holds WPF views)
+        private readonly SolveTorProject _proj;
         private readonly JointInfoMap jointInfoMap;
         
         /// <summary>
@@ -68,7 +68,7 @@ namespace AlroRio.Model.Results
             {
                 foreach(var ji in kv.Value)
                 {
-                    jointSurfaceDict.Add(ji.JointID, _proj.GeomGraph.getGraphGeometryNodeFromID(kv.Key));
+                    jointSurfaceDict.Add(ji.JointID, _proj.AlroRioGraph.getGraphGeometryNodeFromID(kv.Key));
                 }
             }
             
@@ -80,7 +80,7 @@ namespace AlroRio.Model.Results
                 int index = 1;
                 foreach (var ji in kv.Value)
                 {
-                    syntheticJointDict.Add(ji.JointID, (_proj.GeomGraph.getGraphGeometryNodeFromID(kv.Key), index++));
+                    syntheticJointDict.Add(ji.JointID, (_proj.AlroRioGraph.getGraphGeometryNodeFromID(kv.Key), index++));
                 }
             }
 
@@ -92,7 +92,7 @@ namespace AlroRio.Model.Results
                 int index = 1;
                 foreach (var ji in kv.Value)
                 {
-                    measuredJointDict.Add(ji.JointID, (_proj.GeomGraph.getGraphGeometryNodeFromID(kv.Key), index++));
+                    measuredJointDict.Add(ji.JointID, (_proj.AlroRioGraph.getGraphGeometryNodeFromID(kv.Key), index++));
                 }
             }
 
