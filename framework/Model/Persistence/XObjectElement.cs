@@ -10,7 +10,8 @@ namespace RFC
     /// <summary>
     /// An XML element holding one object's values as child elements. Item(key, value) is get-or-add:
     /// on an element that already holds the key it returns the stored value (reading with a default),
-    /// otherwise it writes the value and returns it. A value that is not a primitive, string, enum or Guid
+    /// otherwise it writes the value and returns it. An enum is read by member name or by file label, a byte[] is kept as
+    /// base64. A value that is not a primitive, string, enum, Guid or byte[]
     /// (a point, a distribution) is kept as one child per public member of those kinds and read back into a new object.
     /// </summary>
     public partial class XObjectElement : XElement
@@ -71,7 +72,7 @@ namespace RFC
         private static bool IsSimple(Type t)
         {
             t = Nullable.GetUnderlyingType(t) ?? t;
-            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(Guid) || t == typeof(DateTime);
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(Guid) || t == typeof(DateTime) || t == typeof(byte[]);
         }
 
         /// <summary>The public fields and read-write properties of a simple type.</summary>
@@ -115,6 +116,7 @@ namespace RFC
                 case null: return "";
                 case double d: return d.ToString("R", CultureInfo.InvariantCulture);
                 case float f: return f.ToString("R", CultureInfo.InvariantCulture);
+                case byte[] b: return Convert.ToBase64String(b);
                 case IFormattable fm: return fm.ToString(null, CultureInfo.InvariantCulture);
                 default: return value.ToString();
             }
@@ -128,7 +130,10 @@ namespace RFC
                 if (t == typeof(string))
                     return text;
                 if (t.IsEnum)
-                    return Enum.Parse(t, text);
+                    return Enum.IsDefined(t, text) ? Enum.Parse(t, text)
+                        : t.GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(f => f.GetCustomAttribute<DescriptionWithFileLabelAttribute>()?.FileLabel == text)?.GetValue(null) ?? Enum.Parse(t, text);
+                if (t == typeof(byte[]))
+                    return Convert.FromBase64String(text);
                 if (t == typeof(Guid))
                     return Guid.Parse(text);
                 return Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
