@@ -101,6 +101,7 @@ namespace RFC
             imprint_operand = imprint_operand_;
             imprint_nodes = imprint_nodes_;
             bc_application_parameters = params_;
+            FileLabel = nameof(BoltOperationNode);
         }
 
         public List<Point3D> Locations { get; private set; }
@@ -122,11 +123,11 @@ namespace RFC
     public partial class BoltGeometryNode : BoundaryApplicationGeometryNode
     {
         public BoltGeometryNode(string uid, string name, PropertyApplicatorNode parent, Tuple<Entity, EntityLevel, List<int>> appliedGeometry, bool initializeLater)
-            : base(uid, name, parent, appliedGeometry, false, initializeLater) { }
+            : base(uid, name, parent, appliedGeometry, false, initializeLater) { FileLabel = nameof(BoltGeometryNode); }
 
         public BoltGeometryNode(string uid, string name, Entity origEntity, Entity cleanEntity, EntityLevel applied_on, List<int> idx, LabelModel label,
             CAD3DGraph graph, bool initializeLater)
-            : base(uid, name, origEntity, cleanEntity, applied_on, idx, label, graph, false, initializeLater) { }
+            : base(uid, name, origEntity, cleanEntity, applied_on, idx, label, graph, false, initializeLater) { FileLabel = nameof(BoltGeometryNode); }
 
         /// <summary>How the bolts of the parent operation are laid.</summary>
         public BoltApplicationProperties BoltAppProps => (ParentOperation as BoltOperationNode)?.BoltAppProps;

@@ -15,12 +15,13 @@ namespace RFC
             UID = uid;
             Name = name;
             GeomGraph = graph;
+            FileLabel = GetType().Name;
         }
 
         public string UID { get; protected set; }
         public string Name { get; set; }
         public string Role { get; set; } = "";
-        /// <summary>The label under which the node is stored in a project file.</summary>
+        /// <summary>The label under which the node is stored in a project file (its class name unless the class gives another).</summary>
         public string FileLabel { get; set; }
         public string NodeType { get; set; } = "";
         public CAD3DGraph GeomGraph { get; protected set; }
