@@ -168,7 +168,7 @@ namespace RFC
         protected double _trend, _plunge = 90.0;
         protected bool _applyStageFactors;
 
-        protected LoadConditions(IStagedProject project) : base("Load", project)
+        protected LoadConditions(IStagedProject project) : base("Load Property", project)
         {
             StageFactors = new StageFactors.StageDictionary<LoadStageFactors>(project, new LoadStageFactors());
         }
