@@ -1,6 +1,5 @@
 using System.Windows;
 using Microsoft.Win32;
-using LoadException = RFC.IOCore.LoadException;
 using SolveTor;
 
 namespace JointBlock
@@ -22,15 +21,11 @@ namespace JointBlock
             var dialog = new OpenFileDialog { Filter = FileFilter };
             if (dialog.ShowDialog(this) != true)
                 return;
-            SolveTorProject project;
-            string log;
-            try
+            // A failed open gives null (with the reason in the log, if it has one); the open project stays.
+            SolveTorProject project = Persister.OpenProject(dialog.FileName, _longActionHandler, _defaultsIO, out string log);
+            if (project == null)
             {
-                project = Persister.OpenProject(dialog.FileName, _longActionHandler, _defaultsIO, out log);
-            }
-            catch (LoadException ex)
-            {
-                MessageBox.Show(this, ex.Message, "Open");
+                MessageBox.Show(this, log ?? "\"" + dialog.FileName + "\" could not be opened.", "Open");
                 return;
             }
             Open(project);
