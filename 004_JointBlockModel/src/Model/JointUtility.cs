@@ -33,7 +33,7 @@ namespace JointBlock_Model.Model
                        sjp.Points,
                        sjd.useFisherDistribution,
                        sjd.FisherDistOption == iFisherDistributionProperty.fisherDistOption.FisherK ? true : false,
-                       sjd.FisherK);
+                       sjd.FisherDistOption == iFisherDistributionProperty.fisherDistOption.FisherK ? sjd.FisherK : sjd.FisherStDv);
 
             // Writes the sampling method into the shared engine settings object held by sjp, so it
             // persists after this call.

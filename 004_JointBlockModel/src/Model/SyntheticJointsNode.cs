@@ -224,7 +224,7 @@ namespace JointBlock_Model.Model
                 locationPoly: sjp.Points,
                 useFisherDist: sjd.useFisherDistribution,
                 useFisherK: sjd.FisherDistOption == iFisherDistributionProperty.fisherDistOption.FisherK,
-                fisherVal: sjd.FisherK
+                fisherVal: sjd.FisherDistOption == iFisherDistributionProperty.fisherDistOption.FisherK ? sjd.FisherK : sjd.FisherStDv
                 );
 
             SyntheticJointStatisticsSettings ss = sjp.syntheticJointStatsSettings.engineStatsSettings;
