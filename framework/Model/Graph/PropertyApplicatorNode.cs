@@ -92,17 +92,16 @@ namespace RFC
     }
 
     /// <summary>A child of a property applicator: the piece the property is applied to, holding the property for the applicator's stages.</summary>
-    public partial class BoundaryApplicationGeometryNode : GeometryNode
+    public partial class BoundaryApplicationGeometryNode : DerivedGeometryNode
     {
         public const string NodeFileLabel = "BoundaryApplicationGeometryNode";
 
         public BoundaryApplicationGeometryNode(string uid, string name, PropertyApplicatorNode parent, Tuple<Entity, EntityLevel, List<int>> applied_geometry,
             bool derived, bool initializeLater)
-            : base(uid, name, null, applied_geometry.Item1, parent.GeomGraph, derived, initializeLater)
+            : base(uid, name, null, applied_geometry.Item1, parent, parent.GeomGraph, derived, initializeLater)
         {
             AppliedOn = applied_geometry.Item2;
             SubEntityIndices = applied_geometry.Item3;
-            addParent(parent);
             storeAppliedProperties();
         }
 
@@ -122,7 +121,7 @@ namespace RFC
         /// <summary>The form a project file restores: entities, level, indices and label as stored.</summary>
         public BoundaryApplicationGeometryNode(string uid, string name, Entity origEntity, Entity cleanEntity, EntityLevel applied_on, List<int> idx,
             LabelModel label, CAD3DGraph graph, bool derived, bool initializeLater)
-            : base(uid, name, origEntity, cleanEntity, graph, derived, initializeLater)
+            : base(uid, name, origEntity, cleanEntity, null, graph, derived, initializeLater)
         {
             AppliedOn = applied_on;
             SubEntityIndices = idx ?? new List<int>();

@@ -145,13 +145,13 @@ namespace RFC
     {
         public const string AFFECTS_MATERIAL_OVERLAY = "MaterialOverlay";
 
-        /// <summary>Derived geometry nodes take again the staged properties of the geometry their operation works on.</summary>
+        /// <summary>Derived geometry nodes, but for a property applicator's pieces, take again the staged properties of the geometry their operation works on.</summary>
         public void TryInheritForAllDerivedNodes()
         {
             if (GeomGraph == null)
                 return;
             GeomGraph.topoSort(GeomGraph.Nodes.Where(n => n.Parents.Count == 0), true, true, out var order);
-            foreach (var g in order.OfType<DerivedGeometryNode>())
+            foreach (var g in order.OfType<DerivedGeometryNode>().Where(d => !(d is BoundaryApplicationGeometryNode)))
             {
                 var source = g.ParentOperation?.Parents.OfType<GeometryNode>().FirstOrDefault();
                 if (source == null || source.AppliedProperties.StageValues.Count == 0)
