@@ -1181,6 +1181,7 @@ namespace SolveTor
             // The measured joint node is placed using the model graph's global offset.
             MeasuredJointsNode mjn  = new MeasuredJointsNode(Guid.NewGuid().ToString(), name, this, false, analysisSettings, SolveTorProj.AlroRioGraph.GlobalOffset);
             mjn.ApplyPropertyForAllStages(data);
+            mjn.buildJointEntities();
             NodesWritable.Add(mjn);
             return (mjn);
         }
@@ -1191,6 +1192,7 @@ namespace SolveTor
 
             SyntheticJointsNode sjn = new SyntheticJointsNode(guid, name, parameters, this, false, analysisSettings);
             sjn.ApplyPropertyForAllStages(data);
+            sjn.buildJointEntities();
             NodesWritable.Add(sjn);
             return (sjn);
         }

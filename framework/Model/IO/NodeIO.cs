@@ -277,6 +277,8 @@ namespace RFC
         protected SerialHierarchicalObjectElement _shRootObject;
         protected SerialHierarchicalObjectElement _shCurrentNodeObject;
         private readonly List<string> _skipped = new List<string>();
+        /// <summary>The clean entities stored for the node being read.</summary>
+        private List<Entity> _storedCleanEntities;
 
         public NodeReader(Project project_)
         {
@@ -306,11 +308,18 @@ namespace RFC
                 for (var obj = _shRootObject.ReadObjectElement(); obj != null; obj = _shRootObject.ReadObjectElement())
                 {
                     _shCurrentNodeObject = obj;
+                    _storedCleanEntities = null;
                     ReadNode(obj.Name, out CAD3DNode node, out bool skip, out var parents, out var children, args);
                     if (skip || node == null)
                         _skipped.Add(obj.Name);
                     else
                         read.Add((node, parents, children));
+                    // A node needed at once that its loader left without entities (a joint set) takes its stored ones now.
+                    if (node is IAmRequiredImmediately && node is GeometryNode g && g.CleanEntities.Count == 0 && _storedCleanEntities?.Count > 0)
+                    {
+                        g.setCleanEntityList(_storedCleanEntities);
+                        g.updateOriginalEntityFromClean();
+                    }
                 }
 
                 var byUID = read.ToDictionary(r => r.node.UID, r => r.node);
@@ -524,6 +533,7 @@ namespace RFC
                     cleanEntities = entities.Skip(numOriginals).ToList();
                 }
             }
+            _storedCleanEntities = cleanEntities;
         }
 
         /// <summary>Applies the properties read (stage UID, property ID or the null marker) in their stages.</summary>
