@@ -123,8 +123,8 @@ namespace RFC
         public IEnumerable<GeometryNode> getModelLeaves() =>
             GeometryNodes.Where(g => g.Children.Count == 0 && !(g is IUnusableGeometryNode)).ToList();
 
-        /// <summary>The model leaves that are volumes of the model.</summary>
-        public IList<GeometryNode> getExternalVolumeLeaves() => getModelLeaves().Where(GetIsExternalPiece).ToList();
+        /// <summary>The volumes of the model: its volume leaves, whatever loads and supports hang on them.</summary>
+        public IList<GeometryNode> getExternalVolumeLeaves() => getVolumeLeaves().Where(GetIsExternalPiece).ToList();
         #endregion
 
         #region Adding and removing nodes

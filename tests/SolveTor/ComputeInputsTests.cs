@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using JointBlock_Model.Model;
+using KinematicEngine.Data;
+using KinematicEngine.ExternalForces.Supports;
+using RFC;
+using Xunit;
+
+namespace SolveTor.Tests
+{
+    /// <summary>What Compute takes from the graph as engine inputs (the parts of that path that load under Mono).</summary>
+    public class ComputeInputsTests
+    {
+        class Project : CAD3DProject
+        {
+            public Project() : base("model.proj", true, new ImmediateLongActionHandler(), "Model")
+            {
+                _geomGraph = new CAD3DGraph(this);
+            }
+
+            public override FunctionLibrary GetFunctionLibrary() => null;
+        }
+
+        /// <summary>
+        /// A 4 × 4 × 4 rock box with a support pressure applied as the load wizard applies it: a 2 × 2 prism
+        /// through the box's top face imprints it, and the operation gets the box, the imprint and the shape as
+        /// parents, with the imprint's faces inside the shape as pieces.
+        /// </summary>
+        static (CAD3DGraph graph, GeometryNode box, SupportPressureOperationNode pressure) PressedBox()
+        {
+            var graph = new Project().GeomGraph;
+            var box = graph.addPrimitive(null, Mesh.CreateBox(4, 4, 4, Mesh.natureType.Plain), "Rock", CAD3DGraph.GEOLOGY_ROLE, null, false, false);
+            var prism = Mesh.CreateBox(2, 2, 2, Mesh.natureType.Plain);
+            prism.Translate(1, 1, 3);
+            var shape = graph.addPrimitive(null, prism, "Shape", CAD3DGraph.CONSTRUCTION_ROLE, null, false, false);
+            List<int> inside = null;
+            var imprint = AuxiliaryImprinter.DoImprint(graph, shape, box, ref inside).Item1;
+            var faces = imprint.Sub.GetFaceEntityPieces();
+            var pressure = new SupportPressureOperationNode("sp", "<support pressure>", new List<GeometryNode> { box, imprint, shape },
+                inside.Select(f => faces[f]).ToList(), null, null, graph);
+            return (graph, box, pressure);
+        }
+
+        [Fact]
+        public void AVolumeWithASupportPressureStaysAVolumeOfTheModel()
+        {
+            var (graph, box, _) = PressedBox();
+            Assert.Same(box, Assert.Single(graph.getExternalVolumeLeaves()));
+        }
+    }
+}
