@@ -49,5 +49,27 @@ namespace SolveTor.Tests
             var (graph, box, _) = PressedBox();
             Assert.Same(box, Assert.Single(graph.getExternalVolumeLeaves()));
         }
+
+        /// <summary>
+        /// 10 kPa on the 2 × 2 square picked on the top face: the engine pushes the box's 4 × 4 top face
+        /// down with 10 · 4 = 40 kN, the pressure on the square alone.
+        /// </summary>
+        [Fact]
+        public void ASupportPressureActsOnThePickedFaceOnly()
+        {
+            var (_, _, pressure) = PressedBox();
+            var top = new Mesh(new[] { new Point3D(0, 0, 4), new Point3D(4, 0, 4), new Point3D(4, 4, 4), new Point3D(0, 4, 4) },
+                new[] { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3) });
+            var force = new Vector3D(0, 0, 0);
+            foreach (var piece in pressure.AppliedGeometry)
+            {
+                var mesh = (Mesh)piece.Item1;
+                var input = new SupportPressure(mesh, mesh.Vertices.Select(v => 10.0).ToList(), eForceApplication.Passive);
+                force += new SupportPressureSurfaceCompute(input.Mesh.Triangles, input.Mesh.Vertices, input.Tractions, input.ForceApplicationType).ComputeLoadForceVector(top);
+            }
+            Assert.Equal(0, force.X, 9);
+            Assert.Equal(0, force.Y, 9);
+            Assert.Equal(-40, force.Z, 9);
+        }
     }
 }

@@ -26,9 +26,9 @@ namespace RFC
         public List<List<int>> Faces { get; set; } = new List<List<int>>();
         public Dictionary<int, int> FaceToComponentMap { get; set; } = new Dictionary<int, int>();
 
-        /// <summary>One face piece per face, in face order.</summary>
+        /// <summary>One face piece per face, in face order, each holding the mesh of its face's triangles.</summary>
         public List<EntityPiece> GetFaceEntityPieces() =>
-            Faces.Select(f => new EntityPiece(Owner, Owner?.CleanEntity, EntityLevel.Face, f.ToList())).ToList();
+            Faces.Select(f => new EntityPiece(Owner, Owner?.CleanEntity is Mesh m ? AuxiliaryImprinter.compact(f.Select(i => m.Triangles[i]), m.Vertices) : null, EntityLevel.Face)).ToList();
     }
 
     public partial class EntityPiece
@@ -201,7 +201,7 @@ namespace RFC
             return n;
         }
 
-        static Mesh compact(IEnumerable<IndexTriangle> tris, IList<Point3D> pts)
+        internal static Mesh compact(IEnumerable<IndexTriangle> tris, IList<Point3D> pts)
         {
             var map = new Dictionary<int, int>();
             var vs = new List<Point3D>();

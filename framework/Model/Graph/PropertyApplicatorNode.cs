@@ -70,11 +70,11 @@ namespace RFC
             AppliedProperty = appliedProperty;
             Duration = duration ?? BoundaryApplicationDuration.AllStages;
             var pieces = subEntities ?? new List<EntityPiece>();
-            // Pieces name their entity and level; a parent without any piece counts as a whole body.
+            // Pieces name their entity and level; without any piece, each parent counts as a whole body.
             AppliedGeometry = pieces.Select(p => Tuple.Create(p.Entity, p.EntityLevel, p.Indices.ToList())).ToList();
             foreach (var g in geometryNodes ?? new List<GeometryNode>())
             {
-                if (!pieces.Any(p => p.Node == g) && g.CleanEntity != null)
+                if (pieces.Count == 0 && g.CleanEntity != null)
                     AppliedGeometry.Add(Tuple.Create(g.CleanEntity, EntityLevel.Body, new List<int>()));
                 g.attachOperation(this);
                 addParent(g);
