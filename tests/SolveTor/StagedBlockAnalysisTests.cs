@@ -20,7 +20,7 @@ namespace SolveTor.Tests
         static readonly double Rad = Math.PI / 180, Tan30 = Math.Tan(30 * Rad), Tan35 = Math.Tan(35 * Rad);
 
         /// <summary>A stage of the 9 m rock cube "rock" in the box excavation "pit", friction 35° on every joint.</summary>
-        static StagedBlockAnalysis.StageInput Stage(string id, IEnumerable<JointInfo> joints) => new StagedBlockAnalysis.StageInput
+        internal static StagedBlockAnalysis.StageInput Stage(string id, IEnumerable<JointInfo> joints) => new StagedBlockAnalysis.StageInput
         {
             StageID = id,
             UID2MaterialInfos = { ["rock"] = new MaterialInfo("granite", eRole.ROLE_GEOLOGY), ["pit"] = new MaterialInfo("air", eRole.ROLE_EXCAVATION) },

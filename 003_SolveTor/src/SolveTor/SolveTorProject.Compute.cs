@@ -167,12 +167,14 @@ namespace SolveTor
                         : new SeismicLoadDirectionKnown(coefficient, seismic.Orientation.Vector);
             }
 
+            foreach (var boltData in GetPropertyList().OfType<BoltDataLE>())
+                if (StagedBlockAnalysis.GetBoltProperty(boltData.ID, boltData.ActiveApplication, boltData.GetBoltByType(boltData.BoltType), functionLibrary.UserDefinedSupportFunctions) is IBoltProperty boltProperty)
+                    input.BoltProperties.Add(boltProperty);
             foreach (var gn in AlroRioGraph.GeometryNodes)
             {
                 var applied = gn.AppliedProperties?[stage];
-                if (gn is BoltForceDiagramGeometryNode bolts && applied is BoltDataLE boltData)
-                    for (int i = 0; i < Math.Min(bolts.StartLocations.Count, bolts.EndLocations.Count); i++)
-                        input.Bolts.Add(new IntersectableBolt(boltData.ID, bolts.StartLocations[i], bolts.EndLocations[i]));
+                if (applied is BoltDataLE boltData)
+                    input.AddBolts(boltData.ID, gn);
                 else if (gn is SupportPressureGeometryNode && applied is SupportPressureConditions pressure && gn.Entity is Mesh pressed)
                     input.SupportPressures.Add(new SupportPressure(pressed, pressed.Vertices.Select(v => pressure.Magnitude(stage, v, v)).ToList(),
                         pressure.forceApplication == SupportPressureConditions.eForceApplication.ACTIVE ? eForceApplication.Active : eForceApplication.Passive));
@@ -181,9 +183,6 @@ namespace SolveTor
                 else if (applied is JointBlockLoadConditions load)
                     AddLoad(input, load, stage, gn.Entity);
             }
-            foreach (var boltData in GetPropertyList().OfType<BoltDataLE>())
-                if (GetBoltProperty(boltData) is IBoltProperty boltProperty)
-                    input.BoltProperties.Add(boltProperty);
             foreach (var shotcrete in GetPropertyList().OfType<ShotcreteData>())
                 input.ShotcreteProperties.Add(new ShotcreteProperty(shotcrete.ID, shotcrete.Thickness, shotcrete.ShearStrength, shotcrete.UnitWeight));
             return input;
@@ -293,21 +292,6 @@ namespace SolveTor
                 case GroundwaterSettings.JointWaterPressureMethod.WATER_GRIDS: return KinematicEngine.eWaterPressureMethod.WaterPressureGrid;
                 case GroundwaterSettings.JointWaterPressureMethod.UNIFORM: return KinematicEngine.eWaterPressureMethod.ConstantWaterPressureNormalForce;
                 default: return KinematicEngine.eWaterPressureMethod.UserProvidedNormalForce;
-            }
-        }
-
-        /// <summary>A bolt property of the library, by the bolt type it is set to, as the kinematic engine's bolt property.</summary>
-        static IBoltProperty GetBoltProperty(BoltDataLE boltData)
-        {
-            var application = boltData.ActiveApplication ? eForceApplication.Active : eForceApplication.Passive;
-            switch (boltData.GetBoltByType(boltData.BoltType))
-            {
-                case SimpleBoltForce b: return new SimpleForceBoltProperty(boltData.ID, application, b.Force);
-                case MechanicallyAnchoredBolt b: return new EndAnchoredBoltProperty(boltData.ID, application, b.TensileCapacity, b.PlateCapacity, b.AnchorCapacity);
-                case SplitSet b: return new FrictionBoltProperty(boltData.ID, application, b.TensileCapacity, b.PlateCapacity, b.BondStrength);
-                case SwellexBolt b: return new FrictionBoltProperty(boltData.ID, application, b.TensileCapacity, b.PlateCapacity, b.BondStrength);
-                case SoilNailBaseBolt b: return new GroutedBoltProperty(boltData.ID, application, b.TensileCapacity, b.BondStrength);
-                default: return null;
             }
         }
     }

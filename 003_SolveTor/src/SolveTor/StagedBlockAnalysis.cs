@@ -7,9 +7,11 @@ using BlockKinematicEngine;
 using BlockKinematicEngine.Statistics;
 using devDept.Geometry;
 using EntityOperators.Map;
+using JointBlock_Model;
 using JointGenerator;
 using KinematicEngine;
 using KinematicEngine.Data;
+using KinematicEngine.ExternalForces.Supports;
 using RFC;
 using AlroRio.Model.Results;
 
@@ -47,6 +49,40 @@ namespace SolveTor
             public List<SupportPressure> SupportPressures = new List<SupportPressure>();
             public List<ShotcreteLayer> ShotcreteLayers = new List<ShotcreteLayer>();
             public List<ShotcreteProperty> ShotcreteProperties = new List<ShotcreteProperty>();
+
+            /// <summary>The bolts of a bolt pattern's or imported-bolt node, under their property ID when the stage has that property.</summary>
+            public void AddBolts(string propertyID, GeometryNode node)
+            {
+                if (!BoltProperties.Any(p => p.PropertyID == propertyID))
+                    return;
+                if (node is BoltForceDiagramGeometryNode bolts)
+                    for (int i = 0; i < Math.Min(bolts.StartLocations.Count, bolts.EndLocations.Count); i++)
+                        Bolts.Add(new IntersectableBolt(propertyID, bolts.StartLocations[i], bolts.EndLocations[i]));
+                else if (node is RFC.Bolts.ImportedBoltGeometryNode imported)
+                    foreach (var b in imported.BoltGeometryDataList)
+                        Bolts.Add(new IntersectableBolt(propertyID, new Point3D(b.StartX, b.StartY, b.StartZ), new Point3D(b.EndX, b.EndY, b.EndZ)));
+            }
+        }
+
+        /// <summary>
+        /// A bolt property of the library, by the bolt it is set to, as the kinematic engine's bolt property; a
+        /// user-defined bolt takes its support function's forces against the distance from the collar.
+        /// </summary>
+        public static IBoltProperty GetBoltProperty(string id, bool active, Bolt bolt, IEnumerable<RFC.UserDefSupport.UserDefinedSupport> functions)
+        {
+            var application = active ? eForceApplication.Active : eForceApplication.Passive;
+            switch (bolt)
+            {
+                case SimpleBoltForce b: return new SimpleForceBoltProperty(id, application, b.Force);
+                case MechanicallyAnchoredBolt b: return new EndAnchoredBoltProperty(id, application, b.TensileCapacity, b.PlateCapacity, b.AnchorCapacity);
+                case SplitSet b: return new FrictionBoltProperty(id, application, b.TensileCapacity, b.PlateCapacity, b.BondStrength);
+                case SwellexBolt b: return new FrictionBoltProperty(id, application, b.TensileCapacity, b.PlateCapacity, b.BondStrength);
+                case SoilNailBaseBolt b: return new GroutedBoltProperty(id, application, b.TensileCapacity, b.BondStrength);
+                case UserDefinedBolt b:
+                    var points = functions?.FirstOrDefault(f => f.UUID == b.UserDefSupportID)?.Points ?? new List<RFC.UserDefSupport.UserDefSupportPoints>();
+                    return new UserDefinedBoltProperty(id, application, points.Select(p => p.Displacement).ToList(), points.Select(p => p.Force).ToList());
+                default: return null;
+            }
         }
 
         /// <summary>What the kinematic engine gave for one set of blocks; Error holds its aggregate exception, if any.</summary>
