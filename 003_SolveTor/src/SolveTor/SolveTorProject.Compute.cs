@@ -151,7 +151,8 @@ namespace SolveTor
             input.UseRuWater = input.Materials.Any(m => m.GroundwaterMethod == eGroundwaterMethod.Ru);
             foreach (var water in AlroRioGraph.getWaterSurfaces())
                 if (water.Entity is Mesh mesh)
-                    input.WaterSurfaces.Add(new WaterSurface(water.UID, mesh, analysisSettings.gwSettings.WaterUnitWeight, true));
+                    input.WaterSurfaces.Add(new WaterSurface(water.UID, mesh, analysisSettings.gwSettings.WaterUnitWeight,
+                        (water.AppliedProperties[stage] as WaterSurfaceData)?.role_sub_type != CAD3DGraph.PIEZOSURFACE_ROLE));
             foreach (var grid in AlroRioGraph.GeometryNodes.OfType<PWPPointSetNode>())
                 if (grid.AppliedProperties.GetFirstOfType<PWPPointSetData>() is PWPPointSetData pwp)
                     input.WaterGrids3D.Add(new WaterPressureGrid3D(grid.UID, ePorePressureType.Pressure, analysisSettings.gwSettings.WaterUnitWeight,
