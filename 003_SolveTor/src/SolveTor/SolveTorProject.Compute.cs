@@ -98,6 +98,10 @@ namespace SolveTor
             try
             {
                 var results = analysis.Run(volumes, joints, inputs, bw);
+                foreach (var stats in results.Values.SelectMany(r => new[] { r.UnitBlocks?.Stats, r.CombinedBlocks?.Stats }).Where(st => st != null))
+                    foreach (var id in inputs.SelectMany(i => i.JointProperties.Values).Select(p => p.PropertyID).Distinct())
+                        if (stats.GetSamples(id, nameof(MaterialDependentJointProperty.ConstantWaterPressure)) is StatsSamples samples)
+                            samples.name_raw = WaterPressure;
                 StagedBlockAnalysis.Store(results, stages.Select(s => (s.UID, s.Name)), jointMap, settings.SuccessiveFailure,
                     unitBlocksComputedResults, combinedBlocksComputedResults, kinematicLog, combinedLog);
                 foreach (var stage in stages.Where(s => unitBlocksComputedResults.stagedResults.ContainsKey(s.UID)))
@@ -239,11 +243,17 @@ namespace SolveTor
             }
         }
 
+        /// <summary>
+        /// The joint water pressure's name in the project (its property, its statistics and the charts); the engine
+        /// names it ConstantWaterPressure, and its samples are given back under this name.
+        /// </summary>
+        const string WaterPressure = "WaterPressure";
+
         static StatsMapHandler GetStats(IRFCStatsProperty property)
         {
             var stats = new StatsMapHandler();
             foreach (var kv in property?.GetStatsMap() ?? new StatsDictionary())
-                stats[kv.Key == "WaterPressure" ? nameof(MaterialDependentJointProperty.ConstantWaterPressure) : kv.Key] = kv.Value;
+                stats[kv.Key == WaterPressure ? nameof(MaterialDependentJointProperty.ConstantWaterPressure) : kv.Key] = kv.Value;
             return stats;
         }
 

@@ -19,7 +19,7 @@ namespace RFC
             m_name = name;
         }
 
-        public string name_raw => m_name;
+        public string name_raw { get => m_name; set => m_name = value; }
 
         public string name => m_name;
 
