@@ -141,6 +141,13 @@ namespace JointBlock
             MessageBox.Show(this, Project.unitBlocksComputedResults.BlockEngineErrorLog?.LogText + Project.unitBlocksComputedResults.KinematicEngineErrorLog?.LogText, "Compute");
         }
 
-        private void Charts_Click(object sender, RoutedEventArgs e) => new ChartWindow(Project) { Owner = this }.Show();
+        /// <summary>The charts of the results; before any (or once the model changed) there is nothing to chart.</summary>
+        private void Charts_Click(object sender, RoutedEventArgs e)
+        {
+            if (Project.ResultsAvailable)
+                new ChartWindow(Project) { Owner = this }.Show();
+            else
+                MessageBox.Show(this, "There are no results: compute first.", "Charts");
+        }
     }
 }
