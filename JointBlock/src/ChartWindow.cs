@@ -17,7 +17,24 @@ namespace JointBlock
     /// </summary>
     public class ChartWindow : Window
     {
-        private const int Bins = 20;
+        /// <summary>The histogram's setup, whose number of bins it draws (50 unless changed).</summary>
+        private class HistogramSetup : DistributionChartSetupModel
+        {
+            public override RFCPropertyTree buildTree(IStagedProject proj)
+            {
+                var tree = new RFCPropertyTree(this);
+                tree.AddNodeToRoot(nameof(numberOfBins), eRFCPropertyTreeFilters.FILTER_STANDARD);
+                return tree;
+            }
+
+            public override bool IsResultTypeInput() => false;
+
+            public override string GetValueLabel(Units units) => "Frequency";
+
+            public override Results.IResultType dataToPlot() => null;
+        }
+
+        private readonly DistributionChartSetupModel _setup = new HistogramSetup();
         private readonly SolveTorProject _project;
         private readonly ComboBox _stage = new ComboBox { Margin = new Thickness(2), DisplayMemberPath = nameof(Stage.Name) };
         private readonly ComboBox _kind = new ComboBox { Margin = new Thickness(2), ItemsSource = new[] { "Histogram", "Cumulative", "Scatter" }, SelectedIndex = 0 };
@@ -105,12 +122,13 @@ namespace JointBlock
         {
             if (values.Count == 0)
                 return;
-            double min = values.Min(), max = values.Max(), width = Math.Max(max - min, 1e-12) / Bins;
-            var counts = new int[Bins];
+            int bins = _setup.numberOfBins;
+            double min = values.Min(), max = values.Max(), width = Math.Max(max - min, 1e-12) / bins;
+            var counts = new int[bins];
             foreach (double v in values)
-                counts[Math.Min(Bins - 1, (int)((v - min) / width))]++;
-            double w = _canvas.ActualWidth / Bins, h = _canvas.ActualHeight, top = counts.Max();
-            for (int i = 0; i < Bins; i++)
+                counts[Math.Min(bins - 1, (int)((v - min) / width))]++;
+            double w = _canvas.ActualWidth / bins, h = _canvas.ActualHeight, top = counts.Max();
+            for (int i = 0; i < bins; i++)
             {
                 double barHeight = h * counts[i] / top;
                 var bar = new Rectangle { Width = Math.Max(w - 1, 1), Height = barHeight, Fill = Brushes.SteelBlue };
