@@ -98,6 +98,10 @@ namespace SolveTor
             try
             {
                 var results = analysis.Run(volumes, joints, inputs, bw);
+                foreach (var stats in results.Values.SelectMany(r => new[] { r.UnitBlocks?.Stats, r.CombinedBlocks?.Stats }).Where(st => st != null))
+                    foreach (var id in inputs.SelectMany(i => i.JointProperties.Values).Select(p => p.PropertyID).Distinct())
+                        if (stats.GetSamples(id, nameof(MaterialDependentJointProperty.ConstantWaterPressure)) is StatsSamples samples)
+                            samples.name_raw = WaterPressure;
                 StagedBlockAnalysis.Store(results, stages.Select(s => (s.UID, s.Name)), jointMap, settings.SuccessiveFailure,
                     unitBlocksComputedResults, combinedBlocksComputedResults, kinematicLog, combinedLog);
                 foreach (var stage in stages.Where(s => unitBlocksComputedResults.stagedResults.ContainsKey(s.UID)))
@@ -151,7 +155,8 @@ namespace SolveTor
             input.UseRuWater = input.Materials.Any(m => m.GroundwaterMethod == eGroundwaterMethod.Ru);
             foreach (var water in AlroRioGraph.getWaterSurfaces())
                 if (water.Entity is Mesh mesh)
-                    input.WaterSurfaces.Add(new WaterSurface(water.UID, mesh, analysisSettings.gwSettings.WaterUnitWeight, true));
+                    input.WaterSurfaces.Add(new WaterSurface(water.UID, mesh, analysisSettings.gwSettings.WaterUnitWeight,
+                        (water.AppliedProperties[stage] as WaterSurfaceData)?.role_sub_type != CAD3DGraph.PIEZOSURFACE_ROLE));
             foreach (var grid in AlroRioGraph.GeometryNodes.OfType<PWPPointSetNode>())
                 if (grid.AppliedProperties.GetFirstOfType<PWPPointSetData>() is PWPPointSetData pwp)
                     input.WaterGrids3D.Add(new WaterPressureGrid3D(grid.UID, ePorePressureType.Pressure, analysisSettings.gwSettings.WaterUnitWeight,
@@ -167,12 +172,14 @@ namespace SolveTor
                         : new SeismicLoadDirectionKnown(coefficient, seismic.Orientation.Vector);
             }
 
+            foreach (var boltData in GetPropertyList().OfType<BoltDataLE>())
+                if (StagedBlockAnalysis.GetBoltProperty(boltData.ID, boltData.ActiveApplication, boltData.GetBoltByType(boltData.BoltType), functionLibrary.UserDefinedSupportFunctions) is IBoltProperty boltProperty)
+                    input.BoltProperties.Add(boltProperty);
             foreach (var gn in AlroRioGraph.GeometryNodes)
             {
                 var applied = gn.AppliedProperties?[stage];
-                if (gn is BoltForceDiagramGeometryNode bolts && applied is BoltDataLE boltData)
-                    for (int i = 0; i < Math.Min(bolts.StartLocations.Count, bolts.EndLocations.Count); i++)
-                        input.Bolts.Add(new IntersectableBolt(boltData.ID, bolts.StartLocations[i], bolts.EndLocations[i]));
+                if (applied is BoltDataLE boltData)
+                    input.AddBolts(boltData.ID, gn);
                 else if (gn is SupportPressureGeometryNode && applied is SupportPressureConditions pressure && gn.Entity is Mesh pressed)
                     input.SupportPressures.Add(new SupportPressure(pressed, pressed.Vertices.Select(v => pressure.Magnitude(stage, v, v)).ToList(),
                         pressure.forceApplication == SupportPressureConditions.eForceApplication.ACTIVE ? eForceApplication.Active : eForceApplication.Passive));
@@ -181,9 +188,6 @@ namespace SolveTor
                 else if (applied is JointBlockLoadConditions load)
                     AddLoad(input, load, stage, gn.Entity);
             }
-            foreach (var boltData in GetPropertyList().OfType<BoltDataLE>())
-                if (GetBoltProperty(boltData) is IBoltProperty boltProperty)
-                    input.BoltProperties.Add(boltProperty);
             foreach (var shotcrete in GetPropertyList().OfType<ShotcreteData>())
                 input.ShotcreteProperties.Add(new ShotcreteProperty(shotcrete.ID, shotcrete.Thickness, shotcrete.ShearStrength, shotcrete.UnitWeight));
             return input;
@@ -239,11 +243,17 @@ namespace SolveTor
             }
         }
 
+        /// <summary>
+        /// The joint water pressure's name in the project (its property, its statistics and the charts); the engine
+        /// names it ConstantWaterPressure, and its samples are given back under this name.
+        /// </summary>
+        const string WaterPressure = "WaterPressure";
+
         static StatsMapHandler GetStats(IRFCStatsProperty property)
         {
             var stats = new StatsMapHandler();
             foreach (var kv in property?.GetStatsMap() ?? new StatsDictionary())
-                stats[kv.Key == "WaterPressure" ? nameof(MaterialDependentJointProperty.ConstantWaterPressure) : kv.Key] = kv.Value;
+                stats[kv.Key == WaterPressure ? nameof(MaterialDependentJointProperty.ConstantWaterPressure) : kv.Key] = kv.Value;
             return stats;
         }
 
@@ -293,21 +303,6 @@ namespace SolveTor
                 case GroundwaterSettings.JointWaterPressureMethod.WATER_GRIDS: return KinematicEngine.eWaterPressureMethod.WaterPressureGrid;
                 case GroundwaterSettings.JointWaterPressureMethod.UNIFORM: return KinematicEngine.eWaterPressureMethod.ConstantWaterPressureNormalForce;
                 default: return KinematicEngine.eWaterPressureMethod.UserProvidedNormalForce;
-            }
-        }
-
-        /// <summary>A bolt property of the library, by the bolt type it is set to, as the kinematic engine's bolt property.</summary>
-        static IBoltProperty GetBoltProperty(BoltDataLE boltData)
-        {
-            var application = boltData.ActiveApplication ? eForceApplication.Active : eForceApplication.Passive;
-            switch (boltData.GetBoltByType(boltData.BoltType))
-            {
-                case SimpleBoltForce b: return new SimpleForceBoltProperty(boltData.ID, application, b.Force);
-                case MechanicallyAnchoredBolt b: return new EndAnchoredBoltProperty(boltData.ID, application, b.TensileCapacity, b.PlateCapacity, b.AnchorCapacity);
-                case SplitSet b: return new FrictionBoltProperty(boltData.ID, application, b.TensileCapacity, b.PlateCapacity, b.BondStrength);
-                case SwellexBolt b: return new FrictionBoltProperty(boltData.ID, application, b.TensileCapacity, b.PlateCapacity, b.BondStrength);
-                case SoilNailBaseBolt b: return new GroutedBoltProperty(boltData.ID, application, b.TensileCapacity, b.BondStrength);
-                default: return null;
             }
         }
     }
