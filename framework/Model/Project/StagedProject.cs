@@ -131,11 +131,11 @@ namespace RFC
             return true;
         }
 
-        /// <summary>Copies the values of data into the library's property of the same ID; false when there is none.</summary>
+        /// <summary>Copies the values of data into the library's property of the same ID; adds data when there is none.</summary>
         public virtual bool UpdatePropertyData(PropertyData data)
         {
             if (!_propertyLibrary.ReadOnlyTryGetValue(data.ID, out PropertyData held))
-                return false;
+                return AddPropertyData(data);
             if (!ReferenceEquals(held, data))
                 held.copyFrom(data);
             RefreshPropertyData();
