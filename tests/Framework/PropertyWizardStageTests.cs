@@ -43,5 +43,38 @@ namespace Framework.Tests
             Assert.Equal(new PropertyData[] { held, added }, project.PropertyLibrary);
             Assert.Equal("A edited", held.Name);
         }
+
+        /// <summary>
+        /// The wizards' shape is the PrimitiveGeomNode the load and bolt commands cast it to, and its faces (what
+        /// the layer-deposit modes take) are its mesh's flat faces: two caps and four sides for a rectangle.
+        /// </summary>
+        [Fact]
+        public void WizardShapeIsAPrimitiveNodeWithItsFaces()
+        {
+            var project = new Project();
+            project.GeomGraph.addExistingNode(new GeometryNode("v", "Volume", Mesh.CreateBox(4, 4, 4, Mesh.natureType.Plain), project.GeomGraph, false, false));
+            var parameters = new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.RECTANGLE, translation = new Point3D(2, 2, 6) };
+
+            var shape = BCApplicationWizard.CreatePrimitiveForWizard(project, parameters, true) as PrimitiveGeomNode;
+
+            Assert.NotNull(shape);
+            Assert.True(project.GeomGraph.Contains(shape));
+            var mesh = (Mesh)shape.Entity;
+            var faces = shape.Sub.GetFaceEntityPieces();
+            Assert.Equal(6, faces.Count);
+            Assert.Equal(Enumerable.Range(0, mesh.Triangles.Length), faces.SelectMany(f => f.Indices).OrderBy(i => i));
+            foreach (var face in faces)
+            {
+                Assert.Same(shape, face.Node);
+                Vector3D n = face.GetNormal();
+                foreach (int i in face.Indices)
+                {
+                    var t = mesh.Triangles[i];
+                    var c = Vector3D.Cross(mesh.Vertices[t.V2] - mesh.Vertices[t.V1], mesh.Vertices[t.V3] - mesh.Vertices[t.V1]);
+                    c.Normalize();
+                    Assert.Equal(1, Vector3D.Dot(c, n), 9);
+                }
+            }
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace RFC
     {
         /// <summary>
         /// The wizard's outline extruded along the projection direction through the whole model's box (a little
-        /// beyond it), as a closed mesh node of the construction role; added to the graph when addToGraph.
+        /// beyond it), as a closed mesh primitive node (with its faces) of the construction role; added to the graph when addToGraph.
         /// Null when the outline has no area.
         /// </summary>
         public static GeometryNode CreatePrimitiveForWizard(CAD3DProject proj, BCApplicationWizardParameters parameters, bool addToGraph)
@@ -68,7 +68,13 @@ namespace RFC
                 mesh = new Mesh(pts, tris.Select(t => new IndexTriangle(t.V1, t.V3, t.V2)).ToList());
             mesh.UpdateBoundingBox(null);
 
-            var node = new GeometryNode(Guid.NewGuid().ToString(), "Wizard Shape", mesh, proj.GeomGraph, true, false) { Role = CAD3DGraph.CONSTRUCTION_ROLE };
+            var node = new PrimitiveGeomNode(Guid.NewGuid().ToString(), "Wizard Shape", null, mesh, proj.GeomGraph, true, false) { Role = CAD3DGraph.CONSTRUCTION_ROLE };
+            // Its faces: the two caps (the cap triangles alternate between them), then each side.
+            int m = cap.Triangles.Length;
+            node.Sub.Faces.Add(Enumerable.Range(0, m).Select(i => 2 * i).ToList());
+            node.Sub.Faces.Add(Enumerable.Range(0, m).Select(i => 2 * i + 1).ToList());
+            for (int i = 2 * m; i < tris.Count; i += 2)
+                node.Sub.Faces.Add(new List<int> { i, i + 1 });
             if (addToGraph)
                 proj.GeomGraph.addExistingNode(node);
             return node;

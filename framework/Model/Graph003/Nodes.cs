@@ -11,7 +11,7 @@ namespace RFC
             : base(uid, name, original, clean, graph, false, initializeLater)
         {
             if (requires_subentities)
-                Sub = new SubEntityList();
+                Sub = new SubEntityList { Owner = this };
         }
     }
 
