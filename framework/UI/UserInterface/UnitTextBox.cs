@@ -34,4 +34,13 @@ namespace RFC.UserInterface
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
             value is int i && i >= 0 && targetType.IsEnum ? Enum.ToObject(targetType, i) : Binding.DoNothing;
     }
+
+    /// <summary>Whether an enum value is the one the parameter names (a radio button's IsChecked), and, once checked, that value back.</summary>
+    public class EnumBooleanConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value is Enum && value.ToString() == parameter as string;
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
+            value is true && targetType.IsEnum ? Enum.Parse(targetType, (string)parameter) : Binding.DoNothing;
+    }
 }
