@@ -63,19 +63,19 @@ namespace JointBlock
         }
 
         /// <summary>
-        /// The edited stages (copies of the project's, same UIDs) into the project, in their order: kept ones
-        /// renamed, new ones inserted where they stand, removed ones dropped.
+        /// The edited stages (copies of the project's, same UIDs) into the project, in their order, as one undoable
+        /// action: kept ones renamed, new ones inserted where they stand, removed ones dropped, and what was staged
+        /// at a removed stage moved by 003's StageAdjuster. Nothing is done when the stages are unchanged.
         /// </summary>
         private void ApplyStages(System.Collections.Generic.IList<Stage> edited)
         {
-            _project.SetStages(edited.Select(stage =>
-            {
-                Stage kept = _project.Stages.FirstOrDefault(s => s.UID == stage.UID);
-                if (kept == null)
-                    return stage;
-                kept.Name = stage.Name;
-                return kept;
-            }).ToList());
+            if (edited.Select(s => (s.UID, s.Name)).SequenceEqual(_project.Stages.Select(s => (s.UID, s.Name))))
+                return;
+            var action = new SetStagesAction(_project, edited);
+            AlroRio.StageAdjuster.GetHandleStageChangedPreAndPostActions(_project, out var preActions, out var postActions);
+            action.PreActions.AddRange(preActions);
+            action.PostActions.AddRange(postActions);
+            _project.UndoRedoManager.DoAction(action);
         }
 
         /// <summary>The view model of a settings control, over the edited copy.</summary>

@@ -1,4 +1,5 @@
 using System.Linq;
+using AlroRio;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
@@ -75,6 +76,38 @@ namespace Framework.Tests
                     Assert.Equal(1, Vector3D.Dot(c, n), 9);
                 }
             }
+        }
+
+        /// <summary>
+        /// The stage editor removes the second stage and renames the third, with the stage adjuster's actions for a
+        /// joint node whose property applies from the removed stage: the node keeps no entry at that stage; undo
+        /// puts the stage and the name back, redo takes them out again.
+        /// </summary>
+        [Fact]
+        public void RemovedStageLeavesNoReferenceAndComesBackOnUndo()
+        {
+            var project = new Project();
+            Stage first = project.Stages[0], second = project.Stages[1], third = project.Stages[2];
+            var joints = new GeometryNode("j", "Joints", Mesh.CreateBox(1, 1, 1, Mesh.natureType.Plain), project.GeomGraph, false, false);
+            project.GeomGraph.addExistingNode(joints);
+            var property = new Property("Joint");
+            joints.ApplyProperty(second, property);
+
+            var action = new SetStagesAction(project, new[] { new Stage(first.Name, first.UID), new Stage("Last", third.UID) });
+            action.PreActions.Add(new HandleAppliedPropertiesStageChangedPreAction(joints));
+            action.PostActions.Add(new HandleAppliedPropertiesStageChangedPostAction(joints));
+
+            Assert.True(project.UndoRedoManager.DoAction(action));
+            Assert.Equal(new[] { first, third }, project.Stages);
+            Assert.Equal("Last", third.Name);
+            Assert.DoesNotContain(second, joints.AppliedProperties.StageValues.Keys);
+            Assert.Same(property, joints.AppliedProperties[third]);
+
+            Assert.True(project.UndoRedoManager.UndoAction());
+            Assert.Equal(new[] { first, second, third }, project.Stages);
+            Assert.Equal("Stage 3", third.Name);
+            Assert.True(project.UndoRedoManager.RedoAction());
+            Assert.Equal(new[] { first, third }, project.Stages);
         }
     }
 }
