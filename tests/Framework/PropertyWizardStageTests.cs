@@ -1,0 +1,113 @@
+using System.Linq;
+using AlroRio;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using RFC;
+using Xunit;
+
+namespace Framework.Tests
+{
+    /// <summary>What the property dialogs, the load and bolt wizards and the stage editor hand to the project.</summary>
+    public class PropertyWizardStageTests
+    {
+        class Project : CAD3DProject
+        {
+            public Project() : base("p", true, null, "p")
+            {
+                _geomGraph = new CAD3DGraph(this);
+                foreach (string name in new[] { "Stage 1", "Stage 2", "Stage 3" })
+                    addStage(new Stage(name));
+            }
+
+            public override FunctionLibrary GetFunctionLibrary() => null;
+        }
+
+        /// <summary>A property that loads under Mono (004's property classes don't): it overrides nothing.</summary>
+        class Property : PropertyData
+        {
+            public Property(string name) : base("Property", null) { Name = name; }
+        }
+
+        /// <summary>The property dialogs' "Update / Add": a property of a known ID is updated in place, a new one enters the library.</summary>
+        [Fact]
+        public void UpdatePropertyDataAddsANewPropertyAndUpdatesAnExistingOne()
+        {
+            var project = new Project();
+            var held = new Property("A");
+            Assert.True(project.AddPropertyData(held));
+            var edited = (Property)held.Clone();
+            edited.Name = "A edited";
+            var added = new Property("B");
+
+            Assert.True(project.UpdatePropertyData(edited));
+            Assert.True(project.UpdatePropertyData(added));
+            Assert.Equal(new PropertyData[] { held, added }, project.PropertyLibrary);
+            Assert.Equal("A edited", held.Name);
+        }
+
+        /// <summary>
+        /// The wizards' shape is the PrimitiveGeomNode the load and bolt commands cast it to, and its faces (what
+        /// the layer-deposit modes take) are its mesh's flat faces: two caps and four sides for a rectangle.
+        /// </summary>
+        [Fact]
+        public void WizardShapeIsAPrimitiveNodeWithItsFaces()
+        {
+            var project = new Project();
+            project.GeomGraph.addExistingNode(new GeometryNode("v", "Volume", Mesh.CreateBox(4, 4, 4, Mesh.natureType.Plain), project.GeomGraph, false, false));
+            var parameters = new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.RECTANGLE, translation = new Point3D(2, 2, 6) };
+
+            var shape = BCApplicationWizard.CreatePrimitiveForWizard(project, parameters, true) as PrimitiveGeomNode;
+
+            Assert.NotNull(shape);
+            Assert.True(project.GeomGraph.Contains(shape));
+            var mesh = (Mesh)shape.Entity;
+            var faces = shape.Sub.GetFaceEntityPieces();
+            Assert.Equal(6, faces.Count);
+            Assert.Equal(Enumerable.Range(0, mesh.Triangles.Length), faces.SelectMany(f => f.Indices).OrderBy(i => i));
+            foreach (var face in faces)
+            {
+                Assert.Same(shape, face.Node);
+                Vector3D n = face.GetNormal();
+                foreach (int i in face.Indices)
+                {
+                    var t = mesh.Triangles[i];
+                    var c = Vector3D.Cross(mesh.Vertices[t.V2] - mesh.Vertices[t.V1], mesh.Vertices[t.V3] - mesh.Vertices[t.V1]);
+                    c.Normalize();
+                    Assert.Equal(1, Vector3D.Dot(c, n), 9);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The stage editor removes the second stage and renames the third, with the stage adjuster's actions for a
+        /// joint node whose property applies from the removed stage: the node keeps no entry at that stage; undo
+        /// puts the stage and the name back, redo takes them out again.
+        /// </summary>
+        [Fact]
+        public void RemovedStageLeavesNoReferenceAndComesBackOnUndo()
+        {
+            var project = new Project();
+            Stage first = project.Stages[0], second = project.Stages[1], third = project.Stages[2];
+            var joints = new GeometryNode("j", "Joints", Mesh.CreateBox(1, 1, 1, Mesh.natureType.Plain), project.GeomGraph, false, false);
+            project.GeomGraph.addExistingNode(joints);
+            var property = new Property("Joint");
+            joints.ApplyProperty(second, property);
+
+            var action = new SetStagesAction(project, new[] { new Stage(first.Name, first.UID), new Stage("Last", third.UID) });
+            action.PreActions.Add(new HandleAppliedPropertiesStageChangedPreAction(joints));
+            action.PostActions.Add(new HandleAppliedPropertiesStageChangedPostAction(joints));
+
+            Assert.True(project.UndoRedoManager.DoAction(action));
+            Assert.Equal(new[] { first, third }, project.Stages);
+            Assert.Equal("Last", third.Name);
+            Assert.DoesNotContain(second, joints.AppliedProperties.StageValues.Keys);
+            Assert.Same(property, joints.AppliedProperties[third]);
+
+            Assert.True(project.UndoRedoManager.UndoAction());
+            Assert.Equal(new[] { first, second, third }, project.Stages);
+            Assert.Equal("Stage 3", third.Name);
+            Assert.True(project.UndoRedoManager.RedoAction());
+            Assert.Equal(new[] { first, third }, project.Stages);
+        }
+    }
+}
