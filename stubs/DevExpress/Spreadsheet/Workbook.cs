@@ -40,10 +40,12 @@ namespace DevExpress.Spreadsheet
 
         public WorksheetCollection Worksheets { get; private set; }
 
-        // Nothing is drawn, so there are no redraws to hold back between these two.
+        /// <summary>Raised when a batch of changes ends and when a document is loaded, for the control to show the cells again.</summary>
+        internal event Action Changed;
+
         public void BeginUpdate() { }
 
-        public void EndUpdate() { }
+        public void EndUpdate() => Changed?.Invoke();
 
         /// <summary>The stream is left open: the workbook goes on reading its saved package from it on the next save.</summary>
         public byte[] SaveDocument(DocumentFormat format)
@@ -60,6 +62,7 @@ namespace DevExpress.Spreadsheet
             book.Dispose();
             book = loaded;
             Worksheets = new WorksheetCollection(book);
+            Changed?.Invoke();
         }
     }
 
