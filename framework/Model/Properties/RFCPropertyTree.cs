@@ -109,6 +109,20 @@ namespace RFC
 
         public int AddSubTreeAsChild(int parent, RFCPropertyTree tree) => AddSubTree(_nodes[parent], tree);
 
+        /// <summary>The property's tree and, for a tabbed property, each tab's tree under a heading named after the tab.</summary>
+        public static RFCPropertyTree BuildFullTree(IRFCProperty property, IStagedProject proj)
+        {
+            RFCPropertyTree tree = property.buildTree(proj);
+            if (property is ITabbedProperty tabbed)
+                foreach (string tab in tabbed.GetTabHeaders(proj))
+                {
+                    var heading = new RFCTreeNode(tab, null);
+                    tree.Add(tree._root, heading);
+                    tree.AddSubTree(heading, tabbed.GetTabPropertyTree(tab, proj));
+                }
+            return tree;
+        }
+
         private int AddSubTree(RFCTreeNode parent, RFCPropertyTree tree)
         {
             if (tree._root.thisVariableName != null)

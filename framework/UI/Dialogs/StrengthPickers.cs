@@ -39,6 +39,13 @@ namespace RFC
 
         public static double DpickerLaunch(double d, Window parent) => Pick(parent, "Disturbance Factor", "D:", d, 0, 1);
 
+        /// <summary>The picker of the member named (GSI, IntactRockConstantMI or DisturbanceFactorD); another member keeps its value.</summary>
+        public static double PickListLaunch(string memberName, double value, Window parent) =>
+            memberName == "GSI" ? GSIpickerLaunch(value, parent)
+            : memberName == "IntactRockConstantMI" ? MIpickerLaunch(value, parent)
+            : memberName == "DisturbanceFactorD" ? DpickerLaunch(value, parent)
+            : value;
+
         private static double Pick(Window parent, string title, string label, double value, double min, double max)
         {
             var window = new RockMassValueWindow(parent, title, label, value, min, max);

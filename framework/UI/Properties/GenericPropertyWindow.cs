@@ -16,7 +16,8 @@ namespace RFC
     /// <summary>
     /// The editor of a project's library of one kind of property: the list of properties (copies of the
     /// library's, so Cancel changes nothing), Add (through addNewHandler) / Copy / Delete (not for properties in
-    /// use), and for the selected property a grid generated from its property tree, plus the user control of
+    /// use), and for the selected property a grid generated from its property tree (and its tabs' trees), with the
+    /// application's sub-dialog launcher, plus the user control of
     /// the kind with its view model. Okay checks the ranges of every property and the control's own checks;
     /// the caller then reads PropertyList and selectedProp.
     /// </summary>
@@ -46,7 +47,7 @@ namespace RFC
             ShowSelected();
         }
 
-        /// <param name="propertyNamesToBoundUserControls">members shown by a user control (of the map userControlVMs) instead of grid rows</param>
+        /// <param name="propertyNamesToBoundUserControls">tree nodes shown by a user control (of the map userControlVMs) instead of their grid rows</param>
         public GenericPropertyWindow(Window parent, IStagedProject proj, ICollectionView library, Type propertyType,
             Dictionary<string, Type> propertyNamesToBoundUserControls, PropertyData specificProperty, IEnumerable usedProperties,
             bool isReadOnly, bool allowEmptyList, Dictionary<Type, ViewModelBase> userControlVMs, bool isSingleProperty,
@@ -143,7 +144,7 @@ namespace RFC
             }
             foreach (PropertyData p in PropertyList)
             {
-                if (!RFCPropertyValidator.CheckIsTreeValid(p, p.buildTree(_project), out string error))
+                if (!RFCPropertyValidator.CheckIsTreeValid(p, RFCPropertyTree.BuildFullTree(p, _project), out string error))
                 {
                     selectedProp = p;
                     MessageBox.Show(this, p.Name + ":\n" + error, Title);
@@ -257,10 +258,11 @@ namespace RFC
             PropertyData p = selectedProp;
             if (p == null)
                 return;
-            var generator = new RFCPropertyGenerator(p, _project?.GetUnits(), ShowGrid, null);
+            var generator = new RFCPropertyGenerator(p, _project?.GetUnits(), ShowGrid, RFCApp.CurrentRFCApp?.CreateSubDialogLauncher(_project?.GetUnits(), this, _project)
+                ?? new RFCPropertySubDialogLauncher(_project?.GetUnits(), this, _project));
             foreach (string name in _boundUserControls.Keys)
                 generator.ExcludedProperties.Add(name);
-            foreach (DataGridDisplayProperty row in generator.GenerateDataGrid(p.buildTree(_project)))
+            foreach (DataGridDisplayProperty row in generator.GenerateDataGrid(RFCPropertyTree.BuildFullTree(p, _project)))
                 _grid.Children.Add(RowView(row));
         }
 
@@ -279,6 +281,12 @@ namespace RFC
             {
                 editor = new CheckBox { IsEnabled = !row.IsReadOnly && !_isReadOnly, VerticalAlignment = VerticalAlignment.Center };
                 editor.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, binding);
+            }
+            else if (row.ListCombo != null)
+            {
+                var combo = new ComboBox { ItemsSource = (IEnumerable)row.Value, DisplayMemberPath = row.ListCombo.displayMember, SelectedValuePath = row.ListCombo.valueMember, IsEnabled = !_isReadOnly };
+                combo.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedValueProperty, new Binding(row.ListCombo.propertyName) { Source = row.Owner, Mode = BindingMode.TwoWay });
+                editor = combo;
             }
             else if (row.IsCombo)
             {

@@ -55,7 +55,11 @@ namespace RFC
 
         public bool HasSubDialog => _launcher != null && Property?.GetCustomAttribute<SubDialogPropertyAttribute>() != null;
 
-        public ICommand SubDialogCommand => _subDialogCommand ?? (_subDialogCommand = new RelayCommand(p => _launcher.LaunchSubDialog(Property, Owner), p => HasSubDialog));
+        /// <summary>Opens the member's sub dialog, then rebuilds the grid to show what it changed.</summary>
+        public ICommand SubDialogCommand => _subDialogCommand ?? (_subDialogCommand = new RelayCommand(p => { _launcher.LaunchSubDialog(Property, Owner); _regenerate?.Invoke(); }, p => HasSubDialog));
+
+        /// <summary>A member choosing one of a list of items (its value) by storing an item's value member in another member of the owner.</summary>
+        public ListComboPropertyDataPropertyAttribute ListCombo => Property?.GetCustomAttribute<ListComboPropertyDataPropertyAttribute>();
 
         /// <summary>The member's value; text written to a number member is parsed in the current culture.</summary>
         public object Value
@@ -79,7 +83,8 @@ namespace RFC
     /// <summary>
     /// Builds the rows of a property grid from a property tree: each node naming a member of its owner gives a
     /// row labelled by the member's DisplayProperty (with its unit); nodes of the silent tree only are shown
-    /// when the generator's filter asks for them, HIDE_ALWAYS nodes never, READ_ONLY ones read only. A change of a resetting member calls regenerate.
+    /// when the generator's filter asks for them, HIDE_ALWAYS nodes never, READ_ONLY ones read only; an editor shows
+    /// the subproperties of every node. A change of a resetting member calls regenerate.
     /// </summary>
     public class RFCPropertyGenerator
     {
@@ -102,7 +107,7 @@ namespace RFC
         public IRFCProperty Property { get; }
         public Units Units { get; }
 
-        /// <summary>The names of members whose subtree a hosted user control shows instead of rows.</summary>
+        /// <summary>The names of nodes whose row a hosted user control stands for; their subproperties keep their rows.</summary>
         public ICollection<string> ExcludedProperties { get; } = new HashSet<string>();
 
         public List<DataGridDisplayProperty> GenerateDataGrid(RFCPropertyTree tree)
@@ -119,16 +124,14 @@ namespace RFC
                 eRFCPropertyTreeFilters flags = child.Filter?.Filters ?? 0;
                 if ((flags & eRFCPropertyTreeFilters.HIDE_ALWAYS) != 0 || (child.Filter != null && !child.Filter.Passes(View)))
                     continue;
-                if (child.Name != null && ExcludedProperties.Contains(child.Name))
-                    continue;
                 bool childReadOnly = readOnly || (flags & (eRFCPropertyTreeFilters.READ_ONLY | eRFCPropertyTreeFilters.FILTER_READ_ONLY)) != 0;
                 object owner = (child as RFCPropertyNode)?.Owner;
                 PropertyInfo pi = child.Name != null ? owner?.GetType().GetProperty(child.Name) : null;
-                string header = pi != null ? (_showUnits ? GetHeaderStringForNode(pi, Units) : DisplayName(pi)) : child.Name;
+                string header = child.Name != null && ExcludedProperties.Contains(child.Name) ? null
+                    : pi != null ? (_showUnits ? GetHeaderStringForNode(pi, Units) : DisplayName(pi)) : child.Name;
                 if (header != null)
                     rows.Add(new DataGridDisplayProperty(owner, pi, header, level, childReadOnly, _regenerate, _launcher));
-                if ((flags & eRFCPropertyTreeFilters.HIDE_SUBPROPERTIES) == 0)
-                    Add(child, header != null ? level + 1 : level, childReadOnly, rows);
+                Add(child, header != null ? level + 1 : level, childReadOnly, rows);
             }
         }
 
@@ -168,7 +171,7 @@ namespace RFC
         public IStagedProject Project { get; }
     }
 
-    /// <summary>Opens the sub dialog of a member marked SubDialogProperty; a property kind derives its own.</summary>
+    /// <summary>Opens the sub dialog of a member marked SubDialogProperty: the pick list of a Hoek-Brown input; a property kind derives its own for the others.</summary>
     public class RFCPropertySubDialogLauncher
     {
         protected Units _units;
@@ -182,7 +185,11 @@ namespace RFC
             _project = project;
         }
 
-        public virtual void LaunchSubDialog(PropertyInfo targetProperty, object subTreeRoot, Point? targetPoint = null) { }
+        public virtual void LaunchSubDialog(PropertyInfo targetProperty, object subTreeRoot, Point? targetPoint = null)
+        {
+            if (targetProperty.GetCustomAttribute<SubDialogPropertyAttribute>()?.dialogName == "PickList")
+                targetProperty.SetValue(subTreeRoot, BaseMaterialStrengthPropertySubDialogLauncher.PickListLaunch(targetProperty.Name, (double)targetProperty.GetValue(subTreeRoot), _parentWindow));
+        }
     }
 
     /// <summary>A hosted view model that asks its window to rebuild the property grid.</summary>
