@@ -276,6 +276,8 @@ namespace SolveTor
                 case IHoekBrownStrength s: return new KD.HoekBrownStrength(s.IntactCompressiveStrength, s.MbParameter, s.SParameter, stats);
                 case IGeneralizedHoekBrownStrength s when s.defineType == GeneralizedHoekBrownStrength.eGHBDefineType.DEFINE_USING_GSI:
                     var gsi = s.GetGsiParameters();
+                    foreach (var kv in GetStats(gsi as IRFCStatsProperty))
+                        stats[kv.Key] = kv.Value;
                     return new KD.GeneralizedHoekBrownGSIStrength(s.IntactCompressiveStrength, gsi.DisturbanceFactorD, gsi.GSI, gsi.IntactRockConstantMI, stats);
                 case IGeneralizedHoekBrownStrength s: return new KD.GeneralizedHoekBrownMbStrength(s.IntactCompressiveStrength, s.MbParameter, s.SParameter, s.AParameter, stats);
                 case IPowerCurveStrength s: return new KD.PowerCurveStrength(s.PC_a, s.PC_b, s.PC_c, s.PC_d, stats);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace RFC
 {
@@ -121,6 +122,38 @@ namespace RFC
                     tree.AddSubTree(heading, tabbed.GetTabPropertyTree(tab, proj));
                 }
             return tree;
+        }
+
+        /// <summary>
+        /// The distributions of the members this tree shows that are marked StatisticalProperty, each kept in its
+        /// owner's StatsDictionary under the member name (added, fixed, where the map has none); a number member's
+        /// value is its mean.
+        /// </summary>
+        public List<StatsDistribution> GetStatisticalVariables()
+        {
+            var all = new List<StatsDistribution>();
+            AddStatisticalVariables(_root, all);
+            return all;
+        }
+
+        private static void AddStatisticalVariables(RFCTreeNode node, List<StatsDistribution> all)
+        {
+            foreach (RFCTreeNode child in node.Children)
+            {
+                object owner = (child as RFCPropertyNode)?.Owner;
+                PropertyInfo pi = child.Name != null ? owner?.GetType().GetProperty(child.Name) : null;
+                if (pi?.GetCustomAttribute<StatisticalPropertyAttribute>() != null && owner is IRFCStatsProperty stats)
+                {
+                    if (!stats.GetStatsMap().TryGetValue(child.Name, out StatsDistribution d))
+                        stats.GetStatsMap()[child.Name] = d = new StatsDistribution();
+                    if (pi.GetValue(owner) is double mean)
+                        d.mean = mean;
+                    d.prop_name = child.Name;
+                    d.backing_class = owner;
+                    all.Add(d);
+                }
+                AddStatisticalVariables(child, all);
+            }
         }
 
         private int AddSubTree(RFCTreeNode parent, RFCPropertyTree tree)

@@ -1,4 +1,4 @@
-// The statistics dialog of a property list: for each property, the distributions of its random variables.
+// The statistics dialog of a property list: for each property, the distributions of its statistical members.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -26,7 +26,7 @@ namespace RFC
         public string Title { get; }
     }
 
-    /// <summary>One random variable of a property: its distribution, mean and spread, written straight into its StatsDistribution.</summary>
+    /// <summary>One random variable of a property: its distribution, mean and spread, written straight into its StatsDistribution (a number member's mean into the member too).</summary>
     public class StatsVariableRow
     {
         private readonly StatsDistribution _d;
@@ -39,7 +39,17 @@ namespace RFC
 
         public string Name { get; }
         public StatsDistribution.StatsDistributionType Distribution { get => _d.dist; set => _d.dist = value; }
-        public double Mean { get => _d.mean; set => _d.mean = value; }
+        public double Mean
+        {
+            get => _d.mean;
+            set
+            {
+                _d.mean = value;
+                System.Reflection.PropertyInfo member = _d.backing_class?.GetType().GetProperty(Name);
+                if (member?.PropertyType == typeof(double))
+                    member.SetValue(_d.backing_class, value);
+            }
+        }
         public double StandardDeviation { get => _d.stdv; set => _d.stdv = value; }
         public double RelativeMinimum { get => _d.relative_min; set => _d.relative_min = value; }
         public double RelativeMaximum { get => _d.relative_max; set => _d.relative_max = value; }
@@ -74,9 +84,9 @@ namespace RFC
             }
         }
 
-        /// <summary>The random variables of the selected property (none when it has no statistics).</summary>
-        public List<StatsVariableRow> Variables =>
-            (_selected as IRFCStatsProperty)?.GetStatsMap()?.Select(kv => new StatsVariableRow(kv.Key, kv.Value)).ToList() ?? new List<StatsVariableRow>();
+        /// <summary>The statistical members the selected property's editor shows (tabs included), each with its distribution.</summary>
+        public List<StatsVariableRow> Variables => _selected == null ? new List<StatsVariableRow>()
+            : RFCPropertyTree.BuildFullTree(_selected, Settings.Project as IStagedProject).GetStatisticalVariables().Select(d => new StatsVariableRow(d.prop_name, d)).ToList();
 
         public bool isResizable => true;
         public double DialogWidth => 760;
