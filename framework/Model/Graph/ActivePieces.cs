@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using devDept.Eyeshot.Entities;
+using devDept.Eyeshot.Environment;
 using devDept.Geometry;
 
 namespace RFC
@@ -50,10 +51,30 @@ namespace RFC
 
         public void ClearSelection(object sender)
         {
+            foreach (IViewIndependentEntityWrapper w in SelectedGeometry)
+                foreach (Entity entity in w is GeometryNode node ? node.CleanEntities : new[] { w.Entity })
+                    entity.Selected = false;
             SelectedGeometry.Clear();
             HitNode = null;
             HitPiece = null;
             HitPoint = null;
+            SelectionChanged?.Invoke(sender, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// A pick in the view: each entity picked or dropped (its node through its EntityData) enters or leaves the
+        /// selection at the filter's level, as its node (selected while any of its entities is) or as a piece of it.
+        /// </summary>
+        public void OnViewSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            bool byNode = EntityLevelSelectionFilter == EntityLevel.GeometryNode;
+            foreach (Entity entity in e.AddedItems.Concat(e.RemovedItems).Select(i => i.Item).OfType<Entity>())
+                if (entity.EntityData is GeometryNode node)
+                {
+                    SelectedGeometry.RemoveAll(w => byNode ? w == node : w is EntityPiece p && p.Entity == entity);
+                    if (byNode ? node.CleanEntities.Any(c => c.Selected) : entity.Selected)
+                        SelectedGeometry.Add(byNode ? node : (IViewIndependentEntityWrapper)new EntityPiece(node, entity, EntityLevelSelectionFilter));
+                }
             SelectionChanged?.Invoke(sender, EventArgs.Empty);
         }
 

@@ -9,6 +9,8 @@ namespace RFC
         {
             CADProj = project;
             CADProjectViewContext = viewContext;
+            // A pick in the view becomes the selection the commands read.
+            viewContext.ViewportLayout.ViewportLayout.SelectionChanged += project.GeomGraph.GeometryDisplayControl.OnViewSelectionChanged;
         }
 
         public CAD3DProject CADProj { get; }
