@@ -367,6 +367,7 @@ namespace JointBlock_UI.CommandEvents
                         if (win.ValidLocation == null)
                         {
                             MessageBox.Show("Invalid location. Bolt location must be on selected geometry.");
+                            args.Cancel = true;
                             return;
                         }
                         locations = new List<Point3D>();
