@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using JointBlock_Model;
@@ -33,6 +35,34 @@ namespace JointBlock
         /// <summary>The view showing the measured joints node and their selection (none while the view shows nothing).</summary>
         private ISelectableMeasuredJointsView MeasuredJointsView(MeasuredJointsNode node) =>
             node != null && Document.CADProjectViewContext.GeometryToViewedGeometry.TryGetValue(node, out GeometryNodeView view) ? view as ISelectableMeasuredJointsView : null;
+
+        /// <summary>Registers the view of each measured joints node of the project in the document's view, and again whenever the graph's nodes change.</summary>
+        private void RegisterMeasuredJointsViews(SolveTorProject project)
+        {
+            var views = Document.CADProjectViewContext.GeometryToViewedGeometry;
+            NotifyCollectionChangedEventHandler register = (s, e) =>
+            {
+                views.Clear();
+                foreach (MeasuredJointsNode node in project.GeomGraph.Nodes.OfType<MeasuredJointsNode>())
+                    views[node] = new MeasuredJointsNodeView(node);
+            };
+            project.GeomGraph.Nodes.CollectionChanged += register;
+            register(null, null);
+        }
+    }
+
+    /// <summary>
+    /// The view of a measured joints node: the node's discs; a disc picked in the view gives the ID of its measured
+    /// joint (the discs are the node's joints 1, 2, ... in order).
+    /// </summary>
+    public class MeasuredJointsNodeView : GeometryNodeView, ISelectableMeasuredJointsView
+    {
+        public MeasuredJointsNodeView(MeasuredJointsNode node) : base(node) { }
+
+        public bool AnySelectedJointIDs() => GetSelectedJointIDs().Any();
+
+        public IEnumerable<string> GetSelectedJointIDs() =>
+            Node.CleanEntities.Select((disc, i) => disc.Selected ? ((MeasuredJointsNode)Node).GetIndividualMeasuredID(i + 1, out _) : null).Where(id => id != null).ToList();
     }
 
     /// <summary>The host's property commands (PropertyCommands is abstract): the bolt properties dialog it keeps for its host.</summary>

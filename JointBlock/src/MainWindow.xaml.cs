@@ -110,6 +110,7 @@ namespace JointBlock
             ViewportHost.Child = viewport;
             Document = new CADDocumentViewModel(project, new CADProjectViewContext(viewport) { CurrentStage = project.Stages.FirstOrDefault() });
             Workspace.ActiveDocumentView = Document;
+            RegisterMeasuredJointsViews(project);
             Title = project.Title + " - JointBlock";
         }
 

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using devDept.Eyeshot.Entities;
 using Eyeshot3DView;
@@ -54,16 +55,16 @@ namespace RFC
         public Entity Entity { get; }
     }
 
-    /// <summary>What a view shows of one geometry node: an entity per component.</summary>
+    /// <summary>What a view shows of one geometry node: an entity per component (the node's entities as they are now).</summary>
     public class GeometryNodeView
     {
-        public GeometryNodeView(GeometryNode node, System.Collections.Generic.IEnumerable<GeometryComponentViewModel> viewed)
+        public GeometryNodeView(GeometryNode node)
         {
             Node = node;
-            ViewedGeometryList = new System.Collections.Generic.List<GeometryComponentViewModel>(viewed);
         }
 
         public GeometryNode Node { get; }
-        public System.Collections.Generic.IReadOnlyList<GeometryComponentViewModel> ViewedGeometryList { get; }
+        public System.Collections.Generic.IReadOnlyList<GeometryComponentViewModel> ViewedGeometryList =>
+            Node.CleanEntities.Select(e => new GeometryComponentViewModel(Node, e)).ToList();
     }
 }
