@@ -1,12 +1,13 @@
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using JointBlock_UI.ViewModel.ImportBoltsFromCSVFile;
 using RFC;
 using Xunit;
 
 namespace Tests.JointBlockUI
 {
     /// <summary>
-    /// A pick in the view reaching the selection the commands read.
+    /// A pick in the view reaching the selection the commands read, and the rock volume becoming the external volume.
     /// The project's graph (003's AlroRioGraph) can't load under Mono, nor can the document's viewport (a WinForms
     /// control) be made without a display: the graph and the Eyeshot layout are wired here as they wire their own.
     /// </summary>
@@ -52,6 +53,22 @@ namespace Tests.JointBlockUI
 
             viewport.Select(new[] { rock.CleanEntity }, false);
             Assert.Empty(pieces.SelectedGeometry);
+        }
+
+        /// <summary>The first geology volume added is the external volume, which enables the CSV bolt import; undo takes both back.</summary>
+        [Fact]
+        public void RockVolumeIsTheExternalVolume()
+        {
+            var proj = new Project();
+            var action = new AddPrimitiveGeomAction(proj.GeomGraph, "Rock", null, Mesh.CreateBox(4, 4, 4, Mesh.natureType.Plain), CAD3DGraph.GEOLOGY_ROLE, null, null, true);
+            Assert.False(ImportedBoltsLauncher.CanLaunchImportBoltsFromCSVWizard(proj));
+
+            Assert.True(proj.UndoRedoManager.DoAction(action));
+            Assert.Same(action.Node, proj.GeomGraph.External);
+            Assert.True(ImportedBoltsLauncher.CanLaunchImportBoltsFromCSVWizard(proj));
+
+            proj.UndoRedoManager.UndoAction();
+            Assert.Null(proj.GeomGraph.External);
         }
     }
 }

@@ -20,7 +20,10 @@ namespace RFC
     public abstract class SectionNode : GeometryNode { protected SectionNode(string uid, string name, Entity entity, CAD3DGraph graph) : base(uid, name, entity, graph, true, false) { } }
     public abstract class SeismicDataNode : GeometryNode { protected SeismicDataNode(string uid, string name, Entity entity, CAD3DGraph graph) : base(uid, name, entity, graph, false, false) { } }
 
-    /// <summary>Adds a primitive geometry node (undo takes it out again).</summary>
+    /// <summary>
+    /// Adds a primitive geometry node (undo takes it out again); a geology volume added while the graph has no
+    /// external volume is the model's rock volume, and becomes the graph's external volume.
+    /// </summary>
     public class AddPrimitiveGeomAction : UndoableAction
     {
         private readonly CAD3DGraph _graph;
@@ -48,12 +51,20 @@ namespace RFC
 
         public override bool Do()
         {
-            if (_node == null)
-                return (_node = _graph.addPrimitive(_original, _clean, _name, _role, _property, _requiresSubentities, false)) != null;
-            return _graph.addExistingNode(_node);
+            bool added = _node == null
+                ? (_node = _graph.addPrimitive(_original, _clean, _name, _role, _property, _requiresSubentities, false)) != null
+                : _graph.addExistingNode(_node);
+            if (added && _graph.External == null && _role == CAD3DGraph.GEOLOGY_ROLE && Geometer.IsVolume(_node.CleanEntity))
+                _graph.setExternal(_node);
+            return added;
         }
 
-        public override bool Undo() => _node != null && _graph.removeSubTreeFromGraph(_node);
+        public override bool Undo()
+        {
+            if (_graph.External == _node)
+                _graph.setExternal(null);
+            return _node != null && _graph.removeSubTreeFromGraph(_node);
+        }
     }
 
     /// <summary>Geometry being edited before it is committed, with an undo history of its own.</summary>
