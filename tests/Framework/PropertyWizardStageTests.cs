@@ -60,17 +60,16 @@ namespace Framework.Tests
 
             Assert.NotNull(shape);
             Assert.True(project.GeomGraph.Contains(shape));
-            var mesh = (Mesh)shape.Entity;
             var faces = shape.Sub.GetFaceEntityPieces();
             Assert.Equal(6, faces.Count);
-            Assert.Equal(Enumerable.Range(0, mesh.Triangles.Length), faces.SelectMany(f => f.Indices).OrderBy(i => i));
+            Assert.Equal(((Mesh)shape.Entity).Triangles.Length, faces.Sum(f => ((Mesh)f.Entity).Triangles.Length));
             foreach (var face in faces)
             {
                 Assert.Same(shape, face.Node);
+                var mesh = (Mesh)face.Entity;
                 Vector3D n = face.GetNormal();
-                foreach (int i in face.Indices)
+                foreach (var t in mesh.Triangles)
                 {
-                    var t = mesh.Triangles[i];
                     var c = Vector3D.Cross(mesh.Vertices[t.V2] - mesh.Vertices[t.V1], mesh.Vertices[t.V3] - mesh.Vertices[t.V1]);
                     c.Normalize();
                     Assert.Equal(1, Vector3D.Dot(c, n), 9);

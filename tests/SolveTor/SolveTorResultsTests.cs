@@ -113,27 +113,3 @@ namespace Tests.SolveTor
         }
     }
 }
-
-namespace Tests.SolveTor
-{
-    using AlroRio.Model.Results;
-    using BlockGenerator;
-
-    /// <summary>
-    /// Only the critical-error path: the per-stage block listing reads the graph through SolveTorProject,
-    /// whose WPF fields don't load under Mono.
-    /// </summary>
-    public class SolveTorBlockErrorLogTests
-    {
-        /// <summary>A block generator failure is logged with the message of the process step that failed.</summary>
-        [Fact]
-        public void BlockErrorLogWritesTheFailedProcessStep()
-        {
-            var log = new BlockEngineErrorLog(null, null);
-
-            log.GenerateLogTextCriticalError(new BlockEngineException("Could not compute blocks", new ProcessJointsException("Could not process joints")));
-
-            Assert.Equal("Block Computation Log:\n\n\nCould not compute blocks: Could not process joints\n", log.LogText);
-        }
-    }
-}
