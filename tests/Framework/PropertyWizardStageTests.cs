@@ -35,7 +35,8 @@ namespace Framework.Tests
             var project = new Project();
             var held = new Property("A");
             Assert.True(project.AddPropertyData(held));
-            var edited = (Property)held.Clone();
+            var edited = new Property("");
+            edited.copyFrom(held); // how 004's copy constructors, and so their Clone, copy a property
             edited.Name = "A edited";
             var added = new Property("B");
 

@@ -32,9 +32,10 @@ namespace RFC
             Colour = colour;
         }
 
-        /// <summary>A copy with a new ID.</summary>
+        /// <summary>A copy (the same ID: the property dialogs and their undo edit copies and match them by ID).</summary>
         protected PropertyData(PropertyData other, IStagedProject project) : this(other.PropertyType, project)
         {
+            ID = other.ID;
             _name = other._name;
             _argb = other._argb;
             FileLabel = other.FileLabel;
@@ -67,9 +68,10 @@ namespace RFC
 
         public virtual string getPackURIForTextureImage() => null;
 
-        /// <summary>Copies the name, colour and the subclass values of another property; the ID stays.</summary>
+        /// <summary>Copies the ID, name, colour and the subclass values of another property (a copy made through it is the same property).</summary>
         public virtual void copyFrom(PropertyData other)
         {
+            ID = other.ID;
             Name = other.Name;
             ARGB = other.ARGB;
             copyProperties(other);
