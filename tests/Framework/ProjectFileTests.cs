@@ -6,7 +6,6 @@ using JointBlock_Model.Model;
 using RFC;
 using RFC.IO;
 using SolveTor;
-using SolveTor.IO;
 using Xunit;
 using static Tests.Framework.MeshFixtures;
 
@@ -14,17 +13,6 @@ namespace Tests.Framework
 {
     public class ProjectFileTests
     {
-        class Project : CAD3DProject
-        {
-            public Project() : base("model.proj", true, new ImmediateLongActionHandler(), "Model")
-            {
-                _geomGraph = new CAD3DGraph(this);
-                addStage(new Stage("Stage 1"));
-            }
-
-            public override FunctionLibrary GetFunctionLibrary() => null;
-        }
-
         /// <summary>Writes the element into a project document and gives the root element read back from it.</summary>
         static XObjectElement WrittenAndRead(XObjectElement element)
         {
@@ -65,41 +53,18 @@ namespace Tests.Framework
         [Fact]
         public void AGraphWithAVolumeAndAJointSurfaceIsSavedAndReadBack()
         {
-            var source = new Project();
+            var source = new GraphProject("Stage 1");
             source.GeomGraph.addPrimitive(null, Box(0, 0, 0, 2, 1, 1), "Rock", CAD3DGraph.GEOLOGY_ROLE, null, false, false);
             source.GeomGraph.addExistingNode(new JointSurfaceGeometryNode("joint", "Joint", Box(0, 0, 0.4, 2, 1, 0.6), source.GeomGraph, false));
 
-            string path = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".zip");
-            try
-            {
-                Archiver.save_transaction_with_backup(path, archive =>
-                {
-                    var writer = new SolveTorNodeWriter(source);
-                    string graphFile = Path.GetTempFileName();
-                    writer.SaveGeometryNodes(graphFile);
-                    writer.save_geometries_in_database(archive.database);
-                    archive.create_file_from_file(FileIOV2.GeometryKey, graphFile);
-                    File.Delete(graphFile);
-                });
+            var target = new GraphProject("Stage 1");
+            GraphFixtures.SaveAndRead(new SolveTorNodeWriter(source), new SolveTorNodeReader(target));
 
-                var target = new Project();
-                using (var archive = Archiver.open_at(path, false))
-                using (var stream = archive.deserialize(FileIOV2.GeometryKey))
-                {
-                    var reader = new SolveTorNodeReader(target) { geometry_database = archive.database };
-                    Assert.True(reader.ReadGeometryNodes(stream, out string error, false), error);
-                }
-
-                var rock = Assert.IsType<PrimitiveGeomNode>(target.GeomGraph.Nodes.Single(n => n.Name == "Rock"));
-                var joint = Assert.IsType<JointSurfaceGeometryNode>(target.GeomGraph.Nodes.Single(n => n.Name == "Joint"));
-                Assert.Equal(CAD3DGraph.GEOLOGY_ROLE, rock.Role);
-                Assert.Equal(12, ((Mesh)rock.CleanEntity).Triangles.Length);
-                Assert.Equal(12, ((Mesh)joint.CleanEntity).Triangles.Length);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
+            var rock = Assert.IsType<PrimitiveGeomNode>(target.GeomGraph.Nodes.Single(n => n.Name == "Rock"));
+            var joint = Assert.IsType<JointSurfaceGeometryNode>(target.GeomGraph.Nodes.Single(n => n.Name == "Joint"));
+            Assert.Equal(CAD3DGraph.GEOLOGY_ROLE, rock.Role);
+            Assert.Equal(12, ((Mesh)rock.CleanEntity).Triangles.Length);
+            Assert.Equal(12, ((Mesh)joint.CleanEntity).Triangles.Length);
         }
     }
 }

@@ -3,6 +3,7 @@ using AlroRio;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
+using Tests.Framework;
 using Xunit;
 
 namespace Framework.Tests
@@ -10,18 +11,6 @@ namespace Framework.Tests
     /// <summary>What the property dialogs, the load and bolt wizards and the stage editor hand to the project.</summary>
     public class PropertyWizardStageTests
     {
-        class Project : CAD3DProject
-        {
-            public Project() : base("p", true, null, "p")
-            {
-                _geomGraph = new CAD3DGraph(this);
-                foreach (string name in new[] { "Stage 1", "Stage 2", "Stage 3" })
-                    addStage(new Stage(name));
-            }
-
-            public override FunctionLibrary GetFunctionLibrary() => null;
-        }
-
         /// <summary>A property that loads under Mono (004's property classes don't): it overrides nothing.</summary>
         class Property : PropertyData
         {
@@ -32,7 +21,7 @@ namespace Framework.Tests
         [Fact]
         public void UpdatePropertyDataAddsANewPropertyAndUpdatesAnExistingOne()
         {
-            var project = new Project();
+            var project = new GraphProject("Stage 1", "Stage 2", "Stage 3");
             var held = new Property("A");
             Assert.True(project.AddPropertyData(held));
             var edited = new Property("");
@@ -53,7 +42,7 @@ namespace Framework.Tests
         [Fact]
         public void WizardShapeIsAPrimitiveNodeWithItsFaces()
         {
-            var project = new Project();
+            var project = new GraphProject("Stage 1", "Stage 2", "Stage 3");
             project.GeomGraph.addExistingNode(new GeometryNode("v", "Volume", Mesh.CreateBox(4, 4, 4, Mesh.natureType.Plain), project.GeomGraph, false, false));
             var parameters = new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.RECTANGLE, translation = new Point3D(2, 2, 6) };
 
@@ -86,7 +75,7 @@ namespace Framework.Tests
         [Fact]
         public void RemovedStageLeavesNoReferenceAndComesBackOnUndo()
         {
-            var project = new Project();
+            var project = new GraphProject("Stage 1", "Stage 2", "Stage 3");
             Stage first = project.Stages[0], second = project.Stages[1], third = project.Stages[2];
             var joints = new GeometryNode("j", "Joints", Mesh.CreateBox(1, 1, 1, Mesh.natureType.Plain), project.GeomGraph, false, false);
             project.GeomGraph.addExistingNode(joints);

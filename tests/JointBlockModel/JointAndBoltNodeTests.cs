@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -8,23 +7,13 @@ using JointBlock_Model.Model;
 using JointGenerator;
 using RFC;
 using RFC.IO;
+using Tests.Framework;
 using Xunit;
 
 namespace JointBlockModel.Tests
 {
     public class JointAndBoltNodeTests
     {
-        class Project : CAD3DProject
-        {
-            public Project() : base("model.proj", true, new ImmediateLongActionHandler(), "Model")
-            {
-                _geomGraph = new CAD3DGraph(this);
-                addStage(new Stage("Stage 1"));
-            }
-
-            public override FunctionLibrary GetFunctionLibrary() => null;
-        }
-
         /// <summary>A property of no kind of its own (004's property classes don't load under Mono).</summary>
         class Property : PropertyData
         {
@@ -70,7 +59,7 @@ namespace JointBlockModel.Tests
         [Fact]
         public void JointSetsHoldTheirDiscsAfterRead()
         {
-            var source = new Project();
+            var source = new GraphProject("Stage 1");
             var measured = new MeasuredJointsNode("m", "Measured Joints", source.GeomGraph, false, null, new Vector3D());
             var synthetic = new SyntheticJointsNode("s", "Synthetic Joint Set", null, source.GeomGraph, false, null);
             measured.setCleanEntityList(Discs(0, 3));
@@ -78,36 +67,16 @@ namespace JointBlockModel.Tests
             source.GeomGraph.addExistingNode(measured);
             source.GeomGraph.addExistingNode(synthetic);
 
-            string path = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".zip");
-            try
-            {
-                Archiver.save_transaction_with_backup(path, archive =>
-                {
-                    var writer = new Writer(source);
-                    string graphFile = Path.GetTempFileName();
-                    writer.SaveGeometryNodes(graphFile);
-                    writer.save_geometries_in_database(archive.database);
-                    archive.create_file_from_file("geometry", graphFile);
-                    File.Delete(graphFile);
-                });
+            var target = new GraphProject("Stage 1");
+            GraphFixtures.SaveAndRead(new Writer(source), new Reader(target));
 
-                var target = new Project();
-                using (var archive = Archiver.open_at(path, false))
-                using (var stream = archive.deserialize("geometry"))
-                    Assert.True(new Reader(target) { geometry_database = archive.database }.ReadGeometryNodes(stream, out string error, false), error);
-
-                foreach (GeometryNode original in new GeometryNode[] { measured, synthetic })
-                {
-                    var read = target.GeomGraph.GeometryNodes.Single(n => n.UID == original.UID);
-                    Assert.IsType(original.GetType(), read);
-                    Assert.Equal(original.CleanEntities.Count, read.CleanEntities.Count);
-                    Assert.Equal(original.CleanEntities.Cast<Mesh>().SelectMany(m => m.Vertices), read.CleanEntities.Cast<Mesh>().SelectMany(m => m.Vertices));
-                    Assert.Equal(read.CleanEntities.Count, read.OriginalEntities.Count);
-                }
-            }
-            finally
+            foreach (GeometryNode original in new GeometryNode[] { measured, synthetic })
             {
-                File.Delete(path);
+                var read = target.GeomGraph.GeometryNodes.Single(n => n.UID == original.UID);
+                Assert.IsType(original.GetType(), read);
+                Assert.Equal(original.CleanEntities.Count, read.CleanEntities.Count);
+                Assert.Equal(original.CleanEntities.Cast<Mesh>().SelectMany(m => m.Vertices), read.CleanEntities.Cast<Mesh>().SelectMany(m => m.Vertices));
+                Assert.Equal(read.CleanEntities.Count, read.OriginalEntities.Count);
             }
         }
 
@@ -119,7 +88,7 @@ namespace JointBlockModel.Tests
         [Fact]
         public void BoltNodesAreDerivedNodesThatKeepTheBoltProperty()
         {
-            var project = new Project();
+            var project = new GraphProject("Stage 1");
             var graph = project.GeomGraph;
             var rock = new GeometryNode("v", "Rock", Mesh.CreateBox(1, 1, 1, Mesh.natureType.Plain), graph, false, false) { Role = CAD3DGraph.GEOLOGY_ROLE };
             rock.ApplyPropertyForAllStages(new Property());

@@ -3,22 +3,13 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
+using Tests.Framework;
 using Xunit;
 
 namespace Tests.JointBlockUI
 {
     public class AuxiliaryImprinterTests
     {
-        class Project : CAD3DProject
-        {
-            public Project() : base("model.proj", true, new ImmediateLongActionHandler(), "Model")
-            {
-                _geomGraph = new CAD3DGraph(this);
-            }
-
-            public override FunctionLibrary GetFunctionLibrary() => null;
-        }
-
         static double Area(EntityPiece f)
         {
             var pts = f.GetUnfilteredFace().Item2;
@@ -29,7 +20,7 @@ namespace Tests.JointBlockUI
         [Fact]
         public void WizardRectangleIsSweptThroughTheModel()
         {
-            var proj = new Project();
+            var proj = new GraphProject();
             var box = proj.GeomGraph.addPrimitive(null, Mesh.CreateBox(4, 4, 4, Mesh.natureType.Plain), "Rock", CAD3DGraph.GEOLOGY_ROLE, null, false, false);
             var p = new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.RECTANGLE, translation = new Point3D(2, 2, 4) };
             p.rectangular.width = 2;

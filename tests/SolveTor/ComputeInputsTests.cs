@@ -11,6 +11,7 @@ using JointGenerator;
 using RFC;
 using RFC.Bolts;
 using RFC.UserDefSupport;
+using Tests.Framework;
 using Xunit;
 
 namespace SolveTor.Tests
@@ -18,16 +19,6 @@ namespace SolveTor.Tests
     /// <summary>What Compute takes from the graph as engine inputs (the parts of that path that load under Mono).</summary>
     public class ComputeInputsTests
     {
-        class Project : CAD3DProject
-        {
-            public Project() : base("model.proj", true, new ImmediateLongActionHandler(), "Model")
-            {
-                _geomGraph = new CAD3DGraph(this);
-            }
-
-            public override FunctionLibrary GetFunctionLibrary() => null;
-        }
-
         /// <summary>
         /// A 4 × 4 × 4 rock box with a support pressure applied as the load wizard applies it: a 2 × 2 prism
         /// through the box's top face imprints it, and the operation gets the box, the imprint and the shape as
@@ -35,7 +26,7 @@ namespace SolveTor.Tests
         /// </summary>
         static (CAD3DGraph graph, GeometryNode box, SupportPressureOperationNode pressure) PressedBox()
         {
-            var graph = new Project().GeomGraph;
+            var graph = new GraphProject().GeomGraph;
             var box = graph.addPrimitive(null, Mesh.CreateBox(4, 4, 4, Mesh.natureType.Plain), "Rock", CAD3DGraph.GEOLOGY_ROLE, null, false, false);
             var prism = Mesh.CreateBox(2, 2, 2, Mesh.natureType.Plain);
             prism.Translate(1, 1, 3);

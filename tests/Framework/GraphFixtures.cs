@@ -1,0 +1,53 @@
+using System.IO;
+using RFC;
+using RFC.IO;
+using Xunit;
+
+namespace Tests.Framework
+{
+    /// <summary>A project over a plain graph (the program's own graph can't load under Mono), with the stages named.</summary>
+    class GraphProject : CAD3DProject
+    {
+        public GraphProject(params string[] stages) : base("model.proj", true, new ImmediateLongActionHandler(), "Model")
+        {
+            _geomGraph = new CAD3DGraph(this);
+            foreach (string name in stages)
+                addStage(new Stage(name));
+        }
+
+        public override FunctionLibrary GetFunctionLibrary() => null;
+    }
+
+    static class GraphFixtures
+    {
+        /// <summary>
+        /// Saves a graph as a project save does (the writer's graph file and geometry database into an archive), then
+        /// reads it back with the reader, as an open does.
+        /// </summary>
+        public static void SaveAndRead(NodeWriter writer, NodeReader reader)
+        {
+            string path = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".zip");
+            try
+            {
+                Archiver.save_transaction_with_backup(path, archive =>
+                {
+                    string graphFile = Path.GetTempFileName();
+                    writer.SaveGeometryNodes(graphFile);
+                    writer.save_geometries_in_database(archive.database);
+                    archive.create_file_from_file("geometry", graphFile);
+                    File.Delete(graphFile);
+                });
+                using (var archive = Archiver.open_at(path, false))
+                using (var stream = archive.deserialize("geometry"))
+                {
+                    reader.geometry_database = archive.database;
+                    Assert.True(reader.ReadGeometryNodes(stream, out string error, false), error);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
