@@ -2,6 +2,8 @@ using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using JointBlock_UI.ViewModel.ImportBoltsFromCSVFile;
 using RFC;
+using RFC.IO;
+using Tests.Framework;
 using Xunit;
 
 namespace Tests.JointBlockUI
@@ -17,6 +19,7 @@ namespace Tests.JointBlockUI
         {
             public Graph(IStagedProject project) : base(project)
             {
+                Nodes.PreviewCollectionChanged += OnNodesPreviewCollectionChangedForGeometry;
                 Nodes.CollectionChanged += OnNodesCollectionChangedForGeometry;
             }
         }
@@ -55,7 +58,7 @@ namespace Tests.JointBlockUI
             Assert.Empty(pieces.SelectedGeometry);
         }
 
-        /// <summary>The first geology volume added is the external volume, which enables the CSV bolt import; undo takes both back.</summary>
+        /// <summary>The first geology volume added, or read from a file, is the external volume, which enables the CSV bolt import; undo takes both back.</summary>
         [Fact]
         public void RockVolumeIsTheExternalVolume()
         {
@@ -66,6 +69,10 @@ namespace Tests.JointBlockUI
             Assert.True(proj.UndoRedoManager.DoAction(action));
             Assert.Same(action.Node, proj.GeomGraph.External);
             Assert.True(ImportedBoltsLauncher.CanLaunchImportBoltsFromCSVWizard(proj));
+
+            var opened = new Project();
+            GraphFixtures.SaveAndRead(new NodeWriter(proj), new NodeReader(opened));
+            Assert.Equal(action.Node.UID, opened.GeomGraph.External?.UID);
 
             proj.UndoRedoManager.UndoAction();
             Assert.Null(proj.GeomGraph.External);

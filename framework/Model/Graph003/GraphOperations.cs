@@ -20,10 +20,7 @@ namespace RFC
     public abstract class SectionNode : GeometryNode { protected SectionNode(string uid, string name, Entity entity, CAD3DGraph graph) : base(uid, name, entity, graph, true, false) { } }
     public abstract class SeismicDataNode : GeometryNode { protected SeismicDataNode(string uid, string name, Entity entity, CAD3DGraph graph) : base(uid, name, entity, graph, false, false) { } }
 
-    /// <summary>
-    /// Adds a primitive geometry node (undo takes it out again); a geology volume added while the graph has no
-    /// external volume is the model's rock volume, and becomes the graph's external volume.
-    /// </summary>
+    /// <summary>Adds a primitive geometry node (undo takes it out again).</summary>
     public class AddPrimitiveGeomAction : UndoableAction
     {
         private readonly CAD3DGraph _graph;
@@ -51,20 +48,12 @@ namespace RFC
 
         public override bool Do()
         {
-            bool added = _node == null
-                ? (_node = _graph.addPrimitive(_original, _clean, _name, _role, _property, _requiresSubentities, false)) != null
-                : _graph.addExistingNode(_node);
-            if (added && _graph.External == null && _role == CAD3DGraph.GEOLOGY_ROLE && Geometer.IsVolume(_node.CleanEntity))
-                _graph.setExternal(_node);
-            return added;
+            if (_node == null)
+                return (_node = _graph.addPrimitive(_original, _clean, _name, _role, _property, _requiresSubentities, false)) != null;
+            return _graph.addExistingNode(_node);
         }
 
-        public override bool Undo()
-        {
-            if (_graph.External == _node)
-                _graph.setExternal(null);
-            return _node != null && _graph.removeSubTreeFromGraph(_node);
-        }
+        public override bool Undo() => _node != null && _graph.removeSubTreeFromGraph(_node);
     }
 
     /// <summary>Geometry being edited before it is committed, with an undo history of its own.</summary>
@@ -91,15 +80,26 @@ namespace RFC
 
         public TemporaryGeometry TemporaryGeom => _temporaryGeom ?? (_temporaryGeom = new TemporaryGeometry());
 
-        /// <summary>Before nodes change: nothing to do for geometry.</summary>
-        protected void OnNodesPreviewCollectionChangedForGeometry(object sender, NotifyCollectionChangedEventArgs e) { }
+        /// <summary>Before nodes leave the graph: the external volume leaving, the graph has none.</summary>
+        protected void OnNodesPreviewCollectionChangedForGeometry(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (_external != null && (e.Action == NotifyCollectionChangedAction.Reset || (e.OldItems?.Contains(_external) ?? false)))
+                setExternal(null);
+        }
 
-        /// <summary>After nodes are added, their entities point back at them.</summary>
+        /// <summary>
+        /// After nodes are added (or read), their entities point back at them; the first geology volume of a graph
+        /// without an external volume is the model's rock volume, and becomes the external volume.
+        /// </summary>
         protected void OnNodesCollectionChangedForGeometry(object sender, NotifyCollectionChangedEventArgs e)
         {
             foreach (var g in e.NewItems?.OfType<GeometryNode>() ?? Enumerable.Empty<GeometryNode>())
+            {
                 foreach (var entity in g.CleanEntities)
                     GeometryNode.SetEntityData(entity, g);
+                if (_external == null && g.Role == GEOLOGY_ROLE && Geometer.IsVolume(g.CleanEntity))
+                    setExternal(g);
+            }
         }
 
         /// <summary>The water table through the boreholes' water levels, hung below the borehole application node.</summary>
