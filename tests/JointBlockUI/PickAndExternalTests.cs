@@ -1,17 +1,22 @@
+using System.Collections.Generic;
+using System.Linq;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using JointBlock_Model.Model;
 using JointBlock_UI.ViewModel.ImportBoltsFromCSVFile;
 using RFC;
 using RFC.IO;
+using KinematicEngine.ExternalForces.Supports;
 using Tests.Framework;
 using Xunit;
 
 namespace Tests.JointBlockUI
 {
     /// <summary>
-    /// A pick in the view reaching the selection the commands read, and the rock volume becoming the external volume.
-    /// The project's graph (003's AlroRioGraph) can't load under Mono, nor can the document's viewport (a WinForms
-    /// control) be made without a display: the graph and the Eyeshot layout are wired here as they wire their own.
+    /// A click in the view's list reaching the selection the commands read, and the rock volume becoming the external volume.
+    /// The project's graph (003's AlroRioGraph) can't load under Mono, nor can the document's viewport (a WinForms control)
+    /// be made without a display: the graph and the Eyeshot layout it lists are joined here as the document joins them.
     /// </summary>
     public class PickAndExternalTests
     {
@@ -34,28 +39,70 @@ namespace Tests.JointBlockUI
             public override FunctionLibrary GetFunctionLibrary() => null;
         }
 
-        /// <summary>A picked entity is its node at the node filter, a piece of it at the face filter; clearing the selection unpicks it.</summary>
-        [Fact]
-        public void PickedEntityBecomesTheSelection()
+        /// <summary>A 4 m rock box shown in the view's list as the program shows the graph (CADDocumentViewModel).</summary>
+        static (Project proj, GeometryNode rock, ActivePieces pieces, ViewportLayout view) Listed()
         {
             var proj = new Project();
             var rock = proj.GeomGraph.addPrimitive(null, Mesh.CreateBox(4, 4, 4, Mesh.natureType.Plain), "Rock", CAD3DGraph.GEOLOGY_ROLE, null, false, false);
-            var pieces = proj.GeomGraph.GeometryDisplayControl;
-            var viewport = new ViewportLayout();
-            viewport.SelectionChanged += pieces.OnViewSelectionChanged;
+            var view = new ViewportLayout();
+            proj.GeomGraph.GeometryDisplayControl.ShowIn(view, proj.GeomGraph);
+            return (proj, rock, proj.GeomGraph.GeometryDisplayControl, view);
+        }
 
-            viewport.Select(new[] { rock.CleanEntity }, true);
+        static Entity Line(ViewportLayout view, string text) => view.ListItems().Single(l => l.Text == text).Entity;
+
+        /// <summary>
+        /// A click on the rock's entity in the list picks the rock; the box lists its 6 faces, 12 edges and 8 vertices at those levels;
+        /// a click on a vertex picks its point, one on the top face that face alone, and a second click unpicks it.
+        /// </summary>
+        [Fact]
+        public void PickedEntityBecomesTheSelection()
+        {
+            var (_, rock, pieces, view) = Listed();
+            view.Click(Line(view, "Mesh 1"));
             Assert.Same(rock, Assert.Single(pieces.SelectedNodes));
 
-            pieces.ClearSelection(this);
+            foreach (var (level, count) in new[] { (EntityLevel.Face, 6), (EntityLevel.Edge, 12), (EntityLevel.Vertex, 8) })
+            {
+                pieces.EntityLevelSelectionFilter = level;
+                pieces.ClearSelection(this);
+                Assert.Equal(count, view.ListItems().Count(l => l.Depth == 2));
+            }
+            view.Click(Line(view, "vertex (4, 4, 4)"));
+            Assert.Equal(new Point3D(4, 4, 4), Assert.Single(Assert.Single(pieces.SelectedGeometry).Entity.Vertices));
+
             pieces.EntityLevelSelectionFilter = EntityLevel.Face;
-            viewport.Select(new[] { rock.CleanEntity }, true);
+            pieces.ClearSelection(this);
+            view.Click(Line(view, "face (2, 2, 4)"));
             EntityPiece face = Assert.Single(pieces.SelectedFaces);
             Assert.Same(rock, face.Node);
-            Assert.Same(rock.CleanEntity, face.Entity);
-
-            viewport.Select(new[] { rock.CleanEntity }, false);
+            Assert.All(face.Entity.Vertices, v => Assert.Equal(4, v.Z));
+            view.Click(face.Entity);
             Assert.Empty(pieces.SelectedGeometry);
+        }
+
+        /// <summary>
+        /// 10 kPa applied to the top and east faces of the box picked in the list: the applied nodes' meshes, as Compute hands them to the
+        /// engine, push on those two 16 m² faces alone (160 kN down, 160 kN west), where all six faces would give no net force.
+        /// </summary>
+        [Fact]
+        public void ASupportPressureOnTwoPickedFacesActsOnTheirAreaOnly()
+        {
+            var (proj, rock, pieces, view) = Listed();
+            pieces.EntityLevelSelectionFilter = EntityLevel.Face;
+            view.Click(Line(view, "face (2, 2, 4)"));
+            view.Click(Line(view, "face (4, 2, 2)"));
+            var pressure = new SupportPressureOperationNode("sp", "<support pressure>", new List<GeometryNode> { rock }, pieces.SelectedFaces.ToList(), null, null, proj.GeomGraph);
+
+            var force = new Vector3D(0, 0, 0);
+            foreach (var applied in pressure.AppliedGeometry.Select(g => new BoundaryApplicationGeometryNode("c", "c", pressure, g, true, false)))
+            {
+                var mesh = (Mesh)applied.Entity;
+                force += new SupportPressureSurfaceCompute(mesh.Triangles, mesh.Vertices, mesh.Vertices.Select(v => 10.0).ToList(), eForceApplication.Passive).ComputeLoadForceVector((Mesh)rock.CleanEntity);
+            }
+            Assert.Equal(-160, force.X, 9);
+            Assert.Equal(0, force.Y, 9);
+            Assert.Equal(-160, force.Z, 9);
         }
 
         /// <summary>The first geology volume added, or read from a file, is the external volume, which enables the CSV bolt import; undo takes both back.</summary>

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Environment;
 using devDept.Geometry;
@@ -20,7 +22,7 @@ namespace RFC
     {
         /// <summary>The node's (first) clean entity.</summary>
         public Entity Entity => CleanEntity;
-        EntityLevel IViewIndependentEntityWrapper.EntityLevel => EntityLevel.GeometryNode;
+        EntityLevel IViewIndependentEntityWrapper.EntityLevel => EntityLevel.Part;
         public GeometryNode ViewIndependentNode => this;
     }
 
@@ -78,6 +80,50 @@ namespace RFC
             SelectionChanged?.Invoke(sender, EventArgs.Empty);
         }
 
+        private readonly ConditionalWeakTable<Entity, Dictionary<EntityLevel, IList<Entity>>> _parts = new ConditionalWeakTable<Entity, Dictionary<EntityLevel, IList<Entity>>>();
+
+        /// <summary>
+        /// The entity's parts a pick takes at the filter's level, each tied to the entity's node (null at the node level: the
+        /// entity itself is picked); made once per entity and level, so that a part picked stays the one listed.
+        /// </summary>
+        public IList<Entity> PartsOf(Entity entity)
+        {
+            if (EntityLevelSelectionFilter == EntityLevel.GeometryNode)
+                return null;
+            var byLevel = _parts.GetOrCreateValue(entity);
+            if (!byLevel.TryGetValue(EntityLevelSelectionFilter, out var parts))
+            {
+                byLevel[EntityLevelSelectionFilter] = parts = Geometer.SplitInto(entity, EntityLevelSelectionFilter);
+                foreach (Entity part in parts)
+                    part.EntityData = entity.EntityData;
+            }
+            return parts;
+        }
+
+        /// <summary>
+        /// Shows the graph in the view and takes the view's picks: the view holds each geometry node's entities (tied to the
+        /// node) with their parts at the filter's level, and lists them anew whenever the nodes or the selection change.
+        /// </summary>
+        public void ShowIn(ViewportLayout view, CAD3DGraph graph)
+        {
+            view.SelectionChanged += OnViewSelectionChanged;
+            view.PickableParts = PartsOf;
+            void show()
+            {
+                view.Entities.Clear();
+                foreach (GeometryNode node in graph.GeometryNodes)
+                    foreach (Entity entity in node.CleanEntities.Where(e => e != null))
+                    {
+                        GeometryNode.SetEntityData(entity, node);
+                        view.Entities.Add(entity);
+                    }
+                view.Invalidate();
+            }
+            graph.Nodes.CollectionChanged += (s, e) => show();
+            SelectionChanged += (s, e) => show();
+            show();
+        }
+
         /// <summary>Before nodes leave the graph, they and their pieces leave the selection.</summary>
         public void OnNodesPreviewCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -104,6 +150,33 @@ namespace RFC
         /// <summary>The entity as a mesh (a copy); a region is triangulated; null for entities without a surface.</summary>
         public static Mesh ConvertToMesh(Entity entity) =>
             entity is Region region ? region.ConvertToMesh(0, Mesh.natureType.Plain) : entity?.ConvertToMesh();
+
+        /// <summary>
+        /// The surface's flat faces (edge-connected triangles of one normal, each a mesh of its own), its edges (each side of a
+        /// triangle between two faces or bounding one, as a two-point path) or its vertices (the ends of those edges, as one-point
+        /// paths); none for an entity without a surface.
+        /// </summary>
+        public static IList<Entity> SplitInto(Entity entity, EntityLevel level)
+        {
+            var mesh = ConvertToMesh(entity);
+            var t = mesh?.Triangles ?? new IndexTriangle[0];
+            var p = mesh?.Vertices;
+            var face = Enumerable.Range(0, t.Length).ToArray();
+            int find(int i) => face[i] == i ? i : face[i] = find(face[i]);
+            Vector3D normal(int i) { var n = Vector3D.Cross(p[t[i].V2] - p[t[i].V1], p[t[i].V3] - p[t[i].V1]); n.Normalize(); return n; }
+            var sides = Enumerable.Range(0, t.Length).SelectMany(i => new[] { (t[i].V1, t[i].V2), (t[i].V2, t[i].V3), (t[i].V3, t[i].V1) }
+                .Select(e => (side: e.Item1 < e.Item2 ? e : (e.Item2, e.Item1), i))).GroupBy(x => x.side, x => x.i).ToList();
+            foreach (var side in sides)
+                foreach (int j in side.Skip(1))
+                    if (Vector3D.Dot(normal(side.First()), normal(j)) > 1 - 1e-9)
+                        face[find(j)] = find(side.First());
+            if (level == EntityLevel.Face)
+                return Enumerable.Range(0, t.Length).GroupBy(find).Select(f => (Entity)AuxiliaryImprinter.compact(f.Select(i => t[i]), p)).ToList();
+            var edges = sides.Where(side => side.Count() == 1 || side.Select(find).Distinct().Count() > 1).Select(side => side.Key).ToList();
+            if (level == EntityLevel.Edge)
+                return edges.Select(e => (Entity)new LinearPath(new[] { p[e.Item1], p[e.Item2] })).ToList();
+            return edges.SelectMany(e => new[] { e.Item1, e.Item2 }).Distinct().Select(v => (Entity)new LinearPath(new[] { p[v] })).ToList();
+        }
     }
 
     public partial class CAD3DGraph

@@ -91,14 +91,17 @@ namespace RFC
         public List<Tuple<Entity, EntityLevel, List<int>>> AppliedGeometry { get; }
     }
 
-    /// <summary>A child of a property applicator: the piece the property is applied to, holding the property for the applicator's stages.</summary>
+    /// <summary>
+    /// A child of a property applicator: the piece the property is applied to (a copy of its entity, so that the piece picked stays
+    /// its parent's), holding the property for the applicator's stages.
+    /// </summary>
     public partial class BoundaryApplicationGeometryNode : DerivedGeometryNode
     {
         public const string NodeFileLabel = "BoundaryApplicationGeometryNode";
 
         public BoundaryApplicationGeometryNode(string uid, string name, PropertyApplicatorNode parent, Tuple<Entity, EntityLevel, List<int>> applied_geometry,
             bool derived, bool initializeLater)
-            : base(uid, name, null, applied_geometry.Item1, parent, parent.GeomGraph, derived, initializeLater)
+            : base(uid, name, null, (Entity)applied_geometry.Item1?.Clone(), parent, parent.GeomGraph, derived, initializeLater)
         {
             AppliedOn = applied_geometry.Item2;
             SubEntityIndices = applied_geometry.Item3;

@@ -1,10 +1,12 @@
 // The maker's viewport wrappers over the Eyeshot stand-in: the base of the layouts, with the mouse actions
-// they take and their rotation settings (nothing is drawn, so the actions only stand listed).
+// they take and their rotation settings (nothing is drawn, so the actions only stand listed, and the
+// entities held are shown as a list where a click picks).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using devDept.Eyeshot;
+using devDept.Eyeshot.Entities;
 
 namespace Render
 {
@@ -40,9 +42,27 @@ namespace Render
         }
     }
 
-    /// <summary>A WinForms control laying out viewports in a grid.</summary>
+    /// <summary>A WinForms control laying out viewports in a grid; in place of a drawing, it lists what its layout holds.</summary>
     public abstract class BaseViewportLayout : UserControl
     {
+        /// <summary>The list of the layout's lines (ListItems), made anew when the layout is invalidated; a click on a line picks or unpicks its entity.</summary>
+        protected BaseViewportLayout()
+        {
+            var list = new TreeView { Dock = DockStyle.Fill };
+            Controls.Add(list);
+            list.NodeMouseClick += (s, e) => BeginInvoke((Action)(() => ViewportLayout.Click(e.Node.Tag as Entity)));
+            ViewportLayout.Invalidated += (s, e) =>
+            {
+                list.BeginUpdate();
+                list.Nodes.Clear();
+                var last = new TreeNode[3];
+                foreach (var (depth, text, entity) in ViewportLayout.ListItems())
+                    (depth == 0 ? list.Nodes : last[depth - 1].Nodes).Add(last[depth] = new TreeNode((entity == null ? "" : entity.Selected ? "[x] " : "[ ] ") + text) { Tag = entity });
+                list.ExpandAll();
+                list.EndUpdate();
+            };
+        }
+
         /// <summary>The Eyeshot layout holding the entities and settings.</summary>
         public ViewportLayout ViewportLayout { get; } = new ViewportLayout();
         public ViewportActionList ActionList { get; } = new ViewportActionList();

@@ -9,8 +9,8 @@ namespace RFC
         {
             CADProj = project;
             CADProjectViewContext = viewContext;
-            // A pick in the view becomes the selection the commands read.
-            viewContext.ViewportLayout.ViewportLayout.SelectionChanged += project.GeomGraph.GeometryDisplayControl.OnViewSelectionChanged;
+            // The view lists the graph, and a pick in it becomes the selection the commands read.
+            project.GeomGraph.GeometryDisplayControl.ShowIn(viewContext.ViewportLayout.ViewportLayout, project.GeomGraph);
         }
 
         public CAD3DProject CADProj { get; }

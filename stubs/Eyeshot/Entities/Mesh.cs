@@ -53,10 +53,11 @@ namespace devDept.Eyeshot.Entities
             return new Mesh(pts, quads.SelectMany(q => new[] { new IndexTriangle(q.Item1, q.Item2, q.Item3), new IndexTriangle(q.Item1, q.Item3, q.Item4) }).ToList());
         }
 
-        /// <summary>A copy with its own vertices and triangles.</summary>
+        /// <summary>A copy with its own vertices and triangles, not picked.</summary>
         public override object Clone()
         {
             var m = (Mesh)MemberwiseClone();
+            m.Selected = false;
             m.Vertices = Vertices.Select(v => (Point3D)v.Clone()).ToArray();
             m.Triangles = Triangles.Select(t => (IndexTriangle)t.Clone()).ToArray();
             return m;
