@@ -1,3 +1,4 @@
+using System.Linq;
 using JointBlock_Model.Model;
 using JointBlock_UI.CommandEvents;
 using RFC;
@@ -22,9 +23,12 @@ namespace JointBlock
                 if (node != null)
                     _loadCommands.LaunchAddEditShotcreteWindow(Document, Project.ShotcreteProvider, IsStaged, node);
             });
-            Item(LoadsMenu, "Add Load to Selection...", () => _loadCommands.LaunchAddLoadToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.LoadProvider, IsStaged));
-            Item(LoadsMenu, "Add Support Pressure to Selection...", () => _loadCommands.LaunchAddSupportPressureToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.LoadProvider, IsStaged));
-            Item(LoadsMenu, "Add Shotcrete to Selection...", () => _loadCommands.LaunchAddShotcreteToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.ShotcreteProvider, IsStaged));
+            Item(LoadsMenu, "Add Load to Selection...", () => _loadCommands.LaunchAddLoadToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.LoadProvider, IsStaged),
+                canRun: () => Pieces.SelectedGeometry.OfType<EntityPiece>().Any());
+            Item(LoadsMenu, "Add Support Pressure to Selection...", () => _loadCommands.LaunchAddSupportPressureToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.LoadProvider, IsStaged),
+                canRun: () => Pieces.SelectedFaces.Any());
+            Item(LoadsMenu, "Add Shotcrete to Selection...", () => _loadCommands.LaunchAddShotcreteToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.ShotcreteProvider, IsStaged),
+                canRun: () => Pieces.SelectedFaces.Any());
             Item(LoadsMenu, "Seismic Load...", () => _loadCommands.DefineSeismicLoad(Project, IsStaged));
         }
     }

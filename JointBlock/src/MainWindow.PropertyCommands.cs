@@ -24,8 +24,9 @@ namespace JointBlock
             Item(JointsMenu, "Measured Joints...", () => PropertyCommands.DefineMeasuredJoints(Project, Project.JointProvider, MeasuredJointsView(Project.JointProvider.GetMeasuredJointsNodes().FirstOrDefault())));
             Item(JointsMenu, "Assign Joint Property to Measured Joints...", () =>
             {
-                MeasuredJointsNode node = Project.JointProvider.GetMeasuredJointsNodes().FirstOrDefault();
-                PropertyCommands.LaunchAssignJointPropertyToMeasuredJointsWindow(Project, Project.JointProvider, node, MeasuredJointsView(node));
+                var node = Picked<MeasuredJointsNode>("measured joints");
+                if (node != null)
+                    PropertyCommands.LaunchAssignJointPropertyToMeasuredJointsWindow(Project, Project.JointProvider, node, MeasuredJointsView(node));
             });
             Item(JointsMenu, "Joint Statistics...", () => PropertyCommands.LaunchJointStatisticsWindow(Project, Project.JointProvider.JointPropertiesLibrary));
             Item(SupportMenu, "Bolt Properties...", () => _propertyCommands.DefineBoltProperties(Project, DesignStandardInUse));

@@ -20,7 +20,7 @@ namespace JointBlock
                 var operation = node?.ParentOperation as BoltOperationNode;
                 if (operation != null)
                     _supportCommands.LaunchAddBoltWindow(Project, Project.MaterialsLibraryProvider, Project.BoltProvider, DesignStandardInUse,
-                        Document.CADProjectViewContext.ViewportLayout, true, IsStaged, operation, node, operation.AppliedProperty as BlockJointBoltData);
+                        Document.CADProjectViewContext.ViewportLayout, true, IsStaged, operation, node, operation.AppliedProperty as BlockJointBoltData, operation.SubEntityPieces);
             });
             Item(SupportMenu, "Add Bolt Pattern...", () => SupportCommands.LaunchAddBoltPatternWindow(Project, Project.MaterialsLibraryProvider, Project.BoltProvider,
                 DesignStandardInUse, Document.CADProjectViewContext.ViewportLayout, IsStaged, SupportCommands.AddBoltPattern).Show());

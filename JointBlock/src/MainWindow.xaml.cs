@@ -27,6 +27,7 @@ namespace JointBlock
             Workspace = new CAD3DWorkspace();
             // Each part of the window (MainWindow.*.cs) creates its command list and adds its menu items.
             AddFileItems();
+            AddPickItems();
             AddReconstructionItems();
             AddJointCommands();
             AddPropertyCommands();
@@ -50,18 +51,35 @@ namespace JointBlock
 
         private bool DesignStandardInUse => Project.AnalysisSetting.designStandardSettings.DesignStandardInUse;
 
-        /// <summary>
-        /// The node of the kind (that fits) picked in the view, else the first the graph holds (the viewport
-        /// stand-in picks nothing); null, with a message, when there is none.
-        /// </summary>
+        /// <summary>What is picked in the view (the graph's selection).</summary>
+        private ActivePieces Pieces => Project.GeomGraph.GeometryDisplayControl;
+
+        /// <summary>The node of the kind (that fits) picked in the view; null, with a message, when none is picked.</summary>
         private T Picked<T>(string what, Func<T, bool> fits = null) where T : GeometryNode
         {
-            fits = fits ?? (n => true);
-            T node = Project.GeomGraph.GeometryDisplayControl.SelectedNodes.Select(n => n.ViewIndependentNode).OfType<T>().FirstOrDefault(fits)
-                     ?? Project.GeomGraph.GeometryNodes.OfType<T>().FirstOrDefault(fits);
+            T node = Pieces.SelectedNodes.Select(n => n.ViewIndependentNode).OfType<T>().FirstOrDefault(fits ?? (n => true));
             if (node == null)
-                MessageBox.Show(this, "There is no " + what + " to edit.", Title);
+                MessageBox.Show(this, "You need to select the " + what + " first (Pick > Nodes, then click it in the view's list).", Title);
             return node;
+        }
+
+        /// <summary>
+        /// The level a click in the view's list picks at (the graph's EntityLevelSelectionFilter): whole nodes, or their faces, edges or
+        /// vertices; a change unpicks what was picked and lists the parts of the new level.
+        /// </summary>
+        private void AddPickItems()
+        {
+            foreach (var (header, level) in new[] { ("_Nodes", EntityLevel.GeometryNode), ("_Faces", EntityLevel.Face), ("_Edges", EntityLevel.Edge), ("_Vertices", EntityLevel.Vertex) })
+            {
+                var item = new MenuItem { Header = header };
+                item.Click += (s, e) =>
+                {
+                    Pieces.EntityLevelSelectionFilter = level;
+                    Pieces.ClearSelection(this);
+                };
+                PickMenu.SubmenuOpened += (s, e) => item.IsChecked = Pieces.EntityLevelSelectionFilter == level;
+                PickMenu.Items.Add(item);
+            }
         }
 
         /// <summary>Adds a menu item running the action; with canRun, the item is enabled by it whenever the menu opens.</summary>
