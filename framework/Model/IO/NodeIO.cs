@@ -203,7 +203,14 @@ namespace RFC
 
         protected void CreateBoreholeApplicationNode(BoreholeApplicationNode n) => CreateCommonNodeData(n);
 
-        protected void CreateLoadOperationNode(LoadOperationNode n) => CreatePropertyApplicatorNode(n);
+        /// <summary>A load operation: its applicator data, then its wizard parameters, stored as the support pressure's and the shotcrete's.</summary>
+        protected void CreateLoadOperationNode(LoadOperationNode n)
+        {
+            CreatePropertyApplicatorNode(n);
+            if (n.bc_application_parameters == null)
+                n.bc_application_parameters = new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.GEOMETRY_BC_APPLICATION_MODE__TRIM_THROUGH_GRAPH_ANCESTORS };
+            n.bc_application_parameters.Write(_shCurrentNodeObject);
+        }
 
         protected void CreateLoadGeometryNode(LoadGeometryNode n) => CreateBoundaryApplicationGeometryNode(n);
 
@@ -405,7 +412,9 @@ namespace RFC
         protected CAD3DNode LoadLoadOperationNode(out List<string> parents, out List<string> children)
         {
             ReadApplicatorData(out string uid, out string name, out string role, out parents, out children, out PropertyData applied, out var duration);
-            return new LoadOperationNode(uid, name, null, null, applied, duration, cad_project.GeomGraph) { Role = role };
+            var parameters = new BCApplicationWizardParameters();
+            parameters.Read(_shCurrentNodeObject);
+            return new LoadOperationNode(uid, name, null, null, applied, duration, cad_project.GeomGraph, params_: parameters) { Role = role };
         }
 
         protected CAD3DNode LoadLoadGeometryNode(out List<string> parents, out List<string> children)
