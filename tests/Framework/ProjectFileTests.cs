@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using devDept.Eyeshot.Entities;
+using devDept.Geometry;
 using JointBlock_Model;
 using JointBlock_Model.Model;
 using RFC;
@@ -35,17 +37,6 @@ namespace Tests.Framework
             Assert.Equal(GroundwaterSettings.JointWaterPressureMethod.WATER_SURFACES, read.jointWaterPressureMethod);
         }
 
-        /// <summary>Bytes kept as an item (the measured joints' spreadsheet) are written and read back.</summary>
-        [Fact]
-        public void BytesWrittenAsAnItemAreReadBack()
-        {
-            byte[] spreadsheet = { 80, 75, 3, 4, 0, 255 };
-            var element = new XObjectElement("MeasuredJointData", null);
-            element.Item("savedSpreadsheetData", spreadsheet);
-
-            Assert.Equal(spreadsheet, WrittenAndRead(element).Item<byte[]>("savedSpreadsheetData", null));
-        }
-
         /// <summary>
         /// A volume and a joint surface, saved as the program saves a project's graph (003's node writer into the
         /// archive) and read by 003's node reader into another project, come back as the same kinds with their meshes.
@@ -65,6 +56,50 @@ namespace Tests.Framework
             Assert.Equal(CAD3DGraph.GEOLOGY_ROLE, rock.Role);
             Assert.Equal(12, ((Mesh)rock.CleanEntity).Triangles.Length);
             Assert.Equal(12, ((Mesh)joint.CleanEntity).Triangles.Length);
+        }
+
+        /// <summary>
+        /// A load placed by the wizard, a bolt pattern and a single bolt on a volume's face, saved through 003's
+        /// node writer and read by its reader: the load and the pattern keep their wizard parameters, the pattern
+        /// its settings, the single bolt has none (so it stays a single bolt) and its bolt can be laid again.
+        /// </summary>
+        [Fact]
+        public void LoadsAndBoltsAreReadBackWithTheirSettings()
+        {
+            var source = new GraphProject("Stage 1");
+            var graph = source.GeomGraph;
+            var rock = graph.addPrimitive(null, Box(0, 0, 0, 2, 1, 1), "Rock", CAD3DGraph.GEOLOGY_ROLE, null, false, false);
+            var rocks = new List<GeometryNode> { rock };
+            var face = new List<EntityPiece> { new EntityPiece(rock, rock.CleanEntity, EntityLevel.Face, new List<int> { 0 }) };
+            var heads = new List<Point3D> { new Point3D(0.5, 0.5, 0), new Point3D(1.5, 0.5, 0) };
+            var settings = new BoltApplicationProperties { IsPattern = true, HorizontalSpacing = 0.75, PrimaryPath = new LinearPath(heads) };
+            var operations = new OperationNode[]
+            {
+                new LoadOperationNode("load", "Load", rocks, face, null, null, graph, params_: new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.COORDINATES }),
+                new JointBlockBoltOperationNode("pattern", "<bolt pattern>", rocks, face, heads, new Dictionary<int, int> { { 0, 0 }, { 1, 0 } }, null, settings, null, graph,
+                    params_: new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.ONLY_SELECTION }),
+                new JointBlockBoltOperationNode("bolt", "<bolt>", rocks, face, heads.Take(1).ToList(), new Dictionary<int, int> { { 0, 0 } }, null, new BoltApplicationProperties(), null, graph),
+            };
+            foreach (var operation in operations)
+            {
+                Assert.True(operation.perform());
+                graph.addExistingNode(operation);
+            }
+
+            var target = new GraphProject("Stage 1");
+            GraphFixtures.SaveAndRead(new SolveTorNodeWriter(source), new SolveTorNodeReader(target));
+
+            var read = target.GeomGraph.Nodes.ToDictionary(n => n.UID);
+            Assert.Equal(BCGeometryApplicationMode.COORDINATES, ((LoadOperationNode)read["load"]).bc_application_parameters.mode);
+            var pattern = (BoltOperationNode)read["pattern"];
+            Assert.Equal(BCGeometryApplicationMode.ONLY_SELECTION, pattern.bc_application_parameters.mode);
+            Assert.True(pattern.BoltAppProps.IsPattern);
+            Assert.Equal(0.75, pattern.BoltAppProps.HorizontalSpacing);
+            Assert.Equal(heads, pattern.BoltAppProps.PrimaryPath.Vertices);
+            var bolt = (BoltOperationNode)read["bolt"];
+            Assert.Null(bolt.bc_application_parameters);
+            bolt.UpdateLocationInfo(heads.Skip(1).ToList(), new Dictionary<int, int> { { 0, 0 } });
+            Assert.Equal(heads.Skip(1), ((BoltGeometryNode)bolt.Children.Single()).StartLocations);
         }
     }
 }

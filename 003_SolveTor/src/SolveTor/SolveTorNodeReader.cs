@@ -951,18 +951,12 @@ namespace SolveTor
                                                           op.GeomGraph, null, null, null);
             }));
 
-            // Older files may carry no wizard parameters. The default applies the bolt to a set of
-            // stages, which the visibility pass treats as "show all parents".
-            if (newNode.bc_application_parameters == null)
+            // Wizard parameters are only present in the stream from bolt version 1.001 onward.
+            // Reading them from an older file would take bytes that belong to the next field. A
+            // single bolt has none (its record ends here) and keeps null parameters.
+            if (version >= 1.001 && !this._shCurrentNodeObject.getIsEndOfObject())
             {
                 newNode.bc_application_parameters = new BCApplicationWizardParameters();
-                newNode.bc_application_parameters.mode = BCGeometryApplicationMode.SET_OF_STAGES;
-            }
-
-            // Wizard parameters are only present in the stream from bolt version 1.001 onward.
-            // Reading them from an older file would take bytes that belong to the next field.
-            if (version >= 1.001)
-            {
                 newNode.bc_application_parameters.Read(this._shCurrentNodeObject);
             }
 
@@ -1099,7 +1093,8 @@ namespace SolveTor
                     if (gnode.Parents.Count > 0)
                     {
                         JointBlockBoltOperationNode bnode = gnode.Parents[0] as JointBlockBoltOperationNode;
-                        if (bnode != null)
+                        // A single bolt has no wizard parameters and no hosts to hide.
+                        if (bnode?.bc_application_parameters != null)
                         {
                             BCApplicationWizardParameters bnParams = bnode.bc_application_parameters;
                             if (bnParams.mode != BCGeometryApplicationMode.SET_OF_STAGES &&

@@ -368,14 +368,9 @@ namespace SolveTor
             _shDoc.addVersionMetadata("RFC_BOLT_VERSION_LABEL", 1.001, "F3");
             n.BoltAppProps.toSerialObject(_shCurrentNodeObject, _shDoc);
             base.CreatePropertyApplicatorNode(n);
-            // A node missing its parameters gets defaults set on the live model object, so saving
-            // changes the node itself.
-            if (n.bc_application_parameters == null)
-            {
-                n.bc_application_parameters = new BCApplicationWizardParameters();
-                n.bc_application_parameters.mode = BCGeometryApplicationMode.GEOMETRY_BC_APPLICATION_MODE__TRIM_THROUGH_GRAPH_ANCESTORS;
-            }
-            n.bc_application_parameters.Write(_shCurrentNodeObject);
+            // A single bolt has no wizard parameters (that is how it is told from a pattern), so
+            // none are written for it.
+            n.bc_application_parameters?.Write(_shCurrentNodeObject);
         }
 
         protected void CreateBoltGeometryNode(JointBlockBoltGeometryNode n)

@@ -80,6 +80,32 @@ namespace RFC
         public BoltApplicationProperties() { }
 
         public BoltApplicationProperties(BoltApplicationProperties other) : base(other) { }
+
+        /// <summary>Writes the line settings, then whether it is a pattern, the secondary path's use, the spacings, the offsets and the paths.</summary>
+        public override SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        {
+            base.toSerialObject(shObject, shDoc);
+            shObject.Write(IsPattern);
+            shObject.Write(UseSecondary);
+            foreach (var d in new[] { HorizontalSpacing, VerticalSpacing, HorizontalOffset, VerticalOffset })
+                shObject.Write(d);
+            new EyeshotBinWriter(shDoc, shObject).WriteElements(new Entity[] { PrimaryPath, SecondaryPath });
+            return shObject;
+        }
+
+        public override void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        {
+            base.fromSerialObject(shObject, shDoc);
+            IsPattern = shObject.ReadBoolean();
+            UseSecondary = shObject.ReadBoolean();
+            HorizontalSpacing = shObject.ReadDouble();
+            VerticalSpacing = shObject.ReadDouble();
+            HorizontalOffset = shObject.ReadDouble();
+            VerticalOffset = shObject.ReadDouble();
+            var paths = new EyeshotBinReader(shDoc, shObject).LoadElements();
+            PrimaryPath = paths[0] as LinearPath;
+            SecondaryPath = paths[1] as LinearPath;
+        }
     }
 
     /// <summary>Places bolts (a property applicator): heads at the locations, each on the piece it maps to.</summary>
@@ -157,9 +183,10 @@ namespace RFC
             StartLocations = startLocations ?? new List<Point3D>();
             EndLocations = endLocations ?? new List<Point3D>();
             BoltIndexToPieceIndex = boltToPiece ?? new List<int>();
+            PieceIndex = BoltIndexToPieceIndex.DefaultIfEmpty(-1).First();
         }
 
-        /// <summary>The index of this node's piece in its applicator's AppliedGeometry; -1 when restored from a file.</summary>
+        /// <summary>The index of this node's piece in its applicator's AppliedGeometry (restored from a file: its bolts' piece index; -1 without bolts).</summary>
         public int PieceIndex { get; } = -1;
 
         /// <summary>
