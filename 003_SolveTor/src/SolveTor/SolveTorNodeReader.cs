@@ -366,6 +366,8 @@ namespace SolveTor
                         );
                     }
                 }
+                // Built as when the joint set is added: its discs, joint definitions and joint IDs.
+                newNode.buildJointEntities();
             }));
             return newNode;
         }
@@ -471,6 +473,8 @@ namespace SolveTor
                         );
                     }
                 }
+                // Built as when the joint set is added: its discs, joint definitions and joint IDs.
+                newNode.buildJointEntities();
             }));
             return newNode;
         }

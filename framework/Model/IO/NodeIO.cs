@@ -321,7 +321,7 @@ namespace RFC
                         _skipped.Add(obj.Name);
                     else
                         read.Add((node, parents, children));
-                    // A node needed at once that its loader left without entities (a joint set) takes its stored ones now.
+                    // A node needed at once that its loader left without entities (a trimmed joint set) takes its stored ones now.
                     if (node is IAmRequiredImmediately && node is GeometryNode g && g.CleanEntities.Count == 0 && _storedCleanEntities?.Count > 0)
                     {
                         g.setCleanEntityList(_storedCleanEntities);
