@@ -309,7 +309,10 @@ namespace RFC
             {
                 ReadHeader(stream, null, out string log);
                 stages = new StagesByUID(cad_project.Stages);
-                propertyData = cad_project.KeyedPropertyLibrary;
+                // The project's properties, and the excavation material that it holds beside them.
+                propertyData = new KeyedPropertyLibrary();
+                foreach (var property in cad_project.PropertyLibrary.Append(cad_project.ExcavatedMaterialOb()).Where(p => p != null))
+                    propertyData.Add(property);
                 var read = new List<(CAD3DNode node, List<string> parents, List<string> children)>();
                 var args = new GeometryNodesReadArgs();
                 for (var obj = _shRootObject.ReadObjectElement(); obj != null; obj = _shRootObject.ReadObjectElement())

@@ -85,11 +85,11 @@ namespace RFC
         protected MaterialProperty(string name, Color colour, string propertyType, IStagedProject project) : base(name, colour, propertyType, project) { }
     }
 
-    /// <summary>The material of excavated (removed) volumes.</summary>
+    /// <summary>The material of excavated (removed) volumes; kept by the project beside its library, under one ID, so a volume read from a file finds it.</summary>
     public partial class ExcavationMaterial : MaterialProperty
     {
         public const string FILELABEL = "Excavation Material";
 
-        public ExcavationMaterial(IStagedProject project) : base("Excavation", Colors.White, FILELABEL, project) { }
+        public ExcavationMaterial(IStagedProject project) : base("Excavation", Colors.White, FILELABEL, project) { ID = FILELABEL; }
     }
 }
