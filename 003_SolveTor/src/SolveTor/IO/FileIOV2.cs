@@ -207,6 +207,11 @@ namespace SolveTor.IO
                                 {
                                     functionLocalWarning += warning;
                                 }
+                                // Results read with the project are valid, as they were when saved.
+                                else if (project.unitBlocksComputedResults.stagedResults.Count > 0)
+                                {
+                                    project.UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.Yes);
+                                }
                             }
                             catch (Exception ex)
                             {
