@@ -203,7 +203,14 @@ namespace RFC
 
         protected void CreateBoreholeApplicationNode(BoreholeApplicationNode n) => CreateCommonNodeData(n);
 
-        protected void CreateLoadOperationNode(LoadOperationNode n) => CreatePropertyApplicatorNode(n);
+        /// <summary>A load operation: its applicator data, then its wizard parameters, stored as the support pressure's and the shotcrete's.</summary>
+        protected void CreateLoadOperationNode(LoadOperationNode n)
+        {
+            CreatePropertyApplicatorNode(n);
+            if (n.bc_application_parameters == null)
+                n.bc_application_parameters = new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.GEOMETRY_BC_APPLICATION_MODE__TRIM_THROUGH_GRAPH_ANCESTORS };
+            n.bc_application_parameters.Write(_shCurrentNodeObject);
+        }
 
         protected void CreateLoadGeometryNode(LoadGeometryNode n) => CreateBoundaryApplicationGeometryNode(n);
 
@@ -302,7 +309,10 @@ namespace RFC
             {
                 ReadHeader(stream, null, out string log);
                 stages = new StagesByUID(cad_project.Stages);
-                propertyData = cad_project.KeyedPropertyLibrary;
+                // The project's properties, and the excavation material that it holds beside them.
+                propertyData = new KeyedPropertyLibrary();
+                foreach (var property in cad_project.PropertyLibrary.Append(cad_project.ExcavatedMaterialOb()).Where(p => p != null))
+                    propertyData.Add(property);
                 var read = new List<(CAD3DNode node, List<string> parents, List<string> children)>();
                 var args = new GeometryNodesReadArgs();
                 for (var obj = _shRootObject.ReadObjectElement(); obj != null; obj = _shRootObject.ReadObjectElement())
@@ -314,7 +324,7 @@ namespace RFC
                         _skipped.Add(obj.Name);
                     else
                         read.Add((node, parents, children));
-                    // A node needed at once that its loader left without entities (a joint set) takes its stored ones now.
+                    // A node needed at once that its loader left without entities (a trimmed joint set) takes its stored ones now.
                     if (node is IAmRequiredImmediately && node is GeometryNode g && g.CleanEntities.Count == 0 && _storedCleanEntities?.Count > 0)
                     {
                         g.setCleanEntityList(_storedCleanEntities);
@@ -405,7 +415,9 @@ namespace RFC
         protected CAD3DNode LoadLoadOperationNode(out List<string> parents, out List<string> children)
         {
             ReadApplicatorData(out string uid, out string name, out string role, out parents, out children, out PropertyData applied, out var duration);
-            return new LoadOperationNode(uid, name, null, null, applied, duration, cad_project.GeomGraph) { Role = role };
+            var parameters = new BCApplicationWizardParameters();
+            parameters.Read(_shCurrentNodeObject);
+            return new LoadOperationNode(uid, name, null, null, applied, duration, cad_project.GeomGraph, params_: parameters) { Role = role };
         }
 
         protected CAD3DNode LoadLoadGeometryNode(out List<string> parents, out List<string> children)
