@@ -1,7 +1,10 @@
 // Stand-in for DevExpress.Xpf.Grid's GridControl, GridColumn and TableView (DevExpress WPF grid, not
-// served): plain classes holding rows, selection and columns, with the columns made from ColumnsSource
-// through the column template (selector); they draw nothing.
+// served): the rows shown in a plain WPF DataGrid under the columns made from ColumnsSource through the
+// column template (selector), each cell editable through its column's CellTemplate or Binding, whose data is
+// the cell's (RowData.Row is the row object); the grid's selected rows are kept in SelectedItems.
+using System;
 using System.Collections;
+using System.Globalization;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows;
@@ -42,9 +45,51 @@ namespace DevExpress.Xpf.Grid
     {
     }
 
-    public class GridControl : Control
+    public class RowData
     {
-        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(GridControl));
+        public object Row { get; set; }
+    }
+
+    /// <summary>A cell's data, its row under RowData.Row; as a converter it makes one from a row.</summary>
+    public class EditGridCellData : IValueConverter
+    {
+        public RowData RowData { get; set; }
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => new EditGridCellData { RowData = new RowData { Row = value } };
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+
+    public class GridControl : ContentControl
+    {
+        readonly DataGrid grid = new DataGrid { AutoGenerateColumns = false, CanUserAddRows = false, CanUserDeleteRows = false };
+
+        public GridControl()
+        {
+            Content = grid;
+            grid.SelectionChanged += (s, e) =>
+            {
+                SelectedItems?.Clear();
+                foreach (var item in grid.SelectedItems)
+                    SelectedItems?.Add(item);
+            };
+            Columns.CollectionChanged += (s, e) =>
+            {
+                grid.Columns.Clear();
+                foreach (var column in Columns)
+                {
+                    var cell = new FrameworkElementFactory(typeof(ContentPresenter));
+                    cell.SetBinding(ContentPresenter.ContentProperty, new Binding { Converter = new EditGridCellData() });
+                    var text = new FrameworkElementFactory(typeof(TextBox));
+                    text.SetBinding(TextBox.TextProperty, column.Binding ?? new Binding("RowData.Row." + column.FieldName));
+                    cell.SetValue(ContentPresenter.ContentTemplateProperty, column.CellTemplate ?? new DataTemplate { VisualTree = text });
+                    grid.Columns.Add(new DataGridTemplateColumn { Header = column.Header, CellTemplate = new DataTemplate { VisualTree = cell } });
+                }
+            };
+        }
+
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(GridControl),
+            new PropertyMetadata((d, e) => ((GridControl)d).grid.ItemsSource = e.NewValue as IEnumerable));
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(nameof(SelectedItems), typeof(IList), typeof(GridControl),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register(nameof(View), typeof(TableView), typeof(GridControl));
