@@ -174,6 +174,7 @@ namespace RFC
 
         public abstract RFCPropertyTree buildGeneralTree(IStagedProject proj);
 
+        [ResettingProperty]
         public BoltType BoltType
         {
             get { return _boltType; }

@@ -258,7 +258,7 @@ namespace RFC
             PropertyData p = selectedProp;
             if (p == null)
                 return;
-            var generator = new RFCPropertyGenerator(p, _project?.GetUnits(), ShowGrid, RFCApp.CurrentRFCApp?.CreateSubDialogLauncher(_project?.GetUnits(), this, _project)
+            var generator = new RFCPropertyGenerator(p, _project?.GetUnits(), ShowSelected, RFCApp.CurrentRFCApp?.CreateSubDialogLauncher(_project?.GetUnits(), this, _project)
                 ?? new RFCPropertySubDialogLauncher(_project?.GetUnits(), this, _project));
             foreach (string name in _boundUserControls.Keys)
                 generator.ExcludedProperties.Add(name);

@@ -50,8 +50,9 @@ namespace RFC
 
         public bool IsCombo => Property != null && Property.PropertyType.IsEnum;
 
-        /// <summary>The choices of an enum member (the values; shown by their descriptions).</summary>
-        public IList<object> ComboItems => IsCombo ? Enum.GetValues(Property.PropertyType).Cast<object>().ToList() : null;
+        /// <summary>The choices of an enum member (the values; shown by their descriptions); a bolt property's type offers the bolt types it builds.</summary>
+        public IList<object> ComboItems => !IsCombo ? null : Owner is BoltDataLE bolt && Property.Name == nameof(BoltDataLE.BoltType)
+            ? bolt.DefaultBoltTypes().Cast<object>().ToList() : Enum.GetValues(Property.PropertyType).Cast<object>().ToList();
 
         public bool HasSubDialog => _launcher != null && Property?.GetCustomAttribute<SubDialogPropertyAttribute>() != null;
 
