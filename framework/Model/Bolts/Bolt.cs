@@ -224,6 +224,8 @@ namespace RFC
                 ActiveApplication = b.ActiveApplication;
                 foreach (var kv in b._bolts)
                     _bolts[kv.Key] = kv.Value.clone();
+                anchor_pullout_strengths.Clear();
+                anchor_pullout_strengths.AddRange(b.anchor_pullout_strengths.Select(a => new AnchorPulloutStrength(a.BondStrength, a.Adhesion, a.FrictionAngle, a.soil_index, a.FrictionFactor, a.CoefficientOfInteraction) { MaterialID = a.MaterialID }));
             }
         }
 
