@@ -16,9 +16,10 @@ namespace RFC
     /// <summary>
     /// The editor of a project's library of one kind of property: the list of properties (copies of the
     /// library's, so Cancel changes nothing), Add (through addNewHandler) / Copy / Delete (not for properties in
-    /// use), and for the selected property a grid generated from its property tree (and its tabs' trees), with the
-    /// application's sub-dialog launcher, plus the user control of
-    /// the kind with its view model. Okay checks the ranges of every property and the control's own checks;
+    /// use; with none left, Add hands on the one first shown), and for the selected property a grid generated
+    /// from its property tree (and its tabs' trees), with the application's sub-dialog launcher, plus the user
+    /// control of the kind with its view model, both shown again when a resetting member changes. Okay checks the
+    /// ranges of every property and the control's own checks;
     /// the caller then reads PropertyList and selectedProp.
     /// </summary>
     public class GenericPropertyWindow : ModelessWindow
@@ -36,6 +37,7 @@ namespace RFC
         private readonly Button _statisticsButton = new Button { Content = "Statistics...", Margin = new Thickness(2), Visibility = Visibility.Collapsed };
         private readonly Button _customButton = new Button { Margin = new Thickness(2), Visibility = Visibility.Collapsed };
         private Action _customAction;
+        private readonly PropertyData _addTemplate;
 
         public GenericPropertyWindow(Window parent, IStagedProject proj, ICollectionView library, Type propertyType, PropertyData specificProperty,
             IEnumerable usedProperties, bool isReadOnly, bool allowEmptyList, Dictionary<Type, ViewModelBase> userControlVMs, Type userControlType,
@@ -72,6 +74,7 @@ namespace RFC
             _list.ItemsSource = PropertyList;
             _list.SelectionChanged += (s, e) => ShowSelected();
             selectedProp = PropertyList.FirstOrDefault(p => specificProperty != null && p.ID == specificProperty.ID) ?? PropertyList.FirstOrDefault();
+            _addTemplate = selectedProp;
 
             Content = BuildLayout(isSingleProperty);
         }
@@ -179,7 +182,7 @@ namespace RFC
             var add = new Button { Content = "Add", Margin = new Thickness(2), IsEnabled = !_isReadOnly };
             var copy = new Button { Content = "Copy", Margin = new Thickness(2), IsEnabled = !_isReadOnly };
             var delete = new Button { Content = "Delete", Margin = new Thickness(2), IsEnabled = !_isReadOnly };
-            add.Click += (s, e) => AddProperty(addNewHandler?.Invoke(selectedProp ?? PropertyList.FirstOrDefault()));
+            add.Click += (s, e) => AddProperty(addNewHandler?.Invoke(selectedProp ?? PropertyList.FirstOrDefault() ?? _addTemplate));
             copy.Click += (s, e) => { if (selectedProp != null) AddProperty((PropertyData)selectedProp.Clone()); };
             delete.Click += (s, e) => DeleteSelected();
             _statisticsButton.Click += (s, e) => statisticsButtonEvent?.Invoke();
