@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using DevExpress.Xpf.Spreadsheet;
 
@@ -5,7 +7,8 @@ namespace RFC
 {
     /// <summary>
     /// Joins a spreadsheet control to its view model (SpreadsheetHost.ViewModel="{Binding svm}"): the view model
-    /// works on the control's workbook and display area, and hears when the control is loaded.
+    /// works on the control's workbook and display area, heads its columns with its captions, and hears when the
+    /// control is loaded.
     /// </summary>
     public static class SpreadsheetHost
     {
@@ -22,6 +25,9 @@ namespace RFC
                 return;
             vm.workbook = control.Document;
             vm.worksheetDisplayArea = control.WorksheetDisplayArea;
+            control.ColumnCaption = letters => vm.Captions?.FirstOrDefault(c => c.Column == letters)?.NewHeader;
+            if (vm is INotifyPropertyChanged notifying)
+                notifying.PropertyChanged += (s, a) => { if (a.PropertyName == nameof(vm.Captions)) control.ShowCells(); };
             if (control.IsLoaded)
                 vm.OnSpreadsheetLoaded();
             else

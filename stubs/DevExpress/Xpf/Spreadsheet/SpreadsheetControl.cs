@@ -1,6 +1,7 @@
 // Stand-in for DevExpress.Xpf.Spreadsheet's SpreadsheetControl and SpreadsheetMenuType (DevExpress WPF
 // spreadsheet, not served): a plain control holding its workbook and display area, showing the active (first)
-// sheet's cells in a grid headed by the column letters; a value typed into a cell goes into the workbook's cell.
+// sheet's cells in a grid headed by the column captions given (else the column letters); a value typed into a
+// cell goes into the workbook's cell.
 using System;
 using System.Linq;
 using System.Windows.Controls;
@@ -35,14 +36,17 @@ namespace DevExpress.Xpf.Spreadsheet
 
         public WorksheetDisplayArea WorksheetDisplayArea { get; } = new WorksheetDisplayArea();
 
+        /// <summary>The caption shown over a column, from its letters (null: the letters).</summary>
+        public Func<string, string> ColumnCaption { get; set; }
+
         /// <summary>Shows the active sheet again, as far as its data reaches and beyond it.</summary>
-        void ShowCells()
+        public void ShowCells()
         {
             Worksheet sheet = document.Worksheets[0];
             CellRange used = sheet.GetUsedRange();
             grid.Columns.Clear();
             for (int column = 0; column < Math.Max(used.RightColumnIndex + 1, MinColumns); column++)
-                grid.Columns.Add(new DataGridTextColumn { Header = sheet.Columns[column].Heading, Binding = new Binding("[" + column + "]") });
+                grid.Columns.Add(new DataGridTextColumn { Header = ColumnCaption?.Invoke(sheet.Columns[column].Heading) ?? sheet.Columns[column].Heading, Binding = new Binding("[" + column + "]") });
             grid.ItemsSource = Enumerable.Range(0, used.BottomRowIndex + 1 + BlankRows).Select(row => new Row(sheet, row)).ToList();
         }
 
