@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Linq;
 using devDept.Geometry;
 
 namespace RFC
@@ -112,7 +113,8 @@ namespace RFC
             Orientation = new LinearDirection(other.Orientation);
             StartStage = other.StartStage;
             UseStageFactors = other.UseStageFactors;
-            StageFactors = new StageFactors.StageDictionary<SeismicLoadingStageFactors>(other.StageFactors);
+            StageFactors = new StageFactors.StageDictionary<SeismicLoadingStageFactors>(other.StagedProject, other.StageFactors.DefaultValue);
+            StageFactors.AddRange(other.StageFactors.StageValues.Select(kv => (kv.Key, new SeismicLoadingStageFactors { Stage = kv.Key, SeismicCoefficient = kv.Value.SeismicCoefficient })));
         }
 
         public override void copyProperties(PropertyData other)
