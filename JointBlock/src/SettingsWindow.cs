@@ -12,7 +12,8 @@ namespace JointBlock
 {
     /// <summary>
     /// The project settings: a page per group of AnalysisSettings (the control it names, with its view model)
-    /// over a copy of the project's settings; Okay copies them into the project's.
+    /// over a copy of the project's settings; Okay copies them into the project's, a change of units converting the
+    /// project's values (and the edited groundwater settings) into the new units.
     /// </summary>
     public class SettingsWindow : ModelessWindow
     {
@@ -56,6 +57,12 @@ namespace JointBlock
         {
             if (!ValidateParameters())
                 return;
+            var oldUnits = new Units { Unit_System = _project.GetUnits().Unit_System };
+            if (oldUnits.Unit_System != Settings.Units.Unit_System)
+            {
+                Settings.gwSettings.ConvertToUnit(oldUnits, Settings.Units);
+                _project.ConvertToUnit(oldUnits, Settings.Units);
+            }
             _project.AnalysisSetting.copyFrom(Settings);
             if (_stageEditor != null)
                 ApplyStages(_stageEditor.Stages.Select(s => s._stage).ToList());
