@@ -174,6 +174,7 @@ namespace RFC
 
         public abstract RFCPropertyTree buildGeneralTree(IStagedProject proj);
 
+        [ResettingProperty]
         public BoltType BoltType
         {
             get { return _boltType; }
@@ -223,6 +224,8 @@ namespace RFC
                 ActiveApplication = b.ActiveApplication;
                 foreach (var kv in b._bolts)
                     _bolts[kv.Key] = kv.Value.clone();
+                anchor_pullout_strengths.Clear();
+                anchor_pullout_strengths.AddRange(b.anchor_pullout_strengths.Select(a => new AnchorPulloutStrength(a.BondStrength, a.Adhesion, a.FrictionAngle, a.soil_index, a.FrictionFactor, a.CoefficientOfInteraction) { MaterialID = a.MaterialID }));
             }
         }
 
