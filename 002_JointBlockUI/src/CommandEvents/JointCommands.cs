@@ -62,7 +62,7 @@ namespace JointBlock_UI.CommandEvents
             {
                 // Nothing useful and no imported faces are selected, so the dialog is not opened.
                 MessageBox.Show("You need to select at least one face to create a joint surface.");
-                jointProvider.ActiveOperation = "Idle";
+                proj.ActiveOperation = "Idle";
                 return;
             }
 
@@ -118,7 +118,7 @@ namespace JointBlock_UI.CommandEvents
             // selection.
             proj.GeomGraph.TemporaryGeom.EndPreview();
             proj.GeomGraph.GeometryDisplayControl.ClearSelection(addJointSurfaceUCVM);
-            jointProvider.ActiveOperation = "Idle";
+            proj.ActiveOperation = "Idle";
         }
 
 
@@ -206,7 +206,7 @@ namespace JointBlock_UI.CommandEvents
 
                 }
                 // Idle operation regardless UI error or good edit
-                jointProvider.ActiveOperation = "Idle";
+                proj.ActiveOperation = "Idle";
                 return;
             };
 
@@ -215,7 +215,7 @@ namespace JointBlock_UI.CommandEvents
             {
                 // Restores visibility and idle state when the dialog closes without OK; the hidden
                 // node would otherwise stay invisible.
-                jointProvider.ActiveOperation = "Idle";
+                proj.ActiveOperation = "Idle";
                 if (node != null)
                 {
                     node.IsVisibleOverride = true;
@@ -249,7 +249,7 @@ namespace JointBlock_UI.CommandEvents
             {
                 if ((sender as DrawPolylineVM).editorCanceled)
                 {
-                    jointProvider.ActiveOperation = "Idle";
+                    proj.ActiveOperation = "Idle";
                     return;
                 }
 
@@ -258,7 +258,7 @@ namespace JointBlock_UI.CommandEvents
                 // operation ends without opening the dialog.
                 if (tplineListPt == null || tplineListPt.Count < 2)
                 {
-                    jointProvider.ActiveOperation = "Idle";
+                    proj.ActiveOperation = "Idle";
                     return;
                 }
                 LaunchSyntheticJointWindow(proj, cadViewModel, jointProvider, isProbabilistic, tplineListPt, null, null);

@@ -159,7 +159,7 @@ namespace JointBlock_UI.CommandEvents
                 }
 
                 //Clear Active Operation
-                loadProvider.ActiveOperation = "Idle";
+                proj.ActiveOperation = "Idle";
             };
 
         }
@@ -836,7 +836,7 @@ namespace JointBlock_UI.CommandEvents
                     }
 
                 }
-                loadProvider.ActiveOperation = "Idle";
+                proj.ActiveOperation = "Idle";
             };
 
             // Launch window
@@ -907,7 +907,7 @@ namespace JointBlock_UI.CommandEvents
 
                 }
 
-                loadProvider.ActiveOperation = "Idle";
+                proj.ActiveOperation = "Idle";
             };
 
             // Launch window
@@ -992,7 +992,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("Error applying load\n\n" + action.Log);
                     }
                 }
-                loadProvider.ActiveOperation = "Idle";
+                proj.ActiveOperation = "Idle";
             };
 
             // Launch window
@@ -1063,7 +1063,7 @@ namespace JointBlock_UI.CommandEvents
                     }
                 }
 
-                loadProvider.ActiveOperation = "Idle";
+                proj.ActiveOperation = "Idle";
             };
 
             // Launch window
@@ -1150,7 +1150,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("Error applying load\n\n" + action.Log);
                     }
                 }
-                shotcreteProvider.ActiveOperation = "Idle";
+                proj.ActiveOperation = "Idle";
             };
 
             // Launch window
@@ -1223,7 +1223,7 @@ namespace JointBlock_UI.CommandEvents
                         (item as ShotcreteGeometryNode).Call("Draw", (ShotcreteConditions)null);
                     }
                 }
-                shotcreteProvider.ActiveOperation = "Idle";
+                proj.ActiveOperation = "Idle";
             };
 
             // Launch window

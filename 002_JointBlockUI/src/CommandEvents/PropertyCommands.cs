@@ -226,7 +226,7 @@ namespace JointBlock_UI.CommandEvents
                 }
                 // This is restored whether or not the user confirmed, so cancelling also leaves
                 // the operation as it was before.
-                shotcreteProvider.ActiveOperation = PrevActionOperation;
+                proj.ActiveOperation = PrevActionOperation;
                 // Args is the asynchronous way to get the result back: Done raises a "Done"
                 // property change for listeners. It fires after the undo action, so listeners see
                 // the updated property list.
@@ -330,7 +330,7 @@ namespace JointBlock_UI.CommandEvents
                     // failed.
                     jointProvider.SignalJointOverlayTableUpdate();
                 }
-                jointProvider.ActiveOperation = PrevActionOperation;
+                proj.ActiveOperation = PrevActionOperation;
                 if (args != null)
                 {
                     args.SelectedPropertyData = win.selectedProp;
