@@ -494,16 +494,14 @@ namespace JointBlock_UI.CommandEvents
                 }
                 proj.ActiveOperation = "Idle";
             };
-            // Set after the Closing handler is attached and before Show. The window stays
-            // modeless; a nested frame waits for it to close, so ModelessResult is the user's answer.
+            // Set after the Closing handler is attached and before Show. Since Show is modeless,
+            // the method returns at once, and the returned ModelessResult reflects the state
+            // before the user has acted.
             proj.ActiveOperation = DEFINE_MEASURED_JOINTS_OP;
             using (new RFC.UserInterface.WaitCursor())
             {
                 win.Show();
             }
-            var frame = new System.Windows.Threading.DispatcherFrame();
-            win.Closed += (sender, args) => frame.Continue = false;
-            System.Windows.Threading.Dispatcher.PushFrame(frame);
 
             return win.ModelessResult;
         }
