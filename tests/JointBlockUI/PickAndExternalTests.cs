@@ -67,12 +67,12 @@ namespace Tests.JointBlockUI
             Assert.False(ImportedBoltsLauncher.CanLaunchImportBoltsFromCSVWizard(proj));
 
             Assert.True(proj.UndoRedoManager.DoAction(action));
-            Assert.Same(action.Node, proj.GeomGraph.External);
+            Assert.Same(action.NewNode, proj.GeomGraph.External);
             Assert.True(ImportedBoltsLauncher.CanLaunchImportBoltsFromCSVWizard(proj));
 
             var opened = new Project();
             GraphFixtures.SaveAndRead(new NodeWriter(proj), new NodeReader(opened));
-            Assert.Equal(action.Node.UID, opened.GeomGraph.External?.UID);
+            Assert.Equal(action.NewNode.UID, opened.GeomGraph.External?.UID);
 
             proj.UndoRedoManager.UndoAction();
             Assert.Null(proj.GeomGraph.External);

@@ -93,11 +93,11 @@ namespace JointBlock_UI.CommandEvents
                         null, null, true);
                     if (proj.UndoRedoManager.DoAction(action))
                     {
-                        if (action.Node != null)
+                        if (action.NewNode != null)
                         {
                             // The source mesh node joins the selected nodes only when its own
                             // undoable add succeeded.
-                            selectedNodes = selectedNodes.Concat(action.Node.GetEnumerable());
+                            selectedNodes = selectedNodes.Concat(action.NewNode.GetEnumerable());
                         }
                     }
                 }

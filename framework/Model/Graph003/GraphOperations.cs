@@ -44,7 +44,7 @@ namespace RFC
             graph.SetAffectsFlagsForCommonActions(this);
         }
 
-        public PrimitiveGeomNode Node => _node;
+        public PrimitiveGeomNode NewNode => _node;
 
         public override bool Do()
         {
