@@ -1738,7 +1738,7 @@ namespace JointBlock_UI.View {
                     spc.setSupportPressureType(value as string);
                 }
                 else {
-                    EnumDescriptionValueConverter converter = new EnumDescriptionValueConverter();
+                    EnumStringConverter converter = new EnumStringConverter();
                     load_prop.LoadTypeIndex = (LoadConditions.LoadType)converter.ConvertBack(value, typeof(LoadConditions.LoadType), null, null);
                 }
                 

@@ -6,7 +6,7 @@ using System.Windows.Data;
 namespace RFC.UserInterface
 {
     /// <summary>Shows an enum value by its description, and reads a description back as the value (for lists of descriptions).</summary>
-    public class EnumDescriptionValueConverter : IValueConverter
+    public class EnumStringConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
             value is Enum e ? EnumViewConverter.GetEnumDescription(e) : value;
