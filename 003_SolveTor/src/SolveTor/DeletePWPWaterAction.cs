@@ -15,7 +15,7 @@ namespace SolveTor
 		/// <summary>
 		/// The base Affects are replaced so this delete reports the water-specific set instead.
 		/// </summary>
-		public DeletePWPWaterAction(AlroRioGraph graph, CAD3DNode node) : base(node, graph)
+		public DeletePWPWaterAction(AlroRioGraph graph, CAD3DNode node) : base(graph, node)
 		{
 			base.Affects.Clear();
 			base.Affects.Add("Mesh", false);

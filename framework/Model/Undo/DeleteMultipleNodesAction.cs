@@ -11,7 +11,7 @@ namespace RFC
         /// <summary>The roles of the node and of the nodes below it, which leave the graph with it.</summary>
         public readonly List<string> _roles;
 
-        public DeleteNodeAction(CAD3DNode node, CAD3DGraph graph) : base("Delete " + node.Name)
+        public DeleteNodeAction(CAD3DGraph graph, CAD3DNode node) : base("Delete " + node.Name)
         {
             _node = node;
             _graph = graph;
@@ -51,7 +51,7 @@ namespace RFC
         {
             SubActions = nodes.Select(n =>
             {
-                var a = new DeleteNodeAction(n, graph);
+                var a = new DeleteNodeAction(graph, n);
                 a.Affects["Results"] = affectsResults && !(n is IUnusableGeometryNode);
                 if (affectsExternal && CAD3DGraph.GetIsExternalPiece(n))
                     a.Affects["External"] = true;
