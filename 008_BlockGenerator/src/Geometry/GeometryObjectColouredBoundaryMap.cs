@@ -221,7 +221,7 @@ namespace BlockGenerator.Geometry
         /// Finds the first solid, then source, volume whose interior/exterior point check passes
         /// against boundary id's mesh, using that boundary's triangles for each colour.
         /// </summary>
-        public virtual bool FindSource(CM2Util.Domain.Info di, int id, IEnumerable<int> colrs, out GeometryObject found, Misc.UpdateProgressCallBack pcb = null)
+        public virtual bool FindSource(Domain.Info di, int id, IEnumerable<int> colrs, out GeometryObject found, Misc.UpdateProgressCallBack pcb = null)
         {
             found = null;
 

@@ -101,7 +101,7 @@ namespace BlockGenerator.Geometry
                 return false;
             }
 
-            DInfo = CM2Util.Domain.Info.Create(tm);
+            DInfo = Domain.Info.Create(tm);
             if (DInfo == null)
             {
                 return false;
