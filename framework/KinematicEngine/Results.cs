@@ -30,6 +30,33 @@ namespace KinematicEngine
             Blocks.TryGetValue(blockID, out blockPressure);
     }
 
+    public class BlockWaterPressureContour
+    {
+        private BlockWaterPressureContour(string blockID, List<FaceWaterPressureContour> faces)
+        {
+            BlockID = blockID;
+            Faces = faces;
+        }
+
+        public string BlockID { get; }
+        public List<FaceWaterPressureContour> Faces { get; }
+
+        public class Builder
+        {
+            private readonly string _blockID;
+            private readonly List<FaceWaterPressureContour> _faces = new List<FaceWaterPressureContour>();
+
+            public Builder(string blockID)
+            {
+                _blockID = blockID;
+            }
+
+            public void AddJointPressure(FaceWaterPressureContour face) => _faces.Add(face);
+
+            public BlockWaterPressureContour Build() => new BlockWaterPressureContour(_blockID, new List<FaceWaterPressureContour>(_faces));
+        }
+    }
+
     /// <summary>The line where two joints of a block meet (kept for reading old result files).</summary>
     public class JointLineIntersection
     {

@@ -12,7 +12,6 @@ using System.Drawing;
 using AlroRio.Model;
 using System.IO;
 using KinematicEngine;
-using KinematicEngine.ExternalForces;
 using CM2Util;
 using System.IO.Compression;
 using JointBlock_Model.Model;

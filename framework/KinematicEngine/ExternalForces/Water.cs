@@ -40,33 +40,6 @@ namespace KinematicEngine.ExternalForces
         public void AddMeshWaterPressureData(string meshID, MeshWaterPressureContourData data) => MeshID2Data[meshID] = data;
     }
 
-    public class BlockWaterPressureContour
-    {
-        private BlockWaterPressureContour(string blockID, List<FaceWaterPressureContour> faces)
-        {
-            BlockID = blockID;
-            Faces = faces;
-        }
-
-        public string BlockID { get; }
-        public List<FaceWaterPressureContour> Faces { get; }
-
-        public class Builder
-        {
-            private readonly string _blockID;
-            private readonly List<FaceWaterPressureContour> _faces = new List<FaceWaterPressureContour>();
-
-            public Builder(string blockID)
-            {
-                _blockID = blockID;
-            }
-
-            public void AddJointPressure(FaceWaterPressureContour face) => _faces.Add(face);
-
-            public BlockWaterPressureContour Build() => new BlockWaterPressureContour(_blockID, new List<FaceWaterPressureContour>(_faces));
-        }
-    }
-
     /// <summary>
     /// Pore pressure under a groundwater surface: u = Hu·γw·h, h the height of the surface above the point
     /// (at most maxHead); none above the surface or outside its footprint.
