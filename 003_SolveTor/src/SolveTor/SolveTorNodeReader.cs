@@ -340,9 +340,9 @@ namespace SolveTor
         }
 
         /// <summary>
-        /// Measured joints are made with the analysis settings and the graph's global offset; the
-        /// reader gives them their stored discs. Only staged properties are restored, and the
-        /// selection and role are not applied.
+        /// Measured joints take their geometry from the analysis settings and the graph's global
+        /// offset, not from the file. Only staged properties are restored, and the selection and
+        /// role are not applied.
         /// </summary>
         private CAD3DNode LoadMeasuredJointsNode(out List<string> parents, out List<string> children)
         {
