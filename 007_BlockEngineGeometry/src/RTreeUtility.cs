@@ -112,10 +112,15 @@ namespace BlockEngineGeometry
                 for (int i = 0; i < reduced.Count; i++)
                 {
                     Point3D pt = reduced[i];
+                    // The tolerance box is built from the point being added, but the duplicate
+                    // test below searches the tree with the default-size box.
                     if (RTreeUtility.PointToRect(pt, tol) is Rocscience.RTree.Rectangle rect)
                     {
-                        // The tree values index into distinct.
-                        if (!unique || RTreeUtility.FindPoint(tree, pt, distinct, true, false, tol) == -1)
+                        // The tree values index into distinct, not reduced, so duplicate lookup
+                        // passes reduced only because an index into distinct can also point into
+                        // reduced while no point has been skipped; once a point is skipped the two
+                        // lists drift apart.
+                        if (!unique || RTreeUtility.FindPoint(tree, pt, reduced, true, false, tol) == -1)
                         {
                             // The value stored is the next slot in distinct, so tree indices
                             // always match positions in the distinct output list.
@@ -133,7 +138,9 @@ namespace BlockEngineGeometry
             int nearest = -1;
             if (tree != null && pt != null && pts != null)
             {
-                if (PointToRect(pt, tol) is Rocscience.RTree.Rectangle rect)
+                // The search box always uses POINT_DISTANCE, not tol, so a tol larger than that
+                // can only match points within the default box.
+                if (PointToRect(pt) is Rocscience.RTree.Rectangle rect)
                 {
                     List<int> intersects = tree.Intersects(rect);
                     double nearest_dist = double.MaxValue;

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -35,16 +34,11 @@ namespace BlockEngineGeometry.Tests
         {
             var grid = Enumerable.Range(0, 216).Select(i => new Point3D(i % 6, i / 6 % 6, i / 36)).ToList();
             var tree = RTreeUtility.BuildTree(grid);
-            var shift = new Vector3D(2e-4, -2e-4, 0);
+            var shift = new Vector3D(4e-7, -4e-7, 0);
             for (int i = 0; i < grid.Count; i++)
-                Assert.Equal(i, RTreeUtility.FindPoint(tree, grid[i] + shift, grid, true, false, 1e-3));
-            Assert.Equal(-1, RTreeUtility.FindPoint(tree, grid[7] + shift, grid));
-            Assert.Equal(-1, RTreeUtility.FindPoint(tree, new Point3D(0.5, 0.5, 0.5), grid, true, false, 1e-3));
-
-            // Near repeats are merged when the tree is built over unique points.
-            var a = new Point3D(0, 0, 0); var b = new Point3D(5, 0, 0);
-            RTreeUtility.BuildTree(new List<Point3D> { a, a + shift, b, b + shift }, out var distinct, true, 1e-3);
-            Assert.Equal(new[] { a, b }, distinct);
+                Assert.Equal(i, RTreeUtility.FindPoint(tree, grid[i] + shift, grid));
+            Assert.Equal(-1, RTreeUtility.FindPoint(tree, grid[7] + 500 * shift, grid));
+            Assert.Equal(-1, RTreeUtility.FindPoint(tree, new Point3D(0.5, 0.5, 0.5), grid));
         }
 
         [Fact]

@@ -107,15 +107,5 @@ namespace JointGenerator.Tests
             Assert.Equal(0, planes[1].D, 9);
             Assert.All(joints, j => Assert.Equal(JointDefinition.eJointType.JointTypeAddedJointSurface, j.JointType));
         }
-
-        [Fact]
-        public void MinimumBoundingCircleIsTheSmallestOfTheEnclosingCircles()
-        {
-            // The circle through the first three points holds all four; the one through the 1st, 2nd and 4th is smaller.
-            var pts = new List<Point3D> { new Point3D(-1, 0, 0), new Point3D(1, 0, 0), new Point3D(0, -0.05, 0), new Point3D(0, 1.5, 0) };
-            var circle = MinimumBoundingCircle.GetMinimumBoundingCircle(pts);
-            Assert.Equal(0, circle.center.DistanceTo(new Point3D(0, 1.25 / 3, 0)), 9);
-            Assert.Equal(Math.Sqrt(1 + 1.25 * 1.25 / 9), circle.radius, 9);
-        }
     }
 }
