@@ -3,6 +3,7 @@ using RFC;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using Rocscience.RTree;
 using JointBlock_Model.Model;
 

@@ -9,6 +9,7 @@ using RFC.StageFactors;
 using SurfaceReconstruction;
 using System;
 using System.Collections.Generic;
+using System.Windows.Forms;
 
 
 namespace JointBlock_Model.Model

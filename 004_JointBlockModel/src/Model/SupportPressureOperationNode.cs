@@ -9,6 +9,7 @@ using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Translators;
+using System.Windows.Forms;
 using JointBlock_Model.Model;
 
 namespace JointBlock_Model.Model
