@@ -1,14 +1,12 @@
-using System.Linq;
 using AlroRio;
 using devDept.Eyeshot.Entities;
-using devDept.Geometry;
 using RFC;
 using Tests.Framework;
 using Xunit;
 
 namespace Framework.Tests
 {
-    /// <summary>What the property dialogs, the load and bolt wizards and the stage editor hand to the project.</summary>
+    /// <summary>What the property dialogs and the stage editor hand to the project.</summary>
     public class PropertyWizardStageTests
     {
         /// <summary>A property that loads under Mono (004's property classes don't): it overrides nothing.</summary>
@@ -33,38 +31,6 @@ namespace Framework.Tests
             Assert.True(project.UpdatePropertyData(added));
             Assert.Equal(new PropertyData[] { held, added }, project.PropertyLibrary);
             Assert.Equal("A edited", held.Name);
-        }
-
-        /// <summary>
-        /// The wizards' shape is the PrimitiveGeomNode the load and bolt commands cast it to, and its faces (what
-        /// the layer-deposit modes take) are its mesh's flat faces: two caps and four sides for a rectangle.
-        /// </summary>
-        [Fact]
-        public void WizardShapeIsAPrimitiveNodeWithItsFaces()
-        {
-            var project = new GraphProject("Stage 1", "Stage 2", "Stage 3");
-            project.GeomGraph.addExistingNode(new GeometryNode("v", "Volume", Mesh.CreateBox(4, 4, 4, Mesh.natureType.Plain), project.GeomGraph, false, false));
-            var parameters = new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.RECTANGLE, translation = new Point3D(2, 2, 6) };
-
-            var shape = BCApplicationWizard.CreatePrimitiveForWizard(project, parameters, true) as PrimitiveGeomNode;
-
-            Assert.NotNull(shape);
-            Assert.True(project.GeomGraph.Contains(shape));
-            var faces = shape.Sub.GetFaceEntityPieces();
-            Assert.Equal(6, faces.Count);
-            Assert.Equal(((Mesh)shape.Entity).Triangles.Length, faces.Sum(f => ((Mesh)f.Entity).Triangles.Length));
-            foreach (var face in faces)
-            {
-                Assert.Same(shape, face.Node);
-                var mesh = (Mesh)face.Entity;
-                Vector3D n = face.GetNormal();
-                foreach (var t in mesh.Triangles)
-                {
-                    var c = Vector3D.Cross(mesh.Vertices[t.V2] - mesh.Vertices[t.V1], mesh.Vertices[t.V3] - mesh.Vertices[t.V1]);
-                    c.Normalize();
-                    Assert.Equal(1, Vector3D.Dot(c, n), 9);
-                }
-            }
         }
 
         /// <summary>

@@ -27,6 +27,23 @@ namespace Tests.JointBlockUI
 
             var shape = BCApplicationWizard.CreatePrimitiveForWizard(proj, p, true);
             Assert.True(proj.GeomGraph.Contains(shape));
+            // It is the PrimitiveGeomNode the load and bolt commands cast it to; its faces (what the layer-deposit
+            // modes take) are its mesh's flat faces: two caps and four sides.
+            var shapeFaces = Assert.IsAssignableFrom<PrimitiveGeomNode>(shape).Sub.GetFaceEntityPieces();
+            Assert.Equal(6, shapeFaces.Count);
+            Assert.Equal(((Mesh)shape.Entity).Triangles.Length, shapeFaces.Sum(f => ((Mesh)f.Entity).Triangles.Length));
+            foreach (var face in shapeFaces)
+            {
+                Assert.Same(shape, face.Node);
+                var mesh = (Mesh)face.Entity;
+                Vector3D n = face.GetNormal();
+                foreach (var t in mesh.Triangles)
+                {
+                    var c = Vector3D.Cross(mesh.Vertices[t.V2] - mesh.Vertices[t.V1], mesh.Vertices[t.V3] - mesh.Vertices[t.V1]);
+                    c.Normalize();
+                    Assert.Equal(1, Vector3D.Dot(c, n), 9);
+                }
+            }
             List<int> inside = null;
             var node = AuxiliaryImprinter.DoImprint(proj.GeomGraph, shape, box, ref inside).Item1;
 
