@@ -33,7 +33,7 @@ namespace JointBlock_Model
         {
             // The default is given as 100 MPa and converted into the active unit system; m and s
             // need no conversion.
-            _intactCompressiveStrength = units.convert_pressure(100, 4);//Default = 100Mpa
+            _intactCompressiveStrength = units.convert_pressure(100);//Default = 100Mpa
             _mbParameter = 1; //Default = 1
             _sParameter = 0.001; //Default = 0.001
 

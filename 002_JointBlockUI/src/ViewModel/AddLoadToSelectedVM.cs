@@ -575,7 +575,7 @@ namespace JointBlock_UI.ViewModel
         {
             if (_viewContext == null)
                 return false;
-            if (!_model.ValidateParameters(_appliedOn, false))
+            if (!_model.ValidateParameters(_appliedOn))
                 return false;
             return true;
         }
@@ -604,7 +604,7 @@ namespace JointBlock_UI.ViewModel
         /// </summary>
         private void PreviewLoad()
         {
-            if (_viewContext == null || !_model.ValidateParameters(_appliedOn, false))
+            if (_viewContext == null || !_model.ValidateParameters(_appliedOn))
             {
                 _model.Project.GeomGraph.TemporaryGeom.EndPreview();
                 return;
@@ -760,7 +760,7 @@ namespace JointBlock_UI.ViewModel
                             {
                                 Vector3D normal = GetNormal(piece, prop);
                                 normalList.Add(normal);
-                                valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, loadPoint, null)));
+                                valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, loadPoint)));
                             }
                             pointList.AddRange(pointArray);
                         }
@@ -822,7 +822,7 @@ namespace JointBlock_UI.ViewModel
                         if (piece.Entity is devDept.Eyeshot.Entities.Point point)
                         {
                             pointList.Add(point.Position);
-                            valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, point.Position, null)));
+                            valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, point.Position)));
                         }
                     }
                 }
@@ -908,7 +908,7 @@ namespace JointBlock_UI.ViewModel
                                 {
                                     Vector3D normal = LoadFaceView.getNormal(point, listOfBoundingCurvesPlaneRegion, normals, prop);
                                     normalList.Add(normal);
-                                    valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, point, null)));
+                                    valueList.Add(string.Format("{0:G4}", prop.Magnitude(_viewContext.CurrentStage, point)));
                                 }
                                 pointList.AddRange(pointArray);
                             }

@@ -24,7 +24,7 @@ namespace RFC
             new ObservableCollection<Stage>((Project?.Stages.Where(s => Project.lessThan(InstallStage, s)) ?? Enumerable.Empty<Stage>()).Concat(new[] { Stage.AFTER_LAST }));
 
         /// <summary>Whether the load can be placed: pieces of that level are picked and, in a staged project, removal comes after installation; tells the user why not when asked.</summary>
-        public bool ValidateParameters(EntityLevel appliedOn, bool showMessages)
+        public bool ValidateParameters(EntityLevel appliedOn, bool showMessages = false)
         {
             string error = null;
             if (!EditedSubents.Any(p => p.EntityLevel == appliedOn))

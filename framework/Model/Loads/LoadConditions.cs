@@ -226,7 +226,7 @@ namespace RFC
         }
 
         /// <summary>The magnitude at a stage and point (ref_location: the point the load was picked from).</summary>
-        public abstract double Magnitude(Stage s, Point3D location, Point3D ref_location);
+        public abstract double Magnitude(Stage s, Point3D location, Point3D ref_location = null);
 
         /// <summary>The largest magnitude of the current load type (by absolute value when absolute), before stage factors.</summary>
         public double greatestMagnitude(bool absolute)

@@ -88,7 +88,7 @@ namespace RFC
 
         public double convert_length(double value, int decimals) => convert(value, Unit.UnitType.LENGTH, decimals);
         public double convert_force(double value, int decimals) => convert(value, Unit.UnitType.TYPE_FORCE, decimals);
-        public double convert_pressure(double value, int decimals) => convert(value, Unit.UnitType.PRESSURE, decimals);
+        public double convert_pressure(double value, int decimals = 4) => convert(value, Unit.UnitType.PRESSURE, decimals);
         public double convert_shear_strength(double value, int decimals) => convert(value, Unit.UnitType.STRESS, decimals);
         public double convert_unit_weight(double value, int decimals) => convert(value, Unit.UnitType.UNIT_WEIGHT, decimals);
         public double convert_bond_strength(double value, int decimals) => convert(value, Unit.UnitType.TYPE_BOND_STRENGTH, decimals);
