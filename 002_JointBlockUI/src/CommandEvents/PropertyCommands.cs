@@ -226,7 +226,7 @@ namespace JointBlock_UI.CommandEvents
                 }
                 // This is restored whether or not the user confirmed, so cancelling also leaves
                 // the operation as it was before.
-                shotcreteProvider.ActiveOperation = PrevActionOperation;
+                proj.ActiveOperation = PrevActionOperation;
                 // Args is the asynchronous way to get the result back: Done raises a "Done"
                 // property change for listeners. It fires after the undo action, so listeners see
                 // the updated property list.
@@ -330,7 +330,7 @@ namespace JointBlock_UI.CommandEvents
                     // failed.
                     jointProvider.SignalJointOverlayTableUpdate();
                 }
-                jointProvider.ActiveOperation = PrevActionOperation;
+                proj.ActiveOperation = PrevActionOperation;
                 if (args != null)
                 {
                     args.SelectedPropertyData = win.selectedProp;
@@ -494,16 +494,14 @@ namespace JointBlock_UI.CommandEvents
                 }
                 proj.ActiveOperation = "Idle";
             };
-            // Set after the Closing handler is attached and before Show. The window stays
-            // modeless; a nested frame waits for it to close, so ModelessResult is the user's answer.
+            // Set after the Closing handler is attached and before Show. Since Show is modeless,
+            // the method returns at once, and the returned ModelessResult reflects the state
+            // before the user has acted.
             proj.ActiveOperation = DEFINE_MEASURED_JOINTS_OP;
             using (new RFC.UserInterface.WaitCursor())
             {
                 win.Show();
             }
-            var frame = new System.Windows.Threading.DispatcherFrame();
-            win.Closed += (sender, args) => frame.Continue = false;
-            System.Windows.Threading.Dispatcher.PushFrame(frame);
 
             return win.ModelessResult;
         }
