@@ -75,7 +75,8 @@ namespace Tests.Framework
             var settings = new BoltApplicationProperties { IsPattern = true, HorizontalSpacing = 0.75, PrimaryPath = new LinearPath(heads) };
             var operations = new OperationNode[]
             {
-                new LoadOperationNode("load", "Load", rocks, face, null, null, graph, params_: new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.COORDINATES }),
+                new LoadOperationNode("load", "Load", rocks, face, null, null, graph, params_: new BCApplicationWizardParameters
+                    { mode = BCGeometryApplicationMode.COORDINATES, view = BCGeometryApplicationDirection.XZ, polyline = { points = { new BCPoint(0, 0, 0, 5), new BCPoint(2, 0, 0, 7) } } }),
                 new JointBlockBoltOperationNode("pattern", "<bolt pattern>", rocks, face, heads, new Dictionary<int, int> { { 0, 0 }, { 1, 0 } }, null, settings, null, graph,
                     params_: new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.ONLY_SELECTION }),
                 new JointBlockBoltOperationNode("bolt", "<bolt>", rocks, face, heads.Take(1).ToList(), new Dictionary<int, int> { { 0, 0 } }, null, new BoltApplicationProperties(), null, graph),
@@ -90,7 +91,9 @@ namespace Tests.Framework
             GraphFixtures.SaveAndRead(new SolveTorNodeWriter(source), new SolveTorNodeReader(target));
 
             var read = target.GeomGraph.Nodes.ToDictionary(n => n.UID);
-            Assert.Equal(BCGeometryApplicationMode.COORDINATES, ((LoadOperationNode)read["load"]).bc_application_parameters.mode);
+            var load = ((LoadOperationNode)read["load"]).bc_application_parameters;
+            Assert.Equal((BCGeometryApplicationMode.COORDINATES, BCGeometryApplicationDirection.XZ), (load.mode, load.view));
+            Assert.Equal(new[] { (2.0, 7.0) }, load.points.Skip(1).Select(p => (p.X, p.CommonValue)));
             var pattern = (BoltOperationNode)read["pattern"];
             Assert.Equal(BCGeometryApplicationMode.ONLY_SELECTION, pattern.bc_application_parameters.mode);
             Assert.True(pattern.BoltAppProps.IsPattern);

@@ -26,7 +26,7 @@ namespace RFC
     {
         public BCGeometryApplicationMode mode { get; set; } = BCGeometryApplicationMode.NONE;
 
-        /// <summary>Writes the mode, the host node IDs, the search direction and the flat entity (a mesh's vertices and triangles; none for other entities).</summary>
+        /// <summary>Writes the mode, the host node IDs, the search direction, the shape's settings and points, and the flat entity (a mesh's vertices and triangles; none for other entities).</summary>
         public void Write(SerialHierarchicalObjectElement sh)
         {
             sh.WriteEnum(mode);
@@ -37,6 +37,22 @@ namespace RFC
             sh.Write(d.X);
             sh.Write(d.Y);
             sh.Write(d.Z);
+            // The shape as the wizards edit it: its modes, plane, placement, sizes and points with their values.
+            sh.WriteEnum(bc_application_mode);
+            sh.WriteEnum(bc_spacing_mode);
+            sh.WriteEnum(view);
+            sh.WriteEnum(rotation_vec.DirectionType);
+            sh.Write(spill);
+            sh.Write(is_custom_anchor);
+            sh.Write(projection_plane_direction != null);
+            Vector3D p3 = projection_plane_direction ?? new Vector3D(0, 0, 0);
+            foreach (double v in new[] { translation.X, translation.Y, translation.Z, rotation.X, rotation.Y, rotation.Z, rotation_vec.DegTrend, rotation_vec.DegPlunge,
+                rotation_vec.X, rotation_vec.Y, rotation_vec.Z, p3.X, p3.Y, p3.Z, rectangular.width, rectangular.height, circle.radius, anchor_x, anchor_y })
+                sh.Write(v);
+            sh.Write(points.Count);
+            foreach (BCPoint p in points)
+                foreach (double v in new[] { p.X, p.Y, p.Z, p.CommonValue })
+                    sh.Write(v);
             var mesh = BlankEntity as Mesh;
             sh.Write(mesh != null);
             if (mesh == null)
@@ -66,6 +82,30 @@ namespace RFC
             for (int i = 0; i < n; i++)
                 geom_node_ids.Add(sh.ReadString());
             search_direction = new Vector3D(sh.ReadDouble(), sh.ReadDouble(), sh.ReadDouble());
+            bc_application_mode = sh.ReadEnum<BCGeometryProjectionMode>();
+            bc_spacing_mode = sh.ReadEnum<BCGeometrySpacingMode>();
+            view = sh.ReadEnum<BCGeometryApplicationDirection>();
+            rotation_vec = new LinearDirection { DirectionType = sh.ReadEnum<LinearDirectionType>() };
+            spill = sh.ReadBoolean();
+            is_custom_anchor = sh.ReadBoolean();
+            bool hasProjection = sh.ReadBoolean();
+            translation = new Point3D(sh.ReadDouble(), sh.ReadDouble(), sh.ReadDouble());
+            rotation = new Point3D(sh.ReadDouble(), sh.ReadDouble(), sh.ReadDouble());
+            rotation_vec.DegTrend = sh.ReadDouble();
+            rotation_vec.DegPlunge = sh.ReadDouble();
+            rotation_vec.X = sh.ReadDouble();
+            rotation_vec.Y = sh.ReadDouble();
+            rotation_vec.Z = sh.ReadDouble();
+            var projection = new Vector3D(sh.ReadDouble(), sh.ReadDouble(), sh.ReadDouble());
+            projection_plane_direction = hasProjection ? projection : null;
+            rectangular.width = sh.ReadDouble();
+            rectangular.height = sh.ReadDouble();
+            circle.radius = sh.ReadDouble();
+            anchor_x = sh.ReadDouble();
+            anchor_y = sh.ReadDouble();
+            points.Clear();
+            for (int i = sh.ReadInt32(); i > 0; i--)
+                points.Add(new BCPoint(sh.ReadDouble(), sh.ReadDouble(), sh.ReadDouble(), sh.ReadDouble()));
             BlankEntity = null;
             if (!sh.ReadBoolean())
                 return;
