@@ -1,4 +1,5 @@
 using System.Linq;
+using JointBlock_Model;
 using JointBlock_Model.Model;
 using JointBlock_UI.CommandEvents;
 using RFC;
@@ -15,12 +16,37 @@ namespace JointBlock
         {
             _loadCommands = new HostLoadCommands(Workspace);
             Item(LoadsMenu, "Add Load...", () => _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged));
+            Item(LoadsMenu, "Edit Load...", () =>
+            {
+                var node = Picked<LoadGeometryNode>("load");
+                if (node == null)
+                    return;
+                var operation = (LoadOperationNode)node.ParentOperation;
+                if (ToSelection(node))
+                    _loadCommands.LaunchEditLoadToSelectionWindow(Project, Document.CADProjectViewContext, Project.AnalysisSetting, Project.LoadProvider, IsStaged, operation.AppliedProperty, node, node);
+                else
+                    _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged, operation, operation.AppliedProperty as JointBlockLoadConditionsBase);
+            });
             Item(LoadsMenu, "Add Support Pressure...", () => _loadCommands.LaunchAddSupportPressureWindow(Project, Document, Project.LoadProvider, IsStaged));
+            Item(LoadsMenu, "Edit Support Pressure...", () =>
+            {
+                var node = Picked<SupportPressureGeometryNode>("support pressure");
+                if (node == null)
+                    return;
+                var operation = (SupportPressureOperationNode)node.ParentOperation;
+                if (ToSelection(node))
+                    _loadCommands.LaunchEditSupportPressureToSelectionWindow(Project, Document.CADProjectViewContext, Project.AnalysisSetting, Project.LoadProvider, IsStaged, operation.AppliedProperty, node, node);
+                else
+                    _loadCommands.LaunchAddSupportPressureWindow(Project, Document, Project.LoadProvider, IsStaged, operation, operation.AppliedProperty as SupportPressureConditions);
+            });
             Item(LoadsMenu, "Add Shotcrete...", () => _loadCommands.LaunchAddEditShotcreteWindow(Document, Project.ShotcreteProvider, IsStaged));
             Item(LoadsMenu, "Edit Shotcrete...", () =>
             {
                 var node = Picked<ShotcreteGeometryNode>("shotcrete");
-                if (node != null)
+                if (node != null && ToSelection(node))
+                    _loadCommands.LaunchEditShotcreteToSelectionWindow(Project, Document.CADProjectViewContext, Project.AnalysisSetting, Project.ShotcreteProvider, IsStaged,
+                        ((PropertyApplicatorNode)node.ParentOperation).AppliedProperty, node, node);
+                else if (node != null)
                     _loadCommands.LaunchAddEditShotcreteWindow(Document, Project.ShotcreteProvider, IsStaged, node);
             });
             Item(LoadsMenu, "Add Load to Selection...", () => _loadCommands.LaunchAddLoadToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.LoadProvider, IsStaged),
@@ -31,6 +57,13 @@ namespace JointBlock
                 canRun: () => Pieces.SelectedFaces.Any());
             Item(LoadsMenu, "Seismic Load...", () => _loadCommands.DefineSeismicLoad(Project, IsStaged));
         }
+
+        /// <summary>
+        /// Whether the node's load, support pressure or shotcrete was applied to the selection (its wizard parameters' mode, which the
+        /// to-selection windows set), so it is edited in the to-selection window; else it was made by the wizard, which edits it.
+        /// </summary>
+        private static bool ToSelection(GeometryNode node) =>
+            (node.ParentOperation as IBCApplicationProvider)?.bc_application_parameters?.mode == BCGeometryApplicationMode.ONLY_SELECTION;
     }
 
     /// <summary>The host's load commands: the seismic load window LoadCommands keeps for its host.</summary>

@@ -82,8 +82,28 @@ namespace RFC
             SubEntityPieces = pieces.ToList();
         }
 
-        public PropertyData AppliedProperty { get; set; }
-        public BoundaryApplicationDuration Duration { get; set; }
+        private PropertyData _appliedProperty;
+        private BoundaryApplicationDuration _duration;
+
+        /// <summary>The property applied; set, its pieces take it for the duration (an edit, or its undo).</summary>
+        public PropertyData AppliedProperty
+        {
+            get => _appliedProperty;
+            set { _appliedProperty = value; storePiecesAppliedProperties(); }
+        }
+
+        /// <summary>The stages the property applies in; set, its pieces take the property for them.</summary>
+        public BoundaryApplicationDuration Duration
+        {
+            get => _duration;
+            set { _duration = value; storePiecesAppliedProperties(); }
+        }
+
+        private void storePiecesAppliedProperties()
+        {
+            foreach (var piece in Children.OfType<BoundaryApplicationGeometryNode>())
+                piece.storeAppliedProperties();
+        }
         /// <summary>The pieces of the parents' entities the property is applied to.</summary>
         public List<EntityPiece> SubEntityPieces { get; }
 
