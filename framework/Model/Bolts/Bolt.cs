@@ -233,6 +233,11 @@ namespace RFC
         {
             foreach (Bolt bolt in _bolts.Values)
                 bolt.ConvertToUnit(oldUnit, newUnit);
+            foreach (AnchorPulloutStrength a in anchor_pullout_strengths)
+            {
+                a.BondStrength = Units.SpecialConversions(a.BondStrength, oldUnit, newUnit, Unit.UnitType.TYPE_BOND_STRENGTH, 3);
+                a.Adhesion = Units.SpecialConversions(a.Adhesion, oldUnit, newUnit, Unit.UnitType.STRESS, 3);
+            }
         }
 
         public override void fromXML(XObjectElement xData, XDocumentWithMetadata xDoc)
@@ -245,6 +250,10 @@ namespace RFC
                 var type = (BoltType)EnumViewConverter.GetEnumValueFromFileLabel(typeof(BoltType), xBolt.Item("Type", ""));
                 GetBoltByType(type)?.fromXML(xBolt, xDoc);
             }
+            anchor_pullout_strengths.Clear();
+            foreach (XObjectElement x in xData.ObjectElements("PulloutStrength"))
+                anchor_pullout_strengths.Add(new AnchorPulloutStrength(x.Item("BondStrength", 0.0), x.Item("Adhesion", 0.0), x.Item("FrictionAngle", 0.0),
+                    x.Item("FrictionFactor", 0.0), x.Item("CoefficientOfInteraction", 0.0)) { MaterialID = x.Item("MaterialID", "") });
         }
 
         public override XObjectElement toXML(XObjectElement xData, XDocumentWithMetadata xDoc)
@@ -257,6 +266,17 @@ namespace RFC
                 var xBolt = new XObjectElement("Bolt", kv.Value.GetType());
                 xBolt.Item("Type", EnumViewConverter.GetEnumFileLabel(kv.Key));
                 xData.Add(kv.Value.toXML(xBolt, xDoc));
+            }
+            foreach (AnchorPulloutStrength a in anchor_pullout_strengths)
+            {
+                var x = new XObjectElement("PulloutStrength", a.GetType());
+                x.Item("MaterialID", a.MaterialID ?? "");
+                x.Item("BondStrength", a.BondStrength);
+                x.Item("Adhesion", a.Adhesion);
+                x.Item("FrictionAngle", a.FrictionAngle);
+                x.Item("FrictionFactor", a.FrictionFactor);
+                x.Item("CoefficientOfInteraction", a.CoefficientOfInteraction);
+                xData.Add(x);
             }
             return xData;
         }
