@@ -17,17 +17,8 @@ namespace KinematicEngine.ExternalForces
         }
 
         /// <summary>∫ t dA over the part of the mesh that lies on the load surface.</summary>
-        public Vector3D ComputeLoadForceVector(Mesh mesh)
-        {
-            double tol = Tolerance();
-            return SurfaceIntegration.Sum(mesh, (c, a) =>
-            {
-                if (!TryLocate(c, tol, out int tri, out double w1, out double w2, out double w3))
-                    return new Vector3D(0, 0, 0);
-                var t = m_mts[tri];
-                return a.Length * (w1 * _tractions[t.V1] + w2 * _tractions[t.V2] + w3 * _tractions[t.V3]);
-            });
-        }
+        public Vector3D ComputeLoadForceVector(Mesh mesh) =>
+            SumOverlap(mesh, (t, w1, w2, w3, a) => a.Length * (w1 * _tractions[t.V1] + w2 * _tractions[t.V2] + w3 * _tractions[t.V3]));
     }
 
     /// <summary>A line load on a block: tractions (force per length) at the points of a polyline, over the parts that lie on the block's surface.</summary>

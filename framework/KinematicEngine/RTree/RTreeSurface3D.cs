@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
 using Rocscience.RTree;
@@ -117,6 +118,56 @@ namespace KinematicEngine.RTree
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// Sums a quantity over where the mesh overlaps the surface: each mesh triangle clipped in its plane against each
+        /// surface triangle that lies in that plane, the overlap fanned into triangles, each given by the surface triangle,
+        /// the weights of its centroid on that triangle's vertices and its area vector (wound as the mesh).
+        /// </summary>
+        internal Vector3D SumOverlap(Mesh mesh, Func<IndexTriangle, double, double, double, Vector3D, Vector3D> piece)
+        {
+            var sum = new Vector3D(0, 0, 0);
+            double tol = Tolerance();
+            foreach (var t in _tree == null ? new IndexTriangle[0] : mesh.Triangles)
+            {
+                Point3D[] p = { mesh.Vertices[t.V1], mesh.Vertices[t.V2], mesh.Vertices[t.V3] };
+                foreach (int i in _tree.Intersects(new Rectangle(p.Min(q => q.X) - tol, p.Min(q => q.Y) - tol, p.Max(q => q.X) + tol, p.Max(q => q.Y) + tol, p.Min(q => q.Z) - tol, p.Max(q => q.Z) + tol)))
+                {
+                    var s = m_mts[i];
+                    Point3D[] l = { m_pts[s.V1], m_pts[s.V2], m_pts[s.V3] };
+                    var n = Vector3D.Cross(l[1] - l[0], l[2] - l[0]);
+                    double area2 = n.Length;
+                    if (area2 == 0 || p.Any(q => Math.Abs(Vector3D.Dot(q - l[0], n)) / area2 > tol))
+                        continue;
+                    var overlap = p.ToList();
+                    for (int k = 0; k < 3; k++)
+                        overlap = ClipInside(overlap, l[k], Vector3D.Cross(n, l[(k + 1) % 3] - l[k]));
+                    for (int k = 1; k + 1 < overlap.Count; k++)
+                    {
+                        var c = (overlap[0] + overlap[k] + overlap[k + 1]) / 3;
+                        double u = Vector3D.Dot(Vector3D.Cross(l[2] - l[1], c - l[1]), n) / (area2 * area2), v = Vector3D.Dot(Vector3D.Cross(l[0] - l[2], c - l[2]), n) / (area2 * area2);
+                        sum += piece(s, u, v, 1 - u - v, JointFace.TriangleAreaVector(overlap[0], overlap[k], overlap[k + 1]));
+                    }
+                }
+            }
+            return sum;
+        }
+
+        /// <summary>The part of a flat polygon on the inward side of the plane through a along the inward normal.</summary>
+        private static List<Point3D> ClipInside(List<Point3D> polygon, Point3D a, Vector3D inward)
+        {
+            var kept = new List<Point3D>();
+            for (int k = 0; k < polygon.Count; k++)
+            {
+                Point3D p = polygon[k], q = polygon[(k + 1) % polygon.Count];
+                double dp = Vector3D.Dot(p - a, inward), dq = Vector3D.Dot(q - a, inward);
+                if (dp >= 0)
+                    kept.Add(p);
+                if (dp * dq < 0)
+                    kept.Add(p + dp / (dp - dq) * (q - p));
+            }
+            return kept;
         }
 
         /// <summary>A tolerance for coincidence tests: a small fraction of the surface's extent.</summary>

@@ -36,17 +36,9 @@ namespace KinematicEngine.ExternalForces.Supports
 
         public eForceApplication ForceApplication { get; }
 
-        public Vector3D ComputeLoadForceVector(Mesh mesh)
-        {
-            double tol = Tolerance();
-            return SurfaceIntegration.PressureForce(mesh, c =>
-            {
-                if (!TryLocate(c, tol, out int tri, out double w1, out double w2, out double w3))
-                    return 0;
-                var t = m_mts[tri];
-                return w1 * _pressures[t.V1] + w2 * _pressures[t.V2] + w3 * _pressures[t.V3];
-            });
-        }
+        /// <summary>−∫ p·n dA over where the mesh (wound outward from the block) lies on the surface, pushing into the block.</summary>
+        public Vector3D ComputeLoadForceVector(Mesh mesh) =>
+            SumOverlap(mesh, (t, w1, w2, w3, a) => -(w1 * _pressures[t.V1] + w2 * _pressures[t.V2] + w3 * _pressures[t.V3]) * a);
     }
 
     /// <summary>
