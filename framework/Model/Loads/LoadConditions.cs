@@ -69,9 +69,22 @@ namespace RFC
 
         public Dictionary<Point3D, double> interpolated = new Dictionary<Point3D, double>(new PointEqualityComparer(0.0001));
 
-        /// <summary>The interpolated magnitudes by face vertex.</summary>
-        public IDictionary<Point3D, LoadPoint> PointsLookup =>
-            interpolated.ToDictionary(kv => kv.Key, kv => new LoadPoint(kv.Key, kv.Value), new PointEqualityComparer(0.0001));
+        /// <summary>
+        /// The magnitudes by point: the points' own (an elevation load's: each of its elevation), then the interpolated
+        /// ones by face vertex.
+        /// </summary>
+        public IDictionary<Point3D, LoadPoint> PointsLookup
+        {
+            get
+            {
+                var lookup = new Dictionary<Point3D, LoadPoint>(new PointEqualityComparer(0.0001));
+                foreach (var p in Points)
+                    lookup[p.Point] = p;
+                foreach (var kv in interpolated)
+                    lookup[kv.Key] = new LoadPoint(kv.Key, kv.Value);
+                return lookup;
+            }
+        }
 
         public double GreatestMagnitude(bool absolute) =>
             interpolated.Values.Concat(Points.Select(p => p.Magnitude)).Select(m => absolute ? System.Math.Abs(m) : m).DefaultIfEmpty(0.0).Max();
@@ -81,6 +94,8 @@ namespace RFC
             if (x == null)
                 return;
             Points = new ObservableCollection<LoadPoint>(UniformLoad.LoadPointsFromXML(x.ObjectElement("Points")));
+            foreach (var (p, projected) in Points.Zip(UniformLoad.LoadPointsFromXML(x.ObjectElement("Projected")), (p, q) => (p, q)))
+                p.Point = projected.unprojected;
             interpolated = new Dictionary<Point3D, double>(new PointEqualityComparer(0.0001));
             foreach (LoadPoint lp in UniformLoad.LoadPointsFromXML(x.ObjectElement("Interpolated")))
                 interpolated[lp.unprojected] = lp.Magnitude;
@@ -89,6 +104,7 @@ namespace RFC
         public virtual XObjectElement toXML(XObjectElement x, XDocumentWithMetadata xDoc)
         {
             x.Add(UniformLoad.LoadPointsToXML("Points", Points.Select(p => (p.unprojected, p.Magnitude))));
+            x.Add(UniformLoad.LoadPointsToXML("Projected", Points.Select(p => (p.Point, p.Magnitude))));
             x.Add(UniformLoad.LoadPointsToXML("Interpolated", interpolated.Select(kv => (kv.Key, kv.Value))));
             return x;
         }
