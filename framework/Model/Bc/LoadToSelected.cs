@@ -85,17 +85,29 @@ namespace RFC
         public static void UpdateBoundingBox(Entity entity) => entity?.UpdateBoundingBox(null);
 
         /// <summary>
-        /// Each entity the pieces lie on, as the mesh of their triangles (the whole entity for a piece without indices),
-        /// the pieces' level, and the indices of those pieces in the list given.
+        /// Each entity the pieces lie on (a mesh piece: its node's, the volume), as the mesh of their triangles (the whole
+        /// entity for a piece without indices; one mesh of all of them for pieces of several meshes), the pieces' level,
+        /// and the indices of those pieces in the list given.
         /// </summary>
         public static List<Tuple<Entity, EntityLevel, List<int>>> getEntityFromEntityPieces(List<EntityPiece> pieces) =>
-            Enumerable.Range(0, pieces.Count).Where(i => pieces[i].Entity != null).GroupBy(i => pieces[i].Entity).Select(g =>
+            Enumerable.Range(0, pieces.Count).Where(i => pieces[i].Entity != null).GroupBy(i => pieces[i].Entity is Mesh ? pieces[i].Node ?? (object)pieces[i].Entity : pieces[i].Entity).Select(g =>
             {
-                var indices = g.SelectMany(i => pieces[i].Indices).Distinct().ToList();
+                var entities = g.GroupBy(i => pieces[i].Entity).Select(e =>
+                {
+                    var indices = e.SelectMany(i => pieces[i].Indices).Distinct().ToList();
+                    return !(e.Key is Mesh mesh) || indices.Count == 0 ? e.Key : new Mesh(mesh.Vertices, indices.Select(i => mesh.Triangles[i]).ToList());
+                }).ToList();
                 var level = pieces[g.First()].EntityLevel;
-                if (!(g.Key is Mesh mesh) || indices.Count == 0)
-                    return Tuple.Create(g.Key, level, g.ToList());
-                return Tuple.Create((Entity)new Mesh(mesh.Vertices, indices.Select(i => mesh.Triangles[i]).ToList()), level, g.ToList());
+                if (entities.Count == 1)
+                    return Tuple.Create(entities[0], level, g.ToList());
+                var vertices = new List<Point3D>();
+                var triangles = new List<IndexTriangle>();
+                foreach (Mesh m in entities)
+                {
+                    triangles.AddRange(m.Triangles.Select(t => new IndexTriangle(t.V1 + vertices.Count, t.V2 + vertices.Count, t.V3 + vertices.Count)));
+                    vertices.AddRange(m.Vertices);
+                }
+                return Tuple.Create((Entity)new Mesh(vertices, triangles), level, g.ToList());
             }).ToList();
 
         /// <summary>The mesh's boundary loops as closed polylines.</summary>
