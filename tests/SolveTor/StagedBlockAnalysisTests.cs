@@ -71,6 +71,20 @@ namespace SolveTor.Tests
             Assert.True(held.FactorOfSafety > unbolted.FactorOfSafety);
         }
 
+        /// <summary>With stage factors, a stage between two factor rows takes the earlier row's coefficient, the one in force there.</summary>
+        [Fact]
+        public void ASeismicStageFactorHoldsUntilTheNextOne()
+        {
+            var project = new global::Tests.Framework.GraphProject("1", "2", "3");
+            var stages = project.Stages.ToList();
+            var factors = new RFC.StageFactors.StageDictionary<RFC.SeismicLoadingStageFactors>(project, new RFC.SeismicLoadingStageFactors())
+            {
+                [stages[0]] = new RFC.SeismicLoadingStageFactors { SeismicCoefficient = 0.1 },
+                [stages[2]] = new RFC.SeismicLoadingStageFactors { SeismicCoefficient = 0.3 },
+            };
+            Assert.Equal(0.1, ((SeismicLoadDirectionUnknown)StagedBlockAnalysis.GetSeismicLoad(0.5, factors, stages[1], null)).Coefficient);
+        }
+
         [Fact]
         public void HeldBlocksAreGluedIntoCombinedBlocks()
         {

@@ -164,13 +164,8 @@ namespace SolveTor
 
             var seismic = SeismicLoad;
             if (seismic != null && this.lessThanOrEqual(seismic.StartStage, stage))
-            {
-                var coefficient = seismic.UseStageFactors && seismic.StageFactors.TryGetValue(stage, out var factors) ? factors.SeismicCoefficient : seismic.SeismicCoefficient;
-                if (coefficient != 0)
-                    input.SeismicLoad = seismic.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.SLIDING_DIRECTION
-                        ? (ISeismicLoad)new SeismicLoadDirectionUnknown(coefficient)
-                        : new SeismicLoadDirectionKnown(coefficient, seismic.Orientation.Vector);
-            }
+                input.SeismicLoad = StagedBlockAnalysis.GetSeismicLoad(seismic.SeismicCoefficient, seismic.UseStageFactors ? seismic.StageFactors : null, stage,
+                    seismic.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.SLIDING_DIRECTION ? null : seismic.Orientation.Vector);
 
             foreach (var boltData in GetPropertyList().OfType<BoltDataLE>())
                 if (StagedBlockAnalysis.GetBoltProperty(boltData.ID, boltData.ActiveApplication, boltData.GetBoltByType(boltData.BoltType), functionLibrary.UserDefinedSupportFunctions) is IBoltProperty boltProperty)

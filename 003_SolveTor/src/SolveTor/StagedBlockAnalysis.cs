@@ -85,6 +85,17 @@ namespace SolveTor
             }
         }
 
+        /// <summary>
+        /// The seismic load at a stage: its coefficient or, with stage factors, the one in force at the stage; along the
+        /// direction given, else in the sliding direction; none for a zero coefficient.
+        /// </summary>
+        public static ISeismicLoad GetSeismicLoad(double coefficient, RFC.StageFactors.StageDictionary<SeismicLoadingStageFactors> stageFactors, Stage stage, Vector3D direction)
+        {
+            if (stageFactors != null)
+                coefficient = stageFactors[stage].SeismicCoefficient;
+            return coefficient == 0 ? null : direction == null ? (ISeismicLoad)new SeismicLoadDirectionUnknown(coefficient) : new SeismicLoadDirectionKnown(coefficient, direction);
+        }
+
         /// <summary>What the kinematic engine gave for one set of blocks; Error holds its aggregate exception, if any.</summary>
         public class KinematicResults
         {
