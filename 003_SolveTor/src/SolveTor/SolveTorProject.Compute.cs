@@ -86,7 +86,6 @@ namespace SolveTor
                 CombinedBlocksMaxDepth = settings.maxFailureDepthForCombinedBlocks,
             };
             var strengths = new JointEngineIDToIJointStrengthMap(jointMap, GetPropertyList());
-            var inputs = stages.Select(s => GetStageInput(s, volumeNodes, joints, strengths)).ToList();
 
             unitBlocksComputedResults.ClearResults();
             combinedBlocksComputedResults.ClearResults();
@@ -97,9 +96,16 @@ namespace SolveTor
             TempBaseFile = Path.Combine(TempFiles.DefaultFileDir, Guid.NewGuid() + "." + PersisterConstants.SOLVETOR_COMPUTE_HELPER_EXTENSION);
             try
             {
+                // A joint without a joint property (e.g. a measured joint typed without one) is an input fault of the run.
+                if (joints.FirstOrDefault(j => strengths.JointIDToIJointStrength(j.JointID) == null) is JointInfo bare)
+                {
+                    var (node, index) = jointMap.jointID2IGNIDIndex[bare.JointID];
+                    throw new BlockEngineException("Could not compute blocks", new ProcessJointsException(string.Format("Joint {0}-{1} has no joint property", AlroRioGraph.getGraphGeometryNodeFromID(node)?.Name, index)));
+                }
+                var inputs = stages.Select(s => GetStageInput(s, volumeNodes, joints, strengths)).ToList();
                 var results = analysis.Run(volumes, joints, inputs, bw);
                 foreach (var stats in results.Values.SelectMany(r => new[] { r.UnitBlocks?.Stats, r.CombinedBlocks?.Stats }).Where(st => st != null))
-                    foreach (var id in inputs.SelectMany(i => i.JointProperties.Values).Select(p => p.PropertyID).Distinct())
+                    foreach (var id in inputs.SelectMany(i => i.JointProperties.Values).Select(p => p.PropertyID).Where(id => id != null).Distinct())
                         if (stats.GetSamples(id, nameof(MaterialDependentJointProperty.ConstantWaterPressure)) is StatsSamples samples)
                             samples.name_raw = WaterPressure;
                 StagedBlockAnalysis.Store(results, stages.Select(s => (s.UID, s.Name)), jointMap, settings.SuccessiveFailure,
@@ -142,8 +148,6 @@ namespace SolveTor
             foreach (var joint in joints)
             {
                 var strength = strengths.JointIDToIJointStrength(joint.JointID);
-                if (strength == null)
-                    continue;
                 if (!properties.TryGetValue(strength, out var property))
                     properties[strength] = property = GetJointProperty(strength);
                 input.JointProperties[joint.JointID] = property;
