@@ -259,7 +259,7 @@ namespace SolveTor
         /// <summary>A joint property of the library (or an individual measured joint) as the kinematic engine's joint property.</summary>
         static MaterialDependentJointProperty GetJointProperty(IJointStrength joint)
         {
-            var water = new JointWaterPressure(GetWaterPressureMethod(joint.WaterPressureMethod), joint.WaterPressure, joint.WaterSurfaceID, joint.WaterGridID, 1);
+            var water = new JointWaterPressure(GetWaterPressureMethod(joint.WaterPressureMethod), joint.WaterPressure, joint.WaterSurfaceID, joint.WaterGridID, (joint as JointData)?.HuValue ?? 1);
             var byMaterial = (joint as JointData)?.isMaterialDependent == true ? joint.materialDependentShearStrengths : new List<MaterialDependentShearStrength>();
             Dictionary<string, T> ByMaterial<T>() where T : class, KinematicEngine.IJointShearStrength =>
                 byMaterial.Count == 0 ? null : byMaterial.ToDictionary(m => m.MaterialDataID, m => GetShearStrength(m.jointStrengthProperties) as T);
