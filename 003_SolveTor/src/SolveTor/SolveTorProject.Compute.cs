@@ -199,8 +199,7 @@ namespace SolveTor
         static void AddLoad(StagedBlockAnalysis.StageInput input, JointBlockLoadConditions load, Stage stage, Entity entity)
         {
             var factor = load.LoadAction == LoadConditions.eLoadAction.FAVOURABLE ? KinematicEngine.eDesignFactor.STABILIZING_UNIT_WEIGHT : KinematicEngine.eDesignFactor.SELF_WEIGHT;
-            var vector = new devDept.Geometry.Vector3D(load.VectorX, load.VectorY, load.VectorZ);
-            vector.Normalize();
+            var vector = load.getConstantNormal();
             if (load.FlipOrientation)
                 vector = -vector;
             if (entity is Mesh mesh)
