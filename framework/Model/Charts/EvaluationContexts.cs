@@ -63,29 +63,30 @@ namespace RFC
         }
     }
 
-    /// <summary>Collects every distribution of a statistical property: its own map and the maps of its statistical members.</summary>
+    /// <summary>
+    /// Collects every distribution of a statistical property: its own map and the maps of its statistical members, and
+    /// of theirs in turn (a joint property's strength, its GSI parameters).
+    /// </summary>
     public static class RFCStatsPropertyGetter
     {
         public static List<StatsDistribution> GetAllStatsProperties(IRFCProperty prop, Project project)
         {
             var all = new List<StatsDistribution>();
-            Add(prop as IRFCStatsProperty, all);
-            foreach (PropertyInfo pi in prop.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
-                if (typeof(IRFCStatsProperty).IsAssignableFrom(pi.PropertyType) && pi.GetIndexParameters().Length == 0)
-                    Add(pi.GetValue(prop) as IRFCStatsProperty, all);
+            Add(prop, all);
             return all;
         }
 
-        private static void Add(IRFCStatsProperty owner, List<StatsDistribution> all)
+        private static void Add(object owner, List<StatsDistribution> all)
         {
-            if (owner?.GetStatsMap() == null)
-                return;
-            foreach (var kv in owner.GetStatsMap())
+            foreach (var kv in (owner as IRFCStatsProperty)?.GetStatsMap() ?? new StatsDictionary())
             {
                 kv.Value.prop_name = kv.Value.prop_name ?? kv.Key;
-                kv.Value.backing_class = kv.Value.backing_class ?? owner;
+                kv.Value.backing_class = kv.Value.backing_class ?? (IRFCStatsProperty)owner;
                 all.Add(kv.Value);
             }
+            foreach (PropertyInfo pi in owner?.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance) ?? new PropertyInfo[0])
+                if (typeof(IRFCStatsProperty).IsAssignableFrom(pi.PropertyType) && pi.GetIndexParameters().Length == 0)
+                    Add(pi.GetValue(owner), all);
         }
     }
 
