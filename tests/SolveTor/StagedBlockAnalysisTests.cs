@@ -7,8 +7,9 @@ using BlockKinematicEngine;
 using devDept.Geometry;
 using JointGenerator;
 using KinematicEngine.Data;
-using KinematicEngine.ExternalForces.Supports;
 using AlroRio.Model.Results;
+using RFC.Bolts;
+using RFC.UserDefSupport;
 using Xunit;
 using eRole = BlockEngineGeometry.GeometryObject.eRole;
 
@@ -37,13 +38,17 @@ namespace SolveTor.Tests
             // A joint dipping 30° to +x through the cube's centre, a vertical one at x = 4.5 and a horizontal one at z = 1.
             new JointMesher(8, 0).GetMeasuredJointInfoCollection(new[] { (30, 90, 4.5), (90, 90, 4.5), (0, 0, 1) }
                 .Select(j => new JointDefinition(j.Item1, j.Item2, 20, new Point3D(j.Item3, 4.5, j.Item1 == 0 ? 1 : 4.5))), out var joints);
-            // Stage 2: a 100 kN bolt from the top of the block above the dipping joint downslope of the vertical one,
-            // square to the dipping joint, crossing it 5.65 m down and ending 0.85 m beyond.
-            var n = new Vector3D(Math.Sin(30 * Rad), 0, Math.Cos(30 * Rad));
-            var head = new Point3D(8, 4.5, 9);
+            // Stage 2: a bolt imported from a table, from the top of the block above the dipping joint downslope of the vertical
+            // one, square to the dipping joint, crossing it 5.65 m down and ending 0.85 m beyond, with a user-defined bolt property
+            // whose support function holds 100 kN at any distance from the collar. A bolt whose property the stage lacks is not passed.
+            Point3D head = new Point3D(8, 4.5, 9), end = head - 6.5 * new Vector3D(Math.Sin(30 * Rad), 0, Math.Cos(30 * Rad));
+            var imported = new ImportedBoltGeometryNode("csv", "Imported", null, new[] { new ImportedBoltGeometryData(head.X, head.Y, head.Z, end.X, end.Y, end.Z) }, null);
+            var function = new UserDefinedSupport { Points = { new UserDefSupportPoints { Displacement = 0, Force = 100 }, new UserDefSupportPoints { Displacement = 10, Force = 100 } } };
             var bolted = Stage("2", joints);
-            bolted.Bolts.Add(new IntersectableBolt("b", head, head - 6.5 * n));
-            bolted.BoltProperties.Add(new SimpleForceBoltProperty("b", eForceApplication.Passive, 100));
+            bolted.BoltProperties.Add(StagedBlockAnalysis.GetBoltProperty("bolt", false, new JointBlock_Model.BlockJointUserDefinedBolt { UserDefSupportID = function.UUID }, new[] { function }));
+            bolted.AddBolts("other", imported);
+            bolted.AddBolts("bolt", imported);
+            Assert.Single(bolted.Bolts);
             var analysis = new StagedBlockAnalysis { DesignFS = 1.5, SuccessiveFailure = true };
 
             var results = analysis.Run(BlockGenerator.Tests.BlockGeneratorTests.CubeInCavity(), joints, new[] { Stage("1", joints), bolted });
