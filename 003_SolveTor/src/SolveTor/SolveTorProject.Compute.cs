@@ -86,7 +86,6 @@ namespace SolveTor
                 CombinedBlocksMaxDepth = settings.maxFailureDepthForCombinedBlocks,
             };
             var strengths = new JointEngineIDToIJointStrengthMap(jointMap, GetPropertyList());
-            var inputs = stages.Select(s => GetStageInput(s, volumeNodes, joints, strengths)).ToList();
 
             unitBlocksComputedResults.ClearResults();
             combinedBlocksComputedResults.ClearResults();
@@ -97,9 +96,16 @@ namespace SolveTor
             TempBaseFile = Path.Combine(TempFiles.DefaultFileDir, Guid.NewGuid() + "." + PersisterConstants.SOLVETOR_COMPUTE_HELPER_EXTENSION);
             try
             {
+                // A joint without a joint property (e.g. a measured joint typed without one) is an input fault of the run.
+                if (joints.FirstOrDefault(j => strengths.JointIDToIJointStrength(j.JointID) == null) is JointInfo bare)
+                {
+                    var (node, index) = jointMap.jointID2IGNIDIndex[bare.JointID];
+                    throw new BlockEngineException("Could not compute blocks", new ProcessJointsException(string.Format("Joint {0}-{1} has no joint property", AlroRioGraph.getGraphGeometryNodeFromID(node)?.Name, index)));
+                }
+                var inputs = stages.Select(s => GetStageInput(s, volumeNodes, joints, strengths)).ToList();
                 var results = analysis.Run(volumes, joints, inputs, bw);
                 foreach (var stats in results.Values.SelectMany(r => new[] { r.UnitBlocks?.Stats, r.CombinedBlocks?.Stats }).Where(st => st != null))
-                    foreach (var id in inputs.SelectMany(i => i.JointProperties.Values).Select(p => p.PropertyID).Distinct())
+                    foreach (var id in inputs.SelectMany(i => i.JointProperties.Values).Select(p => p.PropertyID).Where(id => id != null).Distinct())
                         if (stats.GetSamples(id, nameof(MaterialDependentJointProperty.ConstantWaterPressure)) is StatsSamples samples)
                             samples.name_raw = WaterPressure;
                 StagedBlockAnalysis.Store(results, stages.Select(s => (s.UID, s.Name)), jointMap, settings.SuccessiveFailure,
@@ -142,8 +148,6 @@ namespace SolveTor
             foreach (var joint in joints)
             {
                 var strength = strengths.JointIDToIJointStrength(joint.JointID);
-                if (strength == null)
-                    continue;
                 if (!properties.TryGetValue(strength, out var property))
                     properties[strength] = property = GetJointProperty(strength);
                 input.JointProperties[joint.JointID] = property;
@@ -164,13 +168,8 @@ namespace SolveTor
 
             var seismic = SeismicLoad;
             if (seismic != null && this.lessThanOrEqual(seismic.StartStage, stage))
-            {
-                var coefficient = seismic.UseStageFactors && seismic.StageFactors.TryGetValue(stage, out var factors) ? factors.SeismicCoefficient : seismic.SeismicCoefficient;
-                if (coefficient != 0)
-                    input.SeismicLoad = seismic.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.SLIDING_DIRECTION
-                        ? (ISeismicLoad)new SeismicLoadDirectionUnknown(coefficient)
-                        : new SeismicLoadDirectionKnown(coefficient, seismic.Orientation.Vector);
-            }
+                input.SeismicLoad = StagedBlockAnalysis.GetSeismicLoad(seismic.SeismicCoefficient, seismic.UseStageFactors ? seismic.StageFactors : null, stage,
+                    seismic.SeismicType == JointBlockSeismicLoading.SeismicOrientationType.SLIDING_DIRECTION ? null : seismic.Orientation.Vector);
 
             foreach (var boltData in GetPropertyList().OfType<BoltDataLE>())
                 if (StagedBlockAnalysis.GetBoltProperty(boltData.ID, boltData.ActiveApplication, boltData.GetBoltByType(boltData.BoltType), functionLibrary.UserDefinedSupportFunctions) is IBoltProperty boltProperty)
@@ -200,8 +199,7 @@ namespace SolveTor
         static void AddLoad(StagedBlockAnalysis.StageInput input, JointBlockLoadConditions load, Stage stage, Entity entity)
         {
             var factor = load.LoadAction == LoadConditions.eLoadAction.FAVOURABLE ? KinematicEngine.eDesignFactor.STABILIZING_UNIT_WEIGHT : KinematicEngine.eDesignFactor.SELF_WEIGHT;
-            var vector = new devDept.Geometry.Vector3D(load.VectorX, load.VectorY, load.VectorZ);
-            vector.Normalize();
+            var vector = load.getConstantNormal();
             if (load.FlipOrientation)
                 vector = -vector;
             if (entity is Mesh mesh)
@@ -260,7 +258,7 @@ namespace SolveTor
         /// <summary>A joint property of the library (or an individual measured joint) as the kinematic engine's joint property.</summary>
         static MaterialDependentJointProperty GetJointProperty(IJointStrength joint)
         {
-            var water = new JointWaterPressure(GetWaterPressureMethod(joint.WaterPressureMethod), joint.WaterPressure, joint.WaterSurfaceID, joint.WaterGridID, 1);
+            var water = new JointWaterPressure(GetWaterPressureMethod(joint.WaterPressureMethod), joint.WaterPressure, joint.WaterSurfaceID, joint.WaterGridID, (joint as JointData)?.HuValue ?? 1);
             var byMaterial = (joint as JointData)?.isMaterialDependent == true ? joint.materialDependentShearStrengths : new List<MaterialDependentShearStrength>();
             Dictionary<string, T> ByMaterial<T>() where T : class, KinematicEngine.IJointShearStrength =>
                 byMaterial.Count == 0 ? null : byMaterial.ToDictionary(m => m.MaterialDataID, m => GetShearStrength(m.jointStrengthProperties) as T);
