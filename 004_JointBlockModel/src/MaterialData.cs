@@ -225,6 +225,17 @@ namespace JointBlock_Model
             return new MaterialData(this, StagedProject);
         }
 
+        /// <summary>The material's inputs in the property window: its unit weight and groundwater method, with the water that method takes.</summary>
+        public override RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = base.buildTree(proj);
+            tree.AddNodeToRoot("UnitWeight");
+            tree.AddNodeToRoot("groundwaterMethod");
+            tree.AddNodeToRoot(groundwaterMethod == GroundwaterSettings.GroundwaterMethod.RU_COEFFICIENT ? "RuValue"
+                : groundwaterMethod == GroundwaterSettings.GroundwaterMethod.GRIDS ? "WaterGrids" : "WaterSurfs");
+            return tree;
+        }
+
         public void restoreDefaults(Units units)
         {
             // The default unit weight is stated in one base unit system and converted to the given

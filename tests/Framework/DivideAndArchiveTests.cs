@@ -11,12 +11,6 @@ namespace Tests.Framework
 {
     public class DivideAndArchiveTests
     {
-        static double Volume(Mesh m) => Math.Abs(m.Triangles.Sum(t =>
-        {
-            Point3D p = m.Vertices[t.V1], q = m.Vertices[t.V2], r = m.Vertices[t.V3];
-            return p.X * (q.Y * r.Z - q.Z * r.Y) - p.Y * (q.X * r.Z - q.Z * r.X) + p.Z * (q.X * r.Y - q.Y * r.X);
-        }) / 6);
-
         static Mesh Square(double x, double y0, double y1, double z0, double z1) =>
             new Mesh(new[] { new Point3D(x, y0, z0), new Point3D(x, y1, z0), new Point3D(x, y1, z1), new Point3D(x, y0, z1) },
                 new[] { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3) });

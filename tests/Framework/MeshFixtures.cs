@@ -61,5 +61,12 @@ namespace Tests.Framework
         public static double Area(Point3D a, Point3D b, Point3D c) => Vector3D.Cross(b - a, c - a).Length / 2;
 
         public static double Area(IList<IndexTriangle> ts, IList<Point3D> ps) => ts.Sum(t => Area(ps[t.V1], ps[t.V2], ps[t.V3]));
+
+        /// <summary>The volume a closed mesh encloses.</summary>
+        public static double Volume(Mesh m) => Math.Abs(m.Triangles.Sum(t =>
+        {
+            Point3D p = m.Vertices[t.V1], q = m.Vertices[t.V2], r = m.Vertices[t.V3];
+            return p.X * (q.Y * r.Z - q.Z * r.Y) - p.Y * (q.X * r.Z - q.Z * r.X) + p.Z * (q.X * r.Y - q.Y * r.X);
+        }) / 6);
     }
 }

@@ -14,7 +14,7 @@ namespace RFC
     public partial class GeometryNode : IGraphGeometryNode { }
 
     /// <summary>
-    /// Divides the model's volumes (exps: the external volume leaves, less the inactive ones) by the splitting
+    /// Divides the model's volumes (exps: the external volume leaves that hold a closed volume, less the inactive ones) by the splitting
     /// surfaces (spls: none here; subclasses add theirs, less the inactive ones). Each piece becomes a child
     /// geometry node with the role and the staged properties of the volume it came from.
     /// </summary>
@@ -38,7 +38,7 @@ namespace RFC
 
         protected virtual bool getExps(out IEnumerable<IGraphGeometryNode> igns)
         {
-            igns = GeomGraph.getExternalVolumeLeaves().Where(g => !_inactiveExps.Contains(g)).ToList();
+            igns = GeomGraph.getExternalVolumeLeaves().Where(g => !_inactiveExps.Contains(g) && Geometer.IsVolume(g.CleanEntity)).ToList();
             return true;
         }
 

@@ -115,10 +115,13 @@ namespace RFC
             application.addChild(node);
         }
 
-        /// <summary>Adds the water surface through the property's locations.</summary>
+        /// <summary>
+        /// Adds the water surface through the property's locations. The node takes the property's ID as its UID, so the materials
+        /// that take it keep it when AddWaterByLocationAction makes the nodes anew.
+        /// </summary>
         public WaterSurfaceByLocationNode addWaterSurfaceByLocationNode(WaterSurfaceByLocationData property)
         {
-            var node = new WaterSurfaceByLocationNode(System.Guid.NewGuid().ToString(), property.Name, null, this, property);
+            var node = new WaterSurfaceByLocationNode(property.ID, property.Name, null, this, property);
             node.UpdateIfExtendOn(_external?.CleanEntity?.BoxMin, _external?.CleanEntity?.BoxMax);
             return addExistingNode(node) ? node : null;
         }
@@ -149,6 +152,7 @@ namespace RFC
     public partial class WaterSurfaceByLocationData
     {
         /// <summary>The surface reaches the model's edges.</summary>
+        [DisplayProperty("Extend to Model", "extend_to_model")]
         public bool extend_to_model { get; set; }
     }
 

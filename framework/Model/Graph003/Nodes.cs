@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
+using devDept.Geometry;
 
 namespace RFC
 {
@@ -100,6 +102,34 @@ namespace RFC
             var node = new ReprofileNode(Guid.NewGuid().ToString(), parent.Name + " Reprofile", reprofile, parent, this);
             parent.addChild(node);
             return Contains(node) ? node : null;
+        }
+    }
+
+    public partial class Geometer
+    {
+        /// <summary>
+        /// The solid a closed convex profile (its last point repeating its first) sweeps out when moved along the path,
+        /// from the path's first point on: its copies at the path's points, joined side to side and capped at both ends.
+        /// </summary>
+        public static Solid Sweep(Curve profile, IList<Point3D> path)
+        {
+            Point3D[] ring = profile.ControlPoints.Take(profile.ControlPoints.Length - 1).ToArray();
+            int k = ring.Length, last = (path.Count - 1) * k;
+            var vertices = path.SelectMany(q => ring.Select(p => new Point3D(p.X + q.X - path[0].X, p.Y + q.Y - path[0].Y, p.Z + q.Z - path[0].Z))).ToList();
+            var triangles = new List<IndexTriangle>();
+            for (int i = 0; i < last; i += k)
+                for (int j = 0; j < k; j++)
+                {
+                    int a = i + j, b = i + (j + 1) % k;
+                    triangles.Add(new IndexTriangle(a, b, b + k));
+                    triangles.Add(new IndexTriangle(a, b + k, a + k));
+                }
+            for (int j = 1; j + 1 < k; j++)
+            {
+                triangles.Add(new IndexTriangle(0, j + 1, j));
+                triangles.Add(new IndexTriangle(last, last + j, last + j + 1));
+            }
+            return new Solid(vertices, triangles);
         }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Media;
 using devDept.Eyeshot.Entities;
@@ -35,6 +37,31 @@ namespace RFC
         public string role_sub_type { get; set; } = CAD3DGraph.WATERTABLE_ROLE;
         /// <summary>True for the water table the boreholes give.</summary>
         public bool is_borehole_setting { get; set; }
+
+        /// <summary>The property window's choice of role_sub_type: a piezometric surface, else a water table.</summary>
+        [DisplayProperty("Piezometric Surface", "is_piezometric")]
+        public bool is_piezometric
+        {
+            get => role_sub_type == CAD3DGraph.PIEZOSURFACE_ROLE;
+            set => role_sub_type = value ? CAD3DGraph.PIEZOSURFACE_ROLE : CAD3DGraph.WATERTABLE_ROLE;
+        }
+
+        public override RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = base.buildTree(proj);
+            tree.AddNodeToRoot(nameof(is_piezometric));
+            return tree;
+        }
+
+        /// <summary>Groups of numbers as the property window shows a list of points: "a, b, c; a, b, c".</summary>
+        internal static string FormatGroups(IEnumerable<double[]> groups) =>
+            string.Join("; ", groups.Select(g => string.Join(", ", g.Select(v => v.ToString("G6", CultureInfo.InvariantCulture)))));
+
+        /// <summary>The groups of n numbers of such a text (numbers parted by commas or spaces).</summary>
+        internal static List<double[]> ParseGroups(string text, int n) =>
+            (text ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(g => g.Split(new[] { ',', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries).Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray())
+                .Where(g => g.Length == n).ToList();
 
         public static Color getDefaultColor() => Colors.LightSkyBlue;
 
@@ -78,6 +105,22 @@ namespace RFC
 
         /// <summary>The locations and the water level at each.</summary>
         public List<Point3D> locations { get; set; } = new List<Point3D>();
+
+        /// <summary>The locations in the property window: "x, y, level" each.</summary>
+        [DisplayProperty("Locations (x, y, level; ...)", "LocationsText")]
+        public string LocationsText
+        {
+            get => FormatGroups(locations.Select(p => new[] { p.X, p.Y, p.Z }));
+            set => locations = ParseGroups(value, 3).Select(g => new Point3D(g[0], g[1], g[2])).ToList();
+        }
+
+        public override RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = base.buildTree(proj);
+            tree.AddNodeToRoot(nameof(LocationsText));
+            tree.AddNodeToRoot(nameof(extend_to_model));
+            return tree;
+        }
 
         public override void copyProperties(PropertyData other)
         {
@@ -154,6 +197,21 @@ namespace RFC
         public List<InterpolationPoint> points { get; set; } = new List<InterpolationPoint>();
         /// <summary>Water ponded on the selected surfaces is applied too.</summary>
         public bool ApplyPondedWater { get; set; }
+
+        /// <summary>The points in the property window: "x, y, z, pressure" each.</summary>
+        [DisplayProperty("Points (x, y, z, pressure; ...)", "PointsText")]
+        public string PointsText
+        {
+            get => WaterSurfaceData.FormatGroups(points.Select(p => new[] { p.point.X, p.point.Y, p.point.Z, p.value }));
+            set => points = WaterSurfaceData.ParseGroups(value, 4).Select(g => new InterpolationPoint(new Point3D(g[0], g[1], g[2]), g[3])).ToList();
+        }
+
+        public override RFCPropertyTree buildTree(IStagedProject proj)
+        {
+            RFCPropertyTree tree = base.buildTree(proj);
+            tree.AddNodeToRoot(nameof(PointsText));
+            return tree;
+        }
 
         public override void copyProperties(PropertyData other)
         {

@@ -1,6 +1,6 @@
 // Stand-in for devDept.Eyeshot.Entities' Point, Line, Curve, CompositeCurve and Solid of the
 // Eyeshot CAD component (not served): a point, a segment, a curve kept as its control polygon, a
-// chain of curves, and a solid (carried as a type only). They draw nothing.
+// chain of curves, and a solid kept as its closed triangle mesh. They draw nothing.
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Geometry;
@@ -82,7 +82,8 @@ namespace devDept.Eyeshot.Entities
         public override object Clone() => new CompositeCurve(CurveList.Select(c => (ICurve)((Entity)c).Clone())) { Color = Color };
     }
 
-    public class Solid : Entity
+    public class Solid : Mesh
     {
+        public Solid(IList<Point3D> vertices, IList<IndexTriangle> triangles) : base(vertices, triangles) { }
     }
 }
