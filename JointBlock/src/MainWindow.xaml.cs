@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using Eyeshot3DView;
 using RFC;
 using SolveTor;
@@ -29,6 +32,9 @@ namespace JointBlock
             AddFileItems();
             AddPickItems();
             AddReconstructionItems();
+            AddMaterialItems();
+            AddGeometryItems();
+            AddWaterItems();
             AddJointCommands();
             AddPropertyCommands();
             AddSupportCommands();
@@ -90,6 +96,54 @@ namespace JointBlock
             if (canRun != null)
                 menu.SubmenuOpened += (s, e) => item.IsEnabled = canRun();
             menu.Items.Insert(index < 0 ? menu.Items.Count : index, item);
+        }
+
+        /// <summary>Adds a submenu; with fill, fill makes its items anew whenever it opens.</summary>
+        private static MenuItem Submenu(MenuItem menu, string header, Action<MenuItem> fill = null)
+        {
+            var submenu = new MenuItem { Header = header };
+            if (fill != null)
+            {
+                submenu.SubmenuOpened += (s, e) =>
+                {
+                    if (e.OriginalSource != submenu)
+                        return;
+                    submenu.Items.Clear();
+                    fill(submenu);
+                };
+                submenu.Items.Add(new MenuItem());
+            }
+            menu.Items.Add(submenu);
+            return submenu;
+        }
+
+        /// <summary>Does the action through the project's undo manager, saying so when it fails.</summary>
+        private void Do(UndoableAction action)
+        {
+            if (!Project.UndoRedoManager.DoAction(action))
+                MessageBox.Show(this, action.Name + " failed.\n\n" + action.Log, Title);
+        }
+
+        /// <summary>Does the action made for the node of the kind (that fits) picked in the view; says to pick one when none is.</summary>
+        private void DoOnPicked<T>(string what, Func<T, UndoableAction> action, Func<T, bool> fits = null) where T : GeometryNode
+        {
+            T node = Picked(what, fits);
+            if (node != null)
+                Do(action(node));
+        }
+
+        /// <summary>
+        /// The property window over copies of the properties of a kind: with addNew, the list to add to and delete from
+        /// (emptied only when allowEmpty), else the one property. The edited list on OK, else null.
+        /// </summary>
+        private IList<PropertyData> EditProperties(string title, IEnumerable properties, Type type, Func<PropertyData, PropertyData> addNew = null, bool allowEmpty = false)
+        {
+            var window = new GenericPropertyWindow(this, Project, CollectionViewSource.GetDefaultView(properties.Cast<PropertyData>().ToList()), type, null,
+                Project.UsedProperties, false, allowEmpty, null, null, addNew == null, 600, 400, true) { Title = title };
+            if (addNew != null)
+                window.addNewHandler += addNew;
+            window.ShowDialog();
+            return window.ModelessResult ? window.PropertyList : null;
         }
 
         /// <summary>A page of the settings window per group of the project's analysis settings.</summary>
