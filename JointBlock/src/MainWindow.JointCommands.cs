@@ -68,7 +68,7 @@ namespace JointBlock
                     return;
                 volumes = volumeStep.SelectedLeafVolumeNodesToTrim;
             } while (volumeStep.BackButtonPressed);
-            Misc.Concat(volumes.Select(v => (Mesh)v.CleanEntity), out var tris, out var pts);
+            Misc.Concat(volumes.Select(v => v.CleanEntity).OfType<Mesh>(), out var tris, out var pts);
             var volume = new Mesh(pts, tris);
             foreach (GeometryNode set in joints)
             {

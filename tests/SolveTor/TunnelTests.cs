@@ -45,5 +45,27 @@ namespace SolveTor.Tests
             Assert.True(reprofile.Do());
             Assert.Same(solid, profile.Children.OfType<ReprofileNode>().Single());
         }
+
+        /// <summary>
+        /// Divide Volumes: a tunnel's reprofile through a 10 m rock cube divides it into the rock around the tunnel and the rock
+        /// inside it (each a geology piece holding the rock's material, so the inner one can be given the excavation from a stage on).
+        /// </summary>
+        [Fact]
+        public void ATunnelDividesTheRockItCrosses()
+        {
+            var project = new GraphProject("Stage 1");
+            CAD3DGraph graph = project.GeomGraph;
+            var rock = new Excavation { Name = "Rock" };
+            graph.addPrimitive(null, MeshFixtures.Box(0, 0, 0, 10, 10, 10), "Rock", CAD3DGraph.GEOLOGY_ROLE, rock, false, false);
+            var ring = new LinearPath(new[] { new Point3D(-1, 4, 4), new Point3D(-1, 6, 4), new Point3D(-1, 6, 6), new Point3D(-1, 4, 6), new Point3D(-1, 4, 4) });
+            GeometryNode profile = graph.addPrimitive(ring, null, "Tunnel", CAD3DGraph.EXCAVATION_ROLE, new Excavation(), true, false);
+            graph.addReprofile(profile, Geometer.Sweep((Curve)profile.CleanEntity, new[] { new Point3D(-1, 4, 4), new Point3D(11, 4, 4) }));
+
+            Assert.True(new PartitionExternalAction(graph).Do());
+
+            var pieces = graph.getExternalVolumeLeaves().Where(g => g.Role == CAD3DGraph.GEOLOGY_ROLE).ToList();
+            Assert.Equal(new[] { 40.0, 960.0 }, pieces.Select(g => System.Math.Round(MeshFixtures.Volume((Mesh)g.CleanEntity), 6)).OrderBy(v => v));
+            Assert.All(pieces, g => Assert.Same(rock, g.AppliedProperties[project.Stages[0]]));
+        }
     }
 }

@@ -15,8 +15,9 @@ namespace RFC
 
     /// <summary>
     /// Divides the model's volumes (exps: the external volume leaves that hold a closed volume, less the inactive ones) by the splitting
-    /// surfaces (spls: none here; subclasses add theirs, less the inactive ones). Each piece becomes a child
-    /// geometry node with the role and the staged properties of the volume it came from.
+    /// surfaces (spls: here the excavation volumes among them, e.g. a tunnel's reprofile, which divide the other volumes;
+    /// subclasses add theirs, less the inactive ones). Each piece becomes a child geometry node with the role and the
+    /// staged properties of the volume it came from.
     /// </summary>
     public partial class DivideAllOperationNode : OperationNode
     {
@@ -44,7 +45,7 @@ namespace RFC
 
         protected virtual bool getSpls(out IEnumerable<IGraphGeometryNode> igns)
         {
-            igns = Enumerable.Empty<IGraphGeometryNode>();
+            igns = Parents.OfType<GeometryNode>().Where(g => g.Role == CAD3DGraph.EXCAVATION_ROLE).ToList();
             return true;
         }
 
@@ -64,12 +65,12 @@ namespace RFC
         {
             if (!getSpls(out var spls))
                 return false;
-            var cutters = spls.Where(s => !_inactiveSpls.Contains(s)).OfType<GeometryNode>().SelectMany(g => g.CleanEntities.OfType<Mesh>()).ToList();
+            var cutters = spls.Where(s => !_inactiveSpls.Contains(s)).OfType<GeometryNode>().ToList();
             var pieces = new List<GeometryNode>();
             foreach (GeometryNode exp in Parents.OfType<GeometryNode>())
             {
                 var volume = exp.CleanEntity as Mesh;
-                var divided = volume == null ? null : CM2Util.Boolean.Divide(volume, cutters, GeomArgs);
+                var divided = volume == null ? null : CM2Util.Boolean.Divide(volume, cutters.Where(c => c != exp).SelectMany(g => g.CleanEntities.OfType<Mesh>()).ToList(), GeomArgs);
                 if (divided == null)
                     return false;
                 for (int i = 0; i < divided.Count; i++)
