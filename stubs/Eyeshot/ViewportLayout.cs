@@ -48,8 +48,8 @@ namespace devDept.Eyeshot
         }
 
         /// <summary>A part as listed: an edge by its ends, a vertex by its point, a face by the mean of its vertices.</summary>
-        static string Describe(Entity part) => part is LinearPath path
-            ? (path.Vertices.Length == 1 ? "vertex (" : "edge (") + string.Join(") - (", path.Vertices.Select(v => v.ToString())) + ")"
+        static string Describe(Entity part) => part is Point point ? "vertex (" + point.Position + ")"
+            : part is LinearPath path ? "edge (" + string.Join(") - (", path.Vertices.Select(v => v.ToString())) + ")"
             : "face (" + new Point3D(part.Vertices.Average(v => v.X), part.Vertices.Average(v => v.Y), part.Vertices.Average(v => v.Z)) + ")";
 
         /// <summary>A click on a listed entity: picks it, or unpicks it when it is picked.</summary>

@@ -69,7 +69,7 @@ namespace Tests.JointBlockUI
                 Assert.Equal(count, view.ListItems().Count(l => l.Depth == 2));
             }
             view.Click(Line(view, "vertex (4, 4, 4)"));
-            Assert.Equal(new Point3D(4, 4, 4), Assert.Single(Assert.Single(pieces.SelectedGeometry).Entity.Vertices));
+            Assert.Equal(new Point3D(4, 4, 4), Assert.IsType<devDept.Eyeshot.Entities.Point>(Assert.Single(pieces.SelectedGeometry).Entity).Position);
 
             pieces.EntityLevelSelectionFilter = EntityLevel.Face;
             pieces.ClearSelection(this);

@@ -227,8 +227,8 @@ namespace SolveTor
             }
             else if (entity is LinearPath path && path.Vertices.Length > 1)
                 input.LineLoads.Add(Tuple.Create(new LineLoad(path.Vertices, path.Vertices.Select(v => load.Magnitude(stage, v, v) * vector).ToList()), factor));
-            else if (entity is LinearPath point && point.Vertices.Length == 1)
-                input.PointLoads.Add(Tuple.Create(new PointLoad(point.Vertices[0], load.Magnitude(stage, point.Vertices[0], point.Vertices[0]) * vector), factor));
+            else if (entity is devDept.Eyeshot.Entities.Point point)
+                input.PointLoads.Add(Tuple.Create(new PointLoad(point.Position, load.Magnitude(stage, point.Position, point.Position) * vector), factor));
         }
 
         static eGroundwaterMethod GetGroundwaterMethod(MaterialData material)

@@ -153,8 +153,8 @@ namespace RFC
 
         /// <summary>
         /// The surface's flat faces (edge-connected triangles of one normal, each a mesh of its own), its edges (each side of a
-        /// triangle between two faces or bounding one, as a two-point path) or its vertices (the ends of those edges, as one-point
-        /// paths); none for an entity without a surface.
+        /// triangle between two faces or bounding one, as a two-point path) or its vertices (the ends of those edges, as points);
+        /// none for an entity without a surface.
         /// </summary>
         public static IList<Entity> SplitInto(Entity entity, EntityLevel level)
         {
@@ -175,7 +175,7 @@ namespace RFC
             var edges = sides.Where(side => side.Count() == 1 || side.Select(find).Distinct().Count() > 1).Select(side => side.Key).ToList();
             if (level == EntityLevel.Edge)
                 return edges.Select(e => (Entity)new LinearPath(new[] { p[e.Item1], p[e.Item2] })).ToList();
-            return edges.SelectMany(e => new[] { e.Item1, e.Item2 }).Distinct().Select(v => (Entity)new LinearPath(new[] { p[v] })).ToList();
+            return edges.SelectMany(e => new[] { e.Item1, e.Item2 }).Distinct().Select(v => (Entity)new Point(p[v])).ToList();
         }
     }
 

@@ -7,7 +7,7 @@ namespace RFC
 {
     /// <summary>
     /// Writes entities into an object of a serial hierarchical document: their count, then for each its kind
-    /// ("Mesh" or "LinearPath") and its vertices (x, y, z), and for a mesh its triangles (three vertex indices).
+    /// ("Mesh", "LinearPath" or "Point") and its vertices (x, y, z), and for a mesh its triangles (three vertex indices).
     /// Entities of other kinds are written as "None" with no data.
     /// </summary>
     public class EyeshotBinWriter
@@ -40,6 +40,10 @@ namespace RFC
                     case LinearPath lp:
                         _obj.Write("LinearPath");
                         WritePoints(lp.Vertices);
+                        break;
+                    case Point pt:
+                        _obj.Write("Point");
+                        WritePoints(new[] { pt.Position });
                         break;
                     default:
                         _obj.Write("None");
@@ -79,6 +83,9 @@ namespace RFC
                         break;
                     case "LinearPath":
                         entities.Add(new LinearPath(ReadPoints()));
+                        break;
+                    case "Point":
+                        entities.Add(new Point(ReadPoints()[0]));
                         break;
                     default:
                         entities.Add(null);

@@ -45,10 +45,13 @@ namespace Render
     /// <summary>A WinForms control laying out viewports in a grid; in place of a drawing, it lists what its layout holds.</summary>
     public abstract class BaseViewportLayout : UserControl
     {
-        /// <summary>The list of the layout's lines (ListItems), made anew when the layout is invalidated; a click on a line picks or unpicks its entity.</summary>
+        /// <summary>
+        /// The list of the layout's lines (ListItems), made anew when the layout is invalidated; a click on a line picks or unpicks its
+        /// entity. It stands at the left, so a click beside it still reaches the layout (a polyline being drawn takes those).
+        /// </summary>
         protected BaseViewportLayout()
         {
-            var list = new TreeView { Dock = DockStyle.Fill };
+            var list = new TreeView { Dock = DockStyle.Left, Width = 320 };
             Controls.Add(list);
             list.NodeMouseClick += (s, e) => BeginInvoke((Action)(() => ViewportLayout.Click(e.Node.Tag as Entity)));
             ViewportLayout.Invalidated += (s, e) =>
