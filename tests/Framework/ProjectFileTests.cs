@@ -99,6 +99,8 @@ namespace Tests.Framework
             Assert.True(pattern.BoltAppProps.IsPattern);
             Assert.Equal(0.75, pattern.BoltAppProps.HorizontalSpacing);
             Assert.Equal(heads, pattern.BoltAppProps.PrimaryPath.Vertices);
+            EntityPiece piece = Assert.Single(pattern.SubEntityPieces);
+            Assert.Equal((read[rock.UID], EntityLevel.Face), (piece.Node, piece.EntityLevel));
             var bolt = (BoltOperationNode)read["bolt"];
             Assert.Null(bolt.bc_application_parameters);
             bolt.UpdateLocationInfo(heads.Skip(1).ToList(), new Dictionary<int, int> { { 0, 0 } });

@@ -342,6 +342,14 @@ namespace RFC
                         if (byUID.TryGetValue(uid, out CAD3DNode c) && !node.Children.Contains(c))
                             node.Children.Add(c);
                 }
+                // An applicator takes back its pieces from the piece nodes below it (their entity, level and indices, on its volume),
+                // as the edit windows and the re-laying of bolts read them; whole-body applications keep none.
+                foreach (var op in read.Select(r => r.node).OfType<PropertyApplicatorNode>().Where(o => o.SubEntityPieces.Count == 0))
+                    foreach (var piece in op.Children.OfType<BoundaryApplicationGeometryNode>().Where(c => c.AppliedOn != EntityLevel.Body))
+                    {
+                        op.SubEntityPieces.Add(new EntityPiece(op.Parents.OfType<GeometryNode>().FirstOrDefault(), piece.CleanEntity, piece.AppliedOn, piece.SubEntityIndices));
+                        op.AppliedGeometry.Add(Tuple.Create(piece.CleanEntity, piece.AppliedOn, piece.SubEntityIndices));
+                    }
                 foreach (var (node, _, _) in read)
                     cad_project.GeomGraph.addExistingNode(node);
                 UpdateBCConnections(cad_project);
