@@ -16,7 +16,7 @@ namespace JointBlock
                 DesignStandardInUse, Document.CADProjectViewContext.ViewportLayout, false, IsStaged));
             Item(SupportMenu, "Edit Bolts...", () =>
             {
-                var node = Picked<BoltGeometryNode>("bolt", n => (n.ParentOperation as BoltOperationNode)?.bc_application_parameters == null);
+                var node = Picked<BoltGeometryNode>("bolt", n => FromAddBolts(n.ParentOperation as BoltOperationNode));
                 var operation = node?.ParentOperation as BoltOperationNode;
                 if (operation != null)
                     _supportCommands.LaunchAddBoltWindow(Project, Project.MaterialsLibraryProvider, Project.BoltProvider, DesignStandardInUse,
@@ -26,12 +26,19 @@ namespace JointBlock
                 DesignStandardInUse, Document.CADProjectViewContext.ViewportLayout, IsStaged, SupportCommands.AddBoltPattern).Show());
             Item(SupportMenu, "Edit Bolt Pattern...", () =>
             {
-                var operation = Picked<BoltGeometryNode>("bolt pattern", n => (n.ParentOperation as BoltOperationNode)?.bc_application_parameters != null)?.ParentOperation as BoltOperationNode;
+                var operation = Picked<BoltGeometryNode>("bolt pattern", n => n.ParentOperation is BoltOperationNode o && !FromAddBolts(o))?.ParentOperation as BoltOperationNode;
                 if (operation != null)
                     SupportCommands.LaunchAddBoltPatternWindow(Project, Project.MaterialsLibraryProvider, Project.BoltProvider,
                         DesignStandardInUse, Document.CADProjectViewContext.ViewportLayout, IsStaged, SupportCommands.AddBoltPattern, operation).Show();
             });
         }
+
+        /// <summary>
+        /// Whether the bolts were laid in the Add Bolts window, which edits them: a single bolt (no wizard parameters) or a pattern on
+        /// the selection (mode ONLY_SELECTION); the others were laid by the bolt pattern wizard.
+        /// </summary>
+        private static bool FromAddBolts(BoltOperationNode operation) =>
+            operation != null && (operation.bc_application_parameters == null || operation.bc_application_parameters.mode == BCGeometryApplicationMode.ONLY_SELECTION);
     }
 
     /// <summary>The host's support commands (SupportCommands is abstract).</summary>
