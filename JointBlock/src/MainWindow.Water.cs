@@ -43,7 +43,9 @@ namespace JointBlock
                 DoOnPicked<WaterSurfaceByLocationNode>("water table by location", node => new DeleteWaterByLocationAction(Project.AlroRioGraph, node)));
             Item(WaterMenu, "PWP Point Sets...", () =>
             {
-                var sets = EditProperties("PWP Point Sets", Project.PWPPointSetPropsLibrary, typeof(PWPPointSetData), p => new PWPPointSetData { Name = "PWP Point Set" }, true);
+                // The sets the graph holds (a deleted set's property stays in the library, DeletePWPWaterAction removing the node only).
+                var held = Project.GeomGraph.GeometryNodes.OfType<PWPPointSetNode>().Select(n => n.AppliedProperties[Project.Stages[0]]).ToList();
+                var sets = EditProperties("PWP Point Sets", held, typeof(PWPPointSetData), p => new PWPPointSetData { Name = "PWP Point Set" }, true);
                 if (sets != null)
                     Do(new AddPWPPointSetAction(Project, new PropertyList(sets), null, null));
             });
