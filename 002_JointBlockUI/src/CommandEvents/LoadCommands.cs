@@ -735,6 +735,11 @@ namespace JointBlock_UI.CommandEvents
                     }
 
                     load_wizard.load_prop.ElevationLoad.Points = new ObservableCollection<LoadPoint>(cloudLP);
+                    // The faces' vertices take the magnitude of their elevation too, as Magnitude looks up each vertex.
+                    load_wizard.load_prop.ElevationLoad.interpolated.Clear();
+                    foreach (Point3D v in selectedFaces.SelectMany(f => f.Entity.Vertices))
+                        load_wizard.load_prop.ElevationLoad.interpolated[v] = load_wizard.load_prop.ElevationLoad.TopElevationMagnitude +
+                            load_wizard.load_prop.ElevationLoad.DeltaElevationPerUnitLength * (topElevation - v.Z);
                 }
                 else if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.Uniform)
                 {
