@@ -330,7 +330,11 @@ namespace SolveTor.IO
                     // limit the loader accepts.
                     project.file_saved_version = 1.001;
 
-                    project.SaveAllComputedResultFiles(path ?? project.Location);
+                    // Results no longer valid (the model changed since Compute) are not kept: an open takes what is saved as valid.
+                    if (project.ResultsAvailable)
+                        project.SaveAllComputedResultFiles(path ?? project.Location);
+                    else
+                        new ResultsIODirectoryManager(path ?? project.Location, ResultsIoFileNaming.UnitBlocks).ClearAllResultsFiles();
                 }
             }
         }
