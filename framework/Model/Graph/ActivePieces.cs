@@ -54,8 +54,7 @@ namespace RFC
         public void ClearSelection(object sender)
         {
             foreach (IViewIndependentEntityWrapper w in SelectedGeometry)
-                foreach (Entity entity in w is GeometryNode node ? node.CleanEntities : new[] { w.Entity })
-                    entity.Selected = false;
+                Unpick(w);
             SelectedGeometry.Clear();
             HitNode = null;
             HitPiece = null;
@@ -102,9 +101,10 @@ namespace RFC
 
         /// <summary>
         /// Shows the graph in the view and takes the view's picks: the view holds each geometry node's entities (tied to the
-        /// node) with their parts at the filter's level, and lists them anew whenever the nodes or the selection change.
+        /// node) with their parts at the filter's level, and lists them anew whenever the nodes or the selection change or an
+        /// action of the undo manager ran (which may give a node new entities, e.g. a joint set's discs).
         /// </summary>
-        public void ShowIn(ViewportLayout view, CAD3DGraph graph)
+        public void ShowIn(ViewportLayout view, CAD3DGraph graph, UndoRedoManager undo = null)
         {
             view.SelectionChanged += OnViewSelectionChanged;
             view.PickableParts = PartsOf;
@@ -121,6 +121,8 @@ namespace RFC
             }
             graph.Nodes.CollectionChanged += (s, e) => show();
             SelectionChanged += (s, e) => show();
+            if (undo != null)
+                undo.ActionRun += show;
             show();
         }
 
@@ -132,6 +134,8 @@ namespace RFC
             var leaving = e.Action == NotifyCollectionChangedAction.Reset
                 ? new HashSet<CAD3DNode>((sender as IEnumerable<CAD3DNode>) ?? new CAD3DNode[0])
                 : new HashSet<CAD3DNode>(e.OldItems?.OfType<CAD3DNode>() ?? new CAD3DNode[0]);
+            foreach (IViewIndependentEntityWrapper w in SelectedGeometry.Where(w => leaving.Contains(w.ViewIndependentNode)))
+                Unpick(w);
             if (SelectedGeometry.RemoveAll(w => leaving.Contains(w.ViewIndependentNode)) > 0)
                 SelectionChanged?.Invoke(this, EventArgs.Empty);
             if (HitNode != null && leaving.Contains(HitNode))
@@ -139,6 +143,13 @@ namespace RFC
                 HitNode = null;
                 HitPiece = null;
             }
+        }
+
+        /// <summary>The picked node's entities, or the piece's entity, are no longer picked in the view.</summary>
+        private static void Unpick(IViewIndependentEntityWrapper w)
+        {
+            foreach (Entity entity in w is GeometryNode node ? node.CleanEntities : new[] { w.Entity })
+                entity.Selected = false;
         }
 
         /// <summary>After the node list changed: the stand-in view has nothing to redraw.</summary>

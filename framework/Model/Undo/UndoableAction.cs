@@ -50,6 +50,9 @@ namespace RFC
         public List<UndoableAction> RedoStack { get; } = new List<UndoableAction>();
         public eComputeValid IsComputeValid { get; private set; } = eComputeValid.No;
 
+        /// <summary>Raised once an action was done, undone or redone.</summary>
+        public event Action ActionRun;
+
         public bool CanUndo => UndoStack.Count > 0;
         public bool CanRedo => RedoStack.Count > 0;
 
@@ -80,6 +83,7 @@ namespace RFC
             ok &= Enumerable.Reverse(action.PreActions).Aggregate(true, (s, a) => a.Undo() & s);
             RedoStack.Add(action);
             _doPostActions?.Invoke(action);
+            ActionRun?.Invoke();
             return ok;
         }
 
@@ -112,6 +116,7 @@ namespace RFC
             if (first)
                 RedoStack.Clear();
             _doPostActions?.Invoke(action);
+            ActionRun?.Invoke();
             return true;
         }
     }

@@ -10,7 +10,7 @@ namespace RFC
             CADProj = project;
             CADProjectViewContext = viewContext;
             // The view lists the graph, and a pick in it becomes the selection the commands read.
-            project.GeomGraph.GeometryDisplayControl.ShowIn(viewContext.ViewportLayout.ViewportLayout, project.GeomGraph);
+            project.GeomGraph.GeometryDisplayControl.ShowIn(viewContext.ViewportLayout.ViewportLayout, project.GeomGraph, project.UndoRedoManager);
         }
 
         public CAD3DProject CADProj { get; }
