@@ -25,12 +25,23 @@ namespace RFC
         public EntityLevel EntityLevel { get; }
         public List<int> Indices { get; }
 
-        /// <summary>The unit normal of a flat face piece (area-weighted over its triangles); null for other pieces.</summary>
+        /// <summary>
+        /// The unit normal of a flat face piece (area-weighted over its triangles), or of an edge or vertex piece (over the triangles of
+        /// its node's surface that hold its ends); null when there is none.
+        /// </summary>
         public Vector3D GetNormal()
         {
-            if (!(Entity is Mesh mesh) || (EntityLevel != EntityLevel.Face && EntityLevel != EntityLevel.Surface && EntityLevel != EntityLevel.SurfaceRegion))
+            Mesh mesh = Entity as Mesh;
+            IEnumerable<IndexTriangle> tris;
+            if (mesh != null && (EntityLevel == EntityLevel.Face || EntityLevel == EntityLevel.Surface || EntityLevel == EntityLevel.SurfaceRegion))
+                tris = Indices.Count > 0 ? Indices.Select(i => mesh.Triangles[i]) : mesh.Triangles;
+            else if ((Entity is devDept.Eyeshot.Entities.Point || Entity is LinearPath) && (mesh = Geometer.ConvertToMesh(Node?.CleanEntity)) != null)
+            {
+                var ends = Entity is devDept.Eyeshot.Entities.Point point ? new[] { point.Position } : Entity.Vertices;
+                tris = mesh.Triangles.Where(t => ends.All(q => new[] { t.V1, t.V2, t.V3 }.Any(i => mesh.Vertices[i].DistanceTo(q) < 1e-9)));
+            }
+            else
                 return null;
-            var tris = Indices.Count > 0 ? Indices.Select(i => mesh.Triangles[i]) : mesh.Triangles;
             var n = new Vector3D(0, 0, 0);
             foreach (var t in tris)
                 n = n + Vector3D.Cross(mesh.Vertices[t.V2] - mesh.Vertices[t.V1], mesh.Vertices[t.V3] - mesh.Vertices[t.V1]);
