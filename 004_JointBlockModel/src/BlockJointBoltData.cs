@@ -93,7 +93,7 @@ namespace JointBlock_Model
                 BoltType.SPLIT_SET,
                 BoltType.SWELLEX_BOLT,
                 BoltType.SIMPLE_BOLT_FORCE,
-                BoltType.BLOCK_JOINT_USER_DEFINED_BOLT,
+                BoltType.USER_DEFINED_BOLT,
 			};
 		}
 
@@ -124,7 +124,7 @@ namespace JointBlock_Model
 				case BoltType.SIMPLE_BOLT_FORCE:
 					bolt = new SimpleBoltForce();
 					break;
-                case BoltType.BLOCK_JOINT_USER_DEFINED_BOLT:
+                case BoltType.USER_DEFINED_BOLT:
                     bolt = new BlockJointUserDefinedBolt();
                     break;
                 default:

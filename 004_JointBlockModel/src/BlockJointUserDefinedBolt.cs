@@ -91,7 +91,7 @@ namespace JointBlock_Model
 			return xBoltType;
 		}
 
-		public override BoltType BoltType => BoltType.BLOCK_JOINT_USER_DEFINED_BOLT;
+		public override BoltType BoltType => BoltType.USER_DEFINED_BOLT;
 
 		public override Bolt clone()
 		{

@@ -112,12 +112,12 @@ namespace JointBlock_UI.ViewModel
             set
             {
                 selectedItem.BoltType = value;
-                if (selectedItem.BoltType == BoltType.BLOCK_JOINT_USER_DEFINED_BOLT)
+                if (selectedItem.BoltType == BoltType.USER_DEFINED_BOLT)
                 {
                     // When switching to user-defined, the stored function ID is kept if it still
                     // matches a library function. Otherwise it falls back to the first function,
                     // and it stays unchanged when the library is empty.
-                    string selected = ((UserDefinedBolt)selectedItem.GetBoltByType(BoltType.BLOCK_JOINT_USER_DEFINED_BOLT)).UserDefSupportID;
+                    string selected = ((UserDefinedBolt)selectedItem.GetBoltByType(BoltType.USER_DEFINED_BOLT)).UserDefSupportID;
                     bool exists = false;
                     for (int i = 0; i < UserDefSupports.Count; i++)
                     {
@@ -130,7 +130,7 @@ namespace JointBlock_UI.ViewModel
 
                     if (!exists && UserDefSupports.Count > 0)
                     {
-                        ((UserDefinedBolt)selectedItem.GetBoltByType(BoltType.BLOCK_JOINT_USER_DEFINED_BOLT)).UserDefSupportID = UserDefSupports[0].UUID;
+                        ((UserDefinedBolt)selectedItem.GetBoltByType(BoltType.USER_DEFINED_BOLT)).UserDefSupportID = UserDefSupports[0].UUID;
                     }
 
 
@@ -158,7 +158,7 @@ namespace JointBlock_UI.ViewModel
         {
             get
             {
-                return selectedBoltType == BoltType.BLOCK_JOINT_USER_DEFINED_BOLT;
+                return selectedBoltType == BoltType.USER_DEFINED_BOLT;
             }
         }
 
@@ -234,7 +234,7 @@ namespace JointBlock_UI.ViewModel
             image_dictionary[BoltType.ROCTUBE] = "pack://application:,,,/JointBlock_UI;component/Icons/bolts/support_soil_nail.png";
             image_dictionary[BoltType.SQUARE_TURN_BAR] = "pack://application:,,,/JointBlock_UI;component/Icons/bolts/support_soil_nail.png";
             image_dictionary[BoltType.PIPE_CANOPY] = "pack://application:,,,/JointBlock_UI;component/Icons/bolts/support_micropile.png";
-            image_dictionary[BoltType.BLOCK_JOINT_USER_DEFINED_BOLT] = "pack://application:,,,/JointBlock_UI;component/Icons/bolts/support_user_defined.png";
+            image_dictionary[BoltType.USER_DEFINED_BOLT] = "pack://application:,,,/JointBlock_UI;component/Icons/bolts/support_user_defined.png";
         }
 
         protected Dictionary<BoltType, string> image_dictionary { get; set; } = new Dictionary<BoltType, string>();
@@ -685,9 +685,9 @@ namespace JointBlock_UI.ViewModel
             }
             
             string selected;
-            if (selectedItem.BoltType == BoltType.BLOCK_JOINT_USER_DEFINED_BOLT)
+            if (selectedItem.BoltType == BoltType.USER_DEFINED_BOLT)
             {
-                selected = ((UserDefinedBolt)selectedItem.GetBoltByType(BoltType.BLOCK_JOINT_USER_DEFINED_BOLT)).UserDefSupportID;
+                selected = ((UserDefinedBolt)selectedItem.GetBoltByType(BoltType.USER_DEFINED_BOLT)).UserDefSupportID;
             }
             else
             {
@@ -701,11 +701,11 @@ namespace JointBlock_UI.ViewModel
             {
                 UserDefSupports = temp_functions;
                 RefreshFilteredBoltTypes();
-                ((UserDefinedBolt)selectedItem.GetBoltByType(BoltType.BLOCK_JOINT_USER_DEFINED_BOLT)).UserDefSupportID = dialog.SelectedFunctionID;
+                ((UserDefinedBolt)selectedItem.GetBoltByType(BoltType.USER_DEFINED_BOLT)).UserDefSupportID = dialog.SelectedFunctionID;
                 // Accepting the dialog makes the bolt user-defined with the chosen function. The
                 // type is set on the model directly, so the tab reset and the other grid rebuilds
                 // in the selectedBoltType setter don't run here.
-                selectedItem.BoltType = BoltType.BLOCK_JOINT_USER_DEFINED_BOLT;
+                selectedItem.BoltType = BoltType.USER_DEFINED_BOLT;
                 RegenerateGeneralGrid();
 
             }
@@ -750,7 +750,7 @@ namespace JointBlock_UI.ViewModel
             errorMsg = "";
 
             // if its a user defined bolt, must force user to select an actual user defined bolt type.
-            if (selectedItem is BlockJointBoltData && (selectedItem as BlockJointBoltData).BoltType == BoltType.BLOCK_JOINT_USER_DEFINED_BOLT && (selectedItem as BlockJointBoltData).GetUserDefinedBolt.UserDefSupportID == string.Empty)
+            if (selectedItem is BlockJointBoltData && (selectedItem as BlockJointBoltData).BoltType == BoltType.USER_DEFINED_BOLT && (selectedItem as BlockJointBoltData).GetUserDefinedBolt.UserDefSupportID == string.Empty)
             {
                 errorMsg = "User defined function not defined";
                 return false;

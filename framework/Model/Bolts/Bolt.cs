@@ -13,7 +13,7 @@ namespace RFC
         [DescriptionWithFileLabel("Split Set", "SPLIT_SET")] SPLIT_SET,
         [DescriptionWithFileLabel("Swellex", "SWELLEX_BOLT")] SWELLEX_BOLT,
         [DescriptionWithFileLabel("Simple Bolt Force", "SIMPLE_BOLT_FORCE")] SIMPLE_BOLT_FORCE,
-        [DescriptionWithFileLabel("User Defined", "BLOCK_JOINT_USER_DEFINED_BOLT")] BLOCK_JOINT_USER_DEFINED_BOLT,
+        [DescriptionWithFileLabel("User Defined", "USER_DEFINED_BOLT")] USER_DEFINED_BOLT,
         [DescriptionWithFileLabel("Friction Bolt", "FRICTION_BOLT")] FRICTION_BOLT,
         [DescriptionWithFileLabel("Grouted Tieback", "GROUTED_TIEBACK")] GROUTED_TIEBACK,
         [DescriptionWithFileLabel("Grouted Tieback Soil Nail", "GROUTED_TIEBACK_SOIL_NAIL")] GROUTED_TIEBACK_SOIL_NAIL,
