@@ -5,6 +5,12 @@ using Xunit;
 
 namespace Tests.Framework
 {
+    /// <summary>A property that loads under Mono (004's property classes don't): it overrides nothing.</summary>
+    class TestProperty : PropertyData
+    {
+        public TestProperty(string name = "Test") : base("Property", null) { Name = name; }
+    }
+
     /// <summary>A project over a plain graph (the program's own graph can't load under Mono), with the stages named.</summary>
     class GraphProject : CAD3DProject
     {

@@ -9,23 +9,17 @@ namespace Framework.Tests
     /// <summary>What the property dialogs and the stage editor hand to the project.</summary>
     public class PropertyWizardStageTests
     {
-        /// <summary>A property that loads under Mono (004's property classes don't): it overrides nothing.</summary>
-        class Property : PropertyData
-        {
-            public Property(string name) : base("Property", null) { Name = name; }
-        }
-
         /// <summary>The property dialogs' "Update / Add": a property of a known ID is updated in place, a new one enters the library.</summary>
         [Fact]
         public void UpdatePropertyDataAddsANewPropertyAndUpdatesAnExistingOne()
         {
             var project = new GraphProject("Stage 1", "Stage 2", "Stage 3");
-            var held = new Property("A");
+            var held = new TestProperty("A");
             Assert.True(project.AddPropertyData(held));
-            var edited = new Property("");
+            var edited = new TestProperty("");
             edited.copyFrom(held); // how 004's copy constructors, and so their Clone, copy a property
             edited.Name = "A edited";
-            var added = new Property("B");
+            var added = new TestProperty("B");
 
             Assert.True(project.UpdatePropertyData(edited));
             Assert.True(project.UpdatePropertyData(added));
@@ -45,7 +39,7 @@ namespace Framework.Tests
             Stage first = project.Stages[0], second = project.Stages[1], third = project.Stages[2];
             var joints = new GeometryNode("j", "Joints", Mesh.CreateBox(1, 1, 1, Mesh.natureType.Plain), project.GeomGraph, false, false);
             project.GeomGraph.addExistingNode(joints);
-            var property = new Property("Joint");
+            var property = new TestProperty("Joint");
             joints.ApplyProperty(second, property);
 
             var action = new SetStagesAction(project, new[] { new Stage(first.Name, first.UID), new Stage("Last", third.UID) });

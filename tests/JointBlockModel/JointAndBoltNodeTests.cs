@@ -10,12 +10,6 @@ namespace JointBlockModel.Tests
 {
     public class JointAndBoltNodeTests
     {
-        /// <summary>A property of no kind of its own (004's property classes don't load under Mono).</summary>
-        class Property : PropertyData
-        {
-            public Property() : base("Test", null) { }
-        }
-
         /// <summary>
         /// A bolt pattern's operation makes one bolt node per face piece, taken by AlroRioGraph as
         /// derived geometry nodes; the bolts keep the bolt property when derived nodes take again the
@@ -27,9 +21,9 @@ namespace JointBlockModel.Tests
             var project = new GraphProject("Stage 1");
             var graph = project.GeomGraph;
             var rock = new GeometryNode("v", "Rock", Mesh.CreateBox(1, 1, 1, Mesh.natureType.Plain), graph, false, false) { Role = CAD3DGraph.GEOLOGY_ROLE };
-            rock.ApplyPropertyForAllStages(new Property());
+            rock.ApplyPropertyForAllStages(new TestProperty());
             graph.addExistingNode(rock);
-            var bolt = new Property();
+            var bolt = new TestProperty();
             var pieces = new List<EntityPiece> { new EntityPiece(rock, rock.CleanEntity, EntityLevel.Face, new List<int> { 0 }), new EntityPiece(rock, rock.CleanEntity, EntityLevel.Face, new List<int> { 2 }) };
             var operation = new JointBlockBoltOperationNode("b", "<bolt pattern>", new List<GeometryNode> { rock }, pieces,
                 new List<Point3D> { new Point3D(0.5, 0.5, 0), new Point3D(0.5, 0, 0.5) }, new Dictionary<int, int> { { 0, 0 }, { 1, 1 } }, bolt, new BoltApplicationProperties(), null, graph);

@@ -10,11 +10,6 @@ namespace SolveTor.Tests
     /// <summary>The Geometry menu's tunnel: a profile's path (PathGeomAction) and the solid the profile sweeps along it (ReprofileGeomAction).</summary>
     public class TunnelTests
     {
-        class Excavation : PropertyData
-        {
-            public Excavation() : base("Excavation", null) { }
-        }
-
         /// <summary>
         /// A 4 × 3 profile in the excavation role across the X axis at x = 10 (as TunnelProfileAction places one; its parameters
         /// class doesn't load under Mono), and a 20 long path from there along the axis: the reprofile below the profile is the
@@ -25,7 +20,7 @@ namespace SolveTor.Tests
         {
             var project = new GraphProject("Stage 1");
             CAD3DGraph graph = project.GeomGraph;
-            var excavation = new Excavation();
+            var excavation = new TestProperty("Excavation");
             var ring = new LinearPath(new[] { new Point3D(10, -2, 0), new Point3D(10, 2, 0), new Point3D(10, 2, 3), new Point3D(10, -2, 3), new Point3D(10, -2, 0) });
             GeometryNode profile = graph.addPrimitive(ring, null, "Tunnel", CAD3DGraph.EXCAVATION_ROLE, excavation, true, false);
 
@@ -55,10 +50,10 @@ namespace SolveTor.Tests
         {
             var project = new GraphProject("Stage 1");
             CAD3DGraph graph = project.GeomGraph;
-            var rock = new Excavation { Name = "Rock" };
+            var rock = new TestProperty("Rock");
             graph.addPrimitive(null, MeshFixtures.Box(0, 0, 0, 10, 10, 10), "Rock", CAD3DGraph.GEOLOGY_ROLE, rock, false, false);
             var ring = new LinearPath(new[] { new Point3D(-1, 4, 4), new Point3D(-1, 6, 4), new Point3D(-1, 6, 6), new Point3D(-1, 4, 6), new Point3D(-1, 4, 4) });
-            GeometryNode profile = graph.addPrimitive(ring, null, "Tunnel", CAD3DGraph.EXCAVATION_ROLE, new Excavation(), true, false);
+            GeometryNode profile = graph.addPrimitive(ring, null, "Tunnel", CAD3DGraph.EXCAVATION_ROLE, new TestProperty("Excavation"), true, false);
             graph.addReprofile(profile, Geometer.Sweep((Curve)profile.CleanEntity, new[] { new Point3D(-1, 4, 4), new Point3D(11, 4, 4) }));
 
             Assert.True(new PartitionExternalAction(graph).Do());
