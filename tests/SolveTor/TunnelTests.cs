@@ -43,24 +43,43 @@ namespace SolveTor.Tests
 
         /// <summary>
         /// Divide Volumes: a tunnel's reprofile through a 10 m rock cube divides it into the rock around the tunnel and the rock
-        /// inside it (each a geology piece holding the rock's material, so the inner one can be given the excavation from a stage on).
+        /// inside it, the only volume leaves left (each a geology piece holding the rock's material); the inner one keeps the
+        /// excavation given to it when derived nodes take their properties again, and the pieces, the divide, the tunnel's path
+        /// and reprofile come back from the project file as they were.
         /// </summary>
         [Fact]
-        public void ATunnelDividesTheRockItCrosses()
+        public void ATunnelDividesTheRockItCrossesAndThePiecesAreSavedAsTheyAre()
         {
             var project = new GraphProject("Stage 1");
             CAD3DGraph graph = project.GeomGraph;
             var rock = new TestProperty("Rock");
+            var excavation = new TestProperty("Excavation");
             graph.addPrimitive(null, MeshFixtures.Box(0, 0, 0, 10, 10, 10), "Rock", CAD3DGraph.GEOLOGY_ROLE, rock, false, false);
             var ring = new LinearPath(new[] { new Point3D(-1, 4, 4), new Point3D(-1, 6, 4), new Point3D(-1, 6, 6), new Point3D(-1, 4, 6), new Point3D(-1, 4, 4) });
-            GeometryNode profile = graph.addPrimitive(ring, null, "Tunnel", CAD3DGraph.EXCAVATION_ROLE, new TestProperty("Excavation"), true, false);
-            graph.addReprofile(profile, Geometer.Sweep((Curve)profile.CleanEntity, new[] { new Point3D(-1, 4, 4), new Point3D(11, 4, 4) }));
+            GeometryNode profile = graph.addPrimitive(ring, null, "Tunnel", CAD3DGraph.EXCAVATION_ROLE, excavation, true, false);
+            var axis = new[] { new Point3D(-1, 4, 4), new Point3D(11, 4, 4) };
+            graph.addPath(profile, new LinearPath(axis), "Path");
+            graph.addReprofile(profile, Geometer.Sweep((Curve)profile.CleanEntity, axis));
 
             Assert.True(new PartitionExternalAction(graph).Do());
 
-            var pieces = graph.getExternalVolumeLeaves().Where(g => g.Role == CAD3DGraph.GEOLOGY_ROLE).ToList();
-            Assert.Equal(new[] { 40.0, 960.0 }, pieces.Select(g => System.Math.Round(MeshFixtures.Volume((Mesh)g.CleanEntity), 6)).OrderBy(v => v));
-            Assert.All(pieces, g => Assert.Same(rock, g.AppliedProperties[project.Stages[0]]));
+            double[] Volumes(CAD3DGraph g) => g.getExternalVolumeLeaves().Select(v => System.Math.Round(MeshFixtures.Volume((Mesh)v.CleanEntity), 6)).OrderBy(v => v).ToArray();
+            Assert.Equal(new[] { 40.0, 960.0 }, Volumes(graph));
+            GeometryNode inner = graph.getExternalVolumeLeaves().Single(v => MeshFixtures.Volume((Mesh)v.CleanEntity) < 100);
+            Assert.Same(rock, inner.AppliedProperties[project.Stages[0]]);
+            inner.ApplyProperty(project.Stages[0], excavation);
+            project.TryInheritForAllDerivedNodes();
+            Assert.Same(excavation, inner.AppliedProperties[project.Stages[0]]);
+
+            var target = new GraphProject();
+            target.addStage(project.Stages[0]);
+            target.AddPropertyData(rock);
+            target.AddPropertyData(excavation);
+            GraphFixtures.SaveAndRead(new SolveTorNodeWriter(project), new SolveTorNodeReader(target));
+            Assert.Equal(new[] { 40.0, 960.0 }, Volumes(target.GeomGraph));
+            Assert.Same(excavation, target.GeomGraph.Nodes.OfType<GeometryNode>().Single(n => n.UID == inner.UID).AppliedProperties[project.Stages[0]]);
+            GeometryNode readProfile = target.GeomGraph.Nodes.OfType<GeometryNode>().Single(n => n.UID == profile.UID);
+            Assert.Equal(2, readProfile.Children.Count(c => c is PathNode || c is ReprofileNode));
         }
     }
 }

@@ -123,8 +123,8 @@ namespace RFC
         public IEnumerable<GeometryNode> getModelLeaves() =>
             GeometryNodes.Where(g => g.Children.Count == 0 && !(g is IUnusableGeometryNode)).ToList();
 
-        /// <summary>The volumes of the model: its volume leaves, whatever loads and supports hang on them.</summary>
-        public IList<GeometryNode> getExternalVolumeLeaves() => getVolumeLeaves().Where(GetIsExternalPiece).ToList();
+        /// <summary>The volumes of the model: its volume leaves that hold a closed volume, whatever loads and supports hang on them.</summary>
+        public IList<GeometryNode> getExternalVolumeLeaves() => getVolumeLeaves().Where(n => GetIsExternalPiece(n) && Geometer.IsVolume(n.CleanEntity)).ToList();
         #endregion
 
         #region Adding and removing nodes

@@ -14,10 +14,10 @@ namespace RFC
     public partial class GeometryNode : IGraphGeometryNode { }
 
     /// <summary>
-    /// Divides the model's volumes (exps: the external volume leaves that hold a closed volume, less the inactive ones) by the splitting
-    /// surfaces (spls: here the excavation volumes among them, e.g. a tunnel's reprofile, which divide the other volumes;
-    /// subclasses add theirs, less the inactive ones). Each piece becomes a child geometry node with the role and the
-    /// staged properties of the volume it came from.
+    /// Divides the model's volumes (exps: the external volume leaves but the excavation volumes, less the inactive ones) by the
+    /// splitting surfaces (spls: here the excavation volumes, e.g. a tunnel's reprofile; subclasses add theirs, less the inactive
+    /// ones). Each piece becomes a child geometry node with the role and the staged properties of the volume it came from. The
+    /// volumes divided and the excavation volumes become its parents.
     /// </summary>
     public partial class DivideAllOperationNode : OperationNode
     {
@@ -37,24 +37,27 @@ namespace RFC
         public GeomProcArgs GeomArgs { get; set; }
         public RFCBackgroundWorker Worker { get; set; }
 
+        private List<GeometryNode> _excavations = new List<GeometryNode>();
+
         protected virtual bool getExps(out IEnumerable<IGraphGeometryNode> igns)
         {
-            igns = GeomGraph.getExternalVolumeLeaves().Where(g => !_inactiveExps.Contains(g) && Geometer.IsVolume(g.CleanEntity)).ToList();
+            igns = GeomGraph.getExternalVolumeLeaves().Where(g => !_inactiveExps.Contains(g) && g.Role != CAD3DGraph.EXCAVATION_ROLE).ToList();
             return true;
         }
 
         protected virtual bool getSpls(out IEnumerable<IGraphGeometryNode> igns)
         {
-            igns = Parents.OfType<GeometryNode>().Where(g => g.Role == CAD3DGraph.EXCAVATION_ROLE).ToList();
+            igns = _excavations;
             return true;
         }
 
-        /// <summary>The volumes it divides become its parents.</summary>
+        /// <summary>The volumes it divides and the excavation volumes that divide them become its parents.</summary>
         public void attachToVolumes()
         {
             if (!getExps(out var exps))
                 return;
-            foreach (GeometryNode exp in exps.OfType<GeometryNode>())
+            _excavations = GeomGraph.getExternalVolumeLeaves().Where(g => g.Role == CAD3DGraph.EXCAVATION_ROLE).ToList();
+            foreach (GeometryNode exp in exps.OfType<GeometryNode>().Concat(_excavations))
             {
                 addParent(exp);
                 exp.attachOperation(this);
@@ -67,10 +70,10 @@ namespace RFC
                 return false;
             var cutters = spls.Where(s => !_inactiveSpls.Contains(s)).OfType<GeometryNode>().ToList();
             var pieces = new List<GeometryNode>();
-            foreach (GeometryNode exp in Parents.OfType<GeometryNode>())
+            foreach (GeometryNode exp in Parents.OfType<GeometryNode>().Except(_excavations))
             {
                 var volume = exp.CleanEntity as Mesh;
-                var divided = volume == null ? null : CM2Util.Boolean.Divide(volume, cutters.Where(c => c != exp).SelectMany(g => g.CleanEntities.OfType<Mesh>()).ToList(), GeomArgs);
+                var divided = volume == null ? null : CM2Util.Boolean.Divide(volume, cutters.SelectMany(g => g.CleanEntities.OfType<Mesh>()).ToList(), GeomArgs);
                 if (divided == null)
                     return false;
                 for (int i = 0; i < divided.Count; i++)

@@ -160,13 +160,16 @@ namespace RFC
     {
         public const string AFFECTS_MATERIAL_OVERLAY = "MaterialOverlay";
 
-        /// <summary>Derived geometry nodes, but for a property applicator's pieces, take again the staged properties of the geometry their operation works on.</summary>
+        /// <summary>
+        /// Derived geometry nodes, but for a property applicator's pieces and a divide's pieces (each holds the materials given to it),
+        /// take again the staged properties of the geometry their operation works on.
+        /// </summary>
         public void TryInheritForAllDerivedNodes()
         {
             if (GeomGraph == null)
                 return;
             GeomGraph.topoSort(GeomGraph.Nodes.Where(n => n.Parents.Count == 0), true, true, out var order);
-            foreach (var g in order.OfType<DerivedGeometryNode>().Where(d => !(d is BoundaryApplicationGeometryNode)))
+            foreach (var g in order.OfType<DerivedGeometryNode>().Where(d => !(d is BoundaryApplicationGeometryNode) && !(d.ParentOperation is DivideAllOperationNode)))
             {
                 var source = g.ParentOperation?.Parents.OfType<GeometryNode>().FirstOrDefault();
                 if (source == null || source.AppliedProperties.StageValues.Count == 0)

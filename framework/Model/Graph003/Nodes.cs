@@ -24,7 +24,8 @@ namespace RFC
             : base(uid, name, null, path, graph, true, false)
         {
             Role = CAD3DGraph.CONSTRUCTION_ROLE;
-            addParent(parent);
+            if (parent != null)
+                addParent(parent);
         }
     }
 
@@ -34,6 +35,9 @@ namespace RFC
         public ReprofileNode(string uid, string name, Entity reprofile, GeometryNode parent, CAD3DGraph graph)
             : base(uid, name, null, reprofile, graph, true, false)
         {
+            // Read from a file, it has no parent yet: its role and properties are read with it.
+            if (parent == null)
+                return;
             Role = parent.Role;
             addParent(parent);
             AppliedProperties.SetDefaultValue(parent.AppliedProperties.DefaultValue);

@@ -153,18 +153,22 @@ namespace RFC
             e.Result = true;
         }
 
-        /// <summary>Writes the nodes of the framework's own kinds (exactly those types; a program's subclasses write themselves); false for another kind.</summary>
+        /// <summary>
+        /// Writes the nodes of the framework's own kinds (exactly those types, and any divide-all; a program's other subclasses write
+        /// themselves); false for another kind.
+        /// </summary>
         protected virtual bool WriteNode(string nodeType, CAD3DNode node)
         {
             Type t = node.GetType();
-            if (t == typeof(PrimitiveGeomNode) || t == typeof(WaterSurfaceGeometryNode) || t == typeof(DerivedGeometryNode))
+            if (t == typeof(PrimitiveGeomNode) || t == typeof(WaterSurfaceGeometryNode) || t == typeof(DerivedGeometryNode)
+                || t == typeof(PathNode) || t == typeof(ReprofileNode) || t == typeof(WaterSurfaceByLocationNode))
                 CreateCommonGeometryNodeData((GeometryNode)node);
             else if (t == typeof(WaterSurfaceOperationNode))
             {
                 CreateCommonNodeData(node);
                 _shCurrentNodeObject.Write(((WaterSurfaceOperationNode)node).WaterProperty?.ID ?? NULL_PROPERTY);
             }
-            else if (t == typeof(DivideAllOperationNode))
+            else if (node is DivideAllOperationNode)
                 CreateCommonNodeData(node);
             else if (node is Bolts.ImportedBoltGeometryNode n)
             {
@@ -385,10 +389,16 @@ namespace RFC
                 case nameof(PrimitiveGeomNode):
                 case nameof(WaterSurfaceGeometryNode):
                 case nameof(DerivedGeometryNode):
+                case nameof(PathNode):
+                case nameof(ReprofileNode):
+                case nameof(WaterSurfaceByLocationNode):
                     LoadCommonGeometryNodeData(out string uid, out string name, out string role, out parents, out children, out Entity orig, out Entity clean,
                         out LabelModel label, out bool divided, out var applied, out bool selected, out _, out double volume);
                     GeometryNode g = shortType == nameof(PrimitiveGeomNode) ? new PrimitiveGeomNode(uid, name, orig, clean, cad_project.GeomGraph, false, false)
                         : shortType == nameof(WaterSurfaceGeometryNode) ? new WaterSurfaceGeometryNode(uid, name, orig, clean, cad_project.GeomGraph)
+                        : shortType == nameof(PathNode) ? new PathNode(uid, name, clean as LinearPath, null, cad_project.GeomGraph)
+                        : shortType == nameof(ReprofileNode) ? new ReprofileNode(uid, name, clean, null, cad_project.GeomGraph)
+                        : shortType == nameof(WaterSurfaceByLocationNode) ? new WaterSurfaceByLocationNode(uid, name, clean, cad_project.GeomGraph, null)
                         : (GeometryNode)new DerivedGeometryNode(uid, name, orig, clean, null, cad_project.GeomGraph, true, false);
                     g.Role = role;
                     g.Label = label;
@@ -405,6 +415,7 @@ namespace RFC
                     newn = new WaterSurfaceOperationNode(uid, name, cad_project.GeomGraph, water as WaterSurfaceData) { Role = role };
                     return true;
                 case nameof(DivideAllOperationNode):
+                case "JointSurfaceDivideAllOperationNode":
                     LoadCommonNodeData(out uid, out name, out role, out parents, out children);
                     newn = new DivideAllOperationNode(uid, name, null, null, cad_project.GeomGraph, null, null) { Role = role };
                     return true;
