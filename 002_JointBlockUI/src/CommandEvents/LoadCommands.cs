@@ -1029,7 +1029,8 @@ namespace JointBlock_UI.CommandEvents
             }
 
             // Create viewmodel
-            AddLoadToSelectedVM supportPressureVM = new AddLoadToSelectedVM(model, node.AppliedOn, true, viewContext, true, node);
+            // The pieces' level (the node records None for faces), as the add window takes it.
+            AddLoadToSelectedVM supportPressureVM = new AddLoadToSelectedVM(model, selectedEntities.FirstOrDefault()?.EntityLevel ?? node.AppliedOn, true, viewContext, true, node);
 
             // Set up UI
             AddLoadToSelectedWindow supportPressureWin = new AddLoadToSelectedWindow(supportPressureVM)

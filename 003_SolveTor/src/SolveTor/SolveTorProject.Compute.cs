@@ -185,7 +185,7 @@ namespace SolveTor
                 else if (gn is ShotcreteGeometryNode && applied is ShotcreteConditions shotcrete && gn.Entity is Mesh sprayed)
                     input.ShotcreteLayers.Add(new ShotcreteLayer(sprayed, shotcrete.ShotcretePropertyID));
                 else if (applied is JointBlockLoadConditions load)
-                    AddLoad(input, load, stage, gn.Entity);
+                    AddLoad(input, load, stage, gn.Entity, (gn.ParentOperation as PropertyApplicatorNode)?.SubEntityPieces.ElementAtOrDefault(gn.ParentOperation.Children.IndexOf(gn))?.GetNormal());
             }
             foreach (var shotcrete in GetPropertyList().OfType<ShotcreteData>())
                 input.ShotcreteProperties.Add(new ShotcreteProperty(shotcrete.ID, shotcrete.Thickness, shotcrete.ShearStrength, shotcrete.UnitWeight));
@@ -194,12 +194,14 @@ namespace SolveTor
 
         /// <summary>
         /// A load on a surface, a line or a point: its magnitude at each vertex along its orientation
-        /// (a vector, or the surface's outward or inward normal), factored as unfavourable or favourable.
+        /// (a vector, or the surface's outward or inward normal: for a line or a point, its piece's normal on
+        /// the volume's faces there), factored as unfavourable or favourable.
         /// </summary>
-        static void AddLoad(StagedBlockAnalysis.StageInput input, JointBlockLoadConditions load, Stage stage, Entity entity)
+        static void AddLoad(StagedBlockAnalysis.StageInput input, JointBlockLoadConditions load, Stage stage, Entity entity, devDept.Geometry.Vector3D pieceNormal)
         {
             var factor = load.LoadAction == LoadConditions.eLoadAction.FAVOURABLE ? KinematicEngine.eDesignFactor.STABILIZING_UNIT_WEIGHT : KinematicEngine.eDesignFactor.SELF_WEIGHT;
-            var vector = load.getConstantNormal();
+            bool alongNormal = load.OrientationType == LoadConditions.LoadOrientationType.OUTWARD_NORMAL || load.OrientationType == LoadConditions.LoadOrientationType.INWARD_NORMAL;
+            var vector = alongNormal && pieceNormal != null ? (load.OrientationType == LoadConditions.LoadOrientationType.INWARD_NORMAL ? -pieceNormal : pieceNormal) : load.getConstantNormal();
             if (load.FlipOrientation)
                 vector = -vector;
             if (entity is Mesh mesh)
@@ -217,7 +219,7 @@ namespace SolveTor
                 var tractions = mesh.Vertices.Select((v, i) =>
                 {
                     var direction = vector;
-                    if (load.OrientationType == LoadConditions.LoadOrientationType.OUTWARD_NORMAL || load.OrientationType == LoadConditions.LoadOrientationType.INWARD_NORMAL)
+                    if (alongNormal)
                     {
                         direction = normals[i] / normals[i].Length * (load.OrientationType == LoadConditions.LoadOrientationType.INWARD_NORMAL ^ load.FlipOrientation ? -1 : 1);
                     }

@@ -21,8 +21,10 @@ namespace RFC
 
     public partial class LinearDirection
     {
+        private bool _flipDirection;
+
         /// <summary>The direction is taken the other way round.</summary>
-        public bool FlipDirection { get; set; }
+        public bool FlipDirection { get => _flipDirection; set { _flipDirection = value; RaisePropertyChanged(nameof(FlipDirection)); } }
     }
 
     public abstract partial class LoadConditions
@@ -168,7 +170,8 @@ namespace RFC
         private void linearDirPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             var d = _linearDir;
-            if (Enum.TryParse(d.DirectionType.ToString(), out LoadConditions.LoadOrientationType type))
+            // A direction by trend and plunge is the load's base vector.
+            if (Enum.TryParse(d.DirectionType == LinearDirectionType.TrendPlunge ? nameof(LoadConditions.LoadOrientationType.BASE_VECTOR) : d.DirectionType.ToString(), out LoadConditions.LoadOrientationType type))
                 LoadPropertyData.OrientationType = type;
             LoadPropertyData.FlipOrientation = d.FlipDirection;
             LoadPropertyData.Trend = d.DegTrend;

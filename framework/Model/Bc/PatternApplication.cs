@@ -93,10 +93,10 @@ namespace RFC
             Pieces = new List<EntityPiece>();
             foreach (EntityPiece piece in pieces ?? new List<EntityPiece>())
             {
+                // Bolts go on face pieces only (an edge or vertex piece has a normal too, but no face).
                 Vector3D n = piece?.GetNormal();
-                if (n == null)
+                if (n == null || !(piece.Entity is Mesh mesh))
                     continue;
-                var mesh = (Mesh)piece.Entity;
                 var tris = piece.Indices.Count > 0 ? piece.Indices.Select(i => mesh.Triangles[i]).ToList() : mesh.Triangles.ToList();
                 Pieces.Add(piece);
                 _faces.Add(new Mesh(mesh.Vertices, tris));

@@ -346,12 +346,16 @@ namespace RFC
                         if (byUID.TryGetValue(uid, out CAD3DNode c) && !node.Children.Contains(c))
                             node.Children.Add(c);
                 }
-                // An applicator takes back its pieces from the piece nodes below it (their entity, level and indices, on its volume),
-                // as the edit windows and the re-laying of bolts read them; whole-body applications keep none.
+                // An applicator takes back its pieces from the piece nodes below it (their entity, level and indices, on the volume
+                // whose mesh holds them), as the edit windows and the re-laying of bolts read them; whole-body applications keep none.
                 foreach (var op in read.Select(r => r.node).OfType<PropertyApplicatorNode>().Where(o => o.SubEntityPieces.Count == 0))
                     foreach (var piece in op.Children.OfType<BoundaryApplicationGeometryNode>().Where(c => c.AppliedOn != EntityLevel.Body))
                     {
-                        op.SubEntityPieces.Add(new EntityPiece(op.Parents.OfType<GeometryNode>().FirstOrDefault(), piece.CleanEntity, piece.AppliedOn, piece.SubEntityIndices));
+                        var hosts = op.Parents.OfType<GeometryNode>().ToList();
+                        var host = hosts.FirstOrDefault(g => g.CleanEntity != null && piece.CleanEntity.Vertices.All(v => g.CleanEntity.Vertices.Any(w => w.DistanceTo(v) < 1e-9))) ?? hosts.FirstOrDefault();
+                        // A support pressure's piece node records None for a face.
+                        var level = piece.AppliedOn == EntityLevel.None && piece.CleanEntity is Mesh ? EntityLevel.Face : piece.AppliedOn;
+                        op.SubEntityPieces.Add(new EntityPiece(host, piece.CleanEntity, level, piece.SubEntityIndices));
                         op.AppliedGeometry.Add(Tuple.Create(piece.CleanEntity, piece.AppliedOn, piece.SubEntityIndices));
                     }
                 foreach (var (node, _, _) in read)

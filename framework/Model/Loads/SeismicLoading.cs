@@ -31,12 +31,16 @@ namespace RFC
             Z = other.Z;
         }
 
-        public LinearDirectionType DirectionType { get; set; } = LinearDirectionType.TrendPlunge;
-        public double DegTrend { get; set; }
-        public double DegPlunge { get; set; }
-        public double X { get; set; } = 1.0;
-        public double Y { get; set; }
-        public double Z { get; set; }
+        private LinearDirectionType _directionType = LinearDirectionType.TrendPlunge;
+        private double _degTrend, _degPlunge, _x = 1.0, _y, _z;
+
+        // Each change is raised, so what is bound to the direction (a load's orientation) follows an edit.
+        public LinearDirectionType DirectionType { get => _directionType; set { _directionType = value; RaisePropertyChanged(nameof(DirectionType)); } }
+        public double DegTrend { get => _degTrend; set { _degTrend = value; RaisePropertyChanged(nameof(DegTrend)); } }
+        public double DegPlunge { get => _degPlunge; set { _degPlunge = value; RaisePropertyChanged(nameof(DegPlunge)); } }
+        public double X { get => _x; set { _x = value; RaisePropertyChanged(nameof(X)); } }
+        public double Y { get => _y; set { _y = value; RaisePropertyChanged(nameof(Y)); } }
+        public double Z { get => _z; set { _z = value; RaisePropertyChanged(nameof(Z)); } }
 
         /// <summary>The direction as a vector: from trend and plunge (plunge positive downward, trend clockwise from +Y) for TrendPlunge, else (X, Y, Z).</summary>
         public Vector3D Vector

@@ -173,7 +173,8 @@ namespace RFC
             ResizeMode = ResizeMode.NoResize;
             DataContext = vm;
             LinearDirection d = vm.Direction;
-            var type = new ComboBox { ItemsSource = Enum.GetValues(typeof(LinearDirectionType)) };
+            // A load's kinds of direction: by trend and plunge it is its base vector.
+            var type = new ComboBox { ItemsSource = Enum.GetValues(typeof(LinearDirectionType)).Cast<LinearDirectionType>().Where(t => t != LinearDirectionType.TrendPlunge) };
             type.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, new Binding(nameof(LinearDirection.DirectionType)) { Source = d, Mode = BindingMode.TwoWay });
             var rows = new StackPanel
             {
