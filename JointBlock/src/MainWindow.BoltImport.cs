@@ -26,7 +26,7 @@ namespace JointBlock
                 CollectionViewSource.GetDefaultView(Project.BoltProvider.BoltPropertiesLibrary), Picked<ImportedBoltGeometryNode>("imported bolts"), IsStaged),
                 canRun: () => ImportedBoltsLauncher.CanLaunchEditImportedBoltsWindow(Project));
             Item(SupportMenu, "Snap Imported Bolts...", SnapImportedBolts,
-                canRun: () => Project.ActiveOperation == "Idle" && Project.GeomGraph.External != null && Pieces.SelectedNodes.OfType<ImportedBoltGeometryNode>().Any());
+                canRun: () => Idle() && Project.GeomGraph.External != null && Pieces.SelectedNodes.OfType<ImportedBoltGeometryNode>().Any());
         }
 
         /// <summary>

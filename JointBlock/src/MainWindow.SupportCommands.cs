@@ -13,7 +13,7 @@ namespace JointBlock
         {
             _supportCommands = new HostSupportCommands(Workspace);
             Item(SupportMenu, "Add Bolts...", () => _supportCommands.LaunchAddBoltWindow(Project, Project.MaterialsLibraryProvider, Project.BoltProvider,
-                DesignStandardInUse, Document.CADProjectViewContext.ViewportLayout, false, IsStaged));
+                DesignStandardInUse, Document.CADProjectViewContext.ViewportLayout, false, IsStaged), canRun: Idle);
             Item(SupportMenu, "Edit Bolts...", () =>
             {
                 var node = Picked<BoltGeometryNode>("bolt", n => FromAddBolts(n.ParentOperation as BoltOperationNode));
@@ -21,7 +21,7 @@ namespace JointBlock
                 if (operation != null)
                     _supportCommands.LaunchAddBoltWindow(Project, Project.MaterialsLibraryProvider, Project.BoltProvider, DesignStandardInUse,
                         Document.CADProjectViewContext.ViewportLayout, true, IsStaged, operation, node, operation.AppliedProperty as BlockJointBoltData, operation.SubEntityPieces);
-            });
+            }, canRun: Idle);
             Item(SupportMenu, "Add Bolt Pattern...", () => SupportCommands.LaunchAddBoltPatternWindow(Project, Project.MaterialsLibraryProvider, Project.BoltProvider,
                 DesignStandardInUse, Document.CADProjectViewContext.ViewportLayout, IsStaged, SupportCommands.AddBoltPattern).Show());
             Item(SupportMenu, "Edit Bolt Pattern...", () =>

@@ -57,6 +57,9 @@ namespace JointBlock
 
         private bool DesignStandardInUse => Project.AnalysisSetting.designStandardSettings.DesignStandardInUse;
 
+        /// <summary>No command is running (e.g. the bolts window, one at a time, marks its own as running until it closes).</summary>
+        private bool Idle() => Project.ActiveOperation == "Idle";
+
         /// <summary>What is picked in the view (the graph's selection).</summary>
         private ActivePieces Pieces => Project.GeomGraph.GeometryDisplayControl;
 

@@ -77,6 +77,8 @@ namespace RFC
             _addTemplate = selectedProp;
 
             Content = BuildLayout(isSingleProperty);
+            // The selection may not change above (the list selects its first item on its own), so the property is shown here.
+            ShowSelected();
         }
 
         /// <summary>Makes a new property from the selected one (the kind's add handler).</summary>
