@@ -44,9 +44,12 @@ namespace RFC
             bool isSingleProperty, double width, double height, bool isResizable)
             : this(parent, proj, library, propertyType, null, specificProperty, usedProperties, isReadOnly, allowEmptyList, userControlVMs, isSingleProperty, width, height, isResizable)
         {
+            // The chained constructor showed the selected property; it is shown again with the control added.
             if (userControlType != null)
+            {
                 AddUserControl(userControlType, userControlVMs);
-            ShowSelected();
+                ShowSelected();
+            }
         }
 
         /// <param name="propertyNamesToBoundUserControls">tree nodes shown by a user control (of the map userControlVMs) instead of their grid rows</param>
