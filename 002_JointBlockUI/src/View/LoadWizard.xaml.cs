@@ -228,7 +228,7 @@ namespace JointBlock_UI.View {
 
         public string radius_label {
             get {
-                return "Radius (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
+                return "Radius (" + units.length(RFC.Units.LabelLength.L) + ")";
             }
         }
 
@@ -1267,7 +1267,7 @@ namespace JointBlock_UI.View {
                 e.Cancel = true;
             }
             else if (ch == "Magnitude") {
-                e.Column.Header = "Magnitude (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
+                e.Column.Header = "Magnitude (" + units.pressure(RFC.Units.LabelLength.L) + ")";
                 e.Column.DisplayIndex = 0;
                 e.Cancel = false;
             }
@@ -1278,7 +1278,7 @@ namespace JointBlock_UI.View {
 
         public string MagnitudeTitle {
             get {
-                return "Magnitude (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
+                return "Magnitude (" + units.pressure(RFC.Units.LabelLength.L) + ")";
             }
         }
 
@@ -1308,20 +1308,20 @@ namespace JointBlock_UI.View {
                 e.Cancel = true;
             }
             else if (ch == "X") {
-                e.Column.Header = "U (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
+                e.Column.Header = "U (" + units.length(RFC.Units.LabelLength.L) + ")";
                 e.Column.DisplayIndex = 0;
                 e.Cancel = false;
             }
             else if (ch == "Y") {
                 e.Column.DisplayIndex = 1;
-                e.Column.Header = "V (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
+                e.Column.Header = "V (" + units.length(RFC.Units.LabelLength.L) + ")";
                 e.Cancel = false;
             }
             else if (ch == "Z") {
                 e.Cancel = true;
             }
             else if (ch == "CommonValue") {
-                e.Column.Header = "Magnitude (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
+                e.Column.Header = "Magnitude (" + units.pressure(RFC.Units.LabelLength.L) + ")";
                 e.Cancel = false;
             }
             else {
@@ -1397,17 +1397,17 @@ namespace JointBlock_UI.View {
         }
         public string U_header {
             get {
-                return "U (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
+                return "U (" + units.length(RFC.Units.LabelLength.L) + ")";
             }
         }
         public string V_header {
             get {
-                return "V (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
+                return "V (" + units.length(RFC.Units.LabelLength.L) + ")";
             }
         }
         public string Magnitude_header {
             get {
-                return "Magnitude (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
+                return "Magnitude (" + units.pressure(RFC.Units.LabelLength.L) + ")";
             }
         }
         public bool ui_visible {
@@ -1440,7 +1440,7 @@ namespace JointBlock_UI.View {
             if (params_.mode == BCGeometryApplicationMode.COORDINATES
                 || load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform) {
                 label_txt = magnitude.ToString("g6");
-                label_txt = (id + 1).ToString() + ": " + label_txt + " (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
+                label_txt = (id + 1).ToString() + ": " + label_txt + " (" + units.pressure(RFC.Units.LabelLength.L) + ")";
             }
             if (params_.mode == BCGeometryApplicationMode.COORDINATES && load_prop.LoadTypeIndex != LoadConditions.LoadType.NonUniform) {
                 label_txt = (id + 1).ToString();
@@ -1466,20 +1466,20 @@ namespace JointBlock_UI.View {
                 // Labels are placed in sketch coordinates with the shape centred on the origin. W
                 // sits below the bottom edge and H beside the right edge.
                 Point3D ptt = new Point3D(0, -params_.rectangular.height / 2d, 0d);
-                string txt = "W = " + params_.rectangular.width.ToString("g6") + " (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
+                string txt = "W = " + params_.rectangular.width.ToString("g6") + " (" + units.length(RFC.Units.LabelLength.L) + ")";
                 TextLabelWithOffset tt = new(ptt, txt, font_material_name, textColor, outtextColor, new Point2D(0, -10));
                 tt.Selectable = false;
                 _viewport_layout.Labels.Add(tt);
 
                 Point3D ptt2 = new Point3D(params_.rectangular.width / 2d, 0, 0d);
-                string txt2 = "H = " + params_.rectangular.height.ToString("g6")  + " (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
+                string txt2 = "H = " + params_.rectangular.height.ToString("g6")  + " (" + units.length(RFC.Units.LabelLength.L) + ")";
                 TextLabelWithOffset tt2 = new(ptt2, txt2, font_material_name, textColor, outtextColor, new Point2D(40, 0));
                 tt2.Selectable = false;
                 _viewport_layout.Labels.Add(tt2);
             }
             else if (params_.mode == BCGeometryApplicationMode.CIRCLE) {
                 Point3D ptt = new Point3D(0, -params_.circle.radius, 0d);
-                string txt = "R = " + params_.circle.radius.ToString("g6") + " (" + units.length(RFC.Units.LabelLength.SHORT) + ")";
+                string txt = "R = " + params_.circle.radius.ToString("g6") + " (" + units.length(RFC.Units.LabelLength.L) + ")";
                 TextLabelWithOffset tt = new(ptt, txt, font_material_name, textColor, outtextColor, new Point2D(0, -10));
                 tt.Selectable = false;
                 _viewport_layout.Labels.Add(tt);

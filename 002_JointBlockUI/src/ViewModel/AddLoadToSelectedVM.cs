@@ -218,7 +218,7 @@ namespace JointBlock_UI.ViewModel
             }
         }
 
-        public string DeltaUnitText => $"({_model.LoadPropertyData.StagedProject.GetUnits().force(Units.LabelLength.LONG)}/{_model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.LONG)})";
+        public string DeltaUnitText => $"({_model.LoadPropertyData.StagedProject.GetUnits().force(Units.LabelLength.FULL)}/{_model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.FULL)})";
 
 
         public bool UniformMagnitudeVisibility => LoadTypeIndex == LoadConditions.LoadType.Uniform;
@@ -259,9 +259,9 @@ namespace JointBlock_UI.ViewModel
                 var units = _model.LoadPropertyData.StagedProject.GetUnits();
                 switch (_appliedOn)
                 {
-                    case EntityLevel.Face: return $"({units.force(Units.LabelLength.LONG)}/{units.length(Units.LabelLength.LONG)}2)";
-                    case EntityLevel.Edge: return $"({units.force(Units.LabelLength.LONG)}/{units.length(Units.LabelLength.LONG)})";
-                    default: return $"({units.force(Units.LabelLength.LONG)})";
+                    case EntityLevel.Face: return $"({units.force(Units.LabelLength.FULL)}/{units.length(Units.LabelLength.FULL)}2)";
+                    case EntityLevel.Edge: return $"({units.force(Units.LabelLength.FULL)}/{units.length(Units.LabelLength.FULL)})";
+                    default: return $"({units.force(Units.LabelLength.FULL)})";
                 }
             }
         }

@@ -73,8 +73,8 @@ namespace JointBlock_UI.ViewModel
             jointSetList = jointSetList_;
 
             // Column headers carry the current angle unit label, fixed when the dialog is built.
-            dipHeader = string.Format("Dip ({0})", units.angle(Units.LabelLength.SHORT));
-            dipDirectionHeader = string.Format("Dip Direction ({0})", units.angle(Units.LabelLength.SHORT));
+            dipHeader = string.Format("Dip ({0})", units.angle(Units.LabelLength.L));
+            dipDirectionHeader = string.Format("Dip Direction ({0})", units.angle(Units.LabelLength.L));
 
         }
 

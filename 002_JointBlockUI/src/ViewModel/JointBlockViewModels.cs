@@ -73,10 +73,10 @@ namespace JointBlock_UI.ViewModel
             }
         }
 
-        public string DipString { get => $"Mean Dip ({units.angle(Units.LabelLength.SHORT)}):"; }
-        public string DipDirectionString { get => $"Mean Dip Direction ({units.angle(Units.LabelLength.SHORT)}):"; }
-        public string RadiusString { get => $"Mean Radius ({units.length(Units.LabelLength.SHORT)}):"; }
-        public string SpacingString { get => $"Mean Spacing ({units.length(Units.LabelLength.SHORT)}):"; }
+        public string DipString { get => $"Mean Dip ({units.angle(Units.LabelLength.L)}):"; }
+        public string DipDirectionString { get => $"Mean Dip Direction ({units.angle(Units.LabelLength.L)}):"; }
+        public string RadiusString { get => $"Mean Radius ({units.length(Units.LabelLength.L)}):"; }
+        public string SpacingString { get => $"Mean Spacing ({units.length(Units.LabelLength.L)}):"; }
 
         public SyntheticJointData.eSpacingOption spacingOption
         {
@@ -398,7 +398,7 @@ namespace JointBlock_UI.ViewModel
                 tableID++;
             }
 
-            UnitString = string.Format("Radius ({0})", _units.length(Units.LabelLength.SHORT));
+            UnitString = string.Format("Radius ({0})", _units.length(Units.LabelLength.L));
 
             _jointsView = selectableJointsView;
             // The joints view is deselected before the first joint is auto-selected so only the

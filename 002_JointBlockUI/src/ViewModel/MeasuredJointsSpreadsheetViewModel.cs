@@ -883,7 +883,7 @@ namespace JointBlock_UI.ViewModel
             bool shearModelOptionUsePolynomialRock = shearModelOptionUseShearModel && jointStrengthType == JointStrengthType.GENERALIZED_HOEK_BROWN;
             bool shearModelOptionUsePerturbation = shearModelOptionUseShearModel && jointStrengthType == JointStrengthType.POWER_CURVE;
 
-            Units.LabelLength labelLength = RFC.Units.LabelLength.SHORT;
+            Units.LabelLength labelLength = RFC.Units.LabelLength.L;
             //set up header row            
             this.Captions.Clear();
 

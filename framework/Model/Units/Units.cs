@@ -25,9 +25,11 @@ namespace RFC
             Tons
         }
 
+        /// <summary>L: the unit's symbol ("kPa"); FULL and LONG: its name ("kilopascals").</summary>
         public enum LabelLength
         {
-            SHORT,
+            L,
+            FULL,
             LONG
         }
 
@@ -99,15 +101,15 @@ namespace RFC
             return Round(value / oldUnits.Factor(type) * newUnits.Factor(type), decimals);
         }
 
-        private static string Label(string[] labels, LabelLength length) => labels[length == LabelLength.SHORT ? 0 : 1];
+        private static string Label(string[] labels, LabelLength length) => labels[length == LabelLength.L ? 0 : 1];
 
-        public string force(LabelLength length = LabelLength.SHORT) => Label(_systems[Unit_System].forceLabel, length);
-        public string length(LabelLength length = LabelLength.SHORT) => Label(_systems[Unit_System].lengthLabel, length);
-        public string pressure(LabelLength length = LabelLength.SHORT) => Label(_systems[Unit_System].stressLabel, length);
-        public string angle(LabelLength length = LabelLength.SHORT) => length == LabelLength.SHORT ? "deg" : "degrees";
+        public string force(LabelLength length = LabelLength.L) => Label(_systems[Unit_System].forceLabel, length);
+        public string length(LabelLength length = LabelLength.L) => Label(_systems[Unit_System].lengthLabel, length);
+        public string pressure(LabelLength length = LabelLength.L) => Label(_systems[Unit_System].stressLabel, length);
+        public string angle(LabelLength length = LabelLength.L) => length == LabelLength.L ? "deg" : "degrees";
 
         /// <summary>The label of a kind of quantity in the given units ("" for a dimensionless one).</summary>
-        public static string GetUnitString(Unit.UnitType type, Units units, LabelLength length = LabelLength.SHORT)
+        public static string GetUnitString(Unit.UnitType type, Units units, LabelLength length = LabelLength.L)
         {
             string l = units.length(length);
             switch (type)
