@@ -11,6 +11,8 @@ using AlroRio.Model.Results;
 using System.Drawing;
 using AlroRio.Model;
 using System.IO;
+using CSharpFunctionalExtensions;
+using Entity = devDept.Eyeshot.Entities.Entity; // CSharpFunctionalExtensions has an Entity too
 using KinematicEngine;
 using CM2Util;
 using System.IO.Compression;
