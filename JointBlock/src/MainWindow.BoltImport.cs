@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Data;
@@ -36,77 +35,24 @@ namespace JointBlock
         private void SnapImportedBolts()
         {
             var nodes = Pieces.SelectedNodes.OfType<ImportedBoltGeometryNode>().ToList();
-            var vm = new SnapBoltsVM(Project, nodes);
+            var vm = new SnapBoltsVM();
             RFCApp.CurrentRFCApp.DialogLauncher.ShowDialog(vm);
-            if (vm.DialogResult)
-                Project.UndoRedoManager.DoAction(nodes.Count == 1 ? new SnapBoltsAction(nodes[0], vm.Snapped[nodes[0]]) : new SnapBoltsMultipleNodesAction(nodes, vm.Snapped));
+            if (!vm.DialogResult)
+                return;
+            var surface = new SnapBoltsHelper.SnapBoltsRTree((Mesh)Project.GeomGraph.External.CleanEntity);
+            var snapped = nodes.ToDictionary(n => n, n => new ObservableCollection<ImportedBoltGeometryData>(SnapBoltsHelper.UpdateImportedBoltData(
+                surface, n.BoltGeometryDataList, Project.AnalysisSetting.boltSnapTolerancePercentage, vm.Method, out _)));
+            Project.UndoRedoManager.DoAction(nodes.Count == 1 ? new SnapBoltsAction(nodes[0], snapped[nodes[0]]) : new SnapBoltsMultipleNodesAction(nodes, snapped));
         }
     }
 
-    /// <summary>
-    /// The view model of 002's SnapBoltsUserControl: the bolts of the nodes snapped onto the external surface by the method chosen
-    /// (SnapBoltsHelper), previewed in the model (PreviewImportedBolts; the bolts that find no place on the surface in the highlight colour).
-    /// </summary>
+    /// <summary>The view model of 002's SnapBoltsUserControl: how the bolts are snapped (SnapBoltsHelper), along their direction or to the closest point.</summary>
     public class SnapBoltsVM : DialogViewModelBase
     {
-        private readonly SolveTorProject _proj;
-        private readonly List<ImportedBoltGeometryNode> _nodes;
-        private readonly SnapBoltsHelper.SnapBoltsRTree _surface;
-        private SnapBoltsHelper.SnapBoltsType _method = SnapBoltsHelper.SnapBoltsType.BoltDirection;
-
-        public SnapBoltsVM(SolveTorProject proj, List<ImportedBoltGeometryNode> nodes)
-        {
-            _proj = proj;
-            _nodes = nodes;
-            _surface = new SnapBoltsHelper.SnapBoltsRTree((Mesh)proj.GeomGraph.External.CleanEntity);
-            Snap();
-        }
-
         public override string DefaultTitle => "Snap Imported Bolts";
 
         public Array Methods => Enum.GetValues(typeof(SnapBoltsHelper.SnapBoltsType));
 
-        public SnapBoltsHelper.SnapBoltsType Method
-        {
-            get => _method;
-            set { _method = value; Snap(); }
-        }
-
-        /// <summary>How many bolts snap, and the tolerance.</summary>
-        public string Summary { get; private set; }
-
-        /// <summary>Each node's bolts as snapped.</summary>
-        public Dictionary<ImportedBoltGeometryNode, ObservableCollection<ImportedBoltGeometryData>> Snapped { get; } =
-            new Dictionary<ImportedBoltGeometryNode, ObservableCollection<ImportedBoltGeometryData>>();
-
-        private void Snap()
-        {
-            double tolerance = _proj.AnalysisSetting.boltSnapTolerancePercentage;
-            var preview = new List<Tuple<Entity, string, PropertyData, LabelModel>>();
-            int snapped = 0, all = 0;
-            foreach (var node in _nodes)
-            {
-                Snapped[node] = new ObservableCollection<ImportedBoltGeometryData>(
-                    SnapBoltsHelper.UpdateImportedBoltData(_surface, node.BoltGeometryDataList, tolerance, _method, out List<bool> found));
-                var colour = node.Property.ImportedBoltData?.Colour ?? System.Windows.Media.Colors.Gray;
-                var entity = PreviewImportedBolts.CreatePreviewedBoltsCollectionEntity(Snapped[node], System.Drawing.Color.FromArgb(colour.A, colour.R, colour.G, colour.B));
-                for (int i = 0; i < found.Count; i++)
-                    if (!found[i])
-                        entity.VertexColors[2 * i] = entity.VertexColors[2 * i + 1] = PreviewedSnapBoltsCollectionEntity.HighlightColor;
-                entity.FinalizeDrawers();
-                preview.Add(Tuple.Create((Entity)entity, node.Name, (PropertyData)null, (LabelModel)null));
-                snapped += found.Count(f => f);
-                all += found.Count;
-            }
-            _proj.GeomGraph.TemporaryGeom.SetPreview(preview);
-            Summary = $"{snapped} of {all} bolts meet the external surface within {tolerance} % of their length (Settings > Advanced); the others stay as they are.";
-            NotifyAllPropertiesChanged();
-        }
-
-        public override void Cleanup()
-        {
-            _proj.GeomGraph.TemporaryGeom.EndPreview();
-            base.Cleanup();
-        }
+        public SnapBoltsHelper.SnapBoltsType Method { get; set; } = SnapBoltsHelper.SnapBoltsType.BoltDirection;
     }
 }
