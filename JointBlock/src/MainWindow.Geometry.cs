@@ -37,7 +37,8 @@ namespace JointBlock
             Item(GeometryMenu, "Divide Volumes by Joint Surfaces", () => Do(new JointSurfacePartitionExternalAction(Project.GeomGraph)));
         }
 
-        private static bool IsTunnelProfile(GeometryNode node) => node.Role == CAD3DGraph.EXCAVATION_ROLE && node.CleanEntity is LinearPath;
+        /// <summary>A profile TunnelProfileAction added: the primitive node holding a polyline (read from a file, it holds the role "Geology").</summary>
+        private static bool IsTunnelProfile(GeometryNode node) => node is PrimitiveGeomNode && node.CleanEntity is LinearPath;
 
         /// <summary>A polyline drawn in the view as for a synthetic joint set (clicks, then Edit > Done); drawn gets its points when there are two or more.</summary>
         private void DrawPolyline(Action<IList<Point3D>> drawn)

@@ -11,12 +11,20 @@ namespace Tests.Framework
         public TestProperty(string name = "Test") : base("Property", null) { Name = name; }
     }
 
-    /// <summary>A project over a plain graph (the program's own graph can't load under Mono), with the stages named.</summary>
+    /// <summary>A plain graph (the program's own graph can't load under Mono) that can also add a node straight to its node list, as 003's graph does.</summary>
+    class PlainGraph : CAD3DGraph
+    {
+        public PlainGraph(IStagedProject project) : base(project) { }
+
+        public void AddToNodes(CAD3DNode node) => NodesWritable.Add(node);
+    }
+
+    /// <summary>A project over a plain graph, with the stages named.</summary>
     class GraphProject : CAD3DProject
     {
         public GraphProject(params string[] stages) : base("model.proj", true, new ImmediateLongActionHandler(), "Model")
         {
-            _geomGraph = new CAD3DGraph(this);
+            _geomGraph = new PlainGraph(this);
             foreach (string name in stages)
                 addStage(new Stage(name));
         }

@@ -106,5 +106,55 @@ namespace Tests.Framework
             bolt.UpdateLocationInfo(heads.Skip(1).ToList(), new Dictionary<int, int> { { 0, 0 } });
             Assert.Equal(heads.Skip(1), ((BoltGeometryNode)bolt.Children.Single()).StartLocations);
         }
+
+        /// <summary>
+        /// A bolt pattern over two faces, laid 1 + 0 and added as 003's AlroRioGraph adds it (attached to the volume, performed, then it and
+        /// its bolt nodes added to the node list), is held once, and undo takes it all out; 003's node writer writes it so that its reader
+        /// opens it with each node once, and re-laid after the open, each face gets its bolt.
+        /// </summary>
+        [Fact]
+        public void ABoltPatternAddedAsTheProgramAddsItIsHeldOnceAndOpens()
+        {
+            var source = new GraphProject("Stage 1");
+            var graph = (PlainGraph)source.GeomGraph;
+            var rock = graph.addPrimitive(null, Box(0, 0, 0, 2, 1, 1), "Rock", CAD3DGraph.GEOLOGY_ROLE, null, false, false);
+            var faces = new[] { 0, 2 }.Select(i => new EntityPiece(rock, rock.CleanEntity, EntityLevel.Face, new List<int> { i })).ToList();
+            var pattern = new JointBlockBoltOperationNode("pattern", "<bolt pattern>", new List<GeometryNode> { rock }, faces, new List<Point3D> { new Point3D(0.5, 0.5, 0) },
+                new Dictionary<int, int> { { 0, 0 } }, null, new BoltApplicationProperties(), null, graph);
+            Assert.True(pattern.perform());
+            graph.AddToNodes(pattern);
+            foreach (var child in pattern.Children)
+                graph.AddToNodes(child);
+            Assert.Equal(4, graph.Nodes.Count);
+
+            var target = new GraphProject("Stage 1");
+            GraphFixtures.SaveAndRead(new SolveTorNodeWriter(source), new SolveTorNodeReader(target));
+            Assert.Equal(4, target.GeomGraph.Nodes.Count);
+            var read = (BoltOperationNode)target.GeomGraph.Nodes.Single(n => n.UID == "pattern");
+            read.UpdateLocationInfo(new List<Point3D> { new Point3D(0.5, 0.5, 0), new Point3D(0.5, 0.5, 1) }, new Dictionary<int, int> { { 0, 0 }, { 1, 1 } });
+            Assert.Equal(new[] { 1, 1 }, read.Children.Cast<BoltGeometryNode>().Select(b => b.StartLocations.Count));
+
+            Assert.True(graph.removeSubTreeFromGraph(pattern));
+            Assert.Same(rock, Assert.Single(graph.Nodes));
+        }
+
+        /// <summary>
+        /// A tunnel's reprofile read by 003's node reader holds the role "Geology" (as any excavation-role node read); Divide Volumes
+        /// still tells it by its node and divides the rock by it into the rock around the tunnel and the rock inside it.
+        /// </summary>
+        [Fact]
+        public void ATunnelReadFromAFileStillDividesTheRock()
+        {
+            var source = new GraphProject("Stage 1");
+            source.GeomGraph.addPrimitive(null, Box(0, 0, 0, 10, 10, 10), "Rock", CAD3DGraph.GEOLOGY_ROLE, null, false, false);
+            var ring = new LinearPath(new[] { new Point3D(-1, 4, 4), new Point3D(-1, 6, 4), new Point3D(-1, 6, 6), new Point3D(-1, 4, 6), new Point3D(-1, 4, 4) });
+            var profile = source.GeomGraph.addPrimitive(ring, null, "Tunnel", CAD3DGraph.EXCAVATION_ROLE, null, true, false);
+            source.GeomGraph.addReprofile(profile, Box(-1, 4, 4, 11, 6, 6));
+
+            var target = new GraphProject("Stage 1");
+            GraphFixtures.SaveAndRead(new SolveTorNodeWriter(source), new SolveTorNodeReader(target));
+            Assert.True(new PartitionExternalAction(target.GeomGraph).Do());
+            Assert.Equal(new[] { 40.0, 960.0 }, target.GeomGraph.getExternalVolumeLeaves().Select(v => System.Math.Round(Volume((Mesh)v.CleanEntity), 6)).OrderBy(v => v));
+        }
     }
 }

@@ -186,8 +186,8 @@ namespace RFC
             PieceIndex = BoltIndexToPieceIndex.DefaultIfEmpty(-1).First();
         }
 
-        /// <summary>The index of this node's piece in its applicator's AppliedGeometry (restored from a file: its bolts' piece index; -1 without bolts).</summary>
-        public int PieceIndex { get; } = -1;
+        /// <summary>The index of this node's piece in its applicator's AppliedGeometry (read from a file: its place among the applicator's pieces).</summary>
+        public int PieceIndex { get; internal set; } = -1;
 
         /// <summary>
         /// One bolt per location on this node's piece: from the location, Length along the

@@ -6,13 +6,18 @@ using devDept.Geometry;
 
 namespace RFC
 {
-    /// <summary>An observable collection that also tells of each change just before it is made.</summary>
+    /// <summary>
+    /// An observable collection that holds each item once (adding an item it holds changes nothing) and also tells of each
+    /// change just before it is made.
+    /// </summary>
     public class PreviewObservableCollection<T> : ObservableCollection<T>
     {
         public event NotifyCollectionChangedEventHandler PreviewCollectionChanged;
 
         protected override void InsertItem(int index, T item)
         {
+            if (Contains(item))
+                return;
             PreviewCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
             base.InsertItem(index, item);
         }

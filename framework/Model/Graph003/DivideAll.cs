@@ -15,8 +15,8 @@ namespace RFC
 
     /// <summary>
     /// Divides the model's volumes (exps: the external volume leaves but the excavation volumes, less the inactive ones) by the
-    /// splitting surfaces (spls: here the excavation volumes, e.g. a tunnel's reprofile; subclasses add theirs, less the inactive
-    /// ones). Each piece becomes a child geometry node with the role and the staged properties of the volume it came from. The
+    /// splitting surfaces (spls: here the excavation volumes, a tunnel's reprofiles, told by their node type, as a reprofile read
+    /// from a file holds the role "Geology"; subclasses add theirs, less the inactive ones). Each piece becomes a child geometry node with the role and the staged properties of the volume it came from. The
     /// volumes divided and the excavation volumes become its parents.
     /// </summary>
     public partial class DivideAllOperationNode : OperationNode
@@ -41,7 +41,7 @@ namespace RFC
 
         protected virtual bool getExps(out IEnumerable<IGraphGeometryNode> igns)
         {
-            igns = GeomGraph.getExternalVolumeLeaves().Where(g => !_inactiveExps.Contains(g) && g.Role != CAD3DGraph.EXCAVATION_ROLE).ToList();
+            igns = GeomGraph.getExternalVolumeLeaves().Where(g => !_inactiveExps.Contains(g) && !(g is ReprofileNode)).ToList();
             return true;
         }
 
@@ -56,7 +56,7 @@ namespace RFC
         {
             if (!getExps(out var exps))
                 return;
-            _excavations = GeomGraph.getExternalVolumeLeaves().Where(g => g.Role == CAD3DGraph.EXCAVATION_ROLE).ToList();
+            _excavations = GeomGraph.getExternalVolumeLeaves().Where(g => g is ReprofileNode).ToList();
             foreach (GeometryNode exp in exps.OfType<GeometryNode>().Concat(_excavations))
             {
                 addParent(exp);

@@ -348,6 +348,7 @@ namespace RFC
                 }
                 // An applicator takes back its pieces from the piece nodes below it (their entity, level and indices, on the volume
                 // whose mesh holds them), as the edit windows and the re-laying of bolts read them; whole-body applications keep none.
+                // A bolt node's piece is the one at its place among them, bolts or none on it.
                 foreach (var op in read.Select(r => r.node).OfType<PropertyApplicatorNode>().Where(o => o.SubEntityPieces.Count == 0))
                     foreach (var piece in op.Children.OfType<BoundaryApplicationGeometryNode>().Where(c => c.AppliedOn != EntityLevel.Body))
                     {
@@ -355,6 +356,8 @@ namespace RFC
                         var host = hosts.FirstOrDefault(g => g.CleanEntity != null && piece.CleanEntity.Vertices.All(v => g.CleanEntity.Vertices.Any(w => w.DistanceTo(v) < 1e-9))) ?? hosts.FirstOrDefault();
                         // A support pressure's piece node records None for a face.
                         var level = piece.AppliedOn == EntityLevel.None && piece.CleanEntity is Mesh ? EntityLevel.Face : piece.AppliedOn;
+                        if (piece is BoltForceDiagramGeometryNode bolts)
+                            bolts.PieceIndex = op.AppliedGeometry.Count;
                         op.SubEntityPieces.Add(new EntityPiece(host, piece.CleanEntity, level, piece.SubEntityIndices));
                         op.AppliedGeometry.Add(Tuple.Create(piece.CleanEntity, piece.AppliedOn, piece.SubEntityIndices));
                     }
