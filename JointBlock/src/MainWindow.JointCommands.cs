@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using AlroRio.Model;
+using BlockEngineGeometry;
 using CM2Util;
 using devDept.Eyeshot.Entities;
 using JointBlock_Model;
@@ -37,8 +39,40 @@ namespace JointBlock
                     _jointCommands.AddEditSyntheticJointSet(Project, Document, IsProbabilistic, node);
             });
             Item(JointsMenu, "Trim Joints to Volumes...", TrimJoints);
-            Item(JointsMenu, JointCommands.DELETE_SELECTED_MEASURED_JOINTS_OP, () => _jointCommands.DeleteSelectedMeasuredJoints(Project, Project.JointProvider,
-                PickedDiscsNode, MeasuredJointsView(PickedDiscsNode).GetSelectedJointIDs()), canRun: () => PickedDiscsNode != null);
+            Item(JointsMenu, JointCommands.DELETE_SELECTED_MEASURED_JOINTS_OP, DeleteSelectedMeasuredJoints, canRun: () => PickedDiscsNode != null);
+            Item(JointsMenu, "Create Joint Traces", CreateJointTraces);
+        }
+
+        /// <summary>Deletes the picked discs of the measured joints node (the whole node when they are all of them), then unpicks them.</summary>
+        private void DeleteSelectedMeasuredJoints()
+        {
+            MeasuredJointsNode node = PickedDiscsNode;
+            Project.JointProvider.ActiveOperation = JointCommands.DELETE_SELECTED_MEASURED_JOINTS_OP;
+            Project.UndoRedoManager.DoAction(new DeleteSelectedMeasuredJointsAction(MeasuredJointsView(node).GetSelectedJointIDs().ToList(), node.measuredJointData, node, Project));
+            Pieces.ClearSelection(this);
+            Project.JointProvider.ActiveOperation = "Idle";
+        }
+
+        /// <summary>
+        /// The traces of the leaf joint nodes' joints on the external geology of each stage (JointTraces.OnStages) as one node,
+        /// through AddJointTracesAction; the traces made before go with it (as when the joints or the external volume change).
+        /// </summary>
+        private void CreateJointTraces()
+        {
+            var volumes = Project.AlroRioGraph.getExternalVolumeLeaves().ToList();
+            // A stage's external geology: the volume leaves of geology role not excavated at that stage.
+            var traces = JointTraces.OnStages(Project.Stages, stage => volumes.Select(v => ExternalToVolumeGeometryObjectConverter.TryConvertNodeToGeologyVolumeGeometryObject(v, out var vo, stage) ? vo : null)
+                .Where(vo => vo != null).ToList(), Project.AlroRioGraph.getLeafJointNodes().SelectMany(n => n.CleanEntities.OfType<Mesh>()).ToList(), out var stageIndices);
+            if (traces.Count == 0)
+            {
+                MessageBox.Show(this, "No joint meets the surface of the external geology.", Title);
+                return;
+            }
+            var action = new AddJointTracesAction(Project.JointProvider, volumes.Where(v => v.Role == CAD3DGraph.GEOLOGY_ROLE), traces,
+                stageIndices.ToDictionary(kv => kv.Key, kv => new JointTraceData(Project, kv.Value)));
+            if (Project.JointProvider.GetJointTraceNode() != null)
+                Project.DeleteJointTraceOnExternalOrJointsChanged(action);
+            Do(action);
         }
 
         /// <summary>The measured joints node whose discs are picked, if any.</summary>
@@ -76,6 +110,8 @@ namespace JointBlock
                 if (!SurfaceCropper.SurfaceCropping(volume, discs, out Dictionary<int, Mesh> inside) || inside.Count == 0
                     || Project.AlroRioGraph.addJointsTrimOperationNode(discs.Select((d, i) => inside.TryGetValue(i, out Mesh m) ? m : null).ToList(), set, volumes.Select(v => v.UID)) == null)
                     MessageBox.Show(this, "No joint of " + set.Name + " lies in the volumes chosen.", Title);
+                else
+                    InvalidateResults();
             }
         }
     }
@@ -88,14 +124,29 @@ namespace JointBlock
         /// <summary>Adds a set (a polyline drawn first) or edits the node's.</summary>
         public void AddEditSyntheticJointSet(SolveTorProject proj, CADDocumentViewModel document, bool isProbabilistic, SyntheticJointsNode node) =>
             AddEditSyntheticJoint(proj, document, proj.JointProvider, isProbabilistic, node == null ? "Add" : "EditGeometry", node);
+    }
 
-        /// <summary>Deletes the node's measured joints of the IDs given (the whole node when they are all of them), then unpicks them.</summary>
-        public void DeleteSelectedMeasuredJoints(CAD3DProject proj, IJointActionProvider jointProvider, MeasuredJointsNode node, IEnumerable<string> jointIDs)
+    /// <summary>
+    /// The joint traces of each stage: the joints' traces on the shell of the external geology the stage holds, found by 005's
+    /// JointTraceHelper. All stages' traces are in one list; each stage has the indices of its own (its JointTraceData's).
+    /// </summary>
+    public static class JointTraces
+    {
+        public static List<LinearPath> OnStages(IEnumerable<Stage> stages, Func<Stage, List<VolumeGeometryObject>> geologyAt, List<Mesh> joints, out Dictionary<Stage, List<int>> stageIndices)
         {
-            jointProvider.ActiveOperation = DELETE_SELECTED_MEASURED_JOINTS_OP;
-            proj.UndoRedoManager.DoAction(new DeleteSelectedMeasuredJointsAction(jointIDs.ToList(), node.measuredJointData, node, proj));
-            proj.GeomGraph.GeometryDisplayControl.ClearSelection(this);
-            jointProvider.ActiveOperation = "Idle";
+            var traces = new List<LinearPath>();
+            stageIndices = new Dictionary<Stage, List<int>>();
+            foreach (Stage stage in stages)
+            {
+                var own = new List<int>();
+                if (JointTraceHelper.GetExternalGeologyShell(geologyAt(stage), out Mesh shell, out _) && JointTraceHelper.GetJointTrace(joints, shell, out List<LinearPath> found))
+                {
+                    own.AddRange(Enumerable.Range(traces.Count, found.Count));
+                    traces.AddRange(found);
+                }
+                stageIndices[stage] = own;
+            }
+            return traces;
         }
     }
 }

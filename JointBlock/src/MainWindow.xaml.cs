@@ -166,14 +166,28 @@ namespace JointBlock
 
         private void ShowSettings(string header) => new SettingsWindow(this, Project, header).ShowDialog();
 
-        /// <summary>The borehole settings of the project's graph, edited in place.</summary>
-        private void ShowBoreholeSettings() => new Window
+        /// <summary>The borehole settings of the project's graph, edited in place; the results no longer hold then.</summary>
+        private void ShowBoreholeSettings()
         {
-            Owner = this,
-            Title = "Boreholes",
-            SizeToContent = SizeToContent.WidthAndHeight,
-            Content = new JointBlock_UI.BoreholeSettingsUC { DataContext = new JointBlock_UI.BoreholeSettingsUCVM(Project.boreholeSettings) }
-        }.ShowDialog();
+            new Window
+            {
+                Owner = this,
+                Title = "Boreholes",
+                SizeToContent = SizeToContent.WidthAndHeight,
+                Content = new JointBlock_UI.BoreholeSettingsUC { DataContext = new JointBlock_UI.BoreholeSettingsUCVM(Project.boreholeSettings) }
+            }.ShowDialog();
+            InvalidateResults();
+        }
+
+        /// <summary>After a change of the model's inputs made outside the undo manager: the results are no longer valid, as after an action affecting Results.</summary>
+        private void InvalidateResults() => InvalidateResults(Project);
+
+        internal static void InvalidateResults(SolveTorProject project)
+        {
+            project.RaiseActionAffectsResults();
+            project.UndoRedoManager.setIsComputeValid(UndoRedoManager.eComputeValid.No);
+            project.RaisePropertyChanged("ResultsRefreshed");
+        }
 
         /// <summary>Shows the project in the window: the document, its view, and the window's title.</summary>
         private void Open(SolveTorProject project)
@@ -204,6 +218,16 @@ namespace JointBlock
         private void Undo_Click(object sender, RoutedEventArgs e) => Project.UndoRedoManager.UndoAction();
 
         private void Redo_Click(object sender, RoutedEventArgs e) => Project.UndoRedoManager.RedoAction();
+
+        /// <summary>Deletes the nodes picked through the graph's DeleteMultipleNodesAction (undoable).</summary>
+        private void Delete_Click(object sender, RoutedEventArgs e)
+        {
+            var nodes = Pieces.SelectedNodes.Select(n => n.ViewIndependentNode).ToList();
+            if (nodes.Count == 0)
+                MessageBox.Show(this, "You need to select what to delete first (Pick > Nodes, then click it in the view's list).", Title);
+            else
+                Do(Project.GeomGraph.DeleteMultipleNodesAction(nodes));
+        }
 
         /// <summary>Ends the interactive command running (e.g. a polyline being drawn).</summary>
         private void Done_Click(object sender, RoutedEventArgs e) => CommandList.RaiseDoneMenu(this);

@@ -64,6 +64,7 @@ namespace JointBlock
                 _project.ConvertToUnit(oldUnits, Settings.Units);
             }
             _project.AnalysisSetting.copyFrom(Settings);
+            MainWindow.InvalidateResults(_project);
             if (_stageEditor != null)
                 ApplyStages(_stageEditor.Stages.Select(s => s._stage).ToList());
             base.Okay();

@@ -577,9 +577,7 @@ namespace SolveTor
             JointTraceNode newNode = null;
             project.LongActionHandler.ExecOnGUI(new Action(delegate ()
             {
-                // The as-cast gives null unless the list object really is an IList<LinearPath>. A
-                // List<Entity> is not one, so the constructor can receive null here.
-                newNode = new JointTraceNode(UID, Name, origEntities as IList<LinearPath>, this.cad_project.GeomGraph, true, null);
+                newNode = new JointTraceNode(UID, Name, origEntities.ConvertAll(e => e as LinearPath), this.cad_project.GeomGraph, true, null);
                 foreach (Tuple<string, string> prop in appliedProperties)
                 {
                     if (this.stages.Contains(prop.Item1))
