@@ -175,7 +175,7 @@ namespace JointBlock
             Content = new JointBlock_UI.BoreholeSettingsUC { DataContext = new JointBlock_UI.BoreholeSettingsUCVM(Project.boreholeSettings) }
         }.ShowDialog();
 
-        /// <summary>Shows the project in the window: the document, its view, and the window's title.</summary>
+        /// <summary>Shows the project in the window: the document, its view (attached to the project's view events), and the window's title.</summary>
         private void Open(SolveTorProject project)
         {
             if (Project != null)
@@ -183,6 +183,8 @@ namespace JointBlock
             Project = project;
             var viewport = new RFCViewportLayout();
             ViewportHost.Child = viewport;
+            // The view's mouse moves and clicks (over the list's lines: the view's hit) reach the commands picking points in it.
+            CADViewInteractionAttachmentSource.GetInteractionEvents(project).Attach(viewport);
             Document = new CADDocumentViewModel(project, new CADProjectViewContext(viewport) { CurrentStage = project.Stages.FirstOrDefault() });
             Workspace.ActiveDocumentView = Document;
             RegisterMeasuredJointsViews(project);

@@ -1,7 +1,7 @@
 // Stand-in for devDept.Eyeshot.ViewportLayout of the Eyeshot CAD component (not served): it holds
 // entities for the file writers and each entity's selected state, raises SelectionChanged as the
 // real component does on a pick, and draws nothing: in place of a drawing it gives its entities as
-// the lines of a list, where a click picks or unpicks.
+// the lines of a list, where a click picks or unpicks, and where the pointer over a line is the view's hit.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,11 +52,22 @@ namespace devDept.Eyeshot
             : part is LinearPath path ? "edge (" + string.Join(") - (", path.Vertices.Select(v => v.ToString())) + ")"
             : "face (" + new Point3D(part.Vertices.Average(v => v.X), part.Vertices.Average(v => v.Y), part.Vertices.Average(v => v.Z)) + ")";
 
-        /// <summary>A click on a listed entity: picks it, or unpicks it when it is picked.</summary>
+        /// <summary>Raised when the pointer is over a listed entity (moved over or clicked): in place of the drawing's hit test.</summary>
+        public event EventHandler<Entity> Hit;
+
+        /// <summary>The pointer moved over a listed entity.</summary>
+        public void MoveOver(Entity entity)
+        {
+            if (entity != null)
+                Hit?.Invoke(this, entity);
+        }
+
+        /// <summary>A click on a listed entity: picks it, or unpicks it when it is picked; the entity is then the hit.</summary>
         public void Click(Entity entity)
         {
             if (entity != null)
                 Select(new[] { entity }, !entity.Selected);
+            MoveOver(entity);
         }
 
         /// <summary>

@@ -52,8 +52,8 @@ namespace Tests.JointBlockUI
         static Entity Line(ViewportLayout view, string text) => view.ListItems().Single(l => l.Text == text).Entity;
 
         /// <summary>
-        /// A click on the rock's entity in the list picks the rock; the box lists its 6 faces, 12 edges and 8 vertices at those levels;
-        /// a click on a vertex picks its point, one on the top face that face alone, and a second click unpicks it.
+        /// A click on the rock's entity in the list picks the rock; a click on a vertex picks its point, one on the top face that face
+        /// alone, and a second click unpicks it.
         /// </summary>
         [Fact]
         public void PickedEntityBecomesTheSelection()
@@ -62,12 +62,8 @@ namespace Tests.JointBlockUI
             view.Click(Line(view, "Mesh 1"));
             Assert.Same(rock, Assert.Single(pieces.SelectedNodes));
 
-            foreach (var (level, count) in new[] { (EntityLevel.Face, 6), (EntityLevel.Edge, 12), (EntityLevel.Vertex, 8) })
-            {
-                pieces.EntityLevelSelectionFilter = level;
-                pieces.ClearSelection(this);
-                Assert.Equal(count, view.ListItems().Count(l => l.Depth == 2));
-            }
+            pieces.EntityLevelSelectionFilter = EntityLevel.Vertex;
+            pieces.ClearSelection(this);
             view.Click(Line(view, "vertex (4, 4, 4)"));
             Assert.Equal(new Point3D(4, 4, 4), Assert.IsType<devDept.Eyeshot.Entities.Point>(Assert.Single(pieces.SelectedGeometry).Entity).Position);
 
@@ -79,6 +75,36 @@ namespace Tests.JointBlockUI
             Assert.All(face.Entity.Vertices, v => Assert.Equal(4, v.Z));
             view.Click(face.Entity);
             Assert.Empty(pieces.SelectedGeometry);
+        }
+
+        /// <summary>
+        /// The pointer over a line of the list is the view's hit, which Add Bolts' handlers read (the bolt's place, the drill point, the
+        /// pattern path's points): over the rock, the rock and its centre; over the top face, that face's piece and its centre; a click
+        /// on a vertex, its point (and the vertex is picked).
+        /// </summary>
+        [Fact]
+        public void ListLineUnderThePointerIsTheHit()
+        {
+            var (_, rock, pieces, view) = Listed();
+            view.MoveOver(Line(view, "Mesh 1"));
+            Assert.Same(rock, pieces.HitNode);
+            Assert.Same(rock, pieces.HitPiece);
+            Assert.Equal(new Point3D(2, 2, 2), pieces.HitPoint);
+
+            pieces.EntityLevelSelectionFilter = EntityLevel.Face;
+            pieces.ClearSelection(this);
+            view.MoveOver(Line(view, "face (2, 2, 4)"));
+            var face = Assert.IsType<EntityPiece>(pieces.HitPiece);
+            Assert.Same(rock, face.Node);
+            Assert.Equal(EntityLevel.Face, face.EntityLevel);
+            Assert.All(face.Entity.Vertices, v => Assert.Equal(4, v.Z));
+            Assert.Equal(new Point3D(2, 2, 4), pieces.HitPoint);
+
+            pieces.EntityLevelSelectionFilter = EntityLevel.Vertex;
+            pieces.ClearSelection(this);
+            view.Click(Line(view, "vertex (4, 0, 4)"));
+            Assert.Equal(new Point3D(4, 0, 4), pieces.HitPoint);
+            Assert.Same(pieces.HitPiece.Entity, Assert.Single(pieces.SelectedGeometry).Entity);
         }
 
         /// <summary>

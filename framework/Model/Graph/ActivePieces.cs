@@ -45,6 +45,7 @@ namespace RFC
         /// <summary>The level picks select at.</summary>
         public EntityLevel EntityLevelSelectionFilter { get; set; } = EntityLevel.GeometryNode;
 
+        /// <summary>What the pointer last hit in the view: the node, its piece (the node itself at the node level) and the point.</summary>
         public GeometryNode HitNode { get; set; }
         public IViewIndependentEntityWrapper HitPiece { get; set; }
         public Point3D HitPoint { get; set; }
@@ -79,6 +80,20 @@ namespace RFC
             SelectionChanged?.Invoke(sender, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// The pointer over an entity in the view (a line of the stand-in's list, moved over or clicked): the hit is its node, its piece at
+        /// the filter's level and a point of it: a vertex's point, else the mean of its vertices (the middle of an edge, the centre of a face).
+        /// </summary>
+        public void OnViewHit(object sender, Entity entity)
+        {
+            HitNode = entity.EntityData as GeometryNode;
+            bool byNode = EntityLevelSelectionFilter == EntityLevel.GeometryNode;
+            HitPiece = byNode || HitNode == null ? HitNode : (IViewIndependentEntityWrapper)new EntityPiece(HitNode, entity, EntityLevelSelectionFilter);
+            var v = entity.Vertices;
+            HitPoint = entity is Point point ? point.Position
+                : v.Length == 0 ? null : new Point3D(v.Average(p => p.X), v.Average(p => p.Y), v.Average(p => p.Z));
+        }
+
         private readonly ConditionalWeakTable<Entity, Dictionary<EntityLevel, IList<Entity>>> _parts = new ConditionalWeakTable<Entity, Dictionary<EntityLevel, IList<Entity>>>();
 
         /// <summary>
@@ -100,13 +115,14 @@ namespace RFC
         }
 
         /// <summary>
-        /// Shows the graph in the view and takes the view's picks: the view holds each geometry node's entities (tied to the
+        /// Shows the graph in the view and takes the view's picks and hits: the view holds each geometry node's entities (tied to the
         /// node) with their parts at the filter's level, and lists them anew whenever the nodes or the selection change or an
         /// action of the undo manager ran (which may give a node new entities, e.g. a joint set's discs).
         /// </summary>
         public void ShowIn(ViewportLayout view, CAD3DGraph graph, UndoRedoManager undo = null)
         {
             view.SelectionChanged += OnViewSelectionChanged;
+            view.Hit += OnViewHit;
             view.PickableParts = PartsOf;
             void show()
             {

@@ -47,13 +47,31 @@ namespace Render
     {
         /// <summary>
         /// The list of the layout's lines (ListItems), made anew when the layout is invalidated; a click on a line picks or unpicks its
-        /// entity. It stands at the left, so a click beside it still reaches the layout (a polyline being drawn takes those).
+        /// entity. The pointer moving over a line's entity, or clicking it, makes it the view's hit and raises the layout's MouseMove
+        /// (and MouseClick), as the drawing would. It stands at the left, so a click beside it still reaches the layout (a polyline
+        /// being drawn takes those).
         /// </summary>
         protected BaseViewportLayout()
         {
             var list = new TreeView { Dock = DockStyle.Left, Width = 320 };
             Controls.Add(list);
-            list.NodeMouseClick += (s, e) => BeginInvoke((Action)(() => ViewportLayout.Click(e.Node.Tag as Entity)));
+            list.NodeMouseClick += (s, e) => BeginInvoke((Action)(() =>
+            {
+                ViewportLayout.Click(e.Node.Tag as Entity);
+                if (e.Node.Tag is Entity)
+                {
+                    OnMouseMove(e);
+                    OnMouseClick(e);
+                }
+            }));
+            list.MouseMove += (s, e) =>
+            {
+                if (list.GetNodeAt(e.Location)?.Tag is Entity entity)
+                {
+                    ViewportLayout.MoveOver(entity);
+                    OnMouseMove(e);
+                }
+            };
             ViewportLayout.Invalidated += (s, e) =>
             {
                 list.BeginUpdate();

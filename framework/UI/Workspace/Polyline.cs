@@ -71,9 +71,10 @@ namespace RFC
             CommandList.CancelMenuEventHandler += OnCancel;
         }
 
+        /// <summary>A left click on the view adds its point; one on the view's list (a line picked) adds none.</summary>
         private void OnMouseClick(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Left && _viewContext.ViewportLayout.ScreenToPlane(e.Location, new Plane(new Point3D(0, 0, 0), new Vector3D(0, 0, 1)), out Point3D p))
+            if (e.Button == MouseButtons.Left && _viewContext.ViewportLayout.GetChildAtPoint(e.Location) == null && _viewContext.ViewportLayout.ScreenToPlane(e.Location, new Plane(new Point3D(0, 0, 0), new Vector3D(0, 0, 1)), out Point3D p))
                 Points.Add(p);
         }
 
