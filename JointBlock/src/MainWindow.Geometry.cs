@@ -39,14 +39,22 @@ namespace JointBlock
 
         private static bool IsTunnelProfile(GeometryNode node) => node.Role == CAD3DGraph.EXCAVATION_ROLE && node.CleanEntity is LinearPath;
 
-        /// <summary>A polyline drawn in the view as for a synthetic joint set (clicks, then Edit > Done); drawn gets its points when there are two or more.</summary>
+        /// <summary>
+        /// A polyline drawn in the view as for a synthetic joint set (clicks, then Edit > Done), its points then given in model coordinates
+        /// in the coordinates window, as the set's Edit Locations does (the view places clicks at screen coordinates); drawn gets them on OK
+        /// when there are two or more.
+        /// </summary>
         private void DrawPolyline(Action<IList<Point3D>> drawn)
         {
             var draw = new DrawPolylineVM((s, e) =>
             {
                 var polyline = (DrawPolylineVM)s;
-                if (!polyline.editorCanceled && polyline.polylinePoints.Count >= 2)
-                    drawn(polyline.polylinePoints);
+                if (polyline.editorCanceled)
+                    return;
+                var coordinates = new EditCoordinatesWindow(polyline.polylinePoints.ToList(), Project.GetUnits()) { Owner = this };
+                coordinates.ShowDialog();
+                if (coordinates.ModelessResult && coordinates.GetFinalPoints().Count >= 2)
+                    drawn(coordinates.GetFinalPoints());
             });
             draw.StartDrawPolyline(Project, new PolylineEditor(Workspace, Workspace.PolylineCommandList, Document.CADProjectViewContext.CADViewContext),
                 PolylineTypeEnum.Polyline, CAD3DGraph.CONSTRUCTION_ROLE, false, false);
