@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using JointBlock_Model;
 using JointBlock_Model.Model;
@@ -15,31 +16,13 @@ namespace JointBlock
         private void AddLoadCommands()
         {
             _loadCommands = new HostLoadCommands(Workspace);
-            Item(LoadsMenu, "Add Load...", () => _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged));
-            Item(LoadsMenu, "Edit Load...", () =>
-            {
-                var node = Picked<LoadGeometryNode>("load");
-                if (node == null)
-                    return;
-                var operation = (LoadOperationNode)node.ParentOperation;
-                if (ToSelection(node))
-                    _loadCommands.LaunchEditLoadToSelectionWindow(Project, Document.CADProjectViewContext, Project.AnalysisSetting, Project.LoadProvider, IsStaged, operation.AppliedProperty, node, node);
-                else
-                    _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged, operation, operation.AppliedProperty as JointBlockLoadConditionsBase);
-            });
-            Item(LoadsMenu, "Add Support Pressure...", () => _loadCommands.LaunchAddSupportPressureWindow(Project, Document, Project.LoadProvider, IsStaged));
-            Item(LoadsMenu, "Edit Support Pressure...", () =>
-            {
-                var node = Picked<SupportPressureGeometryNode>("support pressure");
-                if (node == null)
-                    return;
-                var operation = (SupportPressureOperationNode)node.ParentOperation;
-                if (ToSelection(node))
-                    _loadCommands.LaunchEditSupportPressureToSelectionWindow(Project, Document.CADProjectViewContext, Project.AnalysisSetting, Project.LoadProvider, IsStaged, operation.AppliedProperty, node, node);
-                else
-                    _loadCommands.LaunchAddSupportPressureWindow(Project, Document, Project.LoadProvider, IsStaged, operation, operation.AppliedProperty as SupportPressureConditions);
-            });
-            Item(LoadsMenu, "Add Shotcrete...", () => _loadCommands.LaunchAddEditShotcreteWindow(Document, Project.ShotcreteProvider, IsStaged));
+            Item(LoadsMenu, "Add Load...", () => _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged), canRun: HasVolume);
+            Item(LoadsMenu, "Edit Load...", () => EditPicked<LoadGeometryNode, LoadOperationNode>("load", _loadCommands.LaunchEditLoadToSelectionWindow,
+                operation => _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged, operation, operation.AppliedProperty as JointBlockLoadConditionsBase)));
+            Item(LoadsMenu, "Add Support Pressure...", () => _loadCommands.LaunchAddSupportPressureWindow(Project, Document, Project.LoadProvider, IsStaged), canRun: HasVolume);
+            Item(LoadsMenu, "Edit Support Pressure...", () => EditPicked<SupportPressureGeometryNode, SupportPressureOperationNode>("support pressure", _loadCommands.LaunchEditSupportPressureToSelectionWindow,
+                operation => _loadCommands.LaunchAddSupportPressureWindow(Project, Document, Project.LoadProvider, IsStaged, operation, operation.AppliedProperty as SupportPressureConditions)));
+            Item(LoadsMenu, "Add Shotcrete...", () => _loadCommands.LaunchAddEditShotcreteWindow(Document, Project.ShotcreteProvider, IsStaged), canRun: HasVolume);
             Item(LoadsMenu, "Edit Shotcrete...", () =>
             {
                 var node = Picked<ShotcreteGeometryNode>("shotcrete");
@@ -56,6 +39,25 @@ namespace JointBlock
             Item(LoadsMenu, "Add Shotcrete to Selection...", () => _loadCommands.LaunchAddShotcreteToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.ShotcreteProvider, IsStaged),
                 canRun: () => Pieces.SelectedFaces.Any());
             Item(LoadsMenu, "Seismic Load...", () => _loadCommands.DefineSeismicLoad(Project, IsStaged));
+        }
+
+        /// <summary>The model holds a volume (the wizards of loads, support pressure and shotcrete start on its first).</summary>
+        private bool HasVolume() => Project.GeomGraph.getExternalVolumeLeaves().Any();
+
+        /// <summary>
+        /// The load or support pressure picked, edited in its to-selection window when it was applied to the selection, else in its wizard.
+        /// </summary>
+        private void EditPicked<TNode, TOperation>(string what, Action<CAD3DProject, CADProjectViewContext, IGravityDirection, ILoadActionProvider, bool, PropertyData, TNode, GeometryNode> toSelection,
+            Action<TOperation> wizard) where TNode : GeometryNode where TOperation : PropertyApplicatorNode
+        {
+            var node = Picked<TNode>(what);
+            if (node == null)
+                return;
+            var operation = (TOperation)node.ParentOperation;
+            if (ToSelection(node))
+                toSelection(Project, Document.CADProjectViewContext, Project.AnalysisSetting, Project.LoadProvider, IsStaged, operation.AppliedProperty, node, node);
+            else
+                wizard(operation);
         }
 
         /// <summary>
