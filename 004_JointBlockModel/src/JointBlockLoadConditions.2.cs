@@ -50,11 +50,11 @@ namespace JointBlock_Model
         public override double Magnitude(Stage s, Point3D location, Point3D ref_location)
         {
             double mag = 0.0;
-            if (this.LoadTypeIndex == LoadType.Uniform)
+            if (this.LoadTypeIndex == LoadType.UNIFORM)
             {
                 mag = this.UniformLoad.Magnitude;
             }
-            else if (this.LoadTypeIndex == LoadType.NonUniform)
+            else if (this.LoadTypeIndex == LoadType.MAGNITUDE_VS_POSITION)
             {
                 // Non-uniform and elevation magnitudes are looked up only by exact point key, so a
                 // location that differs even slightly from a stored point gives zero.
@@ -64,7 +64,7 @@ namespace JointBlock_Model
                     mag = dict[location].Magnitude;
                 }
             }
-            else if (this.LoadTypeIndex == LoadType.Elevation)
+            else if (this.LoadTypeIndex == LoadType.ELEVATION)
             {
                 IDictionary<Point3D, LoadPoint> dict = ((NonUniformLoad)this.ElevationLoad).PointsLookup;
                 if (dict.ContainsKey(location))

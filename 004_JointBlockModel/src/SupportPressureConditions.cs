@@ -58,7 +58,7 @@ namespace JointBlock_Model
             get
             {
                 // Every load type other than uniform magnitude is reported as non-uniform.
-                if (LoadTypeIndex == LoadType.Uniform)
+                if (LoadTypeIndex == LoadType.UNIFORM)
                     return eSupportPressureType.UNIFORM;
                 else
                 {
@@ -74,9 +74,9 @@ namespace JointBlock_Model
         {
             switch (val)
             {
-                case LoadType.Uniform:
+                case LoadType.UNIFORM:
                     return EnumViewConverter.GetEnumDescription(eSupportPressureType.UNIFORM);
-                case LoadType.NonUniform:
+                case LoadType.MAGNITUDE_VS_POSITION:
                     return EnumViewConverter.GetEnumDescription(eSupportPressureType.NON_UNIFORM);
                 default:
                     return string.Empty;
@@ -89,9 +89,9 @@ namespace JointBlock_Model
             // Matches on the display description text; an unknown string leaves LoadTypeIndex
             // unchanged.
             if (value == EnumViewConverter.GetEnumDescription(eSupportPressureType.UNIFORM))
-                LoadTypeIndex = LoadType.Uniform;
+                LoadTypeIndex = LoadType.UNIFORM;
             else if (value == EnumViewConverter.GetEnumDescription(eSupportPressureType.NON_UNIFORM))
-                LoadTypeIndex = LoadType.NonUniform;
+                LoadTypeIndex = LoadType.MAGNITUDE_VS_POSITION;
         }
 
         // =============================

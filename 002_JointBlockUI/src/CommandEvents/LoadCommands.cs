@@ -612,9 +612,9 @@ namespace JointBlock_UI.CommandEvents
             }
 
             //special for load wizard (spatial search for the load points of the load wizard)
-            if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform ||
-                    load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.Elevation ||
-                    load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.Uniform)
+            if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION ||
+                    load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION ||
+                    load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
             {
                 geoms.Clear();
                 List<LoadPoint> loadPoints = new List<LoadPoint>();
@@ -697,8 +697,8 @@ namespace JointBlock_UI.CommandEvents
                 //remove selection if empty
                 if (filteredLoadPoints.Count <= 0)
                 {
-                    if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.Uniform ||
-                        load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform)
+                    if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM ||
+                        load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION)
                     {
                         selectedFaces.Clear();
                         proj.GeomGraph.removeSubTreeFromGraph(_primitive_action);
@@ -708,14 +708,14 @@ namespace JointBlock_UI.CommandEvents
                 projectedCollection = new ObservableCollection<LoadPoint>(filteredLoadPoints);
 
                 //Assign load points
-                if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform)
+                if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION)
                 {
                     load_wizard.load_prop.NonUniformLoad.Points = projectedCollection;
                     load_wizard.load_prop.NonUniformLoad.interpolated.Clear();
                     JointBlock_Model.Model.LoadUtility.Interpolate(selectedFaces, load_wizard.load_prop.NonUniformLoad.Points,
                         load_wizard.params_, ref load_wizard.load_prop.NonUniformLoad.interpolated);
                 }
-                else if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+                else if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                 {
                     List<LoadPoint> cloudLP = new List<LoadPoint>(projectedCollection);
 
@@ -741,7 +741,7 @@ namespace JointBlock_UI.CommandEvents
                         load_wizard.load_prop.ElevationLoad.interpolated[v] = load_wizard.load_prop.ElevationLoad.TopElevationMagnitude +
                             load_wizard.load_prop.ElevationLoad.DeltaElevationPerUnitLength * (topElevation - v.Z);
                 }
-                else if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.Uniform)
+                else if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
                 {
                     // Adjust loads to a common magnitude for uniform loads
                     List<LoadPoint> cloudLP = new List<LoadPoint>(projectedCollection);
@@ -948,7 +948,7 @@ namespace JointBlock_UI.CommandEvents
             {
                 model = new JointBlockAddLoadToSelectedModel(proj, loadProperty, gravityDirection, isStaged, selectedFaces);
                 model.FaceSelectionInitialize(ConvertEntityPiecesToEntities(selectedFaces));
-                model.LoadPropertyData.LoadTypeIndex = LoadConditions.LoadType.Uniform;
+                model.LoadPropertyData.LoadTypeIndex = LoadConditions.LoadType.UNIFORM;
                 model.LoadPropertyData.Name = proj.GeomGraph.NodeNames.GetUniqueName("Uniform Support Pressure");
             }
             else

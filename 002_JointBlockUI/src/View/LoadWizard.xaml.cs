@@ -971,8 +971,8 @@ namespace JointBlock_UI.View {
         /// </summary>
         private void BCShapeModeChanged(object sender, SelectionChangedEventArgs e) {
             if (params_.bc_application_mode == BCGeometryProjectionMode.ELEVATION || params_.bc_application_mode == BCGeometryProjectionMode.LASSO_LINE) {
-                if (load_prop.LoadTypeIndex != LoadConditions.LoadType.Uniform) {
-                    load_prop.LoadTypeIndex = LoadConditions.LoadType.Uniform;
+                if (load_prop.LoadTypeIndex != LoadConditions.LoadType.UNIFORM) {
+                    load_prop.LoadTypeIndex = LoadConditions.LoadType.UNIFORM;
                     System.Windows.MessageBox.Show("Load Type will be changed to Uniform.");
                 }
             }
@@ -1038,8 +1038,8 @@ namespace JointBlock_UI.View {
 
             // Modes other than interior surface and boundary volume allow only uniform loads.
             if (ui_loading_done && !load_type_change_enabled) {
-                if (load_prop.LoadTypeIndex != LoadConditions.LoadType.Uniform) {
-                    load_prop.LoadTypeIndex = LoadConditions.LoadType.Uniform;
+                if (load_prop.LoadTypeIndex != LoadConditions.LoadType.UNIFORM) {
+                    load_prop.LoadTypeIndex = LoadConditions.LoadType.UNIFORM;
                     System.Windows.MessageBox.Show("Load Type will be changed to Uniform.");
                 }
             }
@@ -1335,17 +1335,17 @@ namespace JointBlock_UI.View {
         public RFC.Units units { get; set; }
         public bool magnitude_load_visible {
             get {
-                return load_prop.LoadTypeIndex == LoadConditions.LoadType.Uniform;
+                return load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM;
             }
         }
         public bool elevation_load_visible {
             get {
-                return load_prop.LoadTypeIndex == LoadConditions.LoadType.Elevation;
+                return load_prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION;
             }
         }
         public bool nonuniform_load_visible {
             get {
-                return load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform;
+                return load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION;
             }
         }
         public bool is_volume_mode_visible {
@@ -1418,7 +1418,7 @@ namespace JointBlock_UI.View {
         public bool has_content_for_grid {
             get {
                 return params_.mode == BCGeometryApplicationMode.COORDINATES || 
-                    load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform;
+                    load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION;
             }
         }
         public bool rectangle_param_visible {
@@ -1438,11 +1438,11 @@ namespace JointBlock_UI.View {
         private string getStringForPoint(int id, double magnitude) {
             string label_txt = "";
             if (params_.mode == BCGeometryApplicationMode.COORDINATES
-                || load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform) {
+                || load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
                 label_txt = magnitude.ToString("g6");
                 label_txt = (id + 1).ToString() + ": " + label_txt + " (" + units.pressure(RFC.Units.LabelLength.SHORT) + ")";
             }
-            if (params_.mode == BCGeometryApplicationMode.COORDINATES && load_prop.LoadTypeIndex != LoadConditions.LoadType.NonUniform) {
+            if (params_.mode == BCGeometryApplicationMode.COORDINATES && load_prop.LoadTypeIndex != LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
                 label_txt = (id + 1).ToString();
             }
             return label_txt;
@@ -1496,13 +1496,13 @@ namespace JointBlock_UI.View {
                     Point3D pt = n2d[i];
                     double mm = 0;
                     string txt = "";
-                    if (load_prop.LoadTypeIndex == LoadConditions.LoadType.Uniform) {
+                    if (load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM) {
                         mm = load_prop.UniformLoad.Magnitude;
                     }
-                    else if (load_prop.LoadTypeIndex == LoadConditions.LoadType.Elevation) {
+                    else if (load_prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION) {
                         mm = load_prop.ElevationLoad.TopElevationMagnitude;
                     }
-                    else if (load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform) {
+                    else if (load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
                         // Magnitudes are read by vertex index, so load_point_magnitudes must have
                         // at least as many entries as the outline has vertices minus one.
                         mm = load_point_magnitudes[i].CommonValue;
@@ -1512,11 +1512,11 @@ namespace JointBlock_UI.View {
                     ttt.Selectable = false;
                     // Only per-point labels are mapped in both directions, between label and point
                     // index, so that clicking a label can find its grid row.
-                    if (load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform || params_.mode == BCGeometryApplicationMode.COORDINATES) {
+                    if (load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION || params_.mode == BCGeometryApplicationMode.COORDINATES) {
                         dic[load_point_magnitudes[i]] = ttt;
                         back_dic[ttt] = i;
                     }
-                    if (params_.mode == BCGeometryApplicationMode.COORDINATES || load_prop.LoadTypeIndex == LoadConditions.LoadType.NonUniform) {
+                    if (params_.mode == BCGeometryApplicationMode.COORDINATES || load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
                         ttt.Selectable = true;
                     }
                     
@@ -1604,7 +1604,7 @@ namespace JointBlock_UI.View {
                     if (back_dic.ContainsKey(temp)) {
                         polygonPointGrid.ScrollIntoView(polygonPointGrid.Items[back_dic[temp]]);
                         int column = 2;
-                        if (load_prop.LoadTypeIndex != LoadConditions.LoadType.NonUniform) {
+                        if (load_prop.LoadTypeIndex != LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
                             column = 0;
                         }
                         var myRow = (DataGridRow)polygonPointGrid.ItemContainerGenerator.ContainerFromIndex(back_dic[temp]);
@@ -1704,13 +1704,13 @@ namespace JointBlock_UI.View {
         private void SetupSupportPressure() {
             entityTypeName = "Support Pressure";
             typeItems = new List<string> {
-                SupportPressureConditions.getSupportPressureType(LoadConditions.LoadType.Uniform),
-                SupportPressureConditions.getSupportPressureType(LoadConditions.LoadType.NonUniform)
+                SupportPressureConditions.getSupportPressureType(LoadConditions.LoadType.UNIFORM),
+                SupportPressureConditions.getSupportPressureType(LoadConditions.LoadType.MAGNITUDE_VS_POSITION)
             };
         }
 
         private void SetupLoads() {
-            typeItems = new List<string> { EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.Uniform), EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.NonUniform), EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.Elevation) };
+            typeItems = new List<string> { EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.UNIFORM), EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.MAGNITUDE_VS_POSITION), EnumViewConverter.GetEnumDescription(LoadConditions.LoadType.ELEVATION) };
         }
 
         public List<string> typeItems { get; set; }

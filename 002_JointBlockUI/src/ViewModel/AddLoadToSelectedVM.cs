@@ -202,7 +202,7 @@ namespace JointBlock_UI.ViewModel
         {
             // Whatever the new type, the colour is reset to the entry stored for UNIFORM.
             var defaultColour = LoadConditions.DEFAULT_COLOURS;
-            LoadColour = defaultColour[(int)LoadConditions.LoadType.Uniform];
+            LoadColour = defaultColour[(int)LoadConditions.LoadType.UNIFORM];
         }
 
         public string MagnitudeHeader
@@ -211,8 +211,8 @@ namespace JointBlock_UI.ViewModel
             {
                 switch (LoadTypeIndex)
                 {
-                    case LoadConditions.LoadType.Uniform: return "Magnitude";
-                    case LoadConditions.LoadType.Elevation: return "Top Magnitude/Delta";
+                    case LoadConditions.LoadType.UNIFORM: return "Magnitude";
+                    case LoadConditions.LoadType.ELEVATION: return "Top Magnitude/Delta";
                     default: return "";
                 }
             }
@@ -221,7 +221,7 @@ namespace JointBlock_UI.ViewModel
         public string DeltaUnitText => $"({_model.LoadPropertyData.StagedProject.GetUnits().force(Units.LabelLength.LONG)}/{_model.LoadPropertyData.StagedProject.GetUnits().length(Units.LabelLength.LONG)})";
 
 
-        public bool UniformMagnitudeVisibility => LoadTypeIndex == LoadConditions.LoadType.Uniform;
+        public bool UniformMagnitudeVisibility => LoadTypeIndex == LoadConditions.LoadType.UNIFORM;
 
         public double UniformMagnitude
         {
@@ -246,7 +246,7 @@ namespace JointBlock_UI.ViewModel
                 var toolTip = new System.Windows.Controls.ToolTip();
                 switch (LoadTypeIndex)
                 {
-                    case LoadConditions.LoadType.Elevation: toolTip.Content = "Magnitude at \"Top\" of geometry"; return toolTip;
+                    case LoadConditions.LoadType.ELEVATION: toolTip.Content = "Magnitude at \"Top\" of geometry"; return toolTip;
                     default: return null;
                 }
             }
@@ -266,7 +266,7 @@ namespace JointBlock_UI.ViewModel
             }
         }
 
-        public bool TopDeltaVisibility => LoadTypeIndex == LoadConditions.LoadType.Elevation;
+        public bool TopDeltaVisibility => LoadTypeIndex == LoadConditions.LoadType.ELEVATION;
 
         public double TopElevationMagnitude
         {
@@ -744,7 +744,7 @@ namespace JointBlock_UI.ViewModel
             if (prop.ApplyStageFactors)
                 mag = prop.StageFactors[_viewContext.CurrentStage].MagnitudeFactor;
 
-            if (prop.LoadTypeIndex == LoadConditions.LoadType.Uniform)
+            if (prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
             {
                 foreach (EntityPiece piece in _model.EditedSubents)
                 {
@@ -767,7 +767,7 @@ namespace JointBlock_UI.ViewModel
                     }
                 }
             }
-            else if (prop.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+            else if (prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
             {
                 foreach (EntityPiece piece in _model.EditedSubents)
                 {
@@ -808,7 +808,7 @@ namespace JointBlock_UI.ViewModel
             if (prop.ApplyStageFactors)
                 mag = prop.StageFactors[_viewContext.CurrentStage].MagnitudeFactor;
 
-            if (prop.LoadTypeIndex == LoadConditions.LoadType.Uniform)
+            if (prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
             {
                 foreach (EntityPiece piece in currentSelectedList)
                 {
@@ -827,7 +827,7 @@ namespace JointBlock_UI.ViewModel
                     }
                 }
             }
-            else if (prop.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+            else if (prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
             {
                 foreach (EntityPiece piece in currentSelectedList)
                 {
@@ -876,7 +876,7 @@ namespace JointBlock_UI.ViewModel
                 normals.Add(GetNormal(piece, prop));
             }
 
-            if (prop.LoadTypeIndex == LoadConditions.LoadType.Uniform)
+            if (prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
             {
                 // Explicit load points take priority. Only when there are none is each face's
                 // boundary sampled at the discretization spacing.
@@ -916,7 +916,7 @@ namespace JointBlock_UI.ViewModel
                     }
                 }
             }
-            else if (prop.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+            else if (prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
             {
                 // Elevation previews use only the stored load points. A face with no elevation
                 // points therefore draws no arrows.

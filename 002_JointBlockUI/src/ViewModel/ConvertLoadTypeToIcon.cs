@@ -27,8 +27,8 @@ namespace JointBlock_UI.ViewModel
 
             string iconSource = loadType switch
             {
-                LoadType.Uniform => "/CADApplication;component/Icons/entities/uniform_load.ico",
-                LoadType.NonUniform => "/CADApplication;component/Icons/entities/linear_load.ico",
+                LoadType.UNIFORM => "/CADApplication;component/Icons/entities/uniform_load.ico",
+                LoadType.MAGNITUDE_VS_POSITION => "/CADApplication;component/Icons/entities/linear_load.ico",
                 _ => placeholder
             };
 

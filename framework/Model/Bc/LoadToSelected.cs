@@ -185,9 +185,9 @@ namespace RFC
         /// <summary>After the load type changed: the new type's point magnitudes follow its settings.</summary>
         public void UpdateLoadType(EntityLevel appliedOn)
         {
-            if (LoadPropertyData.LoadTypeIndex == LoadConditions.LoadType.Elevation)
+            if (LoadPropertyData.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                 SetElevationMagnitudes();
-            else if (LoadPropertyData.LoadTypeIndex == LoadConditions.LoadType.Uniform)
+            else if (LoadPropertyData.LoadTypeIndex == LoadConditions.LoadType.UNIFORM)
                 ChangeAllMagnitudes(false, LoadPropertyData.UniformLoad.Magnitude);
         }
 

@@ -142,9 +142,9 @@ namespace RFC
     {
         public enum LoadType
         {
-            [DescriptionWithFileLabel("Uniform", "Uniform")] Uniform,
-            [DescriptionWithFileLabel("Non-Uniform", "NonUniform")] NonUniform,
-            [DescriptionWithFileLabel("Elevation Dependent", "Elevation")] Elevation,
+            [DescriptionWithFileLabel("Uniform", "Uniform")] UNIFORM,
+            [DescriptionWithFileLabel("Non-Uniform", "NonUniform")] MAGNITUDE_VS_POSITION,
+            [DescriptionWithFileLabel("Elevation Dependent", "Elevation")] ELEVATION,
             [DescriptionWithFileLabel("Block Load", "BlockLoad")] BLOCK_LOAD,
             [DescriptionWithFileLabel("Joint Normal Stiffness", "JointNormalStiffness")] JOINT_NORMAL_STIFFNESS
         }
@@ -176,7 +176,7 @@ namespace RFC
 
         public static IReadOnlyList<Color> DEFAULT_COLOURS => new[] { Colors.Blue, Colors.Red, Colors.Green, Colors.Orange, Colors.Purple };
 
-        protected LoadType _loadTypeIndex = LoadType.Uniform;
+        protected LoadType _loadTypeIndex = LoadType.UNIFORM;
         protected LoadAttachmentType _loadAttachment = LoadAttachmentType.Own;
         protected LoadOrientationType _orientationType = LoadOrientationType.CUSTOM_VECTOR;
         protected bool _flipOrientation;
@@ -249,9 +249,9 @@ namespace RFC
         {
             switch (_loadTypeIndex)
             {
-                case LoadType.NonUniform:
+                case LoadType.MAGNITUDE_VS_POSITION:
                     return NonUniformLoad.GreatestMagnitude(absolute);
-                case LoadType.Elevation:
+                case LoadType.ELEVATION:
                     return ElevationLoad.GreatestMagnitude(absolute);
                 default:
                     return absolute ? System.Math.Abs(UniformLoad.Magnitude) : UniformLoad.Magnitude;
