@@ -62,6 +62,7 @@ namespace JointBlock
             {
                 Settings.gwSettings.ConvertToUnit(oldUnits, Settings.Units);
                 _project.ConvertToUnit(oldUnits, Settings.Units);
+                _project.functionLibrary.ConvertToUnit(oldUnits, Settings.Units);
             }
             _project.AnalysisSetting.copyFrom(Settings);
             if (_stageEditor != null)

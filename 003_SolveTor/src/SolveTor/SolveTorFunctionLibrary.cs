@@ -13,7 +13,7 @@ namespace SolveTor
     /// Holds the user-defined support functions and reads and writes them as part of the project
     /// XML.
     /// </summary>
-    public class SolveTorFunctionLibrary : RFC.FunctionLibrary, RFC.IUnitConvertable
+    public class SolveTorFunctionLibrary : RFC.FunctionLibrary
     {
         public SolveTorFunctionLibrary()
         {

@@ -222,6 +222,13 @@ namespace RFC
             }
         }
 
+        /// <summary>The points' pressures into newUnit.</summary>
+        public override void ConvertToUnit(Units oldUnit, Units newUnit)
+        {
+            foreach (InterpolationPoint p in points)
+                p.value = Units.SpecialConversions(p.value, oldUnit, newUnit, Unit.UnitType.PRESSURE);
+        }
+
         public override object Clone()
         {
             var c = (PWPPointSetData)MemberwiseClone();

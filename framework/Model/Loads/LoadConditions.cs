@@ -8,7 +8,7 @@ using devDept.Geometry;
 namespace RFC
 {
     /// <summary>A load of one magnitude over the whole application (Points: where it was picked).</summary>
-    public partial class UniformLoad : PropertyChangedRaiser, IXMLConvertible
+    public partial class UniformLoad : PropertyChangedRaiser, IXMLConvertible, IUnitConvertable
     {
         private double _magnitude;
 
@@ -19,6 +19,14 @@ namespace RFC
         }
 
         public ObservableCollection<LoadPoint> Points { get; set; } = new ObservableCollection<LoadPoint>();
+
+        /// <summary>The magnitude and the points' magnitudes (pressures) into newUnit.</summary>
+        public void ConvertToUnit(Units oldUnit, Units newUnit)
+        {
+            Magnitude = Units.SpecialConversions(Magnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+            foreach (LoadPoint p in Points)
+                p.Magnitude = Units.SpecialConversions(p.Magnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+        }
 
         public virtual void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
         {
@@ -63,7 +71,7 @@ namespace RFC
     /// A load whose magnitude varies over the application: Points are the given magnitudes on the load plane,
     /// interpolated the magnitudes found from them at the vertices of the loaded faces.
     /// </summary>
-    public partial class NonUniformLoad : PropertyChangedRaiser, IXMLConvertible
+    public partial class NonUniformLoad : PropertyChangedRaiser, IXMLConvertible, IUnitConvertable
     {
         public ObservableCollection<LoadPoint> Points { get; set; } = new ObservableCollection<LoadPoint>();
 
@@ -88,6 +96,15 @@ namespace RFC
 
         public double GreatestMagnitude(bool absolute) =>
             interpolated.Values.Concat(Points.Select(p => p.Magnitude)).Select(m => absolute ? System.Math.Abs(m) : m).DefaultIfEmpty(0.0).Max();
+
+        /// <summary>The points' and the interpolated magnitudes (pressures) into newUnit.</summary>
+        public virtual void ConvertToUnit(Units oldUnit, Units newUnit)
+        {
+            foreach (LoadPoint p in Points)
+                p.Magnitude = Units.SpecialConversions(p.Magnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+            foreach (Point3D p in interpolated.Keys.ToList())
+                interpolated[p] = Units.SpecialConversions(interpolated[p], oldUnit, newUnit, Unit.UnitType.LOAD);
+        }
 
         public virtual void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
         {
@@ -115,6 +132,14 @@ namespace RFC
     {
         public double TopElevationMagnitude { get; set; }
         public double DeltaElevationPerUnitLength { get; set; }
+
+        /// <summary>Besides the magnitudes, the top magnitude (a pressure) and its change per unit length (pressure over length) into newUnit.</summary>
+        public override void ConvertToUnit(Units oldUnit, Units newUnit)
+        {
+            base.ConvertToUnit(oldUnit, newUnit);
+            TopElevationMagnitude = Units.SpecialConversions(TopElevationMagnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+            DeltaElevationPerUnitLength = Units.SpecialConversions(DeltaElevationPerUnitLength, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT);
+        }
 
         public override void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
         {
@@ -287,6 +312,13 @@ namespace RFC
                 ElevationLoad.DeltaElevationPerUnitLength = o.ElevationLoad.DeltaElevationPerUnitLength;
                 StageFactors = new StageFactors.StageDictionary<LoadStageFactors>(o.StageFactors);
             }
+        }
+
+        public override void ConvertToUnit(Units oldUnit, Units newUnit)
+        {
+            UniformLoad.ConvertToUnit(oldUnit, newUnit);
+            NonUniformLoad.ConvertToUnit(oldUnit, newUnit);
+            ElevationLoad.ConvertToUnit(oldUnit, newUnit);
         }
     }
 }

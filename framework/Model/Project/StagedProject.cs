@@ -144,12 +144,11 @@ namespace RFC
 
         public void ChangePropertyData(PropertyData data) => UpdatePropertyData(data);
 
-        /// <summary>The values of the library's properties and of the function library, held in oldUnit, into newUnit.</summary>
+        /// <summary>The values of the library's properties, held in oldUnit, into newUnit.</summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             foreach (PropertyData p in _propertyLibrary)
                 p.ConvertToUnit(oldUnit, newUnit);
-            (GetFunctionLibrary() as IUnitConvertable)?.ConvertToUnit(oldUnit, newUnit);
         }
 
         public void RefreshPropertyData()
