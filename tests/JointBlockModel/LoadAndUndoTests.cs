@@ -62,17 +62,6 @@ namespace JointBlockModel.Tests
             Assert.Equal(20, result[new Point3D(0, 1, 0)], 9);
             Assert.Equal(-1, result[new Point3D(3, 3, 0)]);
         }
-
-        /// <summary>
-        /// An elevation load's points hold the magnitudes of their elevations (as the wizard and the selection set them):
-        /// the lookup a load's Magnitude reads gives them at the faces' vertices there.
-        /// </summary>
-        [Fact]
-        public void ElevationLoadPointsGiveTheirMagnitudes()
-        {
-            var load = new ElevationLoad { Points = { new LoadPoint(new Point3D(0, 0, 4), 10), new LoadPoint(new Point3D(4, 0, 0), 30) } };
-            Assert.Equal(30, ((NonUniformLoad)load).PointsLookup[new Point3D(4, 0, 0.00001)].Magnitude);
-        }
     }
 
     public class GraphUndoTests

@@ -303,16 +303,21 @@ namespace RFC
                 _plunge = o._plunge;
                 _applyStageFactors = o._applyStageFactors;
                 UniformLoad.Magnitude = o.UniformLoad.Magnitude;
-                UniformLoad.Points = new ObservableCollection<LoadPoint>(o.UniformLoad.Points);
-                NonUniformLoad.Points = new ObservableCollection<LoadPoint>(o.NonUniformLoad.Points);
+                UniformLoad.Points = CopyPoints(o.UniformLoad.Points);
+                NonUniformLoad.Points = CopyPoints(o.NonUniformLoad.Points);
                 NonUniformLoad.interpolated = new Dictionary<Point3D, double>(o.NonUniformLoad.interpolated, new PointEqualityComparer(0.0001));
-                ElevationLoad.Points = new ObservableCollection<LoadPoint>(o.ElevationLoad.Points);
+                ElevationLoad.Points = CopyPoints(o.ElevationLoad.Points);
                 ElevationLoad.interpolated = new Dictionary<Point3D, double>(o.ElevationLoad.interpolated, new PointEqualityComparer(0.0001));
                 ElevationLoad.TopElevationMagnitude = o.ElevationLoad.TopElevationMagnitude;
                 ElevationLoad.DeltaElevationPerUnitLength = o.ElevationLoad.DeltaElevationPerUnitLength;
-                StageFactors = new StageFactors.StageDictionary<LoadStageFactors>(o.StageFactors);
+                // The copy holds its own points and stage factors: the edit windows write into them, the project's load keeps its own.
+                StageFactors = new StageFactors.StageDictionary<LoadStageFactors>(o.StageFactors.Project, o.StageFactors.DefaultValue);
+                StageFactors.AddRange(o.StageFactors.StageValues.Select(kv => (kv.Key, new LoadStageFactors { Stage = kv.Key, MagnitudeFactor = kv.Value.MagnitudeFactor })));
             }
         }
+
+        private static ObservableCollection<LoadPoint> CopyPoints(IEnumerable<LoadPoint> points) =>
+            new ObservableCollection<LoadPoint>(points.Select(p => new LoadPoint(p.unprojected, p.Magnitude) { Point = p.Point, Index = p.Index, IsBoundary = p.IsBoundary }));
 
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
