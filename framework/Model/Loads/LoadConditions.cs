@@ -8,7 +8,7 @@ using devDept.Geometry;
 namespace RFC
 {
     /// <summary>A load of one magnitude over the whole application (Points: where it was picked).</summary>
-    public partial class UniformLoad : PropertyChangedRaiser, IXMLConvertible
+    public partial class UniformLoad : PropertyChangedRaiser, IXMLConvertible, IUnitConvertable
     {
         private double _magnitude;
 
@@ -19,6 +19,14 @@ namespace RFC
         }
 
         public ObservableCollection<LoadPoint> Points { get; set; } = new ObservableCollection<LoadPoint>();
+
+        /// <summary>The magnitude and the points' magnitudes (pressures) into newUnit.</summary>
+        public void ConvertToUnit(Units oldUnit, Units newUnit)
+        {
+            Magnitude = Units.SpecialConversions(Magnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+            foreach (LoadPoint p in Points)
+                p.Magnitude = Units.SpecialConversions(p.Magnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+        }
 
         public virtual void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
         {
@@ -63,7 +71,7 @@ namespace RFC
     /// A load whose magnitude varies over the application: Points are the given magnitudes on the load plane,
     /// interpolated the magnitudes found from them at the vertices of the loaded faces.
     /// </summary>
-    public partial class NonUniformLoad : PropertyChangedRaiser, IXMLConvertible
+    public partial class NonUniformLoad : PropertyChangedRaiser, IXMLConvertible, IUnitConvertable
     {
         public ObservableCollection<LoadPoint> Points { get; set; } = new ObservableCollection<LoadPoint>();
 
@@ -88,6 +96,15 @@ namespace RFC
 
         public double GreatestMagnitude(bool absolute) =>
             interpolated.Values.Concat(Points.Select(p => p.Magnitude)).Select(m => absolute ? System.Math.Abs(m) : m).DefaultIfEmpty(0.0).Max();
+
+        /// <summary>The points' and the interpolated magnitudes (pressures) into newUnit.</summary>
+        public virtual void ConvertToUnit(Units oldUnit, Units newUnit)
+        {
+            foreach (LoadPoint p in Points)
+                p.Magnitude = Units.SpecialConversions(p.Magnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+            foreach (Point3D p in interpolated.Keys.ToList())
+                interpolated[p] = Units.SpecialConversions(interpolated[p], oldUnit, newUnit, Unit.UnitType.LOAD);
+        }
 
         public virtual void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
         {
@@ -116,6 +133,14 @@ namespace RFC
         public double TopElevationMagnitude { get; set; }
         public double DeltaElevationPerUnitLength { get; set; }
 
+        /// <summary>Besides the magnitudes, the top magnitude (a pressure) and its change per unit length (pressure over length) into newUnit.</summary>
+        public override void ConvertToUnit(Units oldUnit, Units newUnit)
+        {
+            base.ConvertToUnit(oldUnit, newUnit);
+            TopElevationMagnitude = Units.SpecialConversions(TopElevationMagnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+            DeltaElevationPerUnitLength = Units.SpecialConversions(DeltaElevationPerUnitLength, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT);
+        }
+
         public override void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
         {
             if (x == null)
@@ -142,9 +167,9 @@ namespace RFC
     {
         public enum LoadType
         {
-            [DescriptionWithFileLabel("Uniform", "Uniform")] Uniform,
-            [DescriptionWithFileLabel("Non-Uniform", "NonUniform")] NonUniform,
-            [DescriptionWithFileLabel("Elevation Dependent", "Elevation")] Elevation,
+            [DescriptionWithFileLabel("Uniform", "Uniform")] UNIFORM,
+            [DescriptionWithFileLabel("Non-Uniform", "NonUniform")] MAGNITUDE_VS_POSITION,
+            [DescriptionWithFileLabel("Elevation Dependent", "Elevation")] ELEVATION,
             [DescriptionWithFileLabel("Block Load", "BlockLoad")] BLOCK_LOAD,
             [DescriptionWithFileLabel("Joint Normal Stiffness", "JointNormalStiffness")] JOINT_NORMAL_STIFFNESS
         }
@@ -176,7 +201,7 @@ namespace RFC
 
         public static IReadOnlyList<Color> DEFAULT_COLOURS => new[] { Colors.Blue, Colors.Red, Colors.Green, Colors.Orange, Colors.Purple };
 
-        protected LoadType _loadTypeIndex = LoadType.Uniform;
+        protected LoadType _loadTypeIndex = LoadType.UNIFORM;
         protected LoadAttachmentType _loadAttachment = LoadAttachmentType.Own;
         protected LoadOrientationType _orientationType = LoadOrientationType.CUSTOM_VECTOR;
         protected bool _flipOrientation;
@@ -249,9 +274,9 @@ namespace RFC
         {
             switch (_loadTypeIndex)
             {
-                case LoadType.NonUniform:
+                case LoadType.MAGNITUDE_VS_POSITION:
                     return NonUniformLoad.GreatestMagnitude(absolute);
-                case LoadType.Elevation:
+                case LoadType.ELEVATION:
                     return ElevationLoad.GreatestMagnitude(absolute);
                 default:
                     return absolute ? System.Math.Abs(UniformLoad.Magnitude) : UniformLoad.Magnitude;
@@ -278,15 +303,27 @@ namespace RFC
                 _plunge = o._plunge;
                 _applyStageFactors = o._applyStageFactors;
                 UniformLoad.Magnitude = o.UniformLoad.Magnitude;
-                UniformLoad.Points = new ObservableCollection<LoadPoint>(o.UniformLoad.Points);
-                NonUniformLoad.Points = new ObservableCollection<LoadPoint>(o.NonUniformLoad.Points);
+                UniformLoad.Points = CopyPoints(o.UniformLoad.Points);
+                NonUniformLoad.Points = CopyPoints(o.NonUniformLoad.Points);
                 NonUniformLoad.interpolated = new Dictionary<Point3D, double>(o.NonUniformLoad.interpolated, new PointEqualityComparer(0.0001));
-                ElevationLoad.Points = new ObservableCollection<LoadPoint>(o.ElevationLoad.Points);
+                ElevationLoad.Points = CopyPoints(o.ElevationLoad.Points);
                 ElevationLoad.interpolated = new Dictionary<Point3D, double>(o.ElevationLoad.interpolated, new PointEqualityComparer(0.0001));
                 ElevationLoad.TopElevationMagnitude = o.ElevationLoad.TopElevationMagnitude;
                 ElevationLoad.DeltaElevationPerUnitLength = o.ElevationLoad.DeltaElevationPerUnitLength;
-                StageFactors = new StageFactors.StageDictionary<LoadStageFactors>(o.StageFactors);
+                // The copy holds its own points and stage factors: the edit windows write into them, the project's load keeps its own.
+                StageFactors = new StageFactors.StageDictionary<LoadStageFactors>(o.StageFactors.Project, o.StageFactors.DefaultValue);
+                StageFactors.AddRange(o.StageFactors.StageValues.Select(kv => (kv.Key, new LoadStageFactors { Stage = kv.Key, MagnitudeFactor = kv.Value.MagnitudeFactor })));
             }
+        }
+
+        private static ObservableCollection<LoadPoint> CopyPoints(IEnumerable<LoadPoint> points) =>
+            new ObservableCollection<LoadPoint>(points.Select(p => new LoadPoint(p.unprojected, p.Magnitude) { Point = p.Point, Index = p.Index, IsBoundary = p.IsBoundary }));
+
+        public override void ConvertToUnit(Units oldUnit, Units newUnit)
+        {
+            UniformLoad.ConvertToUnit(oldUnit, newUnit);
+            NonUniformLoad.ConvertToUnit(oldUnit, newUnit);
+            ElevationLoad.ConvertToUnit(oldUnit, newUnit);
         }
     }
 }
