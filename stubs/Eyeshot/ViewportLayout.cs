@@ -52,21 +52,18 @@ namespace devDept.Eyeshot
             : part is LinearPath path ? "edge (" + string.Join(") - (", path.Vertices.Select(v => v.ToString())) + ")"
             : "face (" + new Point3D(part.Vertices.Average(v => v.X), part.Vertices.Average(v => v.Y), part.Vertices.Average(v => v.Z)) + ")";
 
-        /// <summary>Raised when the pointer is over a listed entity (moved over or clicked): in place of the drawing's hit test.</summary>
+        /// <summary>Raised when the pointer is over a listed entity (moved over or clicked), or over none (null): in place of the drawing's hit test.</summary>
         public event EventHandler<Entity> Hit;
 
-        /// <summary>The pointer moved over a listed entity.</summary>
-        public void MoveOver(Entity entity)
-        {
-            if (entity != null)
-                Hit?.Invoke(this, entity);
-        }
+        /// <summary>The pointer moved over a listed entity, or off them (null).</summary>
+        public void MoveOver(Entity entity) => Hit?.Invoke(this, entity);
 
         /// <summary>A click on a listed entity: picks it, or unpicks it when it is picked; the entity is then the hit.</summary>
         public void Click(Entity entity)
         {
-            if (entity != null)
-                Select(new[] { entity }, !entity.Selected);
+            if (entity == null)
+                return;
+            Select(new[] { entity }, !entity.Selected);
             MoveOver(entity);
         }
 

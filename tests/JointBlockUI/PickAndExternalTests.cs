@@ -102,9 +102,13 @@ namespace Tests.JointBlockUI
 
             pieces.EntityLevelSelectionFilter = EntityLevel.Vertex;
             pieces.ClearSelection(this);
-            view.Click(Line(view, "vertex (4, 0, 4)"));
+            view.MoveOver(Line(view, "vertex (4, 0, 4)"));
             Assert.Equal(new Point3D(4, 0, 4), pieces.HitPoint);
-            Assert.Same(pieces.HitPiece.Entity, Assert.Single(pieces.SelectedGeometry).Entity);
+
+            view.MoveOver(null);
+            Assert.Null(pieces.HitNode);
+            Assert.Null(pieces.HitPiece);
+            Assert.Null(pieces.HitPoint);
         }
 
         /// <summary>

@@ -83,12 +83,19 @@ namespace RFC
         /// <summary>
         /// The pointer over an entity in the view (a line of the stand-in's list, moved over or clicked): the hit is its node, its piece at
         /// the filter's level and a point of it: a vertex's point, else the mean of its vertices (the middle of an edge, the centre of a face).
+        /// Off the entities (null) there is no hit.
         /// </summary>
         public void OnViewHit(object sender, Entity entity)
         {
-            HitNode = entity.EntityData as GeometryNode;
+            HitNode = entity?.EntityData as GeometryNode;
+            if (HitNode == null)
+            {
+                HitPiece = null;
+                HitPoint = null;
+                return;
+            }
             bool byNode = EntityLevelSelectionFilter == EntityLevel.GeometryNode;
-            HitPiece = byNode || HitNode == null ? HitNode : (IViewIndependentEntityWrapper)new EntityPiece(HitNode, entity, EntityLevelSelectionFilter);
+            HitPiece = byNode ? HitNode : (IViewIndependentEntityWrapper)new EntityPiece(HitNode, entity, EntityLevelSelectionFilter);
             var v = entity.Vertices;
             HitPoint = entity is Point point ? point.Position
                 : v.Length == 0 ? null : new Point3D(v.Average(p => p.X), v.Average(p => p.Y), v.Average(p => p.Z));

@@ -48,7 +48,7 @@ namespace Render
         /// <summary>
         /// The list of the layout's lines (ListItems), made anew when the layout is invalidated; a click on a line picks or unpicks its
         /// entity. The pointer moving over a line's entity, or clicking it, makes it the view's hit and raises the layout's MouseMove
-        /// (and MouseClick), as the drawing would. It stands at the left, so a click beside it still reaches the layout (a polyline
+        /// (and MouseClick), as the drawing would; off the lines there is no hit. It stands at the left, so a click beside it still reaches the layout (a polyline
         /// being drawn takes those).
         /// </summary>
         protected BaseViewportLayout()
@@ -66,12 +66,12 @@ namespace Render
             }));
             list.MouseMove += (s, e) =>
             {
-                if (list.GetNodeAt(e.Location)?.Tag is Entity entity)
-                {
-                    ViewportLayout.MoveOver(entity);
+                var entity = list.GetNodeAt(e.Location)?.Tag as Entity;
+                ViewportLayout.MoveOver(entity);
+                if (entity != null)
                     OnMouseMove(e);
-                }
             };
+            list.MouseLeave += (s, e) => ViewportLayout.MoveOver(null);
             ViewportLayout.Invalidated += (s, e) =>
             {
                 list.BeginUpdate();
