@@ -183,7 +183,6 @@ namespace RFC
             StartLocations = startLocations ?? new List<Point3D>();
             EndLocations = endLocations ?? new List<Point3D>();
             BoltIndexToPieceIndex = boltToPiece ?? new List<int>();
-            PieceIndex = BoltIndexToPieceIndex.DefaultIfEmpty(-1).First();
         }
 
         /// <summary>The index of this node's piece in its applicator's AppliedGeometry (read from a file: its place among the applicator's pieces).</summary>

@@ -14,10 +14,10 @@ namespace RFC
     public partial class GeometryNode : IGraphGeometryNode { }
 
     /// <summary>
-    /// Divides the model's volumes (exps: the external volume leaves but the excavation volumes, less the inactive ones) by the
-    /// splitting surfaces (spls: here the excavation volumes, a tunnel's reprofiles, told by their node type, as a reprofile read
-    /// from a file holds the role "Geology"; subclasses add theirs, less the inactive ones). Each piece becomes a child geometry node with the role and the staged properties of the volume it came from. The
-    /// volumes divided and the excavation volumes become its parents.
+    /// Divides the model's volumes (exps: the external volume leaves but the tunnels' reprofiles, less the inactive ones) by the
+    /// splitting surfaces (spls: here the reprofiles, told by their node type, as one read from a file holds the role "Geology";
+    /// subclasses add theirs, less the inactive ones). Each piece becomes a child geometry node with the role and the staged
+    /// properties of the volume it came from. The volumes divided and the reprofiles become its parents.
     /// </summary>
     public partial class DivideAllOperationNode : OperationNode
     {
