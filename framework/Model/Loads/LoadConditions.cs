@@ -8,7 +8,7 @@ using devDept.Geometry;
 namespace RFC
 {
     /// <summary>A load of one magnitude over the whole application (Points: where it was picked).</summary>
-    public partial class UniformLoad : PropertyChangedRaiser, IXMLConvertible, IUnitConvertable
+    public partial class UniformLoad : PropertyChangedRaiser, IXMLConvertible
     {
         private double _magnitude;
 
@@ -20,12 +20,12 @@ namespace RFC
 
         public ObservableCollection<LoadPoint> Points { get; set; } = new ObservableCollection<LoadPoint>();
 
-        /// <summary>The magnitude and the points' magnitudes (pressures) into newUnit.</summary>
-        public void ConvertToUnit(Units oldUnit, Units newUnit)
+        /// <summary>The magnitude and the points' magnitudes (of the kind given: pressures on faces) into newUnit.</summary>
+        public void ConvertToUnit(Units oldUnit, Units newUnit, Unit.UnitType magnitude = Unit.UnitType.LOAD)
         {
-            Magnitude = Units.SpecialConversions(Magnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+            Magnitude = Units.SpecialConversions(Magnitude, oldUnit, newUnit, magnitude);
             foreach (LoadPoint p in Points)
-                p.Magnitude = Units.SpecialConversions(p.Magnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+                p.Magnitude = Units.SpecialConversions(p.Magnitude, oldUnit, newUnit, magnitude);
         }
 
         public virtual void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
@@ -71,7 +71,7 @@ namespace RFC
     /// A load whose magnitude varies over the application: Points are the given magnitudes on the load plane,
     /// interpolated the magnitudes found from them at the vertices of the loaded faces.
     /// </summary>
-    public partial class NonUniformLoad : PropertyChangedRaiser, IXMLConvertible, IUnitConvertable
+    public partial class NonUniformLoad : PropertyChangedRaiser, IXMLConvertible
     {
         public ObservableCollection<LoadPoint> Points { get; set; } = new ObservableCollection<LoadPoint>();
 
@@ -97,13 +97,13 @@ namespace RFC
         public double GreatestMagnitude(bool absolute) =>
             interpolated.Values.Concat(Points.Select(p => p.Magnitude)).Select(m => absolute ? System.Math.Abs(m) : m).DefaultIfEmpty(0.0).Max();
 
-        /// <summary>The points' and the interpolated magnitudes (pressures) into newUnit.</summary>
-        public virtual void ConvertToUnit(Units oldUnit, Units newUnit)
+        /// <summary>The points' and the interpolated magnitudes (of the kind given: pressures on faces) into newUnit; perLength is their change per unit length's.</summary>
+        public virtual void ConvertToUnit(Units oldUnit, Units newUnit, Unit.UnitType magnitude = Unit.UnitType.LOAD, Unit.UnitType perLength = Unit.UnitType.UNIT_WEIGHT)
         {
             foreach (LoadPoint p in Points)
-                p.Magnitude = Units.SpecialConversions(p.Magnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
+                p.Magnitude = Units.SpecialConversions(p.Magnitude, oldUnit, newUnit, magnitude);
             foreach (Point3D p in interpolated.Keys.ToList())
-                interpolated[p] = Units.SpecialConversions(interpolated[p], oldUnit, newUnit, Unit.UnitType.LOAD);
+                interpolated[p] = Units.SpecialConversions(interpolated[p], oldUnit, newUnit, magnitude);
         }
 
         public virtual void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
@@ -133,12 +133,12 @@ namespace RFC
         public double TopElevationMagnitude { get; set; }
         public double DeltaElevationPerUnitLength { get; set; }
 
-        /// <summary>Besides the magnitudes, the top magnitude (a pressure) and its change per unit length (pressure over length) into newUnit.</summary>
-        public override void ConvertToUnit(Units oldUnit, Units newUnit)
+        /// <summary>Besides the magnitudes, the top magnitude and its change per unit length into newUnit.</summary>
+        public override void ConvertToUnit(Units oldUnit, Units newUnit, Unit.UnitType magnitude = Unit.UnitType.LOAD, Unit.UnitType perLength = Unit.UnitType.UNIT_WEIGHT)
         {
-            base.ConvertToUnit(oldUnit, newUnit);
-            TopElevationMagnitude = Units.SpecialConversions(TopElevationMagnitude, oldUnit, newUnit, Unit.UnitType.LOAD);
-            DeltaElevationPerUnitLength = Units.SpecialConversions(DeltaElevationPerUnitLength, oldUnit, newUnit, Unit.UnitType.UNIT_WEIGHT);
+            base.ConvertToUnit(oldUnit, newUnit, magnitude, perLength);
+            TopElevationMagnitude = Units.SpecialConversions(TopElevationMagnitude, oldUnit, newUnit, magnitude);
+            DeltaElevationPerUnitLength = Units.SpecialConversions(DeltaElevationPerUnitLength, oldUnit, newUnit, perLength);
         }
 
         public override void fromXML(XObjectElement x, XDocumentWithMetadata xDoc)
@@ -319,11 +319,18 @@ namespace RFC
         private static ObservableCollection<LoadPoint> CopyPoints(IEnumerable<LoadPoint> points) =>
             new ObservableCollection<LoadPoint>(points.Select(p => new LoadPoint(p.unprojected, p.Magnitude) { Point = p.Point, Index = p.Index, IsBoundary = p.IsBoundary }));
 
-        public override void ConvertToUnit(Units oldUnit, Units newUnit)
+        /// <summary>The magnitudes into newUnit as pressures, as on faces.</summary>
+        public override void ConvertToUnit(Units oldUnit, Units newUnit) => ConvertToUnit(oldUnit, newUnit, EntityLevel.Face);
+
+        /// <summary>The magnitudes into newUnit as what they are where the load acts: pressures on faces, forces per length on edges, forces at vertices.</summary>
+        public void ConvertToUnit(Units oldUnit, Units newUnit, EntityLevel appliedOn)
         {
-            UniformLoad.ConvertToUnit(oldUnit, newUnit);
-            NonUniformLoad.ConvertToUnit(oldUnit, newUnit);
-            ElevationLoad.ConvertToUnit(oldUnit, newUnit);
+            bool edge = appliedOn == EntityLevel.Edge || appliedOn == EntityLevel.Polyline, vertex = appliedOn == EntityLevel.Vertex;
+            var magnitude = edge ? Unit.UnitType.TYPE_BOND_STRENGTH : vertex ? Unit.UnitType.TYPE_FORCE : Unit.UnitType.LOAD;
+            var perLength = edge ? Unit.UnitType.PRESSURE : vertex ? Unit.UnitType.TYPE_BOND_STRENGTH : Unit.UnitType.UNIT_WEIGHT;
+            UniformLoad.ConvertToUnit(oldUnit, newUnit, magnitude);
+            NonUniformLoad.ConvertToUnit(oldUnit, newUnit, magnitude, perLength);
+            ElevationLoad.ConvertToUnit(oldUnit, newUnit, magnitude, perLength);
         }
     }
 }

@@ -145,7 +145,7 @@ namespace RFC
         public void ChangePropertyData(PropertyData data) => UpdatePropertyData(data);
 
         /// <summary>The values of the library's properties, held in oldUnit, into newUnit.</summary>
-        public void ConvertToUnit(Units oldUnit, Units newUnit)
+        public virtual void ConvertToUnit(Units oldUnit, Units newUnit)
         {
             foreach (PropertyData p in _propertyLibrary)
                 p.ConvertToUnit(oldUnit, newUnit);
