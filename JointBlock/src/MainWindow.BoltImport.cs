@@ -9,7 +9,6 @@ using JointBlock_UI.ViewModel.ImportBoltsFromCSVFile;
 using RFC;
 using RFC.Bolts;
 using RFC.GenericViewModel;
-using SolveTor;
 
 namespace JointBlock
 {

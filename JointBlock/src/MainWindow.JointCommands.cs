@@ -111,7 +111,7 @@ namespace JointBlock
                     || Project.AlroRioGraph.addJointsTrimOperationNode(discs.Select((d, i) => inside.TryGetValue(i, out Mesh m) ? m : null).ToList(), set, volumes.Select(v => v.UID)) == null)
                     MessageBox.Show(this, "No joint of " + set.Name + " lies in the volumes chosen.", Title);
                 else
-                    InvalidateResults();
+                    InvalidateResults(Project);
             }
         }
     }

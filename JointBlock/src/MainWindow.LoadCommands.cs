@@ -17,21 +17,17 @@ namespace JointBlock
         {
             _loadCommands = new HostLoadCommands(Workspace);
             Item(LoadsMenu, "Add Load...", () => _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged), canRun: HasVolume);
-            Item(LoadsMenu, "Edit Load...", () => EditPicked<LoadGeometryNode, LoadOperationNode>("load", _loadCommands.LaunchEditLoadToSelectionWindow,
-                operation => _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged, operation, operation.AppliedProperty as JointBlockLoadConditionsBase)));
+            Item(LoadsMenu, "Edit Load...", () => EditPicked<LoadGeometryNode>("load", (operation, node) => _loadCommands.LaunchEditLoadToSelectionWindow(Project,
+                    Document.CADProjectViewContext, Project.AnalysisSetting, Project.LoadProvider, IsStaged, operation.AppliedProperty, node, node),
+                (operation, node) => _loadCommands.LaunchAddLoadsWizard(Project, Document, Project.LoadProvider, IsStaged, (LoadOperationNode)operation, operation.AppliedProperty as JointBlockLoadConditionsBase)));
             Item(LoadsMenu, "Add Support Pressure...", () => _loadCommands.LaunchAddSupportPressureWindow(Project, Document, Project.LoadProvider, IsStaged), canRun: HasVolume);
-            Item(LoadsMenu, "Edit Support Pressure...", () => EditPicked<SupportPressureGeometryNode, SupportPressureOperationNode>("support pressure", _loadCommands.LaunchEditSupportPressureToSelectionWindow,
-                operation => _loadCommands.LaunchAddSupportPressureWindow(Project, Document, Project.LoadProvider, IsStaged, operation, operation.AppliedProperty as SupportPressureConditions)));
+            Item(LoadsMenu, "Edit Support Pressure...", () => EditPicked<SupportPressureGeometryNode>("support pressure", (operation, node) => _loadCommands.LaunchEditSupportPressureToSelectionWindow(Project,
+                    Document.CADProjectViewContext, Project.AnalysisSetting, Project.LoadProvider, IsStaged, operation.AppliedProperty, node, node),
+                (operation, node) => _loadCommands.LaunchAddSupportPressureWindow(Project, Document, Project.LoadProvider, IsStaged, (SupportPressureOperationNode)operation, operation.AppliedProperty as SupportPressureConditions)));
             Item(LoadsMenu, "Add Shotcrete...", () => _loadCommands.LaunchAddEditShotcreteWindow(Document, Project.ShotcreteProvider, IsStaged), canRun: HasVolume);
-            Item(LoadsMenu, "Edit Shotcrete...", () =>
-            {
-                var node = Picked<ShotcreteGeometryNode>("shotcrete");
-                if (node != null && ToSelection(node))
-                    _loadCommands.LaunchEditShotcreteToSelectionWindow(Project, Document.CADProjectViewContext, Project.AnalysisSetting, Project.ShotcreteProvider, IsStaged,
-                        ((PropertyApplicatorNode)node.ParentOperation).AppliedProperty, node, node);
-                else if (node != null)
-                    _loadCommands.LaunchAddEditShotcreteWindow(Document, Project.ShotcreteProvider, IsStaged, node);
-            });
+            Item(LoadsMenu, "Edit Shotcrete...", () => EditPicked<ShotcreteGeometryNode>("shotcrete", (operation, node) => _loadCommands.LaunchEditShotcreteToSelectionWindow(Project,
+                    Document.CADProjectViewContext, Project.AnalysisSetting, Project.ShotcreteProvider, IsStaged, operation.AppliedProperty, node, node),
+                (operation, node) => _loadCommands.LaunchAddEditShotcreteWindow(Document, Project.ShotcreteProvider, IsStaged, node)));
             Item(LoadsMenu, "Add Load to Selection...", () => _loadCommands.LaunchAddLoadToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.LoadProvider, IsStaged),
                 canRun: () => Pieces.SelectedGeometry.OfType<EntityPiece>().Any());
             Item(LoadsMenu, "Add Support Pressure to Selection...", () => _loadCommands.LaunchAddSupportPressureToSelectionWindow(Project, Document, Project.AnalysisSetting, Project.LoadProvider, IsStaged),
@@ -45,19 +41,13 @@ namespace JointBlock
         private bool HasVolume() => Project.GeomGraph.getExternalVolumeLeaves().Any();
 
         /// <summary>
-        /// The load or support pressure picked, edited in its to-selection window when it was applied to the selection, else in its wizard.
+        /// The load, support pressure or shotcrete picked, edited in its to-selection window when it was applied to the selection, else in its wizard.
         /// </summary>
-        private void EditPicked<TNode, TOperation>(string what, Action<CAD3DProject, CADProjectViewContext, IGravityDirection, ILoadActionProvider, bool, PropertyData, TNode, GeometryNode> toSelection,
-            Action<TOperation> wizard) where TNode : GeometryNode where TOperation : PropertyApplicatorNode
+        private void EditPicked<TNode>(string what, Action<PropertyApplicatorNode, TNode> toSelection, Action<PropertyApplicatorNode, TNode> wizard) where TNode : GeometryNode
         {
             var node = Picked<TNode>(what);
-            if (node == null)
-                return;
-            var operation = (TOperation)node.ParentOperation;
-            if (ToSelection(node))
-                toSelection(Project, Document.CADProjectViewContext, Project.AnalysisSetting, Project.LoadProvider, IsStaged, operation.AppliedProperty, node, node);
-            else
-                wizard(operation);
+            if (node != null)
+                (ToSelection(node) ? toSelection : wizard)((PropertyApplicatorNode)node.ParentOperation, node);
         }
 
         /// <summary>

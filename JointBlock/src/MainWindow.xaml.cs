@@ -176,12 +176,10 @@ namespace JointBlock
                 SizeToContent = SizeToContent.WidthAndHeight,
                 Content = new JointBlock_UI.BoreholeSettingsUC { DataContext = new JointBlock_UI.BoreholeSettingsUCVM(Project.boreholeSettings) }
             }.ShowDialog();
-            InvalidateResults();
+            InvalidateResults(Project);
         }
 
         /// <summary>After a change of the model's inputs made outside the undo manager: the results are no longer valid, as after an action affecting Results.</summary>
-        private void InvalidateResults() => InvalidateResults(Project);
-
         internal static void InvalidateResults(SolveTorProject project)
         {
             project.RaiseActionAffectsResults();

@@ -26,8 +26,8 @@ namespace Tests.Framework
         }
 
         /// <summary>
-        /// A change of units converts a load's magnitudes as the load's property converts them (the property itself can't load
-        /// under Mono): 0.1 MPa → 2.0885 ksf (a uniform load and its points; an elevation load's top, points and interpolated
+        /// A change of units converts a load's magnitudes as the load's property converts them on faces (the property, which picks
+        /// the kind by where the load acts, and CAD3DProject's loop over the loads can't load under Mono): 0.1 MPa → 2.0885 ksf (a uniform load and its points; an elevation load's top, points and interpolated
         /// magnitudes), 0.01 MN/m³ → 0.0637 kips/ft³ (the elevation load's change per unit length).
         /// </summary>
         [Fact]
@@ -37,8 +37,8 @@ namespace Tests.Framework
             var elevation = new ElevationLoad { TopElevationMagnitude = 0.1, DeltaElevationPerUnitLength = 0.01, Points = { new LoadPoint(new Point3D(0, 0, 4), 0.1) } };
             elevation.interpolated[new Point3D(0, 0, 0)] = 0.1;
 
-            uniform.ConvertToUnit(MN, Kips);
-            elevation.ConvertToUnit(MN, Kips);
+            uniform.ConvertToUnit(MN, Kips, Unit.UnitType.LOAD);
+            elevation.ConvertToUnit(MN, Kips, Unit.UnitType.LOAD, Unit.UnitType.UNIT_WEIGHT);
 
             Assert.Equal(2.0885, uniform.Magnitude, 4);
             Assert.Equal(2.0885, uniform.Points[0].Magnitude, 4);

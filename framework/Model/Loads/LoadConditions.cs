@@ -21,7 +21,7 @@ namespace RFC
         public ObservableCollection<LoadPoint> Points { get; set; } = new ObservableCollection<LoadPoint>();
 
         /// <summary>The magnitude and the points' magnitudes (of the kind given: pressures on faces) into newUnit.</summary>
-        public void ConvertToUnit(Units oldUnit, Units newUnit, Unit.UnitType magnitude = Unit.UnitType.LOAD)
+        public void ConvertToUnit(Units oldUnit, Units newUnit, Unit.UnitType magnitude)
         {
             Magnitude = Units.SpecialConversions(Magnitude, oldUnit, newUnit, magnitude);
             foreach (LoadPoint p in Points)
@@ -98,7 +98,7 @@ namespace RFC
             interpolated.Values.Concat(Points.Select(p => p.Magnitude)).Select(m => absolute ? System.Math.Abs(m) : m).DefaultIfEmpty(0.0).Max();
 
         /// <summary>The points' and the interpolated magnitudes (of the kind given: pressures on faces) into newUnit; perLength is their change per unit length's.</summary>
-        public virtual void ConvertToUnit(Units oldUnit, Units newUnit, Unit.UnitType magnitude = Unit.UnitType.LOAD, Unit.UnitType perLength = Unit.UnitType.UNIT_WEIGHT)
+        public virtual void ConvertToUnit(Units oldUnit, Units newUnit, Unit.UnitType magnitude, Unit.UnitType perLength)
         {
             foreach (LoadPoint p in Points)
                 p.Magnitude = Units.SpecialConversions(p.Magnitude, oldUnit, newUnit, magnitude);
@@ -134,7 +134,7 @@ namespace RFC
         public double DeltaElevationPerUnitLength { get; set; }
 
         /// <summary>Besides the magnitudes, the top magnitude and its change per unit length into newUnit.</summary>
-        public override void ConvertToUnit(Units oldUnit, Units newUnit, Unit.UnitType magnitude = Unit.UnitType.LOAD, Unit.UnitType perLength = Unit.UnitType.UNIT_WEIGHT)
+        public override void ConvertToUnit(Units oldUnit, Units newUnit, Unit.UnitType magnitude, Unit.UnitType perLength)
         {
             base.ConvertToUnit(oldUnit, newUnit, magnitude, perLength);
             TopElevationMagnitude = Units.SpecialConversions(TopElevationMagnitude, oldUnit, newUnit, magnitude);
@@ -318,9 +318,6 @@ namespace RFC
 
         private static ObservableCollection<LoadPoint> CopyPoints(IEnumerable<LoadPoint> points) =>
             new ObservableCollection<LoadPoint>(points.Select(p => new LoadPoint(p.unprojected, p.Magnitude) { Point = p.Point, Index = p.Index, IsBoundary = p.IsBoundary }));
-
-        /// <summary>The magnitudes into newUnit as pressures, as on faces.</summary>
-        public override void ConvertToUnit(Units oldUnit, Units newUnit) => ConvertToUnit(oldUnit, newUnit, EntityLevel.Face);
 
         /// <summary>The magnitudes into newUnit as what they are where the load acts: pressures on faces, forces per length on edges, forces at vertices.</summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit, EntityLevel appliedOn)

@@ -14,20 +14,15 @@ namespace RFC
         public CAD3DGraph GeomGraph => _geomGraph;
 
         /// <summary>
-        /// The library's properties into newUnit, a load as its operation applies it (its magnitudes per area on faces, per length on
-        /// edges, forces at vertices), and also the load an operation holds apart from the library's (an edit to the selection gives it its own).
+        /// Besides the library's other properties, the loads into newUnit as their operations apply them (their magnitudes per area on faces,
+        /// per length on edges, forces at vertices): the library's, and the one an operation holds apart from it (an edit to the selection gives it its own).
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
+            base.ConvertToUnit(oldUnit, newUnit);
             var applicators = GeomGraph.Nodes.OfType<PropertyApplicatorNode>().Where(o => o.AppliedProperty is LoadConditions).ToList();
             EntityLevel levelOf(PropertyData load) => applicators.Where(o => o.AppliedProperty.ID == load.ID).SelectMany(o => o.AppliedGeometry).Select(g => g.Item2).FirstOrDefault();
-            var library = GetPropertyList();
-            foreach (PropertyData p in library)
-                if (p is LoadConditions load)
-                    load.ConvertToUnit(oldUnit, newUnit, levelOf(load));
-                else
-                    p.ConvertToUnit(oldUnit, newUnit);
-            foreach (var load in applicators.Select(o => (LoadConditions)o.AppliedProperty).Distinct().Where(l => !library.Any(p => ReferenceEquals(p, l))))
+            foreach (var load in GetPropertyList().Concat(applicators.Select(o => o.AppliedProperty)).OfType<LoadConditions>().Distinct())
                 load.ConvertToUnit(oldUnit, newUnit, levelOf(load));
         }
     }
