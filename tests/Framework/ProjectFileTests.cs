@@ -137,24 +137,5 @@ namespace Tests.Framework
             Assert.True(graph.removeSubTreeFromGraph(pattern));
             Assert.Same(rock, Assert.Single(graph.Nodes));
         }
-
-        /// <summary>
-        /// A tunnel's reprofile read by 003's node reader holds the role "Geology" (as any excavation-role node read); Divide Volumes
-        /// still tells it by its node and divides the rock by it into the rock around the tunnel and the rock inside it.
-        /// </summary>
-        [Fact]
-        public void ATunnelReadFromAFileStillDividesTheRock()
-        {
-            var source = new GraphProject("Stage 1");
-            source.GeomGraph.addPrimitive(null, Box(0, 0, 0, 10, 10, 10), "Rock", CAD3DGraph.GEOLOGY_ROLE, null, false, false);
-            var ring = new LinearPath(new[] { new Point3D(-1, 4, 4), new Point3D(-1, 6, 4), new Point3D(-1, 6, 6), new Point3D(-1, 4, 6), new Point3D(-1, 4, 4) });
-            var profile = source.GeomGraph.addPrimitive(ring, null, "Tunnel", CAD3DGraph.EXCAVATION_ROLE, null, true, false);
-            source.GeomGraph.addReprofile(profile, Box(-1, 4, 4, 11, 6, 6));
-
-            var target = new GraphProject("Stage 1");
-            GraphFixtures.SaveAndRead(new SolveTorNodeWriter(source), new SolveTorNodeReader(target));
-            Assert.True(new PartitionExternalAction(target.GeomGraph).Do());
-            Assert.Equal(new[] { 40.0, 960.0 }, target.GeomGraph.getExternalVolumeLeaves().Select(v => System.Math.Round(Volume((Mesh)v.CleanEntity), 6)).OrderBy(v => v));
-        }
     }
 }

@@ -45,7 +45,8 @@ namespace SolveTor.Tests
         /// Divide Volumes: a tunnel's reprofile through a 10 m rock cube divides it into the rock around the tunnel and the rock
         /// inside it, the only volume leaves left (each a geology piece holding the rock's material); the inner one keeps the
         /// excavation given to it when derived nodes take their properties again, and the pieces, the divide, the tunnel's path
-        /// and reprofile come back from the project file as they were.
+        /// and reprofile come back from the project file as they were. Read from the file before the divide (an excavation-role
+        /// node comes back as "Geology"), the reprofile still divides the rock.
         /// </summary>
         [Fact]
         public void ATunnelDividesTheRockItCrossesAndThePiecesAreSavedAsTheyAre()
@@ -60,10 +61,21 @@ namespace SolveTor.Tests
             var axis = new[] { new Point3D(-1, 4, 4), new Point3D(11, 4, 4) };
             graph.addPath(profile, new LinearPath(axis), "Path");
             graph.addReprofile(profile, Geometer.Sweep((Curve)profile.CleanEntity, axis));
+            GraphProject Read()
+            {
+                var read = new GraphProject();
+                read.addStage(project.Stages[0]);
+                read.AddPropertyData(rock);
+                read.AddPropertyData(excavation);
+                GraphFixtures.SaveAndRead(new SolveTorNodeWriter(project), new SolveTorNodeReader(read));
+                return read;
+            }
+            double[] Volumes(CAD3DGraph g) => g.getExternalVolumeLeaves().Select(v => System.Math.Round(MeshFixtures.Volume((Mesh)v.CleanEntity), 6)).OrderBy(v => v).ToArray();
+            var undivided = Read();
+            Assert.True(new PartitionExternalAction(undivided.GeomGraph).Do());
+            Assert.Equal(new[] { 40.0, 960.0 }, Volumes(undivided.GeomGraph));
 
             Assert.True(new PartitionExternalAction(graph).Do());
-
-            double[] Volumes(CAD3DGraph g) => g.getExternalVolumeLeaves().Select(v => System.Math.Round(MeshFixtures.Volume((Mesh)v.CleanEntity), 6)).OrderBy(v => v).ToArray();
             Assert.Equal(new[] { 40.0, 960.0 }, Volumes(graph));
             GeometryNode inner = graph.getExternalVolumeLeaves().Single(v => MeshFixtures.Volume((Mesh)v.CleanEntity) < 100);
             Assert.Same(rock, inner.AppliedProperties[project.Stages[0]]);
@@ -71,11 +83,7 @@ namespace SolveTor.Tests
             project.TryInheritForAllDerivedNodes();
             Assert.Same(excavation, inner.AppliedProperties[project.Stages[0]]);
 
-            var target = new GraphProject();
-            target.addStage(project.Stages[0]);
-            target.AddPropertyData(rock);
-            target.AddPropertyData(excavation);
-            GraphFixtures.SaveAndRead(new SolveTorNodeWriter(project), new SolveTorNodeReader(target));
+            var target = Read();
             Assert.Equal(new[] { 40.0, 960.0 }, Volumes(target.GeomGraph));
             Assert.Same(excavation, target.GeomGraph.Nodes.OfType<GeometryNode>().Single(n => n.UID == inner.UID).AppliedProperties[project.Stages[0]]);
             GeometryNode readProfile = target.GeomGraph.Nodes.OfType<GeometryNode>().Single(n => n.UID == profile.UID);
