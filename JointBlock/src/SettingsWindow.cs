@@ -63,6 +63,9 @@ namespace JointBlock
                 Settings.gwSettings.ConvertToUnit(oldUnits, Settings.Units);
                 _project.ConvertToUnit(oldUnits, Settings.Units);
                 _project.functionLibrary.ConvertToUnit(oldUnits, Settings.Units);
+                // The actions done hold their values in the units before: undone or redone, they would put them back unconverted.
+                _project.UndoRedoManager.UndoStack.Clear();
+                _project.UndoRedoManager.RedoStack.Clear();
             }
             _project.AnalysisSetting.copyFrom(Settings);
             MainWindow.InvalidateResults(_project);

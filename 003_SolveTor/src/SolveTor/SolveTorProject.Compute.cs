@@ -45,7 +45,8 @@ namespace SolveTor
 
             var volumeNodes = new List<GeometryNode>();
             var volumes = new List<VolumeGeometryObject>();
-            foreach (var gn in AlroRioGraph.getExternalVolumeLeaves())
+            // A tunnel's reprofile divides the rock (the rock inside it is excavated); it is no volume of its own, also read from a file, where it holds the role "Geology".
+            foreach (var gn in AlroRioGraph.getExternalVolumeLeaves().Where(v => !(v is ReprofileNode)))
                 if (ExternalToVolumeGeometryObjectConverter.TryConvertNodeToVolumeGeometryObject(gn, out var vo))
                 {
                     volumeNodes.Add(gn);

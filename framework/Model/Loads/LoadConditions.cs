@@ -319,11 +319,15 @@ namespace RFC
         private static ObservableCollection<LoadPoint> CopyPoints(IEnumerable<LoadPoint> points) =>
             new ObservableCollection<LoadPoint>(points.Select(p => new LoadPoint(p.unprojected, p.Magnitude) { Point = p.Point, Index = p.Index, IsBoundary = p.IsBoundary }));
 
+        /// <summary>The kind of a load's magnitudes where it acts: pressures on faces, forces per length on edges, forces at vertices.</summary>
+        public static Unit.UnitType MagnitudeKind(EntityLevel appliedOn) => appliedOn == EntityLevel.Edge || appliedOn == EntityLevel.Polyline ? Unit.UnitType.TYPE_BOND_STRENGTH
+            : appliedOn == EntityLevel.Vertex ? Unit.UnitType.TYPE_FORCE : Unit.UnitType.LOAD;
+
         /// <summary>The magnitudes into newUnit as what they are where the load acts: pressures on faces, forces per length on edges, forces at vertices.</summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit, EntityLevel appliedOn)
         {
             bool edge = appliedOn == EntityLevel.Edge || appliedOn == EntityLevel.Polyline, vertex = appliedOn == EntityLevel.Vertex;
-            var magnitude = edge ? Unit.UnitType.TYPE_BOND_STRENGTH : vertex ? Unit.UnitType.TYPE_FORCE : Unit.UnitType.LOAD;
+            var magnitude = MagnitudeKind(appliedOn);
             var perLength = edge ? Unit.UnitType.PRESSURE : vertex ? Unit.UnitType.TYPE_BOND_STRENGTH : Unit.UnitType.UNIT_WEIGHT;
             UniformLoad.ConvertToUnit(oldUnit, newUnit, magnitude);
             NonUniformLoad.ConvertToUnit(oldUnit, newUnit, magnitude, perLength);

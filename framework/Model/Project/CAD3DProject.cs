@@ -15,7 +15,8 @@ namespace RFC
 
         /// <summary>
         /// Besides the library's other properties, the loads into newUnit as their operations apply them (their magnitudes per area on faces,
-        /// per length on edges, forces at vertices): the library's, and the one an operation holds apart from it (an edit to the selection gives it its own).
+        /// per length on edges, forces at vertices): the library's, and the one an operation holds apart from it (an edit to the selection gives it its own),
+        /// and the values at the points of the wizard's shape, from which an edit in the wizard builds the load again.
         /// </summary>
         public override void ConvertToUnit(Units oldUnit, Units newUnit)
         {
@@ -24,6 +25,9 @@ namespace RFC
             EntityLevel levelOf(PropertyData load) => applicators.Where(o => o.AppliedProperty.ID == load.ID).SelectMany(o => o.AppliedGeometry).Select(g => g.Item2).FirstOrDefault();
             foreach (var load in GetPropertyList().Concat(applicators.Select(o => o.AppliedProperty)).OfType<LoadConditions>().Distinct())
                 load.ConvertToUnit(oldUnit, newUnit, levelOf(load));
+            foreach (var op in applicators)
+                foreach (BCPoint p in (op as IBCApplicationProvider)?.bc_application_parameters?.points ?? Enumerable.Empty<BCPoint>())
+                    p.CommonValue = Units.SpecialConversions(p.CommonValue, oldUnit, newUnit, LoadConditions.MagnitudeKind(levelOf(op.AppliedProperty)));
         }
     }
 }
