@@ -219,10 +219,13 @@ namespace JointBlock
 
         private void Redo_Click(object sender, RoutedEventArgs e) => Project.UndoRedoManager.RedoAction();
 
-        /// <summary>Deletes the nodes picked through the graph's DeleteMultipleNodesAction (undoable).</summary>
+        /// <summary>
+        /// Deletes the nodes picked through the graph's DeleteMultipleNodesAction (undoable); a piece of a load, support pressure,
+        /// shotcrete or bolts goes with its operation, as the add actions' undo removes them.
+        /// </summary>
         private void Delete_Click(object sender, RoutedEventArgs e)
         {
-            var nodes = Pieces.SelectedNodes.Select(n => n.ViewIndependentNode).ToList();
+            var nodes = Pieces.SelectedNodes.Select(n => (CAD3DNode)(n.ViewIndependentNode.ParentOperation as PropertyApplicatorNode) ?? n.ViewIndependentNode).Distinct().ToList();
             if (nodes.Count == 0)
                 MessageBox.Show(this, "You need to select what to delete first (Pick > Nodes, then click it in the view's list).", Title);
             else

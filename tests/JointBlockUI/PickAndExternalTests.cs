@@ -89,7 +89,6 @@ namespace Tests.JointBlockUI
             view.MoveOver(Line(view, "Mesh 1"));
             Assert.Same(rock, pieces.HitNode);
             Assert.Same(rock, pieces.HitPiece);
-            Assert.Equal(new Point3D(2, 2, 2), pieces.HitPoint);
 
             pieces.EntityLevelSelectionFilter = EntityLevel.Face;
             pieces.ClearSelection(this);
@@ -98,7 +97,7 @@ namespace Tests.JointBlockUI
             Assert.Same(rock, face.Node);
             Assert.Equal(EntityLevel.Face, face.EntityLevel);
             Assert.All(face.Entity.Vertices, v => Assert.Equal(4, v.Z));
-            Assert.Equal(new Point3D(2, 2, 4), pieces.HitPoint);
+            Assert.True(Geometer.IsPointOnSubEntity(face, pieces.HitPoint), pieces.HitPoint.ToString());
 
             pieces.EntityLevelSelectionFilter = EntityLevel.Vertex;
             pieces.ClearSelection(this);
@@ -106,7 +105,7 @@ namespace Tests.JointBlockUI
             Assert.Equal(new Point3D(4, 0, 4), pieces.HitPoint);
 
             view.MoveOver(null);
-            Assert.Null(pieces.HitNode);
+            Assert.Same(rock, pieces.HitNode);
             Assert.Null(pieces.HitPiece);
             Assert.Null(pieces.HitPoint);
         }

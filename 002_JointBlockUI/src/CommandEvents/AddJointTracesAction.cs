@@ -77,7 +77,14 @@ namespace JointBlock_UI.CommandEvents
             }
             else
             {
-                // Redo does not register the per-stage property data again.
+                // Redo registers the per-stage property data again, which Undo removed.
+                if (_stage2JointTracePropertyDatas is not null)
+                {
+                    foreach (var kv in _stage2JointTracePropertyDatas)
+                    {
+                        _jointProvider.UpdatePropertyData(kv.Value);
+                    }
+                }
                 success = _jointProvider.AddExistingNode(_newNode);
 
                 if (!success)

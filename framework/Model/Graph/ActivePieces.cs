@@ -82,23 +82,23 @@ namespace RFC
 
         /// <summary>
         /// The pointer over an entity in the view (a line of the stand-in's list, moved over or clicked): the hit is its node, its piece at
-        /// the filter's level and a point of it: a vertex's point, else the mean of its vertices (the middle of an edge, the centre of a face).
-        /// Off the entities (null) there is no hit.
+        /// the filter's level and a point of it: a vertex's point, a point on a face or mesh (the centre of its largest triangle), else the
+        /// mean of its vertices (the middle of an edge). Off the entities (null) there is no hit piece or point; the node last hit stays
+        /// (a pattern's Pick button takes the polyline from it).
         /// </summary>
         public void OnViewHit(object sender, Entity entity)
         {
-            HitNode = entity?.EntityData as GeometryNode;
-            if (HitNode == null)
-            {
-                HitPiece = null;
-                HitPoint = null;
+            HitPiece = null;
+            HitPoint = null;
+            if (!(entity?.EntityData is GeometryNode node))
                 return;
-            }
-            bool byNode = EntityLevelSelectionFilter == EntityLevel.GeometryNode;
-            HitPiece = byNode ? HitNode : (IViewIndependentEntityWrapper)new EntityPiece(HitNode, entity, EntityLevelSelectionFilter);
+            HitNode = node;
+            HitPiece = EntityLevelSelectionFilter == EntityLevel.GeometryNode ? node : (IViewIndependentEntityWrapper)new EntityPiece(node, entity, EntityLevelSelectionFilter);
             var v = entity.Vertices;
+            var largest = (entity as Mesh)?.Triangles.OrderByDescending(t => Vector3D.Cross(v[t.V2] - v[t.V1], v[t.V3] - v[t.V1]).Length).FirstOrDefault();
+            var corners = largest != null ? new[] { v[largest.V1], v[largest.V2], v[largest.V3] } : v;
             HitPoint = entity is Point point ? point.Position
-                : v.Length == 0 ? null : new Point3D(v.Average(p => p.X), v.Average(p => p.Y), v.Average(p => p.Z));
+                : corners.Length == 0 ? null : new Point3D(corners.Average(p => p.X), corners.Average(p => p.Y), corners.Average(p => p.Z));
         }
 
         private readonly ConditionalWeakTable<Entity, Dictionary<EntityLevel, IList<Entity>>> _parts = new ConditionalWeakTable<Entity, Dictionary<EntityLevel, IList<Entity>>>();

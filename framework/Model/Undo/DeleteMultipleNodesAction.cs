@@ -40,7 +40,7 @@ namespace RFC
     /// <summary>
     /// Deletes several nodes, one sub-action each (undone in reverse). A sub-action affects
     /// "Results" when affectsResults is set and its node takes part in the analysis, and
-    /// "External" when affectsExternal is set and its node is a volume of the model.
+    /// "External" when its node is the graph's external volume, or affectsExternal is set and its node is a volume of the model.
     /// </summary>
     public class DeleteMultipleNodesAction : UndoableAction
     {
@@ -53,7 +53,7 @@ namespace RFC
             {
                 var a = new DeleteNodeAction(graph, n);
                 a.Affects["Results"] = affectsResults && !(n is IUnusableGeometryNode);
-                if (affectsExternal && CAD3DGraph.GetIsExternalPiece(n))
+                if (affectsExternal && CAD3DGraph.GetIsExternalPiece(n) || n == graph.External)
                     a.Affects["External"] = true;
                 return (UndoableAction)a;
             }).ToList();
