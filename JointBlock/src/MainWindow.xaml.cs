@@ -221,7 +221,7 @@ namespace JointBlock
 
         /// <summary>
         /// Deletes the nodes picked through the graph's DeleteMultipleNodesAction (undoable); a piece of a load, support pressure,
-        /// shotcrete or bolts goes with its operation, as the add actions' undo removes them.
+        /// shotcrete or bolts goes with its operation.
         /// </summary>
         private void Delete_Click(object sender, RoutedEventArgs e)
         {

@@ -79,8 +79,8 @@ namespace Tests.JointBlockUI
 
         /// <summary>
         /// The pointer over a line of the list is the view's hit, which Add Bolts' handlers read (the bolt's place, the drill point, the
-        /// pattern path's points): over the rock, the rock and its centre; over the top face, that face's piece and its centre; a click
-        /// on a vertex, its point (and the vertex is picked).
+        /// pattern path's points): over the rock, the rock; over the top face, that face's piece, and over a face whose corners' mean
+        /// lies off it (an L), a point on it; over a vertex, its point; off the lines, no piece or point, the rock staying the node hit.
         /// </summary>
         [Fact]
         public void ListLineUnderThePointerIsTheHit()
@@ -97,7 +97,10 @@ namespace Tests.JointBlockUI
             Assert.Same(rock, face.Node);
             Assert.Equal(EntityLevel.Face, face.EntityLevel);
             Assert.All(face.Entity.Vertices, v => Assert.Equal(4, v.Z));
-            Assert.True(Geometer.IsPointOnSubEntity(face, pieces.HitPoint), pieces.HitPoint.ToString());
+            var l = new Mesh(new List<Point3D> { new Point3D(0, 0, 4), new Point3D(4, 0, 4), new Point3D(4, 1, 4), new Point3D(1, 1, 4), new Point3D(1, 4, 4), new Point3D(0, 4, 4) },
+                new List<IndexTriangle> { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3), new IndexTriangle(0, 3, 4), new IndexTriangle(0, 4, 5) }) { EntityData = rock };
+            pieces.OnViewHit(view, l);
+            Assert.True(pieces.HitPoint.X <= 1 || pieces.HitPoint.Y <= 1, pieces.HitPoint.ToString());
 
             pieces.EntityLevelSelectionFilter = EntityLevel.Vertex;
             pieces.ClearSelection(this);
