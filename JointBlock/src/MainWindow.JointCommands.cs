@@ -70,8 +70,7 @@ namespace JointBlock
             }
             var action = new AddJointTracesAction(Project.JointProvider, volumes.Where(v => v.Role == CAD3DGraph.GEOLOGY_ROLE), traces,
                 stageIndices.ToDictionary(kv => kv.Key, kv => new JointTraceData(Project, kv.Value)));
-            if (Project.JointProvider.GetJointTraceNode() != null)
-                Project.DeleteJointTraceOnExternalOrJointsChanged(action);
+            Project.DeleteJointTraceOnExternalOrJointsChanged(action);
             Do(action);
         }
 

@@ -326,9 +326,9 @@ namespace RFC
         /// <summary>The magnitudes into newUnit as what they are where the load acts: pressures on faces, forces per length on edges, forces at vertices.</summary>
         public void ConvertToUnit(Units oldUnit, Units newUnit, EntityLevel appliedOn)
         {
-            bool edge = appliedOn == EntityLevel.Edge || appliedOn == EntityLevel.Polyline, vertex = appliedOn == EntityLevel.Vertex;
             var magnitude = MagnitudeKind(appliedOn);
-            var perLength = edge ? Unit.UnitType.PRESSURE : vertex ? Unit.UnitType.TYPE_BOND_STRENGTH : Unit.UnitType.UNIT_WEIGHT;
+            // A magnitude's change per unit length: a pressure's is a unit weight, a force per length's a pressure, a force's a force per length.
+            var perLength = magnitude == Unit.UnitType.LOAD ? Unit.UnitType.UNIT_WEIGHT : magnitude == Unit.UnitType.TYPE_BOND_STRENGTH ? Unit.UnitType.PRESSURE : Unit.UnitType.TYPE_BOND_STRENGTH;
             UniformLoad.ConvertToUnit(oldUnit, newUnit, magnitude);
             NonUniformLoad.ConvertToUnit(oldUnit, newUnit, magnitude, perLength);
             ElevationLoad.ConvertToUnit(oldUnit, newUnit, magnitude, perLength);

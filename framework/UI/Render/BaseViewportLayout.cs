@@ -48,8 +48,8 @@ namespace Render
         /// <summary>
         /// The list of the layout's lines (ListItems), made anew when the layout is invalidated; a click on a line picks or unpicks its
         /// entity. The pointer moving over a line's entity, or clicking it, makes it the view's hit and raises the layout's MouseMove
-        /// (and MouseClick), as the drawing would; off the lines there is no hit. It stands at the left, so a click beside it still reaches the layout (a polyline
-        /// being drawn takes those).
+        /// (and MouseClick), as the drawing would; off the lines there is no hit. It stands at the left, so a click beside it still
+        /// reaches the layout (a polyline being drawn takes those).
         /// </summary>
         protected BaseViewportLayout()
         {
