@@ -109,8 +109,8 @@ namespace Tests.Framework
 
         /// <summary>
         /// A bolt pattern over two faces, laid 1 + 0 and added as 003's AlroRioGraph adds it (attached to the volume, performed, then it and
-        /// its bolt nodes added to the node list), is held once, and undo takes it all out; 003's node writer writes it so that its reader
-        /// opens it with each node once, and re-laid after the open, each face gets its bolt.
+        /// its bolt nodes added to the node list), is held once; 003's node writer writes it so that its reader opens it with each node
+        /// once, and re-laid after the open, each face gets its bolt; taking the pattern out of the graph takes its bolt nodes with it.
         /// </summary>
         [Fact]
         public void ABoltPatternAddedAsTheProgramAddsItIsHeldOnceAndOpens()

@@ -17,9 +17,9 @@ namespace Tests.JointBlock
         /// <summary>
         /// One horizontal joint across a unit box: the Joints menu's traces (JointTraces.OnStages over 005's JointTraceHelper) are the
         /// box's outline at the joint's level at each stage holding the box (each stage's indices its own, in the one list), none at the
-        /// stage where it is excavated; the node the
-        /// project's AddJointTrace makes (JointTraceOperationNode) holds them, also after 003's writer and reader. (JointTraceData,
-        /// hence AddJointTracesAction's stage data, can't load under Mono.)
+        /// stage where it is excavated. A JointTraceOperationNode made from them, as the project's AddJointTrace makes it, gives a
+        /// trace node that 003's writer and reader read back with the same traces. (JointTraceData, hence AddJointTracesAction's
+        /// stage data, can't load under Mono.)
         /// </summary>
         [Fact]
         public void AJointAcrossABoxLeavesItsOutlineAtTheStageHoldingTheBox()

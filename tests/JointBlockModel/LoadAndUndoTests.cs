@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using JointBlock_Model.Model;
@@ -103,6 +104,30 @@ namespace JointBlockModel.Tests
             Assert.True(manager.RedoAction());
             Assert.Empty(graph.Nodes);
             Assert.Single(manager.UndoStack);
+        }
+
+        /// <summary>
+        /// Deleting a joint set's trimmed node (Edit > Delete, or 003's pre-action on an external change) takes the trim operation
+        /// it leaves empty with it, so the set is a model leaf again (Trim and Create Joint Traces take it); undo puts both back.
+        /// </summary>
+        [Fact]
+        public void DeletingATrimmedSetTakesItsEmptiedOperationWithIt()
+        {
+            var graph = new CAD3DGraph(new StagedProject());
+            var set = new GeometryNode("s", "Set", Mesh.CreateBox(1, 1, 0.1, Mesh.natureType.Plain), graph, false, false) { Role = CAD3DGraph.JOINTSURFACE_ROLE };
+            graph.addExistingNode(set);
+            var op = new JointsTrimOperationNode("op", "<trim joints>", graph, null, null, null);
+            var trimmed = new GeometryNode("t", "Set_trimmed", Mesh.CreateBox(1, 1, 0.1, Mesh.natureType.Plain), graph, false, false);
+            op.SetOperationNodeParentsAndChildren(trimmed, set);
+
+            var action = new JointBlock_Model.Actions.DeleteMultipleNodesAction(graph, new List<CAD3DNode> { trimmed });
+            Assert.True(action.Do());
+            Assert.Same(set, Assert.Single(graph.getModelLeaves()));
+            Assert.Empty(graph.Nodes.OfType<OperationNode>());
+            Assert.True(action.Undo());
+            Assert.Same(trimmed, Assert.Single(graph.getModelLeaves()));
+            Assert.Same(op, Assert.Single(set.Children));
+            Assert.Same(op, trimmed.ParentOperation);
         }
     }
 }

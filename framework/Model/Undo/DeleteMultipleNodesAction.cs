@@ -3,7 +3,10 @@ using System.Linq;
 
 namespace RFC
 {
-    /// <summary>Takes one node (with what hangs below it) out of the graph; undo puts it back under the same parents.</summary>
+    /// <summary>
+    /// Takes one node (with what hangs below it) out of the graph, and an operation left with no output with it;
+    /// undo puts them back under the same parents.
+    /// </summary>
     public class DeleteNodeAction : UndoableAction
     {
         protected readonly CAD3DNode _node;
@@ -26,15 +29,19 @@ namespace RFC
         public CAD3DNode NodeToDelete => _node;
 
         private bool _removed;
+        private List<OperationNode> _emptiedOperations = new List<OperationNode>();
 
         /// <summary>A node already gone with an earlier deleted node is left as it is.</summary>
         public override bool Do()
         {
             _removed = _graph.Contains(_node) && _graph.removeSubTreeFromGraph(_node);
+            _emptiedOperations = _removed ? _node.Parents.OfType<OperationNode>().Where(o => o.Children.Count == 0 && _graph.Contains(o)).ToList() : new List<OperationNode>();
+            foreach (var operation in _emptiedOperations)
+                _graph.removeSubTreeFromGraph(operation);
             return true;
         }
 
-        public override bool Undo() => !_removed || _graph.addExistingNode(_node);
+        public override bool Undo() => !_removed || _emptiedOperations.All(_graph.addExistingNode) && _graph.addExistingNode(_node);
     }
 
     /// <summary>

@@ -47,13 +47,14 @@ namespace devDept.Geometry
         }
     }
 
-    /// <summary>The right-handed turn by angle radians about the axis through center.</summary>
+    /// <summary>The right-handed turn by angle radians about the axis through center; a zero axis turns nothing.</summary>
     public class Rotation : Transformation
     {
         public Rotation(double angle, Vector3D axis, Point3D center)
         {
             var k = new Vector3D(axis.X, axis.Y, axis.Z);
             k.Normalize();
+            if (k.Length == 0) angle = 0;
             double c = Math.Cos(angle), s = Math.Sin(angle);
             Vector3D Turn(Vector3D v) => v * c + Vector3D.Cross(k, v) * s + k * (Vector3D.Dot(k, v) * (1 - c));
             AxisX = Turn(Vector3D.AxisX); AxisY = Turn(Vector3D.AxisY); AxisZ = Turn(Vector3D.AxisZ);
