@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -210,14 +211,14 @@ namespace RFCFileReader
         }
 
         /// <summary>
-        /// Parses with the current culture, so a file that writes "1.5" may fail to parse under a
-        /// culture that uses a comma as the decimal mark.
+        /// Parses with the invariant culture, so a file that writes "1.5" reads the same under any
+        /// regional settings.
         /// </summary>
         public bool Item(string key, out double value)
         {
             value = 0.0;
             if (!Item(key, out string value_str)) { return false; }
-            return double.TryParse(value_str, out value);
+            return double.TryParse(value_str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
         }
 
         /// <summary>
