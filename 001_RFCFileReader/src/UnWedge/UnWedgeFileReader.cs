@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace RFCFileReader.UnWedge
 {
@@ -310,7 +311,7 @@ namespace RFCFileReader.UnWedge
             pt = (double.MinValue, double.MinValue, double.MinValue);
             List<string> pt_list = null;
             if (!Item(key, out string value_str) || !ParseStrings(value_str, ',', out pt_list) || pt_list.Count != 3) { return false; }
-            pt = (double.Parse(pt_list[0]), double.Parse(pt_list[1]), double.Parse(pt_list[2]));
+            pt = (double.Parse(pt_list[0], CultureInfo.InvariantCulture), double.Parse(pt_list[1], CultureInfo.InvariantCulture), double.Parse(pt_list[2], CultureInfo.InvariantCulture));
             return true;
         }
 
