@@ -187,7 +187,7 @@ namespace JointBlock_UI.CommandEvents
             if (!r_val)
             {
                 // Also reached when newNode is null while reinstalling the replaced bolt fails.
-                Log += " Failed to remove " + newNode.Name;
+                Log += " Failed to remove " + newNode?.Name;
             }
 
             _boltActionProvider.SignalBoltOverlayTableUpdate();
