@@ -90,6 +90,11 @@ namespace JointBlock_UI.CommandEvents
 
 
             // Reached only when no node existed at construction; _gn comes from the first Do.
+            if (_gn is null)
+            {
+                _prop_action.Undo();
+                return true;
+            }
             var result = _jointProvider.RemoveSubTreeFromGraph(_gn);
             if (!result)
                 Log = $"Failed to remove {_gn.Name}";
