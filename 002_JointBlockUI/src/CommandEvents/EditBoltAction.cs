@@ -65,9 +65,9 @@ namespace JointBlock_UI.CommandEvents
         /// </summary>
         public override bool Do()
         {
-            // Reapplies the old property over the old stage range before the operation node takes
-            // the new values, so per-stage assignments start from the old duration.
-            this._node.ApplyPropertyForStages(_oldAppliedProperty, _oldDuration.InstallationStage, _oldDuration.RemovalStage);
+            // Applies the new property over the new stage range before the operation node takes
+            // the new values, so per-stage assignments match the new duration.
+            this._node.ApplyPropertyForStages(_newAppliedProperty, _newDuration.InstallationStage, _newDuration.RemovalStage);
             // Update the associated prop in the Project PropertyLibrary
             this._boltActionProvider.UpdatePropertyData(_newAppliedProperty);
             // The node's parent must be a BoltOperationNode; any other parent makes this null and
