@@ -41,9 +41,9 @@ namespace JointBlock_UI.CommandEvents
 
         public override bool Do()
         {
-            // Reapplies the old conditions over the old stage range before switching the operation
+            // Applies the new conditions over the new stage range before switching the operation
             // node to the new values.
-            this._parentNode.ApplyPropertyForStages(_oldLoadConditions, _oldDuration.InstallationStage, _oldDuration.RemovalStage);
+            this._parentNode.ApplyPropertyForStages(_newLoadConditions, _newDuration.InstallationStage, _newDuration.RemovalStage);
             // Update the associated load condition in the Project PropertyLibrary
             this._loadProvider.UpdatePropertyData(_newLoadConditions);
 
