@@ -44,9 +44,9 @@ namespace JointBlock_UI.CommandEvents
 
         public override bool Do()
         {
-            // Reapplies the old conditions over the old stage range before the operation node is
+            // Applies the new conditions over the new stage range before the operation node is
             // updated.
-            _parentNode.ApplyPropertyForStages(_oldLoadConditions, _oldDuration.InstallationStage, _oldDuration.RemovalStage);
+            _parentNode.ApplyPropertyForStages(_newLoadConditions, _newDuration.InstallationStage, _newDuration.RemovalStage);
             _loadProvider.UpdatePropertyData(_newLoadConditions);
             // Assumes the parent's operation is a support pressure operation; any other type gives
             // null and throws on the next line.
