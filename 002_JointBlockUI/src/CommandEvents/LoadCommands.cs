@@ -698,7 +698,8 @@ namespace JointBlock_UI.CommandEvents
                 if (filteredLoadPoints.Count <= 0)
                 {
                     if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM ||
-                        load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION)
+                        load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION ||
+                        load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                     {
                         selectedFaces.Clear();
                         proj.GeomGraph.removeSubTreeFromGraph(_primitive_action);
