@@ -339,9 +339,9 @@ namespace JointBlock_UI.CommandEvents
 
         public override bool Do()
         {
-            // Do applies the old conditions over the old duration's stages; only the operation
-            // node, property data and magnitude receive the new values.
-            _parentNode.ApplyPropertyForStages(_oldShotcreteConditions, _oldDuration.InstallationStage, _oldDuration.RemovalStage);
+            // Do applies the new conditions over the new duration's stages; the operation
+            // node, property data and magnitude also receive the new values.
+            _parentNode.ApplyPropertyForStages(_newShotcreteConditions, _newDuration.InstallationStage, _newDuration.RemovalStage);
             _shotcreteProvider.UpdatePropertyData(_newShotcreteConditions);
 
             var opNode = _parentNode.ParentOperation as JointBlock_Model.Model.ShotcreteOperationNode;
