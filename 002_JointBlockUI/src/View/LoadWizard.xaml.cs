@@ -1204,9 +1204,8 @@ namespace JointBlock_UI.View {
             }
         }
         /// <summary>
-        /// Each selected row gets the same BCPoint instance inserted after it. With several rows
-        /// selected the list therefore holds duplicate references, and indices shift as the inserts
-        /// happen.
+        /// Each selected row gets its own new BCPoint inserted after it. Rows are handled from the
+        /// highest index down, so earlier indices stay valid as the inserts happen.
         /// </summary>
         void DataGridInsert(object sender, System.EventArgs args) {
             var tmp = new BCPoint(0, 0, 0, load_prop.UniformLoad.Magnitude);
@@ -1214,23 +1213,23 @@ namespace JointBlock_UI.View {
                 load_point_magnitudes.Insert(0, tmp);
             }
             else {
-                foreach (int j in polygonPointGrid.GetSelectedRows()) {
+                foreach (int j in polygonPointGrid.GetSelectedRows().OrderByDescending(x => x).ToList()) {
                     if (j != polygonPointGrid.Items.Count) {
-                        load_point_magnitudes.Insert(j + 1, tmp);
+                        load_point_magnitudes.Insert(j + 1, new BCPoint(0, 0, 0, load_prop.UniformLoad.Magnitude));
                     }
                     else {
-                        load_point_magnitudes.Add(tmp);
+                        load_point_magnitudes.Add(new BCPoint(0, 0, 0, load_prop.UniformLoad.Magnitude));
                     }
                 }
             }
             polygonPointGrid.Items.Refresh();
         }
         /// <summary>
-        /// Indices are removed in selection order without adjusting for earlier removals, so
-        /// removing several rows in ascending order shifts the later indices.
+        /// Indices are removed from the highest down, so each removal leaves the remaining
+        /// selected indices valid.
         /// </summary>
         void DataGridDelete(object sender, System.EventArgs args) {
-            foreach (int j in polygonPointGrid.GetSelectedRows()) {
+            foreach (int j in polygonPointGrid.GetSelectedRows().OrderByDescending(x => x).ToList()) {
                 load_point_magnitudes.RemoveAt(j);
             }
             polygonPointGrid.ItemsSource = null;
