@@ -673,6 +673,10 @@ namespace JointBlock_UI.ViewModel
             {
                 _model.Project.GeomGraph.TemporaryGeom.SetLoadForSelectedPreview(PointL);
             }
+            else
+            {
+                _model.Project.GeomGraph.TemporaryGeom.EndPreview();
+            }
         }
 
         /// <summary>
