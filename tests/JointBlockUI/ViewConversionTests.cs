@@ -31,7 +31,7 @@ namespace Tests.JointBlockUI
             Assert.Null(set.MeanPlaneWeighted);
 
             Assert.True(helper.GetGridDataDipDipDirection(out List<double> dips, out List<double> dirs));
-            Assert.Equal(new[] { 45.0 }, dips);
+            Assert.Equal(new[] { 45.0, double.MaxValue }, dips);
             Assert.Equal(90, dirs[0], 9);
             Assert.True(helper.GetGridDataXColumn(out List<double> xs));
             Assert.Equal(3.048, xs[0], 2);

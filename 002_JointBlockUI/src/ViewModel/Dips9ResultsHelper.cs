@@ -202,16 +202,21 @@ namespace JointBlock_UI.ViewModel
 
             foreach (var pole in results.Poles)
             {
-                // Poles with no plane are skipped, so these lists can be shorter than the pole
-                // count and may not line up with the X, Y and Z columns.
+                // A pole with no plane gets double.MaxValue in both lists, so the lists keep one
+                // entry per pole and line up with the X, Y and Z columns.
                 if (pole.Plane != null)
                 {
                     dips.Add(pole.Plane.Dip * Dips9ResultsHelper.radiansToDegrees);
                     dipDirections.Add(pole.Plane.DipDirection * Dips9ResultsHelper.radiansToDegrees);
                 }
+                else
+                {
+                    dips.Add(double.MaxValue);
+                    dipDirections.Add(double.MaxValue);
+                }
             }
 
-            return dips.Count > 0;
+            return dips.Any(d => d != double.MaxValue);
         }
 
         /// <summary>
