@@ -62,8 +62,10 @@ namespace JointBlock_UI.ViewModel.ImportBoltsFromCSVFile
         }
 
         private static (Point3D start, Point3D end) CreatePointsFromBoltGeometryData(ImportedBoltGeometryData bolt)
-            => (new Point3D(bolt.StartX, bolt.StartY, bolt.StartZ),
-                new Point3D(bolt.EndX, bolt.EndY, bolt.EndZ));
+            => bolt == null
+                ? (new Point3D(), new Point3D())
+                : (new Point3D(bolt.StartX, bolt.StartY, bolt.StartZ),
+                   new Point3D(bolt.EndX, bolt.EndY, bolt.EndZ));
 
         private static PointRGB[] GetBoltHeadsEntityPointVertices(IEnumerable<ImportedBoltGeometryData> boltEntriesData, Color propColor)
         {
@@ -73,7 +75,9 @@ namespace JointBlock_UI.ViewModel.ImportBoltsFromCSVFile
             foreach (var data in boltEntriesData)
             {
                 // Bolt heads are placed at the start point of each bolt.
-                pointVertices[index] = new PointRGB(data.StartX, data.StartY, data.StartZ, propColor);
+                pointVertices[index] = data == null
+                    ? new PointRGB(0, 0, 0, PreviewedSnapBoltsCollectionEntity.InvalidColor)
+                    : new PointRGB(data.StartX, data.StartY, data.StartZ, propColor);
                 index++;
             }
 
