@@ -526,9 +526,9 @@ namespace JointBlock_UI.ViewModel
 
         public double Radius { get { return jointDefinition.Radius; } }
 
-        public double XLocation { get { return jointDefinition.CenterPt.X; } }
-        public double YLocation { get { return jointDefinition.CenterPt.Y; } }
-        public double ZLocation { get { return jointDefinition.CenterPt.Z; } }
+        public double XLocation { get { return getValWithGlobalOffset(jointDefinition.CenterPt).X; } }
+        public double YLocation { get { return getValWithGlobalOffset(jointDefinition.CenterPt).Y; } }
+        public double ZLocation { get { return getValWithGlobalOffset(jointDefinition.CenterPt).Z; } }
 
         public int TableID { get; private set; }
     }
