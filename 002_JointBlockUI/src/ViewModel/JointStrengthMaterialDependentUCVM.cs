@@ -267,7 +267,7 @@ namespace JointBlock_UI.ViewModel
 
         public void OnAddProperty()
         {
-            var existingMaterials = materialDependentList.Select(x => x.materialData.ID).ToList();
+            var existingMaterials = materialDependentList.Select(x => x.materialData?.ID).ToList();
             var nextID = GetNextMaterialID(materialPropertyList, existingMaterials);
             materialDependentList.Add(new MaterialDependentShearStrengthVM(units, materialPropertyList, jointStrengthType, new JointBlock_Model.MaterialDependentShearStrength(units, nextID, ref currentStrength)));
         }
