@@ -392,7 +392,7 @@ namespace JointBlock_UI.ViewModel
                 {
                     // Key 1 maps to the first column after the defined ones; a key of 0 would
                     // overwrite the last defined column.
-                    int columnIndex = kvp.Key + lastDefinedColumnIndex + 1;
+                    int columnIndex = kvp.Key + lastDefinedColumnIndex;
                     workbook
                         .Worksheets[0]
                         .Cells[row, columnIndex]
@@ -741,7 +741,7 @@ namespace JointBlock_UI.ViewModel
                     //get data from other columns
                     Cell c = worksheet.Cells[row, col];
                     // The offset is relative to the last defined column, so the first extra column
-                    // gets key 1. This matches the write side, which adds 1 back.
+                    // gets key 1. This matches the write side, which adds the same offset back.
                     SetExtraIndividualMeasuredJointData(mj, col - lastDefinedColumnIndex, c.Value);
                 }
             }
