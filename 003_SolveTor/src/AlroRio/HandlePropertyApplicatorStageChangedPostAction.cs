@@ -25,7 +25,7 @@ namespace AlroRio
 
         public override bool Do()
         {
-            if (_node != null)
+            if (_node != null && _opNode != null)
             {
                 // The install stage is adjusted first because the removal check in the next line
                 // reads the updated value.
