@@ -45,10 +45,10 @@ namespace AlroRio
 
         public override bool Undo()
         {
-            if (_node != null)
+            if (_node != null && _opNode != null)
             {
-                // This assumes the parent operation is a PropertyApplicatorNode whenever the node
-                // is non-null.
+                // Stages are restored only when the parent operation was a PropertyApplicatorNode
+                // at the time the snapshot was taken.
                 _opNode.Duration.InstallationStage = _oldInstallStage;
                 _opNode.Duration.RemovalStage = _oldRemoveStage;
                 // Null means the applied property had no load stage factors when the snapshot was
