@@ -96,9 +96,8 @@ namespace AlroRio.Model
                 // stage becomes a volume.
                 if (role == BlockEngineGeometry.GeometryObject.eRole.ROLE_GEOLOGY)
                 {
-                    // The material ID still comes from the first material entry, not from the
-                    // property applied at this stage.
-                    vo = new VolumeGeometryObject(gn.UID, gn.Entity as devDept.Eyeshot.Entities.Mesh, role, gn.Materials.FirstOrDefault().Value.ID, gn.Volume, null, null, null);
+                    // The material ID comes from the property applied at this stage.
+                    vo = new VolumeGeometryObject(gn.UID, gn.Entity as devDept.Eyeshot.Entities.Mesh, role, ((MaterialProperty)gn.AppliedProperties[stage]).ID, gn.Volume, null, null, null);
                     return true;
                 }
             }
