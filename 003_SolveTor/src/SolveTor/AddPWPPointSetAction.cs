@@ -17,6 +17,7 @@ namespace SolveTor
 
         List<PWPPointSetNode> added_nodes;
         List<PWPPointSetNode> old_nodes;
+        HashSet<PWPPointSetNode> reused_nodes;
         Dictionary<PropertyData, List<EntityPiece>> selected_entities;
         Dictionary<PropertyData, List<GeometryNode>> selected_nodes;
         SolveTorProject proj;
@@ -61,6 +62,7 @@ namespace SolveTor
         {
            
             added_nodes = new List<PWPPointSetNode>();
+            reused_nodes = new HashSet<PWPPointSetNode>();
 
 
             old_nodes = proj.AlroRioGraph.GeometryNodes.OfType<PWPPointSetNode>().ToList();
@@ -101,6 +103,7 @@ namespace SolveTor
                         old_node_used = true;
                         new_node = old_node;
                         old_node.aux_reuse = true;
+                        reused_nodes.Add(old_node);
                         old_node.ApplyPropertyForAllStages(prop);
 
                         // Removing and re-adding the node makes the graph take up the newly
@@ -167,7 +170,7 @@ namespace SolveTor
             }
             foreach (PWPPointSetNode old_node in old_nodes)
             {
-                if (old_node.aux_reuse)
+                if (reused_nodes.Contains(old_node))
                 {
                     RFC.Stage current_stage = proj.Stages.First();
                     RFC.PropertyData existing_prop = old_node.AppliedProperties[current_stage];
@@ -214,13 +217,13 @@ namespace SolveTor
 
             foreach (PWPPointSetNode new_node in added_nodes)
             {
-                if (!new_node.aux_reuse)
+                if (!reused_nodes.Contains(new_node))
                     proj.AlroRioGraph.removeSubTreeFromGraph(new_node);
             }
 
             foreach (PWPPointSetNode old_node in old_nodes)
             {
-                if (old_node.aux_reuse)
+                if (reused_nodes.Contains(old_node))
                 {
                     RFC.Stage current_stage = proj.Stages.First();
                     RFC.PropertyData existing_prop = old_node.AppliedProperties[current_stage];
