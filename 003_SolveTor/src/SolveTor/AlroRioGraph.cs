@@ -453,8 +453,8 @@ namespace SolveTor
             }
             else if (node is RFC.SlopeLimitGeometryNode) //Slope Limit nodes can no longer be external
             {
-                // Slope limit nodes are offered only the geology role.
-                roles = new List<string> { GEOLOGY_ROLE };
+                // Slope limit nodes are offered only the slope limit role.
+                roles = new List<string> { SLOPELIMIT_ROLE };
             }
             else //otherwise pass through unchanged from base method
             {
@@ -1426,7 +1426,7 @@ namespace SolveTor
             }
             else
             {
-                foreach (SupportPressureGeometryNode parent in parents.OfType<SupportPressureGeometryNode>())
+                foreach (RFC.GeometryNode parent in parents)
                 {
                     parent.detachOperation(operationNode);
                 }
@@ -1480,7 +1480,7 @@ namespace SolveTor
             }
             else
             {
-                foreach (ShotcreteGeometryNode parent in parents.OfType<ShotcreteGeometryNode>())
+                foreach (RFC.GeometryNode parent in parents)
                 {
                     parent.detachOperation(operationNode);
                 }
