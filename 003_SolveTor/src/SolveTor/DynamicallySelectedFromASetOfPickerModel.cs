@@ -67,7 +67,7 @@ namespace SolveTor
         {
             // Each option is cloned first so the copy owns its own pickers, then CopyFromOther
             // restores the selection on the copy.
-            var cop = new DynamicallySelectedFromASetOfPickerModel(allPickerOptions.Select(x => x.Clone()));
+            var cop = new DynamicallySelectedFromASetOfPickerModel(allPickerOptions.Select(x => x.Clone()).ToList());
             cop.CopyFromOther(this);
 
             return cop;
