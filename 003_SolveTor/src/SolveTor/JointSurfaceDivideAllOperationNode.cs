@@ -13,7 +13,7 @@ namespace SolveTor
          System.Collections.Generic.IEnumerable<IGraphGeometryNode> inactive_spls = null,
          GeomProcArgs gpa = null,
          RFCBackgroundWorker bw = null)
-         : base(System.Guid.NewGuid().ToString(), "<constrained divide>", null, null, g, gpa, bw)
+         : base(System.Guid.NewGuid().ToString(), "<constrained divide>", inactive_exps, inactive_spls, g, gpa, bw)
         {
         }
 
