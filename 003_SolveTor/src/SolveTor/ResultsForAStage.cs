@@ -118,10 +118,10 @@ namespace SolveTor{
             var blocks = isSuccessiveFailure ? GetAllValidBlocks() : GetValidExcavationBlocks();
             BlockDefs = blocks?.ToList();
 
-            if (blocks != null)
+            if (blocks != null && ComputedBlocks != null)
             foreach(var b in blocks){
-                // Only blocks already present in ComputedBlocks are refreshed. This line assumes
-                // ReadBlocks ran successfully, because otherwise ComputedBlocks may be null here.
+                // Only blocks already present in ComputedBlocks are refreshed. The merge is skipped
+                // when ReadBlocks did not load ComputedBlocks.
                 if(ComputedBlocks.TryGetValue(b.BlockID, out var computedBlock)){
                     computedBlock.UpdateBlockDef(b);
                 }
@@ -204,7 +204,7 @@ namespace SolveTor{
         /// </summary>
         public void Write(ResultsIODirectoryManager locationManager, bool combinedBlocksResults = false) {
             var combinedBlocksFilePath = locationManager.GetComputedBlocksFilePath(StageID);
-            if(BlockEngineResultsAvailable){
+            if(BlockEngineResultsAvailable && ComputedBlocks != null){
                 if(!Directory.Exists(Path.GetDirectoryName(combinedBlocksFilePath))) Directory.CreateDirectory(Path.GetDirectoryName(combinedBlocksFilePath));
                 WriteBlocks(combinedBlocksFilePath);
             }else{
@@ -370,7 +370,7 @@ namespace SolveTor{
         }
 
         /// <summary>
-        /// Write failures are swallowed here, and a partially written file may remain on disk.
+        /// Write failures propagate to the caller, and a partially written file may remain on disk.
         /// </summary>
         void WriteBlocks(string filePath) {
             try {
@@ -394,7 +394,7 @@ namespace SolveTor{
                     documentWithMetadata.endSave();
                 }
             } catch (Exception) {
-
+                throw;
             }
         }
 
@@ -439,13 +439,13 @@ namespace SolveTor{
                     documentWithMetadata.endSave();
                 }
             } catch (Exception) {
-
+                throw;
             }
         }
 
         /// <summary>
-        /// Unlike the other two writers, the bolt and water writers let exceptions propagate to the
-        /// caller of Write.
+        /// Like WriteBlocks and WriteKinematicsResults, the bolt and water writers let exceptions
+        /// propagate to the caller of Write.
         /// </summary>
         void WriteBlockBoltIntersections(string filePath)
         {
