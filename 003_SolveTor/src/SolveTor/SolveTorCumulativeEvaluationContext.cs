@@ -189,7 +189,7 @@ namespace SolveTor
                             {
                                 return false;
                             }
-                            else if (((DataTypeSolveTorStatsResultsDimension)f.stats_dim).resultType == Results.ResultType.BlockFactorOfSafety && val < 0)
+                            else if ((f.stats_dim as DataTypeSolveTorStatsResultsDimension)?.resultType == Results.ResultType.BlockFactorOfSafety && val < 0)
                             {
                                 return false;
                             }
@@ -200,7 +200,7 @@ namespace SolveTor
                             {
                                 // In any-pass mode a negative block factor of safety cannot be the
                                 // filter that passes the sample.
-                                if (((DataTypeSolveTorStatsResultsDimension)f.stats_dim).resultType != Results.ResultType.BlockFactorOfSafety || val >= 0)
+                                if ((f.stats_dim as DataTypeSolveTorStatsResultsDimension)?.resultType != Results.ResultType.BlockFactorOfSafety || val >= 0)
                                 {
                                     return true;
                                 }
