@@ -36,8 +36,8 @@ namespace SolveTor
         {
             if (string.IsNullOrWhiteSpace(function_id)) return false;
 
-            // Lookup reads the backing field directly, so after restoreDefaults and before any
-            // property read it would hit a null list.
+            // Lookup reads through the property, so a list cleared by restoreDefaults is rebuilt
+            // before it is searched.
             var index = get_index_of_function(function_id, true);
             return index != -1;
         }
@@ -76,9 +76,9 @@ namespace SolveTor
         /// </summary>
         public int get_index_of_function(string function_id, bool suppress_assert = false)
         {
-            for (int ii = 0; ii < _userDefinedSupportFunctions.Count; ++ii)
+            for (int ii = 0; ii < UserDefinedSupportFunctions.Count; ++ii)
             {
-                if (_userDefinedSupportFunctions[ii].UUID == function_id)
+                if (UserDefinedSupportFunctions[ii].UUID == function_id)
                 {
 
                     return ii;
