@@ -42,7 +42,8 @@ namespace SolveTor
         public SolveTorStatsSamples(RFC.StatsSamples data, bool fos_data, string name, string label_text_, string prop_guid = "") : base(name)
         {
             init(fos_data, name, label_text_, prop_guid);
-            m_data.AddRange(data?.all_data);
+            if (data?.all_data != null)
+                m_data.AddRange(data.all_data);
         }
 
         #endregion building
