@@ -127,6 +127,8 @@ namespace SolveTor
             // When the direction is parallel to +Y the cross product is zero and the angle is 0 or
             // 180, so the rotation axis is degenerate.
             orientation = Vector3D.Cross(new Vector3D(0, 1, 0), orientation);
+            if (orientation.X == 0 && orientation.Y == 0 && orientation.Z == 0)
+                orientation = new Vector3D(0, 0, 1);
             cloned_entity.Rotate(angle, orientation, start_point);
 
             // Translation
