@@ -163,7 +163,7 @@ namespace JointBlock_Model
         {
             get
             {
-                return @"\tau = \sigma'_{n}\tan\left\[JRC\log_{10}\left(JCS/\sigma'_{n}\right) + \phi_{r}\right\]";
+                return @"\tau = \sigma'_{n}\tan\left[JRC\log_{10}\left(JCS/\sigma'_{n}\right) + \phi_{r}\right]";
             }
         }
         #endregion
