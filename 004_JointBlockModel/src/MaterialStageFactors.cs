@@ -52,9 +52,9 @@ namespace JointBlock_Model
         {
             MaterialStageFactors obj = new MaterialStageFactors(null);
             obj._stage = this._stage;
-            // The condition is shared by reference, not copied, so the clone and this instance see
-            // the same PhreaticCondition object.
-            obj._phreaticCondition = this._phreaticCondition;
+            // The condition is copied into the clone's own PhreaticCondition object, so the clone
+            // and this instance do not share it.
+            obj._phreaticCondition.copyFrom(this._phreaticCondition);
             return obj;
         }
 
