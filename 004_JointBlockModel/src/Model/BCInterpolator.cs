@@ -75,9 +75,9 @@ namespace JointBlock_Model.Model
             meshNorm.Normalize();
 
             Vector3D planarNorm = new Vector3D(0, 0, 1); //Z-normal of 3D planar, non-rotated space
-            // The points are rotated only when the fitted normal is exactly perpendicular to Z, as
-            // for a vertical plane. A plane that is merely steep is triangulated as it stands.
-            if (Vector3D.Dot(planarNorm, meshNorm) == 0) //Orthogonal, apply rotation
+            // The points are rotated only when the fitted normal is perpendicular to Z within
+            // tolerance, as for a vertical plane. A plane that is merely steep is triangulated as it stands.
+            if (Math.Abs(Vector3D.Dot(planarNorm, meshNorm)) < ERROR_EPSILON) //Orthogonal, apply rotation
             {
                 isRotated = true;
                 Vector3D currRotAxis = Vector3D.Cross(planarNorm, meshNorm);
@@ -136,10 +136,6 @@ namespace JointBlock_Model.Model
             // A non-positive epsilon selects the default tolerance, the square root of machine
             // epsilon, which is about 1.49e-8.
             double eps = epsilon > 0 ? epsilon : Math.Sqrt(MACHINE_EPSILON);
-
-            // The diagonal of the mesh box is passed as the tolerance of the edge test further
-            // down.
-            double d = triMesh.BoxMin.DistanceTo(triMesh.BoxMax);
 
             // This cheap whole-mesh box check rejects points outside the mesh before any
             // per-triangle work.
@@ -204,7 +200,7 @@ namespace JointBlock_Model.Model
                                     // This runs when the strict in-triangle test fails, so points
                                     // on shared edges still get a value by linear interpolation
                                     // along the edge.
-                                    if (Utility.IsPointOnSegment(testPoint2D_param, parameterPtsTri[j], parameterPtsTri[(j + 1) % 3], d))
+                                    if (Utility.IsPointOnSegment(testPoint2D_param, parameterPtsTri[j], parameterPtsTri[(j + 1) % 3], eps))
                                     {
                                         //testPoint2D_param lies on triangle segment formed by parameterPtsTri[j] and parameterPtsTri[(j+1)%3]
 
