@@ -36,8 +36,7 @@ namespace JointBlock_Model.Model
         }
 
         /// <summary>
-        /// Shares the other list by reference rather than copying it, so later edits to one show in
-        /// both.
+        /// Copies the other list into a new list, so later edits to one do not show in the other.
         /// </summary>
         public override void copyProperties(PropertyData other)
         {
@@ -45,7 +44,7 @@ namespace JointBlock_Model.Model
 
             if(jointTraceData != null)
             {
-                TraceIndicesInStage = jointTraceData.TraceIndicesInStage;
+                TraceIndicesInStage = new List<int>(jointTraceData.TraceIndicesInStage);
             }
         }
 
