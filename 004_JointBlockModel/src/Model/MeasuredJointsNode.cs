@@ -105,13 +105,13 @@ namespace JointBlock_Model.Model
                     JointDefinition joint = new JointDefinition(jointData.Dip, jointData.DipDirection, jointData.Radius,
                         new Point3D(jointData.LocationX - globalOffset.X, jointData.LocationY - globalOffset.Y, jointData.LocationZ - globalOffset.Z));
 
-                    // Definitions are added even when meshing fails, so this list can be longer
-                    // than the mesh list and the IDs.
-                    jointDefinitionList.Add(joint);
+                    // Definitions are added only when meshing succeeds, so this list matches
+                    // the mesh list and the IDs.
                     Mesh _mesh = jm.CreateJointMesh(joint);
 
                     if (_mesh != null)
                     {
+                        jointDefinitionList.Add(joint);
                         jointIDToIndividualMeasuredID[i] = jointData.ID;
 
                         // Joint property IDs are kept only when each joint uses its own joint properties; other
