@@ -3,6 +3,7 @@ using RFC;
 using SurfaceReconstruction;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -81,22 +82,23 @@ namespace JointBlock_Model.Model
                     //SETS=12_KEY_FIRST,12_KEY_SECOND,XYZ_BITS_7_7_6
 
                     reader.ReadLine();
+                    reader.ReadLine();
                     // A file that ends before GRID_END stops cleanly on null.
                     line = reader.ReadLine();
                     while (line != null && line != "GRID_END")
                     {
                         string[] splitLine = line.Split(',');
                         var accessor = new CSVLineValueAccessor(splitLine);
-                        // Column order is dip, dip direction, set ID, colour (hexadecimal), x, y,
-                        // z, persistence; the parses use the current culture.
-                        tgsmJoint joint = new tgsmJoint(accessor.ParseValAtIndex(0, double.Parse, 0.0),
-                            accessor.ParseValAtIndex(1, double.Parse, 0.0),
+                        // Column order is dip direction, dip, set ID, colour (hexadecimal), x, y,
+                        // z, persistence; the decimal parses use the invariant culture.
+                        tgsmJoint joint = new tgsmJoint(accessor.ParseValAtIndex(1, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0),
+                            accessor.ParseValAtIndex(0, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0),
                             accessor.ParseValAtIndex(2, int.Parse, 0),
                             accessor.ParseValAtIndex(3, s => System.Convert.ToInt32(s, 16), 0),
-                            accessor.ParseValAtIndex(4, double.Parse, 0.0),
-                            accessor.ParseValAtIndex(5, double.Parse, 0.0),
-                            accessor.ParseValAtIndex(6, double.Parse, 0.0),
-                            accessor.ParseValAtIndex(7, double.Parse, 0.0));
+                            accessor.ParseValAtIndex(4, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0),
+                            accessor.ParseValAtIndex(5, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0),
+                            accessor.ParseValAtIndex(6, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0),
+                            accessor.ParseValAtIndex(7, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0));
                         outList.Add(joint);
                         line = reader.ReadLine();
                     }
@@ -139,7 +141,7 @@ namespace JointBlock_Model.Model
                     line = toReadFrom.ReadLine();
                 }
 
-                Declination = OptionalTaggedLineParse(DeclinationTag, line, double.Parse, 0.0, out throwaway);
+                Declination = OptionalTaggedLineParse(DeclinationTag, line, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0, out throwaway);
                 if (throwaway)
                 {
                     line = toReadFrom.ReadLine();
