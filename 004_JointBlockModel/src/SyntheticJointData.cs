@@ -166,13 +166,12 @@ namespace JointBlock_Model
             FisherDistOption = xSyntheticJointData.Item<iFisherDistributionProperty.fisherDistOption>("FisherDistOption", FisherDistOption);
             jointOrientationDistributionMethod = xSyntheticJointData.Item<JointOrientationDistributionMethod>("jointOrientationDistributionMethod",jointOrientationDistributionMethod);
             SpacingOption = xSyntheticJointData.Item<eSpacingOption>("SpacingOption", SpacingOption);
-            // When the key is present, this can replace the DipStats object. The stats map filled
-            // by initStatsMap in the constructor still points at the old object, and so does its
-            // backing_class link.
-            DipStats = xSyntheticJointData.Item("DipStats", DipStats);
-            DipDirectionStats = xSyntheticJointData.Item("DipDirectionStats", DipDirectionStats);
-            SpacingStats = xSyntheticJointData.Item("SpacingStats", SpacingStats);
-            RadiusStats = xSyntheticJointData.Item("RadiusStats", RadiusStats);
+            // The values read are copied into the existing DipStats object, so the stats map filled
+            // by initStatsMap in the constructor and its backing_class link stay valid.
+            DipStats.CopyFrom(xSyntheticJointData.Item("DipStats", DipStats));
+            DipDirectionStats.CopyFrom(xSyntheticJointData.Item("DipDirectionStats", DipDirectionStats));
+            SpacingStats.CopyFrom(xSyntheticJointData.Item("SpacingStats", SpacingStats));
+            RadiusStats.CopyFrom(xSyntheticJointData.Item("RadiusStats", RadiusStats));
             JointSetLocations.Clear();
             // The count is read first. If the key is missing, the count is 0, no locations are
             // read, and the list stays empty after the Clear above.
@@ -214,6 +213,7 @@ namespace JointBlock_Model
             {
                 xjointSetLocations.Item("jointSetLocation" + (i++).ToString(), pt);//point3d converted into item with key
             }
+            xSyntheticJointData.Add(xjointSetLocations);
             return xSyntheticJointData;
         }
 
