@@ -223,12 +223,17 @@ namespace JointBlock_Model
         }
 
         /// <summary>
-        /// The clone is rebuilt from its endpoints; vp, scaling_point and colour are not carried
-        /// over by this constructor.
+        /// The clone is rebuilt from its endpoints; vp, scaling_point and colour are not set by
+        /// this constructor, so they are copied afterwards.
         /// </summary>
         public override object Clone()
         {
-            return new ZoomInvariantArrow(_from, new Vector3D(_from, _to), _from.DistanceTo(_to));
+            var clone = new ZoomInvariantArrow(_from, new Vector3D(_from, _to), _from.DistanceTo(_to));
+            clone.vp = vp;
+            clone.scaling_point = scaling_point;
+            clone.Color = Color;
+            clone.ColorMethod = ColorMethod;
+            return clone;
         }
     }
 }
