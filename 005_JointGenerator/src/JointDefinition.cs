@@ -89,7 +89,7 @@ namespace JointGenerator
     private void ComputeDipDipDirection(Vector3D normal)
     {
       Dip = -Math.Asin(normal.Z / normal.Length).ToDegrees();
-      DipDirection = Math.Atan(normal.X / normal.Y).ToDegrees() + 180;
+      DipDirection = Math.Atan2(normal.X, normal.Y).ToDegrees() + 180;
     }
 }
 }
