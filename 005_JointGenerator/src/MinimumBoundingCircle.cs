@@ -93,6 +93,7 @@ namespace JointGenerator
             }
 
             //Try all triplet of points
+            Circle best = null;
             for (int i = 0; i < uniqueVerts.Count; i++)
             {
                 for (int j = i + 1; j < uniqueVerts.Count; j++)
@@ -100,10 +101,11 @@ namespace JointGenerator
                     for (int k = j + 1; k < uniqueVerts.Count; k++)
                     {
                         Circle c = FitCircleWithThreePoints(uniqueVerts[i], uniqueVerts[j], uniqueVerts[k]);
-                        if (IsValidCircle(c, uniqueVerts)) return c;
+                        if (IsValidCircle(c, uniqueVerts) && (best == null || c.radius < best.radius)) best = c;
                     }
                 }
             }
+            if (best != null) return best;
 
             //Failed
             return new Circle(new Point3D(0, 0, 0), 0);
