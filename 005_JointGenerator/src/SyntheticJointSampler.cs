@@ -97,7 +97,7 @@ namespace JointGenerator
 
             for (int s = 0; s < numSamples; s++)
             {
-                Point3D cen = null;
+                Point3D cen = locationPoly.Count == 1 ? locationPoly[0] : null;
 
                 totDist += samplesDist[s];
 
@@ -297,7 +297,10 @@ namespace JointGenerator
             var deltaV = pt_end - pt_start;
             var mag = pt_start.DistanceTo(pt_end);
 
-            // Moves dist along the unit direction. Equal end points would divide by zero.
+            // Moves dist along the unit direction. Equal end points give the start point.
+            if (mag == 0)
+                return pt_start;
+
             return pt_start + deltaV / mag * dist;
         }
     }
