@@ -130,6 +130,7 @@ namespace BlockKinematicEngine
             Weight = other.Weight;
             Volume = other.Volume;
             IsSmall = other.IsSmall;
+            GluedToBiggerBlock = other.GluedToBiggerBlock;
             DrivingForce = other.DrivingForce;
             ResistingForce = other.ResistingForce;
             SlidingDirection = other.SlidingDirection.Clone() as Vector3D;
@@ -433,6 +434,7 @@ namespace BlockKinematicEngine
             WaterPressure = other.WaterPressure;
             NormalUnitVector = other.NormalUnitVector.Clone() as Vector3D;
             IsExcavationFace = other.IsExcavationFace;
+            AdjacentBlockIds = other.AdjacentBlockIds == null ? null : new List<string>(other.AdjacentBlockIds);
         }
 
         /// <summary>
