@@ -34,9 +34,9 @@ namespace BlockKinematicEngine
         {
             if (!ignoreMergedBlocks)
             {
-                // The first glue record listing the id wins, so an id should appear in at most one
-                // recorded megablock.
-                var glued_block = merged_blocks.FirstOrDefault(b => b.Block.BlockIDsMerged.Contains(id));
+                // The latest glue record listing the id wins: a host glued again is recorded again,
+                // with all its members.
+                var glued_block = merged_blocks.LastOrDefault(b => b.Block.BlockIDsMerged.Contains(id));
                 if (glued_block != null)
                 {
                     return glued_block.Block;
@@ -264,6 +264,7 @@ namespace BlockKinematicEngine
                 {
                     blockDefList.Add(GetBlockDefinition(id, true)!);
                 }
+                blockDefList.Add(smallBlockDef);
 
                 // 尝试胶合这些块创建MegaBlock
                 if (BlockHelper.GlueMegaBlocks(blockDefList, out var megaBlockDefinitionList))
