@@ -438,16 +438,19 @@ namespace BlockKinematicEngine
 
 				case eGroundwaterMethod.PressureGrid:
 					WaterPressureGridCompute gridCompute;
-					_externalForceCompute.WaterGridID2Computes.TryGetValue(materialProperty.WaterGridID, out gridCompute);
-					return gridCompute.ComputeWaterForceVector(materialMesh.Mesh,out meshWaterPressureContourData);
+					if (_externalForceCompute.WaterGridID2Computes.TryGetValue(materialProperty.WaterGridID, out gridCompute))
+					{
+						return gridCompute.ComputeWaterForceVector(materialMesh.Mesh,out meshWaterPressureContourData);
+					}
+					break;
 
 				case eGroundwaterMethod.Dry:
 					meshWaterPressureContourData = new MeshWaterPressureContourData (materialMesh.Mesh, pressure: 0.0);
 					return new Vector3D (0.0, 0.0, 0.0);
 			}
-			// Reached when a Groundwater surface ID is not found, or for a method not handled
-			// above; the caller then adds this result to its sum.
-			return null;
+			// Reached when a Groundwater surface ID or pressure grid ID is not found, or for a method not handled
+			// above; the caller then adds this zero result to its sum.
+			return new Vector3D (0.0, 0.0, 0.0);
 		}
 		#endregion Force Computations
 		// Warning: must sum entire Mesh in BlockFace.MeshID
