@@ -40,6 +40,8 @@ namespace BlockKinematicEngine
         {
             newJointToAdd = null;
             newFreeJointToAdd = null;
+            jointFaceResults = null;
+            freeFaceResults = null;
             // Cleared each call so free faces from an earlier failure state do not carry over.
             freeFaceMeshIds.Clear();
 
@@ -122,14 +124,14 @@ namespace BlockKinematicEngine
         }
 
         /// <summary>
-        /// Sums the per-face strength results and force over all faces, free ones included, and
+        /// Sums the per-face strength results and force over the joint faces, free ones excluded, and
         /// then turns the two totals into a stress.
         /// </summary>
         public double ComputeShearStrength(double normalStress, IDesignStandards designStandards)
         {
             double ds = 0;
             double shearForce = 0;
-            foreach (var mesh in materialMeshes)
+            foreach (var mesh in JointFaceMeshes)
             {
                 // Each face starts from the default model and switches to its material's model
                 // when the map has one.
