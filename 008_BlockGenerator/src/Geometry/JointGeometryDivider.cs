@@ -351,6 +351,8 @@ namespace BlockGenerator.Geometry
       var ign2ixs = new Dictionary<GeometryObject, List<int>>();
 
       IList<Point3D> pk = null;
+      // Run uses default settings when none were given, so their tolerance stands in here too.
+      var tol = (_gpa ?? new VolumeSkin.PartitionSettings()).ISet.Tol;
 
       foreach (var q2 in ColouredBoundaryMap.IGN2Colr.Where(
         kv => kv.Key.Role == GeometryObject.eRole.ROLE_JOINT))
@@ -362,15 +364,14 @@ namespace BlockGenerator.Geometry
           if (mesher.Colr2Idx.TryGetValue(gn_clr, out var tri_ixs))
             foreach (var tri_ix in tri_ixs)
             {
-              // The triangle centre must lie within the tolerance of the surface's own mesh. This
-              // reads _gpa.ISet, so the branch needs _gpa.
+              // The triangle centre must lie within the tolerance of the surface's own mesh.
               if (boundary_clrs.Any() && boundary_clrs.Contains(tri_ix))
               {
                 var triCenter = (pts[mts[tri_ix].V1] + pts[mts[tri_ix].V2] + pts[mts[tri_ix].V3]) / 3.0;
 
                 if (IGLUtil.ClosestPointsUtility.FindClosestPoints(split_ign.Mesh,
                   new List<Point3D> { triCenter }, out pk) && pk.All(p => p.DistanceTo(triCenter) <=
-                  _gpa.ISet.Tol))
+                  tol))
                   new_ixs.Add(tri_ix);
               }
               else
