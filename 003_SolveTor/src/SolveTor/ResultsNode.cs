@@ -420,6 +420,8 @@ namespace SolveTor
                 return 1;
             foreach (ResultsForAStage stagedResult in _stagedResults)
             {
+                if (stagedResult.ComputedBlocks == null)
+                    continue;
                 foreach (ComputedBlock block in stagedResult.ComputedBlocks)
                 {
                     if (block.ModelerBlockID > modelerBlockId)
