@@ -514,7 +514,7 @@ namespace JointBlock_UI.ViewModel
                 // enumeration order, not the column names. The counter advances for every column,
                 // even one shorter than the joint list, so each column keeps its own key for all
                 // joints.
-                int nextProp = 0;
+                int nextProp = 1;
                 foreach (var key in extraColumns.Keys)
                 {
                     var col = extraColumns[key];
@@ -642,7 +642,7 @@ namespace JointBlock_UI.ViewModel
             Dictionary<string, List<string>> extraColumns;
             if (newMeasuredJoints != null && dipsHelper.GetExtraColumns(out extraColumns))
             {
-                int nextProp = 0;
+                int nextProp = 1;
                 foreach (var key in extraColumns.Keys)
                 {
                     var col = extraColumns[key];
