@@ -41,6 +41,18 @@ namespace SolveTor.Tests
             Assert.Same(solid, profile.Children.OfType<ReprofileNode>().Single());
         }
 
+        /// <summary>TunnelProfileAction places a profile (drawn in the XZ plane, for a path along +Y) across a path along −Y half turned
+        /// about the vertical: upright, its right-hand side to −X.</summary>
+        [Fact]
+        public void AProfileAlongMinusYIsHalfTurnedAboutTheVertical()
+        {
+            var profile = new LinearPath(new[] { new Point3D(1, 0, 0), new Point3D(3, 0, 0), new Point3D(3, 0, 2) });
+            var direction = new LinearDirection { DirectionType = LinearDirectionType.CUSTOM_VECTOR, X = 0, Y = -1, Z = 0 };
+            var placed = (LinearPath)TunnelProfileAction.OrientEntity(profile, direction, Point3D.Origin, Point3D.Origin);
+            Assert.Equal(new[] { -1.0, -3, -3 }, placed.Vertices.Select(p => System.Math.Round(p.X, 9)));
+            Assert.Equal(new[] { 0.0, 0, 2 }, placed.Vertices.Select(p => System.Math.Round(p.Z, 9)));
+        }
+
         /// <summary>
         /// Divide Volumes: a tunnel's reprofile through a 10 m rock cube divides it into the rock around the tunnel and the rock
         /// inside it, the only volume leaves left (each a geology piece holding the rock's material); the inner one keeps the
