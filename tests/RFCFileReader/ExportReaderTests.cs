@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using RFCFileReader;
@@ -80,6 +81,26 @@ namespace Tests.RFCFileReader
                 Assert.Equal(0.5, r.m_joints.m_bfp.m_shear_strength_pc.m_pc_b.m_mean);
                 Assert.Equal(new double[] { 5, 6, 7 }, new[] { r.m_joints.m_j1, r.m_joints.m_j2, r.m_joints.m_bfp }.Select(j => j.m_waviness.m_mean));
                 Assert.Equal(0, r.m_joints.m_j1.m_dip.m_std_dev);
+            }
+        }
+
+        /// <summary>The exports write a dot for the decimal mark; both readers read them the same where the culture's mark is a comma.</summary>
+        [Fact]
+        public void ExportsReadTheSameUnderACommaDecimalCulture()
+        {
+            string swedge = Write(SWedge("7.0", false)), unwedge = Write(UnWedge().Select(l => l == "vertex 2: 0,0,5" ? "vertex 2: 0,0,5.5" : l));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var r = new SWedgeFileReader(swedge))
+                    Assert.Equal((1.5, 0.026), (r.m_project_settings.m_design_fos, r.m_slope.m_rock_unit_weight));
+                using (var r = new UnWedgeFileReader(unwedge))
+                    Assert.Equal((0.0, 0.0, 5.5), r.m_tunnel.m_opening_section_start[2]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
