@@ -28,6 +28,9 @@ namespace JointBlockModel.Tests
             Assert.True(tin.Interpolate_TINTriangulation(new Point3D(1.5, 0, 0), out v));
             Assert.Equal(15, v, 9);
             Assert.False(tin.Interpolate_TINTriangulation(new Point3D(3, 1, 0), out v));
+            // Inside the points' box but off their one triangle: no value.
+            tin = new BCInterpolator(Linear(new Point3D(0, 0, 0), new Point3D(2, 0, 0), new Point3D(0, 2, 0)));
+            Assert.False(tin.Interpolate_TINTriangulation(new Point3D(1.8, 1.8, 0), out v));
         }
 
         [Fact]
@@ -36,6 +39,11 @@ namespace JointBlockModel.Tests
             var tin = new BCInterpolator(Linear(new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 0, 1), new Point3D(1, 0, 1)));
             Assert.True(tin.Interpolate_TINTriangulation(new Point3D(0.25, 0, 0.5), out double v));
             Assert.Equal(12.5, v, 6);
+            // A vertical plane at 30° to the axes, whose fitted normal's Z is only nearly zero, is turned flat too.
+            Point3D At(double t, double z) => new Point3D(10 + System.Math.Cos(System.Math.PI / 6) * t, 20 + System.Math.Sin(System.Math.PI / 6) * t, z);
+            tin = new BCInterpolator(Linear(At(0.1, 0.3), At(0.7, 1.7), At(1.3, 0.9), At(2.9, 2.2), At(1.9, 0.1)));
+            Assert.True(tin.Interpolate_TINTriangulation(At(1, 1), out v));
+            Assert.Equal(10 * At(1, 1).X + 20 * At(1, 1).Y + 20, v, 6);
         }
 
         /// <summary>
