@@ -59,9 +59,10 @@ namespace BlockKinematicEngine.Tests
             return Block(id, new[] { a, b, c, d }, (joint, new[] { 0, 1, 2 }), (FREE, new[] { 0, 1, 3 }), (FREE, new[] { 1, 2, 3 }), (FREE, new[] { 2, 0, 3 }));
         }
 
-        static MaterialDependentJointProperty MohrCoulomb(string id, double cohesion, double phi, StatsMapHandler stats = null, double waterPressure = 0) =>
+        static MaterialDependentJointProperty MohrCoulomb(string id, double cohesion, double phi, StatsMapHandler stats = null, double waterPressure = 0,
+            Dictionary<string, MohrCoulombStrength> byMaterial = null) =>
             new MohrCoulombMaterialDependentJointStrength(id, new MohrCoulombStrength(cohesion, phi, stats), 0, new JointWaterPressure(waterPressure > 0
-                ? eWaterPressureMethod.ConstantWaterPressureNormalForce : eWaterPressureMethod.UserProvidedNormalForce, waterPressure, null, null, 1), null, null);
+                ? eWaterPressureMethod.ConstantWaterPressureNormalForce : eWaterPressureMethod.UserProvidedNormalForce, waterPressure, null, null, 1), byMaterial, null);
 
         BlockTheoryEngine Run(List<BlockDefinition> blocks, Func<string, MaterialDependentJointProperty> property, double designFS = 1,
             IEnumerable<IIntersectableBolt> bolts = null, IEnumerable<IBoltProperty> boltProperties = null,
@@ -197,6 +198,30 @@ namespace BlockKinematicEngine.Tests
             Assert.Equal(N, read.GetNumRemovable("plane"));
             Assert.Equal(fs.Min(), read.GetExtremeVal("plane", nameof(BlockResults.FactorOfSafety)));
             Assert.Null(RoundTrip(sho => StatisticalResults.IO.Write(null, sho), StatisticalResults.IO.Read));
+        }
+
+        /// <summary>A megablock glued again keeps all its members, and a joint's faces on failed blocks give it no shear strength.</summary>
+        [Fact]
+        public void GluingOntoAMegaBlockAndFreeJointFaces()
+        {
+            var blocks = new BlockGenerator.Tests.EnclosedCubeRun().Results.GetAllValidBlocks().ToList();
+            Assert.True(BlockEngine.GetAdjacentBlocks(blocks, out var adjacency));
+            var c = blocks.Single(b => adjacency[b.BlockID].Select(a => a.BlockID).Distinct().Count() == 6).BlockID;
+            var n = adjacency[c].Select(a => a.BlockID).Distinct().Take(3).ToArray();
+            var collection = new BlockCollection(blocks, new List<BlockResults>());
+            collection.AddMergedBlock(collection.GetMergedBlock(c, n[0]), c);
+            var m2 = collection.GetMergedBlock(c, n[1]);
+            Assert.Equal(new[] { c, n[0], n[1] }.OrderBy(i => i), m2.BlockIDsMerged.OrderBy(i => i));
+            collection.AddMergedBlock(m2, c);
+            Assert.Equal(4, collection.GetMergedBlock(c, n[2]).BlockIDsMerged.Count);
+
+            // Face "a" is soft (phi 10), face "b" hard (c 100, phi 40) but on a failed block: only "a" resists.
+            BlockFace Face(string id, string material, double x) => new BlockFace(id, material, new Mesh(new[] { new Point3D(x, 0, 0), new Point3D(x + 1, 0, 0),
+                new Point3D(x + 1, 1, 0), new Point3D(x, 1, 0) }, new[] { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3) }));
+            var joint = new KinematicsJoint<IJointShearStrength>("J", Vector3D.AxisZ, new List<BlockFace> { Face("a", ROCK, 0), Face("b", "hard", 1) },
+                MohrCoulomb("J", 0, 10, byMaterial: new Dictionary<string, MohrCoulombStrength> { ["hard"] = new MohrCoulombStrength(100, 40, null) }));
+            joint.SetupAdjacencies(out _, out _, false, new[] { new AdjacentBlockJointID(new BlockJointID("failed", "J", "f"), "b") }, new List<string> { "failed" });
+            Assert.Equal(10 * Math.Tan(10 * Rad), joint.ComputeShearStrength(10, new KinematicEngine.DesignStandards(null)), 9);
         }
 
         [Fact]

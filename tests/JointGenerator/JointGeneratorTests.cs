@@ -20,10 +20,10 @@ namespace JointGenerator.Tests
 
         static double AngleDeg(Point3D a, Point3D b) => Vector3D.AngleBetween(a.AsVector, b.AsVector) * 180 / Math.PI;
 
-        /// <summary>A set located along the x axis from 0 to 10, spread about dip 60 and dip direction 90.</summary>
-        static JointSetDefinition Set(double spacing, eSpacingType type, StatsDistribution radius = null, bool fisher = false, double fisherK = 0) =>
+        /// <summary>A set located along the x axis from 0 to 10 (or along the line given), spread about dip 60 and dip direction 90.</summary>
+        static JointSetDefinition Set(double spacing, eSpacingType type, StatsDistribution radius = null, bool fisher = false, double fisherK = 0, params Point3D[] line) =>
             new JointSetDefinition("set", Dist(60, StatsDistributionType.Normal, 10, 20), Dist(90, StatsDistributionType.Normal, 20, 40),
-                radius ?? Dist(2), Dist(spacing), type, new List<Point3D> { new Point3D(0, 0, 0), new Point3D(10, 0, 0) }, fisher, true, fisherK);
+                radius ?? Dist(2), Dist(spacing), type, line.Length > 0 ? line.ToList() : new List<Point3D> { new Point3D(0, 0, 0), new Point3D(10, 0, 0) }, fisher, true, fisherK);
 
         static List<JointDefinition> Sample(JointSetDefinition set, int seed = 10116, eSamplingMethod method = eSamplingMethod.LatinHyperCube)
         {
@@ -73,6 +73,12 @@ namespace JointGenerator.Tests
             // Apparent spacing is measured along the line: x = 0, 2, .. 10.
             var apparent = Sample(Set(2, eSpacingType.Apparent));
             Assert.Equal(new[] { 0.0, 2, 4, 6, 8, 10 }, apparent.Select(j => j.CenterPt.X));
+            // A one-point line gives one joint at the point; a repeated vertex adds no length.
+            var p = new Point3D(1, 2, 3);
+            Assert.Equal(p, Assert.Single(Sample(Set(2, eSpacingType.Apparent, line: p))).CenterPt);
+            var repeated = Sample(Set(2, eSpacingType.Apparent, line: new[] { p, p, new Point3D(11, 2, 3) }));
+            Assert.Equal(p, repeated[0].CenterPt);
+            Assert.Equal(new[] { 1.0, 3, 5, 7, 9, 11 }, repeated.Select(j => j.CenterPt.X));
 
             // True spacing is measured along the mean normal (dip 60 towards x): x steps of 2 / sin 60 within 10.
             var trueSpacing = Sample(Set(2, eSpacingType.True), method: eSamplingMethod.MonteCarlo);
