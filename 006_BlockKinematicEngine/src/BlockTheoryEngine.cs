@@ -208,15 +208,15 @@ namespace BlockKinematicEngine
                 return _blockDefinitions.Any(block => block.JointFaceID2Meshes.ContainsKey(joint_id));
             }
 
-            IEnumerable<GroundwaterMaterialProperty> GetMaterialIDsInUse()
+            IEnumerable<GroundwaterMaterialProperty> GetMaterialPropertiesInUse()
             {
-                HashSet<string> usedMaterialProperties = new HashSet<string>();
+                HashSet<string> usedMaterialIDs = new HashSet<string>();
                 foreach (var sub_vol in _blockDefinitions.SelectMany(b => b.Subvolumes))
                 {
-                    usedMaterialProperties.Add(sub_vol.MaterialID);
+                    usedMaterialIDs.Add(sub_vol.MaterialID);
                 }
 
-                return _materialProperties.Where(x => usedMaterialProperties.Contains(x.PropertyID));
+                return _materialProperties.Where(x => usedMaterialIDs.Contains(x.PropertyID));
             }
 
 
@@ -231,9 +231,9 @@ namespace BlockKinematicEngine
             }
 
             // From the inputs, record only the materials that were used in kinematics
-            IEnumerable<GroundwaterMaterialProperty> usedMaterialIDs = GetMaterialIDsInUse();
+            IEnumerable<GroundwaterMaterialProperty> usedMaterialProperties = GetMaterialPropertiesInUse();
 
-            ProbabilisticHelper prob_helper = new ProbabilisticHelper(_samplingMethod, _numSamples, usedJointProperties, usedMaterialIDs);
+            ProbabilisticHelper prob_helper = new ProbabilisticHelper(_samplingMethod, _numSamples, usedJointProperties, usedMaterialProperties);
 
             // When no used joint or material has a statistical distribution, every sample would
             // equal the deterministic result, so that result is recorded numSamples times without
@@ -244,7 +244,7 @@ namespace BlockKinematicEngine
                 {
                     _stats_results.AddRun(_blockResults,
                         usedJointProperties.Values,
-                        usedMaterialIDs,
+                        usedMaterialProperties,
                         sample);
 
                     if (bw != null && bw.CancellationPending)
@@ -268,14 +268,14 @@ namespace BlockKinematicEngine
             for (int sample = 0; sample < _numSamples; ++sample)
             {
                 Dictionary<string, MaterialDependentJointProperty> jointID2SampleJointProperty = prob_helper.GetJointID2SampleJointProperty(sample);
-                GroundwaterMaterialProperty[] sampleMaterialIDs = prob_helper.GetSampleMaterialStrengths(sample);
+                GroundwaterMaterialProperty[] sampleMaterialProperties = prob_helper.GetSampleMaterialStrengths(sample);
 
                 IList<BlockResults> blockResults = null;
                 try
                 {
                     // If this throws, blockResults stays null and that null is still passed to
                     // AddRun for this sample.
-                    RunSingleSample(jointID2SampleJointProperty, sampleMaterialIDs, sample, out blockResults);
+                    RunSingleSample(jointID2SampleJointProperty, sampleMaterialProperties, sample, out blockResults);
                 }
                 catch (AggregateSuccessiveFailureBlockKinematicEngineException e)
                 {
@@ -284,7 +284,7 @@ namespace BlockKinematicEngine
 
                 _stats_results.AddRun(blockResults,
                     jointID2SampleJointProperty.Values,
-                    sampleMaterialIDs,
+                    sampleMaterialProperties,
                     sample);
 
                 if (bw != null && bw.CancellationPending)
@@ -1013,15 +1013,15 @@ namespace BlockKinematicEngine
             return _blockDefinitions.Any(block => block.JointFaceID2Meshes.ContainsKey(joint_id));
         }
 
-        private IEnumerable<GroundwaterMaterialProperty> GetMaterialIDsInUse()
+        private IEnumerable<GroundwaterMaterialProperty> GetMaterialPropertiesInUse()
         {
-            HashSet<string> usedMaterialProperties = new HashSet<string>();
+            HashSet<string> usedMaterialIDs = new HashSet<string>();
             foreach (var sub_vol in _blockDefinitions.SelectMany(b => b.Subvolumes))
             {
-                usedMaterialProperties.Add(sub_vol.MaterialID);
+                usedMaterialIDs.Add(sub_vol.MaterialID);
             }
 
-            return _materialProperties.Where(x => usedMaterialProperties.Contains(x.PropertyID));
+            return _materialProperties.Where(x => usedMaterialIDs.Contains(x.PropertyID));
         }
     }
 }
