@@ -118,7 +118,7 @@ namespace BlockGenerator
                     // daylight.
                     if (UIDx2UIDxs.TryGetValue(UIDx, out var _UIDxs))
                     {
-                        GeometryObject geology_ign = null;
+                        GeometryObject joint_ign = null;
                         GeometryObject adjacent_ign = null;
                         
                         // Only the first excavation or infill neighbour counts; the break stops a
@@ -145,23 +145,23 @@ namespace BlockGenerator
                             if (_ign.Role == GeometryObject.eRole.ROLE_GEOLOGY)
                                 adjacent_ign = _ign;
                             else if (_ign.Role == GeometryObject.eRole.ROLE_JOINT)
-                                geology_ign = _ign;
+                                joint_ign = _ign;
                         }
                         
                         // Touching both another geology volume and a joint means the face lies on
                         // a fracture, and the joint is kept as its owner.
-                        if (adjacent_ign != null && geology_ign != null)
+                        if (adjacent_ign != null && joint_ign != null)
                         {
-                            jointFaces.Add(UIDx, geology_ign);
+                            jointFaces.Add(UIDx, joint_ign);
                         }
-                        else if (adjacent_ign != null && geology_ign == null)
+                        else if (adjacent_ign != null && joint_ign == null)
                         {
                             // A geology-to-geology contact with no joint is a material face, and
                             // it links the two volumes for grouping.
                             materFaces.Add(UIDx);
                             blockIGN2IGNs.Add(UID2IGN[UIDx.mesh_uid], adjacent_ign);
                         }
-                        else if (adjacent_ign == null && geology_ign != null)
+                        else if (adjacent_ign == null && joint_ign != null)
                         {
                             daylightFaces.Add(UIDx);
                         }
@@ -227,12 +227,12 @@ namespace BlockGenerator
                     foreach (var jf in jointFaces)
                     {
                         var ref_uid2 = jf.Key;
-                        var geology_ign = jf.Value;
+                        var joint_ign = jf.Value;
                         // Faces whose mesh id is not in the map are dropped.
                         if (UID2IGN.TryGetValue(ref_uid2.Item1, out var adjacent_ign))
                         {
                             var mesh = GetMesh(ref_uid2.Item2, adjacent_ign.Sub);
-                            volume2JointFaceMesh.Add(adjacent_ign, new FaceMesh(geology_ign.UID, mesh));
+                            volume2JointFaceMesh.Add(adjacent_ign, new FaceMesh(joint_ign.UID, mesh));
                         }
                     }
                 }
