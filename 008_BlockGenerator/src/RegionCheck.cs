@@ -86,15 +86,15 @@ namespace BlockGenerator
         /// </summary>
         public eSidedness GetSidedness(Mesh jointMesh, double intersect_eps = EPS_INTERSECTION_SMALL, double hit_eps = EPS_INTERSECTION_VERY_SMALL)
         {
-            var isCompletelyInside = IsAnyFromWindingNumbers(WNSides.INSIDE, Uid2Wns, jointMesh?.Vertices?.ToList());
-            var isCompletelyOutside = IsAnyFromWindingNumbers(WNSides.OUTSIDE, Uid2Wns, jointMesh?.Vertices?.ToList());
+            var anyVertexInside = IsAnyFromWindingNumbers(WNSides.INSIDE, Uid2Wns, jointMesh?.Vertices?.ToList());
+            var anyVertexOutside = IsAnyFromWindingNumbers(WNSides.OUTSIDE, Uid2Wns, jointMesh?.Vertices?.ToList());
             // Vertices found on both sides, or any triangle crossing, count as intersecting even
             // when all vertices lie on one side.
-            if ((isCompletelyInside && isCompletelyOutside) || IsTriangleIntersection(jointMesh, intersect_eps, hit_eps))
+            if ((anyVertexInside && anyVertexOutside) || IsTriangleIntersection(jointMesh, intersect_eps, hit_eps))
             {
                 return eSidedness.INTERSECTS;
             }
-            else if (isCompletelyInside && !isCompletelyOutside)
+            else if (anyVertexInside && !anyVertexOutside)
             {
                 return eSidedness.COMPLETELY_INSIDE;
             }
