@@ -122,14 +122,14 @@ namespace BlockKinematicEngine
 
 
                 //Get the mesh IDs that are adjacent to a block that is not invalid
-                var adjToInvalidBlock = new HashSet<string>();
+                var adjToNotInvalidBlock = new HashSet<string>();
                 if (blockAdjacencies is not null && blockAdjacencies.TryGetValue(blockID, out var adjJointAndMeshIds))
                 {
                     foreach (var adjJointAndMeshId in adjJointAndMeshIds ) 
                     {
                         if(!invalidBlocks.Contains(adjJointAndMeshId.BlockID))
                         {
-                            adjToInvalidBlock.Add(adjJointAndMeshId.AdjacentMaterialMeshID);
+                            adjToNotInvalidBlock.Add(adjJointAndMeshId.AdjacentMaterialMeshID);
                         }
                     }
                 }
@@ -139,7 +139,7 @@ namespace BlockKinematicEngine
                 {
                     foreach (var mesh in jointMaterialMeshesPair.Value)
                     {
-                        if (!adjToInvalidBlock.Contains(mesh.MeshID) && mesh.Mesh is not null)
+                        if (!adjToNotInvalidBlock.Contains(mesh.MeshID) && mesh.Mesh is not null)
                         {
                             concurrentSocketMeshes.Add((mesh.Mesh, blockID, jointMaterialMeshesPair.Key));
                         }
