@@ -89,7 +89,7 @@ namespace BlockKinematicEngine
         /// </summary>
         public double ComputeFailedDepth(IEnumerable<Mesh> freeFaceMeshes, bool isMetric)
         {
-            double maxFailureDepthRaisedTo1AndHalf = 0;
+            double maxFailureDepthSquared = 0;
             Point3D v1 = null, v2 = null, v3 = null;
             foreach (var mesh in freeFaceMeshes)
             {
@@ -100,19 +100,19 @@ namespace BlockKinematicEngine
                     for (int i = 0; i < discretizer.GetNumTriangles(); ++i)
                     {
                         discretizer.GetTriangleVertices(i, ref v1, ref v2, ref v3);
-                        var magnitude_raised_to_onehalf_power = _failedSocketSurface.GetMaxNormalDistanceSquaredFromTriangle(v1, v2, v3);
-                        maxFailureDepthRaisedTo1AndHalf = Math.Max(maxFailureDepthRaisedTo1AndHalf, magnitude_raised_to_onehalf_power);
+                        var normalDistanceSquared = _failedSocketSurface.GetMaxNormalDistanceSquaredFromTriangle(v1, v2, v3);
+                        maxFailureDepthSquared = Math.Max(maxFailureDepthSquared, normalDistanceSquared);
                     }
                 }
             }
 
             // Zero means no hit was found, or every hit was at zero distance.
-            if (maxFailureDepthRaisedTo1AndHalf == 0)
+            if (maxFailureDepthSquared == 0)
             {
                 return NO_VALID_FAILURE_DEPTH;
             }
 
-            return Math.Sqrt(maxFailureDepthRaisedTo1AndHalf);
+            return Math.Sqrt(maxFailureDepthSquared);
         }
     }
 
