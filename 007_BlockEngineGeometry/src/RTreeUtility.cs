@@ -174,10 +174,10 @@ namespace BlockEngineGeometry
             List<int> found = null;
             if (input != null && pts != null)
             {
-                IList<Point3D> duplicates;
+                IList<Point3D> distinctPts;
                 // The tree is built over the deduplicated points, so returned indices refer to
                 // that reduced list, not to positions in pts.
-                found = FindPoints(RTreeUtility.BuildTree(pts, out duplicates, true, POINT_DISTANCE), input, duplicates, stop_when_found, assert_when_not_found, tol);
+                found = FindPoints(RTreeUtility.BuildTree(pts, out distinctPts, true, POINT_DISTANCE), input, distinctPts, stop_when_found, assert_when_not_found, tol);
             }
             return found;
         }
