@@ -129,20 +129,20 @@ namespace JointBlock_Model.Model
             public tgsmFileHeader(StreamReader toReadFrom)
             {
                 string line = toReadFrom.ReadLine();
-                bool throwaway = true;
+                bool hadTag = true;
                 Version = RequiredTaggedLineParse(VersionTag, line, DoNothingParse);
 
                 line = toReadFrom.ReadLine();
                 // A line is consumed only when the optional tag matched; otherwise the same line
                 // is tried against the next tag.
-                Units = OptionalTaggedLineParse(UnitTag, line, int.Parse, 0, out throwaway);
-                if (throwaway) 
+                Units = OptionalTaggedLineParse(UnitTag, line, int.Parse, 0, out hadTag);
+                if (hadTag) 
                 {
                     line = toReadFrom.ReadLine();
                 }
 
-                Declination = OptionalTaggedLineParse(DeclinationTag, line, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0, out throwaway);
-                if (throwaway)
+                Declination = OptionalTaggedLineParse(DeclinationTag, line, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0, out hadTag);
+                if (hadTag)
                 {
                     line = toReadFrom.ReadLine();
                 }
