@@ -625,13 +625,13 @@ namespace BlockGenerator
                 return false;
 
             var zMin = globalZMin != double.MinValue ? globalZMin : points.Min((p) => p.Z);
-            // zMax holds the box height, not a top coordinate: the top (given or from the points)
+            // zExtent holds the box height, not a top coordinate: the top (given or from the points)
             // minus zMin. For example, points spanning Z 2 to 7 with no global bounds give zMin 2
             // and a height of 5.
-            var zMax = (globalZMax != double.MaxValue ? globalZMax : points.Max((p) => p.Z)) - zMin;
+            var zExtent = (globalZMax != double.MaxValue ? globalZMax : points.Max((p) => p.Z)) - zMin;
             // A flat or inverted vertical range gives no box, so a planar point set or globalZMax
             // at or below globalZMin returns false.
-            if (zMax <= 0)
+            if (zExtent <= 0)
                 return false;
 
             MinimumAreaBoxCLI.MAB2 boxSolver = new MinimumAreaBoxCLI.MAB2();
@@ -658,7 +658,7 @@ namespace BlockGenerator
 
             var xSize = 2.0 * extent[0];
             var ySize = 2.0 * extent[1];
-            Vector3D boxExtent = new Vector3D(xSize, ySize, zMax);
+            Vector3D boxExtent = new Vector3D(xSize, ySize, zExtent);
 
             if (boxExtent.Length <= 0)
                 return false;
@@ -671,7 +671,7 @@ namespace BlockGenerator
             var xyLowerCorner = new Point3D(xyLocalCoordinate.X, xyLocalCoordinate.Y, zMin);
             obb = new OrientedBoundingBox(xyLowerCorner,
                 new Vector3D(uVec[0], uVec[1], 0), new Vector3D(uVec[2], uVec[3], 0),
-                xSize, ySize, zMax);
+                xSize, ySize, zExtent);
             return true;
         }
     }
