@@ -62,37 +62,37 @@ namespace BlockGenerator
 
             bw?.ReportProgress(0, "Getting block connectivity");
 
-            var id = new BlockBoundaryMap(DividedExternalVolumes, DividedJointSurfaces);
+            var boundaryMap = new BlockBoundaryMap(DividedExternalVolumes, DividedJointSurfaces);
 
-            if (!id.GetBlockFaceConnectivity(out List<List<GeometryObject>> blockJointSurfaces, out KeyedHashset<GeometryObject, FaceMesh> allFaces, bw, out string errorMsg))
+            if (!boundaryMap.GetBlockFaceConnectivity(out List<List<GeometryObject>> blockVolumes, out KeyedHashset<GeometryObject, FaceMesh> allFaces, bw, out string errorMsg))
             {
                 throw new ProcessConformalMapException("Could not determine block face connectivity", errorMsg);
             }
 
-            var count = blockJointSurfaces.Count;
+            var count = blockVolumes.Count;
             var blockDefinitions = new List<BlockDefinition>(count);
             var index = 0;
 
-            foreach (var surfaces in blockJointSurfaces)
+            foreach (var volumesInBlock in blockVolumes)
             {
                 // A block that fails mapping is still created with an error code so the filter
                 // stage can judge it; a vertex failure replaces a face failure code.
                 BlockDefinition.eError blockError = BlockDefinition.eError.ErrorBlockNone;
 
                 // BlockFace, FaceMesh, Shell
-                if (!BlockHelper.GetVolumeFaceConnectivity(surfaces, allFaces, out List<Subvolume> subvolumes, out KeyedList<string, MaterialMesh> fmMap, out KeyedList<string, MaterialMesh> vmMap, out errorMsg))
+                if (!BlockHelper.GetVolumeFaceConnectivity(volumesInBlock, allFaces, out List<Subvolume> subvolumes, out KeyedList<string, MaterialMesh> jointFaceID2Meshes, out KeyedList<string, MaterialMesh> freeFaceID2Meshes, out errorMsg))
                 {
                     blockError = BlockDefinition.eError.ErrorBlockMapFace;
                 }
 
                 // Vertex, Mesh
-                if (!BlockHelper.GetVertexConnectivity(fmMap, vmMap, out KeyedHashset<Point3D, string> vertexMap, out errorMsg))
+                if (!BlockHelper.GetVertexConnectivity(jointFaceID2Meshes, freeFaceID2Meshes, out KeyedHashset<Point3D, string> vertexMap, out errorMsg))
                 {
                     blockError = BlockDefinition.eError.ErrorBlockMapVertex;
                 }
 
                 // Each block gets a fresh GUID, so ids differ from run to run.
-                var b = new BlockDefinition(System.Guid.NewGuid().ToString(), subvolumes, fmMap, vmMap, vertexMap, blockError);
+                var b = new BlockDefinition(System.Guid.NewGuid().ToString(), subvolumes, jointFaceID2Meshes, freeFaceID2Meshes, vertexMap, blockError);
                 blockDefinitions.Add(b);
 
                 if (bw?.CancellationPending == true)
