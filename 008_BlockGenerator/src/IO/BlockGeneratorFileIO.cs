@@ -652,13 +652,13 @@ namespace BlockGenerator.IO
                     var vertexNode = vertexesNode.beginWriteNewObject(i.ToString());
                     WritePoint3D(vertices.ElementAt(i).Key, vertexNode);
 
-                    // After the point comes the number of block IDs that share this vertex, then
+                    // After the point comes the number of face IDs that share this vertex, then
                     // the IDs themselves.
                     vertexNode.Write(vertices.ElementAt(i).Value.Count);
                     for (int j = 0; j < vertices.ElementAt(i).Value.Count; j++)
                     {
-                        string blockID = vertices.ElementAt(i).Value.ElementAt(j);
-                        vertexNode.Write(blockID);
+                        string faceID = vertices.ElementAt(i).Value.ElementAt(j);
+                        vertexNode.Write(faceID);
                     }
                     vertexesNode.endWriteNewObject();
                 }
@@ -681,13 +681,13 @@ namespace BlockGenerator.IO
                     {
                         var vert = ReadPoint3D(vertexNode);
 
-                        int numBlocks = vertexNode.ReadInt32();
-                        for (int j = 0; j < numBlocks; j++)
+                        int numFaceIDs = vertexNode.ReadInt32();
+                        for (int j = 0; j < numFaceIDs; j++)
                         {
-                            string blockID = vertexNode.ReadString();
-                            // Each block ID is added under the same point key, rebuilding the
-                            // point-to-blocks set.
-                            vertices.Add(vert, blockID);
+                            string faceID = vertexNode.ReadString();
+                            // Each face ID is added under the same point key, rebuilding the
+                            // point-to-face-IDs set.
+                            vertices.Add(vert, faceID);
                         }
                     }
                 }
