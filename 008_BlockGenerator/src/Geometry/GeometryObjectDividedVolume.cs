@@ -128,17 +128,17 @@ namespace BlockGenerator.Geometry
             TranslateIPts(offset, -1);
             ROI?.Translate(offset, -1);
 
-            if (!trim(out List<IndexTriangle> omts, out List<Point3D> opts, out KeyedHashset<int, int> colr2Idx, dbi))
+            if (!trim(out List<IndexTriangle> omts, out List<Point3D> opts, out KeyedHashset<int, int> idx2colr, dbi))
             {
                 return false;
             }
 
             // Each output face keeps its non-joint colours plus at most one joint colour.
-            KeyedHashset<int, int> validFace2Colr = new KeyedHashset<int, int>(colr2Idx.Count);
-            foreach (KeyValuePair<int, HashSet<int>> kv in colr2Idx)
+            KeyedHashset<int, int> validFace2Colr = new KeyedHashset<int, int>(idx2colr.Count);
+            foreach (KeyValuePair<int, HashSet<int>> kv in idx2colr)
             {
                 // Sorting makes the choice of joint colour deterministic across runs.
-                bool isROI = false;
+                bool jointColrKept = false;
                 List<int> cs = kv.Value.ToList();
                 cs.Sort();
                 foreach (int colr in cs)
@@ -149,13 +149,13 @@ namespace BlockGenerator.Geometry
                         {
                             validFace2Colr.Add(kv.Key, colr);
                         }
-                        else if (go.Role == GeometryObject.eRole.ROLE_JOINT && !isROI)
+                        else if (go.Role == GeometryObject.eRole.ROLE_JOINT && !jointColrKept)
                         {
                             // Only the first joint colour of a face (lowest value, since the list
                             // is sorted) is kept, so a face shared by several joints carries one
                             // joint colour into repair. Non-joint colours are all kept.
                             validFace2Colr.Add(kv.Key, colr);
-                            isROI = true;
+                            jointColrKept = true;
                         }
                     }
                 }
@@ -285,9 +285,9 @@ namespace BlockGenerator.Geometry
                     List<int> jointMTIDs = new List<int>();
                     foreach (int colr in ign2Colr[kv.Key])
                     {
-                        if (ofcs.TryGetValue(colr, out HashSet<int> tmpHS))
+                        if (ofcs.TryGetValue(colr, out HashSet<int> colrMTIDs))
                         {
-                            jointMTIDs.AddRange(tmpHS);
+                            jointMTIDs.AddRange(colrMTIDs);
                         }
                     }
 
@@ -341,9 +341,9 @@ namespace BlockGenerator.Geometry
                 {
                     foreach (int colr in kv.Value)
                     {
-                        if (ofcs.TryGetValue(colr, out HashSet<int> tmpHS))
+                        if (ofcs.TryGetValue(colr, out HashSet<int> colrMTIDs))
                         {
-                            ROIsjointMTIDs.AddRange(tmpHS);
+                            ROIsjointMTIDs.AddRange(colrMTIDs);
                         }
                     }
                 }
