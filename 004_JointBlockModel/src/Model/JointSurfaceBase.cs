@@ -79,11 +79,11 @@ namespace JointBlock_Model.Model
 
             if (ParentOperation != null)
             {
-                if (ParentOperation is JointSurfaceOperationNode jsonParent)
+                if (ParentOperation is JointSurfaceOperationNode jsoParent)
                 {
                     // Also writes the parent operation's property, so sibling surfaces that have
                     // no local value see the change.
-                    jsonParent.InterfaceProperty = p as InterfaceData;
+                    jsoParent.InterfaceProperty = p as InterfaceData;
                 }
             }
         }
@@ -95,9 +95,9 @@ namespace JointBlock_Model.Model
 
             if (ParentOperation != null)
             {
-                if (ParentOperation is JointSurfaceOperationNode jsonParent)
+                if (ParentOperation is JointSurfaceOperationNode jsoParent)
                 {
-                    jsonParent.InterfaceProperty = p as InterfaceData;
+                    jsoParent.InterfaceProperty = p as InterfaceData;
                 }
             }
         }
@@ -109,9 +109,9 @@ namespace JointBlock_Model.Model
 
             if (ParentOperation != null)
             {
-                if (ParentOperation is JointSurfaceOperationNode jsonParent)
+                if (ParentOperation is JointSurfaceOperationNode jsoParent)
                 {
-                    jsonParent.InterfaceProperty = p as InterfaceData;
+                    jsoParent.InterfaceProperty = p as InterfaceData;
                 }
             }
         }
