@@ -108,9 +108,9 @@ namespace JointBlock_Model
             ObjectRealPosition = _from;
 
             //Compute the scaling factor for this position.
-            var vp = data.Viewport;
-            vp.Project(this.vp.Height, ObjectRealPosition.X, ObjectRealPosition.Y, ObjectRealPosition.Z, out var origin_proj1_x, out var y, out var origin_proj1_z);
-            var up = vp.UnProject(new[] { new Point3D(0, 0, origin_proj1_z), new Point3D(1, 0, origin_proj1_z) }, this.vp.Height);
+            var viewport = data.Viewport;
+            viewport.Project(this.vp.Height, ObjectRealPosition.X, ObjectRealPosition.Y, ObjectRealPosition.Z, out var origin_proj1_x, out var y, out var origin_proj1_z);
+            var up = viewport.UnProject(new[] { new Point3D(0, 0, origin_proj1_z), new Point3D(1, 0, origin_proj1_z) }, this.vp.Height);
             return up[0].DistanceTo(up[1]);
         }
         /// <summary>
@@ -187,12 +187,12 @@ namespace JointBlock_Model
         /// Computes the two barb ends in the XZ plane; the Y offset is scaled linearly. If the
         /// angle is at least 90° or the percent is not positive, both outputs stay null.
         /// </summary>
-        private static void GetVectorHeadTriangleVertices(Point3D from, Point3D to, double headAngleInRadius, double headLengthPercent,
+        private static void GetVectorHeadTriangleVertices(Point3D from, Point3D to, double headAngleInRadians, double headLengthPercent,
                                                           out Point3D headVertex1, out Point3D headVertex2)
         {
             headVertex1 = null;
             headVertex2 = null;
-            if (headAngleInRadius >= (Math.PI / 2) || headLengthPercent <= 0) return;
+            if (headAngleInRadians >= (Math.PI / 2) || headLengthPercent <= 0) return;
 
             var vector = from - to;
             double theta = 0.0;
@@ -208,9 +208,9 @@ namespace JointBlock_Model
             double phi1, phi2;
             // Example: from (0,0,0) to (10,0,0), 0.4, 45°: theta = π, hypo = 4/0.7071 = 5.657,
             // giving barbs at (6,0,-4) and (6,0,4).
-            double hypo = Math.Sqrt(vector.X * vector.X + vector.Z * vector.Z) * headLengthPercent / Math.Cos(headAngleInRadius);
-            phi1 = theta + headAngleInRadius;
-            phi2 = theta - headAngleInRadius;
+            double hypo = Math.Sqrt(vector.X * vector.X + vector.Z * vector.Z) * headLengthPercent / Math.Cos(headAngleInRadians);
+            phi1 = theta + headAngleInRadians;
+            phi2 = theta - headAngleInRadians;
 
             headVertex1 = new Point3D();
             headVertex1.X = Math.Cos(phi1) * hypo + to.X;
