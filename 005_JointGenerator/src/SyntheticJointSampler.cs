@@ -71,11 +71,11 @@ namespace JointGenerator
 
             if (numReqSamples >= 1)
             {
-                var sign = m_samplingMethod == eSamplingMethod.LatinHyperCube
+                var spacings = m_samplingMethod == eSamplingMethod.LatinHyperCube
                     ? m_statistics.get_latin_samples(spacing, numReqSamples)
                     : m_statistics.get_montecarlo_samples(spacing, numReqSamples);
 
-                foreach (var t in sign.ToList())
+                foreach (var t in spacings.ToList())
                 {
                     // Stops once the running position passes the polyline's length, so fewer
                     // samples than requested are possible.
@@ -159,18 +159,18 @@ namespace JointGenerator
 
             if (numSamples >= 1)
             {
-                var sign = (m_samplingMethod == eSamplingMethod.LatinHyperCube
+                var spacings = (m_samplingMethod == eSamplingMethod.LatinHyperCube
                     ? m_statistics.get_latin_samples(spacing, numSamples)
                     : m_statistics.get_montecarlo_samples(spacing, numSamples)).ToList();
 
-                var slices = new List<PlaneEquation>(sign.Count);
+                var slices = new List<PlaneEquation>(spacings.Count);
                 // The first plane passes through the minimum projection, so the extreme vertex is
                 // always sliced.
                 slices.Add(new PlaneEquation(location_st, normal));
 
                 var s = 0.0;
 
-                foreach (var t in sign)
+                foreach (var t in spacings)
                 {
                     s += t;
                     if (s > totDist)
