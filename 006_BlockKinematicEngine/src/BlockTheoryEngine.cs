@@ -398,20 +398,20 @@ namespace BlockKinematicEngine
             BlockCollection blocks = new BlockCollection(_blockDefinitions, blockResults);
 
             // determine all of the blocks we will be performing analysis for
-            // list1 contains blocks with a free face
-            List<BlockDefinition> list1 = _freeFaceBlockDefinitions.Where(b => blocks.GetComputedBlock(b.BlockID)?.IsSmall == false).ToList();
-            List<string> block_ids_for_analysis_1 = list1.Select(b => b.BlockID).ToList();
+            // freeFaceBlocks contains blocks with a free face
+            List<BlockDefinition> freeFaceBlocks = _freeFaceBlockDefinitions.Where(b => blocks.GetComputedBlock(b.BlockID)?.IsSmall == false).ToList();
+            List<string> freeFaceBlockIds = freeFaceBlocks.Select(b => b.BlockID).ToList();
 
             if (_isSuccessiveFailure)
             {
                 // Successive failure throws its own aggregated errors, so no check is needed after
                 // this call.
-                SuccessiveFailure(blocks, jointID2JointProperties, materialProperties, block_ids_for_analysis_1, recordDetailedResults, bw);
+                SuccessiveFailure(blocks, jointID2JointProperties, materialProperties, freeFaceBlockIds, recordDetailedResults, bw);
             }
             else
             {
                 List<BlockKinematicEngineException> blockKinematicEngineExceptions;
-                RunSingleStage(blocks, block_ids_for_analysis_1, jointID2JointProperties, materialProperties,
+                RunSingleStage(blocks, freeFaceBlockIds, jointID2JointProperties, materialProperties,
                     1, recordDetailedResults, bw, out blockKinematicEngineExceptions);
 
                 if (blockKinematicEngineExceptions != null && blockKinematicEngineExceptions.Any())
@@ -530,17 +530,17 @@ namespace BlockKinematicEngine
              * Perform post-block kinematic computations
              */
             //create a bag of block ids to determine all of the blocks we will be performing min factor of safety for
-            var list2 = blocks.GetSmallBlockIds();
+            var smallBlockIds = blocks.GetSmallBlockIds();
             msg = $"Post-processing - failureIteration {failureIteration}";
-            for (int i = 0; i < list2.Count; i++)
+            for (int i = 0; i < smallBlockIds.Count; i++)
             {
                 if (bw != null && bw.CancellationPending)
                 {
                     return;
                 }
-                bw?.ReportProgress((i) * 100 / list2.Count, msg);
+                bw?.ReportProgress((i) * 100 / smallBlockIds.Count, msg);
 
-                string blockID = list2[i];
+                string blockID = smallBlockIds[i];
 
                 HashSet<AdjacentBlockJointID> adjJointIDs = null;
                 // Without adjacency data this stays null, and the collection call below gets null
@@ -951,10 +951,10 @@ namespace BlockKinematicEngine
 
                         if (adjacents != null)
                         {
-                            var judadj = adjacents.Where(id =>
+                            var keptAdjacents = adjacents.Where(id =>
                                 !megablock.JointFaceID2MeshIDsRemoved.ContainsKey(id.JointID) ||
                                 !megablock.JointFaceID2MeshIDsRemoved[id.JointID].Contains(id.MaterialMeshID));
-                            adjacentBlocks.AddRange(judadj);
+                            adjacentBlocks.AddRange(keptAdjacents);
                         }
                     }
                 }
