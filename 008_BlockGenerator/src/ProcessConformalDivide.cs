@@ -92,14 +92,14 @@ namespace BlockGenerator
             gpArgs.ISet.Tol = MergeTolerance;
             gpArgs.RSet.FP = FeaturePreservation;
 
-            var alAIntersect = new BlockGenerator.Geometry.DivideAllByJoints(ExternalVolumes, JointSurfaces, gpArgs, bw);
+            var divideAll = new BlockGenerator.Geometry.DivideAllByJoints(ExternalVolumes, JointSurfaces, gpArgs, bw);
             bool success = false;
 
             try
             {
                 // Outputs are assigned only if Run returns normally; a DivideAllException leaves
                 // earlier values in place and is rethrown with its message as the error log.
-                success = alAIntersect.Run(TrimJointID2ExternalVolumes, out IEnumerable<VolumeGeometryObject> dividedExternalVolumes, out IEnumerable<GeometryObject> dividedJointSurfaces, out Dictionary<string, string> uid2UndividedUIDs);
+                success = divideAll.Run(TrimJointID2ExternalVolumes, out IEnumerable<VolumeGeometryObject> dividedExternalVolumes, out IEnumerable<GeometryObject> dividedJointSurfaces, out Dictionary<string, string> uid2UndividedUIDs);
                 DividedExternalVolumes = dividedExternalVolumes;
                 DividedJointSurfaces = dividedJointSurfaces;
                 DividedUID2UndividedUIDs = uid2UndividedUIDs;
