@@ -191,11 +191,11 @@ namespace BlockGenerator.Geometry
         foreach (var q in pivot_params)
           if (q?.Item1 != null && q?.Item2 != null)
           {
-            var his = q.Item1(DomainInfo, q.Item2);
+            var pivots = q.Item1(DomainInfo, q.Item2);
 
             // A null result from a delegate leaves the current set unchanged and does not empty
             // it.
-            if (his != null) common_ixs = common_ixs.Intersect(his);
+            if (pivots != null) common_ixs = common_ixs.Intersect(pivots);
           }
       }
 
@@ -338,7 +338,7 @@ namespace BlockGenerator.Geometry
       var pts = offset == null ? mesher.OPts.ToArray() : mesher.OPts.Select(
         pt => pt + offset).ToArray();
 
-      var boundary_clrs = new HashSet<int>();
+      var boundary_tri_ixs = new HashSet<int>();
 
       // Colours shared by more than one persistent surface are ambiguous, and their triangles are
       // kept only near the specific surface.
@@ -346,7 +346,7 @@ namespace BlockGenerator.Geometry
         if (kv.Value.Where(c =>
         ColouredBoundaryMap.Colr2IGN.TryGetValue(c, out var ign) &&
         ign.Role == GeometryObject.eRole.ROLE_JOINT).Count() > 1)
-          boundary_clrs.Add(kv.Key);
+          boundary_tri_ixs.Add(kv.Key);
 
       var ign2ixs = new Dictionary<GeometryObject, List<int>>();
 
@@ -365,7 +365,7 @@ namespace BlockGenerator.Geometry
             foreach (var tri_ix in tri_ixs)
             {
               // The triangle centre must lie within the tolerance of the surface's own mesh.
-              if (boundary_clrs.Any() && boundary_clrs.Contains(tri_ix))
+              if (boundary_tri_ixs.Any() && boundary_tri_ixs.Contains(tri_ix))
               {
                 var triCenter = (pts[mts[tri_ix].V1] + pts[mts[tri_ix].V2] + pts[mts[tri_ix].V3]) / 3.0;
 
