@@ -198,8 +198,8 @@ namespace BlockGenerator.Geometry
                 || VolumeIGNs == null)
                 return null;
 
-            List<int> scols = new List<int>();
-            List<int> ssols = new List<int>();
+            List<int> geologyColrs = new List<int>();
+            List<int> excavationColrs = new List<int>();
 
             foreach (var c in colrs)
             {
@@ -209,13 +209,13 @@ namespace BlockGenerator.Geometry
                     continue;
 
                 if (s.Role.Equals(GeometryObject.eRole.ROLE_GEOLOGY))
-                    scols.Add(c);
+                    geologyColrs.Add(c);
 
                 else if (s.Role.Equals(GeometryObject.eRole.ROLE_EXCAVATION))
-                    ssols.Add(c);
+                    excavationColrs.Add(c);
             }
 
-            return scols.Concat(ssols);
+            return geologyColrs.Concat(excavationColrs);
         }
         /// <summary>
         /// Finds the first solid, then source, volume whose interior/exterior point check passes
@@ -233,10 +233,9 @@ namespace BlockGenerator.Geometry
                 || Colr2Mesh == null)
                 return false;
 
-            // Triangles are read per colour in global indexing, even though the variable name
-            // suggests local indexing.
-            var colr2slocalmts = tb.Colr2GlobalMTs;
-            if (colr2slocalmts == null)
+            // Triangles are read per colour in global indexing.
+            var colr2globalmts = tb.Colr2GlobalMTs;
+            if (colr2globalmts == null)
                 return false;
 
             IEnumerable<int> ocolrs = OrderedColourByRole(colrs);
@@ -250,7 +249,7 @@ namespace BlockGenerator.Geometry
                 List<IndexTriangle> tl;
                 if (Colr2IGN.TryGetValue(colr, out svol)
                     && svol != null
-                    && colr2slocalmts.TryGetValue(colr, out tl)
+                    && colr2globalmts.TryGetValue(colr, out tl)
                     )
                     ign2ltrigs.AddRange(svol, tl);
             }
