@@ -348,8 +348,8 @@ namespace BlockEngineGeometry
         {
             // Every containing triangle is gathered, not just the first, so the vertex and edge
             // tests see all neighbours of the point.
-            var img = CoincidentMTsAtPoint(pt, tree, pts, mts, false, tol, 6, false, null);
-            var intr_mts = img?.Select(mtid => mts[mtid])?.ToArray();
+            var coincidentMTIDs = CoincidentMTsAtPoint(pt, tree, pts, mts, false, tol, 6, false, null);
+            var intr_mts = coincidentMTIDs?.Select(mtid => mts[mtid])?.ToArray();
             // The order vertex, then edge, then face gives the most specific match; a point on a
             // vertex also lies on its edges and faces.
             if (MeshUtility.IsFaceVertex(pt, pts, intr_mts, out int i, tol))
