@@ -88,10 +88,10 @@ namespace BlockEngineGeometry
             FindSelectable(Mesh, major_edges, _mt2f, _f2es, leftmts);
         }
 
-        private static void FindSelectable(FaceControlMesh cm, HashSet<(int V1, int V2)> vvs,
+        private static void FindSelectable(FaceControlMesh cm, HashSet<(int V1, int V2)> major_edges,
             MtoN<int, int> mt2f, KeyedHashset<int, (int V1, int V2)> f2es,
             IEnumerable<int> mtids = null) {
-            if (cm?.Ts == null || vvs == null || mt2f == null || f2es == null)
+            if (cm?.Ts == null || major_edges == null || mt2f == null || f2es == null)
                 return;
             
             // create connected patch
@@ -99,7 +99,7 @@ namespace BlockEngineGeometry
                 List<List<int>> patches;
                 // Grouping spreads only across non-patch edges, splitting the leftovers into
                 // connected faces.
-                if (!MeshUtility.Tri.FindDisjoint(cm.Ts, out patches, mtids, vvs, 2))
+                if (!MeshUtility.Tri.FindDisjoint(cm.Ts, out patches, mtids, major_edges, 2))
                     return;
                 HashSet<(int V1, int V2)> edges;
                 for (var i = 0; i < patches.Count; i++) {
