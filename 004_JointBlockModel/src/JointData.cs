@@ -110,36 +110,36 @@ namespace JointBlock_Model
         {
             base.copyProperties(other);
 
-            JointData otherscast = other as JointData;
-            if (otherscast != null)
+            JointData otherJoint = other as JointData;
+            if (otherJoint != null)
             {
                 // Clones each strength so the two joints never share strength instances. This
                 // assumes both arrays have the same length and order, which initialize guarantees.
                 for (int i = 0; i < _strengths.Length; i++)
-                    _strengths[i] = otherscast._strengths[i].clone();
+                    _strengths[i] = otherJoint._strengths[i].clone();
 
-                StrengthType = otherscast.StrengthType;
-                Waviness = otherscast.Waviness;
+                StrengthType = otherJoint.StrengthType;
+                Waviness = otherJoint.Waviness;
 
-                isMaterialDependent = otherscast.isMaterialDependent;
-                WaterPressureMethod = otherscast.WaterPressureMethod;
-                WaterPressure = otherscast.WaterPressure;
+                isMaterialDependent = otherJoint.isMaterialDependent;
+                WaterPressureMethod = otherJoint.WaterPressureMethod;
+                WaterPressure = otherJoint.WaterPressure;
 
-                _waterSurfaceID = otherscast._waterSurfaceID;
-                _waterGridID = otherscast._waterGridID;
+                _waterSurfaceID = otherJoint._waterSurfaceID;
+                _waterGridID = otherJoint._waterGridID;
 
-                _huType = otherscast._huType;
-                _huValue = otherscast._huValue;
+                _huType = otherJoint._huType;
+                _huValue = otherJoint._huValue;
 
                 materialDependentShearStrengths.Clear();
-                foreach (MaterialDependentShearStrength currentStrength in otherscast.materialDependentShearStrengths)
+                foreach (MaterialDependentShearStrength currentStrength in otherJoint.materialDependentShearStrengths)
                 {
                     materialDependentShearStrengths.Add(new MaterialDependentShearStrength(currentStrength));
                 }
 
                 // A new dictionary copies the source map, so later stats edits on one joint do not
                 // show up in the other.
-                propStatsMap = new StatsDictionary(otherscast.propStatsMap);
+                propStatsMap = new StatsDictionary(otherJoint.propStatsMap);
             }
         }
 
