@@ -142,7 +142,7 @@ namespace JointGenerator
             HashSet<int> unique_vol_mtids = new HashSet<int>();
 
             // filter out surface triangles that are outside the volume
-            var sur_intersected_tmp = sur.Triangles.Where(mt => {
+            var sur_intersected = sur.Triangles.Where(mt => {
                 var vol_intersects = vol_tree.Intersects(get_rectangle(mt, sur.Vertices));
 
                 if (vol_intersects.Any())
@@ -153,7 +153,7 @@ namespace JointGenerator
 
             // No surface triangle is near the boundary, so the surface is either fully inside or
             // fully outside. Only a fully inside surface succeeds, and it is returned unchanged.
-            if(sur_intersected_tmp.Any() == false)
+            if(sur_intersected.Any() == false)
             {
                 var faces_inside = triangles_in_vol(vol_wn, sur.Triangles, sur.Vertices);
                 if (faces_inside != null && faces_inside.Count == sur.Triangles.Length) inside = sur; 
@@ -165,7 +165,7 @@ namespace JointGenerator
 
 
             // intersect and get inside triangles
-            var tasks = resolve_intersections_in_parts(sur_intersected_tmp, num_parts, vol_mesh_for_intersection, sur, vol_wn);
+            var tasks = resolve_intersections_in_parts(sur_intersected, num_parts, vol_mesh_for_intersection, sur, vol_wn);
             // Failed tasks return null and are skipped below. They do not make the whole crop
             // fail.
             Task.WaitAll(tasks);
@@ -174,7 +174,7 @@ namespace JointGenerator
             var resultant_meshes = tasks.Select(t => t.Result).WhereInstanced().ToList();
 
             // triangles not in sur_intersected
-            var other_faces_inside = triangles_in_vol(vol_wn, sur.Triangles.Except(sur_intersected_tmp).ToArray(), sur.Vertices);
+            var other_faces_inside = triangles_in_vol(vol_wn, sur.Triangles.Except(sur_intersected).ToArray(), sur.Vertices);
             if (other_faces_inside != null && other_faces_inside.Any()) resultant_meshes.Add(new Mesh(sur.Vertices, other_faces_inside));
 
             // return the result
