@@ -40,27 +40,27 @@ namespace JointBlock_Model.Model
                 if (_jointsNode is MeasuredJointsBase)
                 {
                     //Makes new trim node
-                    var neu = new MeasuredJointsTrimNode(Guid.NewGuid().ToString(), newTrimName, GeomGraph, false, _croppedJoints, (MeasuredJointsBase)_jointsNode, _trimVolumesIDs);
+                    var trimNode = new MeasuredJointsTrimNode(Guid.NewGuid().ToString(), newTrimName, GeomGraph, false, _croppedJoints, (MeasuredJointsBase)_jointsNode, _trimVolumesIDs);
                     //Initializes its property
-                    neu.ApplyPropertyForAllStages(((MeasuredJointsBase)_jointsNode).measuredJointData);
+                    trimNode.ApplyPropertyForAllStages(((MeasuredJointsBase)_jointsNode).measuredJointData);
                     //Incorporates it into the tree structure
-                    this.SetOperationNodeParentsAndChildren(neu, _jointsNode);
+                    this.SetOperationNodeParentsAndChildren(trimNode, _jointsNode);
                 }
                 else if (_jointsNode is SyntheticJointsBase)
                 {
-                    var neu = new SyntheticJointsTrimNode(Guid.NewGuid().ToString(), newTrimName, null, GeomGraph, false, _croppedJoints, (SyntheticJointsBase)_jointsNode, _trimVolumesIDs);
-                    neu.ApplyPropertyForAllStages(((SyntheticJointsBase)_jointsNode).SyntheticJointData);
-                    this.SetOperationNodeParentsAndChildren(neu, _jointsNode);
+                    var trimNode = new SyntheticJointsTrimNode(Guid.NewGuid().ToString(), newTrimName, null, GeomGraph, false, _croppedJoints, (SyntheticJointsBase)_jointsNode, _trimVolumesIDs);
+                    trimNode.ApplyPropertyForAllStages(((SyntheticJointsBase)_jointsNode).SyntheticJointData);
+                    this.SetOperationNodeParentsAndChildren(trimNode, _jointsNode);
                 }
                 else if (_jointsNode is JointSurfaceBase)
                 {
                     // A single surface keeps only the first cropped mesh; any further meshes are
                     // ignored.
-                    var neu = new JointSurfaceTrimGeometryNode(Guid.NewGuid().ToString(), newTrimName, _croppedJoints?[0], GeomGraph, _trimVolumesIDs, false);
+                    var trimNode = new JointSurfaceTrimGeometryNode(Guid.NewGuid().ToString(), newTrimName, _croppedJoints?[0], GeomGraph, _trimVolumesIDs, false);
                     // The parent's joint property is applied before linking, so the new node's
                     // property is set from the start.
-                    neu.ApplyPropertyForAllStages(((JointSurfaceBase)_jointsNode).JointProperty);
-                    this.SetOperationNodeParentsAndChildren(neu, _jointsNode);
+                    trimNode.ApplyPropertyForAllStages(((JointSurfaceBase)_jointsNode).JointProperty);
+                    this.SetOperationNodeParentsAndChildren(trimNode, _jointsNode);
                 }
             }
             else
