@@ -816,19 +816,19 @@ namespace BlockKinematicEngine
                  * Run a single successive failure iteration. Update data and record when blocks fail. Determine the next set of blocks to analyze
                  */
 
-                List<BlockKinematicEngineException> successivefailurelist;
+                List<BlockKinematicEngineException> iterationExceptions;
                 RunSingleStage(blockCollection, cur_blocks_for_analysis, jointID2JointProperty, materialProperties,
-                    successiveFailureIteration, recordDetailedResults, bw, out successivefailurelist, prev_failed_block_ids, orphan_ids);
+                    successiveFailureIteration, recordDetailedResults, bw, out iterationExceptions, prev_failed_block_ids, orphan_ids);
                 // Orphans are passed to one stage only; the clear happens after that stage, so the
                 // next stage only sees new orphans.
                 orphan_ids.Clear();
 
-                if (successivefailurelist != null && successivefailurelist.Any())
+                if (iterationExceptions != null && iterationExceptions.Any())
                 {
-                    outer_exceptions.AddRange(successivefailurelist);
+                    outer_exceptions.AddRange(iterationExceptions);
 
                     // Record the blocks adjacent to the blocks that could not be computed
-                    IEnumerable<string> error_block_ids = successivefailurelist.Select(e => e.BlockID);
+                    IEnumerable<string> error_block_ids = iterationExceptions.Select(e => e.BlockID);
                     foreach (string failing_block_id in error_block_ids)
                     {
                         // This indexes _adjacentBlocks without a null check, so adjacency data
@@ -889,7 +889,7 @@ namespace BlockKinematicEngine
              * (1) compute fundamental joint information needed for kinematics
              * (2) evaluate if a joint can be neighbour
              */
-            List<BlockJoint> block_debug = new List<BlockJoint>();
+            List<BlockJoint> blockJoints = new List<BlockJoint>();
 
             List<KinematicsJoint<IJointShearStrength>> joints = new List<KinematicsJoint<IJointShearStrength>>();
             foreach (var pair in block.JointFaceID2Meshes)
@@ -910,14 +910,14 @@ namespace BlockKinematicEngine
                     block_jointAdjacency = block_jointAdjacency.Where(id => id.JointID == jointID);
                 }
 
-                joint.SetupAdjacencies(out var nb, out var rnb, recordDetailedResults, block_jointAdjacency, failed_block_ids);
-                if (nb != null)
+                joint.SetupAdjacencies(out var jointResult, out var freeFaceResult, recordDetailedResults, block_jointAdjacency, failed_block_ids);
+                if (jointResult != null)
                 {
-                    block_debug.Add(nb);
+                    blockJoints.Add(jointResult);
                 }
-                if (rnb != null)
+                if (freeFaceResult != null)
                 {
-                    block_debug.Add(rnb);
+                    blockJoints.Add(freeFaceResult);
                 }
 
                 joints.Add(joint);
@@ -927,7 +927,7 @@ namespace BlockKinematicEngine
             // joint data.
             if (block_results != null)
             {
-                block_results.BlockJoints = block_debug.ToArray();
+                block_results.BlockJoints = blockJoints.ToArray();
             }
             return joints;
         }
