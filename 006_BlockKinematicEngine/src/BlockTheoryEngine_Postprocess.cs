@@ -477,9 +477,9 @@ namespace BlockKinematicEngine
 
                     // Based on the sliding Direction, we need to remove the blocks from the clusters associated with this Direction
                     bool clusterValid = true;
-                    var socketsDebug = FindSocketJoints(blockDictionary, blockAdjacencies, validBlocks, invalidBlocks);
+                    var sockets = FindSocketJoints(blockDictionary, blockAdjacencies, validBlocks, invalidBlocks);
 
-                    foreach (var socket in socketsDebug)
+                    foreach (var socket in sockets)
                     {
                         var socketEq = jointID2JointPlaneEquations[socket.jointID];
                         var socketMeshes = new List<Mesh> { socket.mesh };
