@@ -45,8 +45,8 @@ namespace BlockGenerator.Geometry
             int cnt = 0;
             foreach (var kv in di.D2Bs)
             {
-                var edge = kv.Value;
-                if (edge == null)
+                var boundary = kv.Value;
+                if (boundary == null)
                 {
                     continue;
                 }
@@ -58,7 +58,7 @@ namespace BlockGenerator.Geometry
                 }
 
                 GeometryObject src = null;
-                var colr2mts = edge.Colr2GlobalMTs;
+                var colr2mts = boundary.Colr2GlobalMTs;
                 if (colr2mts != null)
                 {
                     if (src == null)
@@ -80,24 +80,24 @@ namespace BlockGenerator.Geometry
 
                 if (src == null && vs_esns != null)
                 {
-                    if (double.IsNaN(edge.Mesh.Volume))
+                    if (double.IsNaN(boundary.Mesh.Volume))
                     {
                         Point3D _cgp = new Point3D();
                         // The mesh volume is filled in lazily here and can itself come out NaN.
-                        edge.Mesh.UpdateVolume(edge.Mesh.GetVolume(ref _cgp));        //Double.NaN might be a possibility
+                        boundary.Mesh.UpdateVolume(boundary.Mesh.GetVolume(ref _cgp));        //Double.NaN might be a possibility
                     }
                     // The overlap threshold is a tenth of the smaller of the piece volume and 1.0
                     // with the defaults; for example, a volume of 0.4 gives 0.04 and a volume of 5
                     // gives 0.1.
-                    var threshold = scaleFactor * Math.Min(edge.Mesh.Volume, smallVolumeThreshold);
+                    var threshold = scaleFactor * Math.Min(boundary.Mesh.Volume, smallVolumeThreshold);
                     foreach (var ign in vs_esns)
                     {
                         Mesh m;
                         if (map.IGN2Mesh.TryGetValue(ign, out m) && m != null)
                         {
-                            var tris = edge.Mesh.Triangles;
-                            var vrts = edge.Mesh.Vertices;
-                            if (Boundary.InteriorPointCheck(tris, vrts, edge.Mesh, m, threshold, pcb))
+                            var tris = boundary.Mesh.Triangles;
+                            var vrts = boundary.Mesh.Vertices;
+                            if (Boundary.InteriorPointCheck(tris, vrts, boundary.Mesh, m, threshold, pcb))
                             {
                                 src = ign;
                                 break;
@@ -116,7 +116,7 @@ namespace BlockGenerator.Geometry
                 }
                 if (src != null)
                 {
-                    d2src.Add(edge.ID, src);
+                    d2src.Add(boundary.ID, src);
                 }
             }
             // Returns true if at least one piece received a source, even when others received
