@@ -152,15 +152,15 @@ namespace JointBlock_Model
             }
 
             // A null source still produces a material, passing a null project to the constructor.
-            MaterialData clone = new MaterialData(other?.StagedProject);
+            MaterialData newMaterial = new MaterialData(other?.StagedProject);
             // When the project supplies analysis settings, the new material starts with the
             // project-wide groundwater method instead of the default WATER_SURFACES.
-            if (other?.StagedProject is IAnalysisSettingsProvider provider && clone != null)
+            if (other?.StagedProject is IAnalysisSettingsProvider provider && newMaterial != null)
             {
-                clone.groundwaterMethod = provider.analysisSettings.gwSettings.Method;
+                newMaterial.groundwaterMethod = provider.analysisSettings.gwSettings.Method;
             }
 
-            return clone;
+            return newMaterial;
 
         }
 
