@@ -103,10 +103,10 @@ namespace BlockKinematicEngine
 			                        {
 				                        // Remove then Add replaces any earlier entry equal to this
 				                        // result, so repeated calls for the same block leave one
-				                        // current entry in boltResTemp instead of piling up
+				                        // current entry in blockBoltResults instead of piling up
 				                        // duplicates.
-				                        _externalForceCompute.boltResTemp.Remove(x);
-				                        _externalForceCompute.boltResTemp.Add(x);
+				                        _externalForceCompute.blockBoltResults.Remove(x);
+				                        _externalForceCompute.blockBoltResults.Add(x);
 			});
 			return forceVector;										   
 		}
@@ -505,8 +505,8 @@ namespace BlockKinematicEngine
 				                        // Same replace-by-remove-then-add as the active path, so
 				                        // passive bolt results also keep one current entry per
 				                        // equal result.
-				                        _externalForceCompute.boltResTemp.Remove(x);
-				                        _externalForceCompute.boltResTemp.Add(x);
+				                        _externalForceCompute.blockBoltResults.Remove(x);
+				                        _externalForceCompute.blockBoltResults.Add(x);
 				});
 			return forceVector;
 		}

@@ -35,7 +35,7 @@ namespace BlockKinematicEngine
         /// Adding a second result for a block already present is ignored, because the comparer
         /// matches on blockID only.
         /// </summary>
-        public HashSet<BlockBoltResults> boltResTemp = new HashSet<BlockBoltResults>(new BlockBoltResultsEqualityComparer());
+        public HashSet<BlockBoltResults> blockBoltResults = new HashSet<BlockBoltResults>(new BlockBoltResultsEqualityComparer());
         public ISeismicLoad SeismicLoad { get; protected set; }
         public Dictionary<string, WaterSurfaceCompute> WaterSurfaceID2Computes { get; protected set; }
         public Dictionary<string, WaterPressureGridCompute> WaterGridID2Computes { get; protected set; }
@@ -66,7 +66,7 @@ namespace BlockKinematicEngine
         {
             get
             {
-                return new BoltResultsV2(boltResTemp);
+                return new BoltResultsV2(blockBoltResults);
             }
         }
 
