@@ -528,7 +528,7 @@ namespace BlockKinematicEngine
                         if (totalDirections > 0)
                         {
                             // NOTE: This is an assumed progress report value.
-                            int progressReport = 50 + (int)((30 * currentlyDone) / totalDirections);
+                            int progressReport = 50 + (30 * currentlyDone) / totalDirections;
                             // Note, 50 and 30 are dependent on the testing configuration step values used
                             // in the parent caller.
                             bw.ReportProgress(progressReport, "Finding combined blocks...");

@@ -179,7 +179,7 @@ namespace BlockKinematicEngine.Statistics
                 if (id_strength_pair.Value.PropertyID != null)
                 {
                     var newProp = sampleJointProperty.First(s => s.PropertyID == id_strength_pair.Value.PropertyID);
-                    retval[id_strength_pair.Key] = (MaterialDependentJointProperty)newProp;
+                    retval[id_strength_pair.Key] = newProp;
                 }
                 else
                 {
