@@ -302,7 +302,7 @@ namespace BlockGenerator
         {
             var mtIDs = subEntityList.MTtoFace.Reverse[faceID];
             var sub_Ts = subEntityList.Mesh.Ts.SubSet(mtIDs).ToList();
-            var vs = subEntityList.Mesh.Vs as IList<Point3D>;
+            var vs = subEntityList.Mesh.Vs;
             if (!Filter.FilterOutUnusedVertices(sub_Ts, vs, out var cleanTs, out var cleanVs)) return null;
             return new Mesh(cleanVs, cleanTs);
         }

@@ -284,7 +284,7 @@ namespace BlockGenerator.Geometry
         public bool GetIdx2Colr(GeometryObject ign, out KeyedHashset<int, int> idx2colr)
         {
             idx2colr = null;
-            var fid2colr = FID2Colr as IReadOnlyDictionary<(string, int), int>;
+            var fid2colr = FID2Colr;
             if (fid2colr == null)
                 return false;
             var sub = ign?.Sub;
