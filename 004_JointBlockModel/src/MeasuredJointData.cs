@@ -808,7 +808,7 @@ namespace JointBlock_Model
                         // The fallback key is always zero because userDataCount never changes, so
                         // missing keys all collapse onto key 0.
                         int key = xuserData.Item(String.Format("Key{0}", entry), userDataCount);
-                        string value = xuserData.Item(String.Format("Value{0}", entry), (string)"");
+                        string value = xuserData.Item(String.Format("Value{0}", entry), "");
                         //pair the key to the value
                         userData[key] = value;
                         //move the entry 

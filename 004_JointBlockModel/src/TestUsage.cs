@@ -154,7 +154,7 @@ namespace JointBlock_Model
             var points = pointCloud.Vertices.Select(x => (x.X, x.Y, x.Z));
             // Vertices that are not PointRGBNormal are dropped here but not from points, so clouds
             // from other sources yield fewer normals than points.
-            var normals = pc.Vertices.OfType<PointRGBNormal>().Select(pn => ((float)pn.nx, (float)pn.ny, (float)pn.nz));
+            var normals = pc.Vertices.OfType<PointRGBNormal>().Select(pn => (pn.nx, pn.ny, pn.nz));
             return SurfaceReconstructionHelper.Reconstruct(points, normals, density, numBufferVoxels, cancel);
         }
         /// <summary>
