@@ -150,11 +150,10 @@ namespace JointBlock_Model
         /// </summary>
         public static Mesh SurfaceReconFunc(PointCloud pointCloud, int density, int numBufferVoxels, CancellationToken cancel)
         {
-            var pc = pointCloud;
             var points = pointCloud.Vertices.Select(x => (x.X, x.Y, x.Z));
             // Vertices that are not PointRGBNormal are dropped here but not from points, so clouds
             // from other sources yield fewer normals than points.
-            var normals = pc.Vertices.OfType<PointRGBNormal>().Select(pn => (pn.nx, pn.ny, pn.nz));
+            var normals = pointCloud.Vertices.OfType<PointRGBNormal>().Select(pn => (pn.nx, pn.ny, pn.nz));
             return SurfaceReconstructionHelper.Reconstruct(points, normals, density, numBufferVoxels, cancel);
         }
         /// <summary>

@@ -30,10 +30,9 @@ namespace JointBlock_Model.Model
                 Point3D q;
                 // The ray is from p along direction; LinePlaneIntersection works on the infinite
                 // line, hence the sign check below.
-                Point3D p_1 = p;
-                if (devDept.Geometry.Utility.LinePlaneIntersection(p_1, p_1 + direction, plane.Equation, out q))
+                if (devDept.Geometry.Utility.LinePlaneIntersection(p, p + direction, plane.Equation, out q))
                 {
-                    Vector3D dirToIntersection = new Vector3D(p_1, q);
+                    Vector3D dirToIntersection = new Vector3D(p, q);
                     // Positive dot product means q lies ahead of p; a zero-length direction never
                     // passes.
                     double prod = Vector3D.Dot(direction, dirToIntersection);
