@@ -437,12 +437,7 @@ namespace BlockGenerator.Geometry
         return false;
 
       // The pieces are conformal only if they form exactly one connected set.
-      var res = dme.Count == 1;
-
-      if (!res)
-        return false;
-
-      return res;
+      return dme.Count == 1;
     }
   }
 }
