@@ -201,9 +201,8 @@ namespace RFCFileReader.UnWedge
 
         protected JointPolygon ReadPolygon()
         {
-            var poly = new JointPolygon();
             Item("numvert", out int numvert);
-            poly = new JointPolygon();
+            var poly = new JointPolygon();
             for (int idx = 0; idx < numvert; ++idx)
             {
                 Item("vertex " + idx.ToString(), out (double x, double y, double z) pt);
