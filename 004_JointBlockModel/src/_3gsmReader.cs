@@ -81,9 +81,9 @@ namespace JointBlock_Model
 
                         // Infinity matches TgsmRow.NoDoubleValue and marks a row without normals.
                         // Black (0,0,0) is the result when the file has no colour.
-                        double nx = double.PositiveInfinity;
-                        double ny = double.PositiveInfinity;
-                        double nz = double.PositiveInfinity;
+                        double nx = TgsmRow.NoDoubleValue;
+                        double ny = TgsmRow.NoDoubleValue;
+                        double nz = TgsmRow.NoDoubleValue;
                         byte red = 0;
                         byte green = 0;
                         byte blue = 0;

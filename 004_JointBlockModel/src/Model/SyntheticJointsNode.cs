@@ -227,7 +227,7 @@ namespace JointBlock_Model.Model
                 dipDirStats: sjd.DipDirectionStats,
                 radiusStats: sjd.RadiusStats,
                 spacingStats: sjd.SpacingStats,
-                spacingType: (int)sjd.SpacingOption == 0 ? eSpacingType.True : eSpacingType.Apparent,
+                spacingType: sjd.SpacingOption == SyntheticJointData.eSpacingOption.TRUE ? eSpacingType.True : eSpacingType.Apparent,
                 locationPoly: sjp.Points,
                 useFisherDist: sjd.useFisherDistribution,
                 useFisherK: sjd.FisherDistOption == iFisherDistributionProperty.fisherDistOption.FisherK,
