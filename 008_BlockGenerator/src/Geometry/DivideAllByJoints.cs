@@ -86,7 +86,7 @@ namespace BlockGenerator.Geometry
         {
             // Volume pivots use a single threshold rule; without process arguments the collapse
             // tolerance defaults to 1.0.
-            return new[] { new Tuple<VolumeCollapsingMethods.GetPivotDelegate, object>(VolumeCollapsingMethods.PivotsByVolumeThreshold, (_gpa != null ? _gpa.VolumeCollapseTolerance : 1.0)) };
+            return new[] { new Tuple<VolumeCollapsingMethods.GetPivotDelegate, object>(VolumeCollapsingMethods.PivotsByVolumeThreshold, (_gpa != null ? _gpa.VolumeCollapseTolerance : JointGeometryDivider.DEFAULT_VOLUME_THRESHOLD)) };
         }
         protected virtual bool isModelValidForProcessing(IEnumerable<GeometryObject> igns)
         {
