@@ -35,7 +35,7 @@ namespace BlockGenerator.IO
         private const string FileRootLabel = "BLOCKGENERATOR_RESULTS_ROOT";
         private const string FileJointsLabel = "BLOCKGENERATOR_RESULTS_JOINTS";
         private const string FileBlocksLabel = "BLOCKGENERATOR_RESULTS_BLOCKS";
-        private const string FileMegblocksLabel = "BLOCKGENERATOR_RESULTS_MEGABLOCKS";
+        private const string FileMegablocksLabel = "BLOCKGENERATOR_RESULTS_MEGABLOCKS";
         private const string FileCombinedblocksLabel = "BLOCKGENERATOR_RESULTS_COMBINEDBLOCKS";
         private const string FileSocketedSlopeLabel = "BLOCKGENERATOR_RESULTS_SOCKETED_SLOPE";
         private const string FileSocketedExcavationLabel = "BLOCKGENERATOR_RESULTS_SOCKETED_EXCAVATION";
@@ -630,13 +630,13 @@ namespace BlockGenerator.IO
                 // Legacy layout: every mesh is filed under the single key "EXCAVATION_FACE", so
                 // all old meshes end up grouped under one free face.
                 int oldFaceCnt = freeMeshesNode.ReadInt32();
-                var excavaitonFaceMeshes = new KeyedList<string, MaterialMesh>();
+                var excavationFaceMeshes = new KeyedList<string, MaterialMesh>();
                 for (int j = 0; j < oldFaceCnt; j++)
                 {
                     var matMesh = ReadMaterialMesh(freeMeshesNode);
-                    excavaitonFaceMeshes.Add("EXCAVATION_FACE", matMesh);
+                    excavationFaceMeshes.Add("EXCAVATION_FACE", matMesh);
                 }
-                return excavaitonFaceMeshes;
+                return excavationFaceMeshes;
             }
             return null;
         }
@@ -732,7 +732,7 @@ namespace BlockGenerator.IO
             var vertices = ReadVertices(node);
 
             bool freeFaceMeshIsAPlane = false;
-            bool surpposrtMeshIsAPlane = false;
+            bool supportMeshIsAPlane = false;
 
             // Files older than the current version carry a leading flag plus two plane flags after
             // the vertices. The leading value is read only to keep the stream position aligned and
@@ -742,14 +742,14 @@ namespace BlockGenerator.IO
             {
                 node.ReadBoolean();
                 freeFaceMeshIsAPlane = node.ReadBoolean();
-                surpposrtMeshIsAPlane = node.ReadBoolean();
+                supportMeshIsAPlane = node.ReadBoolean();
             }
 
             var error = node.ReadEnum<BlockDefinition.eError>();
             // A block whose free-face or support mesh was flagged as a plane is dropped, not
             // loaded. The caller sees null, and ReadBlockDefinitions skips it, so the loaded block
             // count can be smaller than the count stored in the file.
-            if (!freeFaceMeshIsAPlane && !surpposrtMeshIsAPlane)
+            if (!freeFaceMeshIsAPlane && !supportMeshIsAPlane)
             {
                 return new BlockDefinition(id, subvols, jointFaceID2Meshes, freeFaceID2Meshes, vertices, error);
             }
@@ -758,7 +758,7 @@ namespace BlockGenerator.IO
 
         private void WriteMegaBlockDefinitions(Stream stream)
         {
-            var megablocksNode = ShRootObject.beginWriteNewObject(FileMegblocksLabel);
+            var megablocksNode = ShRootObject.beginWriteNewObject(FileMegablocksLabel);
             megablocksNode.Write(_engineResults.MegablocksComputed);
             megablocksNode.Write(_engineResults.MegablockDefs != null ? _engineResults.MegablockDefs.Count() : 0);
             if (_engineResults.MegablockDefs != null)
@@ -778,7 +778,7 @@ namespace BlockGenerator.IO
 
         private void ReadMegaBlockDefinitions(Stream stream)
         {
-            var megablocksNode = ShRootObject.ReadObjectElement(FileMegblocksLabel);
+            var megablocksNode = ShRootObject.ReadObjectElement(FileMegablocksLabel);
             if (megablocksNode != null)
             {
                 _engineResults.MegablocksComputed = megablocksNode.ReadBoolean();
