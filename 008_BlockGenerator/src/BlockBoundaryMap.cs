@@ -238,7 +238,7 @@ namespace BlockGenerator
                 }
             });
 
-            KeyedHashset<GeometryObject, FaceMesh> volume2ExacavationFaceMesh = new KeyedHashset<GeometryObject, FaceMesh>(excavFaces.Count);
+            KeyedHashset<GeometryObject, FaceMesh> volume2ExcavationFaceMesh = new KeyedHashset<GeometryObject, FaceMesh>(excavFaces.Count);
             var t2 = System.Threading.Tasks.Task.Factory.StartNew(() => {
                 if (excavFaces != null)
                 {
@@ -247,7 +247,7 @@ namespace BlockGenerator
                         if (UID2IGN.TryGetValue(ef.Item1, out var adjacent_ign))
                         {
                             var mesh = GetMesh(ef.Item2, adjacent_ign.Sub);
-                            volume2ExacavationFaceMesh.Add(adjacent_ign, new FaceMesh(BlockDefinition.RESULTS_EXCAVATION_FACE, mesh));
+                            volume2ExcavationFaceMesh.Add(adjacent_ign, new FaceMesh(BlockDefinition.RESULTS_EXCAVATION_FACE, mesh));
                         }
                     }
                 }
@@ -289,7 +289,7 @@ namespace BlockGenerator
 
             // The joint map is the base that the other kinds are joined onto.
             volume2Meshes = volume2JointFaceMesh;
-            foreach (var kv in new[] { volume2ExacavationFaceMesh, volume2DaylightFaceMesh, volume2InfillFaceMesh }.SelectMany(m => m))
+            foreach (var kv in new[] { volume2ExcavationFaceMesh, volume2DaylightFaceMesh, volume2InfillFaceMesh }.SelectMany(m => m))
                 volume2Meshes.Add(kv.Key, kv.Value);
             return true;
         }

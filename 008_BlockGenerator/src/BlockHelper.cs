@@ -69,7 +69,7 @@ namespace BlockGenerator
                 // The 0.001 tolerance decides coincidence with the non-terrain region. Excavation
                 // meshes that do not coincide are returned as ground-surface meshes, even when the
                 // result is false.
-                if (nonTerrainRegion.IsFaceConcident(excavationMesh.Mesh, 0.001))
+                if (nonTerrainRegion.IsFaceCoincident(excavationMesh.Mesh, 0.001))
                     isExcavationAttachedToNonTerrain = true;
                 else
                     groundSurfaceMeshes.Add(excavationMesh);
@@ -132,7 +132,7 @@ namespace BlockGenerator
                 materialId2Meshes.Add(matMesh.MaterialID, matMesh.Mesh);
             }
 
-            List<MaterialMesh> glueedMatMeshes = new List<MaterialMesh>(materialId2Meshes.Count);
+            List<MaterialMesh> gluedMatMeshes = new List<MaterialMesh>(materialId2Meshes.Count);
             foreach (var kv in materialId2Meshes)
             {
                 var mergedMeshes = CM2Util.Boolean.Conformal.Merge(kv.Value);
@@ -143,11 +143,11 @@ namespace BlockGenerator
                 foreach (var mergedMesh in mergedMeshes)
                 {
                     var newMatMesh = new MaterialMesh(kv.Key, mergedMesh);
-                    glueedMatMeshes.Add(newMatMesh);
+                    gluedMatMeshes.Add(newMatMesh);
                 }
             }
 
-            matMeshesGlued = glueedMatMeshes;
+            matMeshesGlued = gluedMatMeshes;
 
             return true;
         }

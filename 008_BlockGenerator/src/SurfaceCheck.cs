@@ -44,7 +44,7 @@ namespace BlockGenerator
 			return !(rtree?.Count is 0);
 		}
 
-		public bool IsFaceConcident(Mesh faceMesh, double distance_eps)
+		public bool IsFaceCoincident(Mesh faceMesh, double distance_eps)
 		{
 			if (faceMesh is null)
 			{
