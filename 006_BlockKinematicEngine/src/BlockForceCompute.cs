@@ -65,11 +65,11 @@ namespace BlockKinematicEngine
 			// Only a load whose direction is not known is resolved along the sliding direction;
 			// known-direction loads are applied in ComputeSeismicForceVector, so each load counts
 			// once.
-			if(_externalForceCompute.SeismicLoad is ISeismicLoadDirectionUnknown seimicLoad)
+			if(_externalForceCompute.SeismicLoad is ISeismicLoadDirectionUnknown seismicLoad)
 			{
 				return BlockForceComputeHelper.ComputeSeismicForceVectorAlongSlidingDirection(weight
 				                                                                             ,slidingInfo
-				                                                                             ,seimicLoad
+				                                                                             ,seismicLoad
 				                                                                             ,_externalForceCompute.DesignStandards);
 			}
 			return new Vector3D(0.0,0.0,0.0);

@@ -558,11 +558,11 @@ namespace BlockKinematicEngine
 
                         // Get joints for merged block
                         var merged_block_joints_for_checking = GetJoints(removableMergedBlock, null, jointID2JointProperties, recordDetailedResults, failed_block_ids);
-                        var removabileMergeJointNormals = merged_block_joints_for_checking.Where(j => !j.IsFreeFace).Select(j => j.InwardNormal).ToList();
+                        var removableMergeJointNormals = merged_block_joints_for_checking.Where(j => !j.IsFreeFace).Select(j => j.InwardNormal).ToList();
 
                         // Only the non-free-face normals are checked for removability, matching
                         // the test used on single blocks.
-                        bool isMergedBlockRemovable = BlockTheoryRemovability.IsBlockRemovable(removabileMergeJointNormals);
+                        bool isMergedBlockRemovable = BlockTheoryRemovability.IsBlockRemovable(removableMergeJointNormals);
 
                         // Merged Block CanBeRemoved?
                         if (isMergedBlockRemovable)

@@ -27,16 +27,16 @@ namespace BlockKinematicEngine.Statistics
                 if (statAttribute != null)
                 {
                     double statValue = samplesCollection.Get(propName).all_data[sampleNum];
-                    if(propNameToExtreme.TryGetValue(propName, out double oldExremeValue))
+                    if(propNameToExtreme.TryGetValue(propName, out double oldExtremeValue))
                     {
                         // we already have data
                         if (statAttribute.IsMax)
                         {
-                            propNameToExtreme[propName] = Math.Max(oldExremeValue, statValue);
+                            propNameToExtreme[propName] = Math.Max(oldExtremeValue, statValue);
                         }
                         else
                         {
-                            propNameToExtreme[propName] = Math.Min(oldExremeValue, statValue);
+                            propNameToExtreme[propName] = Math.Min(oldExtremeValue, statValue);
                         }
                     }
                     else
