@@ -158,10 +158,10 @@ namespace JointGenerator
     }
 
     /// <summary>
-    /// Splits one surface into patches whose faces agree within patchAngelTol. Each patch then
+    /// Splits one surface into patches whose faces agree within patchAngleTol. Each patch then
     /// becomes its own planar joint.
     /// </summary>
-    public static IEnumerable<Mesh> GetFaceMeshesFromJointSurface(Mesh jointSurface, double patchAngelTol)
+    public static IEnumerable<Mesh> GetFaceMeshesFromJointSurface(Mesh jointSurface, double patchAngleTol)
     {
       if (jointSurface == null)
       {
@@ -169,7 +169,7 @@ namespace JointGenerator
       }
       //patches mesh
       FaceControlMesh fcm = new FaceControlMesh(jointSurface);
-      IEnumerable<Mesh> patchedMeshes = fcm.MeshPatches(patchAngelTol);
+      IEnumerable<Mesh> patchedMeshes = fcm.MeshPatches(patchAngleTol);
       return patchedMeshes;
     }
 
