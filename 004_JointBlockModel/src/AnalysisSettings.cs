@@ -478,8 +478,8 @@ namespace JointBlock_Model
             useMaxFailureDepthBlocksForCombinedBlocks = xAnalysisSettings.Item(nameof(useMaxFailureDepthBlocksForCombinedBlocks), useMaxFailureDepthBlocksForCombinedBlocks);
 
             //GWSettings
-            XObjectElement xGWSetings = xAnalysisSettings.ObjectElement("gwSettings");
-            if (xGWSetings != null) gwSettings.fromXML(xGWSetings, xDoc);
+            XObjectElement xGWSettings = xAnalysisSettings.ObjectElement("gwSettings");
+            if (xGWSettings != null) gwSettings.fromXML(xGWSettings, xDoc);
 
             //statS
             XObjectElement xStats = xAnalysisSettings.ObjectElement(nameof(statsSettings));

@@ -118,13 +118,13 @@ namespace JointBlock_Model.Model
             public readonly int Units;
             public readonly double Declination;
             public readonly int XyzFlag;
-            public readonly int PersistanceFlag;
+            public readonly int PersistenceFlag;
 
             private const string VersionTag = "VERSION=";
             private const string UnitTag = "UNITS=";
             private const string DeclinationTag = "DECLINATION=";
             private const string XyzFlagTag = "XYZ=";
-            private const string PersistanceFlagTag = "PERSISTENCE=";
+            private const string PersistenceFlagTag = "PERSISTENCE=";
 
             public tgsmFileHeader(StreamReader toReadFrom)
             {
@@ -152,16 +152,16 @@ namespace JointBlock_Model.Model
                 XyzFlag = RequiredTaggedLineParse(XyzFlagTag, line, int.Parse);
 
                 line = toReadFrom.ReadLine();
-                PersistanceFlag = RequiredTaggedLineParse(PersistanceFlagTag, line, int.Parse);
+                PersistenceFlag = RequiredTaggedLineParse(PersistenceFlagTag, line, int.Parse);
             }
 
-            public tgsmFileHeader(string version, int units, double declination, int xyzFlag, int persistanceFlag)
+            public tgsmFileHeader(string version, int units, double declination, int xyzFlag, int persistenceFlag)
             {
                 Version = version;
                 Units = units;
                 Declination = declination;
                 XyzFlag = xyzFlag;
-                PersistanceFlag = persistanceFlag;
+                PersistenceFlag = persistenceFlag;
             }
 
             private static T DoNothingParse<T>(T input) => input;
@@ -209,7 +209,7 @@ namespace JointBlock_Model.Model
             public readonly int Colour;
 
             public tgsmJoint(double dip, double dipDirection, int setId, int color,
-                double x, double y, double z, double persistance)
+                double x, double y, double z, double persistence)
             {
                 Dip = dip;
                 DipDirection = dipDirection;
@@ -220,7 +220,7 @@ namespace JointBlock_Model.Model
                 this.m_Y = y;
                 this.m_Z = z;
 
-                this.m_Persistence = persistance;
+                this.m_Persistence = persistence;
             }
         }
     }
