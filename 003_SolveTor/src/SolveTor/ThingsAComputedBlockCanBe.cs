@@ -62,7 +62,7 @@ namespace SolveTor
             new ThingsAComputedBlockCanBe("Removable Unit", IsBlockRemovable);
 
         public static readonly ThingsAComputedBlockCanBe AllBlock =
-            new ThingsAComputedBlockCanBe("All Unit", IsBlockSmall);
+            new ThingsAComputedBlockCanBe("All Unit", IsBlockNotSmall);
 
         public static readonly ThingsAComputedBlockCanBe ExcavationBlock =
             new ThingsAComputedBlockCanBe("Excavation Unit", DoesBlockHaveExcavationFace);
@@ -113,7 +113,7 @@ namespace SolveTor
         /// True only when kinematic results exist and IsSmall is false; a block with no kinematic
         /// results is excluded.
         /// </summary>
-        private static bool IsBlockSmall(ComputedBlock block)
+        private static bool IsBlockNotSmall(ComputedBlock block)
         {
             return block.KinematicBlockResults?.IsSmall == false;
         }
