@@ -64,7 +64,7 @@ namespace SolveTor
                         // load, so older files fit the role set used now.
                         newn.Role = "Geology";
                     }
-                    (newn as GeometryNode).AppliedProperties.Arxive();
+                    (newn as GeometryNode).AppliedProperties.Archive();
                 }
                 // This returns the base's skip decision as the result, which differs from the
                 // local path below, where the result is always true and the skip state goes out
@@ -197,7 +197,7 @@ namespace SolveTor
                 {
                     newn.Role = "Geology";
                 }
-                (newn as GeometryNode).AppliedProperties.Arxive();
+                (newn as GeometryNode).AppliedProperties.Archive();
             }
             else if (newn == null)
             {

@@ -8,7 +8,7 @@ namespace RFC.StageFactors
         /// Keeps the dictionary in its stored form, changes only: entries that repeat the value in force before
         /// them are dropped (the value each stage sees stays the same). A node read from a file is archived so.
         /// </summary>
-        public void Arxive()
+        public void Archive()
         {
             T previous = DefaultValue;
             foreach (var kv in OrderedStageValues().ToList())
