@@ -527,7 +527,7 @@ namespace JointBlock_UI.CommandEvents
                         designStandardInUse,
                         Workspace.This, viewModel.selected_bolt_prop);
 
-                boltWindow.Closing += delegate (object sender__, CancelEventArgs args)
+                boltWindow.Closing += delegate (object closingSender, CancelEventArgs args)
                 {
                     if (boltWindow.ModelessResult)
                     {
@@ -568,7 +568,7 @@ namespace JointBlock_UI.CommandEvents
             proj.ActiveOperation = AddBoltWizard;
             win.Show();
 
-            win.Closing += (sender____, args____) =>
+            win.Closing += (closingSender, closingArgs) =>
             {
                 proj.GeomGraph.TemporaryGeom.EndPreview();
                 // Nothing is applied unless the wizard was confirmed.
@@ -582,7 +582,7 @@ namespace JointBlock_UI.CommandEvents
                     if (input_prim == null)
                     {
                         MessageBox.Show("Shape is not valid.");
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         wizardViewModel.RestartFlow();
                         return;
                     }
@@ -591,20 +591,20 @@ namespace JointBlock_UI.CommandEvents
                     HashSet<GeometryNode> inputNodes = new HashSet<GeometryNode>(new CAD3DNodeEqualityComparer());
                     List<EntityPiece> facePieces = new List<EntityPiece>();
                     List<GeometryNode> imprintedNodes = new List<GeometryNode>();
-                    GeometryNode imprintedOpenderand = null;
+                    GeometryNode imprintedOperand = null;
                     List<Point3D> patternLocations = new List<Point3D>();
                     // Entire-assembly and object-as-input modes skip this projection, and no
                     // action is created here for them.
                     if (cp.bc_application_mode != BCGeometryProjectionMode.UseEntireAssembly && cp.bc_application_mode != BCGeometryProjectionMode.UseObjectAsInput)
                     {
                         Dictionary<int, int> pointIndexToPieceIndex;
-                        SpatialSearch(vl, input_prim, proj, wizardViewModel, out inputNodes, out facePieces, out imprintedOpenderand, out imprintedNodes, out patternLocations, out pointIndexToPieceIndex);
+                        SpatialSearch(vl, input_prim, proj, wizardViewModel, out inputNodes, out facePieces, out imprintedOperand, out imprintedNodes, out patternLocations, out pointIndexToPieceIndex);
 
                         if (facePieces.Count < 1 || pointIndexToPieceIndex.Count < 1 || patternLocations.Count < 1)
                         {
                             MessageBox.Show("No underlying geometry was found.");
                             // Closing is cancelled so the wizard stays open to adjust the shape.
-                            args____.Cancel = true;
+                            closingArgs.Cancel = true;
                             return;
                         }
 
@@ -617,7 +617,7 @@ namespace JointBlock_UI.CommandEvents
                         {
                             wizardViewModel.bolt_application_prop.IsPattern = true;
 
-                            addBoltAction = new AddBoltPatternAction(boltProvider, inputNodes.ToList(), facePieces, patternLocations, pointIndexToPieceIndex, wizardViewModel.bolt_application_prop, wizardViewModel.selected_bolt_prop as BlockJointBoltData, duration, imprintedOpenderand, imprintedNodes, cp, replacement_node_: bolt_operation_node);
+                            addBoltAction = new AddBoltPatternAction(boltProvider, inputNodes.ToList(), facePieces, patternLocations, pointIndexToPieceIndex, wizardViewModel.bolt_application_prop, wizardViewModel.selected_bolt_prop as BlockJointBoltData, duration, imprintedOperand, imprintedNodes, cp, replacement_node_: bolt_operation_node);
 
                             proj.UndoRedoManager.DoAction(addBoltAction);
                         }
@@ -667,7 +667,7 @@ namespace JointBlock_UI.CommandEvents
                                 MessageBox.Show("Underlying geometry forms a non-continuous patch. Will apply pattern to the largest continuous area.");
                             }
 
-                            addBoltAction = new AddBoltPatternAction(boltProvider, inputNodes.ToList(), major_faces, major_pattern_loc, major_pattern_index_points, wizardViewModel.bolt_application_prop, wizardViewModel.selected_bolt_prop as BlockJointBoltData, duration, imprintedOpenderand, imprintedNodes, cp, replacement_node_: bolt_operation_node);
+                            addBoltAction = new AddBoltPatternAction(boltProvider, inputNodes.ToList(), major_faces, major_pattern_loc, major_pattern_index_points, wizardViewModel.bolt_application_prop, wizardViewModel.selected_bolt_prop as BlockJointBoltData, duration, imprintedOperand, imprintedNodes, cp, replacement_node_: bolt_operation_node);
 
                             proj.UndoRedoManager.DoAction(addBoltAction);
 
@@ -966,34 +966,33 @@ namespace JointBlock_UI.CommandEvents
                             {
                                 if (geom_perimeters[i].Item3.IsPointInside(pr_intersection) || geom_perimeters[i].Item3.IsPointOnContour(pr_intersection, 1e-8))
                                 {
-                                    Mesh meshy = selectedFaces[i].Entity as Mesh;
-                                    if (meshy != null)
+                                    Mesh faceMesh = selectedFaces[i].Entity as Mesh;
+                                    if (faceMesh != null)
                                     {
-                                        Point3D[] vertices = meshy.Vertices;
+                                        Point3D[] vertices = faceMesh.Vertices;
 
-                                        IndexTriangle[] tris = meshy.Triangles;
+                                        IndexTriangle[] tris = faceMesh.Triangles;
 
                                         bool point_belongs_to_tris = false;
                                         if (tris != null)
                                         {
-                                            for (int kkk = 0; kkk < tris.Length; kkk++)
+                                            for (int t = 0; t < tris.Length; t++)
                                             {
-                                                IndexTriangle tri = tris[kkk];
+                                                IndexTriangle tri = tris[t];
                                                 // The path repeats the first vertex so that the
                                                 // triangle region is closed.
                                                 Region single_tri_region = new Region(new LinearPath(new Point3D[] { vertices[tri.V1], vertices[tri.V2], vertices[tri.V3], vertices[tri.V1] }));
-                                                Point3D ppp = p_pr_1;
-                                                Point3D i_pppp;
-                                                Utility.LinePlaneIntersection(ppp, ppp + candidate_search_direction_pr, single_tri_region.Plane.Equation, out i_pppp);
-                                                if (single_tri_region.IsPointInside(i_pppp) || single_tri_region.IsPointOnContour(pr_intersection, 1e-8))
+                                                Point3D triIntersection;
+                                                Utility.LinePlaneIntersection(p_pr_1, p_pr_1 + candidate_search_direction_pr, single_tri_region.Plane.Equation, out triIntersection);
+                                                if (single_tri_region.IsPointInside(triIntersection) || single_tri_region.IsPointOnContour(pr_intersection, 1e-8))
                                                 {
                                                     // Point3D is a reference type, as the null
                                                     // assignments elsewhere show. p_pr_1 is the same
                                                     // object as pattern_points[j], so this writes the
                                                     // projected position into the output list in place.
-                                                    p_pr_1.X = i_pppp.X;
-                                                    p_pr_1.Y = i_pppp.Y;
-                                                    p_pr_1.Z = i_pppp.Z;
+                                                    p_pr_1.X = triIntersection.X;
+                                                    p_pr_1.Y = triIntersection.Y;
+                                                    p_pr_1.Z = triIntersection.Z;
 
                                                     point_belongs_to_tris = true;
                                                     break;
@@ -1163,13 +1162,13 @@ namespace JointBlock_UI.CommandEvents
                     // Fallback. Each preview point is projected onto the first face it hits, the
                     // same way as in equal-spacing mode.
                     MessageBox.Show("parametrization failed. Will do equal spaced.");
-                    foreach (var sss in pattern_points)
+                    foreach (var patternPoint in pattern_points)
                     {
                         for (int i = 0; i < selectedFaces.Count; i++)
                         {
                             Plane plane = geom_perimeters[i].Item1;
                             Point3D intersection;
-                            Point3D p = sss;
+                            Point3D p = patternPoint;
                             Vector3D direction = wizard_win.params_.conter_serach_direction;
                             if (Utility.LinePlaneIntersection(p, p + direction, plane.Equation, out intersection))
                             {
@@ -1182,10 +1181,10 @@ namespace JointBlock_UI.CommandEvents
                                     {
                                         // Mutates the preview point in place, so pattern_points
                                         // holds the projected position.
-                                        sss.X = intersection.X;
-                                        sss.Y = intersection.Y;
-                                        sss.Z = intersection.Z;
-                                        results_pr.Add(sss);
+                                        patternPoint.X = intersection.X;
+                                        patternPoint.Y = intersection.Y;
+                                        patternPoint.Z = intersection.Z;
+                                        results_pr.Add(patternPoint);
 
                                         // Keyed by the count of successful hits rather than by the
                                         // point's index, so keys run 0..n-1 without gaps.
