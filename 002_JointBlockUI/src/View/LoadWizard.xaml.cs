@@ -808,12 +808,12 @@ namespace JointBlock_UI.View {
             }
             Entity e = params_.getBlankEntity();
             e.Regen(0);
-            var pins = proj.GeomGraph.TemporaryGeom.GeometryPool;
+            var previewPool = proj.GeomGraph.TemporaryGeom.GeometryPool;
             // An existing temporary preview entity is updated in place. A new preview is created
             // only when the pool is empty.
-            if (pins.Count > 0) {
-                pins.First().setCleanEntity(e, true, true);
-                pins.First().updateOriginalEntityFromClean(false);
+            if (previewPool.Count > 0) {
+                previewPool.First().setCleanEntity(e, true, true);
+                previewPool.First().updateOriginalEntityFromClean(false);
                 view_model.CADProjectViewContext.ViewportLayout.Invalidate();
             }
             else {
@@ -1373,8 +1373,8 @@ namespace JointBlock_UI.View {
 
         private void BasePointClick(object sender, RoutedEventArgs e) {
             var window = new RFC.BasepointWindow(this, new BCApplicationWizardParameters(params_));
-            window.Closing += (sender____, args____) => {
-                if ((sender____ as RFC.BasepointWindow).ModelessResult) {
+            window.Closing += (closingSender, closingArgs) => {
+                if ((closingSender as RFC.BasepointWindow).ModelessResult) {
                     params_.anchor_x = window.params_.anchor_x;
                     params_.anchor_y = window.params_.anchor_y;
                     params_.is_custom_anchor = window.params_.is_custom_anchor;
@@ -1387,8 +1387,8 @@ namespace JointBlock_UI.View {
         private void OrientationClick(object sender, RoutedEventArgs e) {
             var vm = new OrientationWindowViewModel(new LinearDirection(load_orientation));
             var envelope_result = new RFC.OrientationWindow(this, vm);
-            envelope_result.Closing += (sender____, args____) => {
-                if ((sender____ as RFC.OrientationWindow).ModelessResult) {
+            envelope_result.Closing += (closingSender, closingArgs) => {
+                if ((closingSender as RFC.OrientationWindow).ModelessResult) {
                     load_orientation.copyFrom(vm.Direction);
                 }
             };
@@ -1507,19 +1507,19 @@ namespace JointBlock_UI.View {
                         mm = load_point_magnitudes[i].CommonValue;
                     }
                     txt = getStringForPoint(i, mm);
-                    TextLabelWithOffset ttt = new(new Point3D(pt.X, pt.Y), txt, font_material_name, textColor, outtextColor, new Point2D(0, 0));
-                    ttt.Selectable = false;
+                    TextLabelWithOffset magnitudeLabel = new(new Point3D(pt.X, pt.Y), txt, font_material_name, textColor, outtextColor, new Point2D(0, 0));
+                    magnitudeLabel.Selectable = false;
                     // Only per-point labels are mapped in both directions, between label and point
                     // index, so that clicking a label can find its grid row.
                     if (load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION || params_.mode == BCGeometryApplicationMode.COORDINATES) {
-                        dic[load_point_magnitudes[i]] = ttt;
-                        back_dic[ttt] = i;
+                        dic[load_point_magnitudes[i]] = magnitudeLabel;
+                        back_dic[magnitudeLabel] = i;
                     }
                     if (params_.mode == BCGeometryApplicationMode.COORDINATES || load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
-                        ttt.Selectable = true;
+                        magnitudeLabel.Selectable = true;
                     }
                     
-                    _viewport_layout.Labels.Add(ttt);
+                    _viewport_layout.Labels.Add(magnitudeLabel);
                 }
             }
         }
