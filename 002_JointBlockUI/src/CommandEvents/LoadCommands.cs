@@ -89,7 +89,7 @@ namespace JointBlock_UI.CommandEvents
             load_wizard.Show();
 
             // On closing wizard
-            load_wizard.Closing += (sender____, args____) =>
+            load_wizard.Closing += (closingSender, closingArgs) =>
             {
                 proj.GeomGraph.TemporaryGeom.EndPreview();
                 if (load_wizard.ModelessResult)
@@ -104,7 +104,7 @@ namespace JointBlock_UI.CommandEvents
                     if (primitive_action == null)
                     {
                         MessageBox.Show("Shape is not valid.");
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         load_wizard.RestartFlow();
                         return;
                     }
@@ -138,7 +138,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("No underlying geometry was found.");
 
                         //Stop
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         load_wizard.RestartFlow();
                         return;
                     }
@@ -195,7 +195,7 @@ namespace JointBlock_UI.CommandEvents
             wizard.Show();
 
             //When the window is closed
-            wizard.Closing += (sender____, args____) =>
+            wizard.Closing += (closingSender, closingArgs) =>
             {
                 proj.GeomGraph.TemporaryGeom.EndPreview();
                 if (wizard.ModelessResult)
@@ -210,7 +210,7 @@ namespace JointBlock_UI.CommandEvents
                     if (primitive_action == null)
                     {
                         MessageBox.Show("Shape is not valid.");
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         wizard.RestartFlow();
                         return;
                     }
@@ -244,7 +244,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("No underlying geometry was found.");
 
                         //Stop
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         wizard.RestartFlow();
                         return;
                     }
@@ -255,7 +255,7 @@ namespace JointBlock_UI.CommandEvents
 
                     if (proj.UndoRedoManager.DoAction(action))
                     {
-                        proj.GeomGraph.GeometryDisplayControl.ClearSelection(sender____);
+                        proj.GeomGraph.GeometryDisplayControl.ClearSelection(closingSender);
                     }
                     else
                     {
@@ -303,7 +303,7 @@ namespace JointBlock_UI.CommandEvents
             wizard.Show();
 
             //When the window is closed
-            wizard.Closing += (sender____, args____) =>
+            wizard.Closing += (closingSender, closingArgs) =>
             {
                 proj.GeomGraph.TemporaryGeom.EndPreview();
                 if (wizard.ModelessResult)
@@ -318,7 +318,7 @@ namespace JointBlock_UI.CommandEvents
                     if (primitive_action == null)
                     {
                         MessageBox.Show("Shape is not valid.");
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         wizard.RestartFlow();
                         return;
                     }
@@ -356,7 +356,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("No underlying geometry was found.");
 
                         //Stop
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         wizard.RestartFlow();
                         return;
                     }
@@ -369,7 +369,7 @@ namespace JointBlock_UI.CommandEvents
 
                     if (proj.UndoRedoManager.DoAction(action))
                     {
-                        proj.GeomGraph.GeometryDisplayControl.ClearSelection(sender____);
+                        proj.GeomGraph.GeometryDisplayControl.ClearSelection(closingSender);
                     }
                     else
                     {
