@@ -229,42 +229,42 @@ namespace SolveTor
                 string[] filenames = extra_param as string[];
                 // Each string in extra_param is passed to RoleAffects as a role name. extra_param
                 // must be a string array; null makes Any throw.
-                bool b1 = filenames.Any(r => RoleAffects(r, "Mesh"));
-                bool b2 = filenames.Any(r => RoleAffects(r, "Results"));
-                action.Affects.Add("Mesh", b1);
-                action.Affects.Add("Results", b2);
+                bool affectsMesh = filenames.Any(r => RoleAffects(r, "Mesh"));
+                bool affectsResults = filenames.Any(r => RoleAffects(r, "Results"));
+                action.Affects.Add("Mesh", affectsMesh);
+                action.Affects.Add("Results", affectsResults);
             }
             else if (action is RFC.DeleteNodeAction)
             {
                 RFC.DeleteNodeAction dna = action as RFC.DeleteNodeAction;
-                bool b1 = NodeAffects(dna.NodeToDelete, "Mesh");
-                bool b2 = NodeAffects(dna.NodeToDelete, "Results");
-                if (!b1)
+                bool affectsMesh = NodeAffects(dna.NodeToDelete, "Mesh");
+                bool affectsResults = NodeAffects(dna.NodeToDelete, "Results");
+                if (!affectsMesh)
                 {
                     // When the node itself does not affect the mesh, any role recorded on the
                     // delete action can still set the flag.
                     foreach (string r in dna._roles)
                         if (RoleAffects(r, "Mesh"))
                         {
-                            b1 = true;
+                            affectsMesh = true;
                             break;
                         }
                 }
-                if (!b2)
+                if (!affectsResults)
                 {
                     foreach (string r in dna._roles)
                         if (RoleAffects(r, "Results"))
                         {
-                            b2 = true;
+                            affectsResults = true;
                             break;
                         }
                 }
                 // Deleting a results node always marks the results as affected.
-                if (dna.NodeToDelete is ResultsNode) b2 = true;
+                if (dna.NodeToDelete is ResultsNode) affectsResults = true;
                 // The indexer is used instead of Add, so values already present in Affects are
                 // overwritten rather than raising a duplicate-key error.
-                action.Affects["Mesh"] = b1;
-                action.Affects["Results"] = b2;
+                action.Affects["Mesh"] = affectsMesh;
+                action.Affects["Results"] = affectsResults;
             }
             else if (action is RFC.ExtrudeGeomAction)
             {
