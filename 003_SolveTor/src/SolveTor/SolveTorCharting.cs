@@ -214,12 +214,12 @@ namespace SolveTor
         /// </summary>
         private static IEnumerable<RFC.DataTypeStatsDimension> GetAllResultsStatsDimensions(SolveTorProject project, IBlockListSupplierExceptItActuallySuppliesBlocks blockListSupplier)
         {
-            foreach (var add in statsRelevantResultTypes)
+            foreach (var resultType in statsRelevantResultTypes)
             {
                 var distribution_dimension = new DataTypeSolveTorStatsResultsDimension(
                     project,
                     blockListSupplier,
-                    add);
+                    resultType);
 
                 yield return distribution_dimension;
             }
@@ -235,21 +235,21 @@ namespace SolveTor
             // The all_stats list might change the next frame so we locally save it
             var all_stats = project.UsedProperties.OfType<RFC.IRFCStatsProperty>().ToList();
 
-            foreach (var add in all_stats)
+            foreach (var statsProperty in all_stats)
             {
-                if (add is RFC.IRFCProperty casted)
+                if (statsProperty is RFC.IRFCProperty casted)
                 {
                     var our_stats = RFC.RFCStatsPropertyGetter.GetAllStatsProperties(casted, project);
 
-                    foreach (var temp_hsa in our_stats)
+                    foreach (var distribution in our_stats)
                     {
                         // Properties with no distribution have no samples to chart, so they are
                         // skipped.
-                        if (temp_hsa.dist == RFC.StatsDistribution.StatsDistributionType.PROPERTY_STATS_DIST_NONE)
+                        if (distribution.dist == RFC.StatsDistribution.StatsDistributionType.PROPERTY_STATS_DIST_NONE)
                             continue;
 
                         var prop_id = (casted as RFC.PropertyData)?.ID;
-                        var prop_name = temp_hsa?.prop_name;
+                        var prop_name = distribution?.prop_name;
 
                         // Both the property ID and the property name are needed for the sample
                         // lookup, so a property missing either one is skipped.
@@ -264,11 +264,11 @@ namespace SolveTor
                         var input_sample_data = new SolveTorStatsSamples(temp_sample, false, prop_name, prop_name, prop_id);
                         // Marks the samples with the property's mean, distribution, standard
                         // deviation and relative range for the histogram.
-                        input_sample_data.set_all_values(temp_hsa.mean, temp_hsa.dist, temp_hsa.stdv, temp_hsa.relative_min, temp_hsa.relative_max, true);
+                        input_sample_data.set_all_values(distribution.mean, distribution.dist, distribution.stdv, distribution.relative_min, distribution.relative_max, true);
 
                         var distribution_dimension = new DataTypeSolveTorStatsDistributionDimension(
                             project,
-                            temp_hsa,
+                            distribution,
                             casted as RFC.PropertyData,
                             input_sample_data);
 
