@@ -454,12 +454,12 @@ namespace SolveTor
                 trianglesNode.Write(mesh.Triangles[i].V3);
             }
             meshNode.endWriteNewObject();
-            SerialHierarchicalObjectElement erticesNode = meshNode.beginWriteNewObject("Point3D");
+            SerialHierarchicalObjectElement verticesNode = meshNode.beginWriteNewObject("Point3D");
 
             //Write vertices
-            erticesNode.Write(mesh.Vertices.Count());
+            verticesNode.Write(mesh.Vertices.Count());
             for (int i = 0; i < mesh.Vertices.Count(); i++)
-                WritePoint3D(mesh.Vertices[i], erticesNode);
+                WritePoint3D(mesh.Vertices[i], verticesNode);
             meshNode.endWriteNewObject();
 
             node.endWriteNewObject();
