@@ -92,7 +92,7 @@ namespace JointBlock_UI
                 // Re-fetches the first unbound output rather than capturing it, and casts to Mesh,
                 // so the first unbound output of any pipeline passed in must carry a Mesh or this
                 // throws.
-                output = (Mesh )(tree.FetchAllUnBoundOutputs().First() as OperationInOutImplementation ).Value.GetValueOrDefault();
+                output = (Mesh)tree.FetchAllUnBoundOutputs().First().Value.GetValueOrDefault();
 
                 // Forces WPF to re-evaluate CanOkay, since the output changing does not raise any
                 // command event by itself.

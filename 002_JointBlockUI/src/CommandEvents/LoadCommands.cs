@@ -52,7 +52,7 @@ namespace JointBlock_UI.CommandEvents
             if (PropertyCommands.DefineShotcreteProperties(proj, shotcreteProvider as IShotcreteActionProvider, WorkspaceContext, args, selectedProp))
             {
                 newProperties = proj.PropertyLibrary.Where(x => x is ShotcreteData).ToList();
-                newSelectedProp = (PropertyData)args.SelectedPropertyData;
+                newSelectedProp = args.SelectedPropertyData;
                 return true;
             }
             else
@@ -275,7 +275,7 @@ namespace JointBlock_UI.CommandEvents
             bool edit = (shotcreteGeometryNode != null);
 
             // Grab project
-            CAD3DProject proj = viewModel.CADProj as CAD3DProject;
+            CAD3DProject proj = viewModel.CADProj;
 
             // Grab operation name
             string operationName = shotcreteProvider.AddOrMakeUniqueName(System.Guid.NewGuid().ToString(), "Shotcrete");
@@ -1209,7 +1209,7 @@ namespace JointBlock_UI.CommandEvents
                 // When OK is pressed create command to add property to the project
                 if (shotcreteVM.DialogResult)
                 {
-                    (newLCs as ShotcreteConditions).ShotcretePropertyID = shotcreteVM.selectedProperty?.ID;
+                    newLCs.ShotcretePropertyID = shotcreteVM.selectedProperty?.ID;
                     UndoableAction action = new EditShotcreteAction(proj, shotcreteProvider, geom_node, currentLCs, newLCs,
                         (geom_node.ParentOperation as PropertyApplicatorNode).Duration, isStaged ? model.Duration : BoundaryApplicationDuration.AllStages);
 

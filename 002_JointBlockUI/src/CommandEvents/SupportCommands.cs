@@ -767,7 +767,7 @@ namespace JointBlock_UI.CommandEvents
                         imprinted_nodes.Add(input_geometry);
 
                         GeometryNode imprint = imprint_results.Item1;
-                        List<EntityPiece> faces = imprint.Sub.GetFaceEntityPieces() as List<EntityPiece>;
+                        List<EntityPiece> faces = imprint.Sub.GetFaceEntityPieces();
                         imprinted_nodes_pr.Add(imprint);
                         // Components returned by the imprint are shifted by the primitive's
                         // triangle count. Example: with 12 primitive triangles, component 3

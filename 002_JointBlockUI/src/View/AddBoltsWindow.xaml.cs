@@ -585,7 +585,7 @@ namespace JointBlock_UI.View
                 {
                     if (OneConstruct != null)
                         ret.Add(Tuple.Create<Entity, string, PropertyData, LabelModel>(
-                          (Entity)OneConstruct,
+                          OneConstruct,
                           "Single Bolt", null, null));
 
                     if (_input_entities != null && _input_entities.Any())

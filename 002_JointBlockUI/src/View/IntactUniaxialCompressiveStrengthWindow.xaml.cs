@@ -145,7 +145,7 @@ namespace JointBlock_UI.View
             var spinControl = ICSSpinner;
             try
             {
-                materialStrength.IntactCompressiveStrength = (double)System.Convert.ToDouble(spinControl.Content);
+                materialStrength.IntactCompressiveStrength = System.Convert.ToDouble(spinControl.Content);
                 Console.WriteLine("Okay is okay");
             }
             catch (Exception exception)

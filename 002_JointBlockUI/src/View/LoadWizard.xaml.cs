@@ -68,7 +68,7 @@ namespace JointBlock_UI.View {
         /// </summary>
         public LoadWizard(Window parent, Workspace workspace_, CADDocumentViewModel vm_, IGraphActionProvider graphActionProvider, BCApplicationWizardParameters bc_params, JointBlockLoadConditionsBase load_prop_, bool isStaged, BoundaryApplicationDuration duration_, string loadName) : base(parent, vm_?.CADProj?.GeomGraph?.GlobalOffset) {
             view_model = vm_;
-            proj = view_model.CADProj as CAD3DProject;
+            proj = view_model.CADProj;
             units = proj.Units;
             _graphActionProvider = graphActionProvider;
 

@@ -87,7 +87,7 @@ namespace JointBlock_UI.ViewModel
 
                 if (value != null)
                 {
-                    if (!string.IsNullOrEmpty(((selectedItem as BoltDataLE)?.GetUserDefinedBolt?.UserDefSupportID)))
+                    if (!string.IsNullOrEmpty(selectedItem?.GetUserDefinedBolt?.UserDefSupportID))
                     {
                         NotifyPropertyChanged("UserDefSupportID");
                     }
@@ -533,7 +533,7 @@ namespace JointBlock_UI.ViewModel
         /// </summary>
         public void RegenerateGeneralGrid()
         {
-            var bolt = selectedItem as BoltDataLE;
+            var bolt = selectedItem;
             if (_generalPropertyGenerator != null)
             {
                 // A new collection is filled and then announced once, rather than the bound one
