@@ -88,10 +88,9 @@ namespace JointBlock_UI.CommandEvents
                 {
                     if (testProp != null)
                     {
-                        var checkProp = testProp;
                         if (!Props.Any(m => m.ID == testProp.ID))
                         {
-                            propsToBeRemoved.Add(checkProp);
+                            propsToBeRemoved.Add(testProp);
                         }
                     }
                 }

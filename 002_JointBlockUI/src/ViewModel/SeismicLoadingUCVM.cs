@@ -294,8 +294,7 @@ namespace JointBlock_UI.ViewModel
             // onto each value so the row view model can show and edit it.
             foreach (KeyValuePair<Stage, SeismicLoadingStageFactors> i in SeismicLoading.StageFactors.OrderedStageValues())
             {
-                SeismicLoadingStageFactors tempSf = new SeismicLoadingStageFactors();
-                tempSf = i.Value;
+                SeismicLoadingStageFactors tempSf = i.Value;
                 tempSf.Stage = i.Key;
                 tempSfVm = new IndividualSeismicLoadingStageFactorViewModel(tempSf);
                 _stageFactors.Add(tempSfVm);

@@ -125,8 +125,7 @@ namespace SolveTor
 
                 if (include_brackets && dataTypeUnits != "")
                 {
-                    var tempDataTypeUnits = dataTypeUnits;
-                    dataTypeUnits = "[" + tempDataTypeUnits + "]";
+                    dataTypeUnits = "[" + dataTypeUnits + "]";
                 }
             }
             return dataTypeUnits;

@@ -1053,12 +1053,9 @@ namespace SolveTor
         /// </summary>
         public bool isWaterActive(CAD3DNode node, Stage CurrentStage)
         {
-            SolveTorProject project = this;
-            Stage s = CurrentStage;
-
             foreach (GeometryNode gn in GeomGraph.getExternalVolumeLeaves())
             {
-                PhreaticCondition pc = GetPhreaticCondition(gn, s, project);
+                PhreaticCondition pc = GetPhreaticCondition(gn, CurrentStage, this);
 
                 if (pc != null && pc.UID == node.UID)
                     return true;

@@ -76,8 +76,7 @@ namespace RFC
 
         public override object Clone()
         {
-            var c = (WaterSurfaceData)MemberwiseClone();
-            return c;
+            return MemberwiseClone();
         }
 
         public override void fromXML(XObjectElement xData, XDocumentWithMetadata xDoc)
