@@ -121,8 +121,8 @@ namespace SolveTor
             project.LastFileSaveTime = System.DateTime.Now;
             // Version tags are written as metadata, formatted to three decimal places, for example
             // 1.001.
-            xDoc.addVersionMetadata("SOLVETOR_FILE_VERSION", 1.001, "F3");
-            xDoc.addVersionMetadata("RFC_CAD_MODEL_VERSION_LABEL", 3.0, "F3");
+            xDoc.addVersionMetadata(PersisterConstants.SOLVETOR_FILE_VERSION_LABEL, PersisterConstants.SOLVETOR_FILE_VERSION, "F3");
+            xDoc.addVersionMetadata(RFCPersisterConstants.RFC_CAD_MODEL_VERSION_LABEL, RFCPersisterConstants.RFC_CAD_MODEL_VERSION, "F3");
 
             // The counts are saved only as helper items; the reader walks the elements and does
             // not check them.

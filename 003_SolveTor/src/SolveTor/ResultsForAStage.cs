@@ -377,7 +377,7 @@ namespace SolveTor{
                 using (Stream stream = File.Open(filePath, FileMode.Create)) {
                     string tag;
                     SerialHierarchicalDocumentWithMetadata documentWithMetadata = new SerialHierarchicalDocumentWithMetadata();
-                    documentWithMetadata.addVersionMetadata("SOLVETOR_RESULT_VERSION", 1.001, "F3");
+                    documentWithMetadata.addVersionMetadata(PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION_LABEL, PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION, "F3");
                     SerialHierarchicalObjectElement root = documentWithMetadata.beginSave(stream, RESULTS_FILE_ROOT_LABEL, out tag);
 
                     SerialHierarchicalObjectElement computedBlocksRoot = root.beginWriteNewObject(RESULTS_FILE_BLOCKS_LABEL);
@@ -403,7 +403,7 @@ namespace SolveTor{
                 using (Stream stream = File.Open(filePath, FileMode.Create)) {
                     String tag;
                     SerialHierarchicalDocumentWithMetadata documentWithMetadata = new SerialHierarchicalDocumentWithMetadata();
-                    documentWithMetadata.addVersionMetadata("SOLVETOR_RESULT_VERSION", 1.001, "F3");
+                    documentWithMetadata.addVersionMetadata(PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION_LABEL, PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION, "F3");
                     SerialHierarchicalObjectElement root = documentWithMetadata.beginSave(stream, RESULTS_FILE_ROOT_LABEL, out tag);
 
                     SerialHierarchicalObjectElement blocksRoot = root.beginWriteNewObject(RESULTS_FILE_BLOCKS_LABEL);
@@ -452,7 +452,7 @@ namespace SolveTor{
             using (Stream stream = File.Open(filePath, FileMode.Create))
             {
                 var document = new SerialHierarchicalDocumentWithMetadata();
-                document.addVersionMetadata("SOLVETOR_RESULT_VERSION", 1.001, "F3");
+                document.addVersionMetadata(PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION_LABEL, PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION, "F3");
                 var root = document.beginSave(stream, RESULTS_FILE_ROOT_LABEL, out string _);
 
                 KinematicEngine.FileIO.BoltResultsFileIO.WriteBoltResultsTwo(BoltResults, root);
@@ -466,7 +466,7 @@ namespace SolveTor{
             using (Stream stream = File.Open(filePath, FileMode.Create))
             {
                 var document = new SerialHierarchicalDocumentWithMetadata();
-                document.addVersionMetadata("SOLVETOR_RESULT_VERSION", 1.001, "F3");
+                document.addVersionMetadata(PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION_LABEL, PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION, "F3");
                 var root = document.beginSave(stream, RESULTS_FILE_ROOT_LABEL, out string _);
 
                 KinematicEngine.FileIO.WaterPressureResultsFileIO.WriteWaterPressureResults(WaterPressureResults, root);

@@ -600,7 +600,7 @@ namespace SolveTor
         /// </summary>
         private CAD3DNode LoadResultsNode(out List<string> parents, out List<string> children)
         {
-            double fileVersion = this._shDoc.getVersionMetadata("SOLVETOR_FILE_VERSION");
+            double fileVersion = this._shDoc.getVersionMetadata(PersisterConstants.SOLVETOR_FILE_VERSION_LABEL);
             base.LoadCommonGeometryNodeData(out string UID, out string Name, out string Role, out parents, out children,
                                             out Entity origEntity, out Entity cleanEntity, out LabelModel label, out bool isExternalDivided,
                                              out List<Tuple<string, string>> appliedProperties,
@@ -1162,7 +1162,7 @@ namespace SolveTor
         /// </summary>
         protected CAD3DNode LoadSupportPressureOperationNode(out List<string> parents, out List<string> children)
         {
-            double fileVersion = this._shDoc.getVersionMetadata("SOLVETOR_SUPPORT_PRESSURE_VERSION_LABEL");
+            double fileVersion = this._shDoc.getVersionMetadata(PersisterConstants.SOLVETOR_SUPPORT_PRESSURE_VERSION_LABEL);
 
             var n = base.LoadPropertyApplicatorNode(out parents, out children);
             PropertyApplicatorNode op = n as PropertyApplicatorNode;
@@ -1228,7 +1228,7 @@ namespace SolveTor
         /// </summary>
         protected CAD3DNode LoadShotcreteOperationNode(out List<string> parents, out List<string> children)
         {
-            double fileVersion = this._shDoc.getVersionMetadata("SOLVETOR_SUPPORT_PRESSURE_VERSION_LABEL");
+            double fileVersion = this._shDoc.getVersionMetadata(PersisterConstants.SOLVETOR_SUPPORT_PRESSURE_VERSION_LABEL);
 
             var n = base.LoadPropertyApplicatorNode(out parents, out children);
             PropertyApplicatorNode op = n as PropertyApplicatorNode;

@@ -34,7 +34,7 @@ namespace SolveTor
             base.WriteHeaderWithRootLabel(geometry_stream, ALRORIO_GRAPH_FILE_ROOT_LABEL);
             // The file version goes into the document metadata, separate from the model graph
             // version constants above.
-            _shDoc.addVersionMetadata("SOLVETOR_FILE_VERSION", 1.001, "F3");
+            _shDoc.addVersionMetadata(PersisterConstants.SOLVETOR_FILE_VERSION_LABEL, PersisterConstants.SOLVETOR_FILE_VERSION, "F3");
         }
         /// <summary>
         /// Returns true when the base writer handled the node, so only types it does not know fall
@@ -402,7 +402,7 @@ namespace SolveTor
 
         protected void CreateSupportPressureOperationNode(SupportPressureOperationNode n)
         {
-            _shDoc.addVersionMetadata("SOLVETOR_SUPPORT_PRESSURE_VERSION_LABEL", 1.0, "F3");
+            _shDoc.addVersionMetadata(PersisterConstants.SOLVETOR_SUPPORT_PRESSURE_VERSION_LABEL, PersisterConstants.SOLVETOR_SUPPORT_PRESSURE_VERSION, "F3");
             base.CreatePropertyApplicatorNode(n);
             if (n.bc_application_parameters == null)
             {
@@ -419,7 +419,7 @@ namespace SolveTor
 
         protected void CreateShotcreteOperationNode(ShotcreteOperationNode n)
         {
-            _shDoc.addVersionMetadata("SOLVETOR_SHOTCRETE_VERSION_LABEL", 1.0, "F3");
+            _shDoc.addVersionMetadata(PersisterConstants.SOLVETOR_SHOTCRETE_VERSION_LABEL, PersisterConstants.SOLVETOR_SHOTCRETE_VERSION, "F3");
             base.CreatePropertyApplicatorNode(n);
             if (n.bc_application_parameters == null)
             {

@@ -95,11 +95,11 @@ namespace SolveTor.IO
                                 throw new LoadException($"Could not read \"{location}\"\n\nSystem returned the following error:\n{ex.Message}");
                             }
 
-                            var file_version = xDoc.getVersionMetadata("SOLVETOR_FILE_VERSION");
+                            var file_version = xDoc.getVersionMetadata(PersisterConstants.SOLVETOR_FILE_VERSION_LABEL);
                             project.file_saved_version = file_version;
                             // Files newer than format 1.001 are refused, since unknown content
                             // could be dropped or crash the program.
-                            if (file_version > 1.001) //Version 1.001
+                            if (file_version > PersisterConstants.SOLVETOR_FILE_VERSION) //Version 1.001
                             {
                                 //This is if we are at a greater version than supported.
                                 throw new LoadException($"File \"{location}\" was written with a newer version of SolveTor.\n\nFile Version: {file_version:F3}\nApplication Version: {1.001:F3}\n\n" +
@@ -328,7 +328,7 @@ namespace SolveTor.IO
 
                     // The in-memory version is set to the format just written, the same 1.001
                     // limit the loader accepts.
-                    project.file_saved_version = 1.001;
+                    project.file_saved_version = PersisterConstants.SOLVETOR_FILE_VERSION;
 
                     // Results no longer valid (the model changed since Compute) are not kept: an open takes what is saved as valid.
                     if (project.ResultsAvailable)
