@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
+using RFC;
 
 namespace KinematicEngine
 {
@@ -96,7 +97,7 @@ namespace KinematicEngine
         {
             if (normalStress <= 0)
                 return 0;
-            return normalStress * Math.Tan(waviness * Math.PI / 180);
+            return normalStress * Math.Tan(waviness.ToRadians());
         }
     }
 

@@ -586,7 +586,7 @@ namespace JointBlock_UI.CommandEvents
                     localNormal.Normalize();
 
                     double dot = Vector3D.Dot(localNormal, overHang);
-                    if (!Vector3D.AreOrthogonal(overHang, localNormal, 7.5 * Math.PI / 180))
+                    if (!Vector3D.AreOrthogonal(overHang, localNormal, 7.5.ToRadians()))
                     {
                         mustAdd = false;
                         continue;

@@ -1,5 +1,6 @@
 using System;
 using KinematicEngine.Statistics;
+using RFC;
 
 namespace KinematicEngine.Data
 {
@@ -64,7 +65,7 @@ namespace KinematicEngine.Data
         [RandomVariable] public double Cohesion { get; }
         [RandomVariable] public double Phi { get; }
 
-        public double ComputeShearStrength(double normalStress) => Cohesion + normalStress * Math.Tan(Phi * Math.PI / 180);
+        public double ComputeShearStrength(double normalStress) => Cohesion + normalStress * Math.Tan(Phi.ToRadians());
     }
 
     /// <summary>Barton–Bandis: τ = σ·tan(φr + JRC·log10(JCS/σ)), the angle kept within 0 .. 70°.</summary>
@@ -86,7 +87,7 @@ namespace KinematicEngine.Data
             if (normalStress <= 0)
                 return 0;
             double angle = Math.Max(0, Math.Min(70, Phir + Jrc * Math.Log10(Jcs / normalStress)));
-            return normalStress * Math.Tan(angle * Math.PI / 180);
+            return normalStress * Math.Tan(angle.ToRadians());
         }
     }
 

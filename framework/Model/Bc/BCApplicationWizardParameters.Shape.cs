@@ -193,7 +193,7 @@ namespace RFC
         public List<ICurve> getOuterPolyline()
         {
             getAxes(out var ax, out var ay, out _);
-            double a = rotation.X * Math.PI / 180, c = Math.Cos(a), s = Math.Sin(a);
+            double a = rotation.X.ToRadians(), c = Math.Cos(a), s = Math.Sin(a);
             return getOuter2DPolyline().Select(pl => (ICurve)new LinearPath(((Entity)pl).Vertices
                 .Select(p => translation + ax * (c * p.X - s * p.Y) + ay * (s * p.X + c * p.Y)).ToList())).ToList();
         }

@@ -49,7 +49,7 @@ namespace RFC
             {
                 if (DirectionType != LinearDirectionType.TrendPlunge)
                     return new Vector3D(X, Y, Z);
-                double t = DegTrend * Math.PI / 180, p = DegPlunge * Math.PI / 180;
+                double t = DegTrend.ToRadians(), p = DegPlunge.ToRadians();
                 return new Vector3D(Math.Cos(p) * Math.Sin(t), Math.Cos(p) * Math.Cos(t), -Math.Sin(p));
             }
             set { X = value.X; Y = value.Y; Z = value.Z; }
