@@ -65,11 +65,11 @@ namespace BlockKinematicEngine
 			// Only a load whose direction is not known is resolved along the sliding direction;
 			// known-direction loads are applied in ComputeSeismicForceVector, so each load counts
 			// once.
-			if(_externalForceCompute.SeismicLoad is ISeismicLoadDirectionUnknown seimicLoad)
+			if(_externalForceCompute.SeismicLoad is ISeismicLoadDirectionUnknown seismicLoad)
 			{
 				return BlockForceComputeHelper.ComputeSeismicForceVectorAlongSlidingDirection(weight
 				                                                                             ,slidingInfo
-				                                                                             ,seimicLoad
+				                                                                             ,seismicLoad
 				                                                                             ,_externalForceCompute.DesignStandards);
 			}
 			return new Vector3D(0.0,0.0,0.0);
@@ -103,10 +103,10 @@ namespace BlockKinematicEngine
 			                        {
 				                        // Remove then Add replaces any earlier entry equal to this
 				                        // result, so repeated calls for the same block leave one
-				                        // current entry in boltResTemp instead of piling up
+				                        // current entry in blockBoltResults instead of piling up
 				                        // duplicates.
-				                        _externalForceCompute.boltResTemp.Remove(x);
-				                        _externalForceCompute.boltResTemp.Add(x);
+				                        _externalForceCompute.blockBoltResults.Remove(x);
+				                        _externalForceCompute.blockBoltResults.Add(x);
 			});
 			return forceVector;										   
 		}
@@ -438,16 +438,19 @@ namespace BlockKinematicEngine
 
 				case eGroundwaterMethod.PressureGrid:
 					WaterPressureGridCompute gridCompute;
-					_externalForceCompute.WaterGridID2Computes.TryGetValue(materialProperty.WaterGridID, out gridCompute);
-					return gridCompute.ComputeWaterForceVector(materialMesh.Mesh,out meshWaterPressureContourData);
+					if (_externalForceCompute.WaterGridID2Computes.TryGetValue(materialProperty.WaterGridID, out gridCompute))
+					{
+						return gridCompute.ComputeWaterForceVector(materialMesh.Mesh,out meshWaterPressureContourData);
+					}
+					break;
 
 				case eGroundwaterMethod.Dry:
 					meshWaterPressureContourData = new MeshWaterPressureContourData (materialMesh.Mesh, pressure: 0.0);
 					return new Vector3D (0.0, 0.0, 0.0);
 			}
-			// Reached when a Groundwater surface ID is not found, or for a method not handled
-			// above; the caller then adds this result to its sum.
-			return null;
+			// Reached when a Groundwater surface ID or pressure grid ID is not found, or for a method not handled
+			// above; the caller then adds this zero result to its sum.
+			return new Vector3D (0.0, 0.0, 0.0);
 		}
 		#endregion Force Computations
 		// Warning: must sum entire Mesh in BlockFace.MeshID
@@ -502,8 +505,8 @@ namespace BlockKinematicEngine
 				                        // Same replace-by-remove-then-add as the active path, so
 				                        // passive bolt results also keep one current entry per
 				                        // equal result.
-				                        _externalForceCompute.boltResTemp.Remove(x);
-				                        _externalForceCompute.boltResTemp.Add(x);
+				                        _externalForceCompute.blockBoltResults.Remove(x);
+				                        _externalForceCompute.blockBoltResults.Add(x);
 				});
 			return forceVector;
 		}

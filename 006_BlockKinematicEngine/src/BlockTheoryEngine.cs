@@ -208,15 +208,15 @@ namespace BlockKinematicEngine
                 return _blockDefinitions.Any(block => block.JointFaceID2Meshes.ContainsKey(joint_id));
             }
 
-            IEnumerable<GroundwaterMaterialProperty> GetMaterialIDsInUse()
+            IEnumerable<GroundwaterMaterialProperty> GetMaterialPropertiesInUse()
             {
-                HashSet<string> usedMaterialProperties = new HashSet<string>();
+                HashSet<string> usedMaterialIDs = new HashSet<string>();
                 foreach (var sub_vol in _blockDefinitions.SelectMany(b => b.Subvolumes))
                 {
-                    usedMaterialProperties.Add(sub_vol.MaterialID);
+                    usedMaterialIDs.Add(sub_vol.MaterialID);
                 }
 
-                return _materialProperties.Where(x => usedMaterialProperties.Contains(x.PropertyID));
+                return _materialProperties.Where(x => usedMaterialIDs.Contains(x.PropertyID));
             }
 
 
@@ -231,9 +231,9 @@ namespace BlockKinematicEngine
             }
 
             // From the inputs, record only the materials that were used in kinematics
-            IEnumerable<GroundwaterMaterialProperty> usedMaterialIDs = GetMaterialIDsInUse();
+            IEnumerable<GroundwaterMaterialProperty> usedMaterialProperties = GetMaterialPropertiesInUse();
 
-            ProbabilisticHelper prob_helper = new ProbabilisticHelper(_samplingMethod, _numSamples, usedJointProperties, usedMaterialIDs);
+            ProbabilisticHelper prob_helper = new ProbabilisticHelper(_samplingMethod, _numSamples, usedJointProperties, usedMaterialProperties);
 
             // When no used joint or material has a statistical distribution, every sample would
             // equal the deterministic result, so that result is recorded numSamples times without
@@ -244,7 +244,7 @@ namespace BlockKinematicEngine
                 {
                     _stats_results.AddRun(_blockResults,
                         usedJointProperties.Values,
-                        usedMaterialIDs,
+                        usedMaterialProperties,
                         sample);
 
                     if (bw != null && bw.CancellationPending)
@@ -268,14 +268,14 @@ namespace BlockKinematicEngine
             for (int sample = 0; sample < _numSamples; ++sample)
             {
                 Dictionary<string, MaterialDependentJointProperty> jointID2SampleJointProperty = prob_helper.GetJointID2SampleJointProperty(sample);
-                GroundwaterMaterialProperty[] sampleMaterialIDs = prob_helper.GetSampleMaterialStrengths(sample);
+                GroundwaterMaterialProperty[] sampleMaterialProperties = prob_helper.GetSampleMaterialStrengths(sample);
 
                 IList<BlockResults> blockResults = null;
                 try
                 {
                     // If this throws, blockResults stays null and that null is still passed to
                     // AddRun for this sample.
-                    RunSingleSample(jointID2SampleJointProperty, sampleMaterialIDs, sample, out blockResults);
+                    RunSingleSample(jointID2SampleJointProperty, sampleMaterialProperties, sample, out blockResults);
                 }
                 catch (AggregateSuccessiveFailureBlockKinematicEngineException e)
                 {
@@ -284,7 +284,7 @@ namespace BlockKinematicEngine
 
                 _stats_results.AddRun(blockResults,
                     jointID2SampleJointProperty.Values,
-                    sampleMaterialIDs,
+                    sampleMaterialProperties,
                     sample);
 
                 if (bw != null && bw.CancellationPending)
@@ -398,20 +398,20 @@ namespace BlockKinematicEngine
             BlockCollection blocks = new BlockCollection(_blockDefinitions, blockResults);
 
             // determine all of the blocks we will be performing analysis for
-            // list1 contains blocks with a free face
-            List<BlockDefinition> list1 = _freeFaceBlockDefinitions.Where(b => blocks.GetComputedBlock(b.BlockID)?.IsSmall == false).ToList();
-            List<string> block_ids_for_analysis_1 = list1.Select(b => b.BlockID).ToList();
+            // freeFaceBlocks contains blocks with a free face
+            List<BlockDefinition> freeFaceBlocks = _freeFaceBlockDefinitions.Where(b => blocks.GetComputedBlock(b.BlockID)?.IsSmall == false).ToList();
+            List<string> freeFaceBlockIds = freeFaceBlocks.Select(b => b.BlockID).ToList();
 
             if (_isSuccessiveFailure)
             {
                 // Successive failure throws its own aggregated errors, so no check is needed after
                 // this call.
-                SuccessiveFailure(blocks, jointID2JointProperties, materialProperties, block_ids_for_analysis_1, recordDetailedResults, bw);
+                SuccessiveFailure(blocks, jointID2JointProperties, materialProperties, freeFaceBlockIds, recordDetailedResults, bw);
             }
             else
             {
                 List<BlockKinematicEngineException> blockKinematicEngineExceptions;
-                RunSingleStage(blocks, block_ids_for_analysis_1, jointID2JointProperties, materialProperties,
+                RunSingleStage(blocks, freeFaceBlockIds, jointID2JointProperties, materialProperties,
                     1, recordDetailedResults, bw, out blockKinematicEngineExceptions);
 
                 if (blockKinematicEngineExceptions != null && blockKinematicEngineExceptions.Any())
@@ -530,17 +530,17 @@ namespace BlockKinematicEngine
              * Perform post-block kinematic computations
              */
             //create a bag of block ids to determine all of the blocks we will be performing min factor of safety for
-            var list2 = blocks.GetSmallBlockIds();
+            var smallBlockIds = blocks.GetSmallBlockIds();
             msg = $"Post-processing - failureIteration {failureIteration}";
-            for (int i = 0; i < list2.Count; i++)
+            for (int i = 0; i < smallBlockIds.Count; i++)
             {
                 if (bw != null && bw.CancellationPending)
                 {
                     return;
                 }
-                bw?.ReportProgress((i) * 100 / list2.Count, msg);
+                bw?.ReportProgress((i) * 100 / smallBlockIds.Count, msg);
 
-                string blockID = list2[i];
+                string blockID = smallBlockIds[i];
 
                 HashSet<AdjacentBlockJointID> adjJointIDs = null;
                 // Without adjacency data this stays null, and the collection call below gets null
@@ -558,11 +558,11 @@ namespace BlockKinematicEngine
 
                         // Get joints for merged block
                         var merged_block_joints_for_checking = GetJoints(removableMergedBlock, null, jointID2JointProperties, recordDetailedResults, failed_block_ids);
-                        var removabileMergeJointNormals = merged_block_joints_for_checking.Where(j => !j.IsFreeFace).Select(j => j.InwardNormal).ToList();
+                        var removableMergeJointNormals = merged_block_joints_for_checking.Where(j => !j.IsFreeFace).Select(j => j.InwardNormal).ToList();
 
                         // Only the non-free-face normals are checked for removability, matching
                         // the test used on single blocks.
-                        bool isMergedBlockRemovable = BlockTheoryRemovability.IsBlockRemovable(removabileMergeJointNormals);
+                        bool isMergedBlockRemovable = BlockTheoryRemovability.IsBlockRemovable(removableMergeJointNormals);
 
                         // Merged Block CanBeRemoved?
                         if (isMergedBlockRemovable)
@@ -816,19 +816,19 @@ namespace BlockKinematicEngine
                  * Run a single successive failure iteration. Update data and record when blocks fail. Determine the next set of blocks to analyze
                  */
 
-                List<BlockKinematicEngineException> successivefailurelist;
+                List<BlockKinematicEngineException> iterationExceptions;
                 RunSingleStage(blockCollection, cur_blocks_for_analysis, jointID2JointProperty, materialProperties,
-                    successiveFailureIteration, recordDetailedResults, bw, out successivefailurelist, prev_failed_block_ids, orphan_ids);
+                    successiveFailureIteration, recordDetailedResults, bw, out iterationExceptions, prev_failed_block_ids, orphan_ids);
                 // Orphans are passed to one stage only; the clear happens after that stage, so the
                 // next stage only sees new orphans.
                 orphan_ids.Clear();
 
-                if (successivefailurelist != null && successivefailurelist.Any())
+                if (iterationExceptions != null && iterationExceptions.Any())
                 {
-                    outer_exceptions.AddRange(successivefailurelist);
+                    outer_exceptions.AddRange(iterationExceptions);
 
                     // Record the blocks adjacent to the blocks that could not be computed
-                    IEnumerable<string> error_block_ids = successivefailurelist.Select(e => e.BlockID);
+                    IEnumerable<string> error_block_ids = iterationExceptions.Select(e => e.BlockID);
                     foreach (string failing_block_id in error_block_ids)
                     {
                         // This indexes _adjacentBlocks without a null check, so adjacency data
@@ -889,7 +889,7 @@ namespace BlockKinematicEngine
              * (1) compute fundamental joint information needed for kinematics
              * (2) evaluate if a joint can be neighbour
              */
-            List<BlockJoint> block_debug = new List<BlockJoint>();
+            List<BlockJoint> blockJoints = new List<BlockJoint>();
 
             List<KinematicsJoint<IJointShearStrength>> joints = new List<KinematicsJoint<IJointShearStrength>>();
             foreach (var pair in block.JointFaceID2Meshes)
@@ -910,14 +910,14 @@ namespace BlockKinematicEngine
                     block_jointAdjacency = block_jointAdjacency.Where(id => id.JointID == jointID);
                 }
 
-                joint.SetupAdjacencies(out var nb, out var rnb, recordDetailedResults, block_jointAdjacency, failed_block_ids);
-                if (nb != null)
+                joint.SetupAdjacencies(out var jointResult, out var freeFaceResult, recordDetailedResults, block_jointAdjacency, failed_block_ids);
+                if (jointResult != null)
                 {
-                    block_debug.Add(nb);
+                    blockJoints.Add(jointResult);
                 }
-                if (rnb != null)
+                if (freeFaceResult != null)
                 {
-                    block_debug.Add(rnb);
+                    blockJoints.Add(freeFaceResult);
                 }
 
                 joints.Add(joint);
@@ -927,7 +927,7 @@ namespace BlockKinematicEngine
             // joint data.
             if (block_results != null)
             {
-                block_results.BlockJoints = block_debug.ToArray();
+                block_results.BlockJoints = blockJoints.ToArray();
             }
             return joints;
         }
@@ -951,10 +951,10 @@ namespace BlockKinematicEngine
 
                         if (adjacents != null)
                         {
-                            var judadj = adjacents.Where(id =>
+                            var keptAdjacents = adjacents.Where(id =>
                                 !megablock.JointFaceID2MeshIDsRemoved.ContainsKey(id.JointID) ||
                                 !megablock.JointFaceID2MeshIDsRemoved[id.JointID].Contains(id.MaterialMeshID));
-                            adjacentBlocks.AddRange(judadj);
+                            adjacentBlocks.AddRange(keptAdjacents);
                         }
                     }
                 }
@@ -1013,15 +1013,15 @@ namespace BlockKinematicEngine
             return _blockDefinitions.Any(block => block.JointFaceID2Meshes.ContainsKey(joint_id));
         }
 
-        private IEnumerable<GroundwaterMaterialProperty> GetMaterialIDsInUse()
+        private IEnumerable<GroundwaterMaterialProperty> GetMaterialPropertiesInUse()
         {
-            HashSet<string> usedMaterialProperties = new HashSet<string>();
+            HashSet<string> usedMaterialIDs = new HashSet<string>();
             foreach (var sub_vol in _blockDefinitions.SelectMany(b => b.Subvolumes))
             {
-                usedMaterialProperties.Add(sub_vol.MaterialID);
+                usedMaterialIDs.Add(sub_vol.MaterialID);
             }
 
-            return _materialProperties.Where(x => usedMaterialProperties.Contains(x.PropertyID));
+            return _materialProperties.Where(x => usedMaterialIDs.Contains(x.PropertyID));
         }
     }
 }

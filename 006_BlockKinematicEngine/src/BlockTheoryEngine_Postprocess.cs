@@ -122,14 +122,14 @@ namespace BlockKinematicEngine
 
 
                 //Get the mesh IDs that are adjacent to a block that is not invalid
-                var adjToInvalidBlock = new HashSet<string>();
+                var adjToNotInvalidBlock = new HashSet<string>();
                 if (blockAdjacencies is not null && blockAdjacencies.TryGetValue(blockID, out var adjJointAndMeshIds))
                 {
                     foreach (var adjJointAndMeshId in adjJointAndMeshIds ) 
                     {
                         if(!invalidBlocks.Contains(adjJointAndMeshId.BlockID))
                         {
-                            adjToInvalidBlock.Add(adjJointAndMeshId.AdjacentMaterialMeshID);
+                            adjToNotInvalidBlock.Add(adjJointAndMeshId.AdjacentMaterialMeshID);
                         }
                     }
                 }
@@ -139,7 +139,7 @@ namespace BlockKinematicEngine
                 {
                     foreach (var mesh in jointMaterialMeshesPair.Value)
                     {
-                        if (!adjToInvalidBlock.Contains(mesh.MeshID) && mesh.Mesh is not null)
+                        if (!adjToNotInvalidBlock.Contains(mesh.MeshID) && mesh.Mesh is not null)
                         {
                             concurrentSocketMeshes.Add((mesh.Mesh, blockID, jointMaterialMeshesPair.Key));
                         }
@@ -477,9 +477,9 @@ namespace BlockKinematicEngine
 
                     // Based on the sliding Direction, we need to remove the blocks from the clusters associated with this Direction
                     bool clusterValid = true;
-                    var socketsDebug = FindSocketJoints(blockDictionary, blockAdjacencies, validBlocks, invalidBlocks);
+                    var sockets = FindSocketJoints(blockDictionary, blockAdjacencies, validBlocks, invalidBlocks);
 
-                    foreach (var socket in socketsDebug)
+                    foreach (var socket in sockets)
                     {
                         var socketEq = jointID2JointPlaneEquations[socket.jointID];
                         var socketMeshes = new List<Mesh> { socket.mesh };
@@ -528,7 +528,7 @@ namespace BlockKinematicEngine
                         if (totalDirections > 0)
                         {
                             // NOTE: This is an assumed progress report value.
-                            int progressReport = 50 + (int)((30 * currentlyDone) / totalDirections);
+                            int progressReport = 50 + (30 * currentlyDone) / totalDirections;
                             // Note, 50 and 30 are dependent on the testing configuration step values used
                             // in the parent caller.
                             bw.ReportProgress(progressReport, "Finding combined blocks...");

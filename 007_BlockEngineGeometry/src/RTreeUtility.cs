@@ -174,10 +174,10 @@ namespace BlockEngineGeometry
             List<int> found = null;
             if (input != null && pts != null)
             {
-                IList<Point3D> duplicates;
+                IList<Point3D> distinctPts;
                 // The tree is built over the deduplicated points, so returned indices refer to
                 // that reduced list, not to positions in pts.
-                found = FindPoints(RTreeUtility.BuildTree(pts, out duplicates, true, POINT_DISTANCE), input, duplicates, stop_when_found, assert_when_not_found, tol);
+                found = FindPoints(RTreeUtility.BuildTree(pts, out distinctPts, true, POINT_DISTANCE), input, distinctPts, stop_when_found, assert_when_not_found, tol);
             }
             return found;
         }
@@ -348,8 +348,8 @@ namespace BlockEngineGeometry
         {
             // Every containing triangle is gathered, not just the first, so the vertex and edge
             // tests see all neighbours of the point.
-            var img = CoincidentMTsAtPoint(pt, tree, pts, mts, false, tol, 6, false, null);
-            var intr_mts = img?.Select(mtid => mts[mtid])?.ToArray();
+            var coincidentMTIDs = CoincidentMTsAtPoint(pt, tree, pts, mts, false, tol, 6, false, null);
+            var intr_mts = coincidentMTIDs?.Select(mtid => mts[mtid])?.ToArray();
             // The order vertex, then edge, then face gives the most specific match; a point on a
             // vertex also lies on its edges and faces.
             if (MeshUtility.IsFaceVertex(pt, pts, intr_mts, out int i, tol))

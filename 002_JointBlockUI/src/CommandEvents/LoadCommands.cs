@@ -52,7 +52,7 @@ namespace JointBlock_UI.CommandEvents
             if (PropertyCommands.DefineShotcreteProperties(proj, shotcreteProvider as IShotcreteActionProvider, WorkspaceContext, args, selectedProp))
             {
                 newProperties = proj.PropertyLibrary.Where(x => x is ShotcreteData).ToList();
-                newSelectedProp = (PropertyData)args.SelectedPropertyData;
+                newSelectedProp = args.SelectedPropertyData;
                 return true;
             }
             else
@@ -89,7 +89,7 @@ namespace JointBlock_UI.CommandEvents
             load_wizard.Show();
 
             // On closing wizard
-            load_wizard.Closing += (sender____, args____) =>
+            load_wizard.Closing += (closingSender, closingArgs) =>
             {
                 proj.GeomGraph.TemporaryGeom.EndPreview();
                 if (load_wizard.ModelessResult)
@@ -104,7 +104,7 @@ namespace JointBlock_UI.CommandEvents
                     if (primitive_action == null)
                     {
                         MessageBox.Show("Shape is not valid.");
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         load_wizard.RestartFlow();
                         return;
                     }
@@ -138,7 +138,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("No underlying geometry was found.");
 
                         //Stop
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         load_wizard.RestartFlow();
                         return;
                     }
@@ -195,7 +195,7 @@ namespace JointBlock_UI.CommandEvents
             wizard.Show();
 
             //When the window is closed
-            wizard.Closing += (sender____, args____) =>
+            wizard.Closing += (closingSender, closingArgs) =>
             {
                 proj.GeomGraph.TemporaryGeom.EndPreview();
                 if (wizard.ModelessResult)
@@ -210,7 +210,7 @@ namespace JointBlock_UI.CommandEvents
                     if (primitive_action == null)
                     {
                         MessageBox.Show("Shape is not valid.");
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         wizard.RestartFlow();
                         return;
                     }
@@ -244,7 +244,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("No underlying geometry was found.");
 
                         //Stop
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         wizard.RestartFlow();
                         return;
                     }
@@ -255,7 +255,7 @@ namespace JointBlock_UI.CommandEvents
 
                     if (proj.UndoRedoManager.DoAction(action))
                     {
-                        proj.GeomGraph.GeometryDisplayControl.ClearSelection(sender____);
+                        proj.GeomGraph.GeometryDisplayControl.ClearSelection(closingSender);
                     }
                     else
                     {
@@ -275,7 +275,7 @@ namespace JointBlock_UI.CommandEvents
             bool edit = (shotcreteGeometryNode != null);
 
             // Grab project
-            CAD3DProject proj = viewModel.CADProj as CAD3DProject;
+            CAD3DProject proj = viewModel.CADProj;
 
             // Grab operation name
             string operationName = shotcreteProvider.AddOrMakeUniqueName(System.Guid.NewGuid().ToString(), "Shotcrete");
@@ -303,7 +303,7 @@ namespace JointBlock_UI.CommandEvents
             wizard.Show();
 
             //When the window is closed
-            wizard.Closing += (sender____, args____) =>
+            wizard.Closing += (closingSender, closingArgs) =>
             {
                 proj.GeomGraph.TemporaryGeom.EndPreview();
                 if (wizard.ModelessResult)
@@ -318,7 +318,7 @@ namespace JointBlock_UI.CommandEvents
                     if (primitive_action == null)
                     {
                         MessageBox.Show("Shape is not valid.");
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         wizard.RestartFlow();
                         return;
                     }
@@ -356,7 +356,7 @@ namespace JointBlock_UI.CommandEvents
                         MessageBox.Show("No underlying geometry was found.");
 
                         //Stop
-                        args____.Cancel = true;
+                        closingArgs.Cancel = true;
                         wizard.RestartFlow();
                         return;
                     }
@@ -369,7 +369,7 @@ namespace JointBlock_UI.CommandEvents
 
                     if (proj.UndoRedoManager.DoAction(action))
                     {
-                        proj.GeomGraph.GeometryDisplayControl.ClearSelection(sender____);
+                        proj.GeomGraph.GeometryDisplayControl.ClearSelection(closingSender);
                     }
                     else
                     {
@@ -586,7 +586,7 @@ namespace JointBlock_UI.CommandEvents
                     localNormal.Normalize();
 
                     double dot = Vector3D.Dot(localNormal, overHang);
-                    if (!Vector3D.AreOrthogonal(overHang, localNormal, 7.5 * Math.PI / 180))
+                    if (!Vector3D.AreOrthogonal(overHang, localNormal, 7.5.ToRadians()))
                     {
                         mustAdd = false;
                         continue;
@@ -698,7 +698,8 @@ namespace JointBlock_UI.CommandEvents
                 if (filteredLoadPoints.Count <= 0)
                 {
                     if (load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.UNIFORM ||
-                        load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION)
+                        load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION ||
+                        load_wizard.load_prop.LoadTypeIndex == LoadConditions.LoadType.ELEVATION)
                     {
                         selectedFaces.Clear();
                         proj.GeomGraph.removeSubTreeFromGraph(_primitive_action);
@@ -1208,7 +1209,7 @@ namespace JointBlock_UI.CommandEvents
                 // When OK is pressed create command to add property to the project
                 if (shotcreteVM.DialogResult)
                 {
-                    (newLCs as ShotcreteConditions).ShotcretePropertyID = shotcreteVM.selectedProperty?.ID;
+                    newLCs.ShotcretePropertyID = shotcreteVM.selectedProperty?.ID;
                     UndoableAction action = new EditShotcreteAction(proj, shotcreteProvider, geom_node, currentLCs, newLCs,
                         (geom_node.ParentOperation as PropertyApplicatorNode).Duration, isStaged ? model.Duration : BoundaryApplicationDuration.AllStages);
 

@@ -68,7 +68,7 @@ namespace JointBlock_UI.View {
         /// </summary>
         public LoadWizard(Window parent, Workspace workspace_, CADDocumentViewModel vm_, IGraphActionProvider graphActionProvider, BCApplicationWizardParameters bc_params, JointBlockLoadConditionsBase load_prop_, bool isStaged, BoundaryApplicationDuration duration_, string loadName) : base(parent, vm_?.CADProj?.GeomGraph?.GlobalOffset) {
             view_model = vm_;
-            proj = view_model.CADProj as CAD3DProject;
+            proj = view_model.CADProj;
             units = proj.Units;
             _graphActionProvider = graphActionProvider;
 
@@ -808,12 +808,12 @@ namespace JointBlock_UI.View {
             }
             Entity e = params_.getBlankEntity();
             e.Regen(0);
-            var pins = proj.GeomGraph.TemporaryGeom.GeometryPool;
+            var previewPool = proj.GeomGraph.TemporaryGeom.GeometryPool;
             // An existing temporary preview entity is updated in place. A new preview is created
             // only when the pool is empty.
-            if (pins.Count > 0) {
-                pins.First().setCleanEntity(e, true, true);
-                pins.First().updateOriginalEntityFromClean(false);
+            if (previewPool.Count > 0) {
+                previewPool.First().setCleanEntity(e, true, true);
+                previewPool.First().updateOriginalEntityFromClean(false);
                 view_model.CADProjectViewContext.ViewportLayout.Invalidate();
             }
             else {
@@ -1204,9 +1204,8 @@ namespace JointBlock_UI.View {
             }
         }
         /// <summary>
-        /// Each selected row gets the same BCPoint instance inserted after it. With several rows
-        /// selected the list therefore holds duplicate references, and indices shift as the inserts
-        /// happen.
+        /// Each selected row gets its own new BCPoint inserted after it. Rows are handled from the
+        /// highest index down, so earlier indices stay valid as the inserts happen.
         /// </summary>
         void DataGridInsert(object sender, System.EventArgs args) {
             var tmp = new BCPoint(0, 0, 0, load_prop.UniformLoad.Magnitude);
@@ -1214,23 +1213,23 @@ namespace JointBlock_UI.View {
                 load_point_magnitudes.Insert(0, tmp);
             }
             else {
-                foreach (int j in polygonPointGrid.GetSelectedRows()) {
+                foreach (int j in polygonPointGrid.GetSelectedRows().OrderByDescending(x => x).ToList()) {
                     if (j != polygonPointGrid.Items.Count) {
-                        load_point_magnitudes.Insert(j + 1, tmp);
+                        load_point_magnitudes.Insert(j + 1, new BCPoint(0, 0, 0, load_prop.UniformLoad.Magnitude));
                     }
                     else {
-                        load_point_magnitudes.Add(tmp);
+                        load_point_magnitudes.Add(new BCPoint(0, 0, 0, load_prop.UniformLoad.Magnitude));
                     }
                 }
             }
             polygonPointGrid.Items.Refresh();
         }
         /// <summary>
-        /// Indices are removed in selection order without adjusting for earlier removals, so
-        /// removing several rows in ascending order shifts the later indices.
+        /// Indices are removed from the highest down, so each removal leaves the remaining
+        /// selected indices valid.
         /// </summary>
         void DataGridDelete(object sender, System.EventArgs args) {
-            foreach (int j in polygonPointGrid.GetSelectedRows()) {
+            foreach (int j in polygonPointGrid.GetSelectedRows().OrderByDescending(x => x).ToList()) {
                 load_point_magnitudes.RemoveAt(j);
             }
             polygonPointGrid.ItemsSource = null;
@@ -1374,8 +1373,8 @@ namespace JointBlock_UI.View {
 
         private void BasePointClick(object sender, RoutedEventArgs e) {
             var window = new RFC.BasepointWindow(this, new BCApplicationWizardParameters(params_));
-            window.Closing += (sender____, args____) => {
-                if ((sender____ as RFC.BasepointWindow).ModelessResult) {
+            window.Closing += (closingSender, closingArgs) => {
+                if ((closingSender as RFC.BasepointWindow).ModelessResult) {
                     params_.anchor_x = window.params_.anchor_x;
                     params_.anchor_y = window.params_.anchor_y;
                     params_.is_custom_anchor = window.params_.is_custom_anchor;
@@ -1388,8 +1387,8 @@ namespace JointBlock_UI.View {
         private void OrientationClick(object sender, RoutedEventArgs e) {
             var vm = new OrientationWindowViewModel(new LinearDirection(load_orientation));
             var envelope_result = new RFC.OrientationWindow(this, vm);
-            envelope_result.Closing += (sender____, args____) => {
-                if ((sender____ as RFC.OrientationWindow).ModelessResult) {
+            envelope_result.Closing += (closingSender, closingArgs) => {
+                if ((closingSender as RFC.OrientationWindow).ModelessResult) {
                     load_orientation.copyFrom(vm.Direction);
                 }
             };
@@ -1508,19 +1507,19 @@ namespace JointBlock_UI.View {
                         mm = load_point_magnitudes[i].CommonValue;
                     }
                     txt = getStringForPoint(i, mm);
-                    TextLabelWithOffset ttt = new(new Point3D(pt.X, pt.Y), txt, font_material_name, textColor, outtextColor, new Point2D(0, 0));
-                    ttt.Selectable = false;
+                    TextLabelWithOffset magnitudeLabel = new(new Point3D(pt.X, pt.Y), txt, font_material_name, textColor, outtextColor, new Point2D(0, 0));
+                    magnitudeLabel.Selectable = false;
                     // Only per-point labels are mapped in both directions, between label and point
                     // index, so that clicking a label can find its grid row.
                     if (load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION || params_.mode == BCGeometryApplicationMode.COORDINATES) {
-                        dic[load_point_magnitudes[i]] = ttt;
-                        back_dic[ttt] = i;
+                        dic[load_point_magnitudes[i]] = magnitudeLabel;
+                        back_dic[magnitudeLabel] = i;
                     }
                     if (params_.mode == BCGeometryApplicationMode.COORDINATES || load_prop.LoadTypeIndex == LoadConditions.LoadType.MAGNITUDE_VS_POSITION) {
-                        ttt.Selectable = true;
+                        magnitudeLabel.Selectable = true;
                     }
                     
-                    _viewport_layout.Labels.Add(ttt);
+                    _viewport_layout.Labels.Add(magnitudeLabel);
                 }
             }
         }

@@ -229,42 +229,42 @@ namespace SolveTor
                 string[] filenames = extra_param as string[];
                 // Each string in extra_param is passed to RoleAffects as a role name. extra_param
                 // must be a string array; null makes Any throw.
-                bool b1 = filenames.Any(r => RoleAffects(r, "Mesh"));
-                bool b2 = filenames.Any(r => RoleAffects(r, "Results"));
-                action.Affects.Add("Mesh", b1);
-                action.Affects.Add("Results", b2);
+                bool affectsMesh = filenames.Any(r => RoleAffects(r, "Mesh"));
+                bool affectsResults = filenames.Any(r => RoleAffects(r, "Results"));
+                action.Affects.Add("Mesh", affectsMesh);
+                action.Affects.Add("Results", affectsResults);
             }
             else if (action is RFC.DeleteNodeAction)
             {
                 RFC.DeleteNodeAction dna = action as RFC.DeleteNodeAction;
-                bool b1 = NodeAffects(dna.NodeToDelete, "Mesh");
-                bool b2 = NodeAffects(dna.NodeToDelete, "Results");
-                if (!b1)
+                bool affectsMesh = NodeAffects(dna.NodeToDelete, "Mesh");
+                bool affectsResults = NodeAffects(dna.NodeToDelete, "Results");
+                if (!affectsMesh)
                 {
                     // When the node itself does not affect the mesh, any role recorded on the
                     // delete action can still set the flag.
                     foreach (string r in dna._roles)
                         if (RoleAffects(r, "Mesh"))
                         {
-                            b1 = true;
+                            affectsMesh = true;
                             break;
                         }
                 }
-                if (!b2)
+                if (!affectsResults)
                 {
                     foreach (string r in dna._roles)
                         if (RoleAffects(r, "Results"))
                         {
-                            b2 = true;
+                            affectsResults = true;
                             break;
                         }
                 }
                 // Deleting a results node always marks the results as affected.
-                if (dna.NodeToDelete is ResultsNode) b2 = true;
+                if (dna.NodeToDelete is ResultsNode) affectsResults = true;
                 // The indexer is used instead of Add, so values already present in Affects are
                 // overwritten rather than raising a duplicate-key error.
-                action.Affects["Mesh"] = b1;
-                action.Affects["Results"] = b2;
+                action.Affects["Mesh"] = affectsMesh;
+                action.Affects["Results"] = affectsResults;
             }
             else if (action is RFC.ExtrudeGeomAction)
             {
@@ -453,8 +453,8 @@ namespace SolveTor
             }
             else if (node is RFC.SlopeLimitGeometryNode) //Slope Limit nodes can no longer be external
             {
-                // Slope limit nodes are offered only the geology role.
-                roles = new List<string> { GEOLOGY_ROLE };
+                // Slope limit nodes are offered only the slope limit role.
+                roles = new List<string> { SLOPELIMIT_ROLE };
             }
             else //otherwise pass through unchanged from base method
             {
@@ -1426,7 +1426,7 @@ namespace SolveTor
             }
             else
             {
-                foreach (SupportPressureGeometryNode parent in parents.OfType<SupportPressureGeometryNode>())
+                foreach (RFC.GeometryNode parent in parents)
                 {
                     parent.detachOperation(operationNode);
                 }
@@ -1480,7 +1480,7 @@ namespace SolveTor
             }
             else
             {
-                foreach (ShotcreteGeometryNode parent in parents.OfType<ShotcreteGeometryNode>())
+                foreach (RFC.GeometryNode parent in parents)
                 {
                     parent.detachOperation(operationNode);
                 }

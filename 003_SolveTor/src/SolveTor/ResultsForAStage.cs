@@ -118,10 +118,10 @@ namespace SolveTor{
             var blocks = isSuccessiveFailure ? GetAllValidBlocks() : GetValidExcavationBlocks();
             BlockDefs = blocks?.ToList();
 
-            if (blocks != null)
+            if (blocks != null && ComputedBlocks != null)
             foreach(var b in blocks){
-                // Only blocks already present in ComputedBlocks are refreshed. This line assumes
-                // ReadBlocks ran successfully, because otherwise ComputedBlocks may be null here.
+                // Only blocks already present in ComputedBlocks are refreshed. The merge is skipped
+                // when ReadBlocks did not load ComputedBlocks.
                 if(ComputedBlocks.TryGetValue(b.BlockID, out var computedBlock)){
                     computedBlock.UpdateBlockDef(b);
                 }
@@ -204,7 +204,7 @@ namespace SolveTor{
         /// </summary>
         public void Write(ResultsIODirectoryManager locationManager, bool combinedBlocksResults = false) {
             var combinedBlocksFilePath = locationManager.GetComputedBlocksFilePath(StageID);
-            if(BlockEngineResultsAvailable){
+            if(BlockEngineResultsAvailable && ComputedBlocks != null){
                 if(!Directory.Exists(Path.GetDirectoryName(combinedBlocksFilePath))) Directory.CreateDirectory(Path.GetDirectoryName(combinedBlocksFilePath));
                 WriteBlocks(combinedBlocksFilePath);
             }else{
@@ -370,14 +370,14 @@ namespace SolveTor{
         }
 
         /// <summary>
-        /// Write failures are swallowed here, and a partially written file may remain on disk.
+        /// Write failures propagate to the caller, and a partially written file may remain on disk.
         /// </summary>
         void WriteBlocks(string filePath) {
             try {
                 using (Stream stream = File.Open(filePath, FileMode.Create)) {
                     string tag;
                     SerialHierarchicalDocumentWithMetadata documentWithMetadata = new SerialHierarchicalDocumentWithMetadata();
-                    documentWithMetadata.addVersionMetadata("SOLVETOR_RESULT_VERSION", 1.001, "F3");
+                    documentWithMetadata.addVersionMetadata(PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION_LABEL, PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION, "F3");
                     SerialHierarchicalObjectElement root = documentWithMetadata.beginSave(stream, RESULTS_FILE_ROOT_LABEL, out tag);
 
                     SerialHierarchicalObjectElement computedBlocksRoot = root.beginWriteNewObject(RESULTS_FILE_BLOCKS_LABEL);
@@ -394,7 +394,7 @@ namespace SolveTor{
                     documentWithMetadata.endSave();
                 }
             } catch (Exception) {
-
+                throw;
             }
         }
 
@@ -403,7 +403,7 @@ namespace SolveTor{
                 using (Stream stream = File.Open(filePath, FileMode.Create)) {
                     String tag;
                     SerialHierarchicalDocumentWithMetadata documentWithMetadata = new SerialHierarchicalDocumentWithMetadata();
-                    documentWithMetadata.addVersionMetadata("SOLVETOR_RESULT_VERSION", 1.001, "F3");
+                    documentWithMetadata.addVersionMetadata(PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION_LABEL, PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION, "F3");
                     SerialHierarchicalObjectElement root = documentWithMetadata.beginSave(stream, RESULTS_FILE_ROOT_LABEL, out tag);
 
                     SerialHierarchicalObjectElement blocksRoot = root.beginWriteNewObject(RESULTS_FILE_BLOCKS_LABEL);
@@ -439,20 +439,20 @@ namespace SolveTor{
                     documentWithMetadata.endSave();
                 }
             } catch (Exception) {
-
+                throw;
             }
         }
 
         /// <summary>
-        /// Unlike the other two writers, the bolt and water writers let exceptions propagate to the
-        /// caller of Write.
+        /// Like WriteBlocks and WriteKinematicsResults, the bolt and water writers let exceptions
+        /// propagate to the caller of Write.
         /// </summary>
         void WriteBlockBoltIntersections(string filePath)
         {
             using (Stream stream = File.Open(filePath, FileMode.Create))
             {
                 var document = new SerialHierarchicalDocumentWithMetadata();
-                document.addVersionMetadata("SOLVETOR_RESULT_VERSION", 1.001, "F3");
+                document.addVersionMetadata(PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION_LABEL, PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION, "F3");
                 var root = document.beginSave(stream, RESULTS_FILE_ROOT_LABEL, out string _);
 
                 KinematicEngine.FileIO.BoltResultsFileIO.WriteBoltResultsTwo(BoltResults, root);
@@ -466,7 +466,7 @@ namespace SolveTor{
             using (Stream stream = File.Open(filePath, FileMode.Create))
             {
                 var document = new SerialHierarchicalDocumentWithMetadata();
-                document.addVersionMetadata("SOLVETOR_RESULT_VERSION", 1.001, "F3");
+                document.addVersionMetadata(PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION_LABEL, PersisterConstants.RALTEVIO_SOLVETORRESULT_VERSION, "F3");
                 var root = document.beginSave(stream, RESULTS_FILE_ROOT_LABEL, out string _);
 
                 KinematicEngine.FileIO.WaterPressureResultsFileIO.WriteWaterPressureResults(WaterPressureResults, root);

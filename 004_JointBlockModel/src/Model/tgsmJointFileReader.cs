@@ -3,6 +3,7 @@ using RFC;
 using SurfaceReconstruction;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -81,22 +82,23 @@ namespace JointBlock_Model.Model
                     //SETS=12_KEY_FIRST,12_KEY_SECOND,XYZ_BITS_7_7_6
 
                     reader.ReadLine();
+                    reader.ReadLine();
                     // A file that ends before GRID_END stops cleanly on null.
                     line = reader.ReadLine();
                     while (line != null && line != "GRID_END")
                     {
                         string[] splitLine = line.Split(',');
                         var accessor = new CSVLineValueAccessor(splitLine);
-                        // Column order is dip, dip direction, set ID, colour (hexadecimal), x, y,
-                        // z, persistence; the parses use the current culture.
-                        tgsmJoint joint = new tgsmJoint(accessor.ParseValAtIndex(0, double.Parse, 0.0),
-                            accessor.ParseValAtIndex(1, double.Parse, 0.0),
+                        // Column order is dip direction, dip, set ID, colour (hexadecimal), x, y,
+                        // z, persistence; the decimal parses use the invariant culture.
+                        tgsmJoint joint = new tgsmJoint(accessor.ParseValAtIndex(1, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0),
+                            accessor.ParseValAtIndex(0, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0),
                             accessor.ParseValAtIndex(2, int.Parse, 0),
                             accessor.ParseValAtIndex(3, s => System.Convert.ToInt32(s, 16), 0),
-                            accessor.ParseValAtIndex(4, double.Parse, 0.0),
-                            accessor.ParseValAtIndex(5, double.Parse, 0.0),
-                            accessor.ParseValAtIndex(6, double.Parse, 0.0),
-                            accessor.ParseValAtIndex(7, double.Parse, 0.0));
+                            accessor.ParseValAtIndex(4, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0),
+                            accessor.ParseValAtIndex(5, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0),
+                            accessor.ParseValAtIndex(6, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0),
+                            accessor.ParseValAtIndex(7, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0));
                         outList.Add(joint);
                         line = reader.ReadLine();
                     }
@@ -116,31 +118,31 @@ namespace JointBlock_Model.Model
             public readonly int Units;
             public readonly double Declination;
             public readonly int XyzFlag;
-            public readonly int PersistanceFlag;
+            public readonly int PersistenceFlag;
 
             private const string VersionTag = "VERSION=";
             private const string UnitTag = "UNITS=";
             private const string DeclinationTag = "DECLINATION=";
             private const string XyzFlagTag = "XYZ=";
-            private const string PersistanceFlagTag = "PERSISTENCE=";
+            private const string PersistenceFlagTag = "PERSISTENCE=";
 
             public tgsmFileHeader(StreamReader toReadFrom)
             {
                 string line = toReadFrom.ReadLine();
-                bool throwaway = true;
+                bool hadTag = true;
                 Version = RequiredTaggedLineParse(VersionTag, line, DoNothingParse);
 
                 line = toReadFrom.ReadLine();
                 // A line is consumed only when the optional tag matched; otherwise the same line
                 // is tried against the next tag.
-                Units = OptionalTaggedLineParse(UnitTag, line, int.Parse, 0, out throwaway);
-                if (throwaway) 
+                Units = OptionalTaggedLineParse(UnitTag, line, int.Parse, 0, out hadTag);
+                if (hadTag) 
                 {
                     line = toReadFrom.ReadLine();
                 }
 
-                Declination = OptionalTaggedLineParse(DeclinationTag, line, double.Parse, 0.0, out throwaway);
-                if (throwaway)
+                Declination = OptionalTaggedLineParse(DeclinationTag, line, s => double.Parse(s, CultureInfo.InvariantCulture), 0.0, out hadTag);
+                if (hadTag)
                 {
                     line = toReadFrom.ReadLine();
                 }
@@ -150,16 +152,16 @@ namespace JointBlock_Model.Model
                 XyzFlag = RequiredTaggedLineParse(XyzFlagTag, line, int.Parse);
 
                 line = toReadFrom.ReadLine();
-                PersistanceFlag = RequiredTaggedLineParse(PersistanceFlagTag, line, int.Parse);
+                PersistenceFlag = RequiredTaggedLineParse(PersistenceFlagTag, line, int.Parse);
             }
 
-            public tgsmFileHeader(string version, int units, double declination, int xyzFlag, int persistanceFlag)
+            public tgsmFileHeader(string version, int units, double declination, int xyzFlag, int persistenceFlag)
             {
                 Version = version;
                 Units = units;
                 Declination = declination;
                 XyzFlag = xyzFlag;
-                PersistanceFlag = persistanceFlag;
+                PersistenceFlag = persistenceFlag;
             }
 
             private static T DoNothingParse<T>(T input) => input;
@@ -207,7 +209,7 @@ namespace JointBlock_Model.Model
             public readonly int Colour;
 
             public tgsmJoint(double dip, double dipDirection, int setId, int color,
-                double x, double y, double z, double persistance)
+                double x, double y, double z, double persistence)
             {
                 Dip = dip;
                 DipDirection = dipDirection;
@@ -218,7 +220,7 @@ namespace JointBlock_Model.Model
                 this.m_Y = y;
                 this.m_Z = z;
 
-                this.m_Persistence = persistance;
+                this.m_Persistence = persistence;
             }
         }
     }

@@ -27,16 +27,16 @@ namespace BlockKinematicEngine.Statistics
                 if (statAttribute != null)
                 {
                     double statValue = samplesCollection.Get(propName).all_data[sampleNum];
-                    if(propNameToExtreme.TryGetValue(propName, out double oldExremeValue))
+                    if(propNameToExtreme.TryGetValue(propName, out double oldExtremeValue))
                     {
                         // we already have data
                         if (statAttribute.IsMax)
                         {
-                            propNameToExtreme[propName] = Math.Max(oldExremeValue, statValue);
+                            propNameToExtreme[propName] = Math.Max(oldExtremeValue, statValue);
                         }
                         else
                         {
-                            propNameToExtreme[propName] = Math.Min(oldExremeValue, statValue);
+                            propNameToExtreme[propName] = Math.Min(oldExtremeValue, statValue);
                         }
                     }
                     else
@@ -179,7 +179,7 @@ namespace BlockKinematicEngine.Statistics
                 if (id_strength_pair.Value.PropertyID != null)
                 {
                     var newProp = sampleJointProperty.First(s => s.PropertyID == id_strength_pair.Value.PropertyID);
-                    retval[id_strength_pair.Key] = (MaterialDependentJointProperty)newProp;
+                    retval[id_strength_pair.Key] = newProp;
                 }
                 else
                 {
