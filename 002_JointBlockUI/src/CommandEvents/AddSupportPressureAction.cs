@@ -120,9 +120,8 @@ namespace JointBlock_UI.CommandEvents
             if (lc != null)
             {
                 result &= _loadProvider.AddPropertyData(lc);
+                _loadProvider.UpdateMagnitudeFromGraph(old_sp.UID, lc.greatestMagnitude(true));
             }
-            // lc is dereferenced here even when the null check above skipped it.
-            _loadProvider.UpdateMagnitudeFromGraph(old_sp.UID, lc.greatestMagnitude(true));
             _loadProvider.ComputeScaleFactors(true);
             return result;
         }

@@ -110,11 +110,9 @@ namespace JointBlock_UI.CommandEvents
             if (shc != null)
             {
                 success &= _shotcreteProvider.AddPropertyData(shc);
+                _shotcreteProvider.UpdateMagnitudeFromGraph(old_sp.UID, shc.greatestMagnitude(true));
             }
 
-            // shc is dereferenced here even when the cast above returned null, in which case this
-            // line throws.
-            _shotcreteProvider.UpdateMagnitudeFromGraph(old_sp.UID, shc.greatestMagnitude(true));
             _shotcreteProvider.ComputeScaleFactors(true);
 
             return success;
