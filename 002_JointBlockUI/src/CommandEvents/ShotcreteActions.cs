@@ -242,16 +242,17 @@ namespace JointBlock_UI.CommandEvents
 
             JointBlock_Model.ShotcreteConditions shotcrete = _node.AppliedProperty as JointBlock_Model.ShotcreteConditions;
 
-            // Child geometry is cleared on undo too, before the node is re-added with its
+            // Child geometry that Do removed is drawn again, as the node is re-added with its
             // children.
             if (_node.Children != null)
                 foreach (RFC.CAD3DNode c in _node.Children)
-                    (c as JointBlock_Model.Model.ShotcreteGeometryNode)?.Call("Remove", null);
+                    (c as JointBlock_Model.Model.ShotcreteGeometryNode)?.Call("Draw", null);
 
 
             // The magnitude is restored before the node re-enters the graph; a node without
-            // ShotcreteConditions makes this line throw.
-            _graph.Magnitudes[_node.UID] = shotcrete.greatestMagnitude(true);
+            // ShotcreteConditions has none.
+            if (shotcrete != null)
+                _graph.Magnitudes[_node.UID] = shotcrete.greatestMagnitude(true);
             bool success = _graph.addExistingNode((RFC.CAD3DNode)_node);
 
             if (!success)
