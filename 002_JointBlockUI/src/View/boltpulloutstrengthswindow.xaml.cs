@@ -51,8 +51,11 @@ namespace JointBlock_UI.View
             initComboBoxSources(materialsLibraryProvider);
 
             PulloutStrengths = new DelayedObservableCollection<AnchorPulloutStrength>();
-            foreach (var pulloutStrength in bolt.anchor_pullout_strengths)
+            foreach (var boltPulloutStrength in bolt.anchor_pullout_strengths)
             {
+                // The rows are copies, so edits reach the bolt only through OK.
+                var pulloutStrength = new AnchorPulloutStrength(boltPulloutStrength.BondStrength, boltPulloutStrength.Adhesion, boltPulloutStrength.FrictionAngle,
+                    boltPulloutStrength.soil_index, boltPulloutStrength.FrictionFactor, boltPulloutStrength.CoefficientOfInteraction) { MaterialID = boltPulloutStrength.MaterialID };
                 // Entries whose material cannot be matched are dropped from the working list.
                 if (pulloutStrength.SyncIDWithSoilIndex(Materials.Cast<PropertyData>().ToList()))
                 {
