@@ -16,12 +16,13 @@ namespace SolveTor
 
         public SolveTorCumulativeEvaluationContext(SolveTorCumulativeEvaluationContext other) : base(other)
         {
-            // The data type object is shared with the source; copyProperties then copies its
-            // settings over it.
-            this.DataType = other.DataType;
             // The picker model is cloned so the copy can pick a different block list without
             // affecting the source.
             this.blockListSupplier_ = other.blockListSupplier_.Clone();
+            // A result data type is rebuilt over the copy's picker model; copyProperties then
+            // copies the source's settings into it.
+            var proj = other.Proj as SolveTorProject;
+            this.DataType = other.DataType is DataTypeSolveTorStatsResultsDimension ? new DataTypeSolveTorStatsResultsDimension(proj, new PickerModelBasedBlockListSupplier(proj, this.blockListSupplier_), SolveTorCharting.DEFAULT_CHART_TYPE) : other.DataType;
             this.copyProperties(other);
         }
 
@@ -66,11 +67,14 @@ namespace SolveTor
 
         public SolveTorScatterPlotEvaluationContext(SolveTorScatterPlotEvaluationContext other) : base(other)
         {
-            this.DataType = other.DataType;
-            this.DataType2 = other.DataType2;
-            // The picker model is cloned, while the data type objects above are shared with the
-            // source.
+            // The picker model is cloned, and the result data types are rebuilt over it, one
+            // block list supplier for both axes, before copyProperties copies the source's
+            // settings into them.
             this.blockListSupplier_ = other.blockListSupplier_.Clone();
+            var proj = other.Proj as SolveTorProject;
+            PickerModelBasedBlockListSupplier blk_list_supplier = new PickerModelBasedBlockListSupplier(proj, this.blockListSupplier_);
+            this.DataType = other.DataType is DataTypeSolveTorStatsResultsDimension ? new DataTypeSolveTorStatsResultsDimension(proj, blk_list_supplier, SolveTorCharting.DEFAULT_CHART_TYPE) : other.DataType;
+            this.DataType2 = other.DataType2 is DataTypeSolveTorStatsResultsDimension ? new DataTypeSolveTorStatsResultsDimension(proj, blk_list_supplier, SolveTorCharting.DEFAULT_CHART_TYPE2) : other.DataType2;
             this.copyProperties(other);
         }
 

@@ -23,13 +23,14 @@ namespace SolveTor
         }
         /// <summary>
         /// The picker is cloned and copyProperties then copies its state, so the two contexts do
-        /// not share a picker. DataType is assigned by reference before copyProperties copies the
-        /// fields into it.
+        /// not share a picker. A result DataType is rebuilt over the cloned picker before
+        /// copyProperties copies the fields into it.
         /// </summary>
         public SolveTorHistogramEvaluationContext(SolveTorHistogramEvaluationContext other) : base(other)
         {
-            DataType = other.DataType;
             blockListSupplier_ = other.blockListSupplier_.Clone();
+            var proj = other.Proj as SolveTorProject;
+            DataType = other.DataType is DataTypeSolveTorStatsResultsDimension ? new DataTypeSolveTorStatsResultsDimension(proj, new PickerModelBasedBlockListSupplier(proj, blockListSupplier_), SolveTorCharting.DEFAULT_CHART_TYPE) : other.DataType;
             copyProperties(other);
         }
 
