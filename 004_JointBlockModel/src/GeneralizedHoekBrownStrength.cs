@@ -62,14 +62,15 @@ namespace JointBlock_Model {
         /// <summary>
         /// Copies in place without replacing the nested GSI object, so anything holding
         /// GsiParameters keeps a live reference. The setters raise change events for each value
-        /// that differs.
+        /// that differs. As in internal_clone, defineType is set before mb, a and s, so the switch
+        /// to MB cannot recompute them from the old GSI values after they are copied.
         /// </summary>
         public void copyFrom(GeneralizedHoekBrownStrength temp) {
             IntactCompressiveStrength = temp.IntactCompressiveStrength;
+            defineType = temp.defineType;
             MbParameter = temp.MbParameter;
             AParameter = temp.AParameter;
             SParameter = temp.SParameter;
-            defineType = temp.defineType;
             _gsiParameters.copyFrom(temp._gsiParameters);
         }
 

@@ -53,6 +53,13 @@ namespace JointBlockModel.Tests
             Assert.Equal(1.33256340, ghb.MbParameter, 7);
             Assert.Equal(0.00303634, ghb.SParameter, 7);
             Assert.Equal(0.50284050, ghb.AParameter, 7);
+
+            // Copied into a strength defined by GSI, the source's own mb, s and a stay.
+            var copy = new GeneralizedHoekBrownStrength();
+            ghb.MbParameter = 2.5;
+            copy.copyFrom(ghb);
+            Assert.Equal(2.5, copy.MbParameter);
+            Assert.Equal(ghb.SParameter, copy.SParameter);
         }
     
         [Fact]
