@@ -93,9 +93,13 @@ namespace JointBlock_Model
                 //copy the values from other into Tthe current one
                 shearModelOption = mjd.shearModelOption;
                 jointStrengthType = mjd.jointStrengthType;
-                // The list is new but holds the same joint objects as the source, so editing a
-                // joint through either set changes both.
-                individualMeasuredJoints = new List<IndividualMeasuredJoint>(mjd.individualMeasuredJoints);
+                // Each joint is copied, so editing a joint through either set leaves the other.
+                individualMeasuredJoints = mjd.individualMeasuredJoints.Select(joint =>
+                {
+                    var copy = new IndividualMeasuredJoint();
+                    copy.copyFrom(joint);
+                    return copy;
+                }).ToList();
                 savedMeasuredJointIDs = new List<string>(mjd.savedMeasuredJointIDs);
                 savedSpreadsheetData = mjd.savedSpreadsheetData;
             }
