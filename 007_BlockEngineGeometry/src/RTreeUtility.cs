@@ -116,11 +116,9 @@ namespace BlockEngineGeometry
                     // test below searches the tree with the default-size box.
                     if (RTreeUtility.PointToRect(pt, tol) is Rocscience.RTree.Rectangle rect)
                     {
-                        // The tree values index into distinct, not reduced, so duplicate lookup
-                        // passes reduced only because an index into distinct can also point into
-                        // reduced while no point has been skipped; once a point is skipped the two
-                        // lists drift apart.
-                        if (!unique || RTreeUtility.FindPoint(tree, pt, reduced, true, false, tol) == -1)
+                        // The tree values index into distinct, so the duplicate lookup reads
+                        // distinct.
+                        if (!unique || RTreeUtility.FindPoint(tree, pt, distinct, true, false, tol) == -1)
                         {
                             // The value stored is the next slot in distinct, so tree indices
                             // always match positions in the distinct output list.

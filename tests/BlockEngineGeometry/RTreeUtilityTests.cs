@@ -39,6 +39,10 @@ namespace BlockEngineGeometry.Tests
                 Assert.Equal(i, RTreeUtility.FindPoint(tree, grid[i] + shift, grid));
             Assert.Equal(-1, RTreeUtility.FindPoint(tree, grid[7] + 500 * shift, grid));
             Assert.Equal(-1, RTreeUtility.FindPoint(tree, new Point3D(0.5, 0.5, 0.5), grid));
+
+            // Unique: a point within tolerance of one kept before it is dropped, after a drop too.
+            RTreeUtility.BuildTree(new[] { grid[0], grid[0] + shift, grid[1], grid[1] + shift }, out var distinct, true);
+            Assert.Equal(new[] { grid[0], grid[1] }, distinct);
         }
 
         [Fact]
