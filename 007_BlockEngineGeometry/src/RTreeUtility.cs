@@ -369,11 +369,9 @@ namespace BlockEngineGeometry
             {
                 if (update_pt)
                     pt.UpdateCoordinates(mt_pt);
-                // Face is returned even when no face matched, so callers cannot tell "no match"
-                // apart from a face hit.
                 return CoincidentGeometryType.Face;
             }
-            return CoincidentGeometryType.Face;
+            return CoincidentGeometryType.None;
         }
 
         public static List<MTidxToCoincidentMTidx> OverlappingMTs(IList<Point3D> a_pts, IList<IndexTriangle> a_mts, RTree<int> b_tree, IList<Point3D> b_pts, IList<IndexTriangle> b_mts, double search_size, bool stop_when_found = true, double tol = RTreeUtility.POINT_DISTANCE, HashSet<int> indices_excluded = null)

@@ -27,6 +27,7 @@ namespace BlockEngineGeometry.Tests
             var onFace = new Point3D(0.7, 0.2, -5e-7);
             Assert.Equal(CoincidentGeometryType.Face, Check(onFace));
             Assert.Equal(new Point3D(0.7, 0.2, 0), onFace);
+            Assert.Equal(CoincidentGeometryType.None, Check(new Point3D(0.5, 0.5, 1)));
         }
 
         [Fact]

@@ -3,7 +3,8 @@ using devDept.Geometry;
 
 namespace EntityOperators
 {
-    public enum CoincidentGeometryType { Vertex, Edge, Face }
+    /// <summary>What of a mesh a point lies on: a vertex, an edge, a face, or none of them.</summary>
+    public enum CoincidentGeometryType { Vertex, Edge, Face, None }
 
     /// <summary>A query point and the triangles it lies on.</summary>
     public class PointToCoincidentMTidx
