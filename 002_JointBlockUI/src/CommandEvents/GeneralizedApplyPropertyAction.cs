@@ -48,13 +48,10 @@ namespace JointBlock_UI.CommandEvents
                     old_property = (geommetryNode.ParentOperation as PropertyApplicatorNode)?.AppliedProperty; // always applied to the whole mesh
                 else
                     old_property = (geommetryNode).AppliedProperties[stage];
-                // Pairs with no previous property are not recorded, so Undo leaves the new
-                // property in place for them.
-                if (old_property != null)
-                {
-                    _oldNodeStageProperties.Add(new Tuple<GeometryNode, Stage, PropertyData>(geommetryNode, stage,
-                                                                                             old_property));
-                }
+                // Pairs with no previous property are recorded too, so Undo clears the new
+                // property from them.
+                _oldNodeStageProperties.Add(new Tuple<GeometryNode, Stage, PropertyData>(geommetryNode, stage,
+                                                                                         old_property));
 
             }
 
