@@ -1186,16 +1186,15 @@ namespace JointBlock_UI.CommandEvents
                                         patternPoint.Z = intersection.Z;
                                         results_pr.Add(patternPoint);
 
-                                        // Keyed by the count of successful hits rather than by the
-                                        // point's index, so keys run 0..n-1 without gaps.
+                                        // Keyed by the point's index in pattern_points, as in
+                                        // equal-spacing mode, so the keys can have gaps.
                                         sub_indx[index_tracker] = i;
-
-                                        index_tracker++;
                                         break;
                                     }
                                 }
                             }
                         }
+                        index_tracker++;
                     }
                 }
             }
