@@ -1171,7 +1171,7 @@ namespace SolveTor
             project.LongActionHandler.ExecOnGUI(new Action(delegate ()
             {
                 // The node is created only when the applied property is SupportPressureConditions.
-                // Otherwise newNode stays null and the next line throws.
+                // Otherwise newNode stays null and the node is skipped.
                 if (op.AppliedProperty is SupportPressureConditions cond)
                 {
                     newNode = new SupportPressureOperationNode(op.UID, op.Name, new List<GeometryNode>(),
@@ -1179,6 +1179,10 @@ namespace SolveTor
                                                                op.GeomGraph);
                 }
             }));
+            if (newNode == null)
+            {
+                return null;
+            }
 
             // A default of stage-set mode is put in place before the read, so Read always has an
             // object to fill.
@@ -1237,7 +1241,7 @@ namespace SolveTor
             project.LongActionHandler.ExecOnGUI(new Action(delegate ()
             {
                 // The node is created only for ShotcreteConditions. Any other property leaves
-                // newNode null.
+                // newNode null, and the node is skipped.
                 if (op.AppliedProperty is ShotcreteConditions cond)
                 {
                     newNode = new ShotcreteOperationNode(op.UID, op.Name, new List<GeometryNode>(),
@@ -1245,6 +1249,10 @@ namespace SolveTor
                                                          op.GeomGraph);
                 }
             }));
+            if (newNode == null)
+            {
+                return null;
+            }
 
             if (newNode.bc_application_parameters == null)
             {
